@@ -1,0 +1,114 @@
+using UnityEngine;
+using SH.Model;
+using Mineria.GUI;
+
+/// <summary>
+/// Map action for recalling an army.
+/// </summary>
+public sealed partial class ArmyMoveDialog : MapCellControl
+{
+    /// <summary>
+    /// Constructor.
+    /// </summary>
+    /// <param name="host">Host.</param>
+    /// <param name="dialog">Dialog.</param>
+    public ArmyMoveDialog(GameObject host, SH.GUI.Dialog.MapActionDialog dialog) : base("MapActionDialogRecallTask", host, dialog) { }
+
+    /// <summary>
+    /// Determine whether this action is allowed.
+    /// </summary>
+    /// <returns><c>true</c>, if the action is allowed, <c>false</c> otherwise.</returns>
+    protected override bool __nd4efc0acbe1f06ac0d942921()
+    {
+        // Recall needs an army the player owns that is not a spy, is not already retreating and is
+        // not on the world map.
+        bool result = GetSelectedCell() != null && GetSelectedCell().Army != null && GetSelectedCell().Army.IsOwnedBy(Player.Current) && !GetSelectedCell().Army.IsSpy && !GetSelectedCell().Army.IsRetreat(Player.Current) && !GetSelectedCell().Continent.IsWorldMap;
+        if (result && GetSelectedCell().Army.IsMarching)
+        {
+            // A marching army can be recalled only in states 1, 2 or 4.
+            result = GetSelectedCell().Army.State == 2 || GetSelectedCell().Army.State == 1 || GetSelectedCell().Army.State == 4;
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Action handle.
+    /// </summary>
+    protected override void __ne7dec4fef910144859dc5dde()
+    {
+        // A cell under attack cannot start a recall; an error is shown instead.
+        if (!GetSelectedCell().IsUnderAttack)
+        {
+            if (GetSelectedCell().Army != null)
+            {
+                if (GetSelectedCell().Army.IsMarching)
+                {
+                    // A marching army is recalled by choosing item 48 in an options dialog. That
+                    // dialog becomes the secondary dialog so it closes with its parent.
+                    ArmyItemSelectionContext lContext = new ArmyItemSelectionContext();
+                    lContext.owner = this;
+                    ItemReward[] lItems = new ItemReward[] { new ItemReward { Item = Player.Current.FindOrCreateItem(48), Drop = new ItemNameFormatter(lContext.FormatItemName) } };
+                    lContext.dialog = OptionsDialog.ShowDialog(OptionsDialog.DialogMode.Normal, lItems, this.dialog.LightDismissLayer, default(Rect));
+                    lContext.dialog.AddItemListener(new ValueCallback<Item>(lContext.OnItemSelected));
+                    this.dialog.SecondaryDialog = lContext.dialog;
+                }
+                else
+                {
+                    // A stationary army's travel time to the main city is shown in the
+                    // confirmation before anything is sent.
+                    var param = Player.Current.GetTravelTime(GetSelectedCell().Army.CurrentDisplayMapPoint, Player.Current.MainCity.MapPoint, false);
+                    string timeSpan = TextHelper.FormatSeconds(param);
+
+                    ConfirmDialog2.leg(Localization.Get(StringTable.igx(-474630924)), string.Format(Localization.Get("MapGemRecallOnTheWay"), timeSpan)).leg(new ConfirmDialog2.DialogCallback(OnRecallConfirmed));
+                }
+            }
+        }
+        else
+        {
+            MessageDialog2.ShowErrorCode(ServerError.ERROR_ATTACK_SOURCE_UNDER_ATTACK);
+        }
+    }
+
+    void StartRecall(SH.Model.Item type)
+    {
+        GemPurchaseContext lContext = new GemPurchaseContext();
+        lContext.item = type;
+        lContext.owner = this;
+
+        // A null item, as from the confirmation path, skips the affordability check.
+        if (lContext.item != null && !Player.Current.CanAfford(lContext.item.Type, 1))
+        {
+            MessageDialog2.ShowErrorCode(ServerError.ERROR_NOT_ENOUGH_GEM);
+        }
+        else
+        {
+            // The loading indicator is set before the request is sent, and the response callback
+            // is attached only to the failure handler.
+            GetSelectedCell().Army.ShowLoadingProgress = true;
+            var request = new GetMapCellGiftProtocol().WithRequest(new TroopTransferRequest
+            {
+                Message = Player.Current.MainCity.Continent.Id,
+                SourceCityId = (int)Player.Current.MainCity.PosX, TargetCityId = (int)Player.Current.MainCity.PosY, TargetName = GetSelectedCell().Army.ArmyID
+            });
+            request.SetFailureHandler(request.GetFailureHandler() + new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(lContext.OnResponse));
+        }
+    }
+
+    void OnRecallConfirmed(int type)
+    {
+        // Only button 0 starts the recall; any other button dismisses the dialog.
+        if (type == 0) { StartRecall((Item)null); }
+    }
+
+    private sealed partial class ArmyItemSelectionContext
+    {
+        internal OptionsDialog dialog;
+        internal ArmyMoveDialog owner;
+    }
+
+    private sealed partial class GemPurchaseContext
+    {
+        internal Item item;
+        internal ArmyMoveDialog owner;
+    }
+}

@@ -1,0 +1,48 @@
+public sealed class BonusCatalog
+{
+    [StringKey("A")]
+    public string code;
+
+    [StringKey("B")]
+    public CityBonus[] entries;
+
+    /// <summary>
+    /// Indexes at or past Length return null. A negative index throws, as C# arrays do.
+    /// </summary>
+    public CityBonus GetEntry(int _index)
+    {
+        CityBonus lResult = null;
+        if(_index < entries.Length)
+        {
+            lResult = entries[_index];
+        }
+        return lResult;
+    }
+
+    [Singleton]
+    private static BonusCatalog current;
+
+	[Singleton]
+	public static BonusCatalog Current
+	{
+		// Loaded from persistent storage on first read. A null load is not cached, so the next
+		// read tries again.
+		get
+        {
+            if(current == null)
+            {
+				current = AppEnvironment.LoadPersistent<BonusCatalog>(StringTable.GetString(-474678974));
+            }
+            return current;
+		}
+		// Null assignments are ignored; a non-null value replaces the cache and is saved.
+		set
+        {
+            if (value != null)
+            {
+				current = value;
+				AppEnvironment.SavePersistent(current, StringTable.GetString(-474678974));
+            }
+        }
+    }
+}

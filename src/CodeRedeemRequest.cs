@@ -1,0 +1,30 @@
+using System;
+using SH;
+using Mineria;
+using Mineria.Network;
+using Mineria.Data;
+
+/// <summary>
+/// The single-letter keys name the serialized fields, so changing a key changes the payload.
+/// </summary>
+public sealed class CodeRedeemRequest : BaseRequest
+{
+	[StringKey("A")]
+	public int Kind;
+	[StringKey("B")]
+	public string Code;
+	[StringKey("C")]
+	public int Index;
+	[StringKey("D")]
+	public string Token;
+
+	public string GetCode()
+	{
+		return Code;
+	}
+
+	public void SetCode(string code)
+	{
+		Code = code;
+	}
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+public sealed class DefenseBadge : ClickableControl
+{
+    public DefenseBadge(GameObject root, BuildingDialog dialog)
+        : base(StringTable.igx(-474629549), root, dialog)
+    {
+    }
+
+    protected override bool __n0b09ecea4619f129c732bb59()
+    {
+        // Shown only for a defense building in state 1 whose target has dxz of 0 and whose health
+        // is below its maximum.
+        return this.GetSourceData() != null && this.GetSourceData().State == 1L && this.GetSourceData().Info.IsDefense && this.ResolveTarget().dxz == 0 && this.GetSourceData().Health < this.GetSourceData().Info.jxf.Health;
+    }
+
+    protected override void OnActivated()
+    {
+        // Opens the repair-all dialog on the dismissable layer.
+        this.controller.ShowDialog(BuildingDialog2.CreateRepairAllDialog(this.ResolveTarget(), this.controller.LightDismissLayer));
+    }
+}

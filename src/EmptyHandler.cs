@@ -1,0 +1,6 @@
+/// <summary>
+/// Carries no members of its own.
+/// </summary>
+public sealed class EmptyHandler : StatisticsRecord
+{
+}

@@ -1,0 +1,51 @@
+using Mineria.GUI;
+using SH.GUI.Dialog;
+using UnityEngine;
+
+using Object = UnityEngine.Object;
+
+public sealed class GuildWarMapActionDialog : AttackTargetAction
+{
+    public GuildWarMapActionDialog(GameObject a, MapActionDialog s)
+        : base(amc.igx(-474631437), a, s)
+    {
+        MineriaExtensions.GetChild<UILocalize>(UIObject, amc.igx(-474624785)).key = amc.igx(-474631294);
+    }
+
+    /// <summary>
+    /// True only for an owned type-8 cell on a continent under guild war, held by neither the
+    /// player nor a guild member, and not a guild conquer target. ConquerAllowed is set true either
+    /// way.
+    /// </summary>
+    protected override bool __nd4efc0acbe1f06ac0d942921()
+    {
+        ConquerAllowed = true;
+
+        bool isPlayerOwnerGroup = false;
+
+        if (eyw() != null && eyw().HasOwner && !eyw().IsOwnedBy(Player.Current) && eyw().Type == 8 && eyw().Continent.IsUnderGuildWar)
+        {
+            isPlayerOwnerGroup = (!eyw().IsOwnedByGuildMember(Player.Current) &&
+                                 !eyw().IsGuildConquerTarget);
+
+            if (isPlayerOwnerGroup)
+            {
+                // Grayed when KvK rules close a fortress, citadel or temple on another continent,
+                // in foreign land, in a guild homeland barring fortress attacks, or when the
+                // player has no guild.
+                MineriaExtensions.Grayscale(UIObject,
+                    (eyw().Continent.IsUnderKvKInvasion && 
+                     eyw().Continent.hff != Player.Current.Continent.hff && 
+                     ( (eyw().Info.IsFortress || eyw().Info.IsCitadel) && !eyw().Continent.IsFortressOpenForKvK)) ||
+                    (eyw().Continent.IsUnderKvKInvasion && 
+                     eyw().Continent.hff != Player.Current.Continent.hff && 
+                     eyw().Info.IsTemple && !eyw().Continent.IsTempleOpenForKvK) ||
+                    eyw().IsInsideForeignLand ||
+                    (eyw().IsInsideOtherGuildHomeland && !eyw().Section.IsGuildHomelandAllowFortressAttack) ||
+                    Player.Current.GuildInfo == null);
+            }
+        }
+
+        return isPlayerOwnerGroup;
+    }
+}

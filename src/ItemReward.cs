@@ -1,0 +1,5 @@
+public sealed class ItemReward
+{
+    public SH.Model.Item Item;
+    public ItemNameFormatter Drop;
+}

@@ -1,0 +1,77 @@
+using UnityEngine;
+
+using Mineria.Data;
+
+using SH.GUI;
+using SH.Model;
+
+/// <summary>
+/// Polls every tiny interval. Once a continent is actually under maintenance, it shows the dialog a
+/// single time and stops polling.
+/// </summary>
+public sealed class MaintenanceNotice : DisposableObject, IUpdatable
+{
+	#region Fields
+	private GameObject mDialog;
+	#endregion
+
+	#region Constructors and Destructor
+	public MaintenanceNotice(GameObject pDialog)
+	{
+		mDialog = pDialog;
+		UIEventListener uIEventListener = pDialog.GetEventListener();
+		uIEventListener.onClick = BoardClick;
+
+		Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.TinyIntervalMode);
+	}
+
+	protected override void _DisposeInternal()
+	{
+		Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.TinyIntervalMode);
+	}
+
+	public void OnUpdate()
+	{
+		if (Player.Current.ContinentUnderMaintenance != null)
+		{
+			// Unregistering before the dialog opens keeps the next tick from opening it a second
+			// time.
+			Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.TinyIntervalMode);
+
+			SupportTicketHelper.ShowSupportDialog(Localization.Get("ProtectionBusy"), Localization.Get("ProtectionNotOver"), false, false);
+			return;
+		}
+
+		if (Player.Current.ContinentNearMaintenance != null)
+		{
+			MaintenanceInfo manager = CatalogData.FindEntry(Player.Current.ContinentNearMaintenance.Id);
+
+			if (manager != null)
+			{
+				mDialog.SetActive(true);
+				// The label can go negative if the end time passes before the near-maintenance
+				// flag is cleared.
+				mDialog.GetChild<UILabel>("Countdown").text = TextHelper.FormatDuration(manager.EndTime - ServerClock.GetServerNow());
+			}
+			else
+			{
+				mDialog.SetActive(false);
+			}
+		}
+		else
+		{
+			mDialog.SetActive(false);
+		}
+	}
+	#endregion
+
+	#region static methods
+	private static void BoardClick(GameObject pSender)
+	{
+		if (Player.Current.ContinentNearMaintenance != null)
+		{
+			MaintenanceDialog.ShowMaintenanceDialog(Player.Current.ContinentNearMaintenance, new Vector3(0, AppEnvironment.GetManualScreenSize().y / 2 - 200f, 0), true);
+		}
+	}
+	#endregion
+}

@@ -1,0 +1,58 @@
+using UnityEngine;
+
+using Mineria.Utils;
+
+using SH.Model;
+using SH.GUI.Dialog;
+
+public sealed partial class MapActionHandler : MapCellControl
+{
+	public MapActionHandler(GameObject uiObject, MapActionDialog dialog) : base("POITitleText_subscribeAndViewSector", uiObject, dialog)
+	{}
+
+	protected override bool __nd4efc0acbe1f06ac0d942921()
+	{
+		// Returns true only for a selected cell of Type 16 on the world map.
+		return GetSelectedCell() != null && GetSelectedCell().Type == 16 && GetSelectedCell().Continent.IsWorldMap;
+	}
+
+	protected override void __ne7dec4fef910144859dc5dde()
+	{
+		// The check is repeated here; GetSelectedCell must not return null at this point.
+		if(GetSelectedCell().Continent.IsWorldMap && GetSelectedCell().Type == 16)
+		{
+			CityState tState	= new CityState();
+			tState.Owner		= this;
+			tState.City			= WorldMap.Current.FindContinent(GetSelectedCell().CityID);
+			if(tState.City != null)
+			{
+				// Subscribe first when not subscribed or when MapGrid is missing; otherwise open
+				// the dialog directly.
+				if(tState.City.NotificationSubscribed == false || tState.City.MapGrid == null)
+				{
+					SubscribeState tSubscribe	= new SubscribeState();
+					tSubscribe.State			= tState;
+					tSubscribe.Clock			= BlockingDialog.CreateBlockingDialog();
+					// tSubscribe carries the blocking dialog and the city to the request callback
+					// cdp.
+					new AllianceRequest().WithRequest(new LordInfoRequest() { PlayerName = tState.City.Id }).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(tSubscribe.cdp));
+				}
+				else
+					TerritoryDialog.ShowFor(tState.City, null);
+			}
+		}
+	}
+
+	private sealed partial class SubscribeState
+	{
+		internal BlockingDialog Clock;
+		internal CityState State;
+	}
+
+	private sealed class CityState
+	{
+		internal Continent City;
+		internal MapActionHandler Owner;
+	}
+	
+}

@@ -1,0 +1,40 @@
+using SH;
+using UnityEngine;
+
+public sealed class MarkCreateDialog : MapCellControl
+{
+    public MarkCreateDialog(GameObject uiObject, SH.GUI.Dialog.MapActionDialog actionDialog) : base(StringTable.GetString(-474629931), uiObject, actionDialog)
+    {
+    }
+
+    /// <summary>
+    /// Sets the label, then returns whether the action is available. That needs a selected cell,
+    /// not on the world map, with no marching army on it.
+    /// </summary>
+    protected override bool __nd4efc0acbe1f06ac0d942921()
+    {
+        UILabel label = MineriaExtensions.GetChild<UILabel>(UIObject, StringTable.GetString(-474624785));
+        string text;
+        if (GetSelectedCell() != null) {
+            text = GetSelectedCell().LocalCoords;
+        } else {
+            text = Localization.Get(StringTable.GetString(-474629967));
+        }
+        label.text = text;
+        return (GetSelectedCell() != null && !GetSelectedCell().Continent.IsWorldMap && (GetSelectedCell().Army == null || !GetSelectedCell().Army.IsMarching));
+    }
+
+    protected override void __ne7dec4fef910144859dc5dde()
+    {
+        // When the used slots equal or exceed MaxMarks, the slots-full error is shown instead of
+        // the menu.
+        if (Player.Current.Marks.jxn.Count < Player.Current.MaxMarks)
+        {
+            dialog.SecondaryDialog = MapCellMenuDialog.Show(GetSelectedCell(), dialog.LightDismissLayer);
+        }
+        else
+        {
+            MessageDialog2.ShowErrorCode(ServerError.ERROR_MARK_SLOTS_MAX_OUT);
+        }
+    }
+}

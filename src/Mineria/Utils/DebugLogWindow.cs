@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Mineria.Utils
+{
+	/// <summary>
+	/// An empty component.
+	/// </summary>
+	public class DebugLogWindow : MonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,315 @@
+using System;
+using Mineria.GUI;
+using Mineria.Network;
+using UnityEngine;
+using SH.Model;
+using Mineria.Utils;
+using Mineria.Data;
+
+public sealed partial class RegistrationDialog : UIControl, IUpdatable
+{
+	private MainMenuDialog dialog;
+	private InputStatusIndicator nameInput;
+	private InputStatusIndicator txtNewUser;
+	private InputStatusIndicator txtConfirmUser;
+	private InputStatusIndicator txtConfirmPass;
+	private UISprite sprDevID;
+	private UILabel lblDevID;
+	private Collider sprDevIDCollider;
+	/// <summary>
+	/// Cached end of the send cooldown. It is loaded lazily from PlayerPrefs, so the cooldown
+	/// survives a restart.
+	/// </summary>
+	private DateTime? _OffenseTimestamp;
+	public RegistrationDialog(GameObject gameObject, UIDialog dialog) : base(StringTable.igx(-474624367), gameObject)
+	{
+		this.dialog = dialog as MainMenuDialog;
+		Vector2 screenSize = AppEnvironment.GetManualScreenSize();
+		UIWidget widget = UIObject.GetChild<UIWidget>(StringTable.igx(-474624897));
+		widget.width = (int)(screenSize.x - 650);
+		widget.transform.localPosition = new Vector3(-5, screenSize.y / 2 - 120, 0);
+		nameInput = new InputStatusIndicator(widget.GetChild<UIInput>(StringTable.igx(-474624989)));
+		nameInput.AddListener(OnNameChanged);
+		if (!string.IsNullOrEmpty(Player.Current.referralCode))
+		{
+			nameInput.GetInput().value = Player.Current.referralCode;
+			nameInput.SetState(InputStatusIndicator.IndicatorState.OK);
+		}
+		sprDevIDCollider = widget.GetChild<Collider>(StringTable.igx(-474624138), StringTable.igx(-474624505));
+		sprDevID = widget.GetChild<UISprite>(StringTable.igx(-474624138), StringTable.igx(-474624505));
+		lblDevID = widget.GetChild<UILabel>(StringTable.igx(-474624138), StringTable.igx(-474624505), StringTable.igx(-474624785));
+		widget.GetChild(StringTable.igx(-474624138), StringTable.igx(-474624505)).GetEventListener().onClick = OnSendClicked;
+		txtNewUser = new InputStatusIndicator(widget.GetChild<UIInput>(StringTable.igx(-474624162)));
+		txtNewUser.AddListener(OnEmailChanged);
+		txtConfirmUser = new InputStatusIndicator(widget.GetChild<UIInput>(StringTable.igx(-474624211)));
+		txtConfirmUser.AddListener(OnPasswordChanged);
+		txtConfirmPass = new InputStatusIndicator(widget.GetChild<UIInput>(StringTable.igx(-474624204)));
+		txtConfirmPass.AddListener(OnConfirmPasswordChanged);
+		widget.GetChild(StringTable.igx(-474624228), StringTable.igx(-474624505)).GetEventListener().onClick = OnRegisterClicked;
+		// Sets the send button and its label at once, from the saved cooldown.
+		OnUpdate();
+	}
+	protected DateTime GetCooldownEnd()
+	{
+		if (!_OffenseTimestamp.HasValue)
+		{
+			// With no saved value it falls back to the current time, which means no cooldown.
+			SetCooldownEnd(JsonHelper.cah<DateTime>(PlayerPrefs.GetString(StringTable.igx(-474624025), DateTime.UtcNow.ToJson())));
+		}
+		return _OffenseTimestamp.Value;
+	}
+	protected void SetCooldownEnd(DateTime time)
+	{
+		_OffenseTimestamp = time;
+		// Saving happens before the refresh, so the stored value and the display always agree.
+		PlayerPrefs.SetString(StringTable.igx(-474624025), time.ToJson());
+		OnUpdate();
+		// The per-frame callback runs only while the cooldown is active. OnUpdate removes it once
+		// the time has passed.
+		if (time > DateTime.UtcNow)
+		{
+			UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Default);
+		}
+	}
+	protected override void _DisposeInternal()
+	{
+		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+		ResourceHelper.DestroyAndClear(ref nameInput);
+		ResourceHelper.DestroyAndClear(ref txtNewUser);
+		ResourceHelper.DestroyAndClear(ref txtConfirmUser);
+		ResourceHelper.DestroyAndClear(ref txtConfirmPass);
+		base._DisposeInternal();
+	}
+	private void ValidatePasswords()
+	{
+		if (!string.IsNullOrEmpty(txtConfirmUser.GetInput().value))
+		{
+			txtConfirmUser.SetState(InputStatusIndicator.IndicatorState.Validate);
+			// The first field must hold at least 6 characters. The second field must equal the
+			// first.
+			if (!string.IsNullOrEmpty(txtConfirmUser.GetInput().value) && txtConfirmUser.GetInput().value.Length >= 6)
+			{
+				txtConfirmUser.SetState(InputStatusIndicator.IndicatorState.OK);
+			}
+			else
+			{
+				txtConfirmUser.SetState(InputStatusIndicator.IndicatorState.Error);
+				MessageDialog2.ShowNotice(Localization.Get(StringTable.igx(-474624035)));
+			}
+		}
+		else
+		{
+			txtConfirmUser.SetState(InputStatusIndicator.IndicatorState.Error);
+		}
+		if (!string.IsNullOrEmpty(txtConfirmPass.GetInput().value))
+		{
+			txtConfirmPass.SetState(InputStatusIndicator.IndicatorState.Validate);
+			if (!string.IsNullOrEmpty(txtConfirmPass.GetInput().value) && txtConfirmPass.GetInput().value == txtConfirmUser.GetInput().value)
+			{
+				txtConfirmPass.SetState(InputStatusIndicator.IndicatorState.OK);
+			}
+			else
+			{
+				txtConfirmPass.SetState(InputStatusIndicator.IndicatorState.Error);
+				MessageDialog2.ShowNotice(Localization.Get(StringTable.igx(-474624079)));
+			}
+		}
+		else
+		{
+			txtConfirmPass.SetState(InputStatusIndicator.IndicatorState.Error);
+		}
+	}
+	public void OnUpdate()
+	{
+		if (!_isDisposed)
+		{
+			// Runs every frame while registered. It shows the time left until the cooldown ends
+			// and turns off the collider so clicks are ignored.
+			if (GetCooldownEnd() > DateTime.UtcNow)
+			{
+				DisableSendButton();
+				lblDevID.text = TextHelper.FormatDuration(GetCooldownEnd() - DateTime.UtcNow);
+			}
+			else
+			{
+				EnableSendButton();
+				lblDevID.text = Localization.Get(StringTable.igx(-474632082));
+				UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+			}
+		}
+	}
+	private void EnableSendButton()
+	{
+		sprDevID.spriteName = StringTable.igx(-474624671);
+		if (!sprDevIDCollider.enabled)
+		{
+			sprDevIDCollider.enabled = true;
+		}
+	}
+	private void DisableSendButton()
+	{
+		sprDevID.spriteName = StringTable.igx(-474624883);
+		if (sprDevIDCollider.enabled)
+		{
+			sprDevIDCollider.enabled = false;
+		}
+	}
+	private void OnNameChanged(InputStatusIndicator input)
+	{
+		NameSubmitContext context = new NameSubmitContext();
+		context.Input = input;
+		context.Owner = this;
+		if (!string.IsNullOrEmpty(context.Input.GetInput().value))
+		{
+			context.Input.SetState(InputStatusIndicator.IndicatorState.Validate);
+			// Whitespace is removed before the filter check and the request. The server receives
+			// the value trimmed and lowercased.
+			context.Input.GetInput().value = MineriaExtensions.RemoveWhitespace(context.Input.GetInput().value);
+			if (TextHelper.MatchesFilter(context.Input.GetInput().value.Trim().ToLower()))
+			{
+				var GetDataAPI = new LoginRequest2().WithRequest(new AccountRequestBody()
+				{
+					Title = nameInput.GetInput().value.Trim().ToLower()
+				});
+				GetDataAPI.SetFailureHandler(GetDataAPI.GetFailureHandler() + new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(context.gje));
+			}
+			else
+			{
+				context.Input.SetState(InputStatusIndicator.IndicatorState.Error);
+				MessageDialog2.ShowNotice(Localization.Get(StringTable.igx(-474632113)));
+			}
+		}
+		else
+		{
+			context.Input.SetState(InputStatusIndicator.IndicatorState.Error);
+		}
+	}
+	private void OnSendClicked(GameObject sender)
+	{
+		// Sending is allowed only while secondaryId is still null.
+		if (Player.Current.secondaryId == null)
+		{
+			if (!string.IsNullOrEmpty(nameInput.GetInput().value) && TextHelper.MatchesFilter(nameInput.GetInput().value.Trim().ToLower()))
+			{
+				var GetDataAPI = new RegisterRequest().WithRequest(new PlayerActionRequest()
+				{
+					Title = nameInput.GetInput().value.Trim().ToLower()
+				});
+				GetDataAPI.SetFailureHandler(GetDataAPI.GetFailureHandler() + new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(OnSendResponse));
+				// The 120000 ms (2-minute) cooldown starts as soon as the request is sent.
+				// OnSendResponse clears it if the server reports a failure.
+				SetCooldownEnd(DateTime.UtcNow.AddMilliseconds(120000));
+				MessageDialog2.ShowMessage(Localization.Get(StringTable.igx(-474632148)));
+			}
+			else
+			{
+				MessageDialog2.ShowNotice(Localization.Get(StringTable.igx(-474632113)));
+			}
+		}
+		else
+		{
+			MessageDialog2.ShowNotice(Localization.Get(StringTable.igx(-474624308)));
+		}
+	}
+	private void OnEmailChanged(InputStatusIndicator input)
+	{
+		EmailSubmitContext context = new EmailSubmitContext();
+		context.Input = input;
+		context.Owner = this;
+		if (!string.IsNullOrEmpty(context.Input.GetInput().value))
+		{
+			context.Input.SetState(InputStatusIndicator.IndicatorState.Validate);
+			context.Input.GetInput().value = MineriaExtensions.RemoveWhitespace(context.Input.GetInput().value);
+			new CheckNameRequest().WithRequest(new PlayerActionRequest()
+			{
+				Region = context.Input.GetInput().value
+			}).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.gjh));
+		}
+		else
+		{
+			context.Input.SetState(InputStatusIndicator.IndicatorState.Error);
+		}
+	}
+	private void OnPasswordChanged(InputStatusIndicator input)
+	{
+		ValidatePasswords();
+	}
+	private void OnConfirmPasswordChanged(InputStatusIndicator input)
+	{
+		ValidatePasswords();
+	}
+	private void OnRegisterClicked(GameObject sender)
+	{
+		// Registering needs a referral code that has already been accepted (set in
+		// OnSendResponse), and all four fields must be non-empty and in the OK state.
+		if (Player.Current.secondaryId == null && Player.Current.referralCode != null)
+		{
+			if (!string.IsNullOrEmpty(nameInput.GetInput().value) && nameInput.GetState() == InputStatusIndicator.IndicatorState.OK)
+			{
+				if (!string.IsNullOrEmpty(txtNewUser.GetInput().value) && txtNewUser.GetState() == InputStatusIndicator.IndicatorState.OK)
+				{
+					if (!string.IsNullOrEmpty(txtConfirmUser.GetInput().value) && txtConfirmUser.GetState() == InputStatusIndicator.IndicatorState.OK)
+					{
+						if (!string.IsNullOrEmpty(txtConfirmPass.GetInput().value) && txtConfirmPass.GetState() == InputStatusIndicator.IndicatorState.OK)
+						{
+							RegisterContext context = new RegisterContext();
+							context.Owner = this;
+							context.Session = BlockingDialog.CreateBlockingDialog();
+							var GetDataAPI = new ProfileQueryRequest().WithRequest(new PlayerActionRequest()
+							{
+								Region = txtNewUser.GetInput().value,
+								Locale = txtConfirmUser.GetInput().value
+							});
+							GetDataAPI.SetFailureHandler(GetDataAPI.GetFailureHandler() + new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.gjk));
+						}
+						else
+						{
+							MessageDialog2.ShowNotice(Localization.Get(StringTable.igx(-474624079)));
+						}
+					}
+					else
+					{
+						MessageDialog2.ShowNotice(Localization.Get(StringTable.igx(-474624035)));
+					}
+				}
+				else
+				{
+					MessageDialog2.ShowNotice(Localization.Get(StringTable.igx(-474632192)));
+				}
+			}
+			else
+			{
+				MessageDialog2.ShowNotice(Localization.Get(StringTable.igx(-474632113)));
+			}
+		}
+	}
+	private void OnSendResponse(CityOverviewResponse response, ManagedSocket socket)
+	{
+		if (BaseResponse.SUCCESS(response))
+		{
+			// The accepted value is stored in the same trimmed, lowercase form that was sent.
+			Player.Current.referralCode = nameInput.GetInput().value.Trim().ToLower();
+		}
+		else
+		{
+			// A failure sets the cooldown end to now, so the button becomes usable again right
+			// away.
+			SetCooldownEnd(DateTime.UtcNow);
+		}
+	}
+	private sealed partial class NameSubmitContext
+	{
+		internal InputStatusIndicator Input;
+		internal RegistrationDialog Owner;
+	}
+	private sealed partial class EmailSubmitContext
+	{
+		internal InputStatusIndicator Input;
+		internal RegistrationDialog Owner;
+	}
+	private sealed partial class RegisterContext
+	{
+		internal BlockingDialog Session;
+		internal RegistrationDialog Owner;
+	}
+}

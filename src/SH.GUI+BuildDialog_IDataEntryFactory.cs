@@ -1,0 +1,10 @@
+public sealed class KingdomItemFactory : Mineria.GUI.IVirtualizedItemFactory2 {
+    public KingdomItemFactory() {}
+
+    /// <summary>
+    /// Each call returns a new acm bound to the given root.
+    /// </summary>
+    public Mineria.GUI.IVirtualizedListItem2 Create(UnityEngine.GameObject root) {
+        return new acm(root);
+    }
+}

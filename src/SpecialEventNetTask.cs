@@ -1,0 +1,9 @@
+/// <summary>
+/// Request 515, named "FriendHandleLogic".
+/// </summary>
+public sealed class SpecialEventNetTask : ServerRequest<TroopTransferRequest, ArmyBattleResponse>
+{
+   public SpecialEventNetTask() : base(515, "FriendHandleLogic")
+   {
+   }
+}
