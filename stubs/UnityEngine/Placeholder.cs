@@ -1,0 +1,2 @@
+// Stand-in for the engine: placeholder so the project builds.
+namespace UnityEngine { }
