@@ -11,7 +11,7 @@ using UnityEngine.Analytics;
 public sealed class AnalyticsTracker2 : Mineria.Data.DisposableObject
 {
     /// <summary>
-    /// Holds Time.realtimeSinceStartup from the last StartTimer call. It stays 0 until then, so
+    /// Holds Time.realtimeSinceStartup from the last TrackLoadingStarted call. It stays 0 until then, so
     /// reports measure from app start.
     /// </summary>
     private float timerStart = 0f;
@@ -100,15 +100,15 @@ public sealed class AnalyticsTracker2 : Mineria.Data.DisposableObject
         SendCustomEvent(eventName, data);
     }
 
-    public void ReportLoadTime() {
+    public void TrackLoadingFinished() {
         string eventName = StringTable.GetString(-474622554);
         System.Collections.Generic.Dictionary<string, object> data = new System.Collections.Generic.Dictionary<string, object>();
-        // Real seconds since StartTimer, not affected by Time.timeScale.
+        // Real seconds since TrackLoadingStarted, not affected by Time.timeScale.
         data.Add(StringTable.GetString(-474622543), UnityEngine.Time.realtimeSinceStartup - timerStart);
         SendCustomEvent(eventName, data);
     }
 
-    public void StartTimer() {
+    public void TrackLoadingStarted() {
         timerStart = UnityEngine.Time.realtimeSinceStartup;
     }
 

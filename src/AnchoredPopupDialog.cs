@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Mineria.Extension;
-using Mineria.Utilities;
 using Mineria.GUI;
 
 public partial class AnchoredPopupDialog : UIDialog
@@ -19,12 +17,36 @@ public partial class AnchoredPopupDialog : UIDialog
         public ValueCallback<GameObject> OnFound;
     }
 
+    /// <summary>
+    /// Side of the anchor to try first; LayoutPopup places only Left, Up, Right and Down.
+    /// </summary>
+    public enum ArrowSide
+    {
+        Left,
+        Up,
+        Right,
+        Down,
+        None,
+        Auto,
+        Top,
+        Bottom,
+        BottomLeft,
+        UpperLeft,
+        Horizontal,
+        HORIZONTAL,
+        TOP,
+        Double,
+        Rectangle,
+        CenterControls,
+        UseHighlightButtonWidthIfAble
+    }
+
 
     /// <summary>
     /// Returns only the buttons whose prefab loaded and carries a UIWidget, so the result can be
     /// shorter than the spec array. A null array yields an empty array.
     /// </summary>
-    public static UIWidget[] CreateButtons(GameObject parent, ButtonSpec[] actions)
+    public static UIWidget[] CreateButtons(GameObject parent, params ButtonSpec[] actions)
     {
         List<UIWidget> s = new List<UIWidget>();
         if (actions != null)

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Mineria.Data;
-using Mineria.Extensions;
 using Mineria.GUI;
 using SH.Model;
 using SH.Scene;

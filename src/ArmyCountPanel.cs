@@ -1,8 +1,6 @@
 using UnityEngine;
 using SH.Model;
-using Mineria.Extension;
 using Mineria.GUI;
-using Mineria.Utilities;
 
 public sealed class ArmyCountPanel : ClickableControl
 {
@@ -27,7 +25,7 @@ public sealed class ArmyCountPanel : ClickableControl
         }
         UIObject.GetChild<UILabel>("widget_costs_icon").text = gold.ToString("#,0");
     }
-    protected override bool OnClickEvent()
+    protected override bool CanActivate()
     {
         // Click is allowed only when the source type id is 9 and the target city is in the Normal
         // state.

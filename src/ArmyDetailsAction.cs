@@ -12,7 +12,7 @@ public sealed class ArmyDetailsAction : MapCellControl {
 	/// Offered only for an army on the selected cell that the player owns, and not on the world
 	/// map.
 	/// </summary>
-	protected override bool __nd4efc0acbe1f06ac0d942921() {
+	protected override bool _CanActivate() {
 		return GetSelectedCell() != null
 			&& GetSelectedCell().Army != null
 			&& GetSelectedCell().Army.IsOwnedBy(Player.Current)
@@ -23,7 +23,7 @@ public sealed class ArmyDetailsAction : MapCellControl {
 	/// <summary>
 	/// Opens the march dialog as the action dialog's secondary dialog.
 	/// </summary>
-	protected override void __ne7dec4fef910144859dc5dde() {
+	protected override void _OnActivate() {
 		if (GetSelectedCell().Army != null)
 			dialog.SecondaryDialog = ArmyMarchDialog.Create(GetSelectedCell().Army, Player.Current, dialog.LightDismissLayer);
 	}

@@ -18,7 +18,7 @@ public sealed partial class ArmyMoveDialog : MapCellControl
     /// Determine whether this action is allowed.
     /// </summary>
     /// <returns><c>true</c>, if the action is allowed, <c>false</c> otherwise.</returns>
-    protected override bool __nd4efc0acbe1f06ac0d942921()
+    protected override bool _CanActivate()
     {
         // Recall needs an army the player owns that is not a spy, is not already retreating and is
         // not on the world map.
@@ -34,7 +34,7 @@ public sealed partial class ArmyMoveDialog : MapCellControl
     /// <summary>
     /// Action handle.
     /// </summary>
-    protected override void __ne7dec4fef910144859dc5dde()
+    protected override void _OnActivate()
     {
         // A cell under attack cannot start a recall; an error is shown instead.
         if (!GetSelectedCell().IsUnderAttack)

@@ -3,6 +3,20 @@ using UnityEngine;
 
 public sealed partial class ArrowPointer : UIControl
 {
+    /// <summary>
+    /// Corner of the target the arrow points from; PointAtRect places the four corners and
+    /// Undefine.
+    /// </summary>
+    public enum PointerSide
+    {
+        Undefine,
+        LeftForward,
+        RightForward,
+        LeftBackward,
+        RightBackward,
+        Bottom
+    }
+
     public ArrowPointer(GameObject parent) : base(StringTable.Get(-474650138), parent)
     {
     }

@@ -697,6 +697,56 @@ public sealed partial class LatencyTracker : Mineria.Data.DisposableObject
 		// Enqueue only, so callers never wait on analysis.
 		this._pending.Enqueue(new Sample{SentAt = sentAt, ReceivedAt = receivedAt, AckAt = ackAt, ReplyAt = replyAt, IsReliable = isReliable});
 	}
+
+	/// <summary>
+	/// One reply: sent and received by the client's clock, arrival (ARR) and departure (DPT) by
+	/// the server's.
+	/// </summary>
+	public void RecordData(DateTime sentAt, DateTime receivedAt, DateTime ackAt, DateTime replyAt, bool isReliable)
+	{
+		this.AddSample(sentAt, receivedAt, ackAt, replyAt, isReliable);
+	}
+
+	public void Reset()
+	{
+		this._samples.Clear();
+		this._reliableSamples.Clear();
+		this.AverageRoundTrip = 0.0;
+		this.AverageJitter = 0.0;
+		this.AverageLoss = 0.0;
+	}
+
+	/// <summary>
+	/// Shortest round trip in the window, in milliseconds; 0 without samples.
+	/// </summary>
+	public double Min
+	{
+		get { return this.RoundTripBound(false); }
+	}
+
+	public double Max
+	{
+		get { return this.RoundTripBound(true); }
+	}
+
+	public double Average
+	{
+		get { return this.AverageRoundTrip; }
+	}
+
+	private double RoundTripBound(bool max)
+	{
+		double bound = 0.0;
+		for (int i = 0; i < this._samples.Length; i++)
+		{
+			double value = this._samples[this._samples.FirstIndex + i].dnm();
+			if (i == 0 || (max ? value > bound : value < bound))
+			{
+				bound = value;
+			}
+		}
+		return bound;
+	}
 	
 	public void Analyze()
 	{
@@ -807,6 +857,41 @@ public sealed partial class LatencyTracker : Mineria.Data.DisposableObject
 		public Sample()
 		{
 		}
+
+		/// <summary>
+		/// Round trip on the network in milliseconds: the whole wait less the time the server held
+		/// the message.
+		/// </summary>
+		public double dnm()
+		{
+			return (this.ReplyAt - this.SentAt).TotalMilliseconds - this.dno();
+		}
+
+		/// <summary>
+		/// Jitter: how far the way out and the way back differ, once the known clock offset is
+		/// taken out.
+		/// </summary>
+		public double dnn()
+		{
+			return Math.Abs((this.ReceivedAt - this.SentAt).TotalMilliseconds - (this.ReplyAt - this.AckAt).TotalMilliseconds - 2.0 * ServerClock.GetOffset());
+		}
+
+		/// <summary>
+		/// Time lost at the server, from arrival to departure, in milliseconds.
+		/// </summary>
+		public double dno()
+		{
+			return (this.AckAt - this.ReceivedAt).TotalMilliseconds;
+		}
+
+		/// <summary>
+		/// Server clock minus client clock in milliseconds, assuming the way out and back take
+		/// equally long.
+		/// </summary>
+		public double dnp()
+		{
+			return ((this.ReceivedAt - this.SentAt).TotalMilliseconds + (this.AckAt - this.ReplyAt).TotalMilliseconds) / 2.0;
+		}
 	}
 }
 
@@ -816,7 +901,7 @@ public sealed class BuildingIconControl : ClickableControl
 	{
 	}
 	
-	protected override bool __n0b09ecea4619f129c732bb59()
+	protected override bool CanActivate()
 	{
 		return this.GetSourceData() != null && (int)this.ResolveTarget().dxz == 0 && !this.GetSourceData().IsUpgrading && this.GetSourceData().cel == 17L;
 	}

@@ -7,7 +7,7 @@ public sealed class AttackButtonController : AttackTargetAction
 	{
 	}
 
-	protected override bool UpdateAvailability()
+	protected override bool _CanActivate()
 	{
 		bool available = false;
 		var cell = GetSelectedCell();

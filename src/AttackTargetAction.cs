@@ -33,7 +33,7 @@ public abstract class AttackTargetAction : MapCellControl
 	/// Checks run in order and the first failing one shows its message and stops; only a cell
 	/// passing all reaches AttackInternal.
 	/// </summary>
-	protected override void _AfterOpenDialog()
+	protected override void _OnActivate()
 	{
 		SH.Scene.MainScene.SetMapInteractive(true);
 		

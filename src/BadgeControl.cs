@@ -89,7 +89,12 @@ public sealed class BadgeControl : UIControl
         OWN,
         ATTENTIONABLE,
         ENABLED,
-        DISABLED
+        DISABLED,
+        Confirm,
+        Normal,
+        Primary,
+        Button,
+        Secondary
     }
 
     public struct BadgeOptions

@@ -48,7 +48,7 @@ public sealed class BarrackBoostPanel : ClickableControl, IUpdatable
 			UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
 			if (!this.IsDisposed)
 			{
-				this.__n0b09ecea4619f129c732bb59();
+				this.CanActivate();
 			}
 		}
 	}
@@ -57,7 +57,7 @@ public sealed class BarrackBoostPanel : ClickableControl, IUpdatable
 	/// Update the widget.
 	/// </summary>
 	/// <returns><c>true</c>, if widget was updated, <c>false</c> otherwise.</returns>
-	protected override bool __n0b09ecea4619f129c732bb59()
+	protected override bool CanActivate()
 	{
 		// The panel shows only for state 1, a target in state 0 and the boost enabled for the
 		// player.

@@ -15,7 +15,7 @@ public sealed class BarrackBoostPanel2 : ClickableControl
         UIObject.GetChild<UILocalize>("TitleLabel").key = StringTable.igx(-474628555);
     }
 
-    protected override bool __n0b09ecea4619f129c732bb59()
+    protected override bool CanActivate()
     {
         bool result = false;
         // Shows the offer only for a building in state 1, with dxz at 0, when the player has

@@ -6,6 +6,7 @@ using Mineria.Utils;
 using SH.Model;
 using SH.View;
 using UnityEngine;
+using Object = System.Object;
 
 public sealed partial class BattleFieldView : DisposableObject, IUpdatable, IUnitLocator
 {

@@ -3,7 +3,6 @@ using Mineria.GUI;
 using Mineria.Network;
 using Mineria.Utils;
 using SH.Scene;
-using SH.Utility;
 
 /// <summary>
 /// Handles failed requests by showing a message, or by flagging it while a battle is running.
@@ -52,6 +51,11 @@ public sealed class BattleSceneEntry : IItemHandler
     {
         return false;
     }
+
+    bool IItemHandler.Handle() { return IsBlocking(); }
+    int IItemHandler.ActionCode { get { return Order(); } }
+    object IItemHandler.RequestData { get { return GetRequest(); } }
+    Type IItemHandler.ResponseType { get { return GetResponseType(); } }
 
     public void Handle(ManagedSocket socket)
     {

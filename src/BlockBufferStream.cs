@@ -80,7 +80,7 @@ public sealed class BlockBufferStream : CipherTransform {
         if (length < 0) {
             throw new System.ArgumentException(StringTable.igx(-474617401));
         }
-        int blockSize = ((ByteStreamCodec)this).__n82675ae02940f45754e2a5f5();
+        int blockSize = GetBlockSize();
         int outLength = GetUnpaddedSize(length);
         if (outLength > 0 && outOffset + outLength > output.Length) {
             throw new ServiceException(StringTable.igx(-474617362));
@@ -145,4 +145,18 @@ public sealed class BlockBufferStream : CipherTransform {
         }
         return written;
     }
+
+    // The names this class uses for CipherTransform's fields.
+    private IBlockCipher lsh { get => engine; set => engine = value; }
+    private byte[] lse { get => buffer; set => buffer = value; }
+    private int lsf { get => bufferPosition; set => bufferPosition = value; }
+    private bool lsg { get => forEncryption; set => forEncryption = value; }
+
+    // The base names lead to the padded versions above.
+    public override void Encode(bool forEncryption, BinaryBase parameters) => FinishStream(forEncryption, parameters);
+    public override int Encode(int length) => GetOutputSize(length);
+    public override int Decode(int length) => GetUnpaddedSize(length);
+    public override int Encode(byte input, byte[] output, int outOffset) => WriteByte(input, output, outOffset);
+    public override int Encode(byte[] input, int inOffset, int length, byte[] output, int outOffset) => WriteBlocks(input, inOffset, length, output, outOffset);
+    public override int Encode(byte[] output, int outOffset) => FinishWithPadding(output, outOffset);
 }

@@ -4,7 +4,6 @@ using Mineria.Audio;
 using Mineria.Data;
 using Mineria.HumanInput;
 using SH.GUI.Dialog;
-using SH.Global;
 using SH.Model;
 using SH.Protocol;
 using UnityEngine;

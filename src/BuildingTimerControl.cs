@@ -7,7 +7,7 @@ public sealed class BuildingTimerControl : ClickableControl
     {
     }
 
-    protected override bool __n0b09ecea4619f129c732bb59()
+    protected override bool CanActivate()
     {
         UISprite spriteWorking = UIObject.FindChildComponentByName<UISprite>(StringTable.igx(-474631528));
         UI2DSprite sprite2dWorking = UIObject.GetChild<UI2DSprite>(StringTable.igx(-474627752));
@@ -61,6 +61,6 @@ public sealed class BuildingTimerControl : ClickableControl
     {
         ResolveTarget().dzv(GetSourceData());
 
-        __n0b09ecea4619f129c732bb59();
+        CanActivate();
     }
 }

@@ -13,7 +13,7 @@ public sealed class BuildingUpgradeControl : ClickableControl
     /// The prompt is allowed only for States 0 and 2, and only while the resolved city state is
     /// None.
     /// </summary>
-    protected override bool _CheckConditionsForOperation()
+    protected override bool CanActivate()
     {
 		return GetSourceData() != null && (GetSourceData().State == 0 || GetSourceData().State == 2) && ResolveTarget().state == CityBase.CityState.None;
     }

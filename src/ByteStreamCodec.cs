@@ -29,6 +29,30 @@ public abstract partial class ByteStreamCodec : IByteCodec
 
     public abstract Byte[] Decode(Byte[] val, Int32 valOffset, Int32 valCount);
 
+    public abstract string AlgorithmName { get; }
+
+    public abstract int GetBlockSize();
+
+    /// <summary>
+    /// Writes out what is still buffered and returns it.
+    /// </summary>
+    public abstract Byte[] Finish();
+
+    public abstract void Reset();
+
+    /// <summary>
+    /// The terminating sequence, under the name the buffer overloads use.
+    /// </summary>
+    public Byte[] Encode()
+    {
+        return Finish();
+    }
+
+    public void __n82675ae02940f45754e2a5f5()
+    {
+        Reset();
+    }
+
     protected ByteStreamCodec()
     {
     }

@@ -22,6 +22,11 @@ public sealed class CachedGridProvider : Mineria.Data.DisposableObject, IPathRou
 		return _dataScreenProvider.IsPassable(xPosition, yPosition);
 	}
 
+	public bool IsWalkable(int xPosition, int yPosition)
+	{
+		return IsPassable(xPosition, yPosition);
+	}
+
 	public int GetCost(int xPosition, int yPosition)
 	{
 		return _dataScreenProvider.GetCost(xPosition, yPosition);

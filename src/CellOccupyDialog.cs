@@ -5,6 +5,7 @@ using SH.Scene;
 using UnityEngine;
 
 using Object = UnityEngine.Object;
+using amc = StringTable;
 
 public sealed partial class CellOccupyDialog : AnchoredPopupDialog
 {

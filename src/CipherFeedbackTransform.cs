@@ -134,4 +134,11 @@ public sealed class CipherFeedbackTransform : IBlockCipher
         _encryptedResponseHeader = array;
         return result;
     }
+
+    public string AlgorithmName => ContentType;
+    public bool IsPartialBlockOkay => IsHttp;
+    public int GetBlockSize() => HeaderLength();
+    public void Init(bool forEncryption, BinaryBase parameters) => UseEncryptionHeader(forEncryption, parameters);
+    public int ProcessBlock(byte[] input, int inputOffset, byte[] output, int outputOffset) => EncryptData(input, inputOffset, output, outputOffset);
+    public void Reset() => ResetEncryptionState();
 }

@@ -231,4 +231,12 @@ public class CipherTransform : ByteStreamCodec
         this.bufferPosition = 0;
         this.engine.Reset();
     }
+
+    // The names that BlockBufferStream overrides and its callers use for the members above.
+    public virtual void FinishStream(bool forEncryption, BinaryBase parameters) => Encode(forEncryption, parameters);
+    public virtual int GetOutputSize(int length) => Encode(length);
+    public virtual int GetUnpaddedSize(int length) => Decode(length);
+    public virtual int WriteByte(byte input, byte[] output, int outOffset) => Encode(input, output, outOffset);
+    public virtual int WriteBlocks(byte[] input, int inOffset, int length, byte[] output, int outOffset) => Encode(input, inOffset, length, output, outOffset);
+    public virtual int FinishWithPadding(byte[] output, int outOffset) => Encode(output, outOffset);
 }

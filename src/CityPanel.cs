@@ -7,15 +7,12 @@ using UnityEngine;
 
 using Mineria;
 using Mineria.Data;
-using Mineria.Extensions;
 using Mineria.Network;
 using Mineria.GUI;
 using Mineria.Utils;
 
 using SH.Model;
 using SH.Extensions;
-using SH.Network.Response;
-using SH.Network.Request;
 using SH.GUI.PopupMessage;
 using SH.GUI.Control;
 using SH.GUI.Dialog;

@@ -5,7 +5,6 @@ using Mineria;
 using Mineria.Data;
 using Mineria.GUI;
 using SH.GUI;
-using SH.GUI.Battle;
 using SH.GUI.Dialog;
 using UnityEngine;
 using Mineria.Utils;

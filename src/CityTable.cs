@@ -1,6 +1,4 @@
-using Mineria.Threading;
 using Mineria.Utils;
-using Mineria.Serialization;
 using SH.Model;
 using SH.GUI.Control;
 

@@ -1,6 +1,5 @@
 using System;
 using Mineria.Data;
-using Mineria.Diagnostics;
 using Mineria.GUI;
 using Mineria.Utils;
 using UnityEngine;

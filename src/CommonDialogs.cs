@@ -68,7 +68,7 @@ public sealed partial class TroopSelectionDialog : UIDialog
 			for (int i = 0; i < _enemyTroopEntries.Count; i++)
 			{
 				_enemyTroopEntries[i].AddClickListener(OnEnemyTroopTouched);
-				_enemyTroopEntries[i].Selected(true);
+				_enemyTroopEntries[i].Selected = true;
 			}
 		}
 		// Places the dialog from the screen bottom upward by its own height plus 220; a taller
@@ -83,14 +83,14 @@ public sealed partial class TroopSelectionDialog : UIDialog
 		var entry = sender as TroopItemControl;
 		if (entry != null)
 		{
-			if (entry.Troop() != null)
+			if (entry.Troop != null)
 			{
 				// Troops with no amount open nothing, and neither does the hero's class.
-				if (entry.Troop().Amount > 0 && entry.Troop().Type != Player.Current.MainHero.HeroClass)
+				if (entry.Troop.Amount > 0 && entry.Troop.Type != Player.Current.MainHero.HeroClass)
 				{
 					// A touch on a different troop closes the open popup first, so only one popup
 					// exists at a time.
-					if (_last_touch != null && _last_touch.GetTroop() != entry.Troop())
+					if (_last_touch != null && _last_touch.GetTroop() != entry.Troop)
 					{
 						ResourceHelper.DestroyAndClear(ref _last_touch);
 					}
@@ -99,7 +99,7 @@ public sealed partial class TroopSelectionDialog : UIDialog
 						var result = UICamera.currentCamera.WorldToScreenPoint(entry.UIObject.transform.position) / AppEnvironment.GetManualScale();
 						// The popup is a 120 by 120 rect centered on the entry, in screen units
 						// divided by the manual scale.
-						_last_touch = TroopAmountDialog.CreateTroopDialog(new Rect(result.x - 60, result.y - 60, 120, 120), TroopAmountDialog.SliderPlacement.SLIDER_TOP, entry.Troop());
+						_last_touch = TroopAmountDialog.CreateTroopDialog(new Rect(result.x - 60, result.y - 60, 120, 120), TroopAmountDialog.SliderPlacement.SLIDER_TOP, entry.Troop);
 						_last_touch.AddAmountChangedHandler(new EventHandler(OnValueChanged));
 						_last_touch.OnDialogClosed += new OnDialogClosedHandler(OnFormationTouchDismissed);
 					}
@@ -130,18 +130,18 @@ public sealed partial class TroopSelectionDialog : UIDialog
 		var entry = sender as TroopItemControl;
 		if (entry != null)
 		{
-			if (entry.Troop() != null)
+			if (entry.Troop != null)
 			{
-				if (entry.Troop().Amount > 0)
+				if (entry.Troop.Amount > 0)
 				{
-					if (_last_touch != null && _last_touch.GetTroop() != entry.Troop())
+					if (_last_touch != null && _last_touch.GetTroop() != entry.Troop)
 					{
 						ResourceHelper.DestroyAndClear(ref _last_touch);
 					}
 					if (_last_touch == null)
 					{
 						var result = UICamera.currentCamera.WorldToScreenPoint(entry.UIObject.transform.position) / AppEnvironment.GetManualScale();
-						_last_touch = TroopAmountDialog.CreateTroopDialog(new Rect(result.x - 60, result.y - 60, 120, 120), TroopAmountDialog.SliderPlacement.SLIDER_TOP, entry.Troop());
+						_last_touch = TroopAmountDialog.CreateTroopDialog(new Rect(result.x - 60, result.y - 60, 120, 120), TroopAmountDialog.SliderPlacement.SLIDER_TOP, entry.Troop);
 						_last_touch.AddAmountChangedHandler(new EventHandler(OnValueChanged));
 						_last_touch.OnDialogClosed += new OnDialogClosedHandler(OnFormationTouchDismissed);
 					}

@@ -10,7 +10,7 @@ internal sealed class CompressionBuffer
     public int Length;
     public int Remaining;
     public int Offset;
-    public DeflateCodec Encoder;
+    public ZStream Encoder;
 
     public CompressionBuffer(int size, CompressionStrength strength, FlushOptions flush, int level)
     {
@@ -19,8 +19,8 @@ internal sealed class CompressionBuffer
         // 65536 + 3 * 10 = 65566.
         int outputSize = size + (size / 32768 + 1) * 5 * 2;
         Output = new byte[outputSize];
-        Encoder = new DeflateCodec();
-        Encoder.Initialize(strength, false);
+        Encoder = new ZStream();
+        Encoder.StartInflate(strength, false);
         Encoder.OutputBuffer = Output;
         Encoder.InputBuffer = Input;
         Level = level;

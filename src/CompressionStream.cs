@@ -79,7 +79,7 @@ public sealed class CompressionStream : Stream
 
     public FlushOptions GetOptions()
     {
-        return Engine.Options;
+        return Engine.PresetDictionary;
     }
 
     public void SetOptions(FlushOptions strategy)
@@ -88,7 +88,7 @@ public sealed class CompressionStream : Stream
         {
             throw new ObjectDisposedException("DeflateStream");
         }
-        Engine.Options = strategy;
+        Engine.PresetDictionary = strategy;
     }
 
     public long GetBytesIn()

@@ -1,4 +1,3 @@
-using Mineria.Serialization;
 using SH.Model;
 using UnityEngine;
 

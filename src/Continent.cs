@@ -1,5 +1,4 @@
 using Mineria.Data;
-using Mineria.Extensions;
 using Mineria.Network;
 using System;
 using System.Collections.Generic;

@@ -22,7 +22,11 @@ public abstract class ControlGridDialog :UIDialog, IHostedDialog {
     public enum GridLayoutMode {
         Custom = 0,
         Horizontal = 1,
-        Vertical = 2
+        Vertical = 2,
+        Grid = 3,
+        Default = 4,
+        Single = 5,
+        VerticalAndHorizontal = 6
     }
 
     #region Instance data member

@@ -1,5 +1,4 @@
 using Mineria.Network;
-using SH.Network.Server;
 
 public sealed class DefaultGridLayout : Base64Codec2 
 {

@@ -7,7 +7,7 @@ public sealed class DefenseBadge : ClickableControl
     {
     }
 
-    protected override bool __n0b09ecea4619f129c732bb59()
+    protected override bool CanActivate()
     {
         // Shown only for a defense building in state 1 whose target has dxz of 0 and whose health
         // is below its maximum.

@@ -569,4 +569,35 @@ internal sealed partial class DeflateCore : System.IO.Stream {
             output.Dispose();
         }
     }
+    /// <summary>
+    /// Which way the stream has gone, fixed by the first Read or Write.
+    /// </summary>
+    internal enum PositionMode {
+        Writer,
+        Reader,
+        Undefined
+    }
+
+    // The names the stream wrappers use for the members above.
+    internal int _bufferSize { get => BufferSize; set => BufferSize = value; }
+    internal System.IO.Stream _stream => InnerStream;
+    internal System.IO.Stream BaseStream => InnerStream;
+    internal DeflateCore.PositionMode _streamMode => StreamState;
+    internal byte[] _workingBuffer => OutputBuffer;
+    internal byte[] WorkingBuffer => OutputBuffer;
+    internal ZStream _z => GetCompressor();
+    internal ZStream Codec => GetCompressor();
+    internal CompressionDictionary Codebook { get => FlushMode; set => FlushMode = value; }
+    internal CompressionDictionary Level { get => FlushMode; set => FlushMode = value; }
+    internal FlushOptions Strategy { get => PresetDictionary; set => PresetDictionary = value; }
+    internal string GzipFileName => FileName;
+    internal string GzipComment => Comment;
+    internal int GzipHeaderLength => HeaderLength;
+    internal int GetCrc32() => ReadChecksum();
+    internal bool WantsCompression() => IsRawMode();
+    public static void CompressString(string text, System.IO.Stream stream) => WriteString(text, stream);
+    public static void CompressBuffer(byte[] data, System.IO.Stream stream) => WriteBytes(data, stream);
+    public static string UncompressString(byte[] data, System.IO.Stream stream) => ReadAllText(data, stream);
+    public static byte[] UncompressBuffer(byte[] data, System.IO.Stream stream) => ReadAllBytes(data, stream);
+
 }

@@ -45,5 +45,14 @@ public sealed partial class DialogCloseButtonHandler : DisposableObject
     {
         internal Player playerState;
         internal DialogCloseButtonHandler owner;
+
+        /// <summary>
+        /// Opens the slot panel for the player, closing the one this handler opened before.
+        /// </summary>
+        internal void OnClick(GameObject sender)
+        {
+            owner.CloseDialog();
+            owner._dialog = SlotPanelDialog.OpenDialog(playerState);
+        }
     }
 }

@@ -53,17 +53,10 @@ public sealed class FloatingLabel : DisposableObject
 		}
 	}
 	//===================================================================================
-	public Emblem Anchor
+	public void Anchor(Emblem value)
 	{
-		get
-		{
-			return mEmblem;
-		}
-		set
-		{
-			mEmblem = value;
-			_Refresh();
-		}
+		mEmblem = value;
+		_Refresh();
 	}
 	//===================================================================================
 	public GameObject GetRoot()
@@ -81,56 +74,32 @@ public sealed class FloatingLabel : DisposableObject
 		return mFrames;
 	}
 	//===================================================================================
-	public float Padding
+	public void Padding(float value)
 	{
-		get
-		{
-			return mPadding;
-		}
-		set
-		{
-			mPadding = value;
-		}
+		mPadding = value;
 	}
 	//===================================================================================
-	public string Text
+	public string Text()
 	{
-		get
-		{
-			return mText.text;
-		}
-		set
-		{
-			mText.text = value;
-			// The bubble is stretched in x to the text width plus padding; a padding change takes
-			// effect only at the next text assignment.
-			mBubble.transform.localScale = new Vector3(GameViewHelper.MeasureTextSize(value).x + mPadding, mBubble.transform.localScale.y, mBubble.transform.localScale.z);
-			_Refresh();
-		}
+		return mText.text;
+	}
+	public void Text(string value)
+	{
+		mText.text = value;
+		// The bubble is stretched in x to the text width plus padding; a padding change takes
+		// effect only at the next text assignment.
+		mBubble.transform.localScale = new Vector3(GameViewHelper.MeasureTextSize(value).x + mPadding, mBubble.transform.localScale.y, mBubble.transform.localScale.z);
+		_Refresh();
 	}
 	//===================================================================================
-	public Color TextColor
+	public void TextColor(Color value)
 	{
-		get
-		{
-			return mText.color;
-		}
-		set
-		{
-			mText.color = value;
-		}
+		mText.color = value;
 	}
 	//===================================================================================
-	public Color LabelColor
+	public void LabelColor(Color value)
 	{
-		get
-		{
-			return mText.color;
-		}
-		set
-		{
-			mText.color = value;
-		}
+		mText.color = value;
 	}
 	//===================================================================================
 	protected override void _DisposeInternal()

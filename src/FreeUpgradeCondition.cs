@@ -5,7 +5,7 @@ public sealed class FreeUpgradeCondition : ClickableControl {
 	public FreeUpgradeCondition(UnityEngine.GameObject parent, BuildingDialog dialog)
 	:base("PREFAB_BUILDING_TIMER", parent, dialog) {
 	}
-	protected override bool __n0b09ecea4619f129c732bb59(){
+	protected override bool CanActivate(){
 		// Available only when the source data offers it, its State is 0 and the target is in the
 		// default city state.
 		return this.GetSourceData()!=null&&this.GetSourceData().IsFreeUpgradeAvailable&&this.GetSourceData().State==0L&&this.ResolveTarget().state==default(CityBase.CityState);

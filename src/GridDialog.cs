@@ -77,7 +77,7 @@ public sealed class GridDialog : UIDialog
         {
             int jColumn = i % columnCount;
             int jRow = i / columnCount;
-            GameObject prefab = ResourceHelper.IsResourceAvailable(StringTable.Get(-474664006), scrollView.gameObject);
+            GameObject prefab = ResourceHelper.AddResourceChild(StringTable.Get(-474664006), scrollView.gameObject);
             // Cells are centred on the content rect, starting half a cell in from its corner.
             prefab.transform.localPosition = new Vector3((contentRect.x / -2.0f) + (boundary.x / 2.0f) + (boundary.x * jColumn), (contentRect.y / -2.0f) + (boundary.y / 2.0f) + (boundary.y * jRow), 0.0f);
             prefab.GetComponent<UIDragScrollView>().scrollView = scrollView;

@@ -1,6 +1,5 @@
 using System;
 using Mineria.Data;
-using Mineria.Threading;
 using UnityEngine;
 using Mineria.Utils;
 using Mineria.GUI;

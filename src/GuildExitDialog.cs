@@ -2,7 +2,6 @@ using System;
 using Mineria.GUI;
 using Mineria.Network;
 using SH.GUI.Dialog;
-using SH.Utility;
 using UnityEngine;
 
 /// <summary>

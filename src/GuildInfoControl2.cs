@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using NGUI_Extensions;
 using Mineria.GUI;
 using Mineria.Utils;
 using SH.GUI.Dialog;
 using UnityEngine;
+using Object = System.Object;
+using Component = UnityEngine.Component;
 
 public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 	private GuildDialog guildDialog;

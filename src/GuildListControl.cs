@@ -21,7 +21,9 @@ public sealed class GuildListControl : UIControl
         /// <summary>
         /// Requests to join the guild are displayed.
         /// </summary>
-        MemberRequest
+        MemberRequest,
+        Applicants,
+        Invited
     }
 
     #endregion Enums

@@ -3,7 +3,6 @@ using Mineria.Data;
 using Mineria.GUI;
 using Mineria.Network;
 using SH.GUI.Dialog;
-using SH.Utility;
 
 using UnityEngine;
 

@@ -12,7 +12,7 @@ public sealed class GuildResetAction : MapCellControl, IUpdatable
 	/// Gray while the guild's reset cooldown runs; in that case this registers per-frame updates to
 	/// show the countdown.
 	/// </summary>
-	protected override bool IsAvailable()
+	protected override bool _CanActivate()
 	{
 		bool available = GetSelectedCell().Type == 8 && !GetSelectedCell().IsTempleContested && GetSelectedCell().IsOwnedByGuildMember(Player.Current)
 			&& GetSelectedCell().Continent.IsUnderGuildWar && Player.Current.GuildInfo != null && Player.Current.HasGuildPermission(4096);
@@ -29,7 +29,7 @@ public sealed class GuildResetAction : MapCellControl, IUpdatable
 	/// <summary>
 	/// Repeats the availability checks so each failing condition gets its own error.
 	/// </summary>
-	protected override void OnActivated()
+	protected override void _OnActivate()
 	{
 		if (GetSelectedCell().Type == 8 && !GetSelectedCell().IsTempleContested && GetSelectedCell().IsOwnedByGuildMember(Player.Current) && GetSelectedCell().Continent.IsUnderGuildWar) {
 			if (Player.Current.HasGuildPermission(4096)) {
@@ -67,7 +67,7 @@ public sealed class GuildResetAction : MapCellControl, IUpdatable
 			UIObject.GetChild("label_cooldown").SetActive(false);
 			UIObject.GetChild<UILabel>("label_cooldown").text = string.Empty;
 			if (!IsDisposed) {
-				IsAvailable();
+				_CanActivate();
 			}
 		}
 	}

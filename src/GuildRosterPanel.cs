@@ -8,6 +8,11 @@ using Mineria.Network;
 using SH.GUI.Dialog;
 
 public sealed partial class GuildRosterPanel : UIControl {
+	public enum TabMode {
+		StatsBoard,
+		PowerBoard
+	}
+
 
 	/// <summary>
 	/// Set only when the owning dialog is a GuildDialog; otherwise null, and the action dialogs

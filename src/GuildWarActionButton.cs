@@ -15,7 +15,7 @@ public sealed partial class GuildWarActionButton : MapCellControl
 	/// Shown only for a selected cell of type 8 on a continent under guild war, when the player's
 	/// guild reports 1 for that cell.
 	/// </summary>
-	protected override bool __nd4efc0acbe1f06ac0d942921()
+	protected override bool _CanActivate()
 	{
 		bool flag = GetSelectedCell() != null && GetSelectedCell().Type == 8 && GetSelectedCell().Continent.IsUnderGuildWar && Player.Current.CurrentGuild != null && Player.Current.CurrentGuild.nwl(GetSelectedCell().MapCellID) == 1;
 		if (flag)
@@ -26,7 +26,7 @@ public sealed partial class GuildWarActionButton : MapCellControl
 		return flag;
 	}
 
-	protected override void __ne7dec4fef910144859dc5dde()
+	protected override void _OnActivate()
 	{
 		// The same permission is checked again on press, because a greyed button can still be
 		// tapped.

@@ -3,6 +3,7 @@ using SH.GUI.Dialog;
 using UnityEngine;
 
 using Object = UnityEngine.Object;
+using amc = StringTable;
 
 public sealed class GuildWarMapActionDialog : AttackTargetAction
 {
@@ -17,7 +18,7 @@ public sealed class GuildWarMapActionDialog : AttackTargetAction
     /// player nor a guild member, and not a guild conquer target. ConquerAllowed is set true either
     /// way.
     /// </summary>
-    protected override bool __nd4efc0acbe1f06ac0d942921()
+    protected override bool _CanActivate()
     {
         ConquerAllowed = true;
 

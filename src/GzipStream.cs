@@ -21,6 +21,7 @@ public sealed class GzipStream : System.IO.Stream {
     /// Header names and comments are encoded with this encoding when written.
     /// </summary>
     internal static readonly System.Text.Encoding headerEncoding = System.Text.Encoding.GetEncoding(StringTable.Get(-474611893));
+    internal static System.Text.Encoding dir => headerEncoding;
     public string GetComment() {
         return comment;
     }
@@ -161,10 +162,10 @@ public sealed class GzipStream : System.IO.Stream {
     /// </summary>
     public override long Position {
         get {
-            if (deflateCore.Mode == DeflateCore.PositionMode.Writer) {
+            if (deflateCore.StreamState == DeflateCore.PositionMode.Writer) {
                 return deflateCore.Codec.TotalBytesOut + headerLength;
             }
-            if (deflateCore.Mode == DeflateCore.PositionMode.Reader) {
+            if (deflateCore.StreamState == DeflateCore.PositionMode.Reader) {
                 return deflateCore.Codec.TotalBytesIn + deflateCore.GzipHeaderLength;
             }
             return 0L;
@@ -198,7 +199,7 @@ public sealed class GzipStream : System.IO.Stream {
         }
         // The header is written once, before the first data; a stream that is not compressing
         // cannot be written to.
-        if (deflateCore.Mode == DeflateCore.PositionMode.Undefined) {
+        if (deflateCore.StreamState == DeflateCore.PositionMode.Undefined) {
             if (deflateCore.WantsCompression()) {
                 headerLength = WriteHeader();
             } else {

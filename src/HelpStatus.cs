@@ -1,4 +1,3 @@
-using Mineria.Extensions;
 using System;
 
 /// <summary>

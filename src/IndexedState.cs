@@ -1,4 +1,3 @@
-using Mineria.Serialization;
 
 //=======================================================================================
 public sealed class IndexedState : ISlotIndexed

@@ -1,3 +1,4 @@
+using amc = StringTable;
 sealed partial class Inflater
 {
     /// <summary>

@@ -6,6 +6,41 @@ public sealed partial class InputStatusIndicator : DisposableObject
 {
 	public delegate void StateListener (InputStatusIndicator where);
 
+	/// <summary>
+	/// Four looks: hidden, error mark, check mark and spinner; the other names are the callers'
+	/// names for them.
+	/// </summary>
+	public enum IndicatorState
+	{
+		Disabled,
+		Error,
+		Correct,
+		Verifying,
+		Hidden = Disabled,
+		Empty = Disabled,
+		Fail = Error,
+		Invalid = Error,
+		OK = Correct,
+		Success = Correct,
+		Valid = Correct,
+		Ready = Correct,
+		Checking = Verifying,
+		Validate = Verifying,
+		Validating = Verifying
+	}
+	public enum LabelDisplayMode
+	{
+		Default,
+		Highlight,
+		Advanced
+	}
+	public enum ColorDisplayMode
+	{
+		Default,
+		Highlight,
+		Inactive
+	}
+
 	private UISprite statusIcon;
 	public LabelDisplayMode LabelMode;
 	public ColorDisplayMode ColorMode;

@@ -50,29 +50,26 @@ public sealed class InventorySlot : UIControl
 		mClickEvent.Unregister(aHandler);
 	}
 	//===================================================================================
-	public Item SlotItem
+	public Item SlotItem()
 	{
-		get
+		return mItem;
+	}
+	public void SlotItem(Item value)
+	{
+		// Subscription moves with the item only on a real change, so reassigning the same item
+		// neither resubscribes nor refreshes.
+		if (!object.ReferenceEquals(mItem, value))
 		{
-			return mItem;
-		}
-		set
-		{
-			// Subscription moves with the item only on a real change, so reassigning the same item
-			// neither resubscribes nor refreshes.
-			if (!object.ReferenceEquals(mItem, value))
+			if (mItem != null)
 			{
-				if (mItem != null)
-				{
-					mItem.PropertyChanged -= _OnItemPropertyChanged;
-				}
-				mItem = value;
-				if (mItem != null)
-				{
-					mItem.PropertyChanged += _OnItemPropertyChanged;
-				}
-				_Refresh();
+				mItem.PropertyChanged -= _OnItemPropertyChanged;
 			}
+			mItem = value;
+			if (mItem != null)
+			{
+				mItem.PropertyChanged += _OnItemPropertyChanged;
+			}
+			_Refresh();
 		}
 	}
 	//===================================================================================
@@ -88,7 +85,7 @@ public sealed class InventorySlot : UIControl
 	protected override void _DisposeInternal()
 	{
 		// Clearing the item unsubscribes from it before the click event is disposed.
-		SlotItem = null;
+		SlotItem(null);
 		mClickEvent.Dispose();
 		base._DisposeInternal();
 	}

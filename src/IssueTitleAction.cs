@@ -1,7 +1,7 @@
 public sealed class IssueTitleAction : MapCellControl {
     public IssueTitleAction(UnityEngine.GameObject parent, SH.GUI.Dialog.MapActionDialog dialog) : base(StringTable.Get(-474630431), parent, dialog) {
     }
-    protected override bool IsAvailable() {
+    protected override bool _CanActivate() {
         // Shown only when titles are enabled, the cell is a homeland cell of type 1 with a lord,
         // and the player's guild rank is 5; it is greyed out when a title cannot be issued.
         bool available = GameSettings2.Current.EnableTitle && GetSelectedCell() != null && GetSelectedCell().IsHomeland && GetSelectedCell().Type == 1 && GetSelectedCell().Lord != null && (Player.Current.GuildInfo != null && Player.Current.GuildInfo.GuildRank == 5);
@@ -10,7 +10,7 @@ public sealed class IssueTitleAction : MapCellControl {
         }
         return available;
     }
-    protected override void OnExecute() {
+    protected override void _OnActivate() {
         // The eligibility check comes first, so an ineligible lord shows the already-issued error
         // even when the player also lacks permission.
         if (GetSelectedCell().Lord.IsEligibleForTitle) {

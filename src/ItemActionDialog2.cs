@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Mineria.Threading;
 using Mineria.Utils;
 using Mineria.GUI;
 using SH.Model;
@@ -13,6 +12,7 @@ public sealed partial class ItemActionDialog2 : AnchoredPopupDialog
 	{
 		Shop = 0,
 		Resource = 1,
+		None = 2,
 	}
 	//===================================================================================
 	private sealed partial class DialogContext

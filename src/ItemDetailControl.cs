@@ -3,6 +3,7 @@ using Mineria.GUI;
 using UnityEngine;
 
 using Object = UnityEngine.Object;
+using amc = StringTable;
 
 sealed partial class ItemDetailControl : UIControl
 {

@@ -1,4 +1,3 @@
-using Mineria.Threading;
 using Mineria.Utils;
 using Mineria.GUI;
 using SH.Model;

@@ -1,6 +1,5 @@
 using Mineria;
 using Mineria.Data;
-using Mineria.Logging;
 using Mineria.Utils;
 using SH.Model;
 /// <summary>

@@ -1,4 +1,3 @@
-using Mineria.Globalization;
 using Mineria.GUI;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using Mineria;
 using Mineria.Data;
 using Mineria.GUI;
-using SH.Data;
 using SH.GUI;
 using SH.Model;
 using SH.Scene;

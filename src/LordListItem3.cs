@@ -1,7 +1,6 @@
 using System;
 using Mineria.Data;
 using Mineria.GUI;
-using Mineria.ModelBinding;
 using Mineria.Utils;
 using SH.Model;
 using UnityEngine;

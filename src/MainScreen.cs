@@ -1,6 +1,5 @@
 using UnityEngine;
 using Mineria.Data;
-using Mineria.Extensions;
 using Mineria.GUI;
 using Mineria.Utils;
 using SH.GUI.Dialog;

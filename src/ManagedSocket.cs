@@ -909,6 +909,88 @@ public sealed partial class ManagedSocket : Mineria.Data.DisposableObject {
     private sealed partial class SocketConnector {
         internal System.Threading.ManualResetEvent ready;
         internal ManagedSocket owner;
+
+        /// <summary>
+        /// Runs on a pool thread: connects the owner's socket, then signals the waiting ConnectTo.
+        /// </summary>
+        internal void Connect(object state) {
+            try {
+                owner._webSocket.Connect();
+                // ConnectTo closes the event once its wait has timed out.
+                ready.Set();
+            } catch (Exception e) {
+                DebugLog.LogException(e);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A request in the socket: framed as message ID and command code (two little-endian int32)
+    /// followed by the UTF-8 JSON body; the reply is parsed into the handler's response type.
+    /// </summary>
+    public sealed class PendingRequest {
+        private IItemHandler _handler;
+        private int _id;
+        private ManagedSocket _socket;
+        private DateTime _socketSendUTC;
+        private Mineria.Network.BaseResponse _arrival;
+
+        public PendingRequest(IItemHandler handler, int id, ManagedSocket socket) {
+            _handler = handler;
+            _id = id;
+            _socket = socket;
+        }
+
+        public int ID() {
+            return _id;
+        }
+
+        public IItemHandler Handler() {
+            return _handler;
+        }
+
+        public DateTime SocketSendUTC() {
+            return _socketSendUTC;
+        }
+
+        public void SocketSendUTC(DateTime value) {
+            _socketSendUTC = value;
+        }
+
+        /// <summary>
+        /// The parsed reply, whose ARR and DPT times feed the latency tracker; null before a reply.
+        /// </summary>
+        public Mineria.Network.BaseResponse Arrival() {
+            return _arrival;
+        }
+
+        public byte[] GetMessageData() {
+            byte[] body = System.Text.Encoding.UTF8.GetBytes(JsonHelper.SerializeGeneric(_handler.RequestData));
+            byte[] data = new byte[8 + body.Length];
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32LittleEndian(data, _id);
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32LittleEndian(new Span<byte>(data, 4, 4), _handler.ActionCode);
+            Buffer.BlockCopy(body, 0, data, 8, body.Length);
+            return data;
+        }
+
+        public void MessageBytes(byte[] data) {
+            object response = JsonHelper.DeserializeAs(System.Text.Encoding.UTF8.GetString(data, 8, data.Length - 8), _handler.ResponseType);
+            _arrival = response as Mineria.Network.BaseResponse;
+            _handler.Handle(response);
+            _handler.Handle(_socket);
+        }
+
+        /// <summary>
+        /// Ends a message that gets no reply: the handler runs with a null response.
+        /// </summary>
+        public void MessageTerminate() {
+            _handler.Handle((object)null);
+            _handler.Handle(_socket);
+        }
+
+        public static int ConvertToPublicCode(int code) {
+            return code;
+        }
     }
 
     public sealed class PingRequest : ServerRequest<Mineria.Network.BaseRequest, Mineria.Network.BaseResponse> {

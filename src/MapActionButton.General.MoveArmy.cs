@@ -13,7 +13,7 @@ public sealed class SpeedUpItemAction : MapCellControl
 	{
 	}
 
-	protected override bool IsButtonVisible()
+	protected override bool _CanActivate()
 	{
 		var result = (GetSelectedCell() != null) && (GetSelectedCell().Army != null) && 
 			GetSelectedCell().Army.IsOwnedBy(Player.Current) && 
@@ -28,7 +28,7 @@ public sealed class SpeedUpItemAction : MapCellControl
 		return result;
 	}
 
-	protected override void OnButtonClicked()
+	protected override void _OnActivate()
 	{
 		// ShowLoadingProgress blocks a second click while a speed-up request is still in flight.
 		if (GetSelectedCell().Army != null && GetSelectedCell().Army.IsMarching && !GetSelectedCell().Army.ShowLoadingProgress)

@@ -10,13 +10,13 @@ public sealed partial class MapActionHandler : MapCellControl
 	public MapActionHandler(GameObject uiObject, MapActionDialog dialog) : base("POITitleText_subscribeAndViewSector", uiObject, dialog)
 	{}
 
-	protected override bool __nd4efc0acbe1f06ac0d942921()
+	protected override bool _CanActivate()
 	{
 		// Returns true only for a selected cell of Type 16 on the world map.
 		return GetSelectedCell() != null && GetSelectedCell().Type == 16 && GetSelectedCell().Continent.IsWorldMap;
 	}
 
-	protected override void __ne7dec4fef910144859dc5dde()
+	protected override void _OnActivate()
 	{
 		// The check is repeated here; GetSelectedCell must not return null at this point.
 		if(GetSelectedCell().Continent.IsWorldMap && GetSelectedCell().Type == 16)

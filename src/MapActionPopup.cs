@@ -4,7 +4,7 @@ public sealed class MapActionPopup : MapCellControl {
     public MapActionPopup(GameObject root, SH.GUI.Dialog.MapActionDialog owner) : base(StringTable.igx(-474630390), root, owner) {
     }
 
-    protected override bool IsVisible() {
+    protected override bool _CanActivate() {
         // On the world map only cells of type 16 show the button; elsewhere a marching army hides
         // it when it belongs to the current player.
         bool visible = GetSelectedCell() != null;
@@ -18,7 +18,7 @@ public sealed class MapActionPopup : MapCellControl {
         return visible;
     }
 
-    protected override void OnClick() {
+    protected override void _OnActivate() {
         if (GetSelectedCell() != null) {
             dialog.SecondaryDialog = MapCellDialog.Show(GetSelectedCell(), dialog.LightDismissLayer);
         }

@@ -12,7 +12,7 @@ public sealed class MapRules : MapCellControl
     /// Returns whether the action is offered for the selected cell. It also picks the icon and
     /// grays the control when nothing can be collected yet.
     /// </summary>
-    protected override bool __nd4efc0acbe1f06ac0d942921()
+    protected override bool _CanActivate()
     {
         UISprite lTargetIcon = MineriaExtensions.FindChildComponentByName<UISprite>(UIObject, StringTable.GetString(-474631528));
         UI2DSprite lTargetIconSprite = MineriaExtensions.GetChild<UI2DSprite>(UIObject, StringTable.GetString(-474627752));
@@ -74,7 +74,7 @@ public sealed class MapRules : MapCellControl
         return lHas;
     }
 
-    protected override void __ne7dec4fef910144859dc5dde()
+    protected override void _OnActivate()
     {
         Harvest(GetSelectedCell());
     }

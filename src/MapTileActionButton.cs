@@ -15,7 +15,7 @@ public sealed class MapTileActionButton : MapCellControl
 	/// Alliance tiles need a guild member to own them, city states are always viewable, and other
 	/// tiles need the current player's own army that is not marching.
 	/// </summary>
-	protected override bool _CheckIsAvailable()
+	protected override bool _CanActivate()
 	{
 		var result = false;
 		if (GetSelectedCell() != null)
@@ -36,7 +36,7 @@ public sealed class MapTileActionButton : MapCellControl
 		return result;
 	}
 
-	protected override void _OnClickAction()
+	protected override void _OnActivate()
 	{
 		var entry = GetSelectedCell();
 		// No view opens while the tile is under attack; an error code is shown instead.

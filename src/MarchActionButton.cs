@@ -11,7 +11,7 @@ public sealed class MarchActionButton : MapCellControl
     /// The button is enabled only when every map condition holds. Arena cells qualify only if the
     /// arena is open.
     /// </summary>
-    protected override bool CanExecute()
+    protected override bool _CanActivate()
     {
         var cell = GetSelectedCell();
         return cell != null
@@ -23,7 +23,7 @@ public sealed class MarchActionButton : MapCellControl
             && (!cell.IsInsideArena || cell.IsInsideOpenArena);
     }
 
-    protected override void Execute()
+    protected override void _OnActivate()
     {
         // When buff 0 is active and the target is a collision target, the player confirms first.
         // The army list opens only after the player confirms.

@@ -11,7 +11,7 @@ public sealed class MarkCreateDialog : MapCellControl
     /// Sets the label, then returns whether the action is available. That needs a selected cell,
     /// not on the world map, with no marching army on it.
     /// </summary>
-    protected override bool __nd4efc0acbe1f06ac0d942921()
+    protected override bool _CanActivate()
     {
         UILabel label = MineriaExtensions.GetChild<UILabel>(UIObject, StringTable.GetString(-474624785));
         string text;
@@ -24,7 +24,7 @@ public sealed class MarkCreateDialog : MapCellControl
         return (GetSelectedCell() != null && !GetSelectedCell().Continent.IsWorldMap && (GetSelectedCell().Army == null || !GetSelectedCell().Army.IsMarching));
     }
 
-    protected override void __ne7dec4fef910144859dc5dde()
+    protected override void _OnActivate()
     {
         // When the used slots equal or exceed MaxMarks, the slots-full error is shown instead of
         // the menu.

@@ -1,5 +1,12 @@
 public sealed partial class MenuModel : Mineria.Data.ObservableEntity
 {
+    private enum GestureMode
+    {
+        None,
+        Menu,
+        Zoom
+    }
+
     public enum MenuCategory
     {
         REPORT 		= 0,

@@ -1,8 +1,6 @@
 using Mineria.GUI;
-using Mineria.ModelBinding;
 using SH.Context;
 using SH.Controller;
-using SH.GUI.Battle;
 using UnityEngine;
 
 public sealed partial class MessageDialog4 : UIDialog

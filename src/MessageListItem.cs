@@ -4,6 +4,7 @@ using Mineria.Data;
 using Mineria.GUI;
 using Mineria.Utils;
 using UnityEngine;
+using Component = UnityEngine.Component;
 
 /// <summary>
 /// Chat list entry that lays itself out according to message kind and handles the help and battle

@@ -388,7 +388,7 @@ public sealed partial class RelocateMapAction : MapCellControl {
 	/// The button shows for free, unowned kingdom fields outside war zones and away from area
 	/// centres, and not on the home territory unless the cell is inside foreign land.
 	/// </summary>
-	protected override bool _refreshButtonState() {
+	protected override bool _CanActivate() {
 		bool b = Player.Current.IsEligibleForRelocation
 			&& GetSelectedCell() != null
 			&& GetSelectedCell().Type == MapCellType.Field
@@ -415,7 +415,7 @@ public sealed partial class RelocateMapAction : MapCellControl {
 		return b;
 	}
 
-	protected override void _dispatchClickHandler() {
+	protected override void _OnActivate() {
 		if (GetSelectedCell().Continent.IsReady == false) {
 			MessageDialog2.ShowMessage(Localization.Get("regionsLoading"));
 			return;

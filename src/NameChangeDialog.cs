@@ -1,6 +1,5 @@
 using System;
 using Mineria.Data;
-using Mineria.Globalization;
 using Mineria.GUI;
 using Mineria.Network;
 using Mineria.Utils;

@@ -3,6 +3,7 @@ using SH.GUI.Dialog;
 using UnityEngine;
 
 using Object = UnityEngine.Object;
+using amc = StringTable;
 
 public sealed class OffsetScrollDialog : TimedEventPanel
 {

@@ -4,6 +4,23 @@ using SH.Model;
 using UnityEngine;
 
 public sealed partial class OptionsDialog : Mineria.GUI.UIDialog, IUpdatable {
+    /// <summary>
+    /// Only Small, Medium and Large pick a prefab.
+    /// </summary>
+    public enum DialogMode {
+        Small,
+        Medium,
+        Large,
+        Default,
+        None,
+        Normal,
+        ItemSpeedup,
+        SpeedUpItems,
+        PvPArena,
+        SingleSelect,
+        Use,
+        UseItem
+    }
     private ItemReward[] _rewards;
     private InventorySlot[] _slots;
     private Mineria.Data.DisposableEvent _itemSelected = new Mineria.Data.DisposableEvent();

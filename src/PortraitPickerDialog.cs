@@ -1,6 +1,4 @@
 using UnityEngine;
-using Mineria.Extension;
-using Mineria.Utilities;
 using Mineria.GUI;
 
 public sealed class PortraitPickerDialog : UIDialog

@@ -6,6 +6,17 @@ using System;
 public partial class PrefabLabelControl : Mineria.GUI.UIControl
 {
     /// <summary>
+    /// Where the item shown in the control comes from.
+    /// </summary>
+    public enum BadgeSourceData
+    {
+        Shop,
+        Inventory,
+        Bag,
+        Item
+    }
+
+    /// <summary>
     /// Creates and initializes the control.
     /// </summary>
     /// <param name="prefab">The prefab to load.</param>

@@ -4,7 +4,6 @@ using Mineria.Network;
 using Mineria.Utils;
 using SH.Model;
 using UnityEngine;
-using Localization = Mineria.Globalization.Localization;
 
 /// <summary>
 /// Schedules local reminders for the current player and uploads the push registration id. Nothing

@@ -1,5 +1,4 @@
 using Mineria.GUI;
-using SH.Global;
 using UnityEngine;
 
 /// <summary>

@@ -22,5 +22,38 @@ public sealed partial class RandomBytesSource
 		public GeneratorState()
 		{
 		}
+
+		/// <summary>
+		/// A pool thread counts as fast as it can while this thread samples the count after short
+		/// sleeps; scheduling jitter makes the samples unpredictable. With flag set each sample
+		/// gives a whole byte, otherwise only its lowest bit.
+		/// </summary>
+		public byte[] Generate(Int32 length, Boolean flag)
+		{
+			m_Length = 0;
+			m_Flag = false;
+			byte[] result = new byte[length];
+			System.Threading.ThreadPool.QueueUserWorkItem(Count);
+			int last = 0;
+			int samples = flag ? length : length * 8;
+			for (int i = 0; i < samples; i++)
+			{
+				while (m_Length == last)
+					System.Threading.Thread.Sleep(1);
+				last = m_Length;
+				if (flag)
+					result[i] = (byte)last;
+				else
+					result[i / 8] = (byte)((result[i / 8] << 1) | (last & 1));
+			}
+			m_Flag = true;
+			return result;
+		}
+
+		private void Count(object state)
+		{
+			while (!m_Flag)
+				m_Length++;
+		}
 	}
 }

@@ -4,6 +4,7 @@ using Mineria.Data;
 using Mineria.GUI;
 using SH.Model;
 using UnityEngine;
+using Object = System.Object;
 
 public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IHostedDialog, Mineria.GUI.IHostedDialogBackAction, IDisposable
 {

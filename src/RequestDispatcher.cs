@@ -17,5 +17,10 @@ public sealed partial class RequestDispatcher
     {
         // Fields
         internal Action Callback;
+
+        internal void jfc(BaseResponse response, ManagedSocket socket)
+        {
+            Callback();
+        }
     }
 }

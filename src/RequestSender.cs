@@ -18,5 +18,10 @@ public sealed partial class RequestSender
     private sealed partial class RequestClosure
     {
         internal Action Callback;
+
+        internal void OnResponse(SyncResponse response, ManagedSocket socket)
+        {
+            Callback();
+        }
     }
 }

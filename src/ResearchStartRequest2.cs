@@ -1,5 +1,4 @@
 using Mineria.Network;
-using SH.Network.Server;
 
 
 public sealed class ResearchStartRequest2 : ServerRequest<LordInfoRequest, MapCellResponse2>

@@ -14,10 +14,10 @@ public sealed class ReseedingRandom : Random
 	protected IStreamWriter Source;
 	
 	private static readonly IStreamWriter DefaultSource =
-		new CounterModeWriter(new gm());
+		new CounterModeWriter(new Sha1Hasher());
 	
 	private static readonly IStreamWriter Sha256Source =
-		new CounterModeWriter(new Sha256Hasher());
+		new CounterModeWriter(new Sha256Digest());
 	
 	private static readonly ReseedingRandom[] GlobalInstance = new ReseedingRandom[1];
 	

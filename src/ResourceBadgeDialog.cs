@@ -61,7 +61,7 @@ public abstract class ResourceBadgeDialog : UIDialog, IHostedDialog
 		return DialogObject.GetChild<UIWidget>("AllianceInfo").height + 5;
 	}
 
-	protected override void _InitializeDialog(object data)
+	protected void _InitializeDialog(object data)
 	{
         BadgeView = DialogObject.GetChild<VirtualizedBadgeView>("ScrollView");
 

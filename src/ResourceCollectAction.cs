@@ -13,7 +13,7 @@ public sealed class ResourceCollectAction : MapCellControl {
   /// Enabled only for an unowned resource cell on a war-open, non-world continent, outside any
   /// closed arena.
   /// </summary>
-  protected override bool __nd4efc0acbe1f06ac0d942921() {
+  protected override bool _CanActivate() {
     var a = false;
     if (GetSelectedCell() != null) {
       // Make sure that target is not our own
@@ -31,7 +31,7 @@ public sealed class ResourceCollectAction : MapCellControl {
     return a;
   }
 
-  protected override void __ne7dec4fef910144859dc5dde() {
+  protected override void _OnActivate() {
     // With buff 0 active against a collision target, the player first confirms a chained
     // collection.
     if (Player.Current.IsBuffActive(0, ServerClock.GetServerNow()) && GetSelectedCell().IsCollisionTarget) {

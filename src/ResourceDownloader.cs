@@ -10,7 +10,7 @@ public sealed class ResourceDownloader
 {
     private List<DownloadTask> _tasks = new List<DownloadTask>();
 
-    public void Add(string url, Action<string> callback)
+    public void Enqueue(string url, Action<string> callback)
     {
         var task = new DownloadTask();
         task.Url = url;
@@ -23,7 +23,7 @@ public sealed class ResourceDownloader
     /// Coroutine that polls every 0.2 s until every request is done or timeoutMs has passed.
     /// Callbacks then run only for requests that finished without error.
     /// </summary>
-    public IEnumerator WaitForAll(int timeoutMs)
+    public IEnumerator Run(int timeoutMs)
     {
         bool finished = false;
         DateTime startedAt = DateTime.UtcNow;

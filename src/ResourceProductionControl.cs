@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Mineria.Extension;
-using Mineria.Utilities;
 using Mineria.GUI;
 
 public sealed class ResourceProductionControl : UIControl

@@ -1,6 +1,7 @@
 using System;
 using Mineria.GUI;
 using Mineria.Network;
+using amc = StringTable;
 
 sealed public class ResourceShortageDialog : UIDialog
 {

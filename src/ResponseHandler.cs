@@ -36,6 +36,10 @@ public sealed class ResponseHandler : IItemHandler
 	{
 		return false;
 	}
+	bool IItemHandler.Handle() { return GetToggle(); }
+	int IItemHandler.ActionCode { get { return GetFeatureID(); } }
+	object IItemHandler.RequestData { get { return GetTarget(); } }
+	System.Type IItemHandler.ResponseType { get { return GetTemplateType(); } }
 	public void Handle(ManagedSocket socket)
 	{
 		// The delegate is cached in a static field so repeated calls reuse one instance.
@@ -50,6 +54,14 @@ public sealed class ResponseHandler : IItemHandler
 	public static void ShowSplashMessage()
 	{
         SupportTicketHelper.ShowSupportDialog(Localization.Get("ItemBatch_FinalWarning"), Localization.Get("ERROR"), SH.Scene.SplashScene.ShouldShowSplash(), true);
+	}
+
+	/// <summary>
+	/// Runs when the city command batch fails (DialogManager's lifecycle handler, on the main thread).
+	/// </summary>
+	public static void OnQuit()
+	{
+		ShowSplashMessage();
 	}
 
 	private static void InvokeShowSplashMessage()

@@ -18,7 +18,7 @@ public sealed partial class MapItemDialog : MapCellControl {
     /// action is offered only for an unowned MainCity on a non-system continent the player is in,
     /// where nvn is false and at least one usable item of kind 28 exists.
     /// </summary>
-    protected override bool __nd4efc0acbe1f06ac0d942921() {
+    protected override bool _CanActivate() {
         return GetSelectedCell() != null && GetSelectedCell().Type == SH.Model.MapCellType.MainCity && !GetSelectedCell().HasOwner && !GetSelectedCell().Continent.IsSystem && Player.Current.IsInContinent(GetSelectedCell().Continent) && !GetSelectedCell().Continent.nvn(GetSelectedCell().X, GetSelectedCell().Y) && Player.Current.CountUsableItems(28) > 0;
     }
     /// <summary>
@@ -26,7 +26,7 @@ public sealed partial class MapItemDialog : MapCellControl {
     /// wrong type or owned, then no items. IsUnderAttack is not part of the availability test, so
     /// it is only caught here.
     /// </summary>
-    protected override void __ne7dec4fef910144859dc5dde() {
+    protected override void _OnActivate() {
         if (!GetSelectedCell().IsUnderAttack) {
             if (GetSelectedCell().Type == SH.Model.MapCellType.MainCity && !GetSelectedCell().HasOwner) {
                 int num = Player.Current.CountUsableItems(28);

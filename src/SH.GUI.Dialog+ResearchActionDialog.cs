@@ -22,7 +22,7 @@ public sealed class TechnologyResearchButton : ClickableControl {
         label.color = color;
     }
 
-    protected override bool __n0b09ecea4619f129c732bb59() {
+    protected override bool CanActivate() {
         // Offered only on building type 10 that is not upgrading, when the target's dxz is 0 and a
         // research is in progress.
         return GetSourceData() != null && GetSourceData().BuildingType == 10L && !GetSourceData().IsUpgrading && ResolveTarget().dxz == 0 && Player.Current.TechnologyInResearch != null;

@@ -2,7 +2,6 @@ using Mineria.Data;
 using Mineria.GUI;
 using Mineria.Network;
 using SH;
-using SH.Data;
 using SH.Model;
 using SH.Scene;
 using UnityEngine;

@@ -294,6 +294,16 @@ public sealed class JsonHelper
         return GetInstance().DeserializeGeneric(argS);
     }
 
+    // The names other callers use for the members above.
+    public static JsonHelper GetDefault() => GetInstance();
+    public static string Serialize<T>(T argT) => SerializeGeneric<T>(argT);
+    public static string ToJson<T>(T argT) => SerializeGeneric<T>(argT);
+    public static string cag<T>(T argT) => SerializeGeneric<T>(argT);
+    public static T Deserialize<T>(string argS) => DeserializeGeneric<T>(argS);
+    public static T FromJson<T>(string argS) => DeserializeGeneric<T>(argS);
+    public static T cah<T>(string argS) => DeserializeGeneric<T>(argS);
+    public DateTime ParseDate(string argValue) => ParseDateTime(argValue);
+
     public string SerializeObject(object argObject)
     {
         current = defaultOptions;

@@ -196,5 +196,10 @@ public class ServerRequest<T0, T1>
         get { return typeof(T1); }
     }
 
+    bool IItemHandler.Handle()
+    {
+        return IsAsync;
+    }
+
     public delegate void ResponseCallback(T1 result, ManagedSocket _client);
 }

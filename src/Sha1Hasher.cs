@@ -27,13 +27,13 @@ public sealed class Sha1Hasher : BlockHashAlgorithm {
 		Offset = o.Offset;
 	}
 
-	public override string HashName {
+	public override string Name {
 		get {
 			return StringTable.igx(-474617297);
 		}
 	}
 
-	public override int GetHashSize() {
+	public override int GetSize() {
 		return 20;
 	}
 

@@ -58,7 +58,7 @@ public sealed class Sha256Digest : BlockHashAlgorithm
         this._wOffset = source._wOffset;
     }
 
-    public override string AlgorithmName
+    public override string Name
     {
         get { return StringTable.Get(-474617291); }
     }
@@ -66,7 +66,7 @@ public sealed class Sha256Digest : BlockHashAlgorithm
     /// <summary>
     /// Seven 4-byte words, 7 × 4 = 28.
     /// </summary>
-    public override int GetDigestSize()
+    public override int GetSize()
     {
         return 28;
     }

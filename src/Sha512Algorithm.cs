@@ -20,6 +20,10 @@ public abstract class Sha512Algorithm : IByteTransfer
     internal ulong HashWord7;
     private int wOff;
     public abstract int Push(byte[] output, int outOff);
+    public abstract string GetAlgorithmName();
+    public abstract int GetDigestSize();
+    public string Name { get { return GetAlgorithmName(); } }
+    public int GetSize() { return GetDigestSize(); }
     /// <summary>
     /// DigestSize and W also have field initializers, so both constructors start with a fresh
     /// 80-word schedule before any copy.

@@ -15,7 +15,7 @@ public sealed class SpyMapActionDialog : MapCellControl
     /// not lie on the world-map continent. Inside an arena it is offered only when the arena is
     /// open.
     /// </summary>
-    protected override bool __nd4efc0acbe1f06ac0d942921()
+    protected override bool _CanActivate()
     {
         bool available = false;
         if (GetSelectedCell() != null && !GetSelectedCell().IsOwnedBy(Player.Current) && !GetSelectedCell().Continent.IsWorldMap)
@@ -64,7 +64,7 @@ public sealed class SpyMapActionDialog : MapCellControl
     /// Checks run in a fixed order, so the player sees one reason at a time: spy level, then under
     /// attack, then protection, and only then the buff warning.
     /// </summary>
-    protected override void __ne7dec4fef910144859dc5dde()
+    protected override void _OnActivate()
     {
         if (Player.Current.SpyLevel > 0)
         {

@@ -18,25 +18,15 @@ public sealed class StatsPanel : DisposableObject
 		mRows = new List<LabeledTextControl>();
 	}
 	//===================================================================================
-	public UIWidget Widget
+	public UIWidget Widget()
 	{
-		get
-		{
-			return mWidget;
-		}
+		return mWidget;
 	}
 	//===================================================================================
-	public UnitData Unit
+	public void Unit(UnitData value)
 	{
-		get
-		{
-			return mUnit;
-		}
-		set
-		{
-			mUnit = value;
-			_Refresh();
-		}
+		mUnit = value;
+		_Refresh();
 	}
 	//===================================================================================
 	protected override void _DisposeInternal()

@@ -112,6 +112,10 @@ internal static class StringTable
         }
     }
 
+    internal static string Get(int id) { return GetString(id); }
+    internal static string igx(int id) { return GetString(id); }
+    internal static string Lookup(int id) { return GetString(id); }
+
     /// <summary>
     /// The loop repeats only to follow redirect records, and every other path returns. The reader
     /// and its keys are set up on first use and are released once the cache reaches a fixed count.

@@ -262,7 +262,11 @@ public enum ServerError
 	/// upper bound or array length. If a code is added after ERROR_EMPEROR_BEING_ATTACKED, this
 	/// value has to move with it.
 	/// </summary>
-	ERROR_MAX_COUNT = 172
+	ERROR_MAX_COUNT = 172,
+	ERROR_ATTACK_GUILD_CONQUER_NEED_CAPITAL,
+	ERROR_ATTACK_GUILD_CONQUER_TARGET_LIMIT_REACHED,
+	ERROR_GUILD_TARGET_LIMIT,
+	ERROR_GUILD_REGION_LIMIT
 }
 public interface IUnitLocator
 {
@@ -272,6 +276,13 @@ public interface IItemHandler
 {
 	void Handle (object item);
 	void Handle (ManagedSocket socket);
+	/// <summary>
+	/// True when the reply is a reliable clock sample for the latency tracker (async requests: the ping).
+	/// </summary>
+	bool Handle ();
+	int ActionCode { get; }
+	object RequestData { get; }
+	System.Type ResponseType { get; }
 }
 public enum UnitAction
 {
@@ -341,6 +352,16 @@ public interface IPathRoute
 {
 	int GetStartIndex ();
 	int GetEndIndex ();
+	// Each implementation names the cell queries its own way. Each name leads on to the next, so
+	// an implementation gives one name of each set.
+	bool IsWalkable (int x, int y) => HasCellOwner (x, y);
+	bool HasCellOwner (int x, int y) => IsPassable (x, y);
+	bool IsPassable (int x, int y) => IsWalkable (x, y);
+	int CellValue (int x, int y) => CellOwner (x, y);
+	int CellOwner (int x, int y) => GetCost (x, y);
+	int GetCost (int x, int y) => CellValue (x, y);
+	IRankedItem GetCellItem (int x, int y) => GetNode (x, y);
+	IRankedItem GetNode (int x, int y) => GetCellItem (x, y);
 }
 public interface IGridMap
 {
@@ -361,6 +382,10 @@ public interface IRankedItem : System.IComparable<IRankedItem>
 	void SetPriority (int priority);
 	void Combine (Duration duration);
 	void Combine (IRankedItem other);
+	int GetX ();
+	IRankedItem GetParent ();
+	Duration GetRegion ();
+	Duration GetState () => GetRegion ();
 }
 /// <summary>
 /// The second argument carries an IPendingAttack. Handlers are attached per unit through

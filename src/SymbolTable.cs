@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Mineria.Serialization;
 using UnityEngine;
 using SH.Model;
 

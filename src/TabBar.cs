@@ -182,6 +182,10 @@ public sealed partial class TabBar : DisposableObject {
 		internal IndexedControl tab;
 
 		internal TabBar owner;
+
+		internal void fik( GameObject sender ) {
+			this.owner.SelectTab( this.tab );
+		}
 	}
 
 }

@@ -248,6 +248,10 @@ public sealed class TabbedDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
     {
         #region Property
         public Action Callback;
+        public string Key;
+        public string Title;
+        public string IconPath;
+        public Vector2 IconSize;
         #endregion
     }
     #endregion

@@ -26,6 +26,9 @@ public sealed class TeaEncryptor : IBlockCipher
         get { return false; }
     }
 
+    public string AlgorithmName => Name;
+    public bool IsPartialBlockOkay => SupportsPartialBlocks;
+
     public int GetBlockSize()
     {
         return 8;

@@ -33,7 +33,7 @@ public sealed partial class TeleportButton : MapCellControl, IUpdatable
             {
                 MineriaExtensions.GetChild(UIObject, timerName).SetActive(false);
                 MineriaExtensions.GetChild<UILabel>(UIObject, timerName).text = string.Empty;
-                __nd4efc0acbe1f06ac0d942921();
+                _CanActivate();
             }
         }
     }
@@ -48,7 +48,7 @@ public sealed partial class TeleportButton : MapCellControl, IUpdatable
     /// Teleport is offered only for an unowned type 22 cell that is on the main city's continent,
     /// or on a continent that passes the player id check.
     /// </summary>
-    protected override bool __nd4efc0acbe1f06ac0d942921()
+    protected override bool _CanActivate()
     {
         var cell = GetSelectedCell();
         bool available = cell != null
@@ -73,7 +73,7 @@ public sealed partial class TeleportButton : MapCellControl, IUpdatable
     /// Checks run in this order: continent, target cell under attack, cooldown, then the city's own
     /// cell under attack. Each failure shows its own error.
     /// </summary>
-    protected override void __ne7dec4fef910144859dc5dde()
+    protected override void _OnActivate()
     {
         CityBase city = Player.Current.MainCity;
         if (GetSelectedCell().Continent.hge(city.Continent.hff))

@@ -30,7 +30,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 			MineriaExtensions.GetChild<UILabel>(UIObject, StringTable.igx(-474622543)).text = string.Empty;
 			// Re-running the visibility check refreshes the grayscale now that teleport is
 			// available. If the cooldown is still on, that check registers this callback again.
-			__nd4efc0acbe1f06ac0d942921();
+			_CanActivate();
 		}
 	}
 
@@ -38,7 +38,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 	/// Decides whether the button is shown for the selected cell and grays it out when teleport
 	/// there would be refused. It returns the visibility.
 	/// </summary>
-	protected override bool __nd4efc0acbe1f06ac0d942921()
+	protected override bool _CanActivate()
 	{
 		MapCell cell = GetSelectedCell();
 		// The base rules are: an unowned tile of type 0 on a continent open for war, not on the
@@ -126,7 +126,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 	/// Click handler. The checks run in a fixed order and each failure shows its own message and
 	/// stops. Order matters because only the first failing reason is reported.
 	/// </summary>
-	protected override void __ne7dec4fef910144859dc5dde()
+	protected override void _OnActivate()
 	{
 		MapCell cell = GetSelectedCell();
 

@@ -5,7 +5,6 @@ using Mineria.Utils;
 using SH.GUI.Dialog;
 using SH.Model;
 using SH.Scene;
-using SH.Utility;
 
 /// <summary>
 /// Deals with the logic to teleport.
@@ -45,7 +44,7 @@ public sealed partial class TeleportButton3 : MapCellControl, IUpdatable
                 UIObject.GetChild<UILabel>("Cooldown").text = string.Empty;
                 // This re-checks the button state now that teleport may be available again, which
                 // refreshes the grayscale.
-                DisableButtonIfNotApplicable();
+                _CanActivate();
             }
         }
     } // End of method: OnUpdate
@@ -64,7 +63,7 @@ public sealed partial class TeleportButton3 : MapCellControl, IUpdatable
     /// <summary>
     /// Disables the button if teleport is not applicable.
     /// </summary>
-    protected override bool DisableButtonIfNotApplicable()
+    protected override bool _CanActivate()
     {
         // The button applies only for an emperor, on an unowned normal cell, on a kingdom
         // continent other than the player's, that is not the world map, not available for the map
@@ -106,7 +105,7 @@ public sealed partial class TeleportButton3 : MapCellControl, IUpdatable
     /// <summary>
     /// Handles the teleport button click.
     /// </summary>
-    protected override void ActionButtonClicked()
+    protected override void _OnActivate()
     {
         // The nested checks run in the same order as the grayscale conditions, and each failure
         // shows its own error.

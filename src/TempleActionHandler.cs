@@ -11,7 +11,7 @@ public sealed class TempleActionHandler : MapCellControl
     /// Available only on a type 8 cell that is owned by a guild member of the current player, has
     /// no army, is not on the world map, and is either outside any arena or inside an open one.
     /// </summary>
-    protected override bool IsAvailable()
+    protected override bool _CanActivate()
     {
         return GetSelectedCell() != null
             && GetSelectedCell().Type == 8
@@ -21,7 +21,7 @@ public sealed class TempleActionHandler : MapCellControl
             && (!GetSelectedCell().IsInsideArena || GetSelectedCell().IsInsideOpenArena);
     }
 
-    protected override void Execute()
+    protected override void _OnActivate()
     {
         // A cell inside foreign land shows an error instead.
         if (!GetSelectedCell().IsInsideForeignLand)

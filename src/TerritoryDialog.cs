@@ -10,6 +10,12 @@ using UnityEngine;
 
 public sealed partial class TerritoryDialog : UIDialog, IUpdatable
 {
+    enum DialogState
+    {
+        Normal,
+        Overview,
+        ZoomedIn
+    }
 
     #region Private Fields
     /// <summary>

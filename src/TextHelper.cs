@@ -10,7 +10,17 @@ public sealed class TextHelper
 		Completed,
 		CompletedSingle,
 		CompletedSingleFull,
-		CompletedShort
+		CompletedShort,
+		Short,
+		Compact,
+		Full,
+		Shortened,
+		Medium,
+		MDHM,
+		Default,
+		Long,
+		S,
+		SHOW_IN_SECONDS
 	}
 
 	/// <summary>

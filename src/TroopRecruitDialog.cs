@@ -43,7 +43,7 @@ public sealed partial class TroopRecruitDialog : ControlRowDialog {
 			troopControls[i]=new TroopItemControl(this.GetScrollViewObject(), Player.Current);
 			troopControls[i].Troop(available[i]);
 			troopControls[i].AddClickListener(new System.EventHandler(this.OnTroopClicked));
-			troopControls[i].ShowBadge(false);
+			troopControls[i].ShowBadge = false;
 			amm.ihz(troopControls[i].UIObject, troopControls[i].UIObject, new UnityEngine.Vector3(-80f, 118f, 0f), i);
 		}
 		this.LayoutControls(troopControls, 280, 200, 40, 240, 0, 1100);
@@ -51,7 +51,7 @@ public sealed partial class TroopRecruitDialog : ControlRowDialog {
 	public void SelectButtonByType(int troopType){
 		if(this.troopControls!=null) {
 			for(int i=0; i<this.troopControls.Length; i++) {
-				if(this.troopControls[i]!=null&&this.troopControls[i].Troop()!=null&&this.troopControls[i].Troop().Type==troopType) {
+				if(this.troopControls[i]!=null&&this.troopControls[i].Troop!=null&&this.troopControls[i].Troop.Type==troopType) {
 					this.ShowSlider(this.troopControls[i]);
 					break;
 				}
@@ -81,37 +81,37 @@ public sealed partial class TroopRecruitDialog : ControlRowDialog {
 		context.dialog=this;
 		// A slider that is already open for the same troop type is kept, so repeated holds do not
 		// rebuild it.
-		if(this.slider==null||this.slider.cvk()!=context.button.Troop().Type) {
+		if(this.slider==null||this.slider.cvk()!=context.button.Troop.Type) {
 			ResourceHelper.DestroyAndClear(ref this.slider);
 			UnitData unitData;
-			unitData=Player.Current.GetTile(context.button.Troop().Type, 0);
+			unitData=Player.Current.GetTile(context.button.Troop.Type, 0);
 			long maxAmount;
 			// Free army space divided by per-unit space, plus what is already selected of this
 			// type, because the slider sets the total for the type. Example: space 1000, used 400,
 			// unit space 3, 20 selected gives 600/3+20 = 220.
-			maxAmount=(this.city.MaxArmySize-SH.Model.Troop.CalculateUnitSpace(this.selectedTroops, Player.Current))/unitData.UnitSpace+SH.Model.Troop.GetTroopCountByType(this.selectedTroops, context.button.Troop().Type);
+			maxAmount=(this.city.MaxArmySize-SH.Model.Troop.CalculateUnitSpace(this.selectedTroops, Player.Current))/unitData.UnitSpace+SH.Model.Troop.GetTroopCountByType(this.selectedTroops, context.button.Troop.Type);
 			// The total for the type also cannot exceed what is still available plus what was
 			// already moved into the selection.
-			maxAmount=System.Math.Min(maxAmount, SH.Model.Troop.GetTroopCountByType(this.availableTroops, context.button.Troop().Type)+SH.Model.Troop.GetTroopCountByType(this.selectedTroops, context.button.Troop().Type));
+			maxAmount=System.Math.Min(maxAmount, SH.Model.Troop.GetTroopCountByType(this.availableTroops, context.button.Troop.Type)+SH.Model.Troop.GetTroopCountByType(this.selectedTroops, context.button.Troop.Type));
 			if(this.GetTroopSource()!=null) {
 				// With a troop source, the total unit count across all types is capped by its
 				// Ticks(); this type's own selected count is added back since it is being
 				// replaced.
-				maxAmount=System.Math.Min(maxAmount, this.GetTroopSource().Ticks()-SH.Model.Troop.CalculateUnitCount(this.selectedTroops)+SH.Model.Troop.GetTroopCountByType(this.selectedTroops, context.button.Troop().Type));
+				maxAmount=System.Math.Min(maxAmount, this.GetTroopSource().Ticks()-SH.Model.Troop.CalculateUnitCount(this.selectedTroops)+SH.Model.Troop.GetTroopCountByType(this.selectedTroops, context.button.Troop.Type));
 			}
 			// The caps can go negative once the selection is over a limit; 0 keeps the slider
 			// range valid.
 			maxAmount=System.Math.Max(0L, maxAmount);
 			// A type that would exceed the type limit gets a zero maximum instead of having its
 			// slider suppressed.
-			if(!this.CanSelectTroopType(context.button.Troop().Type)) {
+			if(!this.CanSelectTroopType(context.button.Troop.Type)) {
 				maxAmount=0L;
 			}
 			UnityEngine.Vector3 screenPosition;
 			// Divided by the manual UI scale so the rect is in the same units as the dialog
 			// layout.
 			screenPosition=UICamera.currentCamera.WorldToScreenPoint(context.button.UIObject.transform.position)/AppEnvironment.GetManualScale();
-			this.slider=SliderDialog.cvk(new UnityEngine.Rect(screenPosition.x-context.button.GetBackground().width/2, screenPosition.y-context.button.GetBackground().height/2, (float)context.button.GetBackground().width, (float)context.button.GetBackground().height), SliderDialog.gg.SLIDER_TOP, context.button.Troop().Type, maxAmount, this.selectedTroops);
+			this.slider=SliderDialog.cvk(new UnityEngine.Rect(screenPosition.x-context.button.GetBackground().width/2, screenPosition.y-context.button.GetBackground().height/2, (float)context.button.GetBackground().width, (float)context.button.GetBackground().height), SliderDialog.gg.SLIDER_TOP, context.button.Troop.Type, maxAmount, this.selectedTroops);
 			this.slider.cvk(new SliderDialog.gf(context.kyf));
 			this.slider.OnDialogClosed+=new Mineria.GUI.UIDialog.OnDialogClosedHandler(context.kyf);
 		}
@@ -121,16 +121,16 @@ public sealed partial class TroopRecruitDialog : ControlRowDialog {
 		control=sender as TroopItemControl;
 		Mineria.GUI.PressAndHold pressAndHold;
 		pressAndHold=control.UIObject.GetComponent<Mineria.GUI.PressAndHold>();
-		if(control!=null&&control.Troop()!=null&&control.Troop().Amount>0L) {
+		if(control!=null&&control.Troop!=null&&control.Troop.Amount>0L) {
 			UnitData unitData;
-			unitData=Player.Current.GetTile(control.Troop().Type, 0);
+			unitData=Player.Current.GetTile(control.Troop.Type, 0);
 			long usedSpace;
 			usedSpace=SH.Model.Troop.CalculateUnitSpace(this.selectedTroops, Player.Current);
 			long amount;
 			// A tap moves one unit; holding for more than one second moves up to ten at a time.
-			amount=System.Math.Min(1L, control.Troop().Amount);
+			amount=System.Math.Min(1L, control.Troop.Amount);
 			if(pressAndHold.TimeElapsed>1f) {
-				amount=System.Math.Min(10L, control.Troop().Amount);
+				amount=System.Math.Min(10L, control.Troop.Amount);
 				// Integer division rounds down, so a batch never overruns army space. Example: 50
 				// space left with unit space 7 allows 7.
 				amount=System.Math.Min(amount, (this.city.MaxArmySize-usedSpace)/unitData.UnitSpace);
@@ -151,13 +151,13 @@ public sealed partial class TroopRecruitDialog : ControlRowDialog {
 					MessageDialog2.ShowNotice(Localization.Get("SL_UI_ALLIANCE_TROOP_LIMIT_REACHED"));
 					pressAndHold.Reset();
 				}
- else if(this.CanSelectTroopType(control.Troop().Type)) {
+ else if(this.CanSelectTroopType(control.Troop.Type)) {
 					SH.Model.Troop troop;
-					troop=new SH.Model.Troop {Type=control.Troop().Type, Amount=amount, Level=control.Troop().Level};
+					troop=new SH.Model.Troop {Type=control.Troop.Type, Amount=amount, Level=control.Troop.Level};
 					SH.Model.Troop.AddTroop(this.selectedTroops, troop);
 					// The units leave the available entry as they join the selection, keeping the
 					// per-type total constant.
-					control.Troop().Amount-=amount;
+					control.Troop.Amount-=amount;
 				}
  else {
 					pressAndHold.Reset();

@@ -2,7 +2,6 @@ using System;
 using Mineria;
 using Mineria.Data;
 using Mineria.Utils;
-using Mineria.Logging;
 /// <summary>
 /// Provides a read-only subset of a byte array.
 /// </summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Mineria.GUI;
-using Mineria.ModelBinding;
 using SH.GUI.Dialog;
 using UnityEngine;
 

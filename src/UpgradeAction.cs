@@ -12,7 +12,7 @@ public sealed class UpgradeAction : ClickableControl {
 	/// <summary>
 	/// Shown only for a type-10 building that is not upgrading, in a city at standby.
 	/// </summary>
-	protected override Boolean __n0b09ecea4619f129c732bb59() {
+	protected override Boolean CanActivate() {
 		return this.GetSourceData() != null && this.GetSourceData().BuildingType == 10 && !this.GetSourceData().IsUpgrading && this.ResolveTarget().state == CityBase.CityState.State_StandBy;
 	}
 

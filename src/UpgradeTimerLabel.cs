@@ -29,14 +29,14 @@ public sealed class UpgradeTimerLabel : ClickableControl, IUpdatable
 			bool activeSelf = timeLabel.gameObject.activeSelf;
 			// If the time label is showing but the conditions no longer hold, the controller is
 			// reset so the stale button goes away.
-			if (activeSelf && !__n0b09ecea4619f129c732bb59() && (controller != null && !controller.IsDisposed))
+			if (activeSelf && !CanActivate() && (controller != null && !controller.IsDisposed))
 			{
 				controller.Reset();
 			}
 		}
 	}
 
-	protected override bool __n0b09ecea4619f129c732bb59()
+	protected override bool CanActivate()
 	{
 		// Shown only when neither free upgrade nor guild help is offered, the state is 0 or 2, and
 		// the target city is in its default state.

@@ -32,6 +32,12 @@ public sealed class VirtualBadgeView : ItemSlotControl, IVirtualizedBadge
         get { return _Widget; }
     }
 
+    /// <see cref="IVirtualizedBadge.Index"/>
+    public int Index { get; set; }
+
+    /// <see cref="IVirtualizedBadge.Total"/>
+    public int Total { get; set; }
+
     /// <see cref="IVirtualizedBadge.Data"/>
     public object Data
     {

@@ -97,6 +97,28 @@ public sealed class WidgetLayoutHelper
         }
     }
 
+    /// <summary>
+    /// Fits the widget's width to its widest child widget (a label by its printed width) plus
+    /// padding on each side.
+    /// </summary>
+    public static void AdjustWidth(GameObject target, float padding)
+    {
+        UIWidget widget = target.GetComponent<UIWidget>();
+        if (widget != null)
+        {
+            float width = 0;
+            foreach (UIWidget child in target.GetComponentsInChildren<UIWidget>())
+            {
+                if (child != widget)
+                {
+                    UILabel label = child as UILabel;
+                    width = Mathf.Max(width, label != null ? label.printedSize.x : child.width);
+                }
+            }
+            widget.width = (int)(width + padding * 2);
+        }
+    }
+
     #endregion
 
     #region Separating Comparer

@@ -1,5 +1,4 @@
 using System;
-using Mineria.Diagnostics;
 
 /// <summary>
 /// Block cipher working on 16 byte blocks made of four 32 bit words.

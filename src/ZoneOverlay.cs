@@ -47,6 +47,11 @@ public sealed class ZoneOverlay : IItemHandler
     get { return false; }
   }
 
+  bool IItemHandler.Handle() { return IsBlocking; }
+  int IItemHandler.ActionCode { get { return Code; } }
+  object IItemHandler.RequestData { get { return Payload; } }
+  Type IItemHandler.ResponseType { get { return ResultType; } }
+
   public void Handle(object value)
   {
   }

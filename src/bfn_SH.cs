@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using Mineria.Network;
+using Component = UnityEngine.Component;
 
 public sealed class GameModeInfo
 {
@@ -847,6 +848,10 @@ public sealed class BadgeItemControl : InventoryItemPanel, IVirtualizedBadge
 	{
 		this.widget = base.UIObject.GetComponent<UIWidget>();
 	}
+	
+	public int Index { get; set; }
+	
+	public int Total { get; set; }
 	
 	public UIWidget Item
 	{

@@ -20,7 +20,7 @@ public class DefenseRepairButton : ClickableControl
 {
     public DefenseRepairButton(UnityEngine.GameObject bt, BuildingDialog dialog) : base("GUI_NewPurchaseGrid", bt, dialog) { }
 
-    protected override bool IsAvailable()
+    protected override bool CanActivate()
     {
         // Repair is offered only for a defense building in state 1, whose target is in state 0 and
         // whose health is below its template maximum.

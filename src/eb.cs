@@ -238,9 +238,9 @@ public sealed class NotificationCounter : ObservableEntity
     }
 }
 
-public sealed class GuildRankRequest2 : ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>
+public sealed class GuildPromoteReuest : ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>
 {
-    public GuildRankRequest2() : base(931, @"Guild.Rank") { }
+    public GuildPromoteReuest() : base(931, @"Guild.Rank") { }
 }
 
 public sealed class ResearchStartRequest : ServerRequest<LordInfoRequest, MapCellResponse2>

@@ -788,7 +788,7 @@ public sealed class StoreProductInfo {
 public sealed class TrainingCancelButton : ClickableControl {
   public TrainingCancelButton(GameObject root, BuildingDialog dialog) : base("VANGUARD_DIGHT", root, dialog) {}
 
-  protected override bool __n0b09ecea4619f129c732bb59() {
+  protected override bool CanActivate() {
     // This is true only with source data present and not upgrading, and with cel equal to 7 or 8.
     return GetSourceData() != null && ResolveTarget().dxz == acc.asq && !GetSourceData().IsUpgrading && (GetSourceData().cel == 7L || GetSourceData().cel == 8L);
   }

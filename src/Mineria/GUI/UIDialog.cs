@@ -42,7 +42,8 @@ namespace Mineria.GUI {
 									// This is the same thing standard UIDialogs do on iOS/Android
 			Blocked,				// Touches on this dialog prevent touches from propagating to background UI objects
 			BlockedAndTapToDismiss,	// Like blocked, but also tapping on the area that would be _behind_ the dialog closes it.
-			BlockedAndTopLevel		// Like blocked, but this dialog is always on top
+			BlockedAndTopLevel,		// Like blocked, but this dialog is always on top
+			None					// No background handling
 		}
 		public enum FullScreenEffect {
 			Disabled,	// No effect
@@ -737,9 +738,9 @@ namespace Mineria.GUI {
 			var type = this.GetType();
 			System.Reflection.MethodInfo[] methods = type.GetMethods(System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance);
 			for (int i = 0; i < methods.Length; i++) {
-				// Only the first non-public instance method named InitializeDialog is invoked. The
+				// Only the first non-public instance method named _InitializeDialog is invoked. The
 				// argument count must match one of its overloads, or Invoke throws.
-				if (methods[i].Name == "InitializeDialog") {
+				if (methods[i].Name == "_InitializeDialog") {
 					methods[i].Invoke(this, param);
 					break;
 				}

@@ -5,7 +5,6 @@ using Mineria.Network;
 using Mineria.Sound;
 using Mineria.Utils;
 using SH.GUI.Dialog;
-using SH.Network;
 using SH.Scene;
 using System;
 using UnityEngine;

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Mineria.GUI;
 using System.Collections;
+using SceneManager = UnityEngine.SceneManagement.SceneManager;
 
 namespace SH.Scene
 {

@@ -111,6 +111,25 @@ namespace SH.Scene {
 			}, UnityEngine.Mathf.Max(0f, 3.5f - (float)(System.DateTime.UtcNow - startTime).TotalSeconds));
 		}
 
+		/// <summary>
+		/// The status names the addresses of the host; the first one is taken, so that the saved
+		/// server is not restored over it.
+		/// </summary>
+		private void OnServerStatusReceived(string text) {
+			ServerStatus status = JsonHelper.cah<ServerStatus>(text);
+			if (status != null && status.Ips != null && status.Ips.Length > 0) {
+				ServerSettings.SetServerUrl(status.Ips[0]);
+			}
+		}
+
+		private void OnGameConfigReceived(string text) {
+			GameSettings2.Current = JsonHelper.cah<GameSettings2>(text);
+		}
+
+		private void OnMaintenanceStatusReceived(string text) {
+			CatalogData.Current = JsonHelper.cah<CatalogData>(text);
+		}
+
 		protected override void _DisposeInternal() {
 			if (startupController != null) {
 				// Listeners are detached before the controller is destroyed, so a late callback

@@ -1,4 +1,3 @@
-using Mineria.Data;
 
 namespace com.adjust.sdk
 {

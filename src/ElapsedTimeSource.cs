@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// A running task whose value (what is left of it) is read at a given time.
+/// </summary>
+public abstract class ElapsedTimeSource
+{
+	public abstract long ReadValue(DateTime time);
+}

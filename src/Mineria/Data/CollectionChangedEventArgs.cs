@@ -1,0 +1,26 @@
+using System;
+using System.Collections;
+
+namespace Mineria.Data
+{
+	/// <summary>
+	/// NewItems holds what was added (or the new values of a Replace), OldItems what was removed
+	/// (or the old values); the collections here fill them with a List of their item type.
+	/// </summary>
+	public class CollectionChangedEventArgs : EventArgs
+	{
+		public NotifyCollectionChangedAction Action { get; set; }
+
+		public IList NewItems { get; set; }
+
+		public IList OldItems { get; set; }
+
+		/// <summary>
+		/// The action values under the older name that some callers still use.
+		/// </summary>
+		public static class CollectionChangedAction
+		{
+			public const NotifyCollectionChangedAction Add = NotifyCollectionChangedAction.Add;
+		}
+	}
+}

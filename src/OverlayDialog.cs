@@ -1,0 +1,8 @@
+using Mineria.GUI;
+
+/// <summary>
+/// Secondary dialog shown over another one and closed with it.
+/// </summary>
+public class OverlayDialog : UIDialog
+{
+}

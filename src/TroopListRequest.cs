@@ -1,8 +1,0 @@
-public sealed class TroopListRequest : ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>
-{
-	public TroopListRequest() : base(116, StringTable.Get(-474691346))
-	{
-		// Errors from this request are not shown to the player.
-		SetShowErrors(false);
-	}
-}

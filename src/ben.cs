@@ -1,0 +1,10 @@
+/// <summary>
+/// Request id 1000, sending a continent request and receiving a guild response.
+/// </summary>
+public sealed class ben : ServerRequest<ContinentRequest, GuildResponse>
+{
+    public ben()
+      : base(1000, StringTable.Get(-474692714))
+    {
+    }
+}

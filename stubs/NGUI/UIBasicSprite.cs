@@ -1,0 +1,23 @@
+// Stand-in for the UI toolkit's UIBasicSprite: what the sprite widgets share (draw type, flip).
+public class UIBasicSprite : UIWidget
+{
+	public enum Type
+	{
+		Simple,
+		Sliced,
+		Tiled,
+		Filled,
+		Advanced,
+	}
+
+	public enum Flip
+	{
+		Nothing,
+		Horizontally,
+		Vertically,
+		Both,
+	}
+
+	public Type type = Type.Simple;
+	public Flip flip = Flip.Nothing;
+}

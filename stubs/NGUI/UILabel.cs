@@ -1,0 +1,34 @@
+// Stand-in for the UI toolkit's UILabel: a widget showing text.
+using UnityEngine;
+
+public class UILabel : UIWidget
+{
+	public enum Effect
+	{
+		None,
+		Shadow,
+		Outline,
+		Outline8,
+	}
+
+	public enum Overflow
+	{
+		ShrinkContent,
+		ClampContent,
+		ResizeFreely,
+		ResizeHeight,
+	}
+
+	public string text = string.Empty;
+	public int fontSize = 16;
+	public Effect effectStyle = Effect.None;
+	public Vector2 effectDistance = Vector2.one;
+	public Overflow overflowMethod = Overflow.ShrinkContent;
+	public bool supportEncoding = true;
+
+	/// <summary>No font is drawn, so the printed text takes the widget's size.</summary>
+	public Vector2 printedSize
+	{
+		get { return new Vector2(width, height); }
+	}
+}

@@ -1,0 +1,125 @@
+// Stand-in for the UI toolkit's UITweener: moves a value from its start to its target over the duration, frame by frame.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UITweener : MonoBehaviour
+{
+	public enum Method
+	{
+		Linear,
+		EaseIn,
+		EaseOut,
+		EaseInOut,
+	}
+
+	public enum Style
+	{
+		Once,
+		PingPong,
+	}
+
+	public Method method = Method.Linear;
+	public Style style = Style.Once;
+	public float duration = 1f;
+	public List<EventDelegate> onFinished = new List<EventDelegate>();
+
+	float mFactor;
+	float mDirection = 1f;
+
+	public void AddOnFinished(EventDelegate.Callback del)
+	{
+		EventDelegate.Add(onFinished, del);
+	}
+
+	public void SetOnFinished(EventDelegate.Callback del)
+	{
+		onFinished.Clear();
+		EventDelegate.Add(onFinished, del);
+	}
+
+	public void Play(bool forward)
+	{
+		mDirection = forward ? 1f : -1f;
+		enabled = true;
+	}
+
+	/// <summary>Puts the value back to the end the tween starts from.</summary>
+	public void ResetToBeginning()
+	{
+		mFactor = mDirection > 0f ? 0f : 1f;
+		Sample(mFactor, false);
+	}
+
+	/// <summary>Starts the object's tween of this kind (added if missing) from the beginning.</summary>
+	protected static T Begin<T>(GameObject go, float duration) where T : UITweener
+	{
+		T tween = go.GetComponent<T>();
+		if (tween == null)
+		{
+			tween = go.AddComponent<T>();
+		}
+		tween.duration = duration;
+		tween.mFactor = 0f;
+		tween.mDirection = 1f;
+		tween.onFinished.Clear();
+		tween.enabled = true;
+		return tween;
+	}
+
+	/// <summary>A duration of 0 or less reaches the target in the next frame.</summary>
+	protected void Update()
+	{
+		float step = duration > 0f ? Time.deltaTime / duration : 1f;
+		mFactor += step * mDirection;
+		if (style == Style.PingPong)
+		{
+			if (mFactor > 1f)
+			{
+				mFactor = 2f - mFactor;
+				mDirection = -mDirection;
+			}
+			else if (mFactor < 0f)
+			{
+				mFactor = -mFactor;
+				mDirection = -mDirection;
+			}
+		}
+		if (style == Style.Once && (mDirection > 0f ? mFactor >= 1f : mFactor <= 0f))
+		{
+			mFactor = mDirection > 0f ? 1f : 0f;
+			Sample(mFactor, true);
+			enabled = false;
+			EventDelegate.Execute(onFinished);
+		}
+		else
+		{
+			Sample(mFactor, false);
+		}
+	}
+
+	void Sample(float factor, bool isFinished)
+	{
+		OnUpdate(Ease(factor), isFinished);
+	}
+
+	float Ease(float v)
+	{
+		const float pi = (float)Math.PI;
+		switch (method)
+		{
+			case Method.EaseIn:
+				return 1f - (float)Math.Cos(v * pi * 0.5f);
+			case Method.EaseOut:
+				return (float)Math.Sin(v * pi * 0.5f);
+			case Method.EaseInOut:
+				return v - (float)Math.Sin(v * pi * 2f) / (pi * 2f);
+		}
+		return v;
+	}
+
+	/// <summary>Sets the tweened value for the eased factor (0 start, 1 target).</summary>
+	protected virtual void OnUpdate(float factor, bool isFinished)
+	{
+	}
+}

@@ -1,2 +1,0 @@
-// Stand-in for the engine: placeholder so the project builds.
-namespace UnityEngine { }

@@ -1,0 +1,9 @@
+// Stand-in for the engine's purchase processing results.
+namespace UnityEngine.Purchasing
+{
+	public enum PurchaseProcessingResult
+	{
+		Complete,
+		Pending
+	}
+}

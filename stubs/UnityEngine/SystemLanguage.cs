@@ -1,0 +1,48 @@
+// Stand-in for the engine's SystemLanguage: the device's language as the engine names it.
+namespace UnityEngine
+{
+	public enum SystemLanguage
+	{
+		Afrikaans,
+		Arabic,
+		Basque,
+		Belarusian,
+		Bulgarian,
+		Catalan,
+		Chinese,
+		Czech,
+		Danish,
+		Dutch,
+		English,
+		Estonian,
+		Faroese,
+		Finnish,
+		French,
+		German,
+		Greek,
+		Hebrew,
+		Hungarian,
+		Icelandic,
+		Indonesian,
+		Italian,
+		Japanese,
+		Korean,
+		Latvian,
+		Lithuanian,
+		Norwegian,
+		Polish,
+		Portuguese,
+		Romanian,
+		Russian,
+		SerboCroatian,
+		Slovak,
+		Slovenian,
+		Spanish,
+		Swedish,
+		Thai,
+		Turkish,
+		Ukrainian,
+		Vietnamese,
+		ChineseSimplified
+	}
+}
