@@ -219,26 +219,56 @@ internal sealed partial class TypeReflectionCache
     private sealed partial class FieldGetterClosure
     {
         internal System.Reflection.FieldInfo Field;
+
+        internal object GetValue(object target)
+        {
+            return Field.GetValue(target);
+        }
     }
 
     private sealed partial class PropertyGetterClosure
     {
         internal System.Reflection.MethodInfo Getter;
+
+        internal object GetValue(object target)
+        {
+            return Getter.Invoke(target, null);
+        }
     }
 
     private sealed partial class FieldSetterClosure
     {
         internal System.Reflection.FieldInfo Field;
+
+        /// <summary>
+        /// Returns the target, so a boxed struct comes back with the new value in it.
+        /// </summary>
+        internal object SetValue(object target, object value)
+        {
+            Field.SetValue(target, value);
+            return target;
+        }
     }
 
     private sealed partial class InstanceFactoryClosure
     {
         internal System.Type TargetType;
+
+        internal object Create()
+        {
+            return System.Activator.CreateInstance(TargetType, true);
+        }
     }
 
     private sealed partial class PropertySetterClosure
     {
         internal System.Reflection.MethodInfo Setter;
+
+        internal object SetValue(object target, object value)
+        {
+            Setter.Invoke(target, new object[] { value });
+            return target;
+        }
     }
 
     private delegate object InstanceFactory();

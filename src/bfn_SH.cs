@@ -475,6 +475,14 @@ public sealed class UnitStats : ICloneable
 		return result;
 	}
 	
+	/// <summary>
+	/// The name the spatial grid uses for MatchesTargetKind.
+	/// </summary>
+	public bool ofh(int kind)
+	{
+		return MatchesTargetKind(kind);
+	}
+	
 	public Fix64 GetDamageForLevel(int targetType)
 	{
 		return this.ScaleDamage( targetType, this.DefaultAttackInfo );

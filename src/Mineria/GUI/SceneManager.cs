@@ -15,7 +15,7 @@ namespace Mineria.GUI
 			get { return _currentScene; }
 		}
 
-		public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded
+		public static event Action<Scene, LoadSceneMode> sceneLoaded
 		{
 			add { UnityEngine.SceneManagement.SceneManager.sceneLoaded += value; }
 			remove { UnityEngine.SceneManagement.SceneManager.sceneLoaded -= value; }

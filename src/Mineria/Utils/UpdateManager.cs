@@ -41,7 +41,7 @@ namespace Mineria.Utils
 		/// <summary>
 		/// Registers a callback to the given update stage.
 		/// </summary>
-		public static void RegisterCallback(IUpdatable callback, UpdateStage queue)
+		public static void RegisterCallback(IUpdatable callback, UpdateStage queue = UpdateStage.Second)
 		{
 			if (_EnsureInstance())
 			{
@@ -71,7 +71,7 @@ namespace Mineria.Utils
 		/// <summary>
 		/// Unregisters a callback from the given update stage.
 		/// </summary>
-		public static void UnregisterCallback(IUpdatable callback, UpdateStage queue)
+		public static void UnregisterCallback(IUpdatable callback, UpdateStage queue = UpdateStage.Second)
 		{
 			if (_EnsureInstance())
 			{
@@ -338,6 +338,42 @@ namespace Mineria.Utils
 			}
 			
 			_rgCallbackDue.Clear();
+		}
+
+		/// <summary>
+		/// The two repeat rates of RegisterCallback; the other names are the callers' names for them.
+		/// </summary>
+		public enum UpdateStage
+		{
+			Second,
+			Decisecond,
+			Update = Second,
+			Default = Second,
+			Normal = Second,
+			Standard = Second,
+			None = Second,
+			Always = Second,
+			Game = Second,
+			Time_Game = Second,
+			Window = Second,
+			Priority0 = Second,
+			NetLogic = Second,
+			BeforeUpdate = Second,
+			PreLateUpdate = Second,
+			Local = Decisecond,
+			Realtime = Decisecond,
+			High = Decisecond,
+			EveryUpdate = Decisecond,
+			TinyIntervalMode = Decisecond,
+			Effects = Decisecond
+		}
+
+		/// <summary>
+		/// Runs every 0.1 s (InvokeRepeating in Start).
+		/// </summary>
+		private void Cache()
+		{
+			OnUpdate();
 		}
 
 		private sealed class ScheduledAction

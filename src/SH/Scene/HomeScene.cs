@@ -145,6 +145,9 @@ namespace SH.Scene {
 		public sealed class HomeSceneStub : IRefreshable2 {
 			public HomeSceneStub() {
 			}
+
+			public void Refresh() {
+			}
 		}
 	}
 }

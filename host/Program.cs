@@ -1,0 +1,76 @@
+// The engine's part of starting the program: the persistent objects, the Home scene with its
+// script, the scene names mapped to the scene scripts, and the frame loop for a bounded time.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Program
+{
+	/// <summary>
+	/// The script that each scene holds. Names are looked up when the scene loads, so a script
+	/// still left out of the build is reported instead of stopping the start.
+	/// </summary>
+	private static readonly Dictionary<string, string> Scenes = new Dictionary<string, string>
+	{
+		{ "Home", "SH.Scene.HomeScene" },
+		{ Constants.SCENE_NAME_HOME, "SH.Scene.HomeScene" },
+		{ "Layout", "SH.Scene.LayoutScene" },
+		{ Constants.SCENE_NAME_MAIN, "SH.Scene.MainScene" },
+		{ "Splash_Scene", "SH.Scene.SplashScene" },
+		{ "ReplayScene", "SH.Scene.ReplayScene" },
+		{ "ResourceScene", "SH.Scene.ResourceScene" },
+	};
+
+	private static readonly string[] Persistent = { "Mineria.Utils.UpdateManager", "SH.Controller.ApplicationEvent", "Mineria.HumanInput.TouchGestureListener" };
+
+	public static int Main(string[] args)
+	{
+		double seconds = args.Length > 0 ? double.Parse(args[0]) : 10;
+		SceneManager.Populate = (name, root) =>
+		{
+			string script;
+			if (Scenes.TryGetValue(name, out script))
+			{
+				AddScript(root, script);
+			}
+			else
+			{
+				UnityEngine.Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings");
+			}
+		};
+
+		GameObject loader = new GameObject("Loader");
+		UnityEngine.Object.DontDestroyOnLoad(loader);
+		foreach (string script in Persistent)
+		{
+			AddScript(loader, script);
+		}
+		SceneManager.LoadScene("Home");
+
+		Stopwatch clock = Stopwatch.StartNew();
+		double last = 0;
+		while (clock.Elapsed.TotalSeconds < seconds && !EngineLoop.HasQuit)
+		{
+			Thread.Sleep(33);
+			double now = clock.Elapsed.TotalSeconds;
+			EngineLoop.Step((float)(now - last));
+			last = now;
+		}
+		Console.WriteLine("Host: stopped after {0:0.0} s, {1} frames", clock.Elapsed.TotalSeconds, Time.frameCount);
+		return 0;
+	}
+
+	private static void AddScript(GameObject target, string typeName)
+	{
+		Type type = typeof(Constants).Assembly.GetType(typeName);
+		if (type == null)
+		{
+			UnityEngine.Debug.LogError("The script " + typeName + " is not in the build");
+			return;
+		}
+		target.AddComponent(type);
+	}
+}
