@@ -13,6 +13,16 @@ public static partial class AppEnvironment
   }
 
   /// <summary>
+  /// The device class by screen; Mobile is the callers' other name for Phone.
+  /// </summary>
+  public enum DeviceType
+  {
+    Phone,
+    Tablet,
+    Mobile = Phone
+  }
+
+  /// <summary>
   /// Treats a screen whose short-to-long side ratio is within 0.01 of 3:4 as a tablet; every other
   /// ratio counts as a phone.
   /// </summary>

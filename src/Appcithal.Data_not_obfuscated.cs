@@ -8,11 +8,13 @@ public sealed class UnitData : ICloneable {
     [StringKey("C")]
     public string nameKey;
     [StringKey("D")]
-    public bek unitTemplate;
+    public ResourceCost unitTemplate;
     [StringKey("E")]
-    public bez heroTemplate;
+    public UnitStats heroTemplate;
     [StringKey("F")]
     public PrefabEntry visual;
+    [Singleton]
+    public PrefabEntry Appearance { get { return visual; } }
     [StringKey("G")]
     public long experience;
     [StringKey("H")]
@@ -229,7 +231,7 @@ public sealed class GuildUpdateRequest :  ServerRequest<SettingsRequest, GiftRes
                 if ((res.Remaining & 8L) > 0) {
                     string msg = string.Format(Localization.Get("guild_formulateStrategy_hint_4"), res.Message, res.MapCell.NameWithRegion);
                     Action proc = delegate () {
-                        SH.Scene.MainScene.IntoScene((int)((long)res.MapCell.gff << 32 | res.MapCell.gfg));
+                        SH.Scene.MainScene.IntoScene((long)res.MapCell.gff << 32 | res.MapCell.gfg);
                     };
                     MessageDialog2.ShowMessageWithCallback(msg, proc);
                 } else {

@@ -232,6 +232,10 @@ public sealed class CountChoiceDialog : Mineria.GUI.UIDialog {
     public int GetSelectedIndex() {
         return selectedIndex;
     }
+
+    public void Hide() {
+        CloseDialog();
+    }
     protected void _InitializeDialog(int[] options, int selected) {
         int itemWidth = 560, itemHeight = 128;
         this._backgroundMode = Mineria.GUI.UIDialog.BackgroundMode.BlockedAndTapToDismiss;

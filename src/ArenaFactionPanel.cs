@@ -19,6 +19,45 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
     private static ConfirmDialog2.DialogCallback m_clanSwitchConfirmationHandler;
 
     /// <summary>
+    /// a_state picks the subject as in OnUpdate: 0 clan and 1 player switch, 2 player and 3 clan
+    /// signup, 4 player and 5 clan faction selection.
+    /// </summary>
+    public ArenaFactionPanel(UnityEngine.GameObject a_parent, int a_state)
+        : base("ArenaFactionPanel", a_parent)
+    {
+        m_state = a_state;
+        m_remainingTimeLabel = UIObject.GetChild<UILabel>("Time");
+        m_switchSprite = UIObject.GetChild<UISprite>("Switch");
+        m_switchStartSprite = UIObject.GetChild<UISprite>("SwitchStart");
+        m_switchSprite.gameObject.GetEventListener().onClick = _OnSwitchClick;
+        m_switchStartSprite.gameObject.GetEventListener().onClick = _OnSwitchStartClick;
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Default);
+        OnUpdate();
+    }
+
+    private void _OnSwitchClick(UnityEngine.GameObject a_go)
+    {
+        switch(m_state)
+        {
+            case 0: _CreateClanSwitchWarning(); break;
+            case 1: _CreatePlayerSwitchWarning(); break;
+            case 2: _CreatePlayerSignupWarning(); break;
+            case 3: _CreateClanSignupWarning(); break;
+            case 4: _ShowPlayerFactionSelection(); break;
+            case 5: _ShowClanFactionSelection(); break;
+        }
+    }
+
+    private void _OnSwitchStartClick(UnityEngine.GameObject a_go)
+    {
+        switch(m_state)
+        {
+            case 0: _CreateClanStartWarning(); break;
+            case 1: _CreatePlayerStartWarning(); break;
+        }
+    }
+
+    /// <summary>
     /// Runs every frame while registered and unregisters itself once the active state has nothing
     /// left to count down.
     /// </summary>
@@ -456,11 +495,21 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
     private sealed partial class GuildIdClosure
     {
         internal BlockingDialog callContext;
+
+        internal void OnResponse(PlayerSyncResponse a_response, ManagedSocket a_socket)
+        {
+            callContext.CloseDialog();
+        }
     }
 
     private sealed partial class FactionClosure
     {
         internal BlockingDialog callContext;
+
+        internal void OnResponse(CityOverviewResponse a_response, ManagedSocket a_socket)
+        {
+            callContext.CloseDialog();
+        }
     }
 
     private sealed partial class SignupClosure
@@ -472,12 +521,42 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
         {
             internal BlockingDialog callContext;
             internal SignupClosure parent;
+
+            internal void OnResponse(CityOverviewResponse a_response, ManagedSocket a_socket)
+            {
+                callContext.CloseDialog();
+                parent.owner.OnUpdate();
+            }
         }
 
         private sealed class SignupDeclineClosure
         {
             internal BlockingDialog callContext;
             internal SignupClosure parent;
+        }
+
+        /// <summary>
+        /// The player's own signup goes through request 149 with 1 to sign up and 0 to cancel.
+        /// </summary>
+        internal void OnSignupConfirmed(int a_buttonindex)
+        {
+            _Send(a_buttonindex, 1);
+        }
+
+        internal void OnCancelConfirmed(int a_buttonindex)
+        {
+            _Send(a_buttonindex, 0);
+        }
+
+        private void _Send(int a_buttonindex, int a_signup)
+        {
+            if(a_buttonindex == 0)
+            {
+                var closure = new SignupConfirmClosure();
+                closure.parent = this;
+                closure.callContext = BlockingDialog.CreateBlockingDialog();
+                new GetArenaInfoProtocol().WithRequest(new PlayerActionRequest() { Count = a_signup }).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(closure.OnResponse));
+            }
         }
     }
 
@@ -490,12 +569,46 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
         {
             internal BlockingDialog callContext;
             internal SignupStateClosure parent;
+
+            internal void OnResponse(PlayerSyncResponse a_response, ManagedSocket a_socket)
+            {
+                callContext.CloseDialog();
+                parent.owner.OnUpdate();
+            }
         }
 
         private sealed class SignupSecondaryClosure
         {
             internal BlockingDialog callContext;
             internal SignupStateClosure parent;
+        }
+
+        /// <summary>
+        /// The guild's signup goes through request 934 with the guild id and 1 to sign up, 0 to
+        /// cancel.
+        /// </summary>
+        internal void OnSignupConfirmed(int a_buttonindex)
+        {
+            _Send(a_buttonindex, 1);
+        }
+
+        internal void OnCancelConfirmed(int a_buttonindex)
+        {
+            _Send(a_buttonindex, 0);
+        }
+
+        private void _Send(int a_buttonindex, int a_signup)
+        {
+            if(a_buttonindex == 0)
+            {
+                var closure = new SignupPrimaryClosure();
+                closure.parent = this;
+                closure.callContext = BlockingDialog.CreateBlockingDialog();
+                ProfileUpdateRequest request = new ProfileUpdateRequest();
+                request.Build = guild.Id;
+                request.WriteVersion(a_signup);
+                new PvpRequest().WithRequest(request).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(closure.OnResponse));
+            }
         }
     }
 }

@@ -128,6 +128,20 @@ public sealed class ArmyData : ObservableEntity, IAssignable, IComparable<ArmyDa
             }
         }
     }
+    /// <summary>
+    /// Other names of the fields above.
+    /// </summary>
+    [Singleton] public string ccd { get { return Id; } set { Id = value; } }
+    [Singleton] public LordInfo cce { get { return Sender; } set { Sender = value; } }
+    [Singleton] public string ccf { get { return Title; } set { Title = value; } }
+    [Singleton] public string ccg { get { return Content; } set { Content = value; } }
+    [Singleton] public DateTime cch { get { return SentAt; } }
+    [Singleton] public byte cci { get { return Flags; } set { Flags = value; } }
+    [Singleton] public byte ccj { get { return Status; } }
+    [Singleton] public string Subject { get { return Title; } set { Title = value; } }
+    [Singleton] public DateTime SentTime { get { return SentAt; } }
+    [Singleton] public string TranslatedContent { get { return CustomContent; } }
+    [Singleton] public string Language { get { return CustomContent; } set { CustomContent = value; } }
 #endregion properties
 
 #region methods

@@ -2,7 +2,6 @@ using Mineria.GUI;
 using Mineria.Utils;
 using SH.GUI;
 using SH.Model;
-using SH.Model.Equipments;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

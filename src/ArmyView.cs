@@ -391,7 +391,7 @@ public sealed class ArmyView : ObservableEntity, IArmyUnit, IUpdatable, System.C
         m_attack -= handler;
     }
 
-    public void Charge(Fix64 amount, int virusLevel) { }
+    public void ApplyDamage(Fix64 amount, int virusLevel) { }
     
     /// <summary>
     /// Shield only forces a full state resync.

@@ -498,9 +498,9 @@ public sealed class RegisterRequest : ServerRequest<PlayerActionRequest, CityOve
 	}
 }
 
-public sealed class TrainingRequest : ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>
+public sealed class kg : ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>
 {
-	public TrainingRequest() : base(147, StringTable.igx(-474691305))
+	public kg() : base(147, StringTable.igx(-474691305))
 	{
 	}
 }

@@ -957,6 +957,10 @@ public sealed class SlotView
 	{
 		return MineriaExtensions.GetChild<UISprite>(this._gameObject, StringTable.igx(-474652315));
 	}
+
+	public UnityEngine.GameObject dnr() { return GetGameObject(); }
+	public UILabel njv() { return GetLabel(); }
+	public UISprite njw() { return GetSprite(); }
 }
 
 public sealed partial class GuildInviteDialog : AnchoredPopupDialog
@@ -1264,6 +1268,14 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 		public FirstMessageHolder()
 		{
 		}
+
+		/// <summary>
+		/// Shows the bookmarked spot on the map.
+		/// </summary>
+		internal void doe()
+		{
+			SH.Scene.MainScene.ToggleTileAt(WorldMap.Current.FindContinent(message.ContinentCode), new Vector2(message.PosX, message.PosY));
+		}
 	}
 	
 	private sealed partial class MessageHolder
@@ -1272,6 +1284,22 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 
 		public MessageHolder()
 		{
+		}
+
+		/// <summary>
+		/// Shows the bookmarked spot on the map.
+		/// </summary>
+		internal void dog()
+		{
+			SH.Scene.MainScene.ToggleTileAt(WorldMap.Current.FindContinent(message.ContinentCode), new Vector2(message.PosX, message.PosY));
+		}
+
+		/// <summary>
+		/// Labels the button with the bookmark's description.
+		/// </summary>
+		internal void dog(GameObject button)
+		{
+			button.GetComponentInChildren<UILabel>().text = message.Description;
 		}
 	}
 	
@@ -1282,6 +1310,24 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 		public GuildJoinHolder()
 		{
 		}
+
+		/// <summary>
+		/// The apply button is greyed unless Guild.RequestJoinGuild would send the request: no guild yet, the
+		/// same faction and enough level.
+		/// </summary>
+		internal void doi(GameObject button)
+		{
+			MineriaExtensions.Grayscale(button, Player.Current.GuildInfo != null || guild.Faction != Player.Current.Faction || Player.Current.Level < guild.PowerLvRequired);
+		}
+
+		/// <summary>
+		/// The join button is greyed unless Guild.RequestJoinGuildThen would send the request: no guild yet, the
+		/// same faction and enough level.
+		/// </summary>
+		internal void doj(GameObject button)
+		{
+			MineriaExtensions.Grayscale(button, Player.Current.GuildInfo != null || guild.Faction != Player.Current.Faction || Player.Current.Level < guild.PowerLvRequired);
+		}
 	}
 	
 	private sealed partial class ApplicantHolder
@@ -1290,6 +1336,22 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 
 		public ApplicantHolder()
 		{
+		}
+
+		/// <summary>
+		/// Shows the bookmarked spot on the map.
+		/// </summary>
+		internal void dol()
+		{
+			SH.Scene.MainScene.ToggleTileAt(WorldMap.Current.FindContinent(applicant.ContinentCode), new Vector2(applicant.PosX, applicant.PosY));
+		}
+
+		/// <summary>
+		/// Labels the button with the bookmark's description.
+		/// </summary>
+		internal void dol(GameObject button)
+		{
+			button.GetComponentInChildren<UILabel>().text = applicant.Description;
 		}
 	}
 }

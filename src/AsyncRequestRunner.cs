@@ -20,16 +20,26 @@ public sealed class AsyncRequestRunner<T0> : DisposableObject, IPathFinder where
         set { mRoute = value; }
     }
 
-    public List<Point> SearchWindow(int imageTypeId, int packageId, int level, int minX, int minY, int width)
+    public IPathRoute GetRoute()
+    {
+        return mRoute;
+    }
+
+    public void SetRoute(IPathRoute route)
+    {
+        mRoute = route;
+    }
+
+    public List<Point> FindPath(int imageTypeId, int packageId, int level, int minX, int minY, int width)
     {
         // Blocks the calling thread until the worker signals the wait handle.
-        System.IAsyncResult result = SearchWindow(imageTypeId, packageId, level, minX, minY, width, null);
-        List<Point> info = SearchWindow(result);
+        System.IAsyncResult result = BeginFindPath(imageTypeId, packageId, level, minX, minY, width, null);
+        List<Point> info = EndFindPath(result);
         ResourceHelper.DestroyAndClear<System.IAsyncResult>(ref result);
         return info;
     }
 
-    public System.IAsyncResult SearchWindow(int imageTypeId, int packageId, int level, int minX, int minY, int width, object state)
+    public System.IAsyncResult BeginFindPath(int imageTypeId, int packageId, int level, int minX, int minY, int width, object state)
     {
         // A new request is created per call, so calls do not share state.
         T0 t0 = System.Activator.CreateInstance<T0>();
@@ -38,7 +48,7 @@ public sealed class AsyncRequestRunner<T0> : DisposableObject, IPathFinder where
         return (System.IAsyncResult)t0;
     }
 
-    public List<Point> SearchWindow(System.IAsyncResult asyncResult)
+    public List<Point> EndFindPath(System.IAsyncResult asyncResult)
     {
         List<Point> result = null;
         if (asyncResult.AsyncWaitHandle.WaitOne())

@@ -148,7 +148,7 @@ class AttackBehavior : MapUnit
                else if (LastAttackTime.AddMilliseconds (UnitInfo.DefaultAttackInfo.khv) < DateTime.UtcNow)
                {
                   LastAttackTime = DateTime.UtcNow;
-                  Listeners (this, null);
+                  Listeners.Invoke (this, null);
 
                   // One chance in ten (Range is 0 to 9) per attack to repath while the target is
                   // still in range.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Mineria;
-using Mineria.Statistics;
 using UnityEngine;
 using Mineria.Data;
 using SH.Model;

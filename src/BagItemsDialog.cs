@@ -75,6 +75,17 @@ public sealed partial class BagItemsDialog : ResourceBadgeDialog
         }
     }
     /// <summary>
+    /// Use and equip go through the item's own use rules.
+    /// </summary>
+    private void HandleCloseDialog(Item item, ItemAction option, object passin)
+    {
+        if (option == ItemAction.Use || option == ItemAction.Equip)
+        {
+            Item.UseItem(Player.Current, item.Type);
+        }
+    }
+
+    /// <summary>
     /// Removes items whose amount has reached 0. The view is redrawn only when something was
     /// removed.
     /// </summary>

@@ -31,6 +31,12 @@ public sealed class BattleUnit : ICloneable
     [StringKey("H")]
     public int MaxHealth;
 
+    /// <summary>
+    /// Target preference (1 non-defense, 2 single target), kept in the Health slot.
+    /// </summary>
+    [Singleton]
+    public int Preference { get { return Health; } }
+
     [StringKey("I")]
     public string DisplayName;
 

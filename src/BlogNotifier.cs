@@ -45,5 +45,10 @@ public sealed partial class BlogNotifier
     private sealed partial class BlogDialogState
     {
         internal IHostingDialog host;
+
+        internal void OnBlogClosed(UIDialog dialog)
+        {
+            host.IsLoading = false;
+        }
     }
 }

@@ -6,6 +6,29 @@ public sealed class BonusCatalog
     [StringKey("B")]
     public CityBonus[] entries;
 
+    [Singleton]
+    public CityBonus[] Bonuses { get { return entries; } }
+
+    /// <summary>
+    /// The entry with this bonus id, or null.
+    /// </summary>
+    public CityBonus GetByID(int bonusId)
+    {
+        CityBonus lResult = null;
+        if (entries != null)
+        {
+            for (int i = 0; i < entries.Length; i++)
+            {
+                if (entries[i] != null && entries[i].BonusId == bonusId)
+                {
+                    lResult = entries[i];
+                    break;
+                }
+            }
+        }
+        return lResult;
+    }
+
     /// <summary>
     /// Indexes at or past Length return null. A negative index throws, as C# arrays do.
     /// </summary>

@@ -29,6 +29,13 @@
 
     [StringKey("I")] public int SortOrder;
 
+    /// <summary>
+    /// Points a talent level costs (I) and its icon prefab (F).
+    /// </summary>
+    [Singleton] public int PointCost { get { return SortOrder; } }
+
+    [Singleton] public string IconPrefab { get { return Tag; } }
+
     [Singleton]
     public CityBonus BonusInfo
     {

@@ -925,7 +925,7 @@ public sealed partial class Building : ObservableEntity
 	{
 		// 0L ~ Info.Capacity
 		// amortize activation cost
-		var energy = Info.Capacity;
+		Int64 energy = Info.Capacity;
 
 		if (EnergyRecoveryReady > time)
 		{
@@ -1464,6 +1464,30 @@ public sealed partial class Building : ObservableEntity
 				ResourceShortageDialog.OpenCostRequest((Int64)Math.Ceiling(cost.GetCost(Parent))).OnOk(() => OnRepairResourceShortage(cost, user, time, showMessage));
 			}
 		}
+	}
+
+	/// <summary>
+	/// The shortage dialog's confirm buys the missing resources and tries the action again.
+	/// </summary>
+	private void OnRepairResourceShortage(ResourceCost cost, Player user, DateTime time, Boolean showMessage)
+	{
+		var missing = cost.ComputeShortfall(Parent);
+		Parent.BuyResource(user, missing.Crystal, missing.Mithril, missing.Gold);
+		RepairBuilding(user, time, showMessage);
+	}
+
+	private void OnUpgradeResourceShortage(MapObjectData next, Player user, DateTime time, Boolean simulate)
+	{
+		var missing = next.Sprite.ComputeShortfall(Parent);
+		Parent.BuyResource(user, missing.Crystal, missing.Mithril, missing.Gold);
+		BuildOrUpgrade(user, time, simulate);
+	}
+
+	private void OnResearchResourceShortage(Technology next, Player user, Int32 tech_id, DateTime time)
+	{
+		var missing = next.category.ComputeShortfall(Parent);
+		Parent.BuyResource(user, missing.Crystal, missing.Mithril, missing.Gold);
+		StartTechnologyResearch(user, tech_id, time);
 	}
 
 	public Boolean BuildOrUpgrade(Player user, DateTime time, Boolean simulate)
@@ -2930,6 +2954,14 @@ public sealed partial class Building : ObservableEntity
 			}
 		}
 	}
+
+	public void cfz(DateTime time) { FreeUpgrade(time); }
+
+	[Singleton]
+	public Int64 cel { get { return BuildingType; } }
+
+	[Singleton]
+	public Int64 TypeId { get { return BuildingType; } }
 
 	public void FreeUpgrade(DateTime time)
 	{

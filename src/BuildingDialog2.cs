@@ -8,6 +8,27 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
         internal long repairCost;
 
         internal BuildingDialog2 owner;
+
+        /// <summary>
+        /// Without a building the dialog repairs the whole city.
+        /// </summary>
+        internal void OnRepairClicked(UnityEngine.GameObject target)
+        {
+            if (owner._building != null)
+                owner._city.Repair(Player.Current, owner._building);
+            else
+                owner._city.RepairAll(Player.Current);
+            owner.CloseDialog();
+        }
+
+        internal void OnGemRepairClicked(UnityEngine.GameObject target)
+        {
+            if (owner._building != null)
+                owner._city.BuyRepair(Player.Current, owner._building);
+            else
+                owner._city.BuyRepairAll(Player.Current);
+            owner.CloseDialog();
+        }
     }
 
     private sealed partial class UpgradeCostCapture
@@ -15,6 +36,16 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
         internal long upgradeCost;
 
         internal BuildingDialog2 owner;
+
+        internal void OnUpgradeClicked(UnityEngine.GameObject target)
+        {
+            owner.ConfirmUpgrade();
+        }
+
+        internal void OnGemUpgradeClicked(UnityEngine.GameObject target)
+        {
+            owner.ConfirmGemUpgrade(upgradeCost);
+        }
     }
 
     private sealed partial class ReferralCapture
@@ -22,6 +53,15 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
         internal long referralCode;
 
         internal BuildingDialog2 owner;
+
+        /// <summary>
+        /// Only a result of 0 goes on to the gem message.
+        /// </summary>
+        internal void OnConfirmResult(int result)
+        {
+            if (result == 0)
+                owner.ShowGemUpgradeMessage(referralCode);
+        }
     }
 
     public enum DialogMode

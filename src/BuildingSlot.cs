@@ -12,6 +12,9 @@ public sealed class BuildingSlot : ObservableEntity
     [StringKey("A")]
     public int BuildingId;
 
+    [Singleton]
+    public int cps { get { return BuildingId; } }
+
     /// <summary>
     /// Holds the current level of the technology the player has researched.
     /// </summary>
@@ -304,6 +307,8 @@ public sealed class BuildingSlot : ObservableEntity
     /// Returns the price to complete this task immediately.
     /// </summary>
     /// <param name="completionTime">The time to measure the remaining time from.</param>
+    public long ngp(DateTime completionTime) { return GetRemainingSeconds(completionTime); }
+
     public long GetRemainingSeconds(DateTime completionTime)
     {
         // The span is cast to whole seconds by truncation, so 59.9 seconds is priced as 59; a

@@ -7,6 +7,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using UnityEngine;
+using CityState = CityBase.CityState;
+using UpdateStage = Mineria.Utils.UpdateManager.UpdateStage;
 
 public sealed class BuildingView : DisposableObject, IUpdatable
 {

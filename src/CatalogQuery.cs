@@ -127,6 +127,16 @@ public sealed class ByteGrid : Mineria.Data.DisposableObject, IPathRoute
 }
 public sealed partial class PurchaseData
 {
+    /// <summary>
+    /// The store's state of a purchase.
+    /// </summary>
+    public enum PurchaseState2
+    {
+        Purchased,
+        Canceled,
+        Refunded
+    }
+
     [StringKey("packageName")]
     public string PackageName;
     [StringKey("orderId")]

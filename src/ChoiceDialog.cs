@@ -45,7 +45,7 @@ public sealed class ChoiceDialog : UIDialog
 			
 			b.GetEventListener().onClick = delegate(GameObject arg1) {
 				this.selectedIndex = damnit;
-				this.ClosePopup();
+				this.CloseDialog();
 				return;
 			};
 		}

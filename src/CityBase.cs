@@ -18,6 +18,13 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 	[StringKey("C")] public long PosY;
 
+	[Singleton] public long X { get { return PosX; } }
+	[Singleton] public long Y { get { return PosY; } }
+	[Singleton] public long MapX { get { return PosX; } }
+	[Singleton] public long MapY { get { return PosY; } }
+	[Singleton] public long CityX { get { return PosX; } }
+	[Singleton] public long CityY { get { return PosY; } }
+
 	[Singleton] public ResourceInfo resourceInfo;
 
 	[Singleton] public CityState state;
@@ -848,7 +855,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 	[Singleton] private BitGrid grid;
 	public bool IsOccupied(Point position)
 	{
-		return grid.CellValue((int)(position.X + ViewOffsetX), (int)(position.Y + ViewOffsetX));
+		return grid.CellValue((int)(position.X + ViewOffsetX), (int)(position.Y + ViewOffsetX)) != 0;
 	}
 	[Singleton] public IPathRoute GridWithBorder { get { return gridWithBorder; } }
 	[Singleton] private BitGrid gridWithBorder;
@@ -1706,6 +1713,16 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 			}
 		}
 		return valid;
+	}
+
+	public bool HasBuilding(long type, long level)
+	{
+		return CheckSelfCondition(type, level);
+	}
+
+	public bool dzo(long type, long level)
+	{
+		return CheckSelfCondition(type, level);
 	}
 
 	public bool CheckSelfCondition(long type, long level)
@@ -3408,6 +3425,107 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		}
 	}
 
+	/// <summary>
+	/// A point is on the city path when no building or layout block covers it.
+	/// </summary>
+	public bool CheckCityPath(Point position)
+	{
+		return !IsOccupied(position);
+	}
+
+	public void OnBuildingStateChanged(Building building, long oldState, long newState)
+	{
+		NotifyStateChanged(building);
+	}
+
+	/// <summary>
+	/// A working barracks or hospital holds a sage.
+	/// </summary>
+	public void OnBuildingIsWorkingChanged(Building building)
+	{
+		_NotifyPropertyChanged(nameof(AvailableSageCount));
+	}
+
+	public void RefreshTroopCapacity(Troop troop)
+	{
+		_NotifyPropertyChanged(nameof(AvailableTroopCapacity));
+	}
+
+	public void ReleaseTroopCapacity(Troop troop)
+	{
+		_NotifyPropertyChanged(nameof(AvailableTroopCapacity));
+	}
+
+	/// <summary>
+	/// Runs the queues at the current time, which ends the training a speed-up has finished.
+	/// </summary>
+	public void RunCompleteCurTraining(Building building)
+	{
+		_InvalidateQueue(ServerClock.GetServerNow());
+	}
+
+	public void OnBuildingTrainingComplete(Troop[] added, Building building) { AddTroops(added, building); }
+	public void RunBuildingTechnology(BuildingSlot slot, int oldLevel, int newLevel) { OnTechnologyChanged(slot, oldLevel, newLevel); }
+	public bool CheckDependency(long type, long level) { return CheckSelfCondition(type, level); }
+	public bool HasBuildingLevel(long type, long level) { return CheckSelfCondition(type, level); }
+	public bool MeetsRequirement(long type, long level) { return CheckSelfCondition(type, level); }
+	public bool dzo(Building building, Troop[] toTrain) { return TrainTroops(building, toTrain); }
+	public bool dzp(Building building, Troop[] toQueue) { return QueueTroopTraining(building, toQueue); }
+	public bool dzo(Player player, Building building, Troop[] queueOfTroop) { return BuyInstantTraining(player, building, queueOfTroop); }
+	public bool dzo(Player player, Building building, bool confirm) { return ConfirmConstruction(player, building, confirm); }
+	public bool ConfirmMove(Player player, Building building, bool confirm) { return ConfirmConstruction(player, building, confirm); }
+	public void dzo(Player player, long crystal, long mithril, long gold) { BuyResource(player, crystal, mithril, gold); }
+	public int dzo(DateTime now) { return CountUnboostedBarracks(now); }
+	public int dzp(DateTime now) { return BarrackBoostCostTotal(now); }
+	public void dzq(Player player) { PurchaseAllTroopBoosts(player); }
+	public void dzq(Building building) { NotifyStateChanged(building); }
+	public void dzr(Building building) { InstantDemolish(building); }
+	public void dzr(Player player, Building building, int techId) { SpeedUpTechnology(player, building, techId); }
+	public void dzt(Player player, Building building, int itemId) { SpeedUpTrainingWithItem(player, building, itemId); }
+	public void dzu(Player player, Building building) { PurchaseTroopBoost(player, building); }
+	public void dzv(Building building) { Harvest(building); }
+	public void CollectResources(Building building) { Harvest(building); }
+	public void nln(Building building, Troop troop) { RemoveTroopsFromTraining(building, troop); }
+	public void InstantUpgrade(Player player, Building building) { PurchaseUpgrade(player, building); }
+	public void StartResearch(Player player, Building building, int techId) { StartTechnologyResearch(player, building, techId); }
+	public void CompleteResearch(Player player, Building building, int techId) { SpeedUpTechnology(player, building, techId); }
+	public void BuyResearch(Player player, Building building, int techId) { StartTechnologyUpgrade(player, building, techId); }
+	public void CancelResearch(Player player, Building building, int techId) { CancelTechnologyResearch(player, building, techId); }
+	public void UseResearchSpeedupItem(Player player, Building building, int techId, int itemId) { SpeedUpTechnologyWithItem(player, building, techId, itemId); }
+	public Building GetBuilding(int type) { return FindBuildingOfType(type); }
+	public Building GetBuildingAt(long buildingId) { return FindBuilding(buildingId); }
+	public void ApplyBonusChange(float oldBuff, float newBuff) { ApplyHealthBuff(oldBuff, newBuff); }
+	[Singleton] public long CityModelX { get { return PosX; } set { PosX = value; } }
+	[Singleton] public long CityModelY { get { return PosY; } set { PosY = value; } }
+	public Point CheckCityLayout(Building building, int x, int y) { return GetBuildingPoint(building, x, y); }
+	public void AddHandler(TroopsAddedHandler callback) { RegisterTroopChanged(callback); }
+	public void RemoveHandler(TroopsAddedHandler callback) { UnregisterTroopChanged(callback); }
+	public void AddHandler(BuildingUpgradedHandler callback) { RegisterUpgrading(callback); }
+	public void RemoveHandler(BuildingUpgradedHandler callback) { UnregisterUpgrading(callback); }
+	public void AddHandler(ValueCallback<Building> callback) { RegisterStateChanged(callback); }
+	public void RemoveHandler(ValueCallback<Building> callback) { UnregisterStateChanged(callback); }
+	public void dzo(Player player, Building building, int itemId) { SpeedUpBuildingWithItem(player, building, itemId); }
+	public void dzo(EventHandler callback) { RegisterLayoutChanged(callback); }
+	public void dzp(EventHandler callback) { UnregisterLayoutChanged(callback); }
+	public void OnCALLBACK_BuildingUpgradeCreate(Building building) { Upgrade(Player.Current, building); }
+	public void OnCALLBACK_BuildingUpgradeExpedite(Building building) { SpeedUpUpgrade(Player.Current, building); }
+	public bool dzo(long buildingType, int x, int y) { return Construct(buildingType, x, y); }
+	public void AddTechChangedListener(TechChangedHandler callback) { RegisterTechChanged(callback); }
+	public void RemoveTechChangedListener(TechChangedHandler callback) { UnregisterTechChanged(callback); }
+	public void AddTownHallUpgradedHandler(EventHandler callback) { RegisterLayoutChanged(callback); }
+	public void RemoveTownHallUpgradedHandler(EventHandler callback) { UnregisterLayoutChanged(callback); }
+	[Singleton] public ObservableList<Troop> Troops { get { return troops; } }
+	[Singleton] public long TileX { get { return PosX; } }
+	[Singleton] public long TileY { get { return PosY; } }
+	[Singleton] public CityState dxz { get { return state; } }
+	[Singleton] public long dxp { get { return PosX; } set { PosX = value; } }
+	[Singleton] public long dxq { get { return PosY; } set { PosY = value; } }
+	[Singleton] public ObservableList<Building> dxs { get { return buildings; } }
+	[Singleton] public ObservableList<Building> Buildings { get { return buildings; } }
+	[Singleton] public string CityId { get { return Id; } }
+	public Building nlf(int type) { return FindBuildingOfType(type); }
+	public void UseTeleportation(int itemId) { TeleportToCell(itemId); }
+
 	private static void RecalculatePlayerPower()
 	{
 		Player.Current.RecalculatePower();
@@ -3415,6 +3533,15 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 	private sealed partial class BuildQueueContext
 	{
+		internal void dzy()
+		{
+			task.ReadValue(ServerClock.GetServerNow());
+			if (placement.city.HasFreeBuilder(placement.buildingType))
+			{
+				placement.city.Construct(placement.buildingType, placement.x, placement.y);
+			}
+		}
+
 		internal ElapsedTimeSource task;
 		internal PlaceBuildingContext placement;
 	}
@@ -3429,6 +3556,16 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 	private sealed partial class PlaceBuildingContext
 	{
+		/// <summary>
+		/// The shortage dialog's confirm buys what is missing and builds again.
+		/// </summary>
+		internal void eap()
+		{
+			ResourceLoot missing = info.Sprite.lrx(city);
+			city.BuyResource(Player.Current, missing.Crystal, missing.Mithril, missing.Gold);
+			city.Construct(buildingType, x, y);
+		}
+
 		internal long buildingType;
 		internal int x;
 		internal int y;
@@ -3438,12 +3575,29 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 	private sealed partial class TroopsAddContext
 	{
+		/// <summary>
+		/// New troops change the lord's power.
+		/// </summary>
+		internal void ebc()
+		{
+			RecalculatePlayerPower();
+		}
+
 		internal Building building;
 		internal CityBase city;
 	}
 
 	private sealed partial class TrainQueueContext
 	{
+		internal void ebo()
+		{
+			task.ReadValue(ServerClock.GetServerNow());
+			if (train.city.AvailableSageCount > 0)
+			{
+				train.city.TrainTroops(train.building, train.troops);
+			}
+		}
+
 		internal ElapsedTimeSource task;
 		internal TroopTrainContext train;
 	}
@@ -3480,6 +3634,11 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 		private sealed partial class TeleportResultContext
 		{
+			internal void ebx()
+			{
+				teleport.FocusCity();
+			}
+
 			internal MapCellResponse2 response;
 			internal TeleportContext teleport;
 		}
@@ -3494,6 +3653,21 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 	private sealed partial class TeleportAltContext
 	{
+		internal void ecs(MapCellResponse2 response, ManagedSocket socket)
+		{
+			ContinentManager.Instance.drr(cell.MapLocation, 11, 1, StringTable.igx(-474678366));
+			ContinentManager.Instance.drr(city.MapLocation, 11, 1, StringTable.igx(-474678366));
+			if (response != null && response.Error == null && response.Cell != null)
+			{
+				city.PosX = response.Cell.X;
+				city.PosY = response.Cell.Y;
+				city.MapCellID = response.Cell.MapCellID;
+				ContinentManager.Instance.drq(response.Cell, 1);
+				Player.Current.BuyAndConsume(itemId, 1);
+				Player.Current.Report.lbv();
+			}
+		}
+
 		internal MapCell cell;
 		internal int itemId;
 		internal CityBase city;
@@ -3501,8 +3675,49 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 	private sealed partial class UpgradeRetryContext
 	{
+		internal void edb()
+		{
+			task.ReadValue(ServerClock.GetServerNow());
+			if (move.city.HasFreeBuilder(move.building.BuildingType))
+			{
+				move.city.ConfirmConstruction(move.player, move.building, move.confirm);
+			}
+		}
+
 		internal ElapsedTimeSource task;
 		internal MoveBuildingContext move;
+	}
+
+	/// <summary>
+	/// What the city is shown for; the other names are the callers' names for the same states.
+	/// </summary>
+	public enum CityState
+	{
+		Normal,
+		Spy,
+		Army,
+		Remote,
+		Layout,
+		MergeLayout,
+		Tutorial,
+		Preview,
+		Battle,
+		Own = Normal,
+		None = Normal,
+		DEFAULT = Normal,
+		IDLE = Normal,
+		Idle = Normal,
+		Upgrading = Normal,
+		State_StandBy = Normal,
+		Protected = Normal,
+		SPY = Spy,
+		Spied = Spy,
+		Enemy = Spy,
+		IGNORED = Spy,
+		Scouting = Spy,
+		Mayhem = Spy,
+		BOARD_OTHER = Remote,
+		Build = Layout
 	}
 
 	public delegate void BuildingUpgradedHandler(Building building, long oldLevel, long newLevel);

@@ -312,5 +312,23 @@ public sealed partial class CityBuildingDialog : ControlGridDialog
     {
         internal MapObjectData buildingInfo;
         internal CityBuildingDialog owner;
+
+        /// <summary>
+        /// Places the building at the grid point under the screen centre (the city searches
+        /// outward from there for a free spot) and closes the dialog once it is placed.
+        /// </summary>
+        internal void bwr(GameObject target)
+        {
+            Vector2 centre = ScreenGeometry.ScreenToGridPosition(GameViewHelper.GetCamera(), new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+            if (Player.Current.MainCity.Construct(buildingInfo.Id, Mathf.FloorToInt(centre.x), Mathf.FloorToInt(centre.y)))
+            {
+                owner.Host.Dialog.CloseDialog();
+            }
+        }
+
+        internal void bws(GameObject target)
+        {
+            MessageDialog4.Create(buildingInfo.Name, buildingInfo.Description);
+        }
     }
 }

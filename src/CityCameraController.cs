@@ -214,6 +214,14 @@ public sealed class CityCameraController : ObservableEntity, IZoomable, INotifyP
         _HandleBounds();
     }
 
+    /// <summary>
+    /// For a camera moved from outside, such as by a tween: clamps it like a drift move does.
+    /// </summary>
+    public void ofo()
+    {
+        _OnPositionChanged(this, EventArgs.Empty);
+    }
+
     #region Gesture Handlers
 
     /// <summary>

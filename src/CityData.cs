@@ -13,6 +13,10 @@ public sealed class CityData : ObservableEntity, IAssignable
 	public String Name;
 	[StringKey("B")]
 	public Int32 HeroId;
+	[Singleton]
+	public Int32 exk { get { return HeroId; } }
+	[Singleton]
+	public Int32 HeroClass { get { return HeroId; } }
 	[StringKey("C")]
 	public String Label;
 	[Singleton]
@@ -21,6 +25,8 @@ public sealed class CityData : ObservableEntity, IAssignable
 	private Int32 m_State;
 	[StringKey("F")]
 	public Talent[] Stations;
+	[Singleton]
+	public Talent[] Skills { get { return Stations; } }
 	[Singleton]
 	private Int32 m_BaseEnergy;
 	[Singleton]

@@ -34,4 +34,10 @@ public class CityOverviewResponse : BaseResponse
     public ItemInfo2[] Buildings;
     [StringKey("M")]
     public bool IsSuccess;
+
+    [Singleton]
+    public Player dga
+    {
+        get { return Player; }
+    }
 }

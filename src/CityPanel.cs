@@ -12,8 +12,6 @@ using Mineria.GUI;
 using Mineria.Utils;
 
 using SH.Model;
-using SH.Extensions;
-using SH.GUI.PopupMessage;
 using SH.GUI.Control;
 using SH.GUI.Dialog;
 
@@ -951,6 +949,27 @@ public sealed partial class CityPanel : DisposableObject, IUpdatable
 	private static void OnFirstBuyerOfferClick( [NotNull] GameObject obj )
 	{
 		FirstTimeDealDialog.Create();
+	}
+
+	/// <summary>
+	/// The portrait opens the lord's profile.
+	/// </summary>
+	private void OnPortraitClick( [NotNull] GameObject obj )
+	{
+		MainMenuDialog.OpenFor( ( IHostingDialog )FullScreenDialog.ShowBlue(), m_Player );
+	}
+
+	/// <summary>
+	/// The main resource window explains the points of the current mode.
+	/// </summary>
+	private void OnResourceChangeClick( [NotNull] GameObject obj )
+	{
+		MessageDialog4.Create( Localization.Get( this.GetCurrentPointLabel() ), Localization.Get( this.GetCurrentPointKey() ) );
+	}
+
+	private void OnRatingAnimationClick( [NotNull] GameObject obj )
+	{
+		this.OnRatingButtonClick();
 	}
 
 	/// <summary>

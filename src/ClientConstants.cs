@@ -99,6 +99,26 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
 		return flippedTag;
 	}
 
+	public static int GetEnemySide(int unitTag)
+	{
+		return _FlipUnitTag(unitTag);
+	}
+
+	public static int GetOpponentTag(int unitTag)
+	{
+		return _FlipUnitTag(unitTag);
+	}
+
+	public static int InvertUnitTag(int unitTag)
+	{
+		return _FlipUnitTag(unitTag);
+	}
+
+	public static bool HasText(string text)
+	{
+		return !string.IsNullOrEmpty(text);
+	}
+
 	public ClientConstants( int id, int tag, int type, int unitLevel, int unitAmount, PrefabEntry viewInfo, UnitStats armyUnitInfo, int x, int y, long capacity, bool upgrading, LootRecord data, IBattleContext battleInfo )
 	{
 		_id = id;
@@ -399,7 +419,7 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
 	public void ApplyDamage(Fix64 damage, int source)
 	{
 		// In test mode, on the listed AI version, damage is ignored entirely.
-		if ((_isTestMode) && (GetAiVersion(_logicGrid.Engine.__nd622e2bee2f56c1251329ac4()) == "1.7.7"))
+		if ((_isTestMode) && (GetAiVersion(_logicGrid.Engine.GetIntervalName()) == "1.7.7"))
 		{
 			return;
 		}

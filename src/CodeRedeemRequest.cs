@@ -18,6 +18,18 @@ public sealed class CodeRedeemRequest : BaseRequest
 	[StringKey("D")]
 	public string Token;
 
+	/// <summary>
+	/// Another name of Kind.
+	/// </summary>
+	[Singleton]
+	public int ImageId { get { return Kind; } set { Kind = value; } }
+
+	[Singleton]
+	public int ItemType { get { return Kind; } set { Kind = value; } }
+
+	[Singleton]
+	public int img { get { return Kind; } set { Kind = value; } }
+
 	public string GetCode()
 	{
 		return Code;

@@ -47,5 +47,10 @@ public sealed partial class ConfirmSubmitDialog : TwoInputDialog
    private sealed partial class SubmitContext
    {
       internal BlockingDialog blocker;
+
+      internal void OnResponse(CityOverviewResponse response, ManagedSocket socket)
+      {
+         blocker.CloseDialog();
+      }
    }
 }

@@ -62,6 +62,14 @@ public sealed class Continent
 	[StringKey("Z")]
 	public string Note;
 
+	/// <summary>
+	/// The continent's own rules; a null value leaves the global settings in force.
+	/// </summary>
+	public WorldRules HostileParam;
+
+	[Singleton]
+	public string cne_id { get { return Id; } }
+
 	[Singleton]
 	public ContinentMap2 MapGrid;
 
@@ -1547,5 +1555,167 @@ public sealed class Continent
 				pendingMapCallbacks.Clear();
 			}
 		}
+	}
+
+	/// <summary>
+	/// Other names under which callers reach the members above.
+	/// </summary>
+	[Singleton]
+	public string hff
+	{
+		get
+		{
+			return Id;
+		}
+	}
+
+	[Singleton]
+	public string ID
+	{
+		get
+		{
+			return Id;
+		}
+	}
+
+	[Singleton]
+	public string ContinentID
+	{
+		get
+		{
+			return Id;
+		}
+	}
+
+	[Singleton]
+	public int hfi
+	{
+		get
+		{
+			return KingdomId;
+		}
+	}
+
+	[Singleton]
+	public int DisplayName
+	{
+		get
+		{
+			return KingdomId;
+		}
+	}
+
+	[Singleton]
+	public int Seed
+	{
+		get
+		{
+			return KingdomId;
+		}
+	}
+
+	[Singleton]
+	public ask hfp
+	{
+		get
+		{
+			return Details;
+		}
+	}
+
+	[Singleton]
+	public ask BaseInfo
+	{
+		get
+		{
+			return Details;
+		}
+	}
+
+	[Singleton]
+	public ContinentMap2 CellMap
+	{
+		get
+		{
+			return MapGrid;
+		}
+	}
+
+	public bool hge(string continentId)
+	{
+		return IsAvailableTo(continentId);
+	}
+
+	public bool IsWithinRange(string continentId)
+	{
+		return IsAvailableTo(continentId);
+	}
+
+	public bool nuw(string playerId)
+	{
+		return HasWarAlly(playerId);
+	}
+
+	public Vector2 nvd(Vector2 position)
+	{
+		return ToWorldPosition(position);
+	}
+
+	public Vector2 GetRegionXY(Vector2 position)
+	{
+		return ToWorldPosition(position);
+	}
+
+	public bool nvk(int x, int y)
+	{
+		return IsNearAreaCenter(x, y);
+	}
+
+	public bool IsMapTypeAvailable(int x, int y)
+	{
+		return IsNearAreaCenter(x, y);
+	}
+
+	public bool nvn(int x, int y)
+	{
+		return IsInTargetRange(x, y);
+	}
+
+	public bool IsPositionInternationalWaters(Continent other)
+	{
+		return IsSameContinent(other);
+	}
+
+	public bool IsPositionOutsideAnyKingdom(int x, int y)
+	{
+		return IsOutsideHomelands(x, y);
+	}
+
+	/// <summary>
+	/// A guild homeland tile of the loaded grid.
+	/// </summary>
+	public bool IsPositionHomeland(int x, int y)
+	{
+		return MapGrid != null && MapGrid.IsHomelandTile(x, y);
+	}
+
+	public bool IsSlotOccupied(int x, int y)
+	{
+		return IsInsideCellRect(x, y);
+	}
+
+	public bool IsCentral(int x, int y, int radius)
+	{
+		return IsWithinCellRadius(x, y, radius);
+	}
+
+	public MapObject GetObjectAt(int x, int y)
+	{
+		return GetCellDefinitionAt(x, y);
+	}
+
+	public void RequestCellMap(Action callback)
+	{
+		RunWhenLoaded(callback);
 	}
 }

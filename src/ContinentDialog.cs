@@ -551,6 +551,11 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog, Mineria.GUI.
 
       public abstract T0 CreateItem ();
 
+      /// <summary>
+      /// The placeholder row shown while a page loads.
+      /// </summary>
+      public abstract T0 GetLoadingItem ();
+
       public
       ItemFeedBase (Mineria.Data.ObservableList<T0> a)
          : base ()
@@ -679,6 +684,20 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog, Mineria.GUI.
       {
          return;
       }
+
+      public
+      override
+      Guild CreateItem ()
+      {
+         return (Guild.EmptyItem);
+      }
+
+      public
+      override
+      Guild GetLoadingItem ()
+      {
+         return (Guild.LoadingItem);
+      }
    }
 
    private
@@ -693,6 +712,26 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog, Mineria.GUI.
          : base (a)
       {
          return;
+      }
+
+      public
+      void SetSecondaryLabel (string a)
+      {
+         _secondaryLabel = a;
+      }
+
+      public
+      override
+      Player CreateItem ()
+      {
+         return (Player.EmptyItem);
+      }
+
+      public
+      override
+      Player GetLoadingItem ()
+      {
+         return (Player.LoadingItem);
       }
    }
 

@@ -251,6 +251,11 @@ public sealed partial class ContinentMap : UIControl
         return hidden;
     }
 
+    public void nib()
+    {
+        RefreshMarkers(true);
+    }
+
     public void HideAllMarkers()
     {
         for (int i = (this.markers.Count - 1); i >= 0; i--)
@@ -1132,5 +1137,21 @@ public sealed partial class ContinentMap : UIControl
     {
         internal string factionName;
         internal ContinentMap owner;
+
+        /// <summary>
+        /// Stores the loaded grid on its continent and redraws the map.
+        /// </summary>
+        internal void HandleResponse(MapCellResponse2 response, ManagedSocket socket)
+        {
+            if (Mineria.Network.BaseResponse.SUCCESS(response))
+            {
+                Continent continent = WorldMap.Current.FindContinent(factionName);
+                if (continent != null && continent.MapGrid == null)
+                {
+                    continent.MapGrid = response.Resources;
+                }
+                owner.Rebuild();
+            }
+        }
     }
 }

@@ -238,7 +238,85 @@ public sealed class ContinentMap2
 		return GetSection(x, y);
 	}
 
-	private MapCellInfo GetSection(int sectionX, int sectionY)
+	/// <summary>
+	/// Other names under which callers reach the members of this class.
+	/// </summary>
+	[Singleton]
+	public string eqd
+	{
+		get
+		{
+			return continentKey;
+		}
+	}
+
+	[Singleton]
+	public MapCellInfo[][] Cells
+	{
+		get
+		{
+			return sections;
+		}
+	}
+
+	[Singleton]
+	public MapCellInfo[][] Map
+	{
+		get
+		{
+			return sections;
+		}
+	}
+
+	public bool IsClaimedCell(int x, int y)
+	{
+		return IsGuildHomelandAt(x, y);
+	}
+
+	/// <summary>
+	/// A wall tile lies inside one of the faction borders.
+	/// </summary>
+	public bool IsWall(int x, int y)
+	{
+		return !IsOutsideFactionBorders(x, y);
+	}
+
+	public bool IsManor(int x, int y)
+	{
+		return IsHomelandTile(x, y);
+	}
+
+	public int GetBorderFaction(int corner)
+	{
+		return GetCornerFaction(corner);
+	}
+
+	public int GetSpecialZoneCooldown(int x, int y, int faction)
+	{
+		return GetOwnerAt(x, y, faction);
+	}
+
+	public int GetContestDuration(int x, int y, int faction)
+	{
+		return GetOwnerAt(x, y, faction);
+	}
+
+	public MapCellInfo GetStructureAt(int x, int y)
+	{
+		return GetSectionAt(x, y);
+	}
+
+	public MapCellInfo GetCellInfo(int x, int y)
+	{
+		return GetSectionAt(x, y);
+	}
+
+	public MapCellInfo OffsetBy(int x, int y)
+	{
+		return GetSectionAt(x, y);
+	}
+
+	public MapCellInfo GetSection(int sectionX, int sectionY)
 	{
 		MapCellInfo result;
 		if (0 <= sectionX && sectionX < sections.Length && 0 <= sectionY && sectionY < sections[sectionX].Length)

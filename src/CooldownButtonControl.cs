@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Mineria.GUI;
 using Mineria.Utils;
-using Mineria.Native;
 using Mineria.Network;
 
 public sealed partial class CooldownButtonControl : UIControl, IUpdatable
@@ -241,5 +240,10 @@ public sealed partial class CooldownButtonControl : UIControl, IUpdatable
 		/// handler.
 		/// </summary>
 		internal BlockingDialog Token;
+
+		internal void OnChangeResponse(CityOverviewResponse response, ManagedSocket socket)
+		{
+			Token.CloseDialog();
+		}
 	}
 }

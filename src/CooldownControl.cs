@@ -21,6 +21,27 @@ public sealed class CooldownControl : Mineria.GUI.UIControl, IUpdatable {
 
     private static UIEventListener.VoidDelegate submitClickHandler;
 
+    /// <summary>
+    /// The locked button opens the account request, the submit button the submit dialog.
+    /// </summary>
+    public CooldownControl(UnityEngine.GameObject parent, Mineria.GUI.UIDialog dialog) : base("cd", parent) {
+        UIWidget body = UIObject.GetChild<UIWidget>("body");
+        cooldownCollider = body.GetChild<UnityEngine.Collider>("btn-request");
+        cooldownSprite = body.GetChild<UISprite>("btn-request");
+        cooldownLabel = body.GetChild<UILabel>("btn-request", "Label");
+        body.GetChild("btn-request").GetEventListener().onClick = OnRequestClicked;
+        submitCollider = body.GetChild<UnityEngine.Collider>("btn-submit");
+        submitSprite = body.GetChild<UISprite>("btn-submit");
+        submitLabel = body.GetChild<UILabel>("btn-submit", "Label");
+        body.GetChild("btn-submit").GetEventListener().onClick = submitClickHandler ?? (submitClickHandler = OnSubmitClicked);
+        Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Window);
+        OnUpdate();
+    }
+
+    private static void OnRequestClicked(UnityEngine.GameObject sender) {
+        RequestDialog.Show();
+    }
+
     protected System.DateTime GetEndTime() {
         // With nothing cached, the end time is loaded from PlayerPrefs, falling back to the
         // current time, which leaves the cooldown already expired.

@@ -9,6 +9,10 @@ public sealed class CountRange : CloneableObject {
   public int Low;
   [StringKey("B")]
   public int High;
+  /// <summary>The building type a level row unlocks (Low).</summary>
+  [Singleton] public int BuildingType { get { return Low; } }
+  /// <summary>How many of that type the level allows (High).</summary>
+  [Singleton] public int MaxCount { get { return High; } }
   public CountRange() {
   }
 }

@@ -92,6 +92,33 @@ public sealed class DataCatalog
         }
     }
 
+    /// <summary>
+    /// Like Get, but a code missing from the catalog gives null.
+    /// </summary>
+    public ItemInfo2 FindTitle(string code)
+    {
+        ItemInfo2 item = null;
+        for (int i = 0; i < this.Items.Length; ++i)
+        {
+            if (this.Items[i].key == code)
+            {
+                item = this.Items[i];
+                break;
+            }
+        }
+        return item;
+    }
+
+    public ItemInfo2 lsd(string code)
+    {
+        return FindTitle(code);
+    }
+
+    public void CollectTitles(List<ItemInfo2> ghs, Continent Guild, GuildInfo onwer)
+    {
+        AddMatchingItems(ghs, Guild, onwer);
+    }
+
     [Singleton]
     public static DataCatalog Current
     {

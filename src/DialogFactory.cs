@@ -19,6 +19,9 @@ public sealed class DialogFactory : Mineria.GUI.UIDialog {
         // gives y = -640 + 240 = -400.
         DialogObject.transform.localPosition = new UnityEngine.Vector3(0f, AppEnvironment.GetManualScreenSize().y / -2f + 240f, DialogObject.transform.localPosition.z);
     }
+    public static DialogFactory jop(Building building, int dismissLayer) {
+        return CreateFor(building, dismissLayer);
+    }
     public static DialogFactory CreateFor(Building building, int dismissLayer) {
         return Mineria.GUI.UIDialog.CreateDialog<DialogFactory>(GameViewHelper.GetRootObject(), StringTable.igx(-474654768), building, dismissLayer);
     }

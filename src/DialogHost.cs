@@ -115,6 +115,30 @@ public sealed partial class DialogHost : UIDialog
     }
 
     /// <summary>
+    /// Sends the new lord name once the answer is valid and confirmed; otherwise the player is told
+    /// which box to fix.
+    /// </summary>
+    private void OnSubmitInputAttempt(GameObject go)
+    {
+        string value = _shortAnswerInput.GetInput().value;
+        if (string.IsNullOrEmpty(value) || _shortAnswerInput.GetState() == InputStatusIndicator.IndicatorState.Invalid)
+        {
+            _shortAnswerInput.SetState(InputStatusIndicator.IndicatorState.Invalid);
+        }
+        else if (_confirmAnswerInput.GetInput().value != value)
+        {
+            _confirmAnswerInput.SetState(InputStatusIndicator.IndicatorState.Invalid);
+        }
+        else
+        {
+            AccountRequestBody body = new AccountRequestBody();
+            body.bor(value.Trim());
+            new FlagRequestHandler().WithRequest(body);
+            CloseDialog();
+        }
+    }
+
+    /// <summary>
     /// Creates an instance of the input dialog.
     /// </summary>
     /// <param name="player">

@@ -16,6 +16,10 @@ public sealed class ProgressRecord {
 	[StringKey( "D" )] public int Slot;
 	[StringKey( "E" )] public int Tier;
 	[StringKey( "F" )] public int Flags;
+	/// <summary>The energy cap (Tier), as CityData caps energy.</summary>
+	[Singleton] public int MaxEnergy { get { return Tier; } }
+	[Singleton] public long Power { get { return Duration; } }
+	[Singleton] public float BonusRate { get { return Category; } }
 }
 
 /// <summary>

@@ -8,16 +8,12 @@ using Mineria;
 using Mineria.Audio;
 using Mineria.Utils;
 using Mineria.Data;
-using Mineria.Language;
 using Mineria.GUI;
 using Mineria.Network;
 
-using SH.Core;
 using SH.GUI;
-using SH.GUI.CommonControls;
 using SH.GUI.Dialog;
 using SH.Model;
-using SH.Model.Action;
 
 using Math = System.Math;
 using Random = System.Random;
@@ -860,6 +856,19 @@ public sealed class CombatEffectsManager : DisposableObject, IUpdatable
     {
         Building building = this._FindBuilding(9);
         this._AddTrainee(type, location, building, direction);
+    }
+
+    public void ild(int type, Point location, int direction)
+    {
+        SpawnEffectAt(type, location, direction);
+    }
+
+    /// <summary>
+    /// A unit of the given type comes home from the map cell: it enters at the first gate point.
+    /// </summary>
+    public void ild(int type, MapCell from)
+    {
+        SpawnEffectAt(type, _outside[0], 8);
     }
 
     /// <summary>

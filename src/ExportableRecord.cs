@@ -26,6 +26,24 @@ public sealed class ExportableRecord {
 	public  ExportableRecord() {
 	}
 
+	[Singleton]
+	public Int32 fiz {
+		get { return this.FirstNumber; }
+	}
+
+	[Singleton]
+	public Int32 KeyPair {
+		get { return this.FirstNumber; }
+	}
+
+	public PurchaseManager.PurchaseInfo fjc() {
+		return this.ToMessage();
+	}
+
+	public PurchaseManager.PurchaseInfo ToPurchaseInfo() {
+		return this.ToMessage();
+	}
+
 	/// <summary>
 	/// Wraps this record as purchase info for store id 8: the tag becomes the product, the id
 	/// becomes the transaction, and the whole record as JSON becomes the receipt.

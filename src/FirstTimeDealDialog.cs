@@ -72,6 +72,12 @@ internal sealed partial class FirstTimeDealDialog : DialogBase
         }
     }
 
+    private void OnOfferClicked(GameObject go)
+    {
+        CloseDialog();
+        SH.GUI.Dialog.ItemPackageDialog.Show(mPackage);
+    }
+
     public static FirstTimeDealDialog Create()
     {
         FirstTimeDealDialog dialog = UIDialog.CreateDialog<FirstTimeDealDialog>(GameViewHelper.GetRootObject(), StringTable.igx(-474659378));

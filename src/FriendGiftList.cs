@@ -3,6 +3,9 @@ using Mineria.Data;
 using Mineria.GUI;
 using UnityEngine;
 
+using da = ListItemFactory13;
+using bbn = ListItemView;
+
 /// <summary>
 /// Friend gift list kept in sync with the player's gift data.
 /// </summary>

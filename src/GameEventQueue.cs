@@ -198,7 +198,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// Sets the current timing value.
     /// </summary>
     /// <param name="value">The new value.</param>
-    public void SetTimingValue(int value)
+    public void SetSpeed(int value)
     {
         slots.SetSlot(value);
     }
@@ -206,7 +206,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// <summary>
     /// Returns the next unique identifier.
     /// </summary>
-    public int GetPendingCount()
+    public int AllocateUnitId()
     {
         lock (this)
         {
@@ -219,7 +219,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// <summary>
     /// Returns the next custom hash.
     /// </summary>
-    public int GetVersion()
+    public int GetCurrentTick()
     {
         lock (this)
         {
@@ -230,7 +230,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// <summary>
     /// Returns the next random value.
     /// </summary>
-    public int GetRemovedCount()
+    public int NextRandom()
     {
         int value = random.fhv();
         return value;
@@ -243,7 +243,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     {
         // The random value is reduced to six digits and divided by one million, so 123456789 gives
         // 0.456789; the result is in [0, 1). A negative raw value would give a negative fraction.
-        return (Fix64)(GetRemovedCount() % 1000000) / (Fix64)1000000;
+        return (Fix64)(NextRandom() % 1000000) / (Fix64)1000000;
     }
 
     /// <summary>
@@ -257,7 +257,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// <summary>
     /// Returns whether the combat is running.
     /// </summary>
-    public bool IsStarted()
+    public bool IsReady()
     {
         return isStarted;
     }
@@ -275,7 +275,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// Registers an handler for the combat started event.
     /// </summary>
     /// <param name="handler">The handler to register.</param>
-    public void Register(Action handler)
+    public void SetReadyHandler(Action handler)
     {
         combatStartedEvent.Register(handler);
     }
@@ -293,7 +293,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// Registers an handler for the combat end event.
     /// </summary>
     /// <param name="handler">The handler to register.</param>
-    public void RegisterCombatEnded(Action handler)
+    public void SetEndHandler(Action handler)
     {
         combatEndEvent.Register(handler);
     }
@@ -311,7 +311,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// Registers an handler for the combat task event.
     /// </summary>
     /// <param name="handler">The handler to register.</param>
-    public void Register(PayloadCallback handler)
+    public void SetCommandHandler(PayloadCallback handler)
     {
         combatTaskEvent.Register(handler);
     }
@@ -332,7 +332,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// <param name="ticks">The tick value to start with.</param>
     /// <param name="combatID">The name of the interval.</param>
     /// <param name="delay">The delay in seconds.</param>
-    public long Register(TimedEntry[] combatTasks, int ticks, string combatID, int delay)
+    public long ProcessBattleActions(TimedEntry[] combatTasks, int ticks, string combatID, int delay)
     {
         long combatTime = 0;
         long combatEndtime = 0;
@@ -387,7 +387,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// <summary>
     /// Starts the combat in the current tick from the start.
     /// </summary>
-    public void Register(TimedEntry[] combatTasks, int ticks, string intervalName)
+    public void Start(TimedEntry[] combatTasks, int ticks, string intervalName)
     {
         StartCombatThread(combatTasks, ticks, intervalName, false, 0);
     }
@@ -404,7 +404,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     {
         // The previous run is only flagged to stop and is not joined, so an old thread can still
         // be running its last tick while the new state is set.
-        StopCombat();
+        Stop();
 
         combatTime = 0;
         this.startTime = startTime;
@@ -438,7 +438,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// <summary>
     /// Stops the combat without sending any terminate event.
     /// </summary>
-    public void StopCombat()
+    public void Stop()
     {
         isStarted = false;
         // The thread reference is dropped without a join; the loop ends on its own after finishing
@@ -463,7 +463,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// Returns the units for a tag, creating the entry if needed.
     /// </summary>
     /// <param name="unitTag">The unit tag for which the units have to be returned.</param>
-    public Dictionary<int, IUnitState> GetUnitChainMemberForTag(int unitTag)
+    public Dictionary<int, IUnitState> GetTeamUnits(int unitTag)
     {
         Dictionary<int, IUnitState> unitDictionary = null;
 
@@ -486,7 +486,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// <summary>
     /// Creates a custom event to create a unit.
     /// </summary>
-    public void Register(string type, int delay)
+    public void SendCommand(string type, int delay)
     {
         // The delay is counted in ticks: with an interval of 100 and a delay of 3, the event fires
         // at combatTime + 300.
@@ -495,7 +495,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
             Timestamp = combatTime + combatInterval * delay,
             Order = 1,
             Label = type,
-            Priority = GetVersion(),
+            Priority = GetCurrentTick(),
         });
     }
 
@@ -505,7 +505,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// <param name="category">The identifier of the unit.</param>
     /// <param name="tag">The tag of the combat task change.</param>
     /// <param name="delay">The delay till the combat state change should be executed.</param>
-    public void Register(int category, string tag, int delay)
+    public void SendUnitCommand(int category, string tag, int delay)
     {
         AddCombatTask(new TimedEntry()
         {
@@ -513,7 +513,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
             Order = 2,
             Slot = category,
             Label = tag,
-            Priority = GetVersion(),
+            Priority = GetCurrentTick(),
         });
     }
     
@@ -542,7 +542,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// Adds a unit to the combat.
     /// </summary>
     /// <param name="unit">The unit to add.</param>
-    public void Register(IUnitState unit)
+    public void AddUnit(IUnitState unit)
     {
         // The unit is added to its tag and to the update heap before observers hear about it.
         UpdateSubTick(unit);
@@ -581,11 +581,64 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     }
 
     /// <summary>
+    /// Other names under which the callers reach the members above.
+    /// </summary>
+    public int __ne4b2eef9293ae67092c9f4c9()
+    {
+        return NextRandom();
+    }
+
+    public long GetCurrentTime()
+    {
+        return combatTime;
+    }
+
+    public int GetElapsedTime()
+    {
+        return (int)combatTime;
+    }
+
+    public long __ndab395425e3080e9796dd02d()
+    {
+        return combatTime;
+    }
+
+    public void __ndab395425e3080e9796dd02d(IUnitState unit)
+    {
+        UpdateUnit(unit);
+    }
+
+    public int __nd622e2bee2f56c1251329ac4()
+    {
+        return combatInterval;
+    }
+
+    public Dictionary<int, IUnitState> __nd622e2bee2f56c1251329ac4(int unitTag)
+    {
+        return GetTeamUnits(unitTag);
+    }
+
+    public Dictionary<int, IUnitState> GetUnitsByTag(int unitTag)
+    {
+        return GetTeamUnits(unitTag);
+    }
+
+    public Dictionary<int, IUnitState> GetUnits(int unitTag)
+    {
+        return GetTeamUnits(unitTag);
+    }
+
+    public void SetCarnageHandler(Action handler)
+    {
+        SetEndHandler(handler);
+    }
+
+    /// <summary>
     /// Disposes the old state.
     /// </summary>
     protected override void _DisposeInternal()
     {
-        StopCombat();
+        Stop();
         collectionChanged.Dispose();
         combatEndEvent.Dispose();
         combatTaskEvent.Dispose();
@@ -609,7 +662,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
                 // point.
                 if (!IsTerminated() && !isTerminateEventSent)
                 {
-                    combatEvent = new TimedEntry() { Timestamp = combatTime, Order = 5, Priority = GetVersion() };
+                    combatEvent = new TimedEntry() { Timestamp = combatTime, Order = 5, Priority = GetCurrentTick() };
                     eventHeap.Insert(combatEvent);
                     combatTaskEvent.Invoke(combatEvent);
                     isTerminateEventSent = true;
@@ -628,7 +681,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// <param name="updatable">The updatable to add.</param>
     private void UpdateSubTick(IUnitState updatable)
     {
-        var chainUnits = GetUnitChainMemberForTag(updatable.UnitTag);
+        var chainUnits = GetTeamUnits(updatable.UnitTag);
 
         lock (chainUnits)
         {
@@ -649,7 +702,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// <param name="updatable">The updatable to remove.</param>
     private void StopUnit(IUnitState updatable)
     {
-        var chainUnits = GetUnitChainMemberForTag(updatable.UnitTag);
+        var chainUnits = GetTeamUnits(updatable.UnitTag);
 
         lock (chainUnits)
         {
@@ -734,7 +787,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
                                 isStarted = false;
                                 break;
                             case 1: // Create the unit from the lookup and add it to the combat.
-                                combatingUnit = unitDatabase.LookupUnit(GetPendingCount(), combatTask.Label);
+                                combatingUnit = unitDatabase.LookupUnit(AllocateUnitId(), combatTask.Label);
                                 UpdateSubTick(combatingUnit);
 
                                 if (combatingUnit.IsViewAware)
@@ -744,7 +797,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
 
                                 break;
                             case 3: // Process a combat state change for the whole team.
-                                var unitChainDic = GetUnitChainMemberForTag(combatTask.Slot);
+                                var unitChainDic = GetTeamUnits(combatTask.Slot);
 
                                 foreach (var unitChain in unitChainDic.Values)
                                 {
@@ -909,7 +962,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
             // Add an end of combat task for a local combat.
             if (!IsTerminated())
             {
-                combatEvent = new TimedEntry() { Timestamp = combatTime, Priority = GetVersion(), Order = 4 };
+                combatEvent = new TimedEntry() { Timestamp = combatTime, Priority = GetCurrentTick(), Order = 4 };
                 combatTaskChange.Add(combatEvent);
                 combatTaskEvent.Invoke(combatEvent);
             }

@@ -91,5 +91,21 @@ public sealed partial class GemPurchaseDialog: AnchoredPopupDialog
 	{
 		internal Rect Bounds;
 		internal GemPurchaseDialog Owner;
+
+		internal void cef()
+		{
+			Owner.Purchase();
+		}
+
+		/// <summary>
+		/// Shows the medicine item's info beside the laid-out popup.
+		/// </summary>
+		internal void ceg()
+		{
+			if (!Owner.IsDisposed)
+			{
+				Owner._hintDialog = ItemInfoDialog.ShowItemInfo(Bounds, Player.Current.FindOrCreateItem(87), Owner._lightDismissLayer);
+			}
+		}
 	}
 }

@@ -185,5 +185,10 @@ internal sealed partial class GiftReferralPanel : UIControl
     {
         internal BlockingDialog overlay;
         internal GiftReferralPanel owner;
+
+        internal void OnReferralResponse(BuildingUpgradeCompletedTask response, ManagedSocket socket)
+        {
+            overlay.CloseDialog();
+        }
     }
 }

@@ -132,7 +132,7 @@ public sealed class GridHighlight : Mineria.Data.DisposableObject {
             }
             for (cornerX = 0; cornerX < corners.GetStartIndex(); cornerX++) {
                 for (cornerY = 0; cornerY < corners.GetEndIndex(); cornerY++) {
-                    if (!corners.CellValue(cornerX, cornerY)) {
+                    if (corners.CellValue(cornerX, cornerY) == 0) {
                         // One quad is added for each unmarked corner, centred on the grid; with 4
                         // columns, corner 0 sits at x = -2.5 tiles.
                         ScreenGeometry.AddQuad(vertices, uvs, triangles, new UnityEngine.Vector2(tileSize * (cornerX - gridData.GetStartIndex() / 2f - 0.5f), tileSize * (cornerY - gridData.GetEndIndex() / 2f - 0.5f)), new UnityEngine.Vector2(tileSize, tileSize), new UnityEngine.Rect(0f, 0f, 0.5f, 0.5f));

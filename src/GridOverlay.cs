@@ -83,7 +83,7 @@ public sealed class GridOverlay : DisposableObject
 				// A cell whose value is false gets a diamond of radius cellSize/4, drawn inside
 				// the column's own line. The diamond ends back at its top point, so the line
 				// continues upward without a gap.
-				if (!grid.CellValue(j, k))
+				if (grid.CellValue(j, k) == 0)
 				{
 					list.Add(new Vector3((float)j * cellSize, 0f, (float)k * cellSize + cellSize / 4f) + origin);
 					list.Add(new Vector3((float)j * cellSize - cellSize / 4f, 0f, (float)k * cellSize) + origin);

@@ -13,6 +13,13 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 	[Singleton] string _ShortCode;
 	[Singleton] public ObservableList<GuildMember> members = new ObservableList<GuildMember>("Guild.Members", true, true);
 	[Singleton] public bool membersDirty;
+
+	/// <summary>
+	/// Other names of Id and members.
+	/// </summary>
+	[Singleton] public string NetworkID { get { return Id; } }
+	[Singleton] public string hpe { get { return Id; } }
+	[Singleton] public ObservableList<GuildMember> hph { get { return members; } }
 	[Singleton] private long _GiftScore;
 	[Singleton] private long _Fund;
 	[Singleton] private int _CoA;
@@ -345,6 +352,21 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 			}
 		}
 		return res;
+	}
+
+	public int nwl(string complexId)
+	{
+		return HasConquerTarget(complexId);
+	}
+
+	public int GetConquercedTempleFlag(string complexId)
+	{
+		return HasConquerTarget(complexId);
+	}
+
+	public int GetCellWarState(string complexId)
+	{
+		return HasConquerTarget(complexId);
 	}
 
 	[Singleton]
@@ -797,6 +819,11 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 		new ChatHistoryRequest2().WithRequest(new SettingsRequest() { Value = this.Id, Enabled = favorite });
 	}
 
+	public void LoadConstructionContributionInfos(bool favorite)
+	{
+		SendSelected(favorite);
+	}
+
 	public void NotifyGuildChanged()
 	{
 		_NotifyPropertyChanged("GuildMemberCount");
@@ -1023,10 +1050,26 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 	private sealed partial class JoinContext
 	{
 		internal LordInfo lordInfo;
+
+		internal void OnInviteResponse(PlayerSyncResponse response, ManagedSocket socket)
+		{
+			if (BaseResponse.SUCCESS(response))
+			{
+				MessageDialog2.ShowMessage(string.Format(Localization.Get("guild_invite_sent"), lordInfo.Name));
+			}
+		}
 	}
 
 	private sealed partial class LeaveContext
 	{
 		internal Action onComplete;
+
+		internal void OnJoinResponse(PlayerSyncResponse response, ManagedSocket socket)
+		{
+			if (BaseResponse.SUCCESS(response))
+			{
+				onComplete();
+			}
+		}
 	}
 }

@@ -202,6 +202,14 @@ public sealed partial class GuildCreatePanel : UIControl
         {
 
         }
+
+        /// <summary>
+        /// The server answers success while the name is still free.
+        /// </summary>
+        internal void lgt(PlayerSyncResponse response, ManagedSocket socket)
+        {
+            input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Valid : InputStatusIndicator.IndicatorState.Invalid);
+        }
     }
     private sealed partial class CodeSubmitContext
     {
@@ -211,6 +219,14 @@ public sealed partial class GuildCreatePanel : UIControl
         {
 
         }
+
+        /// <summary>
+        /// The server answers success while the short code is still free.
+        /// </summary>
+        internal void lgw(PlayerSyncResponse response, ManagedSocket socket)
+        {
+            input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Valid : InputStatusIndicator.IndicatorState.Invalid);
+        }
     }
     private sealed partial class CreateGuildContext
     {
@@ -219,6 +235,15 @@ public sealed partial class GuildCreatePanel : UIControl
         public CreateGuildContext()
         {
 
+        }
+
+        /// <summary>
+        /// The new guild reaches the player through the sync that follows, which rebuilds the
+        /// guild dialog.
+        /// </summary>
+        internal void lgz(PlayerSyncResponse response, ManagedSocket socket)
+        {
+            gameId.CloseDialog();
         }
     }
 }

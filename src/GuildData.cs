@@ -19,17 +19,41 @@ public sealed class GuildData : UIControl, IUpdatable
     int _delta;
     string _overrideprogress;
 
-    public Guild GuildData2()
+    public GuildData(GameObject parent, GuildDialog dialog) : base("GuildData", parent)
+    {
+        this.guild = dialog;
+        this.button = UIObject.GetChild("Donate");
+        this.btn_label = this.button.GetChild<UILabel>("Label");
+        this.progress = UIObject.GetChild<UISlider>("Progress");
+        this.progress_label = this.progress.GetChild<UILabel>("Label");
+        this.capacity = UIObject.GetChild<UILabel>("Capacity");
+        this.region_capacity = UIObject.GetChild<UILabel>("RegionCapacity");
+        this.capacity_free = UIObject.GetChild<UILabel>("CapacityFree");
+        this.button.GetEventListener().onClick = this._OnDonateClick;
+        UIObject.GetChild("Help").GetEventListener().onClick = ShowNoticeDialog;
+        UIObject.GetChild("RegionHelp").GetEventListener().onClick = ShowNoticeDialog2;
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
+        this.OnUpdate();
+    }
+
+    void _OnDonateClick(GameObject go)
+    {
+        // The popup opens beside the button.
+        Vector3 pos = UICamera.current.GetComponent<Camera>().WorldToScreenPoint(go.transform.position) / AppEnvironment.GetManualScale();
+        DonationDialog.Open(new Rect(pos.x, pos.y, 0, 0), this);
+    }
+
+    public Guild OwningGuild()
     {
         return this.guild.Data;
     }
 
-    public int LevelBonus()
+    public int DonationValue()
     {
         return this._delta;
     }
 
-    public void LevelBonus(int value)
+    public void CurrentDonation(int value)
     {
         this._delta = value;
         this.OnUpdate();
@@ -40,7 +64,7 @@ public sealed class GuildData : UIControl, IUpdatable
         return this._overrideprogress;
     }
 
-    public void StatusText(string value)
+    public void CurrentDonation(string value)
     {
         this._overrideprogress = value;
         this.OnUpdate();
@@ -49,9 +73,9 @@ public sealed class GuildData : UIControl, IUpdatable
     int _getRegionLevel()
     {
         var info = this.guild.Data.GetTechnology(0);
-        if (this.LevelBonus() > 0 && info != null)
+        if (this.DonationValue() > 0 && info != null)
         {
-            return ItemGrid.Current.CountReached(0, this.LevelBonus() + info.experience);
+            return ItemGrid.Current.CountReached(0, this.DonationValue() + info.experience);
         }
         return this.guild.Data.GuildRegionLevel;
     }
@@ -95,7 +119,7 @@ public sealed class GuildData : UIControl, IUpdatable
 
         var info = this.guild.Data.GetTechnology(0);
 
-        var delta = info.experience + this.LevelBonus() - this.CurrentRegion().Cost;
+        var delta = info.experience + this.DonationValue() - this.CurrentRegion().Cost;
         var total = this.NextRegion().Cost - this.CurrentRegion().Cost;
         if (total > 0)
         {

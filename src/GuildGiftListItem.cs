@@ -12,6 +12,18 @@ public sealed class GuildGiftListItem : VirtualizedListItem2Base
 
     private GameObject _btnInvite;
 
+    public GuildGiftListItem(GameObject parent, Action<GuildGiftListItem> onItemAction)
+        : base("GuildGiftListItem", parent)
+    {
+        _txtNumber = UIObject.GetChild<UILabel>("Number");
+        _flagGuild = new EmblemView(UIObject.GetChild("Emblem"));
+        _txtGuildInfo = UIObject.GetChild<UILabel>("GuildInfo");
+        _txtGems = UIObject.GetChild<UILabel>("Gems");
+        _txtGuildId = UIObject.GetChild<UILabel>("GuildId");
+        _btnInvite = UIObject.GetChild("butItem");
+        _btnInvite.GetEventListener().onClick = go => onItemAction(this);
+    }
+
     public override void MeasureSize(object oItem)
     {
         _UpdateMeasuredSize(oItem);

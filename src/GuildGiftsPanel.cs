@@ -144,6 +144,18 @@ public sealed partial class GuildGiftsPanel : Mineria.GUI.UIControl
 			(response, socket) => OnClaimCompleted(blocker, response, socket)));
 	}
 
+	/// <summary>
+	/// The claimed gift's new state arrives with the sync; the list is redrawn from it.
+	/// </summary>
+	private void OnClaimCompleted(BlockingDialog blocker, BuildingUpgradeCompletedTask response, ManagedSocket socket)
+	{
+		blocker.CloseDialog();
+		if (Mineria.Network.BaseResponse.SUCCESS(response))
+		{
+			OnDailyGiftChanged();
+		}
+	}
+
 	private void OnPreview(GiftOffer l)
 	{
 		var request = new InventoryNetTask();

@@ -338,10 +338,28 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 
 		internal GuildInfoControl2 owner;
 
+		/// <summary>
+		/// A changed text is shown at once and sent with request 926.
+		/// </summary>
+		internal void fju( TextInputDialog input ) {
+			Guild guild = owner.guildDialog.Data;
+			if( input.GetText() != guild.Bulletin ) {
+				BulletinSaveContext save = new BulletinSaveContext();
+				save.parent = this;
+				save.result = BlockingDialog.CreateBlockingDialog();
+				guild.Bulletin = input.GetText();
+				new SpeedUpRequest().WithRequest( new ProfileUpdateRequest { Build = guild.Id, Locale = guild.Bulletin } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( save.OnResponse ) );
+			}
+		}
+
 		private sealed class BulletinSaveContext {
 			internal BlockingDialog result;
 
 			internal BulletinEditContext parent;
+
+			internal void OnResponse( PlayerSyncResponse response, ManagedSocket socket ) {
+				result.CloseDialog();
+			}
 		}
 	}
 
@@ -350,10 +368,28 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 
 		internal GuildInfoControl2 owner;
 
+		/// <summary>
+		/// A changed text is shown at once and sent with request 925.
+		/// </summary>
+		internal void fka( TextInputDialog input ) {
+			Guild guild = owner.guildDialog.Data;
+			if( input.GetText() != guild.Description ) {
+				DescriptionSaveContext save = new DescriptionSaveContext();
+				save.parent = this;
+				save.result = BlockingDialog.CreateBlockingDialog();
+				guild.Description = input.GetText();
+				new CityInfoRequest2().WithRequest( new ProfileUpdateRequest { Build = guild.Id, Locale = guild.Description } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( save.OnResponse ) );
+			}
+		}
+
 		private sealed class DescriptionSaveContext {
 			internal BlockingDialog result;
 
 			internal DescriptionEditContext parent;
+
+			internal void OnResponse( PlayerSyncResponse response, ManagedSocket socket ) {
+				result.CloseDialog();
+			}
 		}
 	}
 
@@ -361,12 +397,27 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 		internal int previousLevel;
 
 		internal GuildInfoControl2 owner;
+
+		/// <summary>
+		/// A refused change puts the old level back.
+		/// </summary>
+		internal void fkg( PlayerSyncResponse response, ManagedSocket socket ) {
+			if( !Mineria.Network.BaseResponse.SUCCESS( response ) ) {
+				owner.guildDialog.Data.PowerLvRequired = previousLevel;
+			}
+		}
 	}
 
 	private sealed partial class JoinTypeSelectContext {
 		internal int previousJoinType;
 
 		internal GuildInfoControl2 owner;
+
+		internal void fkj( PlayerSyncResponse response, ManagedSocket socket ) {
+			if( !Mineria.Network.BaseResponse.SUCCESS( response ) ) {
+				owner.guildDialog.Data.JoinType = previousJoinType;
+			}
+		}
 	}
 
 }

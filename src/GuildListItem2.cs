@@ -18,6 +18,19 @@ public sealed class GuildListItem2 : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
     private UIButton _selectButton;
     protected Mineria.GUI.UIPrefabLoader prefabLoader;
 
+    public GuildListItem2(UnityEngine.GameObject itemObject, ItemClickHandler clickHandler) : base(itemObject)
+    {
+        ItemRoot = UIObject.GetComponent<UIWidget>();
+        _selectButton = UIObject.GetComponent<UIButton>();
+        _emblemView = new EmblemView(UIObject.GetChild("Emblem"));
+        _nameLabel = UIObject.GetChild<UILabel>("Name");
+        memberLabel = UIObject.GetChild<UILabel>("Members");
+        honorLabel = UIObject.GetChild<UILabel>("Honor");
+        _kingdomLabel = UIObject.GetChild<UILabel>("Kingdom");
+        prefabLoader = UIObject.GetChild<Mineria.GUI.UIPrefabLoader>("Faction");
+        UIObject.GetEventListener().onClick = go => clickHandler(this);
+    }
+
     public UIWidget Item
     {
         get

@@ -47,10 +47,43 @@ public sealed partial class GuildMarkDialog : Mineria.GUI.UIDialog
         internal long markCost;
         internal GuildMarkDialog dialog;
 
+        /// <summary>
+        /// Sends the kingdom and the complex entered, with request 936, when the gold covers the
+        /// cost read on open.
+        /// </summary>
+        internal void OnConfirmClicked(UnityEngine.GameObject sender)
+        {
+            if (Player.Current.MainCity.GoldAvailable >= markCost)
+            {
+                ConfirmState state = new ConfirmState();
+                state.parentState = this;
+                state.session = BlockingDialog.CreateBlockingDialog();
+                new ProductListHandler().WithRequest(new ProfileUpdateRequest
+                {
+                    Build = Player.Current.CurrentGuild.Id,
+                    Token = dialog.kingdomInput.value,
+                    Locale = dialog.secondInput.value
+                }).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(state.OnResponse));
+            }
+            else
+            {
+                MessageDialog2.ShowErrorCode(ServerError.ERROR_NOT_ENOUGH_RESOURCE);
+            }
+        }
+
         private sealed class ConfirmState
         {
             internal BlockingDialog session;
             internal MarkUpgradeState parentState;
+
+            internal void OnResponse(PlayerSyncResponse response, ManagedSocket socket)
+            {
+                session.CloseDialog();
+                if (Mineria.Network.BaseResponse.SUCCESS(response))
+                {
+                    parentState.dialog.CloseDialog();
+                }
+            }
         }
     }
 }

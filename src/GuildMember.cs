@@ -175,5 +175,11 @@ public sealed class GuildMember : ObservableEntity
     /// </summary>
     [Singleton]
     public Continent Continent => WorldMap.Current.GetContinentById(continentId);
+
+    /// <summary>
+    /// The member's user id (continentId holds it; its prefix names the continent).
+    /// </summary>
+    [Singleton]
+    public string UserId => continentId;
     #endregion Public Properties
 }

@@ -225,12 +225,30 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
     {
         internal BlockingDialog Pass;
         internal GuildMemberDialog Owner;
+
+        internal void OnGiftPassSent(BuildingUpgradeCompletedTask response, ManagedSocket socket)
+        {
+            Pass.CloseDialog();
+        }
     }
 
     private sealed partial class ChangeRankContext
     {
         internal List<Int32> Ranks;
         internal GuildMemberDialog Owner;
+
+        /// <summary>
+        /// A chosen rank is sent for the member; closing without a choice changes nothing.
+        /// </summary>
+        internal void OnRankChosen(Mineria.GUI.UIDialog dialog)
+        {
+            Int32 index = (dialog as CountChoiceDialog).GetSelectedIndex();
+            if (index >= 0)
+            {
+                Owner.CloseDialog();
+                Owner.__changeRank(Ranks[index]);
+            }
+        }
 
         private sealed class RankItemContext
         {
@@ -244,5 +262,13 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
         internal Int32 TargetRank;
         internal Boolean IsPromotion;
         internal GuildMemberDialog Owner;
+
+        internal void OnRankChanged(PlayerSyncResponse response, ManagedSocket socket)
+        {
+            if (Mineria.Network.BaseResponse.SUCCESS(response))
+            {
+                Owner.__hof.GuildRank = TargetRank;
+            }
+        }
     }
 }

@@ -19,6 +19,19 @@ public sealed partial class GuildMemberListItem : UIControl, IVirtualizedListIte
 	private GameObject mStatusRoot;
 
 
+	public GuildMemberListItem(GameObject itemObject, ValueCallback<GuildMemberListItem> callback) : base(itemObject) {
+		mItem = UIObject.GetComponent<UIWidget>();
+		mButton = UIObject.GetComponent<UIButton>();
+		mRankLabel = UIObject.GetChild<UILabel>("Rank");
+		mRankIcon = UIObject.GetChild<UISprite>("Rank Icon");
+		mEmblem = new EmblemView(UIObject.GetChild("Emblem"));
+		mNameLabel = UIObject.GetChild<UILabel>("Name");
+		mInfoLabel = UIObject.GetChild<UILabel>("Info");
+		mValueLabel = UIObject.GetChild<UILabel>("Value");
+		mStatusRoot = UIObject.GetChild("Status");
+		UIObject.GetEventListener().onClick = go => callback(this);
+	}
+
 	public UIWidget Item {
 		get { return mItem; }
 	}

@@ -7,6 +7,14 @@ using UnityEngine;
 
 public sealed class GuildMemberListItem2 : UIControl, IVirtualizedListItem
 {
+   public GuildMemberListItem2(GameObject prefab, ItemSelectedHandler buttonClicked) : base(prefab)
+   {
+      item = UIObject.GetComponent<UIWidget>();
+      nameplate = new LordNameplate(UIObject.GetChild("Player Info"));
+      offlineLabel = UIObject.GetChild<UILabel>("Offline");
+      UIObject.GetEventListener().onClick = go => buttonClicked(this);
+   }
+
    #region Properties
 
    public UIWidget Item

@@ -36,6 +36,19 @@ public sealed partial class GuildRegionListDialog : UIDialog
     }
 
     /// <summary>
+    /// Fills the list with the members the server reports for the building; a reply after the
+    /// dialog closed is dropped.
+    /// </summary>
+    private void OnRegionListLoaded(long villageid, PlayerSyncResponse response, ManagedSocket status)
+    {
+        if (!IsDisposed && Mineria.Network.BaseResponse.SUCCESS(response) && response.Troops != null)
+        {
+            _data.Clear();
+            _data.AddRange(response.Troops.MembersArray);
+        }
+    }
+
+    /// <summary>
     /// Destroies this instance.
     /// </summary>
     protected override void _DestroyDialog()

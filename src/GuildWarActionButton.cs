@@ -35,7 +35,7 @@ public sealed partial class GuildWarActionButton : MapCellControl
 			GuildWarCallbackContext context = new GuildWarCallbackContext();
 			context.Owner = this;
 			context.GuildId = GameSettings2.Current.BaseReward;
-			UIDialog uIDialog = MessageDialog.CreateMessageWithLabel(Localization.Get("NoticeTitle"), Localization.Get("GuildWarSubmitConfirmation"), "/System/GUI/Common/IconGuild", context.GuildId);
+			MessageDialog uIDialog = MessageDialog.CreateMessageWithLabel(Localization.Get("NoticeTitle"), Localization.Get("GuildWarSubmitConfirmation"), "/System/GUI/Common/IconGuild", context.GuildId);
 			uIDialog.AddDismissListener(context.OnConfirmed);
 		}
 		else

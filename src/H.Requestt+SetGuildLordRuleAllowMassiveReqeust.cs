@@ -3,4 +3,37 @@
 /// </summary>
 public sealed class AccountRequestBody : PlayerActionRequest {
     public AccountRequestBody() {}
+
+    /// <summary>
+    /// Other names of the inherited fields: the id of the user, gift or target in Session, the
+    /// continent in Region, the faction in Count and a lord's name in Name.
+    /// </summary>
+    [Singleton] public string UserId { get { return Session; } set { Session = value; } }
+    [Singleton] public string TargetId { get { return Session; } set { Session = value; } }
+    [Singleton] public int Faction { get { return Count; } set { Count = value; } }
+    [Singleton] public string boa { get { return Name; } set { Name = value; } }
+    [Singleton] public string RewardKey { get { return Key; } set { Key = value; } }
+
+    public void SetId(string value) { Session = value; }
+
+    public void bop(string value) { Session = value; }
+
+    public void SetContinentId(string value) { Region = value; }
+
+    [Singleton] public System.DateTime LastBlogID { get { return Timestamp; } set { Timestamp = value; } }
+    [Singleton] public string EnteredLoginID { get { return Session; } set { Session = value; } }
+    [Singleton] public string bod { get { return Title; } set { Title = value; } }
+    [Singleton] public string bof { get { return Region; } set { Region = value; } }
+
+    public void bor(string value) { Name = value; }
+
+    public void bos(string value) { Title = value; }
+
+    public void bos(int value) { Count = value; }
+
+    public void SetGiftId(string value) { Session = value; }
+
+    public void SetNotificationSetting(int value) { Count = value; }
+
+    public void Init(int value) { Count = value; }
 }

@@ -124,5 +124,29 @@ public sealed partial class HeroSkillUpgradeDialog : AnchoredPopupDialog
         internal Rect Bounds;
         internal Talent Hero;
         internal HeroSkillUpgradeDialog Owner;
+
+        /// <summary>
+        /// A talent at its maximum level shows the upgrade button greyed.
+        /// </summary>
+        internal void OnButtonFound(GameObject button)
+        {
+            button.Grayscale(Hero.Level >= Hero.MaxLevel);
+        }
+
+        internal void OnButtonPressed()
+        {
+            Owner._TryUpgrade();
+        }
+
+        /// <summary>
+        /// Once the popup is laid out, the bonus of the talent is shown next to it on a layer above.
+        /// </summary>
+        internal void AfterLayout()
+        {
+            if (!Owner.IsDisposed)
+            {
+                Owner._bonusDialog = LevelBonusDialog.CreateBonusDialog(Bounds, Hero, Owner._lightDismissLayer + 1);
+            }
+        }
     }
 }

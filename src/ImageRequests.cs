@@ -31,5 +31,10 @@ public sealed partial class ImageRequests
 		public ImageRequestState()
 		{
 		}
+
+		internal void OnResponse(LoginResponse response, ManagedSocket socket)
+		{
+			dialogs.CloseDialog();
+		}
 	}
 }

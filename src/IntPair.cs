@@ -7,6 +7,10 @@ public sealed class IntPair
 	public int FirstValue;
 	[StringKey("B")]
 	public int SecondValue;
+	[Singleton]
+	public int cso { get { return FirstValue; } }
+	[Singleton]
+	public int csp { get { return SecondValue; } }
 	
 	public IntPair()
 	{

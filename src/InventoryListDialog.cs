@@ -79,5 +79,13 @@ public sealed partial class InventoryListDialog : UIDialog {
 		internal Vector2 screenSize;
 		internal UISprite background;
 		internal InventoryListDialog owner;
+
+		internal void jzb() {
+			TweenPosition.Begin(owner.DialogObject, 0.3f, new Vector3(screenSize.x / 2f - background.width / 2, 0f, owner.DialogObject.transform.localPosition.z));
+		}
+
+		internal void jzb(GameObject go) {
+			owner.CloseDialog();
+		}
 	}
 }

@@ -37,5 +37,16 @@ public sealed partial class InviteDialog : DialogBase
     private sealed partial class ActionState
     {
         internal ItemListDialog3 Result;
+
+        /// <summary>
+        /// The offer that came back fills the item dialog opened before the request.
+        /// </summary>
+        internal void OnResponse(BuildingUpgradeCompletedTask response, ManagedSocket socket)
+        {
+            if (Mineria.Network.BaseResponse.SUCCESS(response))
+            {
+                Result.SetSelection(response.Research);
+            }
+        }
     }
 }

@@ -7,6 +7,7 @@ public sealed partial class ItemActionDialog : AnchoredPopupDialog
 	public delegate void ItemActionHandler( SH.Model.Item item, ItemAction option, object passin );
 
 	private ItemInfoDialog m_InfoDialog;
+	private SH.Model.Item m_Item;
 	private DisposableEvent m_Listeners = new DisposableEvent();
 
 	public static ItemActionDialog Create( Rect location, SH.Model.Item Item, ItemAction[] options )
@@ -69,6 +70,7 @@ public sealed partial class ItemActionDialog : AnchoredPopupDialog
 		_backgroundMode = BackgroundMode.LightDismiss;
 		_fullScreenEffect = FullScreenEffect.Disabled;
 		_animation = AnimationType.Expand;
+		m_Item = item;
 
 		UIWidget[] tempButtons = new UIWidget[choices.Length];
 
@@ -89,6 +91,26 @@ public sealed partial class ItemActionDialog : AnchoredPopupDialog
 
 		// The final position is set on a later update, once the laid-out widgets have their sizes.
 		Mineria.Utils.UpdateManager.BeginInvoke( () => AdjustLocation( bounds ) );
+	}
+
+	/// <summary>
+	/// Reports the chosen action to the listeners and closes the popup.
+	/// </summary>
+	private void OnFinish( SH.Model.Item item, ItemAction option, GameObject go )
+	{
+		m_Listeners.Invoke( item, option, go );
+		CloseDialog();
+	}
+
+	/// <summary>
+	/// Shows the item's info beside the laid-out popup.
+	/// </summary>
+	private void AdjustLocation( Rect bounds )
+	{
+		if( !IsDisposed )
+		{
+			m_InfoDialog = ItemInfoDialog.ShowItemInfo( bounds, m_Item, _lightDismissLayer );
+		}
 	}
 
 	protected override void _DestroyDialog()

@@ -19,12 +19,56 @@ public sealed partial class ItemActionDialog2 : AnchoredPopupDialog
 	{
 		internal ItemData item;
 		internal ItemActionDialog2 owner;
+
+		internal void OnGift() { owner._OnGift(); }
+		internal void OnUse() { owner._OnUse(); }
+		internal void OnBuy() { owner._OnBuy(); }
+		internal void OnBuyAndUse() { owner._OnBuyAndUse(); }
+
+		/// <summary>
+		/// Use is greyed while the player owns none of the item.
+		/// </summary>
+		internal void OnUseButtonFound(GameObject go)
+		{
+			go.Grayscale(Player.Current.CountItems(item.ItemType) <= 0);
+		}
+
+		/// <summary>
+		/// The buy buttons are greyed when the player's gems don't cover one item.
+		/// </summary>
+		internal void OnBuyButtonFound(GameObject go)
+		{
+			go.Grayscale(Player.Current.Gem < item.Price);
+		}
+
+		internal void OnBuyAndUseButtonFound(GameObject go)
+		{
+			go.Grayscale(Player.Current.Gem < item.Price);
+		}
+
+		internal void ShowInfo()
+		{
+			ShowInfoAt(new Rect(0f, 0f, 0f, 0f));
+		}
+
+		internal void ShowInfoAt(Rect bounds)
+		{
+			if (!owner.IsDisposed)
+			{
+				owner.mInfoDialog = ItemInfoDialog.ShowItemInfo(bounds, new Item() { Type = item.ItemType, Amount = Player.Current.CountItems(item.ItemType) }, owner._lightDismissLayer);
+			}
+		}
 	}
 	//===================================================================================
 	private sealed partial class ButtonLayoutContext
 	{
 		internal Rect bounds;
 		internal DialogContext context;
+
+		internal void ShowInfo()
+		{
+			context.ShowInfoAt(bounds);
+		}
 	}
 	//===================================================================================
 	private ItemInfoDialog mInfoDialog;

@@ -91,5 +91,16 @@ public sealed partial class ItemActionDialog3 : AnchoredPopupDialog
     {
         internal Rect Bounds;
         internal ItemActionDialog3 Owner;
+
+        /// <summary>
+        /// Shows the bookmark's tile card beside the laid-out popup.
+        /// </summary>
+        internal void ApplyLayout()
+        {
+            if (!Owner.IsDisposed)
+            {
+                Owner._secondaryDialog = MapTileDialog.Create(Bounds, Owner._bookmark, Owner._lightDismissLayer);
+            }
+        }
     }
 }

@@ -206,6 +206,16 @@ public sealed class ItemCategoryDialog : ControlGridDialog
       return r;
    }
 
+   /// <summary>
+   /// Opens the cell's items in the bag, in this dialog's host, titled like the cell.
+   /// </summary>
+   private void MakeUseItemsDialog(List<Item> items, int index)
+   {
+      string title = (controls[index] as ArmyInfoPanel).GetLabelText();
+      BagItemsDialog.Show(_host, items);
+      _host.Title = title;
+   }
+
    private List<Item> GetItems(int attributeType)
    {
       var items = new List<Item>();

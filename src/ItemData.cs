@@ -236,6 +236,31 @@ public sealed class ItemData
 		return text;
 	}
 
+	public Int32 Quality
+	{
+		get { return Rarity; }
+	}
+
+	public Int32 Id
+	{
+		get { return ItemType; }
+	}
+
+	public String IconPrefab
+	{
+		get { return IconName; }
+	}
+
+	public Int32 GetSlotCount(Int32 key)
+	{
+		return GetAttributeValue(key);
+	}
+
+	public ItemEffect noo(Int32 key)
+	{
+		return FindAttribute(key);
+	}
+
 	public ItemEffect FindAttribute(Int32 key)
 	{
 		ItemEffect result = null;

@@ -75,5 +75,16 @@ sealed partial class ItemDetailControl : UIControl
     {
         internal ReferralGiftDialog source;
         internal ItemDetailControl owner;
+
+        /// <summary>
+        /// The gift dialog opens empty and shows the gift the server answers with.
+        /// </summary>
+        internal void iby(BuildingUpgradeCompletedTask response, ManagedSocket socket)
+        {
+            if (Mineria.Network.BaseResponse.SUCCESS(response) && !source.IsDisposed)
+            {
+                source.SetSelection(response.Research);
+            }
+        }
     }
 }

@@ -13,6 +13,15 @@ public sealed partial class ItemListDialog : ControlGridDialog
 		internal ItemSlotControl item;
 		
 		internal ItemListDialog owner;
+
+		/// <summary>
+		/// Opens the item's actions over the slot, in UI units.
+		/// </summary>
+		internal void OnItemClick(UnityEngine.GameObject go)
+		{
+			UnityEngine.Vector3 pt = UICamera.current.GetComponent<UnityEngine.Camera>().WorldToScreenPoint(item.UIObject.transform.position) / AppEnvironment.GetManualScale();
+			owner.OpenDialog(item, new UnityEngine.Rect(pt.x - 88f, pt.y - 86f, 176f, 172f));
+		}
 	}
 	#endregion
 	

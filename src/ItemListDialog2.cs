@@ -44,6 +44,11 @@ public abstract partial class ItemListDialog2 : UIDialog
 		MineriaExtensions.GetChild<UILabel>(DialogObject, new object[] { StringTable.igx(-474631528), StringTable.igx(-474633488), StringTable.igx(-474622391) }).text = text;
 	}
 
+	public void dwy(string text)
+	{
+		SetHeaderText(text);
+	}
+
 	/// <summary>
 	/// Builds a 720-wide, full-height side panel. Subclasses fill the list in OnInitializeList
 	/// before the selection is applied.
@@ -90,5 +95,13 @@ public abstract partial class ItemListDialog2 : UIDialog
 		internal Vector2 screenSize;
 		internal UISprite background;
 		internal ItemListDialog2 owner;
+
+		/// <summary>
+		/// Slides the panel in from the right until its right edge meets the screen's.
+		/// </summary>
+		internal void dxc()
+		{
+			TweenPosition.Begin(owner.DialogObject, 0.3f, new Vector3(screenSize.x / 2f - background.width / 2, 0f, owner.DialogObject.transform.localPosition.z));
+		}
 	}
 }

@@ -110,5 +110,10 @@ public sealed partial class ItemListDialog3 : ItemListDialog2
     private sealed partial class RequestState
     {
         internal BlockingDialog Request;
+
+        internal void OnResponse(BuildingUpgradeCompletedTask response, ManagedSocket socket)
+        {
+            Request.CloseDialog();
+        }
     }
 }

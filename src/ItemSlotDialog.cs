@@ -169,6 +169,20 @@ public sealed partial class ItemSlotDialog : UIDialog
 	}
 
 	/// <summary>
+	/// The slot's item is used or equipped through its use rules.
+	/// </summary>
+	private ItemActionDialog.ItemActionHandler CreateItemActionHandler( ItemActionDialog dialog, InventorySlot slot )
+	{
+		return delegate( Item item, ItemAction option, object passin )
+		{
+			if ( option == ItemAction.Use || option == ItemAction.Equip )
+			{
+				Item.UseItem( this.m_Player, item.Type );
+			}
+		};
+	}
+
+	/// <summary>
 	/// リストを更新する。
 	/// </summary>
 	/// <param name="sender"></param>

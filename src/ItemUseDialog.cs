@@ -82,6 +82,18 @@ public sealed partial class ItemUseDialog : AnchoredPopupDialog
         return UIDialog.CreateDialog<ItemUseDialog>( GameViewHelper.GetRootObject(), "Popups/DialogMenus/KvK_EquipReward_Presentation", dialogRect );
     }
 
+    void _OnEquipItemSelected( Item item )
+    {
+        Item.UseItem( Player.Current, item.Type );
+        CloseDialog();
+    }
+
+    void _OnStorageItemSelected( Item item )
+    {
+        Item.UseItem( Player.Current, item.Type );
+        CloseDialog();
+    }
+
     static void _UpdateDropObject( GameObject obj )
     {
         // Swaps the emblem only when the count is zero; a non-zero count keeps the prefab's

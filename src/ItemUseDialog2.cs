@@ -75,5 +75,26 @@ public sealed partial class ItemUseDialog2 : AnchoredPopupDialog
         internal Rect Bounds;
         internal Item TargetItem;
         internal ItemUseDialog2 Owner;
+
+        internal void OnButtonPressed()
+        {
+            Owner._UseItem();
+        }
+
+        /// <summary>
+        /// The button is greyed when none of the item is left and the shop does not sell it.
+        /// </summary>
+        internal void OnButtonFound(GameObject go)
+        {
+            go.Grayscale(TargetItem.Amount == 0 && !TargetItem.Info.IsShopItem);
+        }
+
+        internal void AfterLayout()
+        {
+            if (!Owner.IsDisposed)
+            {
+                Owner._infoDialog = ItemInfoDialog.ShowItemInfo(Bounds, TargetItem, Owner._lightDismissLayer);
+            }
+        }
     }
 }

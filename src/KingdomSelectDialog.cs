@@ -162,11 +162,27 @@ public sealed partial class KingdomSelectDialog : UIDialog {
 	private sealed partial class MoveRequestContext {
 		internal BlockingDialog march;
 		internal KingdomSelectDialog owner;
+
+		internal void jzl(CityOverviewResponse response, ManagedSocket socket) {
+			march.CloseDialog();
+			if (Mineria.Network.BaseResponse.SUCCESS(response)) {
+				owner.CloseDialog();
+			}
+		}
 	}
 
 	private sealed partial class RegionClickContext {
 		internal int index;
 		internal KingdomSelectDialog owner;
+
+		/// <summary>
+		/// Selects the region when the kingdom has it open.
+		/// </summary>
+		internal void jzo(GameObject go) {
+			if (owner.GetKingdom().Details.nzz(index)) {
+				owner.SetSelectedIndex(index);
+			}
+		}
 	}
 
 	private sealed partial class KingdomPickerContext {
@@ -174,5 +190,12 @@ public sealed partial class KingdomSelectDialog : UIDialog {
 		internal int selectedIndex;
 		internal List<Continent> kingdoms;
 		internal KingdomSelectDialog owner;
+
+		internal void jzt(UIDialog dialog) {
+			int index = picker.GetSelectedIndex();
+			if (index >= 0 && index < kingdoms.Count) {
+				owner.SetKingdom(kingdoms[index]);
+			}
+		}
 	}
 }

@@ -1,3 +1,7 @@
+using akv = OffsetScrollDialog;
+using alm = MemberListControl2;
+using up = MemberListControl;
+
 /// <summary>
 /// Event leaderboard with a tab bar; the tab content is rebuilt on each tab change and the header
 /// countdown refreshes every update.

@@ -52,6 +52,14 @@ public sealed partial class LordActionDialog2 : AnchoredPopupDialog
             Player.Current.PromptSendMessage(mLordInfo.Name, mLordInfo.Id);
     }
 
+    /// <summary>
+    /// The invite button is greyed unless Guild.RequestLordJoin would send the invitation.
+    /// </summary>
+    private static void OnJoinButtonFound(GameObject buttonObject, Player lord)
+    {
+        buttonObject.Grayscale(!(Player.Current.HasGuildPermission(2) && lord.Faction == Player.Current.Faction && lord.GuildInfo == null));
+    }
+
     #endregion
 
     #region Protected

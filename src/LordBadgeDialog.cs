@@ -100,6 +100,14 @@ public sealed partial class LordBadgeDialog : ControlGridDialog
 		public BadgeClickContext()
 		{
 		}
+
+		/// <summary>
+		/// A badge opens the items that give its buff.
+		/// </summary>
+		internal void OnClick(UnityEngine.GameObject sender)
+		{
+			ItemListDialog.ShowDialog(Owner.Host, Item.Id, Owner.m_Args.Lord, Owner.m_Args.Source);
+		}
 	}
 
 	private sealed class LordDialogArgs

@@ -377,12 +377,32 @@ public sealed partial class LordInfoPanel : UIControl
 	private sealed partial class GridContext
 	{
 		internal UIGrid Grid;
+
+		internal void OnGridUpdate()
+		{
+			Grid.Reposition();
+		}
 	}
 
 	private sealed partial class RefreshContext
 	{
 		internal GameObject Container;
 		internal LordInfoPanel Owner;
+
+		internal void OnKingdomClick(GameObject sender)
+		{
+			Owner.OnKingdomButtonClick(sender);
+		}
+
+		internal void OnMessageClick(GameObject sender)
+		{
+			OnOptionsMessageButtonClick(sender);
+		}
+
+		internal void OnChangeTitleClick(GameObject sender)
+		{
+			OnOptionsChangeTitleButtonClick(sender);
+		}
 
 		private sealed class InputContext
 		{
@@ -421,5 +441,10 @@ public sealed partial class BadgeFactory2 : IVirtualizedBadgeFactory
 	{
 		internal BadgeItemControl Badge;
 		internal BadgeFactory2 Factory;
+
+		internal void OnBadgeClick(GameObject sender)
+		{
+			Factory._callback(Badge);
+		}
 	}
 }

@@ -29,6 +29,23 @@ public sealed class LordListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtualiz
 
     private UISprite currentPlayerMarker;
 
+    public LordListItem(UnityEngine.GameObject gameObject, ItemCallback callback) : base(gameObject) {
+        LordListItemContext context = new LordListItemContext();
+        context.callback = callback;
+        context.owner = this;
+        item = UIObject.GetComponent<UIWidget>();
+        button = UIObject.GetComponent<UIButton>();
+        nameplate = new LordNameplate(UIObject.GetChild("Player Info"));
+        guildLabel = UIObject.GetChild<UILabel>("Guild");
+        levelLabel = UIObject.GetChild<UILabel>("Level");
+        honorLabel = UIObject.GetChild<UILabel>("Honor");
+        kingdomLabel = UIObject.GetChild<UILabel>("Kingdom");
+        portraitLoader = UIObject.GetChild<Mineria.GUI.UIPrefabLoader>("Portrait");
+        factionLoader = UIObject.GetChild<Mineria.GUI.UIPrefabLoader>("Faction");
+        currentPlayerMarker = UIObject.GetChild<UISprite>("Current");
+        UIObject.GetEventListener().onClick = context.OnClick;
+    }
+
     public UIWidget Item {
         get {
             return item;
@@ -125,6 +142,10 @@ public sealed class LordListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtualiz
         internal LordListItem owner;
 
         public LordListItemContext() {
+        }
+
+        internal void OnClick(UnityEngine.GameObject go) {
+            callback(owner);
         }
     }
 

@@ -8,6 +8,16 @@ public sealed class LordListItem2 : Mineria.GUI.VirtualizedListItem2Base {
     private UILabel _timeLabel;
     private GameObject _container;
 
+    public LordListItem2(GameObject parent, System.Action<LordListItem2> onSelected) : base("LordListItem2", parent) {
+        _rankLabel = UIObject.GetChild<UILabel>("Rank");
+        _nameplate = new LordNameplate(UIObject.GetChild("Player Info"));
+        _portrait = UIObject.GetChild<Mineria.GUI.UIPrefabLoader>("Portrait");
+        _infoLabel = UIObject.GetChild<UILabel>("Info");
+        _timeLabel = UIObject.GetChild<UILabel>("Time");
+        _container = UIObject.GetChild("Content");
+        UIObject.GetEventListener().onClick = go => onSelected(this);
+    }
+
     public override void MeasureSize(object data) {
         UpdateContent(data);
     }

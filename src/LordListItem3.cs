@@ -47,6 +47,20 @@ public sealed class LordListItem3 : UIControl, IVirtualizedListItem
     GameObject
         _userStatsStarsParent;
 
+    public LordListItem3(GameObject root, ValueCallback<LordListItem3> callback) : base(root)
+    {
+        _widget = UIObject.GetComponent<UIWidget>();
+        _button = UIObject.GetComponent<UIButton>();
+        _indexLabel = UIObject.GetChild<UILabel>("Index");
+        _arrowSprite = UIObject.GetChild<UISprite>("Arrow");
+        _modelProvider = new LordNameplate(UIObject.GetChild("Player Info"));
+        _soldierPortrait = UIObject.GetChild<UIPrefabLoader>("Portrait");
+        _userName = UIObject.GetChild<UILabel>("Name");
+        _userStatsValue = UIObject.GetChild<UILabel>("Value");
+        _userStatsStarsParent = UIObject.GetChild("Stars");
+        UIObject.GetEventListener().onClick = go => callback(this);
+    }
+
     public UIWidget Item
     {
         get { return _widget; }

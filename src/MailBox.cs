@@ -48,6 +48,34 @@ public sealed class MailBox : ObservableEntity {
     }
   }
 
+  public ObservableList<ArmyData> Inbox {
+    get { return inbox; }
+  }
+
+  public ObservableList<ArmyData> SystemMails {
+    get { return reports; }
+  }
+
+  public ObservableList<ArmyData> SentMails {
+    get { return trash; }
+  }
+
+  public ObservableList<ArmyData> StarredMails {
+    get { return starred; }
+  }
+
+  public void Flush() {
+    Save();
+  }
+
+  public void dpl(ArmyData a) {
+    MarkAsRead(a);
+  }
+
+  public bool nka(ArmyData a, bool b) {
+    return TrySetStarred(a, b);
+  }
+
   public static MailBox GetInstance() {
     var a = AppEnvironment.LoadPersistent<MailBox>("Communication");
     if (a == null) {
@@ -151,6 +179,10 @@ public sealed class MailBox : ObservableEntity {
       }
     }
     return c;
+  }
+
+  public void Add(ArmyData a) {
+    AddMail(a);
   }
 
   public void AddMail(ArmyData a) {

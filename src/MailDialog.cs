@@ -6,6 +6,8 @@ public sealed partial class MailDialog : Mineria.GUI.UIDialog, Mineria.GUI.IHost
 {
 	private sealed partial class MailFilter : Mineria.Data.DisposableObject
 	{
+		private const int PageSize = 20;
+
 		private byte mailType;
 
 		private int offset;
@@ -25,6 +27,52 @@ public sealed partial class MailDialog : Mineria.GUI.UIDialog, Mineria.GUI.IHost
 			this.mailType = mailType;
 			this.pending = 0;
 			this.items.PropertyChanged += this.OnItemsChanged;
+		}
+
+		/// <summary>
+		/// Mail arriving in the list by any path moves the next page's start past it.
+		/// </summary>
+		private void OnItemsChanged(object sender, PropertyChangedEventArgs e)
+		{
+			this.offset = this.items.Count;
+		}
+
+		public Mineria.Data.ObservableList<ArmyData> GetItems()
+		{
+			return this.items;
+		}
+
+		/// <summary>
+		/// Asks for the next page of this box; a page already on its way is not asked for again.
+		/// </summary>
+		public void LoadMore()
+		{
+			if (this.pending == 0)
+			{
+				this.pending++;
+				new BattleReportDetailHandler().WithRequest(new MailActionRequest
+				{
+					Category = this.mailType,
+					Quantity = this.offset,
+					Limit = PageSize
+				}).SetFailureHandler(new ServerRequest<MailActionRequest, ArmyListResponse>.ResponseCallback(this.OnPageLoaded));
+			}
+		}
+
+		private void OnPageLoaded(ArmyListResponse response, ManagedSocket socket)
+		{
+			this.pending--;
+			if (!this._isDisposed && Mineria.Network.BaseResponse.SUCCESS(response) && response.Mails != null)
+			{
+				for (int i = 0; i < response.Mails.Length; i++)
+				{
+					if (this.items.IndexOf(response.Mails[i]) < 0)
+					{
+						this.items.Add(response.Mails[i]);
+					}
+				}
+				this.items.Sort();
+			}
 		}
 
 		protected override void _DisposeInternal()

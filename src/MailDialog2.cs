@@ -349,6 +349,75 @@ public sealed partial class MailDialog2 : UIDialog
 		public ClickHandlers()
 		{
 		}
+
+		internal void OnPortraitClick(UnityEngine.GameObject go)
+		{
+			LordProfileDialog.ShowForLord(mail.Sender);
+		}
+
+		internal void OnCloseClick(UnityEngine.GameObject go)
+		{
+			owner.CloseDialog();
+		}
+
+		internal void OnReplyClick(UnityEngine.GameObject go)
+		{
+			owner.CloseDialog();
+			LordMessageDialog.Create(mail.Sender);
+		}
+
+		internal void OnTitleStarClick(UnityEngine.GameObject go)
+		{
+			mail.IsStarred = !mail.IsStarred;
+		}
+
+		internal void OnLikeClick(UnityEngine.GameObject go)
+		{
+			LordProfileDialog.ShowForLord(mail.Sender);
+		}
+
+		internal void OnStarClick(UnityEngine.GameObject go)
+		{
+			mail.IsStarred = !mail.IsStarred;
+		}
+
+		/// <summary>
+		/// Shows the first map bookmark of the post on the map.
+		/// </summary>
+		internal void OnPayloadClick(UnityEngine.GameObject go)
+		{
+			System.Collections.Generic.List<MapBookmark> bookmarks = MapBookmark.ParseAll(mail.Content);
+			if (bookmarks.Count > 0)
+			{
+				owner.CloseDialog();
+				SH.Scene.MainScene.ToggleTileAt(WorldMap.Current.FindContinent(bookmarks[0].ContinentCode), new UnityEngine.Vector2(bookmarks[0].PosX, bookmarks[0].PosY));
+			}
+		}
+
+		/// <summary>
+		/// Toggles the sender on the ignore list, as the chat and lord popups do.
+		/// </summary>
+		internal void OnBlockClick(UnityEngine.GameObject go)
+		{
+			owner.CloseDialog();
+			if (Player.Current.IsUserIgnored(mail.Sender.UserID))
+			{
+				Player.Current.RemoveIgnoredUser(mail.Sender.Name, mail.Sender.UserID);
+			}
+			else
+			{
+				Player.Current.PromptSendMessage(mail.Sender.Name, mail.Sender.UserID);
+			}
+		}
+
+		/// <summary>
+		/// Deletes the post and closes the dialog.
+		/// </summary>
+		internal void OnDismissClick(UnityEngine.GameObject go)
+		{
+			owner.CloseDialog();
+			Player.Current.Mail.DeleteMail(mail);
+		}
 	}
 
 	private sealed partial class TranslateState
@@ -359,6 +428,20 @@ public sealed partial class MailDialog2 : UIDialog
 
 		public TranslateState()
 		{
+		}
+
+		internal void OnTranslateResponse(ArmyListResponse response, ManagedSocket socket)
+		{
+			blockingDialog.CloseDialog();
+			if (Mineria.Network.BaseResponse.SUCCESS(response) && response.Mails != null && response.Mails.Length > 0)
+			{
+				owner.mail.CustomContent = response.Mails[0].CustomContent;
+			}
+			else
+			{
+				owner.showTranslation = false;
+			}
+			owner.Refresh();
 		}
 	}
 }

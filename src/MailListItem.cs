@@ -41,6 +41,32 @@ public sealed class MailListItem : UIControl, IVirtualizedListItem
 
 	private bool showStar;
 
+	/// <summary>
+	/// showStar and showUnread pick which markers the row may show; a tap hands the row to
+	/// callback.
+	/// </summary>
+	public MailListItem(GameObject go, bool showStar, bool showUnread, ValueCallback<MailListItem> callback) : base(go)
+	{
+		ItemClosure closure = new ItemClosure();
+		closure.callback = callback;
+		closure.owner = this;
+		this.showStar = showStar;
+		this.showUnread = showUnread;
+		item = UIObject.GetComponent<UIWidget>();
+		button = UIObject.GetComponent<UIButton>();
+		lordNameplate = new LordNameplate(UIObject.GetChild("PlayerMail", "Player Info"));
+		portraitLoader = UIObject.GetChild<UIPrefabLoader>("PlayerMail", "Portrait Stage");
+		timeLabel = UIObject.GetChild<UILabel>("Template", "Time Label");
+		titleLabel = UIObject.GetChild<UILabel>("Template", "Title Label");
+		contentLabel = UIObject.GetChild<UILabel>("Template", "Content Label");
+		sentLabel = UIObject.GetChild<UILabel>("Template", "Sent Label");
+		receivedLabel = UIObject.GetChild<UILabel>("Template", "Received Label");
+		starSprite = UIObject.GetChild<UISprite>("Template", "Star");
+		unreadSprite = UIObject.GetChild<UISprite>("Template", "Unread");
+		UIObject.GetEventListener().onClick = closure.OnClick;
+		ResetButtonSprites();
+	}
+
 	public UIWidget Item
 	{
 		get
@@ -228,5 +254,10 @@ public sealed class MailListItem : UIControl, IVirtualizedListItem
 		internal ValueCallback<MailListItem> callback;
 
 		internal MailListItem owner;
+
+		internal void OnClick(GameObject go)
+		{
+			callback(owner);
+		}
 	}
 }

@@ -47,6 +47,23 @@ public sealed partial class MapActionHandler : MapCellControl
 	{
 		internal BlockingDialog Clock;
 		internal CityState State;
+
+		/// <summary>
+		/// Keeps the loaded grid, subscribes to the continent's updates and opens its territory.
+		/// </summary>
+		internal void cdp(MapCellResponse2 response, ManagedSocket socket)
+		{
+			Clock.CloseDialog();
+			if (Mineria.Network.BaseResponse.SUCCESS(response))
+			{
+				if (State.City.MapGrid == null)
+				{
+					State.City.MapGrid = response.Resources;
+				}
+				State.City.Subscribe();
+				TerritoryDialog.ShowFor(State.City, null);
+			}
+		}
 	}
 
 	private sealed class CityState

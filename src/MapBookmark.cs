@@ -354,5 +354,10 @@ public sealed partial class MapBookmark : Mineria.Data.ObservableEntity
 		internal string Pattern;
 		internal string Target;
 		internal string Replacement;
+
+		internal string ReplaceMatch(Match match)
+		{
+			return match.Value.Replace(Target, Replacement);
+		}
 	}
 }

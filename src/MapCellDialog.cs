@@ -759,6 +759,14 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         public FactionCapture()
         {
         }
+
+        /// <summary>
+        /// Names the faction whose symbol was pressed.
+        /// </summary>
+        internal void HandleFactionIconPressed(GameObject go)
+        {
+            MessageDialog2.ShowMessage(Player.GetFactionName(faction));
+        }
     }
 
     private sealed partial class PanelCapture
@@ -769,6 +777,26 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         public PanelCapture()
         {
         }
+
+        /// <summary>
+        /// Opens the territory of the kingdom the cell lies in.
+        /// </summary>
+        internal void HandlePlayerKingdomIconPressed(GameObject go)
+        {
+            TerritoryDialog.ShowFor(owner.cell.Continent, null);
+        }
+
+        /// <summary>
+        /// Hides the clock and fills the lord's tile again from the fresh lord data.
+        /// </summary>
+        internal void HandleLordInfoReceived(MapCellResponse2 response, ManagedSocket socket)
+        {
+            owner.panel.GetChild(new object[] { "timeclock" }).SetActive(false);
+            if (Mineria.Network.BaseResponse.SUCCESS(response) && response.Cell != null && response.Cell.Lord != null)
+            {
+                owner.FillLordTile(element, response.Cell.Lord);
+            }
+        }
     }
 
     private sealed partial class LordCapture
@@ -777,6 +805,11 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
 
         public LordCapture()
         {
+        }
+
+        internal void HandlePlayerBoxPressed(GameObject go)
+        {
+            LordProfileDialog.ShowForLord(lord);
         }
     }
 }

@@ -107,5 +107,16 @@ public sealed partial class MapCellDialog2 : AnchoredPopupDialog
 	{
 		internal Rect bounds;
 		internal MapCellDialog2 owner;
+
+		/// <summary>
+		/// Shows the gift item's details beside the laid-out popup.
+		/// </summary>
+		internal void ApplyBounds()
+		{
+			if (!owner.IsDisposed)
+			{
+				owner.itemInfoDialog = ItemInfoDialog.ShowItemInfo(bounds, owner.item, owner._lightDismissLayer);
+			}
+		}
 	}
 }

@@ -282,6 +282,16 @@ public sealed class MapCellInfo
         }
     }
 
+    [Singleton] public int RegionId { get { return OwnerFaction; } }
+    [Singleton] public int Faction { get { return ownerFaction; } }
+    [Singleton] public int ControllingFaction { get { return ownerFaction; } }
+    [Singleton] public int OccupyFaction { get { return contestingFaction; } }
+    [Singleton] public SH.Model.GuildInfo OwnerGuild { get { return ownerGuild; } }
+    [Singleton] public SH.Model.GuildInfo Guild { get { return ownerGuild; } }
+    [Singleton] public SH.Model.GuildInfo OccupyingGuild { get { return sectionGuild; } }
+    [Singleton] public string OwnerName { get { return ownerName; } }
+    [Singleton] public string GuildRank { get { return ownerName; } }
+
     [Singleton]
     public int Layer
     {

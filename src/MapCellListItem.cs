@@ -117,6 +117,14 @@ public sealed partial class MapCellListItem : VirtualizedListItemBase
 	{
 		internal MapCell cell;
 		internal MapCellListItem item;
+
+		/// <summary>
+		/// Fills in the guild once the cell's continent map has loaded.
+		/// </summary>
+		internal void OnMapLoaded()
+		{
+			item._SetGuild(cell.Continent.CellMap.GetCellInfo(cell.X, cell.Y).ownerGuild);
+		}
 	}
 	//===================================================================================
 }

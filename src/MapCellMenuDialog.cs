@@ -1,6 +1,5 @@
 using Mineria.GUI;
 using SH;
-using SH.GUI.Widget.Map;
 using SH.Model;
 using UnityEngine;
 

@@ -60,6 +60,30 @@ public sealed class MapObjectData : ICloneable
 	public int Yield;
 
 	[Singleton]
+	public ResourceCost jxb { get { return Sprite; } }
+
+	[Singleton]
+	public int jxd { get { return Category; } }
+
+	[Singleton]
+	public int PropertyType { get { return Category; } }
+
+	[Singleton]
+	public UnitStats jxf { get { return Footprint; } }
+
+	[Singleton]
+	public UnitStats Definition { get { return Footprint; } }
+
+	/// <summary>
+	/// Training space (C) and queued troop types (D) of a barracks.
+	/// </summary>
+	[Singleton]
+	public long maxSpace { get { return CreatedAt; } }
+
+	[Singleton]
+	public long maxTypes { get { return UpdatedAt; } }
+
+	[Singleton]
 	public bool IsResource
 	{
 		get

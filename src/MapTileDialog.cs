@@ -2,7 +2,7 @@ using UnityEngine;
 
 using SH.Model;
 
-public sealed class MapTileDialog : Mineria.GUI.UIDialog
+public sealed class MapTileDialog : OverlayDialog
 {
 #region methods
 

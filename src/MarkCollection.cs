@@ -7,7 +7,26 @@ public sealed class MarkCollection : ObservableEntity
 	[Singleton]
 	public ObservableList<MapBookmark> marks = new ObservableList<MapBookmark>("Marks", true, true);
 
+	[Singleton]
+	public ObservableList<MapBookmark> jxn
+	{
+		get
+		{
+			return marks;
+		}
+	}
+
+	[Singleton]
+	public ObservableList<MapBookmark> Items
+	{
+		get
+		{
+			return marks;
+		}
+	}
+
 	[StringKey("A")]
+	[Singleton]
 	public MapBookmark[] MarksArray
 	{
 		get
@@ -52,6 +71,11 @@ public sealed class MarkCollection : ObservableEntity
 	public void Save()
 	{
 		AppEnvironment.SavePersistent(this, "TagMarks");
+	}
+
+	public void Refresh()
+	{
+		Save();
 	}
 
 	public static void Reset()

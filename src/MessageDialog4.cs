@@ -1,5 +1,4 @@
 using Mineria.GUI;
-using SH.Context;
 using SH.Controller;
 using UnityEngine;
 

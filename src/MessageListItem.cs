@@ -49,6 +49,29 @@ public sealed class MessageListItem : UIControl, IVirtualizedListItem2
 
     #endregion
 
+    public MessageListItem(GameObject itemObject, ValueCallback<MessageListItem> callback) : base(itemObject)
+    {
+        ItemClickClosure closure = new ItemClickClosure();
+        closure.Callback = callback;
+        closure.Owner = this;
+        mItemContainer = UIObject.GetComponent<UIWidget>();
+        mBtnOK = UIObject.GetChild<UIButton>("OK");
+        mNameplate = new LordNameplate(UIObject.GetChild("Player Info"));
+        mTime = UIObject.GetChild<UILabel>("Time");
+        mMessage = UIObject.GetChild<UILabel>("Message");
+        mMessageBG = UIObject.GetChild<UISprite>("Message BG");
+        mInviteExpressionGroup = UIObject.GetChild<UISprite>("Invite");
+        mPortrait = UIObject.GetChild<UIPrefabLoader>("Portrait");
+        mBattleReportGroup = UIObject.GetChild<UIWidget>("Battle Report");
+        mBattleReportResult = mBattleReportGroup.GetChild<UILabel>("Result");
+        mBattleReportHeadCount = mBattleReportGroup.GetChild<UILabel>("Head Count");
+        mBattleReportType = mBattleReportGroup.GetChild<UISprite>("Type");
+        mReviewButton = UIObject.GetChild<UISprite>("Review");
+        mEmblemContainer = UIObject.GetChild<UIWidget>("Emblem");
+        mEmblem = new EmblemView(mEmblemContainer.gameObject);
+        UIObject.GetEventListener().onClick = closure.OnClick;
+    }
+
     public UIWidget Item
     {
         // Methods
@@ -406,5 +429,10 @@ public sealed class MessageListItem : UIControl, IVirtualizedListItem2
         // Fields
         internal ValueCallback<MessageListItem> Callback;
         internal MessageListItem Owner;
+
+        internal void OnClick(GameObject go)
+        {
+            Callback(Owner);
+        }
     }
 }

@@ -10,24 +10,28 @@ public static class MineriaExtensions
 {
     /// <summary>
     /// Ordered from largest to smallest, including the subtractive pairs (900, 400, 90, 9, 4), so a
-    /// greedy walk yields canonical numerals. Reordering breaks ToRomanString.
+    /// greedy walk yields canonical numerals. Reordering breaks ToRomanString. Held in a nested
+    /// class so the numerals are read only when first needed, not whenever an extension is used.
     /// </summary>
-    private static KeyValuePair<int, string>[] s_rgRomanNumbers = new KeyValuePair<int, string>[]
+    private static class RomanNumbers
     {
-        new KeyValuePair<int, string>(1000, StringTable.Get(-474620862)),
-        new KeyValuePair<int, string>(900, StringTable.Get(-474620838)),
-        new KeyValuePair<int, string>(500, StringTable.Get(-474620845)),
-        new KeyValuePair<int, string>(400, StringTable.Get(-474620885)),
-        new KeyValuePair<int, string>(100, StringTable.Get(-474620896)),
-        new KeyValuePair<int, string>(90, StringTable.Get(-474620872)),
-        new KeyValuePair<int, string>(50, StringTable.Get(-474620879)),
-        new KeyValuePair<int, string>(40, StringTable.Get(-474620919)),
-        new KeyValuePair<int, string>(10, StringTable.Get(-474620922)),
-        new KeyValuePair<int, string>(9, StringTable.Get(-474620898)),
-        new KeyValuePair<int, string>(5, StringTable.Get(-474620905)),
-        new KeyValuePair<int, string>(4, StringTable.Get(-474620689)),
-        new KeyValuePair<int, string>(1, StringTable.Get(-474620700))
-    };
+        public static readonly KeyValuePair<int, string>[] s_rgRomanNumbers = new KeyValuePair<int, string>[]
+        {
+            new KeyValuePair<int, string>(1000, StringTable.Get(-474620862)),
+            new KeyValuePair<int, string>(900, StringTable.Get(-474620838)),
+            new KeyValuePair<int, string>(500, StringTable.Get(-474620845)),
+            new KeyValuePair<int, string>(400, StringTable.Get(-474620885)),
+            new KeyValuePair<int, string>(100, StringTable.Get(-474620896)),
+            new KeyValuePair<int, string>(90, StringTable.Get(-474620872)),
+            new KeyValuePair<int, string>(50, StringTable.Get(-474620879)),
+            new KeyValuePair<int, string>(40, StringTable.Get(-474620919)),
+            new KeyValuePair<int, string>(10, StringTable.Get(-474620922)),
+            new KeyValuePair<int, string>(9, StringTable.Get(-474620898)),
+            new KeyValuePair<int, string>(5, StringTable.Get(-474620905)),
+            new KeyValuePair<int, string>(4, StringTable.Get(-474620689)),
+            new KeyValuePair<int, string>(1, StringTable.Get(-474620700))
+        };
+    }
 
     /// <summary>
     /// Depth-first search; true when target is source itself or any descendant. The loop stops once
@@ -461,6 +465,14 @@ public static class MineriaExtensions
         return GetEventListener(FindChildByName(target, name));
     }
 
+    /// <summary>
+    /// The listener of the child at that path, e.g. GetEventListener("Slot", 3).
+    /// </summary>
+    public static UIEventListener GetEventListener(this GameObject target, params object[] rgParam)
+    {
+        return GetEventListener(GetChild(target, rgParam));
+    }
+
     public static UIEventListener GetEventListener(this MonoBehaviour target)
     {
         return UIEventListener.Get(target.gameObject);
@@ -709,7 +721,7 @@ public static class MineriaExtensions
     public static string ToRomanString(this int value)
     {
         StringBuilder builder = new StringBuilder(5);
-        foreach (KeyValuePair<int, string> pair in s_rgRomanNumbers)
+        foreach (KeyValuePair<int, string> pair in RomanNumbers.s_rgRomanNumbers)
         {
             while (value >= pair.Key)
             {
@@ -813,5 +825,21 @@ public static class MineriaExtensions
             result = value + 1;
         }
         return result;
+    }
+
+    /// <summary>
+    /// Big-endian (network) order to the machine's order.
+    /// </summary>
+    public static int NetworkToHostOrder(this int value)
+    {
+        return System.Net.IPAddress.NetworkToHostOrder(value);
+    }
+
+    /// <summary>
+    /// The time the given number of seconds later.
+    /// </summary>
+    public static System.DateTime ncy(this System.DateTime time, double seconds)
+    {
+        return time.AddSeconds(seconds);
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using SH.Model;
 
 public sealed class LordActionDialog : ControlGridDialog {
 	static public LordActionDialog ShowFullScreen(int dialogType, SH.Model.LordInfo info) {
@@ -471,6 +472,14 @@ public sealed partial class RelocateMapAction : MapCellControl {
 		internal OptionsDialog dialog;
 		internal RelocateMapAction action;
 
+		/// <summary>
+		/// The chosen relocation item moves the main city to the selected cell.
+		/// </summary>
+		internal void OnItemSelected(SH.Model.Item item) {
+			dialog.CloseDialog();
+			Player.Current.MainCity.RelocateCity(action.GetSelectedCell(), item.Type);
+		}
+
 		private sealed class RelocateItemContext {
 			internal SH.Model.Item TargetItem;
 			internal RelocateConfirmState parentContext;
@@ -482,6 +491,9 @@ public sealed class LabeledControl : Mineria.GUI.UIControl {
 
 	private bool _confirmed;
 	private string _itemServerID;
+
+	public LabeledControl(GameObject parent, Guild guild) : base("LabeledControl", parent) {
+	}
 
 	private sealed class LabeledControlState {
 		internal GameObject buttonObject;
@@ -514,6 +526,22 @@ public sealed class ResourceListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtu
 	public int Index { get { return _index; } set { _index = value; _refresh(); } }
 
 	public int Total { get { return _total; } set { _total = value; _refresh(); } }
+
+	/// <summary>
+	/// A row of the record list; a tap on it is passed to the callback.
+	/// </summary>
+	public ResourceListItem(GameObject root, ValueCallback<ResourceListItem> callback) : base("ResourceListItem", root) {
+		_widget = UIObject.GetComponent<UIWidget>();
+		_btn = UIObject.GetComponent<UIButton>();
+		_nameLabel = UIObject.GetChild<UILabel>("healing_group/name");
+		_timeLabel = UIObject.GetChild<UILabel>("healing_group/time");
+		_finishLabel = UIObject.GetChild<UILabel>("healing_group/finish");
+		_double = UIObject.GetChild<UISprite>("healing_group/double");
+		ResourceListItemHandler handler = new ResourceListItemHandler();
+		handler.clickHandler = callback;
+		handler.item = this;
+		UIObject.GetEventListener().onClick = handler.OnClick;
+	}
 
 	/// <summary>
 	/// A null data object is an empty slot, so the row details are hidden and the select marker is
@@ -557,6 +585,12 @@ public sealed class ResourceListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtu
 	private sealed class ResourceListItemHandler {
 		internal ValueCallback<ResourceListItem> clickHandler;
 		internal ResourceListItem item;
+
+		internal void OnClick(GameObject go) {
+			if (clickHandler != null) {
+				clickHandler(item);
+			}
+		}
 	}
 }
 
@@ -798,6 +832,25 @@ public sealed partial class TroopTrainingDialog : ControlRowDialog {
 	private sealed partial class TrainingUnitContext {
 		internal UnitData unit;
 		internal TrainingSlotContext context;
+
+		/// <summary>
+		/// The slider reports the change of the queued count; the units move between the scanned
+		/// pool and the queue. The slider's maximum already holds the space and cost limits.
+		/// </summary>
+		internal void OnSliderEvent(long delta) {
+			TroopTrainingDialog owner = context.owner;
+			if (delta >= 0) {
+				SH.Model.Troop.AddTroop(owner._totalTroops, new SH.Model.Troop() { Type = unit.unitId, Amount = delta });
+				SH.Model.Troop.RemoveTroop(owner._scrambleTroops, new SH.Model.Troop() { Type = unit.unitId, Amount = delta }, false);
+			} else {
+				SH.Model.Troop.RemoveTroop(owner._totalTroops, new SH.Model.Troop() { Type = unit.unitId, Amount = -delta }, false);
+				SH.Model.Troop.AddTroop(owner._scrambleTroops, new SH.Model.Troop() { Type = unit.unitId, Amount = -delta });
+			}
+		}
+
+		internal void OnSliderEvent(Mineria.GUI.UIDialog sender) {
+			context.owner._slider = null;
+		}
 	}
 
 	private sealed class TrainingSlotContext {
@@ -820,8 +873,8 @@ public class KeyValueListDialog : Mineria.GUI.UIDialog {
 		foreach (string key in _oldConfigDictionary.Keys) {
 			m = new TextFieldControl(panel.gameObject);
 
-			m.LabelText = key;
-			m.InputText = _oldConfigDictionary[key];
+			m.LabelText(key);
+			m.InputText(_oldConfigDictionary[key]);
 			m.UIObject.transform.localPosition = new Vector3(160, height, 0);
 			_newConfigs.Add(m);
 			height -= 120;
@@ -834,7 +887,7 @@ public class KeyValueListDialog : Mineria.GUI.UIDialog {
 	/// <! 对话框准备关闭 //
 	override protected void _BeforeCloseDialog() {
 		foreach (TextFieldControl m in _newConfigs) {
-			_oldConfigDictionary[m.LabelText] = m.InputText;
+			_oldConfigDictionary[m.LabelText()] = m.InputText();
 			m.Dispose();
 		}
 		base._BeforeCloseDialog();

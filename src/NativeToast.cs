@@ -20,5 +20,10 @@ public sealed partial class NativeToast
 	{
 		internal AndroidJavaObject activity;
 		internal string message;
+
+		internal void Run()
+		{
+			new AndroidJavaClass("android.widget.Toast").CallStatic<AndroidJavaObject>("makeText", activity, message, 0).Call("show");
+		}
 	}
 }

@@ -107,5 +107,16 @@ public sealed partial class NoticeDialog : UIDialog, IPersistentNotificationDial
 		{
 			return;
 		}
+
+		/// <summary>
+		/// Settles the notice at the tween's end point once the slide is over.
+		/// </summary>
+		internal void esx()
+		{
+			if (!owner.IsDisposed && owner.DialogObject)
+			{
+				owner.DialogObject.transform.localPosition = new Vector3(0f, screenSize.y / 8f * 3.1f, originalPosition.z);
+			}
+		}
 	}
 }

@@ -11,6 +11,20 @@ using Object = UnityEngine.Object;
 /// server.
 /// </summary>
 public sealed class NotificationToggle :UIControl {
+
+    /// <summary>
+    /// The reminder options: buildings and training, buffs, armies.
+    /// </summary>
+    static readonly int[] Options = { 1, 8, 64 };
+
+    public NotificationToggle(GameObject parent) : base("Prefs_Notifications", parent) {
+        foreach (int option in Options) {
+            int flag = option;
+            GameObject row = UIObject.GetChild("Toggle_" + flag);
+            OnToggle(row, Player.Current.HasNotificationFlag(flag));
+            row.GetEventListener().onClick = go => OnToggle(go, flag);
+        }
+    }
     
     void OnToggle(GameObject sender, int option) {
         if (!PushNotificationService.HasRegistrationId()) {

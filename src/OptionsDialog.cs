@@ -169,5 +169,13 @@ public sealed partial class OptionsDialog : Mineria.GUI.UIDialog, IUpdatable {
     private sealed partial class OptionBinding {
         internal InventorySlot view;
         internal OptionsDialog dialog;
+
+        /// <summary>
+        /// Hands the chosen slot's item to the listeners and closes the choice.
+        /// </summary>
+        internal void OnClick(object sender, EventArgs e) {
+            dialog._itemSelected.Invoke(view.SlotItem());
+            dialog.CloseDialog();
+        }
     }
 }

@@ -184,6 +184,21 @@ public sealed partial class PendingTransactionChecker : DisposableObject
 		internal int savedSlot;
 
 		internal RequestContext requestContext;
+
+		/// <summary>
+		/// Only a purchase the server has verified is finished at the store.
+		/// </summary>
+		internal void erb(LoginResponse response, ManagedSocket socket)
+		{
+			if (BaseResponse.SUCCESS(response))
+			{
+				PurchaseManager.GetInstance().ConfirmPurchase(requestContext.request);
+			}
+			if (requestContext.onComplete != null)
+			{
+				requestContext.onComplete();
+			}
+		}
 	}
 
 	private sealed class RequestContext
@@ -203,5 +218,10 @@ public sealed partial class PendingTransactionChecker : DisposableObject
 
 		[StringKey("C")]
 		public string[] ProductIds;
+
+		public static TransactionRecord erh(string productId, int slot)
+		{
+			return new TransactionRecord { Slot = slot, ProductIds = new string[] { productId } };
+		}
 	}
 }

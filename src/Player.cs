@@ -5,8 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using Mineria.Data;
 using Mineria.GUI;
-using Mineria.GUI.Widget;
-using Mineria.Localization;
 using Mineria.Network;
 using Mineria.Utils;
 using SH.Model;
@@ -3103,6 +3101,17 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 	[Singleton]
 	public int placeholderKind;
 
+	/// <summary>
+	/// Values of placeholderKind: a real entry, the loading slot (LoadingItem) and the empty slot
+	/// (EmptyItem).
+	/// </summary>
+	public static class eState
+	{
+		public const int Available = 0;
+		public const int Locked = 1;
+		public const int NotFound = 2;
+	}
+
 	[Singleton]
 	public string placeholderLabel;
 
@@ -3127,10 +3136,26 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 		internal string Subject;
 
 		internal Player Owner;
+
+		/// <summary>
+		/// Button 0 confirms: the user (by ID) joins the ignored users.
+		/// </summary>
+		internal void OnConfirmed(int buttonIndex)
+		{
+			if (buttonIndex == 0)
+			{
+				Owner.ignoredUsers.Add(Text);
+			}
+		}
 	}
 
 	private sealed partial class PowerContext
 	{
 		internal int Power2;
+
+		internal void ShowLevelUp()
+		{
+			NoticeDialog.ShowNotice(TextHelper.FormatLocalized("$GUI_Plunder_Worldcup_Power_Label", Power2));
+		}
 	}
 }

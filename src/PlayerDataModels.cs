@@ -25,6 +25,15 @@ public sealed class TextTemplate
     [StringKey("I")]
     public Int32 Duration;
 
+    /// <summary>
+    /// Another name of Maximum: 1 marks a milestone reward, 2 the joining reward.
+    /// </summary>
+    [Singleton]
+    public Int32 RewardType
+    {
+        get { return Maximum; }
+    }
+
     [Singleton]
     public String Name
     {
@@ -67,6 +76,12 @@ public sealed class MapCellResponse2 : Mineria.Network.BaseResponse
     public TimedMessage[] Reinforcements;
     [StringKey("I")]
     public ReportSnapshot Event;
+
+    /// <summary>
+    /// The names the spy scene reads the spied city and its owner under.
+    /// </summary>
+    [Singleton] public CityBase Map { get { return Route; } }
+    [Singleton] public Player Guild { get { return Player; } }
 }
 
 /// <summary>

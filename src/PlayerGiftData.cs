@@ -104,6 +104,10 @@ public sealed class PlayerGiftData : ObservableEntity
     /// <summary>
     /// Entries whose message does not resolve to a known reward are skipped.
     /// </summary>
+    public GiftOffer[] GetGiftsByFlag(int rewardType) { return GetReferralRewardsByType(rewardType); }
+
+    public GiftOffer FindGift(string achievementId, string userid) { return FindReferralReward(achievementId, userid); }
+
     public GiftOffer[] GetReferralRewardsByType(int rewardType)
     {
         var rewards = new List<GiftOffer>();
@@ -121,6 +125,16 @@ public sealed class PlayerGiftData : ObservableEntity
         }
 
         return rewards.ToArray();
+    }
+
+    public GiftOffer[] QueryGiftsByUser(string userid)
+    {
+        return GetReferralRewardsByUser(userid);
+    }
+
+    public GiftOffer[] nqx(string userid)
+    {
+        return GetReferralRewardsByUser(userid);
     }
 
     /// <summary>

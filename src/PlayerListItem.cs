@@ -48,6 +48,18 @@ internal sealed class PlayerListItem : UIControl, IVirtualizedListItem, IUpdatab
         }
     }
 
+    public PlayerListItem(GameObject itemObject, ListItemAction action) : base(itemObject)
+    {
+        _item = UIObject.GetComponent<UIWidget>();
+        _button = UIObject.GetComponent<UIButton>();
+        _nameplate = new LordNameplate(UIObject.GetChild("Player Info"));
+        _guildLabel = UIObject.GetChild<UILabel>("Guild");
+        _levelLabel = UIObject.GetChild<UILabel>("Level");
+        _giftTimeLabel = UIObject.GetChild<UILabel>("Gift Time");
+        _portraitLoader = UIObject.GetChild<UIPrefabLoader>("Portrait");
+        UIObject.GetEventListener().onClick = go => action(this);
+    }
+
     public UIWidget Item
     {
         get

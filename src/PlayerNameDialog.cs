@@ -134,5 +134,14 @@ public sealed partial class PlayerNameDialog : UIDialog
         public NameSaveContext()
         {
         }
+
+        internal void lhm(BuildingUpgradeCompletedTask response, ManagedSocket socket)
+        {
+            this.context.CloseDialog();
+            if (Mineria.Network.BaseResponse.SUCCESS(response))
+            {
+                this.owner.CloseDialog();
+            }
+        }
     }
 }

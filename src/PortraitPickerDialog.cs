@@ -60,6 +60,11 @@ public sealed class PortraitPickerDialog : UIDialog
         SetSelectedIndex(this.data.Portrait);
         DialogObject.GetEventListener("btn_close").onClick = delegate { this.Destroy(); };
     }
+    private void Destroy()
+    {
+        CloseDialog();
+    }
+
     /// <summary>
     /// 显示此弹出窗体
     /// </summary>

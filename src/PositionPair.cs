@@ -7,7 +7,16 @@ public sealed class PositionPair
 	[StringKey ("A")]
 	public int MinValue;
 
+	[Singleton]
+	public int flr { get { return MinValue; } }
+
 	[StringKey ("B")]
 	public int MaxValue;
+
+	/// <summary>
+	/// A technology level's power (its Reward is this pair).
+	/// </summary>
+	[Singleton]
+	public int Power { get { return MaxValue; } }
 
 }

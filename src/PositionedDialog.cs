@@ -7,7 +7,7 @@ using UnityEngine;
 /// <summary>
 /// Represents a panel-like dialog that displays a description.
 /// </summary>
-public class PositionedDialog : UIDialog
+public class PositionedDialog : HintDialog
 {
     #region Protected Methods
 

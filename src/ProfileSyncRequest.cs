@@ -6,6 +6,7 @@ using Mineria.GUI;
 using Mineria.Utils;
 using SH.Model;
 using UnityEngine;
+using UpdateStage = Mineria.Utils.UpdateManager.UpdateStage;
 
 public sealed class ProfileSyncRequest : ServerRequest<SettingsRequest, FullSyncResponse>
 {
@@ -776,5 +777,14 @@ public sealed partial class WebViewDialog : UIDialog
         internal string content;
 
         internal WebViewDialog dialog;
+
+        /// <summary>
+        /// Loads the page into the web view.
+        /// </summary>
+        internal void frw()
+        {
+            webView.url = content;
+            webView.Load();
+        }
     }
 }

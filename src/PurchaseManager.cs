@@ -150,7 +150,7 @@ public sealed partial class PurchaseManager : DisposableObject, IStoreListener
         {
             Product prod = controller.products.all[i];
 
-            ami.nya().ihp(prod.definition.id, prod.metadata.isoCurrencyCode, prod.metadata.localizedPriceString, prod.metadata.localizedPriceString);
+            ProductCatalog.GetInstance().AddProduct(prod.definition.id, prod.metadata.isoCurrencyCode, prod.metadata.localizedPriceString, prod.metadata.localizedPriceString);
         }
         this.ProcessPendingPurchases();
     }
@@ -297,6 +297,14 @@ public sealed partial class PurchaseManager : DisposableObject, IStoreListener
         {
             
         }
+
+        /// <summary>
+        /// Once the store has signed in, the products are asked for again.
+        /// </summary>
+        internal void lfu(UnityEngine.Store.UserInfo info)
+        {
+            owner.InitializeStore(productIds);
+        }
     }
 
     public sealed class PurchaseInfo
@@ -349,6 +357,57 @@ public sealed partial class PurchaseManager : DisposableObject, IStoreListener
         public PurchaseLog()
         {
             
+        }
+
+        /// <summary>
+        /// Records a purchase by transaction id: pending until it is confirmed as finished.
+        /// </summary>
+        public static void lgi(PurchaseManager.PurchaseInfo info, bool finished)
+        {
+            PurchaseManager.PurchaseLog log = Load();
+            List<PurchaseManager.PurchaseRecord> records = new List<PurchaseManager.PurchaseRecord>();
+            if (log.Records != null)
+            {
+                records.AddRange(log.Records);
+            }
+            PurchaseManager.PurchaseRecord record = records.Find(r => r.Purchase != null && r.Purchase.TransactionId == info.TransactionId);
+            if (record == null)
+            {
+                record = new PurchaseManager.PurchaseRecord();
+                records.Add(record);
+            }
+            record.Purchase = info;
+            record.IsPending = !finished;
+            log.Records = records.ToArray();
+            AppEnvironment.SavePersistent<PurchaseManager.PurchaseLog>(log, LogFile);
+        }
+
+        /// <summary>
+        /// The purchases still waiting for confirmation.
+        /// </summary>
+        public static List<PurchaseManager.PurchaseInfo> lgi()
+        {
+            List<PurchaseManager.PurchaseInfo> list = new List<PurchaseManager.PurchaseInfo>();
+            PurchaseManager.PurchaseLog log = Load();
+            if (log.Records != null)
+            {
+                for (int i = 0; i < log.Records.Length; i++)
+                {
+                    if (log.Records[i].IsPending)
+                    {
+                        list.Add(log.Records[i].Purchase);
+                    }
+                }
+            }
+            return list;
+        }
+
+        private const string LogFile = "purchases";
+
+        private static PurchaseManager.PurchaseLog Load()
+        {
+            PurchaseManager.PurchaseLog log = AppEnvironment.LoadPersistent<PurchaseManager.PurchaseLog>(LogFile);
+            return log ?? new PurchaseManager.PurchaseLog();
         }
     }
 

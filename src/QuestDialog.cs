@@ -204,5 +204,21 @@ public sealed partial class QuestDialog : ControlGridDialog
         public QuestSlotContext()
         {
         }
+
+        /// <summary>
+        /// Opens the quest's action popup over the entry: submit a completed quest, or change it.
+        /// </summary>
+        internal void lhz(GameObject go)
+        {
+            Vector3 pt = UICamera.current.GetComponent<Camera>().WorldToScreenPoint(this.questView.UIObject.transform.position) / AppEnvironment.GetManualScale();
+            QuestActionDialog popup = QuestActionDialog.Create(new Rect(pt.x - 88f, pt.y - 86f, 176f, 172f), this.questIndex);
+            popup.OnAccept = this.owner.CompleteQuest;
+            popup.OnDecline = this.owner.ReplaceQuest;
+        }
+
+        internal void lia(GameObject go)
+        {
+            this.owner.CompleteQuest(this.questIndex);
+        }
     }
 }

@@ -19,6 +19,12 @@ public sealed class QuestStateMessage
     [StringKey("B")]
     public long Timestamp;
 
+    /// <summary>
+    /// The amount a milestone needs (Timestamp).
+    /// </summary>
+    [Singleton]
+    public long Threshold { get { return Timestamp; } }
+
     [StringKey("D")]
     public GiftOffer Category;
 
@@ -30,6 +36,12 @@ public sealed class QuestStateMessage
 
     [StringKey("K")]
     public LocalizedStringPhrase DescriptionPhrase;
+
+    [Singleton]
+    public GiftOffer hmq
+    {
+        get { return Category; }
+    }
 
     #endregion
 }

@@ -11,4 +11,11 @@ public sealed class RankGroup
 
     [StringKey("D")]
     public string label;
+
+    /// <summary>
+    /// The names a saved replay is read under: the commands, the tick value and the engine name.
+    /// </summary>
+    [Singleton] public TimedEntry[] InitSeed { get { return entries; } }
+    [Singleton] public int PreRaidSeed { get { return order; } }
+    [Singleton] public string Base64Replay { get { return label; } }
 }

@@ -301,15 +301,43 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 	{
 		internal InputStatusIndicator Input;
 		internal RegistrationDialog Owner;
+
+		internal void gje(BuildingUpgradeCompletedTask response, ManagedSocket socket)
+		{
+			if (!Owner._isDisposed)
+			{
+				Input.SetState(BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.OK : InputStatusIndicator.IndicatorState.Error);
+			}
+		}
 	}
 	private sealed partial class EmailSubmitContext
 	{
 		internal InputStatusIndicator Input;
 		internal RegistrationDialog Owner;
+
+		internal void gjh(CityOverviewResponse response, ManagedSocket socket)
+		{
+			if (!Owner._isDisposed)
+			{
+				Input.SetState(BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.OK : InputStatusIndicator.IndicatorState.Error);
+			}
+		}
 	}
 	private sealed partial class RegisterContext
 	{
 		internal BlockingDialog Session;
 		internal RegistrationDialog Owner;
+
+		/// <summary>
+		/// A success stores the account, which blocks sending and registering again.
+		/// </summary>
+		internal void gjk(CityOverviewResponse response, ManagedSocket socket)
+		{
+			Session.CloseDialog();
+			if (BaseResponse.SUCCESS(response))
+			{
+				Player.Current.secondaryId = Owner.txtNewUser.GetInput().value;
+			}
+		}
 	}
 }

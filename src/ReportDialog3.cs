@@ -116,11 +116,35 @@ public sealed partial class ReportDialog3 : AnchoredPopupDialog
     {
         internal BlockingDialog session;
         internal ReportDialog3 owner;
+
+        /// <summary>
+        /// Plays the shared report's battle, watched as the player who shared it.
+        /// </summary>
+        internal void OnReplayResponse(GuildEntriesResponse response, ManagedSocket socket)
+        {
+            session.CloseDialog();
+            if (Mineria.Network.BaseResponse.SUCCESS(response) && response.Entries != null && response.Entries.Length > 0)
+            {
+                SH.Scene.ReplayScene.Show(response.Entries[0].Sender, owner.message.Sender);
+            }
+        }
     }
 
     private sealed partial class ReportRequestState
     {
         internal BlockingDialog session;
         internal ReportDialog3 owner;
+
+        /// <summary>
+        /// Opens the actions of the shared report.
+        /// </summary>
+        internal void OnReportResponse(GuildEntriesResponse response, ManagedSocket socket)
+        {
+            session.CloseDialog();
+            if (Mineria.Network.BaseResponse.SUCCESS(response) && response.Entries != null && response.Entries.Length > 0)
+            {
+                BattleReportDialog.OpenReportDialog(default(UnityEngine.Rect), response.Entries[0], null);
+            }
+        }
     }
 }

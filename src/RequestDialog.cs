@@ -43,5 +43,10 @@ public sealed partial class RequestDialog : TwoInputDialog
     private sealed partial class RequestContext
     {
         internal BlockingDialog session;
+
+        internal void OnResponse(CityOverviewResponse response, ManagedSocket socket)
+        {
+            session.CloseDialog();
+        }
     }
 }

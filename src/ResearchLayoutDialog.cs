@@ -221,5 +221,14 @@ public sealed partial class ResearchLayoutDialog : ControlGridDialog
 	{
 		internal int index;
 		internal LayoutSortContext sortContext;
+
+		/// <summary>
+		/// Opens the tech tree of the clicked row.
+		/// </summary>
+		internal void dxm(GameObject sender)
+		{
+			ResearchLayoutDialog owner = sortContext.owner;
+			TechTreeDialog.CreateTechDialog(owner.Host, sortContext.rows[index].grid, owner.building);
+		}
 	}
 }

@@ -19,7 +19,7 @@ public sealed class ResearchTimeQuery : ElapsedTimeSource
 		this.building = a;
 	}
 	
-	public long GetTimeRemaining(DateTime now)
+	public override long ReadValue(DateTime now)
 	{
 		long timeRemains;
 		timeRemains = 0;

@@ -118,5 +118,13 @@ public abstract partial class ResourceBarBase : DisposableObject
 		internal long target;
 		internal ResourceAnimation animation;
 		internal ResourceBarBase owner;
+
+		/// <summary>
+		/// The second animation runs toward the new max.
+		/// </summary>
+		internal void Run()
+		{
+			owner.UpdateAnimation(animation, target, target);
+		}
 	}
 }

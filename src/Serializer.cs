@@ -35,6 +35,51 @@ public sealed class ItemEffect
         Text = argText;
     }
 
+    public int Key
+    {
+        get { return Kind; }
+    }
+
+    public int Type
+    {
+        get { return Kind; }
+    }
+
+    public int ObjectID
+    {
+        get { return Value; }
+    }
+
+    public int Rarity
+    {
+        get { return Value; }
+    }
+
+    public int bzp
+    {
+        get { return Value; }
+    }
+
+    public string bzq
+    {
+        get { return Text; }
+    }
+
+    public static string GetKindName(int argEventType)
+    {
+        return LookupKey(argEventType);
+    }
+
+    public string Describe(ItemData argItem)
+    {
+        return Format(argItem);
+    }
+
+    public string bzr(ItemData argItem)
+    {
+        return Format(argItem);
+    }
+
     public static string LookupKey(int argEventType)
     {
         string output = null;

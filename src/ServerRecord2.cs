@@ -29,4 +29,16 @@ public sealed class ServerRecord2 {
 
 	[StringKey("I")]
 	public string note;
+
+	[Singleton]
+	public string jzw
+	{
+		get { return label; }
+	}
+
+	[Singleton]
+	public int ActionCode
+	{
+		get { return score; }
+	}
 }

@@ -6,6 +6,22 @@ using UnityEngine;
 public sealed class SettingsPanel : UIControl
 {
 	//===================================================================================
+	/// <summary>
+	/// Shows the language and battery choices and the guild notification switch, which is on
+	/// while flag 32 is cleared.
+	/// </summary>
+	public SettingsPanel(GameObject parent) : base("Prefs_Settings", parent)
+	{
+		_UpdateLanguageLabel();
+		_UpdateBatteryLabel();
+		ToggleCapture capture = new ToggleCapture();
+		capture.owner = this;
+		capture.row = MineriaExtensions.GetChild(UIObject, "Row_Guild");
+		capture.toggle = MineriaExtensions.GetChild(capture.row, "Toggle");
+		_SetToggleState(capture.toggle, !Player.Current.HasNotificationFlag(32));
+		capture.row.GetEventListener().onClick = capture.OnRowClicked;
+	}
+	//===================================================================================
 	private void _UpdateLanguageLabel()
 	{
 		string text = Localization.Get(StringTable.Get(-474649904));
@@ -73,6 +89,11 @@ public sealed class SettingsPanel : UIControl
 		internal GameObject row;
 		internal GameObject toggle;
 		internal SettingsPanel owner;
+
+		internal void OnRowClicked(GameObject go)
+		{
+			owner._ToggleNotification(toggle, 32, true);
+		}
 	}
 	//===================================================================================
 }

@@ -17,6 +17,70 @@ public sealed class ShopItemView : PrefabLabelControl, SectionBreakControl {
 
 	ShopOffer hunterPass;
 	public string SubtitleText;
+	public string ProductId;
+
+	public ShopItemView(GameObject parent, ShopOffer offer) : base(@"sku-package", parent) {
+		hunterPass = offer;
+	}
+
+	/// <summary>
+	/// Subscriptions take the full row.
+	/// </summary>
+	public bool AdditionalWidth() {
+		return HasSubscription;
+	}
+
+	public ShopOffer GetItem() {
+		return hunterPass;
+	}
+
+	public void SetName(string text) {
+		GetTitleLabel().text = text;
+	}
+
+	public void SetDescription(string icon) {
+		SetPrefab(icon);
+	}
+
+	public UILabel GetPrice() {
+		return GetPriceLabel();
+	}
+
+	public UILabel GetTime() {
+		return GetDurationLabel();
+	}
+
+	public UILabel GetCash() {
+		return GetNoteLabel();
+	}
+
+	public UISprite GetCashIcon() {
+		return GetBadgeSprite();
+	}
+
+	public UILabel GetCashText() {
+		return UIObject.GetChild<UILabel>(@"Cash_text");
+	}
+
+	public UILabel GetCashText2() {
+		return GetRemainingLabel();
+	}
+
+	public UISprite GetCashBackground() {
+		return UIObject.GetChild<UISprite>(@"Gem_bg");
+	}
+
+	public void ShowCash(bool value) {
+		SetPanelVisible(value);
+	}
+
+	public void ShowCornerDecoration(bool value) {
+		UIObject.GetChild(@"Corner").SetActive(value);
+	}
+
+	public void UpdateCountDownTimer() {
+		RefreshTimeLimit();
+	}
 
 	#region properties
 

@@ -86,7 +86,7 @@ public sealed class ShopOffer
 		get
 		{
 			// The store's localized price wins unless PayPal is on or the product is unknown.
-			StoreProductInfo product = StoreCatalog.GetInstance().GetProduct(ProductId);
+			StoreProductInfo product = ProductCatalog.GetInstance().FindProduct(ProductId);
 			if (product != null && !Player.Current.IsPayPalEnabled)
 			{
 				return product.FormattedPrice;

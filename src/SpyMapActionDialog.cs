@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using SH.Model;
 
 /// <summary>
 /// Map action that opens the spy dialog for the selected cell, after checks and warnings.

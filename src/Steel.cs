@@ -430,6 +430,26 @@ public sealed class BadgeCounter : Mineria.Data.DisposableObject
         return this.badgeCount;
     }
 
+    public void SetLevelData(int count)
+    {
+        SetBadgeCount(count);
+    }
+
+    public void SetCount(int count)
+    {
+        SetBadgeCount(count);
+    }
+
+    public void SetTroops(int count)
+    {
+        SetBadgeCount(count);
+    }
+
+    public void SetNumber(int count)
+    {
+        SetBadgeCount(count);
+    }
+
     /// <summary>
     /// The badge is shown only when the count is above zero, so zero and negative counts hide it.
     /// </summary>
@@ -563,6 +583,14 @@ public sealed partial class MessageDialog2 : Mineria.GUI.UIDialog
     public static void ShowWarning(string message)
     {
         MessageDialog2.ShowMessageOn(GameViewHelper.GetRootObject(), message, GameViewHelper.GetGreenColor());
+    }
+
+    /// <summary>
+    /// Opens the current player's profile.
+    /// </summary>
+    public static void OpenProfilePage()
+    {
+        LordProfileDialog.ShowForPlayer(Player.Current);
     }
 
     public static void ShowNoticeWithCallback(string message, System.Action onClosed)
@@ -705,6 +733,26 @@ public sealed partial class MessageDialog2 : Mineria.GUI.UIDialog
         public DialogAnimationState()
         {
         }
+
+        /// <summary>
+        /// A tap on a toast with close callbacks closes it and runs them.
+        /// </summary>
+        internal void OnBackgroundClicked(UnityEngine.GameObject sender)
+        {
+            this.dialog.closeCallbacks.Invoke();
+            this.dialog.CloseDialog();
+        }
+
+        /// <summary>
+        /// The toast rests where the slide ended.
+        /// </summary>
+        internal void OnSlideInFinished()
+        {
+            if (!this.dialog.IsDisposed && this.dialog.DialogObject)
+            {
+                this.dialog.DialogObject.transform.localPosition = new UnityEngine.Vector3(0f, this.screenSize.y / 8f * 3.1f, this.originalPosition.z);
+            }
+        }
     }
 }
 
@@ -726,6 +774,11 @@ public sealed class BlockingDialog : Mineria.GUI.UIDialog
     protected override bool _OnBackButtonPressed()
     {
         return false;
+    }
+
+    public void Close()
+    {
+        CloseDialog();
     }
 
     public static BlockingDialog CreateBlockingDialog()

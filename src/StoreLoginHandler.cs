@@ -91,4 +91,10 @@ public sealed partial class StoreLoginHandler : ILoginListener {
 		this.errorMessage = aString;
 	}
 
+	public enum LoginState {
+		Initialized,
+		Failed,
+		Login,
+		LoggedIn = Login
+	}
 }

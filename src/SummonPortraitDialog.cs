@@ -151,6 +151,11 @@ public sealed partial class SummonPortraitDialog : UIDialog
 		public PortraitClickContext()
 		{
 		}
+
+		internal void OnPortraitClicked(GameObject sender)
+		{
+			Context.Owner.SelectPortrait(Index);
+		}
 	}
 
 	private sealed partial class DialogInitContext
@@ -160,6 +165,19 @@ public sealed partial class SummonPortraitDialog : UIDialog
 
 		public DialogInitContext()
 		{
+		}
+
+		/// <summary>
+		/// The selected portrait's code becomes the player's portrait.
+		/// </summary>
+		internal void OnConfirmClicked(GameObject sender)
+		{
+			int index = Owner.GetSelectedIndex();
+			if (index >= 0)
+			{
+				Portrait.PortraitID = Owner.m_Lords[index].Code;
+			}
+			Owner.CloseDialog();
 		}
 
 		private sealed class PortraitInitContext

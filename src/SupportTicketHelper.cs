@@ -103,6 +103,17 @@ public sealed partial class SupportTicketHelper
   {
     internal ConfirmDialog2 dialog;
     internal SupportDialogOptions options;
+
+    /// <summary>
+    /// The first of two buttons files a support ticket; any other choice only closes.
+    /// </summary>
+    internal void OnButtonPressed(int index)
+    {
+      if (options.showBrowserButton && index == 0)
+      {
+        UpdateManager.BeginCoroutine(SubmitTicket());
+      }
+    }
   }
 
   private sealed class SupportTicketPayload

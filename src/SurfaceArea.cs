@@ -60,8 +60,8 @@ public interface IArmyUnit : System.ComponentModel.INotifyPropertyChanged, IPosi
 	/// </summary>
 	void Subscribe (UnitEventHandler handler);
 	void Unsubscribe (UnitEventHandler handler);
-	void Remove ();
 	void ApplyDamage (Mineria.Data.Fix64 amount, int source);
+	void TakeDamage (Mineria.Data.Fix64 amount, int source) => ApplyDamage (amount, source);
 }
 public interface IMovementListener
 {
@@ -329,6 +329,12 @@ public interface IBattleContext {
     int CountUnits (int side);
     int GetSideCapacity (int side);
     /// <summary>
+    /// Whether troops may be put down on this cell, and the unit data of a troop type, level and
+    /// side.
+    /// </summary>
+    bool IsDeployable (int x, int y);
+    UnitData GetUnitData (int type, int level, int side);
+    /// <summary>
     /// This takes the same rectangle and size arguments as SetupBattle plus a seed. With the same
     /// seed, the setup can be repeated.
     /// </summary>
@@ -362,6 +368,17 @@ public interface IPathRoute
 	int GetCost (int x, int y) => CellValue (x, y);
 	IRankedItem GetCellItem (int x, int y) => GetNode (x, y);
 	IRankedItem GetNode (int x, int y) => GetCellItem (x, y);
+	bool IsPlaceable (int x, int y) => IsWalkable (x, y);
+	bool IsTileBuilt (int x, int y) => IsWalkable (x, y);
+	/// <summary>
+	/// The start index counts the columns and the end index the rows.
+	/// </summary>
+	int __ned95463e475be6dc922e125e () => GetStartIndex ();
+	/// <summary>
+	/// Whether the cell's bit is set (the cell is blocked).
+	/// </summary>
+	bool __ned95463e475be6dc922e125e (int x, int y) => !IsWalkable (x, y);
+	int __n2bf9c6c045ea2f2fd158a4a1 () => GetEndIndex ();
 }
 public interface IGridMap
 {
@@ -400,6 +417,16 @@ public interface IMarchRequest : System.IAsyncResult
 {
 	void BeginMarch (int fromX, int fromY, int toX, int toY, int unitId, int flags, IPathRoute route, object state);
 	void EndMarch ();
+	void Step ();
+	System.Collections.Generic.List<Mineria.Data.Point> GetPath ();
+	/// <summary>
+	/// One step of the search, then the path found so far (null until it is complete).
+	/// </summary>
+	System.Collections.Generic.List<Mineria.Data.Point> __n000d09d607ed9b4047968ad0 ()
+	{
+		Step ();
+		return GetPath ();
+	}
 }
 public interface IPathFinder
 {
@@ -427,28 +454,42 @@ public interface IPathFinder
 	/// synchronous FindPath.
 	/// </summary>
 	System.Collections.Generic.List<Mineria.Data.Point> EndFindPath (System.IAsyncResult result);
+	void SetMask (IPathRoute route) => SetRoute (route);
+	System.Collections.Generic.List<Mineria.Data.Point> CheckObstructionBlocking (int fromX, int fromY, int toX, int toY, int width, int height) => FindPath (fromX, fromY, toX, toY, width, height);
 }
 public interface IUnitCollection : Mineria.Data.INotifyCollectionChanged
 {
-	int GetAddedCount ();
-	int GetRemovedCount ();
-	int GetPendingCount ();
-	int GetVersion ();
+	int AllocateUnitId ();
+	int GetCurrentTick ();
+	int NextRandom ();
+	int __ne4b2eef9293ae67092c9f4c9 ();
+	bool IsReady ();
+	long GetStartTime ();
+	long GetCurrentTime ();
+	int GetElapsedTime ();
+	long __ndab395425e3080e9796dd02d ();
+	void __ndab395425e3080e9796dd02d (IUnitState unit);
+	int __nd622e2bee2f56c1251329ac4 ();
+	string GetIntervalName ();
+	System.Collections.Generic.Dictionary<int, IUnitState> __nd622e2bee2f56c1251329ac4 (int unitTag);
+	System.Collections.Generic.Dictionary<int, IUnitState> GetTeamUnits (int unitTag);
+	System.Collections.Generic.Dictionary<int, IUnitState> GetUnitsByTag (int unitTag);
+	System.Collections.Generic.Dictionary<int, IUnitState> GetUnits (int unitTag);
+	void SetSpeed (int speed);
+	void SetReadyHandler (System.Action callback);
+	void SetEndHandler (System.Action callback);
+	void SetCarnageHandler (System.Action callback);
+	void SetCommandHandler (PayloadCallback callback);
 	/// <summary>
-	/// Two overloads take the same arguments. Only the one with flags returns a long.
+	/// Start runs from the first tick; ProcessBattleActions catches up after a delay in seconds and
+	/// returns the time from the continuation point to the end.
 	/// </summary>
-	void Register (TimedEntry[] entries, int count, string key);
-	long Register (TimedEntry[] entries, int count, string key, int flags);
-	void Register (IUnitState unit);
-	void Unregister (IUnitState unit);
-	void Register (string key, int value);
-	void Register (int id, string key, int value);
-	void Register (System.Action callback);
-	void Unregister (System.Action callback);
-	void SubscribeAdded (System.Action callback);
-	void SubscribeRemoved (System.Action callback);
-	void Register (PayloadCallback callback);
-	void Unregister (PayloadCallback callback);
+	void Start (TimedEntry[] entries, int ticks, string key);
+	long ProcessBattleActions (TimedEntry[] entries, int ticks, string key, int delay);
+	void Stop ();
+	void SendCommand (string command, int delay);
+	void SendUnitCommand (int unitId, string command, int delay);
+	void AddUnit (IUnitState unit);
 }
 /// <summary>
 /// Units compare against one another through IComparable, so the ordering can be used to sort them.

@@ -364,6 +364,12 @@ public sealed partial class NameInputDialog : Mineria.GUI.UIDialog {
         internal NameInputDialog owner;
         public SubmitContext() {
         }
+        internal void OnResponse(PlayerSyncResponse response, ManagedSocket socket) {
+            context.CloseDialog();
+            if (Mineria.Network.BaseResponse.SUCCESS(response)) {
+                owner.CloseDialog();
+            }
+        }
     }
 }
 public sealed partial class SelectionListDialog : AnchoredPopupDialog {
@@ -388,6 +394,12 @@ public sealed partial class SelectionListDialog : AnchoredPopupDialog {
     private sealed partial class ItemCallbackContext {
         internal MapBookmark item;
         public ItemCallbackContext() {
+        }
+        internal void OnPressed() {
+            SH.Scene.MainScene.ToggleTileAt(WorldMap.Current.FindContinent(item.ContinentCode), new UnityEngine.Vector2(item.PosX, item.PosY));
+        }
+        internal void OnFound(UnityEngine.GameObject button) {
+            button.GetComponentInChildren<UILabel>().text = item.Description;
         }
     }
 }

@@ -124,6 +124,16 @@ public sealed partial class TabSelectionDialog : UIDialog
 		internal BlockingDialog token;
 
 		internal TabSelectionDialog owner;
+
+		internal void err(PlayerSyncResponse response, ManagedSocket socket)
+		{
+			// A successful choice closes the selection; a failed one leaves it open to retry.
+			token.CloseDialog();
+			if (Mineria.Network.BaseResponse.SUCCESS(response))
+			{
+				owner.CloseDialog();
+			}
+		}
 	}
 
 	private sealed partial class TabDetailsContext
@@ -131,6 +141,16 @@ public sealed partial class TabSelectionDialog : UIDialog
 		internal BlockingDialog token;
 
 		internal TabSelectionDialog owner;
+
+		internal void eru(CityOverviewResponse response, ManagedSocket socket)
+		{
+			// A successful choice closes the selection; a failed one leaves it open to retry.
+			token.CloseDialog();
+			if (Mineria.Network.BaseResponse.SUCCESS(response))
+			{
+				owner.CloseDialog();
+			}
+		}
 	}
 
 	private sealed partial class InitContext
@@ -140,6 +160,33 @@ public sealed partial class TabSelectionDialog : UIDialog
 		internal int tabIndex;
 
 		internal TabSelectionDialog owner;
+
+		/// <summary>
+		/// Confirms the selected tab with the request of the panel state the dialog was opened for:
+		/// 0 clan switch, 1 player switch, 4 player and 5 clan faction selection.
+		/// </summary>
+		internal void ery(GameObject go)
+		{
+			if (owner.GetSelectedTab() < 0)
+			{
+				return;
+			}
+			switch (tabIndex)
+			{
+				case 0:
+					owner.RequestGuildData();
+					break;
+				case 1:
+					owner.RequestStatus();
+					break;
+				case 4:
+					owner.RequestTabDetails();
+					break;
+				case 5:
+					owner.RequestGuildDetails();
+					break;
+			}
+		}
 	}
 
 	private sealed partial class GuildTabDataContext
@@ -147,6 +194,16 @@ public sealed partial class TabSelectionDialog : UIDialog
 		internal BlockingDialog token;
 
 		internal TabSelectionDialog owner;
+
+		internal void ese(PlayerSyncResponse response, ManagedSocket socket)
+		{
+			// A successful choice closes the selection; a failed one leaves it open to retry.
+			token.CloseDialog();
+			if (Mineria.Network.BaseResponse.SUCCESS(response))
+			{
+				owner.CloseDialog();
+			}
+		}
 	}
 
 	private sealed partial class TabClickContext
@@ -154,6 +211,14 @@ public sealed partial class TabSelectionDialog : UIDialog
 		internal int tabIndex;
 
 		internal InitContext context;
+
+		internal void esh(GameObject go)
+		{
+			if (context.info.Details.nzz(tabIndex))
+			{
+				context.owner.SetSelectedTab(tabIndex);
+			}
+		}
 	}
 
 	private sealed partial class TabDataContext
@@ -161,5 +226,15 @@ public sealed partial class TabSelectionDialog : UIDialog
 		internal BlockingDialog token;
 
 		internal TabSelectionDialog owner;
+
+		internal void esk(CityOverviewResponse response, ManagedSocket socket)
+		{
+			// A successful choice closes the selection; a failed one leaves it open to retry.
+			token.CloseDialog();
+			if (Mineria.Network.BaseResponse.SUCCESS(response))
+			{
+				owner.CloseDialog();
+			}
+		}
 	}
 }

@@ -384,12 +384,25 @@ public sealed partial class TalentTreeDialog : UIDialog, IHostedDialog, IHostedD
 	{
 		internal UnitCard Node;
 		internal TalentTreeDialog Owner;
+
+		internal void OnNodeClick(GameObject sender)
+		{
+			Owner.SetSelectedNode(Node);
+		}
 	}
 
 	private sealed partial class ItemPopupContext
 	{
 		internal OptionsDialog Popup;
 		internal TalentTreeDialog Owner;
+
+		/// <summary>
+		/// The chosen points item is used, as on the hero screen.
+		/// </summary>
+		internal void OnItemSelected(Item item)
+		{
+			Item.UseItem(Player.Current, item.Type);
+		}
 
 		private sealed class PopupCallbackContext
 		{

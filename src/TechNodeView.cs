@@ -15,6 +15,15 @@ public sealed class TechNodeView : UIControl
 	private bool isLocked;
 	private BuildingSlot item;
 
+	/// <summary>
+	/// Type 0 is a tech node; -1 to -4 are connectors (up, down, left, right) that only gray.
+	/// </summary>
+	public TechNodeView(UnityEngine.GameObject parent, int type)
+		: base(type == 0 ? "TechNodeView" : "TechNodeConnector", parent)
+	{
+		this.type = type;
+	}
+
 	//
 	// PUBLIC METHODS.
 	//

@@ -879,6 +879,24 @@ public sealed partial class TechTreeDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
 	{
 		internal TechNodeView Node;
 		internal TechTreeDialog Owner;
+
+		internal void OnNodeClick(GameObject sender)
+		{
+			Owner.SetSelectedNode(Node);
+		}
+
+		/// <summary>
+		/// The mark of a troop-level tech shows the troop it levels up.
+		/// </summary>
+		internal void OnTroopLevelMarkClick(GameObject sender)
+		{
+			UnitDetailDialog.HostFor(Owner.Host, Node.GetNode().Info.TargetTroopInfo);
+		}
+
+		internal void OnSpecialMarkClick(GameObject sender)
+		{
+			MessageDialog4.Create(Node.GetNode().Info.Name, Node.GetNode().Info.Description);
+		}
 	}
 
 }

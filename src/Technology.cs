@@ -31,6 +31,12 @@ public sealed class Technology
     [StringKey("H")]
     public PositionPair bonus;
 
+    /// <summary>
+    /// What a level gives: the bonus (MinValue) and the power (MaxValue).
+    /// </summary>
+    [Singleton]
+    public PositionPair Reward { get { return bonus; } }
+
     [StringKey("I")]
     public int level;
 

@@ -124,6 +124,15 @@ public sealed partial class TeleportButton : MapCellControl, IUpdatable
         internal OptionsDialog dialog;
         internal TargetCellContext targetContext;
 
+        /// <summary>
+        /// Closes the picker and teleports the main city to the chosen cell with the item.
+        /// </summary>
+        internal void bvm(SH.Model.Item item)
+        {
+            dialog.CloseDialog();
+            Player.Current.MainCity.TeleportWithItem(targetContext.targetCell, item.Type);
+        }
+
         private sealed class ItemPickContext
         {
             internal SH.Model.Item item;

@@ -1,7 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 
-using Mineria.HTTP;
 
 public sealed class TextHelper
 {
@@ -55,7 +54,7 @@ public sealed class TextHelper
 		return versionStripper.Replace( a, String.Empty );
 	}
 
-	public static string FormatLocalized( string str, object[] prams )
+	public static string FormatLocalized( string str, params object[] prams )
 	{
         return String.Format( Localization.Get( str ), prams );
     }
@@ -83,6 +82,11 @@ public sealed class TextHelper
     public static string FormatSeconds( float sec )
     {
         return FormatDuration( TimeSpan.FromSeconds( sec ) );
+    }
+
+    public static string FormatDuration( float sec )
+    {
+        return FormatSeconds( sec );
     }
 
     public static string FormatDuration( TimeSpan ts )

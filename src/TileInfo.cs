@@ -75,6 +75,7 @@ public class TileInfo
     public int data { get { return Optional2DLimit; } set { Optional2DLimit = value; } }
     public bool IsHighlighted { get { return OptionalBool; } set { OptionalBool = value; } }
     public bool HighlightCount { get { return OptionalBool; } set { OptionalBool = value; } }
+    public bool hmc { get { return OptionalBool; } set { OptionalBool = value; } }
     public string GroupSpriteName { get { return ProgressIcon; } set { ProgressIcon = value; } }
     public string secondaryText { get { return ProgressIcon; } set { ProgressIcon = value; } }
     public string hmd { get { return Style; } set { Style = value; } }

@@ -75,5 +75,23 @@ public sealed partial class TimedMessageDialog : UIDialog
     private sealed partial class TimedDialogState
     {
         internal Building dialogData;
+
+        /// <summary>
+        /// Yes demolishes over the building's time; No spends one item 87 to demolish at once.
+        /// </summary>
+        internal void OnYesClicked(GameObject target)
+        {
+            UIDialog.ClearLightDismissDialogs();
+            dialogData.Parent.StartDemolition(dialogData);
+        }
+
+        internal void OnNoClicked(GameObject target)
+        {
+            UIDialog.ClearLightDismissDialogs();
+            if (Player.Current.CanAfford(87, 1))
+                dialogData.Parent.InstantDemolish(dialogData);
+            else
+                MessageDialog2.ShowErrorCode(ServerError.ERROR_NOT_ENOUGH_GEM);
+        }
     }
 }

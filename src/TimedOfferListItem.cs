@@ -3,6 +3,20 @@ public sealed class TimedOfferListItem : Mineria.GUI.VirtualizedListItem2Base, I
     private UIButton button;
     private UILabel descriptionLabel;
     private ItemSlotView itemSlot;
+    /// <summary>
+    /// The row has the children of the gift row in ItemView; a tap on its button reports the row.
+    /// </summary>
+    public TimedOfferListItem(UnityEngine.GameObject parent, ValueCallback<TimedOfferListItem> callback)
+        : base(StringTable.Get(-474639067), parent)
+    {
+        button = MineriaExtensions.GetChild<UIButton>(UIObject, StringTable.Get(-474632861), StringTable.Get(-474640013));
+        descriptionLabel = MineriaExtensions.GetChild<UILabel>(UIObject, StringTable.Get(-474638871));
+        itemSlot = new ItemSlotView(MineriaExtensions.GetChild<Mineria.GUI.UIPrefabLoader>(UIObject, StringTable.Get(-474638855)), MineriaExtensions.GetChild<UILabel>(UIObject, StringTable.Get(-474638855), StringTable.Get(-474635409)), MineriaExtensions.GetChild<UILabel>(UIObject, StringTable.Get(-474638855), StringTable.Get(-474635369)));
+        CallbackContext context = new CallbackContext();
+        context.callback = callback;
+        context.owner = this;
+        MineriaExtensions.GetEventListener(button.gameObject).onClick = context.OnClick;
+    }
     public override void MeasureSize(object data)
     {
         RefreshContent(data as GiftOffer);
@@ -195,5 +209,10 @@ public sealed class TimedOfferListItem : Mineria.GUI.VirtualizedListItem2Base, I
     {
         internal ValueCallback<TimedOfferListItem> callback;
         internal TimedOfferListItem owner;
+
+        internal void OnClick(UnityEngine.GameObject go)
+        {
+            callback(owner);
+        }
     }
 }

@@ -1,6 +1,5 @@
 using Mineria.Network;
 using Mineria.Utils;
-using Mineria.Web;
 using SH;
 using SH.Controller;
 using System;

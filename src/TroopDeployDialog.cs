@@ -28,16 +28,13 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		return Troop.CalculateUnitCount(array);
 	}
 
-	public long Ticks
+	public long Ticks()
 	{
-		get
-		{
-			// Free temple slots: the temple cap minus the troops the server reported already
-			// stationed there. For example, a cap of 500 with 320 stationed gives 180. This stays
-			// at the full cap until the temple slot response arrives, because _realCellTroopCount
-			// starts at zero.
-			return this.targetAttackable.Info.TempleTroopCap - this._realCellTroopCount;
-		}
+		// Free temple slots: the temple cap minus the troops the server reported already
+		// stationed there. For example, a cap of 500 with 320 stationed gives 180. This stays
+		// at the full cap until the temple slot response arrives, because _realCellTroopCount
+		// starts at zero.
+		return this.targetAttackable.Info.TempleTroopCap - this._realCellTroopCount;
 	}
 
 	public float GetTravelSeconds()
@@ -1161,6 +1158,17 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		internal bool isAttack;
 
 		internal Army army;
+
+		internal void byo(ArmyBattleResponse response, ManagedSocket socket)
+		{
+			TroopDeployDialog.HideRouteMarkers(this.routeStart, this.targetMapCell.CenterMapLocation);
+			if (response.Error == null)
+			{
+				ContinentManager.Instance.drr(response.ArmyData);
+				Player.Current.Report.lbv(response.ArmyData);
+				Player.Current.MainCity.Gold -= this.goldCost;
+			}
+		}
 	}
 
 	private sealed class ReinforceContext
@@ -1201,6 +1209,22 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		internal bool isAttack;
 
 		internal Troop heroTroop;
+
+		internal void byy(ArmyBattleResponse response, ManagedSocket socket)
+		{
+			TroopDeployDialog.HideRouteMarkers(Player.Current.MainCity.MapLocation, this.targetCell.CenterMapLocation);
+			// As in OnReinforceResponse: gold and the sent troops leave the city only on success.
+			if (response.Error == null)
+			{
+				ContinentManager.Instance.drr(response.ArmyData);
+				Player.Current.Report.lbv(response.ArmyData);
+				this.garrison.Gold -= this.goldCost;
+				for (int i = 0; i < this.troops.Length; i++)
+				{
+					Troop.RemoveTroop(this.garrison.troops, this.troops[i], true);
+				}
+			}
+		}
 	}
 
 	private sealed partial class ScoutArmyContext
@@ -1208,6 +1232,17 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		internal Vector2 routeStart;
 
 		internal TroopDeployDialog owner;
+
+		internal void bzb(ArmyBattleResponse response, ManagedSocket socket)
+		{
+			TroopDeployDialog.HideRouteMarkers(this.routeStart, this.owner.targetAttackable.CenterMapLocation);
+			if (response.Error == null)
+			{
+				ContinentManager.Instance.drr(response.ArmyData);
+				Player.Current.Report.lbv(response.ArmyData);
+				Player.Current.MainCity.Gold -= this.owner._requiredGold;
+			}
+		}
 	}
 
 	private sealed partial class ScoutContext
@@ -1215,6 +1250,17 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		internal Vector2 routeStart;
 
 		internal TroopDeployDialog owner;
+
+		internal void bze(ArmyBattleResponse response, ManagedSocket socket)
+		{
+			TroopDeployDialog.HideRouteMarkers(this.routeStart, this.owner.targetAttackable.CenterMapLocation);
+			if (response.Error == null)
+			{
+				ContinentManager.Instance.drr(response.ArmyData);
+				Player.Current.Report.lbv(response.ArmyData);
+				Player.Current.MainCity.Gold -= this.owner._requiredGold;
+			}
+		}
 	}
 
 	private sealed partial class ScoutTroopsContext
@@ -1222,6 +1268,22 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		internal Troop[] troops;
 
 		internal TroopDeployDialog owner;
+
+		internal void bzh(ArmyBattleResponse response, ManagedSocket socket)
+		{
+			TroopDeployDialog.HideRouteMarkers(Player.Current.MainCity.MapLocation, this.owner.targetAttackable.CenterMapLocation);
+			// As in OnReinforceResponse: gold and the sent troops leave the city only on success.
+			if (response.Error == null)
+			{
+				ContinentManager.Instance.drr(response.ArmyData);
+				Player.Current.Report.lbv(response.ArmyData);
+				this.owner.targetFriendly.Gold -= this.owner._requiredGold;
+				for (int i = 0; i < this.troops.Length; i++)
+				{
+					Troop.RemoveTroop(this.owner.targetFriendly.troops, this.troops[i], true);
+				}
+			}
+		}
 	}
 
 	private sealed partial class AttackTroopsContext
@@ -1229,6 +1291,22 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		internal Troop[] troops;
 
 		internal TroopDeployDialog owner;
+
+		internal void bzk(ArmyBattleResponse response, ManagedSocket socket)
+		{
+			TroopDeployDialog.HideRouteMarkers(Player.Current.MainCity.MapLocation, this.owner.targetAttackable.CenterMapLocation);
+			// As in OnReinforceResponse: gold and the sent troops leave the city only on success.
+			if (response.Error == null)
+			{
+				ContinentManager.Instance.drr(response.ArmyData);
+				Player.Current.Report.lbv(response.ArmyData);
+				this.owner.targetFriendly.Gold -= this.owner._requiredGold;
+				for (int i = 0; i < this.troops.Length; i++)
+				{
+					Troop.RemoveTroop(this.owner.targetFriendly.troops, this.troops[i], true);
+				}
+			}
+		}
 	}
 
 	private sealed partial class SiegeContext
@@ -1236,5 +1314,16 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		internal Vector2 routeStart;
 
 		internal TroopDeployDialog owner;
+
+		internal void bzn(ArmyBattleResponse response, ManagedSocket socket)
+		{
+			TroopDeployDialog.HideRouteMarkers(this.routeStart, this.owner.targetAttackable.CenterMapLocation);
+			if (response.Error == null)
+			{
+				ContinentManager.Instance.drr(response.ArmyData);
+				Player.Current.Report.lbv(response.ArmyData);
+				Player.Current.MainCity.Gold -= this.owner._requiredGold;
+			}
+		}
 	}
 }

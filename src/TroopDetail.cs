@@ -66,6 +66,15 @@ public sealed class TroopDetail : DisposableObject
         this._UpdateGuildPrestigeStars();
     }
 
+    public GameObject GetRootObject() { return Root(); }
+    public void SetWidth(int value) { MaxWidth(value); }
+    public void SetScale(float value) { Scale(value); }
+    public void LayoutScale(float value) { Scale(value); }
+    public UnitData GetUnit() { return Hero(); }
+    public UnitData GetGearCount() { return Hero(); }
+    public void SetUnit(UnitData value) { Hero(value); }
+    public void RearrangeIcons(UnitData value) { Hero(value); }
+
     protected override void _DisposeInternal()
     {
         ResourceHelper.DestroyAndClear(ref this.number);

@@ -41,7 +41,7 @@ public sealed partial class TroopRecruitDialog : ControlRowDialog {
 		troopControls=new TroopItemControl[available.Count];
 		for(int i=0; i<available.Count; i++) {
 			troopControls[i]=new TroopItemControl(this.GetScrollViewObject(), Player.Current);
-			troopControls[i].Troop(available[i]);
+			troopControls[i].Troop=available[i];
 			troopControls[i].AddClickListener(new System.EventHandler(this.OnTroopClicked));
 			troopControls[i].ShowBadge = false;
 			amm.ihz(troopControls[i].UIObject, troopControls[i].UIObject, new UnityEngine.Vector3(-80f, 118f, 0f), i);
@@ -186,6 +186,17 @@ public sealed partial class TroopRecruitDialog : ControlRowDialog {
 	private sealed partial class TroopButtonContext {
 		internal TroopItemControl button;
 		internal TroopRecruitDialog dialog;
+		/// <summary>
+		/// The slider reports the change of the selected count; the units move between the
+		/// available entry and the selection, as a tap does.
+		/// </summary>
+		internal void kyf(long delta) {
+			SH.Model.Troop.AddTroop(this.dialog.selectedTroops, new SH.Model.Troop {Type=this.button.Troop.Type, Amount=delta, Level=this.button.Troop.Level});
+			this.button.Troop.Amount-=delta;
+		}
+		internal void kyf(Mineria.GUI.UIDialog sender) {
+			this.dialog.slider=null;
+		}
 		public TroopButtonContext() {
 		}
 	}

@@ -857,6 +857,17 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
     {
         internal ResourceCost cost;
         internal ClickContext clickContext;
+
+        /// <summary>
+        /// Buys what is missing and clicks train again.
+        /// </summary>
+        internal void dkq()
+        {
+            var owner = clickContext.owner;
+            var missing = cost.ComputeShortfall(owner._city);
+            owner._city.BuyResource(Player.Current, missing.Crystal, missing.Mithril, missing.Gold);
+            owner.OnTrainClicked(clickContext.target);
+        }
     }
 
     private sealed class ClickContext

@@ -1614,6 +1614,10 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		}
 	}
 
+	public static TutorialDialog ShowTutorial(CityScene a, MapController b, GameObject c) {
+		return Create(a, b, c);
+	}
+
 	public static TutorialDialog Create(CityScene a, MapController b, GameObject c) {
 		return CreateDialog<TutorialDialog>(GameViewHelper.GetRootObject(), StringTable.igx(-474674237), a, b, c);
 	}

@@ -93,6 +93,12 @@ public abstract partial class TwoInputDialog : UIDialog {
 		internal InputStatusIndicator input;
 
 		internal TwoInputDialog dialog;
+
+		internal void fis( BuildingUpgradeCompletedTask response, ManagedSocket socket ) {
+			if( !dialog.IsDisposed ) {
+				input.SetState( Mineria.Network.BaseResponse.SUCCESS( response ) ? InputStatusIndicator.IndicatorState.Valid : InputStatusIndicator.IndicatorState.Invalid );
+			}
+		}
 	}
 
 }

@@ -1,6 +1,5 @@
 using Mineria.GUI;
 using UnityEngine;
-using Mineria.Generic;
 using System.Resources;
 using Mineria;
 

@@ -130,6 +130,12 @@ public sealed partial class ItemCatalog {
         internal int rank;
         public RankComparer() {
         }
+        /// <summary>
+        /// Ascending by the value of the rank attribute.
+        /// </summary>
+        internal int Compare(ItemData a, ItemData b) {
+            return a.GetAttributeValue(rank).CompareTo(b.GetAttributeValue(rank));
+        }
     }
 }
 public sealed class HeroRecruitRequest : ServerRequest<KeyValueRequest, BatchResponse> {

@@ -9,6 +9,15 @@ using SH.GUI;
 /// </summary>
 public sealed class UnitCard : UIControl
 {
+  /// <summary>
+  /// Type 0 is a talent card; a negative type is a connector, kept as the lock state.
+  /// </summary>
+  public UnitCard(UnityEngine.GameObject parent, int type)
+    : base(type == 0 ? "UnitCard" : "UnitCardConnector", parent)
+  {
+    this.lockState = type;
+  }
+
   public int GetLockState()
   {
     return this.lockState;

@@ -207,6 +207,32 @@ public sealed partial class UnitDetailDialog : UIDialog, IHostedDialog
         return widget;
     }
 
+    /// <summary>
+    /// Opens the tech tree that holds this unit's upgrade tech, with that tech selected.
+    /// </summary>
+    void _OnUpgradeClicked(GameObject sender)
+    {
+        UnitLayoutData layout = UnitLayoutData.Current;
+        int techId = -1;
+        for (int i = 0; i < layout.Formations.Length; i++)
+        {
+            if (layout.Formations[i] != null && layout.Formations[i].Length > 0 && layout.Formations[i][0].bonusTypeId == _unit.stateId)
+            {
+                techId = layout.Formations[i][0].techId;
+            }
+        }
+        int[][] tree = layout.Slots;
+        foreach (int[][] candidate in new int[][][] { layout.Slots, layout.Reserves, layout.EliteSlots })
+        {
+            if (candidate != null && Array.Exists(candidate, row => row != null && Array.IndexOf(row, techId) >= 0))
+            {
+                tree = candidate;
+                break;
+            }
+        }
+        TechTreeDialog.OpenForTech(_host, tree, techId);
+    }
+
     protected override void _DestroyDialog()
     {
         ResourceHelper.DestroyAndClear<ResourceRewardPanel>(ref _rewardPanel);

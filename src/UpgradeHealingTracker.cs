@@ -13,7 +13,7 @@ public sealed class UpgradeHealingTracker : ElapsedTimeSource
     /// <summary>
     /// Gets the remaining seconds.
     /// </summary>
-    public long GetRemainingSeconds(System.DateTime time)
+    public override long ReadValue(System.DateTime time)
     {
         long result = 0;
         if (mFacility.IsUpgrading || mFacility.IsHealing)

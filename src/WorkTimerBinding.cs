@@ -11,7 +11,7 @@ public sealed class WorkTimerBinding : ElapsedTimeSource
     #endregion
 
     #region Methods
-    public long ReadValue(System.DateTime time)
+    public override long ReadValue(System.DateTime time)
     {
         // Returns 0 when the building is idle.
         long result = 0;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Mineria.Collections;
 using Mineria.Data;
 using Mineria.GUI;
 using SH;
@@ -46,6 +45,56 @@ public sealed class GameModeInfo
 	
 	public GameModeInfo()
 	{
+	}
+
+	public int ltq
+	{
+		get { return this.Order; }
+	}
+
+	public ProgressTable lts
+	{
+		get { return this.Rules; }
+	}
+
+	public string lub
+	{
+		get { return this.Alias; }
+	}
+
+	public GiftOffer luc(int level)
+	{
+		return this.FindRuleForLevel(level);
+	}
+
+	public string[] ltt
+	{
+		get { return this.Members; }
+	}
+
+	[Singleton]
+	public ProgressTable Progress { get { return this.Rules; } }
+
+	[Singleton]
+	public string TitleKey { get { return this.NameKey; } }
+
+	[Singleton]
+	public string SubtitleKey { get { return this.Alias; } }
+
+	[Singleton]
+	public string Description { get { return this.DescriptionKey; } }
+
+	[Singleton]
+	public string IconPrefab { get { return this.IconName; } }
+
+	public bool lud(string first, string second)
+	{
+		return this.AreInSameTeam(first, second);
+	}
+
+	public bool luc(string first, string second)
+	{
+		return this.ContainsMemberPair(first, second);
 	}
 	
 	[Singleton]
@@ -481,6 +530,26 @@ public sealed class UnitStats : ICloneable
 	public bool ofh(int kind)
 	{
 		return MatchesTargetKind(kind);
+	}
+	
+	/// <summary>
+	/// Footprint size in grid cells (the Price slot).
+	/// </summary>
+	[Singleton]
+	public int Size { get { return this.Price; } }
+
+	[Singleton]
+	public int Height { get { return this.Price; } }
+
+	[Singleton]
+	public int lum { get { return this.Price; } }
+
+	[Singleton]
+	public long lue { get { return this.Health; } }
+
+	public Fix64 GetAttackPowerAgainst(int targetType)
+	{
+		return this.GetDamageForLevel( targetType );
 	}
 	
 	public Fix64 GetDamageForLevel(int targetType)

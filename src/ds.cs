@@ -421,6 +421,14 @@ public sealed partial class ErrorDialogHelper
     private sealed partial class ErrorDialogContext
     {
         internal ConfirmDialog2 dialog;
+
+        /// <summary>
+        /// The only button closes the dialog, which quits.
+        /// </summary>
+        internal void OnDialogResult(int buttonIndex)
+        {
+            dialog.CloseDialog();
+        }
     }
 }
 

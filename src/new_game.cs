@@ -134,6 +134,15 @@ public partial class TimedEventPanel : Mineria.GUI.UIControl, IUpdatable {
         internal TimedEventPanel Owner;
         public ClickContext() {
         }
+        /// <summary>
+        /// The details button goes to the event's ranking tab, the guild button to the guild tab.
+        /// </summary>
+        internal void OnDetailsClicked(UnityEngine.GameObject sender) {
+            Source.SelectIndex(1);
+        }
+        internal void OnGuildButtonClicked(UnityEngine.GameObject sender) {
+            Source.SelectIndex(2);
+        }
     }
 }
 internal sealed partial class MilestoneRewardsView : Mineria.Data.DisposableObject {
@@ -282,6 +291,16 @@ internal sealed partial class MilestoneRewardsView : Mineria.Data.DisposableObje
         internal ReferralGiftDialog Result;
         internal MilestoneRewardsView.MilestoneContext Context;
         public RewardClaimContext() {
+        }
+        /// <summary>
+        /// The gift dialog opened empty shows the claimed gift, or closes when the claim fails.
+        /// </summary>
+        internal void OnClaimed(BuildingUpgradeCompletedTask response, ManagedSocket socket) {
+            if (Mineria.Network.BaseResponse.SUCCESS(response)) {
+                Result.SetSelection(response.Research);
+            } else {
+                Result.CloseDialog();
+            }
         }
     }
     private sealed class MilestoneContext {
@@ -516,6 +535,20 @@ public sealed partial class TroopTrainingDialog3 : ControlRowDialog {
         internal TroopEntryControl Button;
         internal TroopTrainingDialog3 Dialog;
         public TroopSlotContext() {
+        }
+        /// <summary>
+        /// The slider reports the change of the queued count; its maximum already holds the
+        /// space and cost limits.
+        /// </summary>
+        internal void OnSliderUpdated(long delta) {
+            if (delta >= 0L) {
+                SH.Model.Troop.AddTroop(Dialog.troops, new SH.Model.Troop(){Type = Button.GetTroopInfo().unitId, Amount = delta});
+            } else {
+                SH.Model.Troop.RemoveTroop(Dialog.troops, new SH.Model.Troop(){Type = Button.GetTroopInfo().unitId, Amount = -delta}, true);
+            }
+        }
+        internal void OnSliderUpdated(Mineria.GUI.UIDialog sender) {
+            Dialog.slider = null;
         }
     }
 }

@@ -558,7 +558,7 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
                 new PlayerActionRequest2().WithRequest(new LookupRequest() {
                   secondText = message.Message,
                   firstText = message.lib
-                }).SetFailureHandler(response => {
+                }).SetFailureHandler((response, socket) => {
                   // Status 0 starts a 60-second cooldown on the guild and redraws the button.
                   // Status 2806 reports an active cooldown. Other codes are ignored.
                   switch (response.StatusCode) {
@@ -586,7 +586,7 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
         new LookupNetTask().WithRequest(new LookupRequest() {
             secondText = message.Message,
             firstText = message.lib
-          }).SetFailureHandler(response => {
+          }).SetFailureHandler((response, socket) => {
             switch (response.StatusCode) {
               case 0:
                 SetRecruitCooldown(ServerClock.GetServerNow().ncy(60));
@@ -664,6 +664,28 @@ public sealed class MapCellDialog4 : AnchoredPopupDialog {
   void OpenArmyDetails(MapCell cell, int flags) {
     UIDialog.ClearLightDismissDialogs();
     ArmyDetailsDialog.ShowDetails(CreateBookmark(cell, flags));
+  }
+
+  /// <summary>
+  /// Opens the guild mark input for the cell's continent (the button is grayed without a guild).
+  /// </summary>
+  void npx(MapCell cell) {
+    UIDialog.ClearLightDismissDialogs();
+    GuildMarkDialog.Create(cell.Continent);
+  }
+
+  /// <summary>
+  /// Saves the cell as a mark with request 1002, the add of the mark requests (1000 update, 1001
+  /// delete); the mark the server returns joins the player's marks.
+  /// </summary>
+  void npf(MapCell cell, int flags) {
+    UIDialog.ClearLightDismissDialogs();
+    new LordInfoRequest2().WithRequest(new ContinentRequest { Payload = CreateBookmark(cell, flags) }).SetFailureHandler((response, socket) => {
+      if (BaseResponse.SUCCESS(response) && response.Payload != null) {
+        Player.Current.Marks.Items.Add(response.Payload);
+        Player.Current.Marks.Refresh();
+      }
+    });
   }
 
   protected void _InitializeDialog(Rect anchor, MapCell cell, int index) {

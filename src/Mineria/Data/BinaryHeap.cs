@@ -59,6 +59,11 @@ namespace Mineria.Data
 			}
 		}
 
+		public List<T>.Enumerator GetEnumerator()
+		{
+			return _items.GetEnumerator();
+		}
+
 		private int _SiftUp(int index)
 		{
 			while (index > 0 && _items[index].CompareTo(_items[(index - 1) / 2]) < 0)

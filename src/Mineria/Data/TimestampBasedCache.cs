@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Mineria.Utils;
-using GI.Utils;
 
 namespace Mineria.Data
 {

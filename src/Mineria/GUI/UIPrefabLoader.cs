@@ -422,7 +422,7 @@ namespace Mineria.GUI
                 if(this && www.error==null && www.bytes!=null)
                 {
                     //save it to cache
-                    AppEnvironment.DeserializeSecure(www.bytes,WWW.EscapeURL(www.url));
+                    AppEnvironment.WriteCacheBytes(www.bytes,WWW.EscapeURL(www.url));
                     _LoadImageFromCache(doneHandler);
 
                     www.Dispose();

@@ -27,6 +27,14 @@ namespace Mineria.Network
 		public DateTime DepartureTime;
 
 		/// <summary>
+		/// 0 without an error, otherwise the error's id.
+		/// </summary>
+		public int StatusCode
+		{
+			get { return Error == null ? 0 : Error.Id; }
+		}
+
+		/// <summary>
 		/// A null response counts as a failure, as does any non-null Error.
 		/// </summary>
 		public static bool SUCCESS(BaseResponse res)

@@ -1,8 +1,6 @@
-using Mineria.Config;
 using Mineria.GUI;
 using Mineria.HumanInput;
 using Mineria.Network;
-using Mineria.Sound;
 using Mineria.Utils;
 using SH.GUI.Dialog;
 using SH.Scene;

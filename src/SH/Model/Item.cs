@@ -459,6 +459,17 @@ namespace SH.Model {
 			internal Player Player;
 			internal ItemData ItemInfo;
 			internal DateTime Timestamp;
+
+			/// <summary>
+			/// Choice 0 replaces the running buff with this item's.
+			/// </summary>
+			internal void OnReplaceBuffConfirmed(int result)
+			{
+				if (result == 0 && UseBuffItem(Player, ItemInfo, Timestamp))
+				{
+					MessageDialog2.ShowMessage(TextHelper.FormatLocalized("351107", new object[] { ItemInfo.Name }));
+				}
+			}
 		}
 	}
 }

@@ -485,6 +485,14 @@ namespace SH.Scene
 			}
 		}
 
+		/// <summary>
+		/// Focuses the tile packed as x in the high and y in the low 32 bits.
+		/// </summary>
+		public static void IntoScene( long cell )
+		{
+			FocusTileAt( Player.Current.Continent, new Vector2( (float)(int)( cell >> 32 ), (float)(int)cell ) );
+		}
+
 		public static void FocusArmy( Army army )
 		{
 			if (instance != null && instance.mMapScene != null)
@@ -739,6 +747,16 @@ namespace SH.Scene
 		private sealed partial class ArmyAlertContext
 		{
 			internal Army TargetArmy;
+
+			internal void OpenAttackAlert( )
+			{
+				InvadingArmiesDialog.ShowInvadingArmies( Player.Current );
+			}
+
+			internal void OpenSpyAlert( )
+			{
+				FocusArmy( TargetArmy );
+			}
 		}
 
 		private sealed class SceneState : IRefreshable2
@@ -748,6 +766,15 @@ namespace SH.Scene
 			public SceneState( )
 			{
 				View = new ViewState( );
+			}
+
+			/// <summary>
+			/// Returns to the main scene, which restores this view when it completes its start.
+			/// </summary>
+			public void Refresh( )
+			{
+				sPendingView = View;
+				Mineria.GUI.SceneManager.NavigateTo( Constants.SCENE_NAME_MAIN );
 			}
 		}
 

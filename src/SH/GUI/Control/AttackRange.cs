@@ -1,6 +1,5 @@
 using UnityEngine;
 using Mineria.GUI;
-using SH.Config;
 using SH.Controller;
 using SH.Model;
 

@@ -75,6 +75,18 @@ namespace SH.GUI.Dialog
 			};
 		}
 
+		/// <summary>
+		/// Closes the notice and brings the map back to the main city.
+		/// </summary>
+		void _HandleReturnClicked(bool jumpToMap)
+		{
+			CloseDialog();
+			if (jumpToMap)
+			{
+				SH.Scene.MainScene.SetMapViewPosition(Player.Current.MainCity.MapLocation);
+			}
+		}
+
 		protected override void _DestroyDialog()
 		{
 			UIDialog.DisableBackButton = false;

@@ -115,6 +115,29 @@ namespace SH.GUI.Dialog
             internal Vector2 screenSize;
             internal UISprite background;
             internal ItemPackageDialog dialog;
+
+            /// <summary>
+            /// Starts the store purchase of the package; the slot goes with it so the receipt can
+            /// be matched to the offer. A disabled package buys nothing.
+            /// </summary>
+            internal void OnInfoButtonClick(GameObject game_object)
+            {
+                if (!dialog._isDisabled)
+                {
+                    PurchaseManager.GetInstance().SetCountAndNotify(package.ProductId, package.SlotIndex, Player.Current.Id);
+                }
+            }
+
+            /// <summary>
+            /// Slides the panel in from the right until its right edge meets the screen's.
+            /// </summary>
+            internal void _OnInfoButtonClick()
+            {
+                if (!dialog.IsDisposed)
+                {
+                    TweenPosition.Begin(dialog.DialogObject, 0.3f, new Vector3(screenSize.x / 2 - background.width / 2, 0, dialog.DialogObject.transform.localPosition.z));
+                }
+            }
         }
     }
 }

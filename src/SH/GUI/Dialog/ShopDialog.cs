@@ -339,6 +339,28 @@ namespace SH.GUI.Dialog
         private sealed partial class ItemClosure
         {
             internal ShopOffer item;
+
+            internal void _OnAutoCache(GameObject game_object)
+            {
+                ItemPackageDialog.Show(item);
+            }
+        }
+
+        /// <summary>
+        /// Offer tiers (ShopOffer.Tier); the shop lists packages only.
+        /// </summary>
+        private static class Catergory
+        {
+            public const int Packages = 0;
+        }
+
+        /// <summary>
+        /// Offer groups (ShopOffer.GroupId) that change a subscription's labels.
+        /// </summary>
+        private static class SaleType
+        {
+            public const int GoldenAge = 1;
+            public const int Subscription = 3;
         }
     }
 }

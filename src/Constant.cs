@@ -1,0 +1,17 @@
+/// <summary>
+/// Names shared by several views.
+/// </summary>
+public static class Constant
+{
+	public static class PropertyName
+	{
+		/// <summary>
+		/// Guild properties behind the guild gift panel: the gift score and the daily gifts.
+		/// </summary>
+		public static class Quests
+		{
+			public const string MASTER = "GiftScore";
+			public const string DAILY_ON = "Gifts";
+		}
+	}
+}

@@ -1,0 +1,413 @@
+using System;
+using System.Collections.Generic;
+using Mineria.Data;
+using SH.Model;
+using UnityEngine;
+
+/// <summary>
+/// The map cells and armies known on the world map, kept by id and raised as collection changes
+/// to the map views, with the view rectangle and the selected cell. Cells are looked up by
+/// continent and local position or by world position. Markers are cells of their own (type and
+/// level pick the prefab) beside the cell they mark.
+/// </summary>
+public sealed class ContinentManager : ObservableEntity
+{
+	private static ContinentManager s_instance;
+
+	private TimestampBasedCache<MapCell> _cells = new TimestampBasedCache<MapCell>(true);
+	private TimestampBasedCache<Army> _armies = new TimestampBasedCache<Army>(true);
+	private Rectangle _viewRect;
+	private MapCell _selectedMapCell;
+
+	public static ContinentManager Instance
+	{
+		get
+		{
+			if (s_instance == null)
+			{
+				s_instance = new ContinentManager();
+			}
+			return s_instance;
+		}
+	}
+
+	public static void Release()
+	{
+		if (s_instance != null)
+		{
+			ResourceHelper.DestroyAndClear(ref s_instance._cells);
+			ResourceHelper.DestroyAndClear(ref s_instance._armies);
+			s_instance = null;
+		}
+	}
+
+	/// <summary>
+	/// Removes the known armies with the given ids.
+	/// </summary>
+	public static void CleanUpReports(IEnumerable<string> armyIds)
+	{
+		if (s_instance != null)
+		{
+			foreach (string id in armyIds)
+			{
+				Army army = s_instance._armies[id];
+				if (army != null)
+				{
+					s_instance.drr(new Army { ArmyID = id, State = Army.ARMY_STATE_DISMISSED, LastUpdate = army.LastUpdate.AddTicks(1) });
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// While enabled, the view rectangle decides which continents are subscribed to.
+	/// </summary>
+	public bool IsEnabled { get; set; }
+
+	public Rectangle ViewRect
+	{
+		get { return _viewRect; }
+		set
+		{
+			_viewRect = value;
+			if (IsEnabled && value != null && WorldMap.Current != null)
+			{
+				foreach (Continent continent in WorldMap.Current.Continents)
+				{
+					if (continent.BoundingBox.IsOverlapped(value))
+					{
+						continent.Subscribe();
+					}
+					else
+					{
+						continent.Unsubscribe();
+					}
+				}
+			}
+			_NotifyPropertyChanged("ViewRect");
+		}
+	}
+
+	public MapCell SelectedMapCell
+	{
+		get { return _selectedMapCell; }
+	}
+
+	/// <summary>
+	/// Starts a map view with no cell selected.
+	/// </summary>
+	public void Initialize()
+	{
+		_SetSelectedMapCell(null);
+	}
+
+	/// <summary>
+	/// Drops every cell and army and asks again for the subscribed continents.
+	/// </summary>
+	public void Refresh()
+	{
+		drr();
+		drt();
+		if (WorldMap.Current != null)
+		{
+			foreach (Continent continent in WorldMap.Current.Continents)
+			{
+				if (continent.NotificationSubscribed)
+				{
+					continent.SetSubscription(true);
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Tells the listeners that anything may have changed.
+	/// </summary>
+	public void AfterUpdate()
+	{
+		_NotifyPropertyChanged(string.Empty);
+	}
+
+	#region Map cells
+	public void drq(EventHandler<CollectionChangedEventArgs> handler)
+	{
+		_cells.CollectionChanged += handler;
+	}
+
+	public void drr(EventHandler<CollectionChangedEventArgs> handler)
+	{
+		_cells.CollectionChanged -= handler;
+	}
+
+	/// <summary>
+	/// Removes every cell.
+	/// </summary>
+	public void drr()
+	{
+		_cells.Clear();
+	}
+
+	/// <summary>
+	/// Applies a cell change: MapCell.MAP_CELL_CHANGE_REMOVE removes the cell, any other change
+	/// adds it or assigns it into the known cell.
+	/// </summary>
+	public void drq(MapCell cell, int change)
+	{
+		cell.ChangeType = change;
+		if (change == MapCell.MAP_CELL_CHANGE_REMOVE)
+		{
+			_cells.RemoveItem(cell);
+			if (_selectedMapCell != null && _cells[_selectedMapCell.MapCellID] == null)
+			{
+				_SetSelectedMapCell(null);
+			}
+		}
+		else
+		{
+			_cells.UpdateItem(cell);
+		}
+	}
+
+	public void UpdateMapCell(MapCell cell, int change)
+	{
+		drq(cell, change);
+	}
+
+	/// <summary>
+	/// The known cell at a continent's local position, or null.
+	/// </summary>
+	public MapCell drq(Continent continent, Vector2 position)
+	{
+		return continent == null ? null : _cells[MapCell.CreateMapCellID(continent.Id, (int)position.x, (int)position.y)];
+	}
+
+	public MapCell GetCell(Continent continent, Vector2 position)
+	{
+		return drq(continent, position);
+	}
+
+	/// <summary>
+	/// The known cell at a world position, or null.
+	/// </summary>
+	public MapCell nke(Vector2 position)
+	{
+		Continent continent = WorldMap.Current.GetContinentAt((int)position.x, (int)position.y);
+		return drq(continent, continent == null ? position : continent.ToLocalPosition(position));
+	}
+
+	public MapCell GetMapCell(Vector2 position)
+	{
+		return nke(position);
+	}
+
+	public MapCell GetTileCell(Vector2 position)
+	{
+		return nke(position);
+	}
+
+	public MapCell GetTileAt(Vector2 position)
+	{
+		return nke(position);
+	}
+
+	/// <summary>
+	/// Selects the known cell at a world position (none if there is no cell).
+	/// </summary>
+	public void drq(Vector2 position)
+	{
+		_SetSelectedMapCell(nke(position));
+	}
+
+	/// <summary>
+	/// False when a city other than the player's main city stands on the cell or next to it.
+	/// </summary>
+	public bool drq(MapCell cell)
+	{
+		for (int x = -1; x <= 1; x++)
+		{
+			for (int y = -1; y <= 1; y++)
+			{
+				MapCell neighbour = drq(cell.Continent, new Vector2(cell.X + x, cell.Y + y));
+				if (neighbour != null && (neighbour.Type == MapCell.MAP_CELL_TYPE_CITY || neighbour.Type == MapCell.MAP_CELL_TYPE_THRONE) && neighbour.CityID != Player.Current.MainCity.Id)
+				{
+					return false;
+				}
+			}
+		}
+		return true;
+	}
+
+	public bool IsLandCell(MapCell cell)
+	{
+		return drq(cell);
+	}
+
+	public bool ValidateBuildRange(MapCell cell)
+	{
+		return drq(cell);
+	}
+
+	/// <summary>
+	/// False when a protected city stands in the cell's target rectangle.
+	/// </summary>
+	public bool drr(MapCell cell)
+	{
+		Continent continent = cell.Continent;
+		Rectangle area = continent.GetTargetRect(cell.X, cell.Y);
+		for (long x = area.xMin; x < area.xMax; x++)
+		{
+			for (long y = area.yMin; y < area.yMax; y++)
+			{
+				MapCell other = drq(continent, new Vector2(x, y));
+				if (other != null && other.Type == MapCell.MAP_CELL_TYPE_CITY && other.IsProtected)
+				{
+					return false;
+				}
+			}
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// True when no known cell other than empty land stands at the continent's local position.
+	/// </summary>
+	public bool IsReachable(Continent continent, Vector2 position)
+	{
+		MapCell cell = drq(continent, position);
+		return cell == null || cell.Type == MapCell.MAP_CELL_TYPE_LAND;
+	}
+
+	/// <summary>
+	/// Puts a marker cell of the given type and level at a world position; name tells markers at
+	/// one position apart.
+	/// </summary>
+	public void nki(Vector2 position, int type, int level, string name)
+	{
+		MapCell marker = _CreateMarker(position, type, level, name);
+		if (marker != null)
+		{
+			drq(marker, MapCell.MAP_CELL_CHANGE_NEW);
+		}
+	}
+
+	public void AddCellMarker(Vector2 position, int type, int level, string name)
+	{
+		nki(position, type, level, name);
+	}
+
+	public void drr(Vector2 position, int type, int level, string name)
+	{
+		MapCell marker = _CreateMarker(position, type, level, name);
+		if (marker != null)
+		{
+			drq(marker, MapCell.MAP_CELL_CHANGE_REMOVE);
+		}
+	}
+
+	public void RemoveCellMarker(Vector2 position, int type, int level, string name)
+	{
+		drr(position, type, level, name);
+	}
+
+	private MapCell _CreateMarker(Vector2 position, int type, int level, string name)
+	{
+		MapCell marker = null;
+		Continent continent = WorldMap.Current.GetContinentAt((int)position.x, (int)position.y);
+		if (continent != null)
+		{
+			Vector2 local = continent.ToLocalPosition(position);
+			marker = MapCell.Create(type, (int)local.x, (int)local.y, level, continent.Id);
+			marker.MapCellID += name;
+			marker.LastUpdate = DateTime.UtcNow;
+		}
+		return marker;
+	}
+
+	private void _SetSelectedMapCell(MapCell cell)
+	{
+		_SetProperty("SelectedMapCell", ref _selectedMapCell, cell);
+	}
+	#endregion
+
+	#region Armies
+	public void drs(EventHandler<CollectionChangedEventArgs> handler)
+	{
+		_armies.CollectionChanged += handler;
+	}
+
+	public void drt(EventHandler<CollectionChangedEventArgs> handler)
+	{
+		_armies.CollectionChanged -= handler;
+	}
+
+	/// <summary>
+	/// Removes every army.
+	/// </summary>
+	public void drt()
+	{
+		_armies.Clear();
+	}
+
+	/// <summary>
+	/// Adds or assigns an army, also into its continent's marching armies; a dismissed army
+	/// (Army.ARMY_STATE_DISMISSED) is removed from both.
+	/// </summary>
+	public void drr(Army army)
+	{
+		Continent continent = army.Continent;
+		if (army.State == Army.ARMY_STATE_DISMISSED)
+		{
+			_armies.RemoveItem(army);
+			if (continent != null)
+			{
+				continent.MarchingArmies.RemoveItem(army);
+			}
+		}
+		else
+		{
+			_armies.UpdateItem(army);
+			if (continent != null)
+			{
+				continent.MarchingArmies.UpdateItem(_armies[army.ArmyID] ?? army);
+			}
+		}
+	}
+
+	public void UpdateArmy(Army army)
+	{
+		drr(army);
+	}
+
+	/// <summary>
+	/// Updates the army and shows the message that came with it, if any.
+	/// </summary>
+	public void drq(Army army, string message)
+	{
+		drr(army);
+		if (!string.IsNullOrEmpty(message))
+		{
+			MessageDialog2.ShowMessage(message);
+		}
+	}
+
+	/// <summary>
+	/// True when the cell the army stands on is under attack.
+	/// </summary>
+	public bool nkd(Army army)
+	{
+		MapPoint point = army.CurrentMapPoint;
+		MapCell cell = GetCell(point.mapService, (Vector2)(PointF)point);
+		return cell != null && cell.IsUnderAttack;
+	}
+
+	public bool IsArmyUnderAttack(Army army)
+	{
+		return nkd(army);
+	}
+
+	public bool _IsInCombat(Army army)
+	{
+		return nkd(army);
+	}
+	#endregion
+}
