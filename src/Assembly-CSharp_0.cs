@@ -99,6 +99,11 @@ public sealed partial class DialogFactory2 : Mineria.GUI.UIDialog
 	}
 
 
+	public static DialogFactory2 dkt(SH.Model.MapCell cell, int lightDismissLayer)
+	{
+		return Show(cell, lightDismissLayer);
+	}
+
 	public static DialogFactory2 Show(SH.Model.MapCell cell, int lightDismissLayer)
 	{
 		return Mineria.GUI.UIDialog.CreateDialog<DialogFactory2>(GameViewHelper.GetRootObject(), StringTable.igx(-474666696), new object[]
@@ -114,6 +119,31 @@ public sealed partial class DialogFactory2 : Mineria.GUI.UIDialog
 		
 		public TileContext()
 		{
+		}
+
+		/// <summary>
+		/// The travel button: spying by a march, in a popup anchored on the button.
+		/// </summary>
+		internal void dkv(GameObject button)
+		{
+			MapCellDialog3.Open(GetButtonRect(button), Tile);
+		}
+
+		/// <summary>
+		/// The item button: spying with the item (or its gem price).
+		/// </summary>
+		internal void dkw(GameObject button)
+		{
+			CellOccupyDialog.Open(GetButtonRect(button), Tile);
+		}
+
+		/// <summary>
+		/// A 160x160 rect in UI units centred on the button.
+		/// </summary>
+		private static Rect GetButtonRect(GameObject button)
+		{
+			Vector3 screenPoint = UICamera.current.GetComponent<Camera>().WorldToScreenPoint(button.transform.position) / AppEnvironment.GetManualScale();
+			return new Rect(screenPoint.x - 80f, screenPoint.y - 80f, 160f, 160f);
 		}
 	}
 }

@@ -2948,7 +2948,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		}
 	}
 
-	public void TeleportToBlock(MapCell mapCell, int itemId)
+	public void dzs(MapCell mapCell, int itemId)
 	{
 		TeleportAltContext context = new TeleportAltContext();
 		context.cell = mapCell;

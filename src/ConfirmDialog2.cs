@@ -226,6 +226,17 @@ public sealed partial class ConfirmDialog2 : Mineria.GUI.UIDialog
         AddSelectionHandler(handler);
     }
 
+    /// <summary>
+    /// A selection handler that also gets this dialog.
+    /// </summary>
+    public void leg(ConfirmDialog2.DialogWindowCallback handler) {
+        AddSelectionHandler(delegate (int buttonIndex) { handler(buttonIndex, this); });
+    }
+
+    public void Hide() {
+        CloseDialog();
+    }
+
     public static ConfirmDialog2 ShowPrompt(string title, string message) {
         return CreateConfirmDialog(title, message);
     }
@@ -255,6 +266,10 @@ public sealed partial class ConfirmDialog2 : Mineria.GUI.UIDialog
     }
 
     public void SetCallback(ConfirmDialog2.DialogCallback handler) {
+        AddSelectionHandler(handler);
+    }
+
+    public void SetResultCallback(ConfirmDialog2.DialogCallback handler) {
         AddSelectionHandler(handler);
     }
 
@@ -290,4 +305,6 @@ public sealed partial class ConfirmDialog2 : Mineria.GUI.UIDialog
     }
 
     public delegate void DialogCallback(int buttonIndex);
+
+    public delegate void DialogWindowCallback(int buttonIndex, ConfirmDialog2 dialog);
 }

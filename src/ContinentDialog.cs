@@ -526,6 +526,16 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog, Mineria.GUI.
       internal
       ContinentDialog Owner;
 
+      /// <summary>
+      /// Shows all equipment of the arena continent the entry was built for.
+      /// </summary>
+      internal
+      void _toEsotericItems ()
+      {
+         Owner._showEquipment (Localization.Get (StringTable.igx (-474671840)), StringTable.igx (-474628072), ContinentName);
+         return;
+      }
+
 
       public SelectionContext ()
          : base ()

@@ -13,6 +13,9 @@ public sealed class AccountRequestBody : PlayerActionRequest {
     [Singleton] public int Faction { get { return Count; } set { Count = value; } }
     [Singleton] public string boa { get { return Name; } set { Name = value; } }
     [Singleton] public string RewardKey { get { return Key; } set { Key = value; } }
+    [Singleton] public string boc { get { return Region; } set { Region = value; } }
+
+    public void bou(int value) { Page = value; }
 
     public void SetId(string value) { Session = value; }
 

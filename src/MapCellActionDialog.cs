@@ -151,6 +151,15 @@ public sealed class MapCellActionDialog : AnchoredPopupDialog
 		}
 	}
 
+	/// <summary>
+	/// Moves the popup so that the middle of its content's bottom edge is at the given point.
+	/// </summary>
+	private void BottomCenter(Vector2 point)
+	{
+		UIWidget content = DialogObject.GetChild<UIWidget>("bg_content");
+		DialogObject.transform.localPosition = new Vector3(point.x, point.y + content.height / 2, DialogObject.transform.localPosition.z);
+	}
+
 	private void _OnCollectResponse(MapCellResponse2 response, ManagedSocket socket)
 	{
 		if (BaseResponse.SUCCESS(response))

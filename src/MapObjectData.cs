@@ -74,6 +74,8 @@ public sealed class MapObjectData : ICloneable
 	[Singleton]
 	public UnitStats Definition { get { return Footprint; } }
 
+	public UnitStats BuildingType { get { return Footprint; } }
+
 	/// <summary>
 	/// Training space (C) and queued troop types (D) of a barracks.
 	/// </summary>

@@ -82,6 +82,7 @@ public sealed class MapCellResponse2 : Mineria.Network.BaseResponse
     /// </summary>
     [Singleton] public CityBase Map { get { return Route; } }
     [Singleton] public Player Guild { get { return Player; } }
+    [Singleton] public ReportLoot Relics { get { return Army; } }
 }
 
 /// <summary>

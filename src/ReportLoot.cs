@@ -7,4 +7,7 @@ public sealed class ReportLoot
     public long Amount;
     [StringKey("B")]
     public SH.Model.Item[] Items;
+
+    [Singleton] public SH.Model.Item[] gsb { get { return Items; } }
+    [Singleton] public long ShardCount { get { return Amount; } }
 }

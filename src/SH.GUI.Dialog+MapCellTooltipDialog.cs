@@ -15,7 +15,7 @@ public sealed class MapInfoDialog : Mineria.GUI.UIDialog {
         // Same placement as the building tooltip: 240 units above the screen's bottom edge.
         DialogObject.transform.localPosition = new UnityEngine.Vector3(0f, AppEnvironment.GetManualScreenSize().y / -2f + 240f, DialogObject.transform.localPosition.z);
     }
-    public static MapInfoDialog CreateFor(SH.Model.MapCell cell, int dismissLayer) {
+    public static MapInfoDialog Show(SH.Model.MapCell cell, int dismissLayer) {
         return Mineria.GUI.UIDialog.CreateDialog<MapInfoDialog>(GameViewHelper.GetRootObject(), StringTable.igx(-474667487), cell, dismissLayer);
     }
 }

@@ -1116,6 +1116,23 @@ public sealed partial class KingdomListPanel : Mineria.GUI.UIControl
         {
         }
 
+        /// <summary>
+        /// A picked kingdom asks for an account there (the kingdom's id as the token, with the
+        /// device), behind a blocking dialog. Nothing is picked on a negative index.
+        /// </summary>
+        internal void OnPickerClosed(Mineria.GUI.UIDialog dialog)
+        {
+            int index = this.picker.GetSelectedIndex();
+            if (index >= 0)
+            {
+                KingdomPickerCloseState state = new KingdomPickerCloseState();
+                state.candidateState = this.candidates;
+                state.pickerState = this;
+                state.dialog = BlockingDialog.CreateBlockingDialog();
+                new ApiClient().WithRequest(new PlayerActionRequest { Token = this.candidates.availableKingdoms[index].Id, Key = AppEnvironment.GetDeviceId(), Filter = DeviceInfo.Collect() }).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(state.OnResponse));
+            }
+        }
+
         private sealed class KingdomPickerCloseState
         {
             internal BlockingDialog dialog;
@@ -1124,6 +1141,11 @@ public sealed partial class KingdomListPanel : Mineria.GUI.UIControl
 
             public KingdomPickerCloseState()
             {
+            }
+
+            internal void OnResponse(CityOverviewResponse response, ManagedSocket socket)
+            {
+                ResourceHelper.DestroyAndClear(ref this.dialog);
             }
         }
     }

@@ -334,6 +334,23 @@ public interface IBattleContext {
     /// </summary>
     bool IsDeployable (int x, int y);
     UnitData GetUnitData (int type, int level, int side);
+    MapObjectData GetMapObjectData (int type, int level, int side);
+    /// <summary>
+    /// The config record (ammo, explosion) with this id.
+    /// </summary>
+    ServerConfigRecord GetValue (int id);
+    /// <summary>
+    /// The area that a side's units head for (the other side's base) and the margin added around it.
+    /// </summary>
+    Mineria.Data.Fix64Rect GetTargetArea (int side);
+    int GetAreaMargin (int side);
+    /// <summary>
+    /// For a handle from StartBattle: whether it is a running search; a step that hands a found path
+    /// to the listener (false while none is ready); and cancelling it.
+    /// </summary>
+    bool IsPathStarted (object request);
+    bool StepPath (object request);
+    void CancelPath (object request);
     /// <summary>
     /// This takes the same rectangle and size arguments as SetupBattle plus a seed. With the same
     /// seed, the setup can be repeated.

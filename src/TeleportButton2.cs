@@ -227,6 +227,15 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 		internal OptionsDialog optionsDialog;
 		internal TeleportButton2 owner;
 
+		/// <summary>
+		/// Closes the picker and teleports to the selected cell with the chosen item.
+		/// </summary>
+		internal void dvx(Item item)
+		{
+			optionsDialog.CloseDialog();
+			owner.TeleportTo(owner.GetSelectedCell(), item.Type);
+		}
+
 		private sealed class CellSelectionContext
 		{
 			internal MapCell cell;
@@ -252,11 +261,25 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 	{
 		internal OptionsDialog optionsDialog;
 		internal TeleportButton2 owner;
+
+		/// <summary>
+		/// Closes the picker and moves the main city into the kingdom at war with the chosen item.
+		/// </summary>
+		internal void dwk(Item item)
+		{
+			optionsDialog.CloseDialog();
+			Player.Current.MainCity.AdvancedTeleport(owner.GetSelectedCell(), item.Type);
+		}
 	}
 
 	private sealed partial class PendingTeleport
 	{
 		internal MapCell cell;
 		internal int itemId;
+
+		internal void dwn()
+		{
+			Player.Current.MainCity.dzs(cell, itemId);
+		}
 	}
 }

@@ -200,6 +200,15 @@ public sealed partial class TeleportButton3 : MapCellControl, IUpdatable
         /// The teleport target.
         /// </summary>
         internal TeleportTargetContext Target;
+
+        /// <summary>
+        /// Closes the item dialog and teleports the main city across kingdoms to the target cell.
+        /// </summary>
+        internal void OnItemChosen(Item item)
+        {
+            Dialog.CloseDialog();
+            Player.Current.MainCity.AdvancedTeleport(Target.Cell, item.Type);
+        }
     } // End of class: TeleportDialogContext
 
     /// <summary>

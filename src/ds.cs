@@ -24,7 +24,7 @@ public class DefenseRepairButton : ClickableControl
     {
         // Repair is offered only for a defense building in state 1, whose target is in state 0 and
         // whose health is below its template maximum.
-        return GetSourceData() != null && GetSourceData().State == 1L && GetSourceData().Info.IsDefense && ResolveTarget().state == 0 && GetSourceData().Health < GetSourceData().Info.Stats.Health;
+        return GetSourceData() != null && GetSourceData().State == 1L && GetSourceData().Info.IsDefense && ResolveTarget().state == 0 && GetSourceData().Health < GetSourceData().Info.Footprint.Health;
     }
 
     protected override void OnActivated()

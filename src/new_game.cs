@@ -615,17 +615,57 @@ public sealed partial class MapCellDialog3 : AnchoredPopupDialog {
         internal MapCellDialog3 Dialog;
         public DialogInitContext() {
         }
+        internal void OnButtonPressed() {
+            Dialog.RequestCellInfo();
+        }
+        /// <summary>
+        /// Once the layout has settled the popup is centred on its laid-out bounds.
+        /// </summary>
+        internal void PositionDialog() {
+            if (!Dialog.IsDisposed) {
+                UnityEngine.Vector2 screen = AppEnvironment.GetManualScreenSize();
+                Dialog.DialogObject.transform.localPosition = new UnityEngine.Vector3(Bounds.center.x - screen.x / 2f, Bounds.center.y - screen.y / 2f, Dialog.DialogObject.transform.localPosition.z);
+            }
+        }
     }
     private sealed partial class MarchContext {
         internal BlockingDialog Request;
         internal MapCellDialog3 Dialog;
         public MarchContext() {
         }
+        /// <summary>
+        /// With the cell's current data the army is sent.
+        /// </summary>
+        internal void OnCellInfoReceived(MapCellResponse2 response, ManagedSocket socket) {
+            Request.Close();
+            if (response != null && response.Error == null && response.Cell != null) {
+                Dialog.cell = response.Cell;
+                Dialog.SendArmy();
+            }
+        }
     }
     private sealed partial class ArmyCostContext {
         internal long Cost;
         internal MapCellDialog3 Dialog;
         public ArmyCostContext() {
+        }
+        /// <summary>
+        /// As for other marches, the gold leaves the city only when the army was sent.
+        /// </summary>
+        internal void OnArmySent(ArmyBattleResponse response, ManagedSocket socket) {
+            TroopDeployDialog.HideRouteMarkers(Player.Current.MainCity.MapLocation, Dialog.cell.CenterMapLocation);
+            if (response.Error == null) {
+                ContinentManager.Instance.drr(response.ArmyData);
+                Player.Current.Report.lbv(response.ArmyData);
+                Player.Current.MainCity.Gold -= Cost;
+            }
+        }
+        /// <summary>
+        /// The shortage dialog's confirm buys the missing gold and sends again.
+        /// </summary>
+        internal void OnArmySent() {
+            Player.Current.MainCity.dzo(Player.Current, 0L, 0L, Cost - Player.Current.MainCity.GoldAvailable);
+            Dialog.SendArmy();
         }
     }
 }

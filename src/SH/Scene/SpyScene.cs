@@ -78,6 +78,11 @@ namespace SH.Scene
       }
     }
 
+    private void GoBack()
+    {
+      GameViewHelper.RunStartupAction();
+    }
+
     public void FinishLoading()
     {
       HideLoading();

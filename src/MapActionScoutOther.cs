@@ -5,9 +5,9 @@ using Mineria.Utils;
 using SH.Model;
 using SH.GUI.Dialog;
 
-public sealed partial class MapActionHandler : MapCellControl
+public sealed partial class MapActionScoutOther : MapCellControl
 {
-	public MapActionHandler(GameObject uiObject, MapActionDialog dialog) : base("POITitleText_subscribeAndViewSector", uiObject, dialog)
+	public MapActionScoutOther(GameObject uiObject, MapActionDialog dialog) : base("POITitleText_subscribeAndViewSector", uiObject, dialog)
 	{}
 
 	protected override bool _CanActivate()
@@ -69,7 +69,7 @@ public sealed partial class MapActionHandler : MapCellControl
 	private sealed class CityState
 	{
 		internal Continent City;
-		internal MapActionHandler Owner;
+		internal MapActionScoutOther Owner;
 	}
 	
 }

@@ -1,9 +1,9 @@
 using SH;
 using UnityEngine;
 
-public sealed class MarkCreateDialog : MapCellControl
+public sealed class MapActionDepartResource : MapCellControl
 {
-    public MarkCreateDialog(GameObject uiObject, SH.GUI.Dialog.MapActionDialog actionDialog) : base(StringTable.GetString(-474629931), uiObject, actionDialog)
+    public MapActionDepartResource(GameObject uiObject, SH.GUI.Dialog.MapActionDialog actionDialog) : base(StringTable.GetString(-474629931), uiObject, actionDialog)
     {
     }
 

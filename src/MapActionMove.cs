@@ -1,10 +1,10 @@
-public sealed partial class MapItemDialog : MapCellControl {
+public sealed partial class MapActionMove : MapCellControl {
     /// <summary>
     /// A non-empty TranslationUrl replaces the loaded prefab and hides one child. A non-empty
     /// SupportUrl becomes another child's localization key. Empty settings leave both at their
     /// defaults.
     /// </summary>
-    public MapItemDialog(UnityEngine.GameObject root, SH.GUI.Dialog.MapActionDialog parentDialog) : base(StringTable.igx(-474631017), root, parentDialog) {
+    public MapActionMove(UnityEngine.GameObject root, SH.GUI.Dialog.MapActionDialog parentDialog) : base(StringTable.igx(-474631017), root, parentDialog) {
         if (!string.IsNullOrEmpty(GameSettings2.Current.TranslationUrl)) {
             UIObject.GetComponent<Mineria.GUI.UIPrefabLoader>().Prefab = GameSettings2.Current.TranslationUrl;
             MineriaExtensions.GetChild(UIObject, StringTable.igx(-474631528)).SetActive(false);
@@ -58,7 +58,15 @@ public sealed partial class MapItemDialog : MapCellControl {
 
     private sealed partial class ItemDialogContext {
         internal OptionsDialog optionsDialog;
-        internal MapItemDialog owner;
+        internal MapActionMove owner;
+
+        /// <summary>
+        /// Closes the picker and moves the main city to the selected free city cell with the item.
+        /// </summary>
+        internal void OnItemChosen(SH.Model.Item item) {
+            optionsDialog.CloseDialog();
+            Player.Current.MainCity.MigrateCity(owner.GetSelectedCell(), item.Type);
+        }
 
         private sealed class ItemDialogClosure {
             internal BlockingDialog blockingDialog;

@@ -1,9 +1,9 @@
 using System;
 using UnityEngine;
 
-public sealed class TempleActionHandler : MapCellControl
+public sealed class MapActionVisitTemple : MapCellControl
 {
-    public TempleActionHandler(GameObject owner, SH.GUI.Dialog.MapActionDialog actionDialog) : base(StringTable.GetString(-474629847), owner, actionDialog)
+    public MapActionVisitTemple(GameObject owner, SH.GUI.Dialog.MapActionDialog actionDialog) : base(StringTable.GetString(-474629847), owner, actionDialog)
     {
     }
 

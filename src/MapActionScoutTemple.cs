@@ -5,9 +5,9 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 using amc = StringTable;
 
-public sealed class GuildWarMapActionDialog : AttackTargetAction
+public sealed class MapActionScoutTemple : AttackTargetAction
 {
-    public GuildWarMapActionDialog(GameObject a, MapActionDialog s)
+    public MapActionScoutTemple(GameObject a, MapActionDialog s)
         : base(amc.igx(-474631437), a, s)
     {
         MineriaExtensions.GetChild<UILocalize>(UIObject, amc.igx(-474624785)).key = amc.igx(-474631294);

@@ -1,0 +1,10 @@
+/// <summary>
+/// The arena modes of a continent (its details' jpk).
+/// </summary>
+public static class aty
+{
+	/// <summary>
+	/// The arena counts points, shown with the esoteric icon.
+	/// </summary>
+	public const int Esoteric = 1;
+}
