@@ -24,7 +24,14 @@ public static class Program
 		{ "ResourceScene", "SH.Scene.ResourceScene" },
 	};
 
-	private static readonly string[] Persistent = { "Mineria.Utils.UpdateManager", "SH.Controller.ApplicationEvent", "Mineria.HumanInput.TouchGestureListener" };
+	/// <summary>
+	/// The scripts that the first scene keeps for the whole run.
+	/// </summary>
+	private static readonly string[] Persistent =
+	{
+		"Mineria.Utils.UpdateManager", "SH.Controller.ApplicationEvent", "Mineria.HumanInput.TouchGestureListener",
+		"SH.Controller.AdjustController", "SH.Controller.AppsFlyerController", "SH.Controller.HelpshiftListener", "Mineria.GUI.AtlasSwitcher",
+	};
 
 	public static int Main(string[] args)
 	{

@@ -68,6 +68,9 @@ public static class GeometryUtil {
     public static double PointDistance(PointF first, PointF second) {
         return Math.Sqrt(Math.Pow(first.X - second.X, 2) + Math.Pow(first.Y - second.Y, 2));
     }
+    public static double PointDistance(Vector2 first, Vector2 second) {
+        return Math.Sqrt(Math.Pow(first.x - second.x, 2) + Math.Pow(first.y - second.y, 2));
+    }
 
     public static int CombineHash(int hash, object value) {
         return hash * 23 + value.GetHashCode();

@@ -14,6 +14,12 @@ public sealed class ArmyListItem : UIControl, IVirtualizedListItem
 	int mTotal;
 	#endregion
 
+	// The prefab's name is not in the sources; it is named after the class.
+	public ArmyListItem(GameObject parent, ArmyHandler handler) : base("ArmyListItem", parent)
+	{
+		UIObject.GetEventListener().onClick = go => handler(this);
+	}
+
 	#region Properties
 	public UIWidget Item
 	{

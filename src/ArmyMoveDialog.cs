@@ -104,11 +104,40 @@ public sealed partial class ArmyMoveDialog : MapCellControl
     {
         internal OptionsDialog dialog;
         internal ArmyMoveDialog owner;
+
+        /// <summary>
+        /// Shows how long the army takes back to the main city.
+        /// </summary>
+        internal string FormatItemName(Item item)
+        {
+            return TextHelper.FormatDuration(Player.Current.GetTravelTime(owner.GetSelectedCell().Army.CurrentDisplayMapPoint, Player.Current.MainCity.MapPoint, false));
+        }
+
+        internal void OnItemSelected(Item item)
+        {
+            dialog.CloseDialog();
+            owner.StartRecall(item);
+        }
     }
 
     private sealed partial class GemPurchaseContext
     {
         internal Item item;
         internal ArmyMoveDialog owner;
+
+        /// <summary>
+        /// Clears the army's loading mark; a recall that went through uses up its item.
+        /// </summary>
+        internal void OnResponse(ArmyBattleResponse response, ManagedSocket socket)
+        {
+            if (owner.GetSelectedCell() != null && owner.GetSelectedCell().Army != null)
+            {
+                owner.GetSelectedCell().Army.ShowLoadingProgress = false;
+            }
+            if (Mineria.Network.BaseResponse.SUCCESS(response) && item != null)
+            {
+                Player.Current.BuyAndConsume(item.Type, 1);
+            }
+        }
     }
 }

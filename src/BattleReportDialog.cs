@@ -197,6 +197,11 @@ public sealed partial class BattleReportDialog : AnchoredPopupDialog
 		internal MailMessage report;
 		internal ReportAction action;
 		internal BattleReportDialog owner;
+
+		internal void gjy(GameObject go)
+		{
+			owner.HandleAction(report, action);
+		}
 	}
 	private sealed partial class ReportActionCapture
 	{

@@ -3514,6 +3514,8 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 	public void RemoveTechChangedListener(TechChangedHandler callback) { UnregisterTechChanged(callback); }
 	public void AddTownHallUpgradedHandler(EventHandler callback) { RegisterLayoutChanged(callback); }
 	public void RemoveTownHallUpgradedHandler(EventHandler callback) { UnregisterLayoutChanged(callback); }
+	public void AddChangedHandler(EventHandler callback) { RegisterLayoutChanged(callback); }
+	public void RemoveChangedHandler(EventHandler callback) { UnregisterLayoutChanged(callback); }
 	[Singleton] public ObservableList<Troop> Troops { get { return troops; } }
 	[Singleton] public long TileX { get { return PosX; } }
 	[Singleton] public long TileY { get { return PosY; } }

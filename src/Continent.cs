@@ -65,7 +65,8 @@ public sealed class Continent
 	/// <summary>
 	/// The continent's own rules; a null value leaves the global settings in force.
 	/// </summary>
-	public WorldRules HostileParam;
+	[Singleton]
+	public ask HostileParam { get { return Details; } }
 
 	[Singleton]
 	public string cne_id { get { return Id; } }

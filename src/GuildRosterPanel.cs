@@ -13,14 +13,6 @@ public sealed partial class GuildRosterPanel : UIControl {
 		PowerBoard
 	}
 
-	/// <summary>
-	/// The guild dialog's names of the two modes, in TabMode's order.
-	/// </summary>
-	public enum RosterMode {
-		Received,
-		Sent
-	}
-
 
 	/// <summary>
 	/// Set only when the owning dialog is a GuildDialog; otherwise null, and the action dialogs
@@ -41,10 +33,6 @@ public sealed partial class GuildRosterPanel : UIControl {
 	/// The mode picks both the row click action and which ranking request is sent, so it is fixed
 	/// for the panel's lifetime.
 	/// </summary>
-	public GuildRosterPanel(GameObject parent, UIDialog dialog, RosterMode mode)
-		: this(parent, dialog, (TabMode)mode) {
-	}
-
 	public GuildRosterPanel(GameObject parent, UIDialog dialog, TabMode mode)
 		: base("ObjGuildRankPage", parent) {
 		mGuildDialog = dialog as GuildDialog;

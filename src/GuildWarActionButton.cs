@@ -50,11 +50,44 @@ public sealed partial class GuildWarActionButton : MapCellControl
 
 		internal GuildWarActionButton Owner;
 
+		/// <summary>
+		/// As GuildMarkDialog marks a complex: when the gold covers the cost shown, sends the selected
+		/// cell (continent id, X, Y, as the other guild war cell actions do) behind a blocking dialog.
+		/// </summary>
+		internal void OnConfirmed()
+		{
+			if (Player.Current.MainCity.GoldAvailable >= GuildId)
+			{
+				NestedDialogContext context = new NestedDialogContext();
+				context.Parent = this;
+				context.Dialog = BlockingDialog.CreateBlockingDialog();
+				SH.Model.MapCell cell = Owner.GetSelectedCell();
+				new HarvestRequest().WithRequest(new LordInfoRequest { PlayerName = cell.Continent.Id, Season = cell.X, Count = cell.Y })
+					.SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(context.OnResponse));
+			}
+			else
+			{
+				MessageDialog2.ShowErrorCode(ServerError.ERROR_NOT_ENOUGH_RESOURCE);
+			}
+		}
+
 		private sealed class NestedDialogContext
 		{
 			internal BlockingDialog Dialog;
 
 			internal GuildWarCallbackContext Parent;
+
+			/// <summary>
+			/// A success also closes the map action dialog.
+			/// </summary>
+			internal void OnResponse(MapCellResponse2 response, ManagedSocket socket)
+			{
+				Dialog.CloseDialog();
+				if (Mineria.Network.BaseResponse.SUCCESS(response))
+				{
+					Parent.Owner.dialog.CloseDialog();
+				}
+			}
 		}
 	}
 }

@@ -229,10 +229,32 @@ public sealed partial class HonorTracker : DisposableObject
     {
         internal float honorTotal;
         internal HonorTracker owner;
+        /// <summary>
+        /// Shows the honor total as the display's count.
+        /// </summary>
+        internal void Apply()
+        {
+            if (!owner.IsDisposed && owner._resourceDisplay != null)
+            {
+                owner._resourceDisplay.SetFourthValue((long)honorTotal);
+            }
+        }
     }
     private sealed partial class LootUpdateContext
     {
         internal ResourceLoot loot;
         internal HonorTracker owner;
+        /// <summary>
+        /// Shows the loot still held by the buildings on the three counters.
+        /// </summary>
+        internal void Apply()
+        {
+            if (!owner.IsDisposed && owner._resourceDisplay != null)
+            {
+                owner._resourceDisplay.SetFirstValue(loot.Crystal);
+                owner._resourceDisplay.SetSecondValue(loot.Mithril);
+                owner._resourceDisplay.SetThirdValue(loot.Gold);
+            }
+        }
     }
 }

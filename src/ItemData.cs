@@ -261,6 +261,11 @@ public sealed class ItemData
 		return FindAttribute(key);
 	}
 
+	public ItemEffect GetElement(Int32 key)
+	{
+		return FindAttribute(key);
+	}
+
 	public ItemEffect FindAttribute(Int32 key)
 	{
 		ItemEffect result = null;

@@ -69,6 +69,111 @@ public sealed partial class KingdomEditDialog : UIDialog
         container.GetChild(StringTable.Get(-474638036), StringTable.Get(-474624505)).GetEventListener().onClick = go => this._OnSearchLimitClick(go, kingdom);
     }
 
+    // The handlers below work as their counterparts in GuildCreatePanel, whose children these are.
+
+    private void _OnEmblemClick(GameObject sender, Guild kingdom)
+    {
+        EmblemSelectDialog.Open(this.mEmblemView.GetEmblem().fod()).OnDialogClosed += dialog => this.mEmblemView.SetEmblem((dialog as EmblemSelectDialog).GetResult());
+    }
+
+    /// <summary>
+    /// The server answers success while the name is still free.
+    /// </summary>
+    private void _OnNameStateChanged(InputStatusIndicator input)
+    {
+        if (!string.IsNullOrEmpty(input.GetInput().value) && input.GetInput().value.Length >= GameSettings2.Current.MaxSquadCount)
+        {
+            input.SetState(InputStatusIndicator.IndicatorState.Checking);
+            new TroopListPanel().WithRequest(new ProfileUpdateRequest { Token = input.GetInput().value })
+                .SetFailureHandler((response, socket) => input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Valid : InputStatusIndicator.IndicatorState.Invalid));
+        }
+        else
+        {
+            input.SetState(InputStatusIndicator.IndicatorState.Invalid);
+        }
+    }
+
+    /// <summary>
+    /// The server answers success while the short code is still free.
+    /// </summary>
+    private void _OnShortCodeStateChanged(InputStatusIndicator input)
+    {
+        if (!string.IsNullOrEmpty(input.GetInput().value))
+        {
+            input.SetState(InputStatusIndicator.IndicatorState.Checking);
+            new KingdomInfoRequest().WithRequest(new ProfileUpdateRequest { DeviceId = input.GetInput().value })
+                .SetFailureHandler((response, socket) => input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Valid : InputStatusIndicator.IndicatorState.Invalid));
+        }
+        else
+        {
+            input.SetState(InputStatusIndicator.IndicatorState.Invalid);
+        }
+    }
+
+    private void _OnLanguageClick(GameObject sender, Guild kingdom)
+    {
+        string[] names = new string[Guild.Languages.Length];
+        for (int i = 0; i < Guild.Languages.Length; i++)
+        {
+            names[i] = Localization.Get(Guild.Languages[i]);
+        }
+        ChoiceDialog.Show(Localization.Get(StringTable.igx(-474637704)), names, 600, 128, System.Array.IndexOf<string>(Guild.Languages, this.GetLanguage())).OnDialogClosed += dialog =>
+        {
+            ChoiceDialog choiceDialog = dialog as ChoiceDialog;
+            if (choiceDialog.GetSelectedIndex() >= 0)
+            {
+                this.SetLanguage(Guild.Languages[choiceDialog.GetSelectedIndex()]);
+            }
+        };
+    }
+
+    /// <summary>
+    /// The close button.
+    /// </summary>
+    private void _OnSaveClick(GameObject sender, Guild kingdom)
+    {
+        this.CloseDialog();
+    }
+
+    /// <summary>
+    /// The button with the cost: when the gold covers it and both inputs are valid, sends the
+    /// kingdom's new name, short code, emblem and language; a success closes the dialog.
+    /// </summary>
+    private void _OnSearchLimitClick(GameObject sender, Guild kingdom)
+    {
+        if (Player.Current.MainCity.GoldAvailable < GameSettings2.Current.SearchResultLimit)
+        {
+            MessageDialog2.ShowErrorCode(ServerError.ERROR_NOT_ENOUGH_RESOURCE);
+        }
+        else if (this.mNameInput.GetState() != InputStatusIndicator.IndicatorState.Valid)
+        {
+            MessageDialog2.ShowErrorCode(ServerError.ERROR_GUILD_NAME_ALREADY_EXISTS);
+        }
+        else if (this.mShortCodeInput.GetState() != InputStatusIndicator.IndicatorState.Valid)
+        {
+            MessageDialog2.ShowErrorCode(ServerError.ERROR_GUILD_SHORT_CODE_ALREADY_EXISTS);
+        }
+        else
+        {
+            BlockingDialog blocker = BlockingDialog.CreateBlockingDialog();
+            new ItemCatalog2().WithRequest(new ProfileUpdateRequest
+            {
+                Build = kingdom.Id,
+                Token = this.mNameInput.GetInput().value,
+                DeviceId = this.mShortCodeInput.GetInput().value,
+                Version = this.mEmblemView.GetEmblem().fod(),
+                Locale = this.mLanguage
+            }).SetFailureHandler((response, socket) =>
+            {
+                blocker.CloseDialog();
+                if (Mineria.Network.BaseResponse.SUCCESS(response))
+                {
+                    this.CloseDialog();
+                }
+            });
+        }
+    }
+
     public static KingdomEditDialog Open(Guild kingdom)
     {
         return UIDialog.CreateDialog<KingdomEditDialog>(GameViewHelper.GetRootObject(), StringTable.Get(-474662891), kingdom);

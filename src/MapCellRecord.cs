@@ -30,6 +30,23 @@ public sealed class MapCellRecord
         }
     }
 
+    /// <summary>
+    /// Recalls the expedition army from this cell when the gold covers the cost shown, sending the
+    /// cell as the guild war cell actions do (continent id, X, Y).
+    /// </summary>
+    public void _SetRecallArmyExpeditionAction(long cost)
+    {
+        if (Player.Current.MainCity.GoldAvailable >= cost)
+        {
+            MapPoint point = MapPoint;
+            new ArmyRecallRequest().WithRequest(new LordInfoRequest { PlayerName = point.mapService.Id, Season = (int)point.X, Count = (int)point.Y });
+        }
+        else
+        {
+            MessageDialog2.ShowErrorCode(ServerError.ERROR_NOT_ENOUGH_RESOURCE);
+        }
+    }
+
     [Singleton]
     public MapCell MapCellPlaceHolder
     {

@@ -38,6 +38,15 @@ public sealed partial class MessageDialog4 : UIDialog
         });
     }
 
+    /// <summary>
+    /// The panel starts just past the right edge of the screen and slides in to rest against it, as
+    /// SlotPanelDialog slides in its side panel.
+    /// </summary>
+    private void _OnLayoutReady(Vector2 screenSize, UISprite background)
+    {
+        TweenPosition.Begin(DialogObject, 0.2f, new Vector3((screenSize.x / 2) - (background.width / 2), 0, DialogObject.transform.localPosition.z));
+    }
+
     public static MessageDialog4 Create(string dialogTitle, string dialogMessage)
     {
         return UIDialog.CreateDialog<MessageDialog4>(GameViewHelper.GetRootObject(), "ErrorDialog", dialogTitle, dialogMessage);

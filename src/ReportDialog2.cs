@@ -459,6 +459,55 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
             _reports.PropertyChanged += new PropertyChangedEventHandler(clu);
         }
 
+        public ObservableList<MailMessage> clu()
+        {
+            return _reports;
+        }
+
+        /// <summary>
+        /// Asks for the tab's next page unless one is on its way or the last page came back empty.
+        /// </summary>
+        public void clv()
+        {
+            if (_loaded == 0)
+            {
+                _loaded = 1;
+                new ResearchListPanel().WithRequest(new ClientInfoRequest { Kind = _category, Level = _page })
+                    .SetFailureHandler(new ServerRequest<ClientInfoRequest, GuildEntriesResponse>.ResponseCallback(cly));
+            }
+        }
+
+        private void cly(GuildEntriesResponse response, ManagedSocket socket)
+        {
+            _loaded = 0;
+            if (!IsDisposed && Mineria.Network.BaseResponse.SUCCESS(response))
+            {
+                if (response.Entries == null || response.Entries.Length == 0)
+                {
+                    _loaded = 2;
+                    return;
+                }
+                _page++;
+                for (Int32 i = 0; i < response.Entries.Length; i++)
+                {
+                    _reports.Add(response.Entries[i]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// An emptied list (the inbox drops its pages when the dialog closes) loads from the first
+        /// page again.
+        /// </summary>
+        private void clu(Object sender, PropertyChangedEventArgs e)
+        {
+            if (_reports.Count == 0)
+            {
+                _page = 0;
+                _loaded = 0;
+            }
+        }
+
         protected override void _DisposeInternal()
         {
             if (_reports != null)

@@ -4,7 +4,7 @@ using UnityEngine;
 using Mineria.Utils;
 using SH.GUI.Control;
 
-public sealed class ResourceBarControl : ResourceBarBase
+public sealed class PlayerResourceDisplay : ResourceBarBase
 {
     IPlayerResources _resource;
     long _Crystal;
@@ -13,7 +13,7 @@ public sealed class ResourceBarControl : ResourceBarBase
     long _Gold;
     bool _UseRealtimeGold;
 
-    public ResourceBarControl(IPlayerResources r, GameObject o)
+    public PlayerResourceDisplay(IPlayerResources r, GameObject o)
         : base(o)
     {
         ResourceLoad(r.ResourceLoad);
@@ -84,7 +84,7 @@ public sealed class ResourceBarControl : ResourceBarBase
         return animationView.gameObject.activeSelf;
     }
 
-    public void AnimationVisible(bool value)
+    public void SetCountVisible(bool value)
     {
         animationView.gameObject.SetActive(value);
     }
@@ -94,7 +94,7 @@ public sealed class ResourceBarControl : ResourceBarBase
         return _UseRealtimeGold;
     }
 
-    public void UseAnimation(bool value)
+    public void SetWarning(bool value)
     {
         _UseRealtimeGold = value;
         UpdateGoldValue();

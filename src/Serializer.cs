@@ -49,6 +49,10 @@ public sealed class ItemEffect
     {
         get { return Value; }
     }
+    public float FloatValue
+    {
+        get { return Value; }
+    }
 
     public int Rarity
     {

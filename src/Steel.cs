@@ -781,6 +781,15 @@ public sealed class BlockingDialog : Mineria.GUI.UIDialog
         CloseDialog();
     }
 
+    /// <summary>
+    /// Closes the dialog, then runs what waited for it.
+    /// </summary>
+    public void OnComplete(System.Action action)
+    {
+        CloseDialog();
+        action();
+    }
+
     public static BlockingDialog CreateBlockingDialog()
     {
         return Mineria.GUI.UIDialog.CreateDialog<BlockingDialog>(GameViewHelper.GetRootObject(), StringTable.Get(-474668993));

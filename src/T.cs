@@ -194,6 +194,15 @@ public sealed partial class TroopListControl : Mineria.GUI.UIControl {
         internal TroopListControl owner;
         public TroopSlot() {
         }
+        /// <summary>
+        /// The pressed card's troop becomes the selection: the frame slides to the card and the
+        /// change handlers run.
+        /// </summary>
+        internal void OnClick(UnityEngine.GameObject card) {
+            owner.selectedTroop = troop;
+            TweenPosition.Begin(owner.selectionFrame, 0.15f, card.transform.localPosition);
+            owner.changeEvent.Invoke(owner, System.EventArgs.Empty);
+        }
     }
 }
 public sealed class ItemListPanel : Mineria.Data.DisposableObject {

@@ -84,6 +84,11 @@ public sealed class TextHelper
         return FormatDuration( TimeSpan.FromSeconds( sec ) );
     }
 
+    public static string FormatSeconds( TimeSpan ts )
+    {
+        return FormatDuration( ts );
+    }
+
     public static string FormatDuration( float sec )
     {
         return FormatSeconds( sec );

@@ -97,6 +97,21 @@ public sealed partial class TroopSelectDialog : AnchoredPopupDialog
 	{
 		internal Troop[] troops;
 		internal TroopSelectDialog owner;
+
+		internal void SelectFirstSlot ()
+		{
+			owner.SelectSlot (0, troops);
+		}
+
+		internal void SelectSecondSlot ()
+		{
+			owner.SelectSlot (1, troops);
+		}
+
+		internal void SelectThirdSlot ()
+		{
+			owner.SelectSlot (2, troops);
+		}
 	}
 
 	private sealed partial class SelectContext
@@ -104,5 +119,15 @@ public sealed partial class TroopSelectDialog : AnchoredPopupDialog
 		internal int index;
 		internal Troop[] troops;
 		internal TroopSelectDialog owner;
+
+		/// <summary>
+		/// Only the first button overwrites the occupied slot.
+		/// </summary>
+		internal void OnConfirmed (int button)
+		{
+			if (button == 0) {
+				owner.TransferTroops (index, troops);
+			}
+		}
 	}
 }

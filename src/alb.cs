@@ -3,9 +3,9 @@ using Mineria.Data;
 
 /// <summary>
 /// The battle field behind a battle or a replay: the engine (a GameEventQueue paced by T), the unit
-/// tables of both sides, the grids and the unit searches. Side 1 attacks, side 2 defends. Base
-/// units (buildings) block the cells under them for walking, and the cells within the area margin
-/// around them for deploying.
+/// tables of both sides, the grids and the unit searches. Side 1 attacks, side 2 defends. The grids
+/// are laid out as the city's own (CityBase.RebuildGrids): the walking grid holds the buildings'
+/// footprints, the deploy grid their footprints with a border and the defense ring.
 /// </summary>
 public abstract class alb<T> : DisposableObject, IBattleContext where T : ISlotIndexed, new()
 {
@@ -25,18 +25,14 @@ public abstract class alb<T> : DisposableObject, IBattleContext where T : ISlotI
 	private BitGrid mAttackerGrid;
 	private BitGrid mDefenderGrid;
 	private Dictionary<int, ArmySpatialGrid> mSpatialGrids = new Dictionary<int, ArmySpatialGrid>();
-	private int mWidth;
-	private int mHeight;
 
 	/// <summary>
-	/// The grids are width by height cells. interval is the engine's tick in milliseconds,
-	/// commandDelay the ticks before a sent command runs, sideCapacity the deploy capacity of side
-	/// 1, 2, ... in this order.
+	/// The field is width by height cells, with a band of 6 around it. interval is the engine's tick
+	/// in milliseconds, commandDelay the ticks before a sent command runs, sideCapacity the deploy
+	/// capacity of side 1, 2, ... in this order.
 	/// </summary>
 	protected alb(int width, int height, int maxUnits, IPlayerResources armyLoad, IItemLookup items, ITileProvider attackerUnits, IGridMap attackerObjects, ITileProvider defenderUnits, IGridMap defenderObjects, int interval, int commandDelay, float honorRatio, int[] sideCapacity, int areaMargin)
 	{
-		mWidth = width;
-		mHeight = height;
 		mMaxUnits = maxUnits;
 		mArmyLoad = armyLoad;
 		mItems = items;
@@ -48,8 +44,9 @@ public abstract class alb<T> : DisposableObject, IBattleContext where T : ISlotI
 		mHonorRatio = honorRatio;
 		mSideCapacity = sideCapacity;
 		mAreaMargin = areaMargin;
-		mAttackerGrid = new BitGrid(width, height);
-		mDefenderGrid = new BitGrid(width, height);
+		mAttackerGrid = new BitGrid(width + 12, height + 12);
+		mDefenderGrid = new BitGrid(width + 12, height + 12);
+		RebuildGrids(false);
 		mLookup = new MarchCommandFactory(this);
 		mEngine = GameEventQueue.Create(interval, mLookup, new T());
 		mEngine.CollectionChanged += OnUnitsChanged;
@@ -67,12 +64,12 @@ public abstract class alb<T> : DisposableObject, IBattleContext where T : ISlotI
 
 	public int ViewOffsetX
 	{
-		get { return 0; }
+		get { return mDefenderGrid.GetStartIndex() / 2; }
 	}
 
 	public int ViewOffsetY
 	{
-		get { return 0; }
+		get { return mDefenderGrid.GetEndIndex() / 2; }
 	}
 
 	public float AttackerPowerToHonorRatio
@@ -224,7 +221,7 @@ public abstract class alb<T> : DisposableObject, IBattleContext where T : ISlotI
 		}
 		if (!found)
 		{
-			return new Fix64Rect(new Fix64Point(mWidth / 2, mHeight / 2), (Fix64)mWidth, (Fix64)mHeight);
+			return new Fix64Rect(new Fix64Point(0, 0), (Fix64)mDefenderGrid.GetStartIndex(), (Fix64)mDefenderGrid.GetEndIndex());
 		}
 		return new Fix64Rect(new Fix64Point((left + right) / (Fix64)2, (bottom + top) / (Fix64)2), right - left, top - bottom);
 	}
@@ -356,7 +353,7 @@ public abstract class alb<T> : DisposableObject, IBattleContext where T : ISlotI
 				ArmySpatialGrid grid;
 				if (!mSpatialGrids.TryGetValue(state.UnitTag, out grid))
 				{
-					grid = new ArmySpatialGrid(mWidth, mHeight, 8, 0, 0);
+					grid = new ArmySpatialGrid(mDefenderGrid.GetStartIndex(), mDefenderGrid.GetEndIndex(), 8, ViewOffsetX, ViewOffsetY);
 					mSpatialGrids.Add(state.UnitTag, grid);
 				}
 				if (added)
@@ -371,39 +368,33 @@ public abstract class alb<T> : DisposableObject, IBattleContext where T : ISlotI
 		}
 		if (rebuild)
 		{
-			// Margins of neighbouring buildings overlap, so the grids are marked anew from the
-			// buildings still standing.
-			mDefenderGrid.ClearAll();
-			mAttackerGrid.ClearAll();
-			for (int side = 1; side <= 2; side++)
-			{
-				foreach (IArmyUnit unit in GetArmyUnits(side))
-				{
-					if (MarchCommandFactory.IsBaseUnit(unit) && !unit.ArmyUnitInfo.IsTrap)
-					{
-						MarkCells(mDefenderGrid, unit, 0);
-						MarkCells(mAttackerGrid, unit, mAreaMargin);
-					}
-				}
-			}
+			RebuildGrids(true);
 		}
 	}
 
 	/// <summary>
-	/// Blocks the unit's footprint (its size around its centre) widened by margin on every side.
+	/// Marks the grids anew from the buildings still standing (traps left out), as
+	/// CityBase.RebuildGrids does for the city. Before the battle starts the engine holds no units.
 	/// </summary>
-	private static void MarkCells(BitGrid grid, IArmyUnit unit, int margin)
+	private void RebuildGrids(bool withUnits)
 	{
-		int size = unit.ArmyUnitInfo.Size;
-		int x0 = (int)unit.Position.X - size / 2 - margin;
-		int y0 = (int)unit.Position.Y - size / 2 - margin;
-		for (int x = x0; x < x0 + size + 2 * margin; x++)
+		mDefenderGrid.ClearAll();
+		mAttackerGrid.ClearAll();
+		for (int side = 1; withUnits && side <= 2; side++)
 		{
-			for (int y = y0; y < y0 + size + 2 * margin; y++)
+			foreach (IArmyUnit unit in GetArmyUnits(side))
 			{
-				grid[x, y] = true;
+				if (MarchCommandFactory.IsBaseUnit(unit) && !unit.ArmyUnitInfo.IsTrap)
+				{
+					MapObjectData info = GetMapObjectData(unit.UnitType, unit.UnitLevel, side);
+					info.FillFootprint(mDefenderGrid, (int)unit.Position.X, (int)unit.Position.Y, true, 0);
+					info.FillFootprint(mAttackerGrid, (int)unit.Position.X, (int)unit.Position.Y, true, 2 + info.Yield);
+				}
 			}
 		}
+		CityBase.AttackLayout(mDefenderGrid);
+		CityBase.AttackLayout(mAttackerGrid);
+		CityBase.DefenseLayout(mAttackerGrid);
 	}
 
 	private sealed class PathRequest

@@ -1,303 +1,319 @@
-using Mineria.Data;
-using System;
-
 /// <summary>
-/// A continent's details from the server: war state and times, throne, kingdom naming and the
-/// switches of the map's special rules.
+/// A continent's details from the server (Continent.Details): war state and times, throne, naming,
+/// the flags of its special rules and a schedule for each faction.
 /// </summary>
-public sealed class ask
-{
-	public string jor;
-
-	public DateTime jos;
-
-	/// <summary>
-	/// War state: -1 not ready, 0 none, 1 fortress open, 2 at war.
-	/// </summary>
-	public int jot;
-
-	public string jow;
-
-	public int jpa;
-
-	public int jpb;
-
-	public DateTime jpc;
-
-	public DateTime jpd;
-
-	/// <summary>
-	/// The id of the continent this one is linked to for war.
-	/// </summary>
-	public string jpf;
-
-	public DateTime jpi;
-
-	public int jpj;
-
-	public int jpk;
-
-	public DateTime jpl;
-
-	/// <summary>
-	/// The throne's position.
-	/// </summary>
-	public Point jpm;
-
-	/// <summary>
-	/// The lord holding the throne.
-	/// </summary>
-	public SH.Model.LordInfo jpn;
-
-	public string[] jpo;
-
-	public Point Location
-	{
-		get
-		{
-			return jpm;
-		}
-	}
-
-	public bool CrossKingdomWarStartCountdown;
-
-	public bool CrossKingdomWarEndCountdown;
-
-	public bool OverrideGlobalBarrackBoost;
-
-	public bool EnableBarrackBoost;
-
-	public bool HideCities;
-
-	public bool HideTempleOnMiniMap;
-
-	public bool IsKingdomHidden;
-
-	public bool IsKingdomSemiTransparent;
-
-	public bool IsGuildHomelandBorderDown;
-
-	public bool IsElementResourceMode;
-
-	public bool NoCollisionOnResource;
-
-	public bool NoShieldNearTemple;
-
-	public bool TeleportCooldownAfterAttack;
-
-	public bool ShowCoAInstead;
-
-	public bool PopMessageOnTap;
-
-	public bool CheckFactionWarTechnology;
-
-	public string MessageKey;
-
-	public string NameKey;
-
-	public string SourceMap;
-
-	public string ContinentId;
-
-	public string ContinentID;
-
-	public string ArenaID;
-
-	public string ArenaContinentId;
-
-	public string ArenaSignupContinentKey;
-
-	public string FactionSwitchGift;
-
-	public int ArenaSeason;
-
-	public int ArenaFactionId;
-
-	public long ArenaEndTime;
-
-	public int HomelandFlags;
-
-	public int TempleObjectIndex;
-
-	public int WarRoadKingdomCountryType;
-
-	public int ModeIndex;
-
-	public int FactionWarState;
-
-	public int EventType;
-
-	public Point GatePosition;
-
-	public DateTime CreatedAt;
-
-	public DateTime OccupiedSince;
-
-	public DateTime KingdomEndTime;
-
-	public DateTime EndTimeOwnerProtection;
-
-	public DateTime TotemCreatedTime;
-
-	/// <summary>
-	/// One bit for each faction (region) the continent has.
-	/// </summary>
-	public int FactionMask;
-
-	/// <summary>
-	/// One bit for each faction whose switch is open until SwitchTime.
-	/// </summary>
-	public int SwitchMask;
-
-	public DateTime SwitchTime;
-
-	/// <summary>
-	/// One bit for each faction whose switch opens at SwitchStartTime.
-	/// </summary>
-	public int SwitchStartMask;
-
-	public DateTime SwitchStartTime;
-
-	/// <summary>
-	/// One bit for each faction in the war period: preparation until jpi, war until jpl.
-	/// </summary>
-	public int WarFactionMask;
-
-	/// <summary>
-	/// One bit for each faction in the arena: signup until ArenaSignupEndTime, then active until
-	/// ArenaActiveEndTime.
-	/// </summary>
-	public int ArenaFactionMask;
-
-	public DateTime ArenaSignupEndTime;
-
-	public DateTime ArenaActiveEndTime;
-
-	/// <summary>
-	/// The owner (jpn) is protected until EndTimeOwnerProtection, then vulnerable until this.
-	/// </summary>
-	public DateTime EndTimeOwnerVulnerable;
-
-	static bool HasBit(int mask, int faction)
-	{
-		return faction >= 0 && (mask & (1 << faction)) != 0;
-	}
-
-	static double SecondsUntil(DateTime time)
-	{
-		return Math.Max(0.0, (time - ServerClock.GetServerNow()).TotalSeconds);
-	}
-
-	public bool IsFaction(int faction)
-	{
-		return HasBit(FactionMask, faction);
-	}
-
-	public bool IsSwitchMask(int faction)
-	{
-		return HasBit(SwitchMask, faction) && ServerClock.GetServerNow() < SwitchTime;
-	}
-
-	public double GetSwitchTime(int faction)
-	{
-		return SecondsUntil(SwitchTime);
-	}
-
-	public bool IsSwitchStartMask(int faction)
-	{
-		return HasBit(SwitchStartMask, faction) && ServerClock.GetServerNow() < SwitchStartTime;
-	}
-
-	public double GetSwitchStartTime(int faction)
-	{
-		return SecondsUntil(SwitchStartTime);
-	}
-
-	public bool AllowsFactionSwitch(int faction)
-	{
-		return IsSwitchMask(faction);
-	}
-
-	/// <summary>
-	/// A region of the kingdom can be chosen when the kingdom has that faction.
-	/// </summary>
-	public bool nzz(int region)
-	{
-		return IsFaction(region);
-	}
-
-	public bool IsPeriod(int faction)
-	{
-		return HasBit(WarFactionMask, faction) && ServerClock.GetServerNow() < jpl;
-	}
-
-	public bool IsInPreparation(int faction)
-	{
-		return IsPeriod(faction) && ServerClock.GetServerNow() < jpi;
-	}
-
-	public double InPreparationTimeLeft(int faction)
-	{
-		return SecondsUntil(jpi);
-	}
-
-	public bool IsInWar(int faction)
-	{
-		return IsPeriod(faction) && jpi <= ServerClock.GetServerNow();
-	}
-
-	public double InWarTimeLeft(int faction)
-	{
-		return SecondsUntil(jpl);
-	}
-
-	public bool IsValidArenaFaction(int faction)
-	{
-		return HasBit(ArenaFactionMask, faction) && ServerClock.GetServerNow() < ArenaActiveEndTime;
-	}
-
-	public bool IsSignedUp(int faction)
-	{
-		return IsValidArenaFaction(faction) && ServerClock.GetServerNow() < ArenaSignupEndTime;
-	}
-
-	public double GetSignupTime(int faction)
-	{
-		return SecondsUntil(ArenaSignupEndTime);
-	}
-
-	public bool IsActive(int faction)
-	{
-		return IsValidArenaFaction(faction) && ArenaSignupEndTime <= ServerClock.GetServerNow();
-	}
-
-	public double GetRemainingTime(int faction)
-	{
-		return SecondsUntil(ArenaActiveEndTime);
-	}
-
-	public bool IsOwnerAFriendlyGuild(int faction)
-	{
-		return jpn != null && jpn.Faction == faction && ServerClock.GetServerNow() < EndTimeOwnerVulnerable;
-	}
-
-	public bool IsOwnerAFriendlyGuildUnderProtection(int faction)
-	{
-		return IsOwnerAFriendlyGuild(faction) && ServerClock.GetServerNow() < EndTimeOwnerProtection;
-	}
-
-	public bool IsOwnerAFriendlyGuildVulnerable(int faction)
-	{
-		return IsOwnerAFriendlyGuild(faction) && EndTimeOwnerProtection <= ServerClock.GetServerNow();
-	}
-
-	public double GetProtectionSecondsLeft(int faction)
-	{
-		return SecondsUntil(EndTimeOwnerProtection);
-	}
-
-	public double GetVulnerableSecondsLeft(int faction)
-	{
-		return SecondsUntil(EndTimeOwnerVulnerable);
-	}
+public sealed class ask {
+    [StringKey("M")] public int jpa = 4;
+    [StringKey("N")]
+    public int jpb = 1;
+    [StringKey("A")] public string jor;
+    [StringKey("B")] public System.DateTime jos;
+    [StringKey("C")] public int jot;
+    [StringKey("D")] public string[] flagNames;
+    [StringKey("E")] public string title;
+    [StringKey("F")] public string jow;
+    /// <summary>
+    /// Bit set read by the properties below. The bits used are 1, 2, 4, 256, 512, 2048, 4096, 8192,
+    /// 16384, 32768, 65536 and 262144 through 67108864.
+    /// </summary>
+    [StringKey("J")] public int flags;
+    [StringKey("K")] public string[] scheduleTimes;
+    [StringKey("L")] public string region;
+    [StringKey("S")] public System.DateTime jpc;
+    [StringKey("T")] public System.DateTime jpd;
+    [StringKey("U")] public int level;
+    [StringKey("V")] public string jpf;
+    [StringKey("X")] public string url;
+    [StringKey("Y")] public string iconName;
+    [StringKey("Z")] public System.DateTime jpi;
+    [StringKey("AA")] public int jpj = -1;
+    [StringKey("AB")] public int jpk;
+    [StringKey("AF")] public System.DateTime jpl;
+    [StringKey("AG")] public Mineria.Data.Point jpm;
+    [StringKey("AH")] public SH.Model.LordInfo jpn;
+    [StringKey("AI")] public string[] jpo;
+
+    [Singleton]
+    public bool NoCollisionOnResource {
+        get {
+            // Every bit tested here is below the sign bit, so "> 0" behaves the same as "!= 0".
+            return (flags & 1) > 0;
+        }
+    }
+
+    [Singleton]
+    public bool TeleportCityAfterMassiveDefeatInForeignSection {
+        get {
+            return (flags & 2) > 0;
+        }
+    }
+
+    [Singleton]
+    public bool TempleRequiredToPushBorder {
+        get {
+            return (flags & 4) > 0;
+        }
+    }
+
+    [Singleton]
+    public bool NoShieldNearTemple {
+        get {
+            return (flags & 256) > 0;
+        }
+    }
+
+    [Singleton]
+    public bool IsElementResourceMode {
+        get {
+            return (flags & 2048) > 0;
+        }
+    }
+
+    [Singleton]
+    public bool IsKingdomSemiTransparent {
+        get {
+            return (flags & 4096) > 0;
+        }
+    }
+
+    [Singleton]
+    public bool PopMessageOnTap {
+        get {
+            return (flags & 8192) > 0;
+        }
+    }
+    
+    [Singleton]
+    public bool IsKingdomHidden {
+        get {
+            return (flags & 32768) > 0;
+        }
+    }
+    
+    [Singleton]
+    public bool HideCities {
+        get {
+            return (flags & 16384) > 0;
+        }
+    }
+    
+    [Singleton]
+    public bool ShowCoAInstead {
+        get {
+            return (flags & 65536) > 0;
+        }
+    }
+
+    [Singleton]
+    public bool TeleportCooldownAfterAttack {
+        get {
+            return (flags & 512) > 0;
+        }
+    }
+
+    [Singleton]
+    public bool OverrideGlobalHospitalEnergyCap {
+        get {
+            return (flags & 262144) > 0;
+        }
+    }
+    
+    [Singleton]
+    public bool EnableHospitalEnergyCap {
+        get {
+            return (flags & 524288) > 0;
+        }
+    }
+    
+    [Singleton]
+    public bool CrossKingdomWarStartCountdown {
+        get {
+            return (flags & 1048576) > 0;
+        }
+    }
+    
+    [Singleton]
+    public bool CrossKingdomWarEndCountdown {
+        get {
+            return (flags & 2097152) > 0;
+        }
+    }
+    
+    [Singleton]
+    public bool OverrideGlobalBarrackBoost {
+        get {
+            return (flags & 4194304) > 0;
+        }
+    }
+    
+    [Singleton]
+    public bool EnableBarrackBoost {
+        get {
+            return (flags & 8388608) > 0;
+        }
+    }
+    
+    [Singleton]
+    public bool CheckFactionWarTechnology {
+        get {
+            return (flags & 16777216) > 0;
+        }
+    }
+    
+    [Singleton]
+    public bool HideTempleOnMiniMap {
+        get {
+            return (flags & 67108864) > 0;
+        }
+    }
+    
+    /// <summary>
+    /// True only strictly between jpc and jpd in server time. Unset default
+    /// dates always give false.
+    /// </summary>
+    [Singleton]
+    public bool IsGuildHomelandBorderDown {
+        get {
+            System.DateTime now = ServerClock.GetServerNow();
+            return this.jpc < now && now < this.jpd;
+        }
+    }
+
+    /// <summary>
+    /// Returns null for a missing array, an index out of range or an empty entry, and never throws
+    /// for a bad index.
+    /// </summary>
+    public System.Nullable<System.DateTime> GetScheduledTime(int index) {
+        System.Nullable<System.DateTime> ret;
+        ret = default(System.Nullable<System.DateTime>);
+        if (scheduleTimes != null && 0 <= index && index < scheduleTimes.Length && !string.IsNullOrEmpty(scheduleTimes[index])) {
+            ret = JsonHelper.GetInstance().ParseDateTime(scheduleTimes[index]);
+        }
+        return ret;
+    }
+
+    public bool IsNotScheduled(int index) {
+        return !GetScheduledTime(index).HasValue;
+    }
+
+    public bool IsScheduledAhead(int index) {
+        System.Nullable<System.DateTime> scheduled = GetScheduledTime(index);
+        return (scheduled.HasValue && scheduled.Value > ServerClock.GetServerNow());
+    }
+
+    /// <summary>
+    /// True only when the scheduled time is at least WeekSeconds ahead. A time in the past is
+    /// neither cooling down nor within cooldown.
+    /// </summary>
+    public bool IsCoolingDown(int index) {
+        System.Nullable<System.DateTime> scheduled = GetScheduledTime(index);
+        return (scheduled.HasValue && scheduled.Value > ServerClock.GetServerNow() && (scheduled.Value - ServerClock.GetServerNow()).TotalSeconds >= GameSettings2.Current.WeekSeconds);
+    }
+
+    /// <summary>
+    /// True when the scheduled time is ahead by less than WeekSeconds. This is the complement of
+    /// IsCoolingDown for future times.
+    /// </summary>
+    public bool IsWithinCooldown(int index) {
+        System.Nullable<System.DateTime> scheduled = GetScheduledTime(index);
+        return (scheduled.HasValue && scheduled.Value > ServerClock.GetServerNow() && (scheduled.Value - ServerClock.GetServerNow()).TotalSeconds < GameSettings2.Current.WeekSeconds);
+    }
+
+    /// <summary>
+    /// Seconds left beyond the last week. With WeekSeconds 604800 and a schedule 700000 seconds
+    /// ahead, the result is 95200; in every other state it is 0.
+    /// </summary>
+    public double GetRemainingCooldown(int index) {
+        double ret = 0d;
+        if (IsCoolingDown(index)) {
+            System.Nullable<System.DateTime> scheduled = GetScheduledTime(index);
+            if (scheduled.HasValue) {
+                ret = (scheduled.Value - ServerClock.GetServerNow()).TotalSeconds - GameSettings2.Current.WeekSeconds;
+            }
+        }
+        return ret;
+    }
+
+    /// <summary>
+    /// Seconds until the scheduled time while within the final week, for example 3600 for an hour
+    /// ahead. In every other state it is 0.
+    /// </summary>
+    public double GetElapsedCooldown(int index) {
+        double ret = 0d;
+        if (IsWithinCooldown(index)) {
+            System.Nullable<System.DateTime> scheduled = GetScheduledTime(index);
+            if (scheduled.HasValue) {
+                ret = (scheduled.Value - ServerClock.GetServerNow()).TotalSeconds;
+            }
+        }
+        return ret;
+    }
+
+    /// <summary>
+    /// Exact, case-sensitive comparison. A null flagNames array gives false.
+    /// </summary>
+    public bool HasFlag(string name) {
+        bool ret = false;
+        if (flagNames != null) {
+            for (int i = 0; i < flagNames.Length; i++) {
+                if (name == flagNames[i]) {
+                    ret = true;
+                    break;
+                }
+            }
+        }
+        return ret;
+    }
+
+    // Other names the callers use for the fields above.
+    [Singleton] public Mineria.Data.Point Location { get { return jpm; } }
+    [Singleton] public Mineria.Data.Point GatePosition { get { return jpm; } }
+    [Singleton] public string ContinentId { get { return jor; } }
+    [Singleton] public string ContinentID { get { return jor; } }
+    [Singleton] public string NameKey { get { return jow; } }
+    [Singleton] public string MessageKey { get { return title; } }
+    [Singleton] public string SourceMap { get { return jpf; } }
+    [Singleton] public string ArenaContinentId { get { return jpf; } }
+    [Singleton] public string ArenaSignupContinentKey { get { return jpf; } }
+    [Singleton] public int ArenaSeason { get { return jpj; } }
+    [Singleton] public long ArenaEndTime { get { return jpj; } }
+    [Singleton] public int ArenaID { get { return jpj; } }
+    [Singleton] public int ArenaFactionId { get { return level; } }
+    [Singleton] public string FactionSwitchGift { get { return url; } }
+    [Singleton] public int EventType { get { return jpk; } }
+    [Singleton] public int ModeIndex { get { return jpk; } }
+    [Singleton] public int FactionWarState { get { return jot; } }
+    [Singleton] public int WarRoadKingdomCountryType { get { return jot; } }
+    [Singleton] public int TempleObjectIndex { get { return jpa; } }
+    [Singleton] public int HomelandFlags { get { return flags; } }
+    [Singleton] public System.DateTime CreatedAt { get { return jos; } }
+    [Singleton] public System.DateTime OccupiedSince { get { return jos; } }
+    [Singleton] public System.DateTime TotemCreatedTime { get { return jos; } }
+    [Singleton] public System.DateTime KingdomEndTime { get { return jpi; } }
+    [Singleton] public System.DateTime EndTimeOwnerProtection { get { return jpl; } }
+
+    // Other names the callers use for the schedule of a faction (an index of scheduleTimes): the
+    // first phase lasts until a week before the scheduled time, the second is the last week.
+    public bool nzz(int index) { return IsNotScheduled(index); }
+    public bool AllowsFactionSwitch(int index) { return IsScheduledAhead(index); }
+    public bool IsPeriod(int index) { return IsScheduledAhead(index); }
+    public bool IsValidArenaFaction(int index) { return IsScheduledAhead(index); }
+    public bool IsOwnerAFriendlyGuild(int index) { return IsScheduledAhead(index); }
+    public bool IsFaction(int index) { return IsScheduledAhead(index); }
+    public bool IsInPreparation(int index) { return IsCoolingDown(index); }
+    public bool IsSignedUp(int index) { return IsCoolingDown(index); }
+    public bool IsOwnerAFriendlyGuildUnderProtection(int index) { return IsCoolingDown(index); }
+    public bool IsSwitchMask(int index) { return IsCoolingDown(index); }
+    public double InPreparationTimeLeft(int index) { return GetRemainingCooldown(index); }
+    public double GetSignupTime(int index) { return GetRemainingCooldown(index); }
+    public double GetProtectionSecondsLeft(int index) { return GetRemainingCooldown(index); }
+    public double GetSwitchTime(int index) { return GetRemainingCooldown(index); }
+    public bool IsInWar(int index) { return IsWithinCooldown(index); }
+    public bool IsActive(int index) { return IsWithinCooldown(index); }
+    public bool IsOwnerAFriendlyGuildVulnerable(int index) { return IsWithinCooldown(index); }
+    public bool IsSwitchStartMask(int index) { return IsWithinCooldown(index); }
+    public double InWarTimeLeft(int index) { return GetElapsedCooldown(index); }
+    public double GetRemainingTime(int index) { return GetElapsedCooldown(index); }
+    public double GetVulnerableSecondsLeft(int index) { return GetElapsedCooldown(index); }
+    public double GetSwitchStartTime(int index) { return GetElapsedCooldown(index); }
 }

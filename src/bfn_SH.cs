@@ -76,6 +76,12 @@ public sealed class GameModeInfo
 	public ProgressTable Progress { get { return this.Rules; } }
 
 	[Singleton]
+	public string[] KingdomIds { get { return this.Members; } }
+
+	[Singleton]
+	public string[][] TeamKingdomIds { get { return this.TeamGroups; } }
+
+	[Singleton]
 	public string TitleKey { get { return this.NameKey; } }
 
 	[Singleton]

@@ -167,6 +167,11 @@ namespace Mineria.Data
 			return Min(a, b) <= value && value <= (a < b ? b : a);
 		}
 
+		public int CompareTo(Fix64 other)
+		{
+			return _raw.CompareTo(other._raw);
+		}
+
 		public override bool Equals(object obj)
 		{
 			return obj is Fix64 && ((Fix64)obj)._raw == _raw;

@@ -213,7 +213,7 @@ namespace SH.Scene {
 
 			// Health is set after construction because building.Info depends on fields assigned in
 			// the initializer.
-			building.Health = building.Info.Stats.Health;
+			building.Health = building.Info.Footprint.Health;
 
 			Vector2 center = ScreenGeometry.GetScreenCenterGrid(Camera.main);
 			GetCurrentView().Reward.TryPlaceBuilding(building, (int)center.x, (int)center.y);
@@ -333,6 +333,18 @@ namespace SH.Scene {
 
 				public TroopDialogData() {
 				}
+
+				internal void OnTroopDialogClosed(UIDialog dialog) {
+					// The dialog wrote the edited amounts back into troopNames; types left at 0 are
+					// dropped and each kept type gets the level it had.
+					this.data.troops.Clear();
+					for (int i = 0; i < LevelTable2.Current.Levels.Length; i++) {
+						long amount = long.Parse(this.troopNames[LevelTable2.Current.Levels[i][0].Name]);
+						if (amount > 0) {
+							this.data.troops.Add(new Troop() { Type = i, Amount = amount, Level = this.troopLevels[i] });
+						}
+					}
+				}
 			}
 		}
 
@@ -341,6 +353,11 @@ namespace SH.Scene {
 			internal LayoutScene owner;
 
 			public NameListData() {
+			}
+
+			internal void OnNameSelected(UIDialog dialog) {
+				this.owner.titleLabel.text = this.names[((ChoiceDialog)dialog).GetSelectedIndex()];
+				this.owner.ApplySelectedTitle();
 			}
 		}
 
@@ -374,10 +391,51 @@ namespace SH.Scene {
 			protected override void _DisposeInternal() {
 				this.SetBuilding(null);
 			}
+
+			public void SetBuilding(Building building) {
+				// The panel shows only while a building is selected.
+				this.building = building;
+				panel.SetActive(building != null);
+				if (building != null) {
+					nameLabel.text = formationNames[building.BuildingType];
+					levelLabel.text = building.Level.ToString();
+					upgradeReadyLabel.text = building.UpgradeReady.ToString();
+				}
+			}
+
+			private void OnDemolishClick(GameObject sender) {
+				// Clearing the selection detaches the panel through the scene's property handler.
+				Building demolished = this.building;
+				demolished.Parent.SelectedBuilding = null;
+				demolished.Parent.buildings.Remove(demolished);
+			}
+			private void OnLevelModifyClick(GameObject sender) {
+				// Steps to the next level, and from the top level back to 1.
+				this.building.Level = this.building.Level % this.building.MaxLevel + 1;
+				this.SetBuilding(this.building);
+			}
+			private void OnUpgradeReadyModifyClick(GameObject sender) {
+				// Toggles between finished and upgrading for the next level's build time.
+				System.DateTime now = ServerClock.GetServerNow();
+				this.building.UpgradeReady = this.building.UpgradeReady > now ? now : now.AddSeconds(this.building.NextLevelInfo.Sprite.CostTime);
+				this.SetBuilding(this.building);
+			}
 		}
 
 		private sealed partial class ViewSelectDialog : KeyValueListDialog {
 			public ViewSelectDialog() {
+			}
+
+			public static ViewSelectDialog ShowViewSelectDialog(LayoutScene scene) {
+				// The typed name selects the view the same way a title choice does.
+				Dictionary<string, string> values = new Dictionary<string, string>();
+				values.Add("地图", scene.titleLabel.text);
+				ViewSelectDialog dialog = UIDialog.CreateDialog<ViewSelectDialog>(GameViewHelper.GetRootObject(), "KeyValueListDialog", values);
+				dialog.OnDialogClosed += delegate(UIDialog sender) {
+					scene.titleLabel.text = values["地图"];
+					scene.ApplySelectedTitle();
+				};
+				return dialog;
 			}
 		}
 
@@ -393,6 +451,14 @@ namespace SH.Scene {
 
 			protected override void _DisposeInternal() {
 				this.SetCity(null);
+			}
+
+			public void SetCity(CityBase city) {
+				this.city = city;
+				panel.SetActive(city != null);
+				if (city != null) {
+					nameLabel.text = string.IsNullOrEmpty(city.Name) ? "主城" : city.Name;
+				}
 			}
 		}
 
@@ -430,7 +496,7 @@ namespace SH.Scene {
 				}
 				foreach (Building building in view.Reward.buildings) {
 					// Buildings are restored to full health every time a view is built.
-					building.Health = building.Info.Stats.Health;
+					building.Health = building.Info.Footprint.Health;
 				}
 				this.model = new ModelVariant(root, view.Reward.Background);
 				// The camera's scale argument is the city size divided by 90; for example, size
@@ -449,10 +515,29 @@ namespace SH.Scene {
 				this.gridHighlight.GetHighlightObject().transform.localPosition += Camera.main.transform.forward * 5f - new Vector3(ScreenGeometry.tileSize / 2f, 0f, ScreenGeometry.tileSize / 2f);
 				this.gridHighlight.SetGridData(this.cityObjects.GetCity().GridWithBorder);
 			}
+
+			private void OnGridChanged(object sender, EventArgs e) {
+				this.gridHighlight.SetGridData(this.cityObjects.GetCity().GridWithBorder);
+			}
 		}
 
 		private sealed partial class ResourceDialog : KeyValueListDialog {
 			public ResourceDialog() {
+			}
+
+			public static ResourceDialog ShowResourceDialog(CityBase city) {
+				Dictionary<string, string> values = new Dictionary<string, string>();
+				values.Add("水晶", city.Crystal.ToString());
+				values.Add("秘银", city.Mithril.ToString());
+				values.Add("金币", city.Gold.ToString());
+				ResourceDialog dialog = UIDialog.CreateDialog<ResourceDialog>(GameViewHelper.GetRootObject(), "KeyValueListDialog", values);
+				dialog.OnDialogClosed += delegate(UIDialog sender) {
+					// Edited amounts are capped at storage, as after placing a building.
+					city.Crystal = Math.Min(long.Parse(values["水晶"]), city.CrystalStorage);
+					city.Mithril = Math.Min(long.Parse(values["秘银"]), city.MithrilStorage);
+					city.Gold = Math.Min(long.Parse(values["金币"]), city.GoldStorage);
+				};
+				return dialog;
 			}
 		}
 	}

@@ -1040,12 +1040,12 @@ namespace SH.GUI.Dialog
 
 		private void _OnReceivedInvitesClicked()
 		{
-			_SetAndShowUI(new GuildRosterPanel(_changeControlGrid, this, GuildRosterPanel.RosterMode.Received));
+			_SetAndShowUI(new GuildRosterPanel(_changeControlGrid, this, GuildRosterPanel.TabMode.StatsBoard));
 		}
 
 		private void _OnSentApplicationsClicked()
 		{
-			_SetAndShowUI(new GuildRosterPanel(_changeControlGrid, this, GuildRosterPanel.RosterMode.Sent));
+			_SetAndShowUI(new GuildRosterPanel(_changeControlGrid, this, GuildRosterPanel.TabMode.PowerBoard));
 		}
 
 		private void _OnCapitalStatusClicked()
