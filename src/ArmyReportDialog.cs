@@ -118,5 +118,25 @@ public sealed partial class ArmyReportDialog : UIDialog
         internal Vector2 ScreenSize;
         internal UISprite HeaderSprite;
         internal ArmyReportDialog Dialog;
+
+        internal void jha(GameObject go)
+        {
+            jha();
+        }
+
+        /// <summary>
+        /// Slides the panel in from the left screen edge, or back out when it is in.
+        /// </summary>
+        internal void jha()
+        {
+            if (Dialog.IsDisposed)
+            {
+                return;
+            }
+            float hidden = ScreenSize.x / -2 - ((UIWidget)HeaderSprite).width / 2;
+            Vector3 position = Dialog.DialogObject.transform.localPosition;
+            position.x = position.x < hidden + ((UIWidget)HeaderSprite).width / 2 ? hidden + ((UIWidget)HeaderSprite).width : hidden;
+            TweenPosition.Begin(Dialog.DialogObject, 0.2f, position);
+        }
     }
 }

@@ -62,6 +62,9 @@ public sealed class BattleUnit : ICloneable
     public int khv { get { return Attack; } }
 
     [Singleton]
+    public int attackInterval { get { return Attack; } }
+
+    [Singleton]
     public Fix64 Power
     {
         get

@@ -219,11 +219,11 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
 			{
 				// Base units look up their own type; other units map to their base type first, so
 				// the name shows the base type's name.
-				name += string.Format(StringTable.igx(-474680275), _logicGrid.__n6099da11682d54982f8f3f14(UnitType, UnitLevel, UnitTag).Name, UnitLevel);
+				name += string.Format(StringTable.igx(-474680275), _logicGrid.GetMapObjectData(UnitType, UnitLevel, UnitTag).Name, UnitLevel);
 			}
 			else
 			{
-				name += string.Format(StringTable.igx(-474680275), _logicGrid.__n6099da11682d54982f8f3f14(MarchCommandFactory.ToBaseUnitId(UnitType), UnitLevel, UnitTag).Name, UnitLevel);
+				name += string.Format(StringTable.igx(-474680275), _logicGrid.GetUnitData(MarchCommandFactory.ToBaseUnitId(UnitType), UnitLevel, UnitTag).Name, UnitLevel);
 			}
 			return name;
 		}
@@ -237,7 +237,7 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
 			Strategy s = default(Strategy);
 			if (!MarchCommandFactory.IsBaseUnit(this))
 			{
-				s = _logicGrid.__n6099da11682d54982f8f3f14(MarchCommandFactory.ToBaseUnitId(UnitType), UnitTag);
+				s = _logicGrid.GetStrategy(MarchCommandFactory.ToBaseUnitId(UnitType), UnitTag);
 			}
 			return s;
 		}
@@ -523,11 +523,11 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
 				{
 					// Killing a non-base unit is worth its base type's health times the
 					// power-to-honour ratio.
-					grantHonorOnKill = _logicGrid.__n6099da11682d54982f8f3f14(MarchCommandFactory.ToBaseUnitId(UnitType), UnitLevel, UnitTag).health * _logicGrid.AttackerPowerToHonorRatio;
+					grantHonorOnKill = _logicGrid.GetUnitData(MarchCommandFactory.ToBaseUnitId(UnitType), UnitLevel, UnitTag).health * _logicGrid.AttackerPowerToHonorRatio;
 				}
 				else if (UnitTag == TagDefender)
 				{
-					MapObjectData info = _logicGrid.__n6099da11682d54982f8f3f14(UnitType, UnitLevel, UnitTag);
+					MapObjectData info = _logicGrid.GetMapObjectData(UnitType, UnitLevel, UnitTag);
 					if (info != null)
 					{
 						if(info.IsDefense)
@@ -678,7 +678,7 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
 			
 			if (_waitTimer != null)
 			{
-				_logicGrid.__n6099da11682d54982f8f3f14(_waitTimer);
+				_logicGrid.StepPath(_waitTimer);
 			}
 
 			_UpdateIsShielded();
@@ -811,13 +811,13 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
 				{
 					if (_guildTroops[i] != null)
 					{
-						honor += _guildTroops[i].Amount * _logicGrid.__n6099da11682d54982f8f3f14(_guildTroops[i].Type, _guildTroops[i].Level, UnitTag).health * _logicGrid.AttackerPowerToHonorRatio;
+						honor += _guildTroops[i].Amount * _logicGrid.GetUnitData(_guildTroops[i].Type, _guildTroops[i].Level, UnitTag).health * _logicGrid.AttackerPowerToHonorRatio;
 					}
 				}
 			}
 			else
 			{
-				MapObjectData info = _logicGrid.__n6099da11682d54982f8f3f14(UnitType, UnitLevel, UnitTag);
+				MapObjectData info = _logicGrid.GetMapObjectData(UnitType, UnitLevel, UnitTag);
 				// Reads info without a null check, unlike the damage path, so every base
 				// non-station unit needs map-object data.
 				if (info.IsDefense)
@@ -944,7 +944,7 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
 	                       default : attackVector = _target; break;
 	                }              
 	       
-	                _disposeEvent.Invoke(this, AttackMarch.Create(_logicGrid, UnitTag, _armyUnitInfo, ArmyAttackInfo, _logicGrid.__n6099da11682d54982f8f3f14((ArmyAttackInfo.MaxHealth < 0) ? _viewInfo.Tier : ArmyAttackInfo.MaxHealth), this, attackVector, _aliveUnitAmount, time));
+	                _disposeEvent.Invoke(this, AttackMarch.Create(_logicGrid, UnitTag, _armyUnitInfo, ArmyAttackInfo, _logicGrid.GetValue((ArmyAttackInfo.MaxHealth < 0) ? _viewInfo.Tier : ArmyAttackInfo.MaxHealth), this, attackVector, _aliveUnitAmount, time));
 	                
 					_UpdateAttackLogic();
 
@@ -1172,7 +1172,7 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
 
 			if (_guildTroops[i].Amount > 0)
 			{	
-				UnitData deck = _logicGrid.__n6099da11682d54982f8f3f14(_guildTroops[i].Type, _guildTroops[i].Level, UnitTag);
+				UnitData deck = _logicGrid.GetUnitData(_guildTroops[i].Type, _guildTroops[i].Level, UnitTag);
 				// The batch is the side's capacity divided by the unit's space, at least 1, and
 				// never more than the troops remaining.
 				int amount = (int)Math.Min((long)Math.Max(1, _logicGrid.GetSideCapacity(UnitTag) / deck.UnitSpace), _guildTroops[i].Amount);
@@ -1282,8 +1282,8 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
     		}
     		case Strategy.Priority : 
     		{
-    			Fix64Rect r = _logicGrid.__n6099da11682d54982f8f3f14(UnitTag);
-    			Fix64Rect fuzzyR = new Fix64Rect() { Center = r.Center, Width = r.Width + (Fix64)_logicGrid.__n6099da11682d54982f8f3f14(UnitTag), Height = r.Height + (Fix64)_logicGrid.__n6099da11682d54982f8f3f14(UnitTag) };
+    			Fix64Rect r = _logicGrid.GetTargetArea(UnitTag);
+    			Fix64Rect fuzzyR = new Fix64Rect() { Center = r.Center, Width = r.Width + (Fix64)_logicGrid.GetAreaMargin(UnitTag), Height = r.Height + (Fix64)_logicGrid.GetAreaMargin(UnitTag) };
     			opponents = _logicGrid.FindUnitsInRect(_FlipUnitTag(UnitTag), ArmyAttackInfo.Speed, fuzzyR);
     			break;
     		}
@@ -1366,7 +1366,7 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
 					
 				case Strategy.Priority :
 				{
-					Fix64Rect pointOfInterest = _logicGrid.__n6099da11682d54982f8f3f14(UnitTag);
+					Fix64Rect pointOfInterest = _logicGrid.GetTargetArea(UnitTag);
 			
 					// Random offset of ±half the area size around its centre, in grid coordinates,
 					// clamped to the grid bounds.
@@ -1467,7 +1467,7 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
         // idle right away.
         _waitTimer = _logicGrid.StartBattle( (int)Position.X, (int)Position.Y, x, y, 1, 1, _armyUnitInfo.TargetKind, this);
         	
-        if (!_logicGrid.__n6099da11682d54982f8f3f14(_waitTimer))
+        if (!_logicGrid.IsPathStarted(_waitTimer))
 		{
 			_PerformIdle();
 		}
@@ -1483,7 +1483,7 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
     {
     	if (_waitTimer != null)
 		{
-			_logicGrid.__n6099da11682d54982f8f3f14(_waitTimer);
+			_logicGrid.CancelPath(_waitTimer);
 			_waitTimer = null;
 		}
     }

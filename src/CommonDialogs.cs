@@ -162,6 +162,24 @@ public sealed partial class TroopSelectionDialog : UIDialog
 		}
 	}
 
+	/// <summary>
+	/// The formation view keeps no chosen amounts, so a confirmed amount changes nothing here.
+	/// </summary>
+	private void OnValueChanged(object sender, EventArgs e)
+	{
+	}
+
+	/// <summary>
+	/// The popup closed itself, so the next touch opens a new one.
+	/// </summary>
+	private void OnFormationTouchDismissed(UIDialog dialog)
+	{
+		if (_last_touch == dialog)
+		{
+			_last_touch = null;
+		}
+	}
+
 	protected override void _DestroyDialog()
 	{
 		// The popup is closed before the entries are disposed; the entry lists may be null if

@@ -14,4 +14,16 @@ public static class Constant
 			public const string DAILY_ON = "Gifts";
 		}
 	}
+
+	// The paths are not in the sources; each is named after its constant.
+	public static class Prefabs
+	{
+		public const string GenericPlaceHolder = "GenericPlaceHolder";
+		public const string ArmyFormationDetails = "ArmyFormationDetails";
+	}
+
+	public static class Resources
+	{
+		public const string PritvyMapBin = "PritvyMapBin";
+	}
 }

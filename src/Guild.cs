@@ -369,6 +369,11 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 		return HasConquerTarget(complexId);
 	}
 
+	public int GetGuildOccopationState(string complexId)
+	{
+		return HasConquerTarget(complexId);
+	}
+
 	[Singleton]
 	public int ConquerTargetCount
 	{

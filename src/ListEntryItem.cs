@@ -14,6 +14,18 @@ public sealed class ListEntryItem : VirtualizedListItem2Base
 	private UILabel _AllianceTitleLabel;
 	private UILabel _Description;
 
+	// The prefab's name is not in the sources; it is named after the class.
+	public ListEntryItem (GameObject parent, System.Action<ListEntryItem> callback) : base("ListEntryItem", parent) {
+		_NatLoader = UIObject.GetChild<UIPrefabLoader>("NatIcon");
+		_InnerIconLoader = UIObject.GetChild<UIPrefabLoader>("InnerIcon");
+		_NameLabel = UIObject.GetChild<UILabel>("Name");
+		_AllianceTitleLabel = UIObject.GetChild<UILabel>("AllianceTitle");
+		_Description = UIObject.GetChild<UILabel>("Description");
+		if (callback != null) {
+			UIObject.GetEventListener().onClick = go => callback(this);
+		}
+	}
+
 	#region Properties (3)
 	/// <summary>
 	/// Measuring lays the item out with the given data, which sets Item.height.

@@ -8,6 +8,15 @@ public sealed class ListItemView : Mineria.GUI.VirtualizedListItemBase
 
     private ItemSlotView itemSlot;
 
+    // The prefab's name is not in the sources; it is named after the class.
+    public ListItemView(GameObject parent, ValueCallback<ListItemView> callback)
+        : base("ListItemView", parent)
+    {
+        nameplate = new LordNameplate(UIObject.GetChild("Player Info"));
+        itemSlot = new ItemSlotView(MineriaExtensions.GetChild<Mineria.GUI.UIPrefabLoader>(UIObject, StringTable.GetString(-474638855)), MineriaExtensions.GetChild<UILabel>(UIObject, StringTable.GetString(-474638855), StringTable.GetString(-474635409)), MineriaExtensions.GetChild<UILabel>(UIObject, StringTable.GetString(-474638855), StringTable.GetString(-474635369)));
+        UIObject.GetEventListener().onClick = go => callback(this);
+    }
+
     protected override void _UpdateButton()
     {
     }

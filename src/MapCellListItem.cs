@@ -14,6 +14,22 @@ public sealed partial class MapCellListItem : VirtualizedListItemBase
 	private EmblemView mEmblemView;
 	private UILabel mTimeLabel;
 	//===================================================================================
+	// The prefab's name is not in the sources; it is named after the class.
+	public MapCellListItem(GameObject parent, ValueCallback<MapCellListItem> handler)
+		: base("MapCellListItem", parent)
+	{
+		GuildCapture capture = new GuildCapture();
+		capture.handler = handler;
+		capture.item = this;
+		mIconLoader = UIObject.GetChild<UIPrefabLoader>("Icon");
+		mNameLabel = UIObject.GetChild<UILabel>("Name");
+		mLordNameplate = new LordNameplate(UIObject.GetChild("Player Info"));
+		mGuildLabel = UIObject.GetChild<UILabel>("Guild");
+		mEmblemView = new EmblemView(UIObject.GetChild("Emblem"));
+		mTimeLabel = UIObject.GetChild<UILabel>("Time");
+		UIObject.GetEventListener().onClick = capture.OnClick;
+	}
+	//===================================================================================
 	protected override void _UpdateButton()
 	{
 	}
@@ -111,6 +127,11 @@ public sealed partial class MapCellListItem : VirtualizedListItemBase
 	{
 		internal ValueCallback<MapCellListItem> handler;
 		internal MapCellListItem item;
+
+		internal void OnClick(GameObject go)
+		{
+			handler(item);
+		}
 	}
 	//===================================================================================
 	private sealed partial class MapCellCapture

@@ -1502,6 +1502,61 @@ public sealed partial class MapCellView
         }
     }
 
+    /// <summary>
+    /// Lists the cell's gift; tapping it opens the claim popup over the slot.
+    /// </summary>
+    private void ShowGiftDialog(Item reward)
+    {
+        MapCell cell = _view;
+        ItemsDialog dialog = ItemsDialog.Create();
+        dialog.AddItemHandler(slot => MapCellDialog2.ShowDialog(GetSlotRect(slot), slot.SlotItem(), dialog, cell));
+        ObservableList<Item> items = new ObservableList<Item>();
+        items.Add(reward);
+        dialog.SetItems(items);
+    }
+
+    /// <summary>
+    /// A tapped item opens the collect popup over its slot.
+    /// </summary>
+    private ItemsDialog.ItemActionHandler CreateCollectItemHandler(ItemsDialog dialog)
+    {
+        MapCell cell = _view;
+        return slot => MapCellActionDialog.Create(GetSlotRect(slot), slot.SlotItem(), dialog, cell);
+    }
+
+    /// <summary>
+    /// Fills the list with the cell's items; an empty answer closes it.
+    /// </summary>
+    private ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback CreateCollectResponseCallback(ItemsDialog dialog)
+    {
+        return (response, socket) =>
+        {
+            if (!dialog.IsDisposed)
+            {
+                if (Mineria.Network.BaseResponse.SUCCESS(response) && response.Army != null && response.Army.gsb != null && response.Army.gsb.Length > 0)
+                {
+                    ObservableList<Item> items = new ObservableList<Item>();
+                    items.AddRange(response.Army.gsb);
+                    dialog.SetItems(items);
+                }
+                else
+                {
+                    dialog.CloseDialog();
+                }
+            }
+        };
+    }
+
+    /// <summary>
+    /// The slot's rect in unscaled screen units, as the popups take their anchor.
+    /// </summary>
+    private static Rect GetSlotRect(InventorySlot slot)
+    {
+        UIWidget widget = slot.UIObject.GetComponent<UIWidget>();
+        Vector3 pos = UICamera.current.GetComponent<Camera>().WorldToScreenPoint(slot.UIObject.transform.position) / AppEnvironment.GetManualScale();
+        return new Rect(pos.x - widget.width / 2, pos.y - widget.height / 2, widget.width, widget.height);
+    }
+
     private void SuchHero(object sender, System.EventArgs e)
     {
         AudioManager.PlaySound(StringTable.Get(-474652078));

@@ -79,6 +79,11 @@ public sealed class MapRules : MapCellControl
         Harvest(GetSelectedCell());
     }
 
+    public static bool IsHarvestLocked(SH.Model.MapCell _mapCell)
+    {
+        return Harvest(_mapCell);
+    }
+
     /// <summary>
     /// Returns true when the army has no room left (a notice is shown) or for type 19 cells.
     /// Returns false after a request is sent, when nothing has accumulated, when the resource or

@@ -13,6 +13,25 @@ public sealed class MapSectionControl : UIControl
     private List<KingdomSectionControl> _sections;
     private Continent _centerSection;
 
+    // The prefab's name is not in the sources; it is named after the class.
+    public MapSectionControl(GameObject parent, Continent centerSection) : base("MapSectionControl", parent)
+    {
+        _sectionSelectedEvent = new DisposableEvent();
+        _scaleRoot = UIObject.GetChild(StringTable.Get(-474641470));
+        _sections = new List<KingdomSectionControl>();
+
+        foreach (Continent continent in WorldMap.Current.Continents)
+        {
+            KingdomSectionControl section = new KingdomSectionControl(_scaleRoot);
+            section.SetSection(continent);
+            // A tap on a section reports it to the listeners.
+            section.UIObject.GetEventListener().onClick = go => _sectionSelectedEvent.Invoke(section.GetSection());
+            _sections.Add(section);
+        }
+
+        SetCenterSection(centerSection);
+    }
+
     public void AddScaleListener(SectionSelectedHandler handler)
     {
         _sectionSelectedEvent.Register(handler);

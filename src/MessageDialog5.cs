@@ -111,6 +111,15 @@ public sealed partial class MessageDialog5 : UIDialog
     {
         internal int buttonIndex;
         internal MessageDialog5 dialog;
+
+        /// <summary>
+        /// Closes the dialog and reports the input text and which button was pressed.
+        /// </summary>
+        internal void OnClick(GameObject go)
+        {
+            dialog.CloseDialog();
+            dialog._buttonPressedEvent.Invoke(dialog._input.value, buttonIndex);
+        }
     }
 
     public delegate void DialogButtonPressedHandler(string text, int buttonIndex);

@@ -905,6 +905,7 @@ public sealed class LootRecord {
 	public long SecondValue;
 	[StringKey("C")]
 	public SH.Model.ResourceLoot Loot;
+	[Singleton] public SH.Model.ResourceLoot AccessBuilding { get { return Loot; } }
 	[StringKey("D")]
 	public int Category;
 

@@ -23,6 +23,11 @@ public sealed class PlayerGiftData : ObservableEntity
     /// Returns the timestamp of the first log entry for the map cell, or DateTime.MinValue when
     /// there is no log or no match.
     /// </summary>
+    public DateTime Time(string mapcellId)
+    {
+        return GetMapCellGiftTime(mapcellId);
+    }
+
     public DateTime GetMapCellGiftTime(string mapcellId)
     {
         var coolDown = DateTime.MinValue;

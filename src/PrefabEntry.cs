@@ -27,6 +27,11 @@ public sealed class PrefabEntry : CloneableObject
     [Singleton] public string jeb { get { return PrefabForCurrentVersion; } }
     [Singleton] public string Name { get { return PrefabForCurrentVersion; } }
     [Singleton] public string portraitPrefab { get { return AltPrefab; } }
+    [Singleton] public string Name_2 { get { return AltPrefab; } }
+    [Singleton] public float OffsetY { get { return Weight; } }
+    [Singleton] public string prefabPath { get { return PrefabForCurrentVersion; } }
+    [Singleton] public float modelScale { get { return Scale; } }
+    [Singleton] public int spriteDirection { get { return RequiredLevel; } }
     /// <summary>The sound of selecting or deploying it (B).</summary>
     [Singleton] public string SelectSound { get { return Variant; } }
     [Singleton] public string SoundName { get { return Variant; } }

@@ -236,5 +236,19 @@ public sealed partial class RelocationDialog : Mineria.GUI.UIDialog, Mineria.GUI
     {
         internal UILabel label;
         internal RelocationDialog owner;
+
+        /// <summary>
+        /// Runs on success and failure alike; a successful reply that finds the dialog open shows
+        /// the player's realm count and starts the relocation countdown.
+        /// </summary>
+        internal void ckz(MapCellResponse2 response, ManagedSocket socket)
+        {
+            if (Mineria.Network.BaseResponse.SUCCESS(response) && !owner.IsDisposed)
+            {
+                label.text = response.Event.Counts[Player.Current.Faction].ToString("N0");
+                owner._relocateCounterStart = response.Event.Timestamp;
+                UpdateManager.RegisterCallback(owner, UpdateManager.UpdateStage.Standard);
+            }
+        }
     }
 }

@@ -41,6 +41,28 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 
 	private UILabel pointsLabel;
 
+	// The prefab's name is not in the sources; it is named after the class.
+	public ReportListItem(UnityEngine.GameObject parent, ValueCallback<ReportListItem> callback) : base("ReportListItem", parent) {
+		this.item=base.UIObject.GetComponent<UIWidget>();
+		this.button=base.UIObject.GetComponent<UIButton>();
+		this.titleLabel=base.UIObject.GetChild<UILabel>("TABLE_TITLE");
+		this.subtitleLabel=base.UIObject.GetChild<UILabel>("TABLE_SUBTITLE");
+		this.statsRoot=base.UIObject.GetChild("COMPONENT_TABLE_CELLS");
+		this.firstValueLabel=this.statsRoot.GetChild<UILabel>("TABLE_CELL_1");
+		this.secondValueLabel=this.statsRoot.GetChild<UILabel>("TABLE_CELL_2");
+		this.thirdValueLabel=this.statsRoot.GetChild<UILabel>("TABLE_CELL_3");
+		this.troopLossLabel=this.statsRoot.GetChild<UILabel>("TABLE_CELL_4");
+		this.unreadMarker=base.UIObject.GetChild<UISprite>("TABLE_UNREAD");
+		this.starSprite=base.UIObject.GetChild<UISprite>("TABLE_STAR");
+		this.resultLabel=base.UIObject.GetChild<UILabel>("TABLE_RESULT");
+		this.timeLabel=base.UIObject.GetChild<UILabel>("TABLE_TIME");
+		this.alertLabel=base.UIObject.GetChild<UILabel>("TABLE_ALERT");
+		this.pointsRoot=base.UIObject.GetChild("TILE_POINTS");
+		this.pointsLabel=this.pointsRoot.GetChild<UILabel>("TILE_POINTS_LABEL");
+		base.UIObject.GetEventListener().onClick=go => callback(this);
+		this.ResetButtonSprites();
+	}
+
 	public UIWidget Item {
 		get {
 			return this.item;

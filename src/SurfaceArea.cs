@@ -62,6 +62,10 @@ public interface IArmyUnit : System.ComponentModel.INotifyPropertyChanged, IPosi
 	void Unsubscribe (UnitEventHandler handler);
 	void ApplyDamage (Mineria.Data.Fix64 amount, int source);
 	void TakeDamage (Mineria.Data.Fix64 amount, int source) => ApplyDamage (amount, source);
+	/// <summary>
+	/// The view reached ArrivalTime's position; units that walk their own path move on.
+	/// </summary>
+	void OnArrive () { }
 }
 public interface IMovementListener
 {
@@ -344,6 +348,7 @@ public interface IBattleContext {
     /// </summary>
     Mineria.Data.Fix64Rect GetTargetArea (int side);
     int GetAreaMargin (int side);
+    Strategy GetStrategy (int type, int side);
     /// <summary>
     /// For a handle from StartBattle: whether it is a running search; a step that hands a found path
     /// to the listener (false while none is ready); and cancelling it.

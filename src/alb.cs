@@ -232,6 +232,16 @@ public abstract class alb<T> : DisposableObject, IBattleContext where T : ISlotI
 	}
 
 	/// <summary>
+	/// The defending city's strategy for a unit type; the attacker's units all take the first.
+	/// </summary>
+	public Strategy GetStrategy(int type, int side)
+	{
+		CityBase city = (side == 1 ? mAttackerObjects : mDefenderObjects) as CityBase;
+		int[] strategies = side != 1 && city != null ? city.DefenseStrategy : null;
+		return strategies != null && type >= 0 && type < strategies.Length ? (Strategy)strategies[type] : default(Strategy);
+	}
+
+	/// <summary>
 	/// Searches a path from one cell to a target rectangle over the walking grid at once; units of
 	/// target kind 1 fly straight. The path reaches the listener on the next StepPath. Null when no
 	/// path exists.

@@ -548,6 +548,9 @@ public sealed class UnitStats : ICloneable
 	public int Height { get { return this.Price; } }
 
 	[Singleton]
+	public int GridSize { get { return this.Price; } }
+
+	[Singleton]
 	public int lum { get { return this.Price; } }
 
 	[Singleton]

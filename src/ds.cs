@@ -510,7 +510,7 @@ public abstract class MapUnit : ObservableEntity, IArmyUnit, System.ComponentMod
     public IPositionable Target { get { return CurrentTarget; } }
     public float ArrivalTime { get { return ArrivalTimestamp; } }
     public void ApplyDamage(Fix64 damage, int fromSlot) { }
-    public void UpdateMovement()
+    public void OnArrive()
     {
         // Arrival is compared against game time, so a unit moves on only once its leg's time has
         // passed.

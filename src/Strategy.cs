@@ -1,0 +1,5 @@
+public enum Strategy
+{
+	Equal,
+	Priority
+}
