@@ -655,6 +655,15 @@ public static partial class AppEnvironment
     fileStream.Close();
   }
 
+  /// <summary>
+  /// Logs the name of the screen about to be shown (FriendGiftList passes a dialog's name); what
+  /// else it did with the name is not known.
+  /// </summary>
+  public static void fmq(string screenName)
+  {
+    Debug.Log(screenName);
+  }
+
   private static string deviceId;
 
   private static string installId;

@@ -4,6 +4,9 @@ using Mineria.Data;
 using SH.GUI.Control;
 using UnityEngine;
 
+using bh = CampManager;
+using hl = MessageDialog2;
+
 /// <summary>
 /// Four counters shown through ResourceAnimation children; a negative value means unknown and shows
 /// a placeholder.

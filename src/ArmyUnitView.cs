@@ -1218,6 +1218,42 @@ public sealed partial class ArmyUnitView : DisposableObject, IVectorProvider
 
         internal ArmyUnitView view;
 
+        /// <summary>
+        /// Turns the unit toward the attack's target and hands the shot to the unit's ammo
+        /// emitter, which fires it on the animation's emit event. Units without an emitter fire at
+        /// once from their origin. The target is the target unit's view when it has one, otherwise
+        /// its grid position.
+        /// </summary>
+        internal void Run()
+        {
+            if (view.IsDisposed || attack == null || attack.Target == null)
+            {
+                return;
+            }
+            NestedClosureState state = new NestedClosureState();
+            state.parent = this;
+            IUnitState targetState = attack.Target as IUnitState;
+            if (targetState != null && view.m_unitLocator != null)
+            {
+                state.target = view.m_unitLocator.LookupUnit(targetState.UnitID);
+            }
+            if (state.target == null)
+            {
+                state.target = new WorldPositionProvider(attack.Target);
+            }
+            state.position = view.GetOrigin();
+            view.ApplyFacing((Vector2)attack.Target.Position);
+            Transform parent = view.m_root.transform.parent;
+            if (view.IsAmmoEmitterEnabled())
+            {
+                view.m_unitAmmoEmitter.SetAmmoInfo(parent, view, state.target, attack, view.GetFacingValue(), Vector3.zero);
+            }
+            else
+            {
+                AmmoView.CreateAmmo(AmmoEmitter.AmmoPool, parent, state.position, Vector3.zero, view, state.target, attack);
+            }
+        }
+
         private sealed class NestedClosureState
         {
             internal IVectorProvider target;

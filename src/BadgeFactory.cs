@@ -10,6 +10,11 @@ public sealed partial class BadgeFactory : IVirtualizedBadgeFactory
         internal VirtualBadgeView badge;
 
         internal BadgeFactory factory;
+
+        internal void OnClick(GameObject sender)
+        {
+            factory.callback(badge);
+        }
     }
 
     private PrefabLabelControl.BadgeSourceData displayMode;

@@ -339,6 +339,17 @@ public sealed partial class BattleFieldView : DisposableObject, IUpdatable, IUni
 		public AddedUnitsContext()
 		{
 		}
+
+		internal void Apply()
+		{
+			if (!Owner.IsDisposed)
+			{
+				for (Int32 i = 0; i < Units.Count; i++)
+				{
+					Owner._AddUnit(Units[i]);
+				}
+			}
+		}
 	}
 
 	private sealed partial class RemovedUnitsContext
@@ -348,6 +359,32 @@ public sealed partial class BattleFieldView : DisposableObject, IUpdatable, IUni
 
 		public RemovedUnitsContext()
 		{
+		}
+
+		/// <summary>
+		/// Drops the views of the removed units. The battle is over once the player has nothing
+		/// left to fight with, or only traps are left on the other side.
+		/// </summary>
+		internal void Apply()
+		{
+			if (Owner.IsDisposed)
+			{
+				return;
+			}
+			ArmyUnitView view;
+			for (Int32 i = 0; i < Units.Count; i++)
+			{
+				if (Owner.m_Units.TryGetValue(Units[i].UnitID, out view))
+				{
+					Owner.m_Units.Remove(Units[i].UnitID);
+					view.Dispose();
+				}
+			}
+			Owner._UpdateUnitCounter();
+			if (!Owner._HasNoPlayerTroops() && (Owner._IsPlayerDefeated() || Owner._AreOnlyTrapsLeft()))
+			{
+				Owner._NotifyFinished();
+			}
 		}
 	}
 }

@@ -207,5 +207,18 @@ public sealed partial class BattleReportDialog : AnchoredPopupDialog
 	{
 		internal MailMessage report;
 		internal BattleReportDialog owner;
+
+		/// <summary>
+		/// On confirm the report goes to the guild chat by its id (1203, the chat range's unused
+		/// LookupRequest request).
+		/// </summary>
+		internal void gkc(int buttonIndex)
+		{
+			if (buttonIndex == 0)
+			{
+				new LordQueryRequest().WithRequest(new LookupRequest { firstText = report.Id });
+				owner.CloseDialog();
+			}
+		}
 	}
 }

@@ -186,6 +186,14 @@ public sealed partial class CellInfoDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
     {
         internal SH.Model.MapCell Cell;
         internal CellInfoDialog Owner;
+
+        /// <summary>
+        /// The tab shows the armies at the cell as the dialog's background.
+        /// </summary>
+        internal void OnSelected()
+        {
+            Owner.__setBackground(new ArmyListDialog(Owner._BackgroundDock, Cell));
+        }
     }
 
     private sealed class CellActionItem : TileInfo

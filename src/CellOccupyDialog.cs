@@ -93,5 +93,21 @@ public sealed partial class CellOccupyDialog : AnchoredPopupDialog
     {
         internal Rect bounds;
         internal CellOccupyDialog owner;
+
+        internal void ici()
+        {
+            owner.OnBtnClaim();
+        }
+
+        /// <summary>
+        /// Shows the claim item's info beside the laid-out popup.
+        /// </summary>
+        internal void icj()
+        {
+            if (!owner.IsDisposed)
+            {
+                owner._hintDialog = ItemInfoDialog.ShowItemInfo(bounds, Player.Current.FindOrCreateItem(45), owner._lightDismissLayer);
+            }
+        }
     }
 }

@@ -3525,6 +3525,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 	[Singleton] public ObservableList<Building> dxs { get { return buildings; } }
 	[Singleton] public ObservableList<Building> Buildings { get { return buildings; } }
 	[Singleton] public string CityId { get { return Id; } }
+	[Singleton] public string dxn { get { return Id; } }
 	public Building nlf(int type) { return FindBuildingOfType(type); }
 	public void UseTeleportation(int itemId) { TeleportToCell(itemId); }
 

@@ -227,10 +227,22 @@ public sealed partial class ConfirmDialog2 : Mineria.GUI.UIDialog
     }
 
     /// <summary>
-    /// A selection handler that also gets this dialog.
+    /// An action run when the first button (the confirmation) is chosen.
+    /// </summary>
+    public void leg(System.Action onConfirmed) {
+        AddSelectionHandler(delegate (int buttonIndex) { if (buttonIndex == 0) { onConfirmed(); } });
+    }
+
+    public static ConfirmDialog2 lei(string title, string message) {
+        return CreateMessageDialog(title, message);
+    }
+
+    /// <summary>
+    /// A handler that also gets this dialog, run when the first button (the confirmation) is
+    /// chosen.
     /// </summary>
     public void leg(ConfirmDialog2.DialogWindowCallback handler) {
-        AddSelectionHandler(delegate (int buttonIndex) { handler(buttonIndex, this); });
+        AddSelectionHandler(delegate (int buttonIndex) { if (buttonIndex == 0) { handler(buttonIndex, this); } });
     }
 
     public void Hide() {

@@ -69,6 +69,9 @@ public sealed class Continent
 	public ask HostileParam { get { return Details; } }
 
 	[Singleton]
+	public ask Region { get { return Details; } }
+
+	[Singleton]
 	public string cne_id { get { return Id; } }
 
 	[Singleton]
@@ -1364,6 +1367,11 @@ public sealed class Continent
 		return result;
 	}
 
+	public bool Contains(int x, int y)
+	{
+		return IsInsideCellRect(x, y);
+	}
+
 	public bool IsInsideCellRect(int x, int y)
 	{
 		// Converts tile coordinates to sections to find the area, then tests the tile against that
@@ -1581,6 +1589,15 @@ public sealed class Continent
 
 	[Singleton]
 	public string ContinentID
+	{
+		get
+		{
+			return Id;
+		}
+	}
+
+	[Singleton]
+	public string ID_HexFieldList
 	{
 		get
 		{

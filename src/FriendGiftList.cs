@@ -2,7 +2,9 @@ using System.ComponentModel;
 using Mineria.Data;
 using Mineria.GUI;
 using UnityEngine;
+using SH.Model;
 
+using afy = BlockingDialog;
 using da = ListItemFactory13;
 using bbn = ListItemView;
 

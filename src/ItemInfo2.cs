@@ -33,6 +33,12 @@ public sealed class ItemInfo2
 	public ItemInfo2()
 	{
 	}
+
+	/// <summary>
+	/// Another name of key.
+	/// </summary>
+	[Singleton]
+	public string kuy { get { return key; } }
 	
 	[Singleton]
 	public string Icon

@@ -27,4 +27,6 @@ public sealed class MapCellResponse : BaseResponse
     public string Tooltip;
     [StringKey("H")]
     public LocalizedStringPhrase Label;
+    [StringKey("I")]
+    public string[] ReportIDs;
 }

@@ -1300,6 +1300,57 @@ public sealed partial class MapCellView
             LiftThroneScepter(desire);
         }, 2.0f);
     }
+
+    /// <summary>
+    /// No scepter effect of its own exists, so the throne shine's middle part stands for it while
+    /// the throne falls.
+    /// </summary>
+    private void ShowThroneScepter(Vector3 pos)
+    {
+        if (_throneShine != null)
+        {
+            _throneShine.transform.localPosition = pos;
+            MineriaExtensions.GetChild(_throneShine, "MiddleDown").SetActive(true);
+        }
+    }
+
+    /// <summary>
+    /// The ring flame that other cities get for the same change bursts where the throne lands.
+    /// </summary>
+    private void ShowThroneFire(Vector3 pos)
+    {
+        var obj = ResourceHelper.LoadInstance("RingFlame_2");
+        obj.transform.parent = _parent;
+        obj.transform.localPosition = pos + new Vector3(0.0f, 0.001f, 0.0f);
+    }
+
+    /// <summary>
+    /// The throne rests at the captured position and the shine's base lights up under it.
+    /// </summary>
+    private void LandThrone(Vector3 pos)
+    {
+        if (_gameObject != null)
+        {
+            _gameObject.transform.localPosition = pos;
+        }
+        if (_throneShine != null)
+        {
+            MineriaExtensions.GetChild(_throneShine, "BaseShining").SetActive(true);
+        }
+    }
+
+    /// <summary>
+    /// The shine goes back to what a redraw shows: its extra parts stay on only for viewers who
+    /// are not the owner or a guild member.
+    /// </summary>
+    private void LiftThroneScepter(Vector3 pos)
+    {
+        if (_throneShine != null && (_view.IsOwnedByGuildMember(Player.Current) || _view.IsOwnedBy(Player.Current)))
+        {
+            MineriaExtensions.GetChild(_throneShine, "MiddleDown").SetActive(false);
+            MineriaExtensions.GetChild(_throneShine, "BaseShining").SetActive(false);
+        }
+    }
     #endregion
 
     #region Events

@@ -21,7 +21,9 @@ public sealed class MapObject
     [StringKey("R")] public int MaxStack = 32;
 
     [Singleton] public int SelectionSize { get { return SelectionExtent; } }
+    [Singleton] public int DecalType { get { return SelectionExtent; } }
     [Singleton] public int cgx { get { return Dimension; } }
+    [Singleton] public PrefabEntry cgz { get { return ViewInfo; } }
     [Singleton] public int X { get { return Dimension; } }
     [Singleton] public int Size { get { return Dimension; } }
     [Singleton] public PrefabEntry PrefabInfo { get { return ViewInfo; } }

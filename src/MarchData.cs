@@ -14,6 +14,8 @@ public sealed class MarchData
 	public Int64 StartTick;
 	[StringKey("D")]
 	public Int64 EndTick;
+	[Singleton]
+	public Troop Troop { get { return Commander; } }
 
 	public MarchData()
 	{

@@ -266,7 +266,7 @@ public static class MineriaExtensions
     public static GameObject FindChildByName(this GameObject target, string name)
     {
         GameObject result = null;
-        Transform child = FindChildByName(target.transform, name);
+        Transform child = FindChildByName(target.transform, StringToGameObjectPath(name));
         if (child != null)
         {
             result = child.gameObject;
@@ -282,7 +282,7 @@ public static class MineriaExtensions
     public static T FindChildComponentByName<T>(this GameObject target, string name) where T : Component
     {
         T result = null;
-        Transform child = FindChildByName(target.transform, name);
+        Transform child = FindChildByName(target.transform, StringToGameObjectPath(name));
         if (child != null)
         {
             result = child.gameObject.GetComponent<T>();

@@ -34,6 +34,7 @@ public sealed class PrefabEntry : CloneableObject
     [Singleton] public int spriteDirection { get { return RequiredLevel; } }
     /// <summary>The sound of selecting or deploying it (B).</summary>
     [Singleton] public string SelectSound { get { return Variant; } }
+    [Singleton] public string jed { get { return Variant; } }
     [Singleton] public string SoundName { get { return Variant; } }
     [Singleton] public string deploySound { get { return Variant; } }
     /// <summary>How the model follows its direction: -1 as is, 0 or 1 mirrored (F).</summary>

@@ -355,6 +355,11 @@ public sealed class ReportInbox : ObservableEntity
 		lbv();
 	}
 
+	public void MarchingArmyTroopsBack(Army army)
+	{
+		AddOrSwap(army);
+	}
+
 	/// <summary>
 	/// Rebuilds the lists drawn from the armies: dismissed armies leave, the rest are sorted into
 	/// own marches, armies on their way, returning armies and armies of others heading here.

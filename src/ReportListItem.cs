@@ -60,7 +60,6 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 		this.pointsRoot=base.UIObject.GetChild("TILE_POINTS");
 		this.pointsLabel=this.pointsRoot.GetChild<UILabel>("TILE_POINTS_LABEL");
 		base.UIObject.GetEventListener().onClick=go => callback(this);
-		this.ResetButtonSprites();
 	}
 
 	public UIWidget Item {

@@ -235,6 +235,11 @@ public sealed class RewardBundle
         }
     }
 
+    public byte[] AESEncrypt(byte[] argData)
+    {
+        return Invoke2(argData);
+    }
+
     public byte[] Invoke2(byte[] argData)
     {
         byte[] output = null;

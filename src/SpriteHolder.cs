@@ -40,6 +40,36 @@ public sealed class SpriteHolder : DisposableObject, IUpdatable
 		this.m_Flag = value;
 	}
 
+	/// <summary>
+	/// Shows the sprite and starts its play time.
+	/// </summary>
+	public void Refresh()
+	{
+		m_StartTime = DateTime.UtcNow;
+		m_Playing = true;
+		m_FlashSprite.gameObject.SetActive(true);
+	}
+
+	public Boolean IsRunning()
+	{
+		return m_Playing && m_FlashSprite.gameObject.activeSelf;
+	}
+
+	/// <summary>
+	/// Ends the play; the sprite stays shown only when the flag is set.
+	/// </summary>
+	public void Finish()
+	{
+		m_Playing = false;
+		m_FlashSprite.gameObject.SetActive(m_Flag);
+	}
+
+	public void Hide()
+	{
+		m_Playing = false;
+		m_FlashSprite.gameObject.SetActive(false);
+	}
+
 	public Boolean IsExpired()
 	{
 		return false;

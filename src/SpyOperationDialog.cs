@@ -63,5 +63,10 @@ public sealed partial class SpyOperationDialog : AnchoredPopupDialog
 		{
 			return;
 		}
+
+		internal void euc(CityOverviewResponse response, ManagedSocket socket)
+		{
+			target.CloseDialog();
+		}
 	}
 }

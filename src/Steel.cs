@@ -565,6 +565,18 @@ public sealed partial class MessageDialog2 : Mineria.GUI.UIDialog
         MessageDialog2.ShowErrorMessageOn(GameViewHelper.GetRootObject(), error);
     }
 
+    /// <summary>
+    /// Shows the error, if there is one. What the two further arguments meant is not known; they
+    /// are not used.
+    /// </summary>
+    public static void kei(Mineria.Network.ErrorMessage error, long unused, bool unused2)
+    {
+        if (error != null)
+        {
+            MessageDialog2.ShowErrorMessage(error);
+        }
+    }
+
     public static void ShowMessage(string message)
     {
         MessageDialog2.ShowMessageOn(GameViewHelper.GetRootObject(), message, UnityEngine.Color.white);
@@ -793,6 +805,77 @@ public sealed class BlockingDialog : Mineria.GUI.UIDialog
     public static BlockingDialog CreateBlockingDialog()
     {
         return Mineria.GUI.UIDialog.CreateDialog<BlockingDialog>(GameViewHelper.GetRootObject(), StringTable.Get(-474668993));
+    }
+
+    /// <summary>
+    /// What a friend gift's reply tells about its sender (set by FriendGiftList before afy.hgs).
+    /// The dialog that showed them is not in the sources, so nothing reads them yet.
+    /// </summary>
+    public SH.Model.Item[] Fleets { get; set; }
+    public SH.Model.Army[] fhk { get; set; }
+    public SH.Model.LordInfo HomeMap { get; set; }
+    public SH.Model.LordInfo fhn { get; set; }
+    public SH.Model.LordInfo fhq { get; set; }
+    public string VisibleName { get; set; }
+
+    /// <summary>
+    /// Ends the wait for a friend gift's reply (FriendGiftList names this afy.hgs).
+    /// </summary>
+    public static void hgs(BlockingDialog dialog)
+    {
+        dialog.Close();
+    }
+
+    public static BlockingDialog.Question keh()
+    {
+        return new BlockingDialog.Question();
+    }
+
+    /// <summary>
+    /// A yes/no question built in steps: kem sets its texts, kek its handler, kel shows it. The
+    /// handler gets the chosen button and this question; success() is true for the first button.
+    /// </summary>
+    public sealed class Question
+    {
+        private string title;
+        private string message;
+        private System.Action<int, BlockingDialog.Question> handler;
+        private int chosen = -1;
+
+        public BlockingDialog.Question kem(string title, string message)
+        {
+            this.title = title;
+            this.message = message;
+            return this;
+        }
+
+        public BlockingDialog.Question kek(System.Action<int, BlockingDialog.Question> handler)
+        {
+            this.handler = handler;
+            return this;
+        }
+
+        public void kel()
+        {
+            ConfirmDialog2.CreateConfirmDialog(this.title, this.message).AddSelectionHandler(delegate (int buttonIndex)
+            {
+                this.chosen = buttonIndex;
+                this.handler(buttonIndex, this);
+            });
+        }
+
+        public bool success()
+        {
+            return this.chosen == 0;
+        }
+
+        /// <summary>
+        /// A question gets no server error; declining it has nothing to show.
+        /// </summary>
+        public Mineria.Network.ErrorMessage error()
+        {
+            return null;
+        }
     }
 }
 

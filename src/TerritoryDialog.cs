@@ -555,6 +555,70 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
         internal Continent territory;
         internal Action onClose;
         internal TerritoryDialog owner;
+
+        /// <summary>
+        /// The close button: the dialog closes, then whoever opened it hears of it.
+        /// </summary>
+        internal void dcp(GameObject go)
+        {
+            owner.CloseDialog();
+            if (onClose != null)
+            {
+                onClose();
+            }
+        }
+
+        /// <summary>
+        /// Once the first layout has settled, the markers are placed for it.
+        /// </summary>
+        internal void dcp()
+        {
+            if (!owner.IsDisposed)
+            {
+                owner._continentMap.nib();
+            }
+        }
+
+        /// <summary>
+        /// The overview button: from Normal the map zooms out to the overview, from any other
+        /// state back to fit zoom.
+        /// </summary>
+        internal void dcq(GameObject go)
+        {
+            UpdateManager.BeginCoroutine(owner._AnimateZoom(owner._GetState() == DialogState.Normal ? owner._continentMap.GetMinScale() : owner._fitZoom));
+        }
+
+        /// <summary>
+        /// The flag owners' panel tells how long until the flag times, as the flag itself does.
+        /// </summary>
+        internal void dcr(GameObject go)
+        {
+            owner._OnFlagClicked(go);
+        }
+
+        /// <summary>
+        /// The zoom button: zooms in to the most detail, or from there back to fit zoom.
+        /// </summary>
+        internal void dcs(GameObject go)
+        {
+            UpdateManager.BeginCoroutine(owner._AnimateZoom(owner._GetState() == DialogState.ZoomedIn ? owner._fitZoom : owner._continentMap.GetMaxScale()));
+        }
+
+        /// <summary>
+        /// The title brings back the whole territory: fit zoom, centred.
+        /// </summary>
+        internal void dct(GameObject go)
+        {
+            UpdateManager.BeginCoroutine(owner._AnimateZoom(owner._fitZoom));
+        }
+
+        /// <summary>
+        /// The element mode button shows or hides the guild war tiles.
+        /// </summary>
+        internal void dcu(GameObject go)
+        {
+            owner.SetMarkerVisible(!owner.IsMarkerVisible());
+        }
     }
     #endregion Nested Types
 }

@@ -79,6 +79,9 @@ public class TileInfo
     public string GroupSpriteName { get { return ProgressIcon; } set { ProgressIcon = value; } }
     public string secondaryText { get { return ProgressIcon; } set { ProgressIcon = value; } }
     public string hmd { get { return Style; } set { Style = value; } }
+    public string Icon { get { return IconName; } set { IconName = value; } }
+    public Vector2 ButtonSize { get { return Optional2DVector; } set { Optional2DVector = value; } }
+    public int IconPadding { get { return Optional2DLimit; } set { Optional2DLimit = value; } }
 
     #endregion
 }

@@ -291,6 +291,7 @@ public sealed class ask {
     [Singleton] public System.DateTime TotemCreatedTime { get { return jos; } }
     [Singleton] public System.DateTime KingdomEndTime { get { return jpi; } }
     [Singleton] public System.DateTime EndTimeOwnerProtection { get { return jpl; } }
+    [Singleton] public RegionType RegionType { get { RegionType type; return System.Enum.TryParse(region, out type) ? type : RegionType.None; } }
 
     // Other names the callers use for the schedule of a faction (an index of scheduleTimes): the
     // first phase lasts until a week before the scheduled time, the second is the last week.

@@ -673,6 +673,12 @@ public sealed class ArmyResponse : BaseResponse
 	public Army[] Armies;
 	[StringKey("C")]
 	public string Message;
+
+	[Singleton]
+	public Army reinforcedTroop
+	{
+		get { return MainArmy; }
+	}
 	
 	public ArmyResponse()
 	{

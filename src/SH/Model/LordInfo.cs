@@ -195,6 +195,20 @@ namespace SH.Model {
 			}
 		}
 
+		/// <summary>
+		/// The guild's short code; setting it on a lord without guild info gives it one.
+		/// </summary>
+		[Singleton]
+		public string ShortCode {
+			get { return GuildInfo == null ? null : GuildInfo.GuildShortCode; }
+			set {
+				if (GuildInfo == null) {
+					GuildInfo = new GuildInfo();
+				}
+				GuildInfo.GuildShortCode = value;
+			}
+		}
+
 		[Singleton]
 		public String NameWithGuild {
 			get {

@@ -725,12 +725,54 @@ namespace SH.Scene {
 		private sealed partial class EndBattleContext {
 			internal int Outcome;
 			internal BattleScene Owner;
+
+			/// <summary>
+			/// A stopped engine sends no more snapshots.
+			/// </summary>
+			internal void OnEngineStopped () {
+				if (this.Owner.mBattle != null) {
+					this.Owner.mBattle.Engine.CollectionChanged -= this.Owner.SendNotifyChange;
+				}
+			}
+
+			/// <summary>
+			/// The last snapshot goes to the server with the outcome and the player's units still
+			/// on the field.
+			/// </summary>
+			internal void ShowResult () {
+				if (this.Owner._isDisposed == false) {
+					MarchRequest2 message = this.Owner.MakeNotifyChange();
+					message.phase = this.Outcome;
+					message.defenders = this.Owner.ConstructAlliedUnits();
+					this.Owner.StartQuite(message, this.Outcome);
+				}
+			}
 		}
 
 		private sealed partial class LoadBattleScope {
 			internal ITileProvider playerLookup;
 			internal UISprite tooltipSprite;
 			internal BattleScene parent;
+
+			/// <summary>
+			/// Troops are ordered by the count value of each type's level-0 unit data, as in the
+			/// training list.
+			/// </summary>
+			internal int CompareTroops (Troop a, Troop b) {
+				return this.playerLookup.GetTile(a.Type, 0).count.CompareTo(this.playerLookup.GetTile(b.Type, 0).count);
+			}
+
+			/// <summary>
+			/// Ends the battle through the field view's timer, so the end runs once.
+			/// </summary>
+			internal void OnButtonClicked (GameObject go) {
+				this.parent.mInfoPanel.GetEventListener().onClick = null;
+				this.parent.mFieldView.SetRemainingTime(0L);
+			}
+
+			internal void OnTooltipClicked (GameObject go) {
+				this.tooltipSprite.gameObject.SetActive(false);
+			}
 		}
 
 		private sealed partial class EntranceContext {
@@ -739,12 +781,40 @@ namespace SH.Scene {
 			internal Vector3 screenPosition;
 			internal Vector2 markerSize;
 			internal BattleScene owner;
+
+			/// <summary>
+			/// The marker stays a second, then starts again until a unit is placed.
+			/// </summary>
+			internal void OnMarkerArrived () {
+				UpdateManager.BeginInvoke(() => {
+					ResourceHelper.DestroyAndClear(ref this.marker);
+					this.owner.ShowEntranceMarker();
+				}, 1f);
+			}
 		}
 
 		private sealed partial class ReportContext {
 			internal int phase;
 			internal MarchRequest2 report;
 			internal BattleScene owner;
+
+			/// <summary>
+			/// The result dialog shows the outcome; its report button is there only when the
+			/// server sent a report.
+			/// </summary>
+			internal void OnReportResponse (ResultResponse r, ManagedSocket socket) {
+				if (r != null && BaseResponse.SUCCESS(r) == false) {
+					Debug.LogError(r.ToJson());
+				}
+				if (this.owner._isDisposed == false) {
+					if (BaseResponse.SUCCESS(r)) {
+						this.owner.mReport = r.Result;
+					}
+					this.owner.mInfoDialog = LordInfoDialog2.CreateLordDialog(LordInfo.FromUser(Player.Current), this.phase);
+					this.owner.mInfoDialog.SetPanelOpen(this.owner.mReport != null);
+					this.owner.mInfoDialog.AddConfirmListener(this.owner.ShowRewardDialog);
+				}
+			}
 		}
 	}
 }

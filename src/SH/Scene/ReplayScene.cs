@@ -385,6 +385,19 @@ namespace SH.Scene
             GameViewHelper.RunStartupAction();
         }
 
+        private void OnExitClicked(GameObject a)
+        {
+            ReplayScene.ReturnToPrevious();
+        }
+
+        /// <summary>
+        /// Plays the rest of the battle at four times the speed; dispose sets it back.
+        /// </summary>
+        private void OnSkipClicked(GameObject a)
+        {
+            this.SetBattleSpeed(4);
+        }
+
         private sealed partial class RewardContext
         {
             internal long attackerGoldDelta;
@@ -392,10 +405,52 @@ namespace SH.Scene
             internal long attackerCrystalDelta;
             internal ReplayScene owner;
 
+            /// <summary>
+            /// The counters give back what the army took, the other way from the army's change.
+            /// </summary>
+            internal void AnimateResourceChange()
+            {
+                if (!this.owner.IsDisposed)
+                {
+                    this.owner.honorTracker.AddCounters(-this.attackerGoldDelta, -this.attackerMithrilDelta, -this.attackerCrystalDelta);
+                }
+            }
+
+            /// <summary>
+            /// The result for the viewer; confirming it opens the report.
+            /// </summary>
+            internal void ShowBattleSummary()
+            {
+                if (!this.owner.IsDisposed)
+                {
+                    RewardRequestContext context = new RewardRequestContext();
+                    context.context = this;
+                    context.request = LordInfoDialog2.CreateLordDialog(this.owner.viewer, this.owner.report.OutcomeForUser(this.owner.viewer.UserID));
+                    context.request.AddConfirmListener(new Action(context.ShowReport));
+                }
+            }
+
             private sealed class RewardRequestContext
             {
                 internal LordInfoDialog2 request;
                 internal RewardContext context;
+
+                /// <summary>
+                /// The result dialog is hidden while the report is open and shown again after.
+                /// </summary>
+                internal void ShowReport()
+                {
+                    this.request.DialogObject.SetActive(false);
+                    ArmyCompareDialog.ShowFullScreen(this.context.owner.report, null, this.context.owner.viewer.UserID).OnDialogClosed += this.OnReportClosed;
+                }
+
+                private void OnReportClosed(UIDialog a)
+                {
+                    if (!this.request.IsDisposed)
+                    {
+                        this.request.DialogObject.SetActive(true);
+                    }
+                }
             }
         }
     }
@@ -657,6 +712,11 @@ namespace SH.Scene
                 dialog.OnDialogClosed += ResourceScene.OnErrorDialogClosed;
                 this.MoveDialogOverLoading(dialog);
             }
+        }
+
+        private static void OnBackClicked(GameObject a)
+        {
+            GameViewHelper.RunStartupAction();
         }
 
         private static void ReturnWithoutCell()

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using Mineria.Data;
+using Mineria.Kt3;
+using SH.Model;
+using Xunit;
+
+public class SocialTests
+{
+	static ChatMessage Chat(string id, int minute)
+	{
+		return new ChatMessage { ID = id, SentAt = new DateTime(2026, 1, 1, 12, minute, 0) };
+	}
+
+	static ArmyData Mail(string id, int minute)
+	{
+		return new ArmyData { Id = id, SentAt = new DateTime(2026, 1, 1, 12, minute, 0) };
+	}
+
+	// J13: a guild member's public profile is built from the member and the member's guild.
+	[Fact]
+	public void MemberProfileCarriesTheMemberAndTheirGuild()
+	{
+		var guild = new Guild { Id = "g1" };
+		guild.Name = "Wolves";
+		guild.ShortCode = "WLF";
+		var lord = LordInfo.FromGuildMember(new GuildMember { continentId = "u7", guild = guild });
+
+		Assert.Equal("u7", lord.UserID);
+		Assert.Equal("g1", lord.GuildInfo.GuildID);
+		Assert.Equal("Wolves", lord.GuildInfo.GuildName);
+		Assert.Equal("WLF", lord.GuildInfo.GuildShortCode);
+		// Only a guild leader (rank 5) has titles to list.
+		Assert.Null(lord.GetTitles(null));
+	}
+
+	[Fact]
+	public void LordsAreEqualByUserIdAndTwoNullsAreEqual()
+	{
+		Assert.True(LordInfo.IsEqualWithNull(new LordInfo { UserID = "a" }, new LordInfo { UserID = "a" }));
+		Assert.False(LordInfo.IsEqualWithNull(new LordInfo { UserID = "a" }, new LordInfo { UserID = "b" }));
+		Assert.False(LordInfo.IsEqualWithNull(new LordInfo { UserID = "a" }, null));
+		Assert.True(LordInfo.IsEqualWithNull(null, null));
+	}
+
+	// J26: chat history is merged into the channel buffer and shown newest first.
+	[Fact]
+	public void ChatHistoryIsAppendedAndSortsNewestFirst()
+	{
+		var buffer = new ObservableList<ChatMessage>();
+		var history = new Dictionary<string, ChatMessage> { { "a", Chat("a", 1) }, { "b", Chat("b", 5) }, { "c", Chat("c", 3) } };
+
+		ChatMessage.MergeIntoList(buffer, history);
+		buffer.Sort();
+
+		Assert.Equal(new[] { "b", "c", "a" }, new[] { buffer[0].ID, buffer[1].ID, buffer[2].ID });
+		ChatMessage.MergeIntoList(buffer, new Dictionary<string, ChatMessage>());
+		Assert.Equal(3, buffer.Count);
+	}
+
+	// J27: a mail's flags and status give its read, starred and sent states.
+	[Fact]
+	public void MailFlagsAndStatusGiveItsStates()
+	{
+		var mail = Mail("m1", 0);
+		Assert.False(mail.IsRead);
+
+		mail.Flags = MailReadStatus.Read;
+		Assert.True(mail.IsRead);
+		Assert.False(mail.IsStarred);
+
+		mail.Flags = MailReadStatus.ReadThenStarred;
+		Assert.True(mail.IsRead);
+		Assert.True(mail.IsStarred);
+
+		mail.Status = CommunicationType.Sent;
+		Assert.True(mail.IsSent);
+		mail.Status = CommunicationType.Main;
+		Assert.False(mail.IsSent);
+	}
+
+	[Fact]
+	public void MailSortsNewestFirstIsEqualByIdAndPreviewsItsCustomText()
+	{
+		var list = new List<ArmyData> { Mail("old", 1), Mail("new", 9), Mail("mid", 4) };
+		list.Sort();
+		Assert.Equal(new[] { "new", "mid", "old" }, new[] { list[0].Id, list[1].Id, list[2].Id });
+
+		Assert.Equal(Mail("x", 1), Mail("x", 7));
+		Assert.NotEqual(Mail("x", 1), Mail("y", 1));
+
+		var mail = new ArmyData { Title = "Hello", CustomTitle = "Hi", Content = "one\r\ntwo" };
+		Assert.Equal("Hi", mail.TitlePreview);
+		Assert.Equal("one  two", mail.ContentPreview);
+		Assert.Equal(string.Empty, new ArmyData().TitlePreview);
+	}
+
+	// J28: data of a browsed guild is merged only into the same guild, keeping its members when
+	// the update brings none.
+	[Fact]
+	public void BrowsedGuildDataMergesOnlyIntoTheSameGuild()
+	{
+		var guild = new Guild { Id = "g1" };
+		guild.CurrentContinentID = "k1";
+		guild.Name = "Old";
+		guild.MembersArray = new[] { new GuildMember { continentId = "u1" } };
+
+		var update = new Guild { Id = "g1" };
+		update.CurrentContinentID = "k1";
+		update.Name = "New";
+		update.MemberCount = 12;
+		guild.Assign(update);
+
+		Assert.Equal("New", guild.Name);
+		Assert.Equal(12, guild.MemberCount);
+		Assert.Single(guild.members);
+
+		var other = new Guild { Id = "g2" };
+		other.CurrentContinentID = "k1";
+		other.Name = "Other";
+		guild.Assign(other);
+		Assert.Equal("New", guild.Name);
+	}
+
+	// J29: the join setting's text and the emblem's packed form.
+	[Fact]
+	public void JoinTypesHaveTheirTextAndEmblemsPackIntoOneValue()
+	{
+		Assert.Equal("guild_join_auto", Guild.GetJoinTypeText(0));
+		Assert.Equal("guild_join_direct", Guild.GetJoinTypeText(1));
+		Assert.Equal("guild_join_manual", Guild.GetJoinTypeText(2));
+		Assert.Null(Guild.GetJoinTypeText(3));
+
+		var emblem = Emblem.FromPacked(132355);
+		Assert.Equal(3, emblem.ShapeIndex);
+		Assert.Equal(5, emblem.SymbolIndex);
+		Assert.Equal(2, emblem.ColorIndex);
+		// Bits above 23 are dropped.
+		Assert.Equal(132355, Emblem.FromPacked(0x7F000000 | 132355).ToPacked());
+	}
+
+	// J30: ranks have their keys, and a new member list is copied into the guild.
+	[Fact]
+	public void RanksHaveKeysAndMemberListsAreCopiedIntoTheGuild()
+	{
+		Assert.Equal("guild_member_leader", Guild.GetRankKey(5));
+		Assert.Equal("guild_member_vice_leader", Guild.GetRankKey(4));
+		Assert.Equal("guild_member_manager", Guild.GetRankKey(3));
+		Assert.Equal("guild_member_member", Guild.GetRankKey(2));
+		Assert.Equal("guild_applicant", Guild.GetRankKey(1));
+		Assert.Equal("guild_member_not_member", Guild.GetRankKey(0));
+		Assert.Null(Guild.GetRankKey(6));
+
+		var guild = new Guild { Id = "g1" };
+		var member = new GuildMember { continentId = "u1" };
+		guild.MembersArray = new[] { member, null };
+
+		Assert.Equal(2, guild.members.Count);
+		Assert.NotSame(member, guild.members[0]);
+		Assert.Equal("u1", guild.members[0].continentId);
+		Assert.Same(guild, guild.members[0].guild);
+		Assert.Null(guild.members[1]);
+	}
+
+	// J31: without a signed-in player the guild keeps every gift it is sent.
+	[Fact]
+	public void GuildGiftsAreKeptUnfilteredWithoutASignedInPlayer()
+	{
+		Assert.False(Player.IsCurrentUserSet);
+		var guild = new Guild { Id = "g1" };
+		guild.Gifts = new[] { new GiftOffer { Id = "a", Tags = new[] { "someone" } }, new GiftOffer { Id = "b" } };
+		Assert.Equal(2, guild.Gifts.Length);
+		guild.Gifts = null;
+		Assert.Null(guild.Gifts);
+	}
+
+	// J32: a map cell is a guild war target when the guild lists it.
+	[Fact]
+	public void ConquerTargetsAreFoundByCellId()
+	{
+		var guild = new Guild { Id = "g1" };
+		Assert.Equal(0, guild.HasConquerTarget("c-1"));
+		Assert.Equal(0, guild.ConquerTargetCount);
+
+		guild.ComplexToConquer = new[] { new MapCellRecord { mapCellId = "c-1" }, new MapCellRecord { mapCellId = "c-2" } };
+		Assert.Equal(1, guild.HasConquerTarget("c-2"));
+		Assert.Equal(0, guild.HasConquerTarget("c-9"));
+		Assert.Equal(2, guild.ConquerTargetCount);
+	}
+}

@@ -1,0 +1,383 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Mineria.Data;
+using SH.Model;
+using Xunit;
+
+/// <summary>
+/// World map and war jobs J14 to J25, on the parts that run without a hidden string.
+/// </summary>
+public class WorldMapTests
+{
+	// 200 x 200 tiles in sections of 10: 20 x 20 sections, homeland corners 3, temple 4, citadels 2.
+	private static Continent Kingdom(string id, int kind = 0)
+	{
+		return new Continent
+		{
+			Id = id,
+			Kind = kind,
+			IsEnabled = true,
+			Layout = new LabelledFieldsRecord { FirstValue = 200, SecondValue = 200, ThirdValue = 10, FourthValue = 10, FifthValue = 3, NValue = 4, OValue = 2 }
+		};
+	}
+
+	// The map and the player load from saved data through hidden names, so tests put their own in place.
+	private static WorldMap Install(params Continent[] continents)
+	{
+		var map = new WorldMap { kingdomContinents = continents, mapWidth = 200, mapHeight = 200 };
+		typeof(WorldMap).GetField("_Current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, map);
+		return map;
+	}
+
+	private static void SignIn(string id)
+	{
+		var player = (Player)RuntimeHelpers.GetUninitializedObject(typeof(Player));
+		player.Id = id;
+		typeof(Player).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, player);
+	}
+
+	private static MapCellInfo Section(string continent, int x, int y, int owner, int homelandFlags = 0)
+	{
+		return new MapCellInfo { continentId = continent, sectionX = x, sectionY = y, ownerFaction = owner, contestingFaction = owner, homelandFlags = homelandFlags };
+	}
+
+	// A 4 x 4 section grid; the corner sections carry factions 0 to 3 as the corners are numbered.
+	private static ContinentMap2 Grid(string continent)
+	{
+		var sections = new MapCellInfo[4][];
+		for (int x = 0; x < 4; x++)
+		{
+			sections[x] = new MapCellInfo[4];
+			for (int y = 0; y < 4; y++)
+			{
+				sections[x][y] = Section(continent, x, y, -1);
+			}
+		}
+		sections[0][0].ownerFaction = 0;
+		sections[3][0].ownerFaction = 1;
+		sections[3][3].ownerFaction = 2;
+		sections[0][3].ownerFaction = 3;
+		return new ContinentMap2 { continentKey = continent, sections = sections };
+	}
+
+	private static Army March(string id, string owner, int state, double secondsLeft, string targetOwner = null)
+	{
+		return new Army
+		{
+			ArmyID = id,
+			State = state,
+			Lord = new LordInfo { UserID = owner },
+			DOB = ServerClock.GetServerNow().AddSeconds(-30),
+			OperationReady = ServerClock.GetServerNow().AddSeconds(secondsLeft),
+			Target = targetOwner == null ? null : new MapCell { Lord = new LordInfo { UserID = targetOwner } }
+		};
+	}
+
+	private sealed class NoUnits : IUnitLookup, ISlotIndexed
+	{
+		public IUnitState LookupUnit(int unitId, string key) { return null; }
+		public int GetSlot() { return 1; }
+		public void SetSlot(int slot) { }
+		public void SetSlotRange(long owner, int start, int end) { }
+	}
+
+	[Fact]
+	public void J14_KingdomLayoutPlacesHomelandsTempleAndCitadels()
+	{
+		Continent kingdom = Kingdom("k1");
+		kingdom.GridX = 2;
+		kingdom.GridY = 1;
+		Install(kingdom);
+		Assert.Equal(20, kingdom.ContinentSectionWidth);
+		Assert.Equal((8L, 8L, 4L), (kingdom.GetTempleRect().X, kingdom.GetTempleRect().Y, kingdom.GetTempleRect().Width));
+		Assert.True(kingdom.IsInTemple(85, 85));
+		Assert.False(kingdom.IsInTemple(79, 85));
+		// Homeland corners by section: 0 top-left, 1 top-right, 2 bottom-right, 3 bottom-left.
+		Assert.Equal(new[] { 0, 1, 2, 3, -1 }, new[] { kingdom.GetZoneIndex(1, 1), kingdom.GetZoneIndex(18, 1), kingdom.GetZoneIndex(18, 18), kingdom.GetZoneIndex(1, 18), kingdom.GetZoneIndex(10, 10) });
+		Assert.True(kingdom.IsInHomelandZone(5, 5, 0));
+		Assert.True(kingdom.IsOutsideZone(5, 5, 1));
+		Assert.False(kingdom.IsOutsideZone(100, 100, 1));
+		// The temple comes first, then the citadels; any other section is an area of its own.
+		Assert.Equal(8L, kingdom.GetAreaAt(9, 9).X);
+		Assert.Equal((0L, 2L), (kingdom.GetAreaAt(0, 1).X, kingdom.GetAreaAt(0, 1).Width));
+		Assert.Equal((12L, 3L, 1L), (kingdom.GetAreaAt(12, 3).X, kingdom.GetAreaAt(12, 3).Y, kingdom.GetAreaAt(12, 3).Width));
+		// World positions put the continent at its grid place, 200 tiles a step.
+		UnityEngine.Vector2 world = kingdom.ToWorldPosition(new UnityEngine.Vector2(5, 7));
+		Assert.Equal((405f, 207f), (world.x, world.y));
+		Assert.Equal((5f, 7f), (kingdom.ToLocalPosition(world).x, kingdom.ToLocalPosition(world).y));
+		Assert.Equal((400L, 200L, 200L), (kingdom.BoundingBox.X, kingdom.BoundingBox.Y, kingdom.BoundingBox.Width));
+	}
+
+	[Fact]
+	public void J15_CellInfoComesFromTheSectionUnderTheTile()
+	{
+		Continent kingdom = Kingdom("k1");
+		Install(kingdom);
+		ContinentMap2 grid = Grid("k1");
+		grid.sections[2][3] = Section("k1", 2, 3, 1);
+		kingdom.MapGrid = grid;
+		// Tile (25, 37) lies in section (2, 3) with sections 10 tiles wide.
+		MapCellInfo info = kingdom.CellMap.GetCellInfo(25, 37);
+		Assert.Same(grid.sections[2][3], info);
+		Assert.Equal(1, info.OwnerFaction);
+		Assert.True(info.IsOwnedByFaction(1));
+		// While another faction contests the section, nobody owns it.
+		info.contestingFaction = 2;
+		Assert.Equal(-1, info.OwnerFaction);
+		Assert.Equal((1, 2), (info.Faction, info.OccupyFaction));
+	}
+
+	[Fact]
+	public void J16_NewBookmarkListKeepsTheOrderAndReadMarksStayOneWay()
+	{
+		var marks = new MarkCollection();
+		marks.MarksArray = new[] { new MapBookmark { Id = "a" } };
+		marks.MarksArray = new[] { new MapBookmark { Id = "b" }, new MapBookmark { Id = "a", Flags = 128 } };
+		Assert.Equal(new[] { "b", "a" }, new[] { marks.jxn[0].Id, marks.jxn[1].Id });
+		// "a" was unread before, but a read mark is never taken back.
+		Assert.True(marks.Items[1].IsRead);
+		Assert.False(marks.Items[0].IsRead);
+	}
+
+	[Fact]
+	public void J17_MarchTimesRunFromDepartureToArrival()
+	{
+		Army army = March("m1", "p1", Army.ARMY_STATE_ATTACK, 90);
+		Assert.Equal(120f, army.TotalTime, 1);
+		Assert.Equal(30f, army.ElapsedTime, 1);
+		Assert.Equal(90f, army.RemainingTime, 1);
+		Assert.True(army.IsMarching);
+		army.OperationReady = ServerClock.GetServerNow().AddSeconds(-1);
+		Assert.Equal(0f, army.RemainingTime);
+		Assert.False(army.IsMarching);
+	}
+
+	[Fact]
+	public void MarchRouteGoesAroundAWall()
+	{
+		// A wall across x = 5 with one gap at y = 8.
+		var grid = new BitGrid(10, 10);
+		for (int y = 0; y < 8; y++)
+		{
+			grid[5, y] = true;
+		}
+		IPathFinder finder = new AsyncRequestRunner<PathSearch>();
+		finder.SetMask(grid);
+		List<Point> route = finder.CheckObstructionBlocking(1, 1, 8, 1, 1, 1);
+		Assert.NotNull(route);
+		Assert.Equal((8L, 1L), (route[route.Count - 1].X, route[route.Count - 1].Y));
+		Assert.Contains(route, p => p.X >= 5 && p.Y >= 8);
+		Assert.DoesNotContain(route, p => !grid.IsWalkable((int)p.X, (int)p.Y));
+	}
+
+	[Fact]
+	public void J18_ArmiesAreSortedIntoMarchesReturnsAndInvaders()
+	{
+		SignIn("p1");
+		var inbox = new ReportInbox();
+		Army attack = March("a1", "p1", Army.ARMY_STATE_ATTACK, 60);
+		var seen = new List<Army>();
+		inbox.RegisterArmyListener(seen.Add);
+		inbox.lbv(attack);
+		inbox.lbv(March("a2", "p1", Army.ARMY_STATE_RETURN, 20));
+		inbox.lbv(March("e1", "p9", Army.ARMY_STATE_ATTACK, 40, "p1"));
+		inbox.lbv(March("e2", "p9", Army.ARMY_STATE_DISMISSED, 0, "p1"));
+		inbox.lbv();
+		Assert.Equal(3, inbox.Armies.Count);
+		Assert.Equal(2, inbox.lbo.Count);
+		Assert.Equal("a2", inbox.RecallingList[0].ArmyID);
+		Assert.Equal("e1", Assert.Single(inbox.IncomingArmies).ArmyID);
+		Assert.Equal(1, inbox.InvadingArmies.Count);
+		Assert.True(inbox.InvadingArmies.TryGetValue("e1", out Army invader));
+		Assert.Same(attack, inbox.ArmyToAttack);
+		// A later copy of an army updates the one already listed.
+		inbox.lbv(March("a1", "p1", Army.ARMY_STATE_RETURN, 10));
+		inbox.lbv();
+		Assert.Equal(Army.ARMY_STATE_RETURN, attack.State);
+		Assert.Equal(2, inbox.RecallingList.Count);
+		Assert.Null(inbox.ArmyToAttack);
+		Assert.Equal(5, seen.Count);
+		Assert.Same(attack, seen[4]);
+	}
+
+	[Fact]
+	public void J19_BattleRandomIsTheSameForTheSameTicks()
+	{
+		IUnitCollection first = GameEventQueue.Create(100, new NoUnits(), new NoUnits());
+		IUnitCollection second = GameEventQueue.Create(100, new NoUnits(), new NoUnits());
+		IUnitCollection other = GameEventQueue.Create(100, new NoUnits(), new NoUnits());
+		var values = new int[3][];
+		try
+		{
+			first.Start(new TimedEntry[0], 42, "1.1.1/1.7.7");
+			second.Start(new TimedEntry[0], 42, "1.1.1/1.7.7");
+			other.Start(new TimedEntry[0], 43, "1.1.1/1.7.7");
+			IUnitCollection[] engines = { first, second, other };
+			for (int i = 0; i < 3; i++)
+			{
+				values[i] = new int[5];
+				for (int j = 0; j < 5; j++)
+				{
+					values[i][j] = engines[i].NextRandom();
+				}
+			}
+			Assert.Equal("1.1.1/1.7.7", first.GetIntervalName());
+		}
+		finally
+		{
+			first.Stop();
+			second.Stop();
+			other.Stop();
+		}
+		Assert.Equal(values[0], values[1]);
+		Assert.NotEqual(values[0], values[2]);
+		// Units index arrays with these values, so none may be negative.
+		Assert.All(values[0], v => Assert.True(v >= 0));
+	}
+
+	[Fact]
+	public void J20_ReportsAreFiledByCategoryAndReadingLowersTheUnreadCount()
+	{
+		var inbox = new ReportInbox();
+		var attack = new MailMessage { Id = "r1", Kind = 1 };
+		var spy = new MailMessage { Id = "r2", Kind = 3, Flags = 8 };
+		inbox.Add(attack);
+		inbox.Add(spy);
+		Assert.Equal(new[] { 2, 1, 0, 1, 1 }, new[] { inbox.lbi.Count, inbox.lbj.Count, inbox.lbk.Count, inbox.lbl.Count, inbox.lbm.Count });
+		Assert.Same(spy, inbox.lbi[0]);
+		inbox.AttackUnreadCount = 4;
+		inbox.SpyUnreadCount = 1;
+		Assert.Equal(5, inbox.ReportUnreadCount);
+		inbox.MarkAsRead(attack);
+		inbox.MarkAsRead(attack);
+		Assert.Equal((1, 3), (attack.Flags, inbox.AttackUnreadCount));
+		// Deleting a report takes it out of every list.
+		inbox.lbv(spy);
+		Assert.Equal((1, 0, 0), (inbox.lbi.Count, inbox.lbl.Count, inbox.lbm.Count));
+	}
+
+	[Fact]
+	public void J21_ReplayCatchesUpFromTheContinuationPointToTheEnd()
+	{
+		var saved = new RankGroup
+		{
+			order = 7,
+			label = "1.1.1/1.7.7",
+			entries = new[] { new TimedEntry { Timestamp = 20000, Order = 5, Priority = 1 }, new TimedEntry { Timestamp = 25000, Order = 4, Priority = 2 } }
+		};
+		IUnitCollection engine = GameEventQueue.Create(100, new NoUnits(), new NoUnits());
+		var ended = new ManualResetEventSlim();
+		engine.SetEndHandler(ended.Set);
+		long length;
+		try
+		{
+			length = engine.ProcessBattleActions(saved.InitSeed, saved.PreRaidSeed, saved.Base64Replay, 3);
+			Assert.True(ended.Wait(20000));
+		}
+		finally
+		{
+			engine.Stop();
+		}
+		Assert.Equal(5000L, length);
+		Assert.Equal(17000L, engine.GetStartTime());
+		RankGroup played = ((GameEventQueue)engine).GetCombatState();
+		Assert.Equal(new[] { 5, 4 }, Array.ConvertAll(played.entries, e => e.Order));
+		Assert.Equal((7, "1.1.1/1.7.7"), (played.order, played.label));
+	}
+
+	[Fact]
+	public void ReplayWithoutAnEndGetsOneFiveSecondsAfterTheLastCommand()
+	{
+		IUnitCollection engine = GameEventQueue.Create(100, new NoUnits(), new NoUnits());
+		long length;
+		try
+		{
+			length = engine.ProcessBattleActions(new[] { new TimedEntry { Timestamp = 1000, Order = 5, Priority = 1 }, new TimedEntry { Timestamp = 3000, Order = 2, Slot = 9, Priority = 4 } }, 1, "v", 0);
+		}
+		finally
+		{
+			engine.Stop();
+		}
+		Assert.Equal(7000L, length);
+	}
+
+	[Fact]
+	public void J22_SpiesAreSpyMarchesOrDismissedArmiesWithAScout()
+	{
+		Assert.True(new Army { State = Army.ARMY_STATE_SPY }.IsSpy);
+		Assert.True(new Army { State = Army.ARMY_STATE_DISMISSED, Troops = new[] { new Troop { Type = 3 }, new Troop { Type = 9 } } }.IsSpy);
+		Assert.False(new Army { State = Army.ARMY_STATE_DISMISSED, Troops = new[] { new Troop { Type = 3 } } }.IsSpy);
+		Assert.False(new Army { State = Army.ARMY_STATE_ATTACK }.IsSpy);
+	}
+
+	[Fact]
+	public void J23_TeleportNeedsAReadyKingdomOrAWarOpenToThePlayer()
+	{
+		DateTime now = ServerClock.GetServerNow();
+		Continent closed = Kingdom("k2");
+		closed.Details = new ask { jot = -1 };
+		// A kingdom that is not ready takes only its own cities.
+		Assert.True(closed.hge("k2"));
+		Assert.False(closed.hge("k1"));
+		closed.Details.jot = 0;
+		Assert.True(closed.IsWithinRange("k1"));
+		// A realm at war is open to the kingdom linked to it, both ways, only inside the war window.
+		Continent realm = Kingdom("r1", 2);
+		realm.Details = new ask { jot = 2, jpi = now.AddHours(-1), jpl = now.AddHours(1), jpo = new[] { "p7" } };
+		Continent linked = Kingdom("k1");
+		linked.Details = new ask { jot = 0, jpf = "r1" };
+		Assert.True(realm.IsInRealmWarWith(linked));
+		Assert.True(linked.IsInRealmWarWith(realm));
+		Assert.False(realm.IsInRealmWarWith(closed));
+		Assert.True(realm.nuw("p7"));
+		Assert.False(realm.nuw("p8"));
+		realm.Details.jpl = now.AddMinutes(-1);
+		Assert.False(linked.IsInRealmWarWith(realm));
+	}
+
+	[Fact]
+	public void J24_KingdomsAreFoundByIdAndByNumber()
+	{
+		Continent first = Kingdom("k1");
+		Continent second = Kingdom("k2");
+		second.KingdomId = 7;
+		Continent arena = Kingdom("a1", 1);
+		arena.IsEnabled = false;
+		WorldMap map = Install(first, second, arena);
+		Assert.Same(second, map.FindContinent("k2"));
+		Assert.Null(map.FindContinent("k9"));
+		// The default is the last enabled continent in list order.
+		Assert.Same(second, map.Default);
+		Assert.Same(second, map.GetContinentByFactionId(7));
+		Assert.Equal((true, false, true), (first.IsKingdom, first.IsArena, arena.IsArena));
+		Assert.Equal(("k2", 7), (second.hff, second.hfi));
+	}
+
+	[Fact]
+	public void J25_GuildHomelandsWallsAndBorderFactionsOnTheGrid()
+	{
+		Continent kingdom = Kingdom("k1");
+		Install(kingdom);
+		ContinentMap2 grid = Grid("k1");
+		grid.sections[1][1].homelandFlags = 1;
+		grid.sections[1][2].homelandFlags = 1;
+		kingdom.MapGrid = grid;
+		// Borders are drawn where a claimed section meets one that is not, off the grid included.
+		Assert.True(grid.IsClaimedCell(1, 2));
+		Assert.False(grid.IsClaimedCell(2, 2));
+		Assert.False(grid.IsClaimedCell(-1, 1));
+		Assert.False(grid.IsClaimedCell(1, 4));
+		// Manors are looked up by tile.
+		Assert.True(grid.IsManor(15, 25));
+		Assert.False(grid.IsManor(25, 25));
+		Assert.Equal(new[] { 0, 1, 2, 3 }, new[] { grid.GetBorderFaction(0), grid.GetBorderFaction(1), grid.GetBorderFaction(2), grid.GetBorderFaction(3) });
+		// Walls are the tiles inside a faction border.
+		grid.FactionBorders = new[] { new Rectangle(0, 0, 30, 30), new Rectangle(170, 0, 30, 30) };
+		Assert.True(grid.IsWall(10, 10));
+		Assert.True(grid.IsWall(180, 5));
+		Assert.False(grid.IsWall(100, 100));
+	}
+}
