@@ -108,7 +108,7 @@ public static class MineriaExtensions
 
     public static Transform FindChildByName(this Transform target, string[] rgNames)
     {
-        return FindChildByName(target, rgNames, 0);
+        return FindChildByName(target, StringToGameObjectPath(string.Join("/", rgNames)), 0);
     }
 
     /// <summary>

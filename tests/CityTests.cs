@@ -4,6 +4,7 @@ using SH.Model;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class CityTests
 {
 	sealed class Tiles : ITileProvider

@@ -5,6 +5,7 @@ using Mineria.GUI;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class GuiFrameworkTests
 {
 	sealed class Row : IVirtualizedListItem, IDisposable
@@ -92,6 +93,8 @@ public class GuiFrameworkTests
 	[Fact]
 	public void DialogsStackInFrontAndCloseFromTheFront()
 	{
+		// No scene runs here (an earlier engine test may have left one registered).
+		SceneManager.RegisterCurrent(null);
 		var root = new GameObject("root");
 		var closed = new List<UIDialog>();
 		var back = UIDialog.CreateDialog<ProbeDialog>(root, "Test/Probe", 7);

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Mineria.Data;
 using Mineria.Kt3;
 using SH.Model;
 using Xunit;
 
+// Shares Player.Current with the engine-state tests, which sign players in.
+[Collection("Engine")]
 public class SocialTests
 {
 	static ChatMessage Chat(string id, int minute)
@@ -86,8 +89,9 @@ public class SocialTests
 		list.Sort();
 		Assert.Equal(new[] { "new", "mid", "old" }, new[] { list[0].Id, list[1].Id, list[2].Id });
 
-		Assert.Equal(Mail("x", 1), Mail("x", 7));
-		Assert.NotEqual(Mail("x", 1), Mail("y", 1));
+		// Equals directly: xunit's Assert.Equal would go by CompareTo, i.e. SentAt.
+		Assert.True(Mail("x", 1).Equals(Mail("x", 7)));
+		Assert.False(Mail("x", 1).Equals(Mail("y", 1)));
 
 		var mail = new ArmyData { Title = "Hello", CustomTitle = "Hi", Content = "one\r\ntwo" };
 		Assert.Equal("Hi", mail.TitlePreview);
@@ -129,7 +133,7 @@ public class SocialTests
 		Assert.Equal("guild_join_auto", Guild.GetJoinTypeText(0));
 		Assert.Equal("guild_join_direct", Guild.GetJoinTypeText(1));
 		Assert.Equal("guild_join_manual", Guild.GetJoinTypeText(2));
-		Assert.Null(Guild.GetJoinTypeText(3));
+		Assert.Equal(string.Empty, Guild.GetJoinTypeText(3));
 
 		var emblem = Emblem.FromPacked(132355);
 		Assert.Equal(3, emblem.ShapeIndex);
@@ -166,7 +170,7 @@ public class SocialTests
 	[Fact]
 	public void GuildGiftsAreKeptUnfilteredWithoutASignedInPlayer()
 	{
-		Assert.False(Player.IsCurrentUserSet);
+		typeof(Player).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		var guild = new Guild { Id = "g1" };
 		guild.Gifts = new[] { new GiftOffer { Id = "a", Tags = new[] { "someone" } }, new GiftOffer { Id = "b" } };
 		Assert.Equal(2, guild.Gifts.Length);

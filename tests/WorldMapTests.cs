@@ -10,6 +10,8 @@ using Xunit;
 /// <summary>
 /// World map and war jobs J14 to J25, on the parts that run without a hidden string.
 /// </summary>
+// Signs players in through Player.Current, which other engine-state tests share.
+[Collection("Engine")]
 public class WorldMapTests
 {
 	// 200 x 200 tiles in sections of 10: 20 x 20 sections, homeland corners 3, temple 4, citadels 2.

@@ -1,0 +1,52 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Mineria.GUI;
+using Mineria.HumanInput;
+using SH.Scene;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class StartTests
+{
+	/// <summary>
+	/// The Home scene as the engine starts it, with a player signed in and an empty map and
+	/// settings in place, since loading them from storage needs hidden keys. Its start runs up to
+	/// GameViewHelper.SetRootObject, the first line that needs a hidden string.
+	/// </summary>
+	[Fact]
+	public void HomeSceneRegistersItselfAndSetsUpIdleDetection()
+	{
+		var player = (Player)RuntimeHelpers.GetUninitializedObject(typeof(Player));
+		player.Id = "k1-1";
+		var settings = (GameSettings2)RuntimeHelpers.GetUninitializedObject(typeof(GameSettings2));
+		settings.IdleThresholdSeconds = 120f;
+		FieldInfo currentPlayer = typeof(Player).GetField("current", BindingFlags.NonPublic | BindingFlags.Static);
+		FieldInfo currentMap = typeof(WorldMap).GetField("_Current", BindingFlags.NonPublic | BindingFlags.Static);
+		FieldInfo currentSettings = typeof(GameSettings2).GetField("current", BindingFlags.NonPublic | BindingFlags.Static);
+		currentPlayer.SetValue(null, player);
+		currentMap.SetValue(null, new WorldMap { kingdomContinents = new Continent[0] });
+		currentSettings.SetValue(null, settings);
+		try
+		{
+			TouchGestureListener.IdleCallback = null;
+			var root = new GameObject("Home");
+			var scene = root.AddComponent<HomeScene>();
+			EngineLoop.Step(0.1f);
+
+			Assert.Same(scene, SceneManager.CurrentScene);
+			Assert.True(TouchGestureListener.ManualIdleDetection);
+			Assert.Equal(120f, TouchGestureListener.IdleThreshold);
+			Object.DestroyImmediate(root);
+		}
+		finally
+		{
+			currentPlayer.SetValue(null, null);
+			currentMap.SetValue(null, null);
+			currentSettings.SetValue(null, null);
+			SceneManager.RegisterCurrent(null);
+			TouchGestureListener.IdleCallback = null;
+			TouchGestureListener.ManualIdleDetection = false;
+		}
+	}
+}
