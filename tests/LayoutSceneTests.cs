@@ -8,9 +8,10 @@ using Xunit;
 
 /// <summary>
 /// J45: the layout editor on the engine stand-ins. The test builds the scene's objects under the
-/// names the scene looks up. The player, the building table and a city's name can't be set through
-/// their setters (they read hidden strings), so the test puts them in place by their fields.
-/// Start stops at its default view (CityBase.Name's setter), so views come from the reply handler.
+/// names the scene looks up (no OverlayUI: GameViewHelper.SetRootObject reads a hidden string for
+/// it). The player and the building table can't be set through their setters (hidden strings), so
+/// the test puts them in place by their fields. Start stops at its default view (CityBase.Name's
+/// setter), so views come in through the reply handler.
 /// </summary>
 [Collection("Engine")]
 public class LayoutSceneTests : IDisposable
