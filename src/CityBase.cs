@@ -3507,7 +3507,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 	public void dzo(Player player, Building building, int itemId) { SpeedUpBuildingWithItem(player, building, itemId); }
 	public void dzo(EventHandler callback) { RegisterLayoutChanged(callback); }
 	public void dzp(EventHandler callback) { UnregisterLayoutChanged(callback); }
-	public void OnCALLBACK_BuildingUpgradeCreate(Building building) { Upgrade(Player.Current, building); }
+	public void OnCALLBACK_BuildingUpgradeCreate(Building building) { CancelConstruction(building); }
 	public void OnCALLBACK_BuildingUpgradeExpedite(Building building) { SpeedUpUpgrade(Player.Current, building); }
 	public bool dzo(long buildingType, int x, int y) { return Construct(buildingType, x, y); }
 	public void AddTechChangedListener(TechChangedHandler callback) { RegisterTechChanged(callback); }

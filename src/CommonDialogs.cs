@@ -163,10 +163,17 @@ public sealed partial class TroopSelectionDialog : UIDialog
 	}
 
 	/// <summary>
-	/// The formation view keeps no chosen amounts, so a confirmed amount changes nothing here.
+	/// A confirmed amount dismisses that many of the touched troop, from the wounded list when it
+	/// is a wounded troop.
 	/// </summary>
 	private void OnValueChanged(object sender, EventArgs e)
 	{
+		var amount = (TroopAmountDialog)sender;
+		var troop = new Troop() { Type = amount.GetTroop().Type, Level = amount.GetTroop().Level, Amount = amount.GetSelectedAmount() };
+		if (_page.woundedTroops.Contains(amount.GetTroop()))
+			_page.DismissWoundedTroop(troop);
+		else
+			_page.DismissTroop(troop);
 	}
 
 	/// <summary>

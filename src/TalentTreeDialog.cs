@@ -388,6 +388,8 @@ public sealed partial class TalentTreeDialog : UIDialog, IHostedDialog, IHostedD
 		internal void OnNodeClick(GameObject sender)
 		{
 			Owner.SetSelectedNode(Node);
+			Vector3 pos = UICamera.current.GetComponent<Camera>().WorldToScreenPoint(sender.transform.position) / AppEnvironment.GetManualScale();
+			HeroSkillUpgradeDialog.Show(new Rect(pos.x - 60, pos.y - 60, 120, 120), Owner._arenaInfo, Node.GetUnit(), Owner._gateType);
 		}
 	}
 
