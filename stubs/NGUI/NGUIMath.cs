@@ -27,7 +27,7 @@ public static class NGUIMath
 					}
 					else
 					{
-						b.Encapsulate(new Bounds(p, Vector3.zero));
+						b.Encapsulate(p);
 					}
 				}
 			}

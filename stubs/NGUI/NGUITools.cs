@@ -5,21 +5,22 @@ using UnityEngine;
 
 public static class NGUITools
 {
-	/// <summary>Adds a copy of the prefab under the parent, at the parent's origin and on its layer.</summary>
+	/// <summary>Adds a copy of the prefab, named as the prefab, under the parent: on its layer, at its origin, unturned and unscaled.</summary>
 	public static GameObject AddChild(GameObject parent, GameObject prefab)
 	{
-		GameObject go = Object.Instantiate(prefab) as GameObject;
-		go.name = prefab.name;
-		if (parent != null)
+		GameObject copy = Object.Instantiate(prefab);
+		copy.name = prefab.name;
+		if (parent == null)
 		{
-			Transform t = go.transform;
-			t.parent = parent.transform;
-			t.localPosition = Vector3.zero;
-			t.localRotation = Quaternion.identity;
-			t.localScale = Vector3.one;
-			go.layer = parent.layer;
+			return copy;
 		}
-		return go;
+		copy.layer = parent.layer;
+		Transform pose = copy.transform;
+		pose.SetParent(parent.transform, false);
+		pose.localScale = Vector3.one;
+		pose.localRotation = Quaternion.identity;
+		pose.localPosition = Vector3.zero;
+		return copy;
 	}
 
 	/// <summary>Sends the message to every object with a script that has a method of that name.</summary>

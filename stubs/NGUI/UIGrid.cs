@@ -3,13 +3,6 @@ using UnityEngine;
 
 public class UIGrid : UIWidgetContainer
 {
-	public enum Arrangement
-	{
-		Horizontal,
-		Vertical,
-	}
-
-	public Arrangement arrangement = Arrangement.Horizontal;
 	public float cellWidth = 200f;
 	public float cellHeight = 200f;
 	/// <summary>Cells in a line before the next one starts; 0 is one endless line.</summary>
@@ -29,9 +22,7 @@ public class UIGrid : UIWidgetContainer
 			int line = maxPerLine > 0 ? index / maxPerLine : 0;
 			int cell = maxPerLine > 0 ? index % maxPerLine : index;
 			float z = child.localPosition.z;
-			child.localPosition = arrangement == Arrangement.Horizontal
-				? new Vector3(cellWidth * cell, -cellHeight * line, z)
-				: new Vector3(cellWidth * line, -cellHeight * cell, z);
+			child.localPosition = new Vector3(cellWidth * cell, -cellHeight * line, z);
 			index++;
 		}
 	}

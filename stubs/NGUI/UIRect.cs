@@ -12,7 +12,7 @@ public class UIRect : MonoBehaviour
 		public void Set(float relative, float absolute)
 		{
 			this.relative = relative;
-			this.absolute = (int)System.Math.Floor(absolute + 0.5f);
+			this.absolute = Mathf.RoundToInt(absolute);
 		}
 	}
 

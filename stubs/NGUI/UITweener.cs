@@ -103,17 +103,18 @@ public class UITweener : MonoBehaviour
 		OnUpdate(Ease(factor), isFinished);
 	}
 
+	/// <summary>Quarter and half cosine waves: slow at the start, the end, or both; 0 and 1 stay in place.</summary>
 	float Ease(float v)
 	{
-		const float pi = (float)Math.PI;
+		double quarter = v * Math.PI / 2.0;
 		switch (method)
 		{
 			case Method.EaseIn:
-				return 1f - (float)Math.Cos(v * pi * 0.5f);
+				return (float)(1.0 - Math.Cos(quarter));
 			case Method.EaseOut:
-				return (float)Math.Sin(v * pi * 0.5f);
+				return (float)Math.Sin(quarter);
 			case Method.EaseInOut:
-				return v - (float)Math.Sin(v * pi * 2f) / (pi * 2f);
+				return (float)((1.0 - Math.Cos(quarter * 2.0)) / 2.0);
 		}
 		return v;
 	}

@@ -5,7 +5,6 @@ namespace UnityEngine
 {
 	public struct jvalue
 	{
-		public IntPtr l;
 	}
 
 	public static class AndroidJNI

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Animator: keeps its parameters; nothing is animated.
+// Stand-in for the engine's Animator: keeps its float parameters; nothing is animated.
 using System.Collections.Generic;
 
 namespace UnityEngine

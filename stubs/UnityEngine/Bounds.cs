@@ -1,41 +1,33 @@
-// Stand-in for the engine's Bounds: an axis-aligned box from a center and extents.
+// Stand-in for the engine's Bounds: an axis-aligned box between two corners.
 namespace UnityEngine
 {
 	public struct Bounds
 	{
-		private Vector3 m_Center;
-		private Vector3 m_Extents;
+		public Vector3 min;
+		public Vector3 max;
 
 		public Bounds(Vector3 center, Vector3 size)
 		{
-			m_Center = center;
-			m_Extents = size * 0.5f;
+			min = center - size * 0.5f;
+			max = center + size * 0.5f;
 		}
 
-		public Vector3 center { get { return m_Center; } }
-		public Vector3 extents { get { return m_Extents; } }
-		public Vector3 size { get { return m_Extents * 2f; } }
-		public Vector3 min { get { return m_Center - m_Extents; } }
-		public Vector3 max { get { return m_Center + m_Extents; } }
+		public Vector3 center { get { return (min + max) * 0.5f; } }
+		public Vector3 size { get { return max - min; } }
+		public Vector3 extents { get { return size * 0.5f; } }
 
-		private void SetMinMax(Vector3 min, Vector3 max)
-		{
-			m_Extents = (max - min) * 0.5f;
-			m_Center = min + m_Extents;
-		}
-
+		/// <summary>Grows the box to take in the point.</summary>
 		public void Encapsulate(Vector3 point)
 		{
-			Vector3 lo = min;
-			Vector3 hi = max;
-			SetMinMax(new Vector3(Mathf.Min(lo.x, point.x), Mathf.Min(lo.y, point.y), Mathf.Min(lo.z, point.z)),
-				new Vector3(Mathf.Max(hi.x, point.x), Mathf.Max(hi.y, point.y), Mathf.Max(hi.z, point.z)));
+			min = new Vector3(Mathf.Min(min.x, point.x), Mathf.Min(min.y, point.y), Mathf.Min(min.z, point.z));
+			max = new Vector3(Mathf.Max(max.x, point.x), Mathf.Max(max.y, point.y), Mathf.Max(max.z, point.z));
 		}
 
-		public void Encapsulate(Bounds bounds)
+		/// <summary>Grows the box to take in the other box.</summary>
+		public void Encapsulate(Bounds other)
 		{
-			Encapsulate(bounds.min);
-			Encapsulate(bounds.max);
+			Encapsulate(other.min);
+			Encapsulate(other.max);
 		}
 	}
 }

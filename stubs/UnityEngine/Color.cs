@@ -45,12 +45,12 @@ namespace UnityEngine
 
 		public override int GetHashCode()
 		{
-			return r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1);
+			return System.HashCode.Combine(r, g, b, a);
 		}
 
 		public override string ToString()
 		{
-			return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+			return "Color " + r + " " + g + " " + b + " alpha " + a;
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Coroutine: a routine the frame loop steps (null, WaitForSeconds, WaitForEndOfFrame, nested IEnumerator or Coroutine, WWW until done).
+// Stand-in for the engine's Coroutine: a routine the frame loop steps (null, WaitForSeconds, nested IEnumerator or Coroutine, WWW until done).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,10 +18,10 @@ namespace UnityEngine
 		{
 		}
 
-		/// <summary>Resumes the routine if what it waits for has come: in the frame's coroutine phase, or at its end for WaitForEndOfFrame.</summary>
-		internal void Step(bool endOfFrame)
+		/// <summary>Resumes the routine in the frame's coroutine phase if what it waits for has come.</summary>
+		internal void Step()
 		{
-			if (m_done || (m_wait is WaitForEndOfFrame) != endOfFrame || (!endOfFrame && m_frame == Time.frameCount))
+			if (m_done || m_frame == Time.frameCount)
 			{
 				return;
 			}

@@ -7,10 +7,10 @@ namespace UnityEngine
 	{
 		internal static readonly List<Object> s_doomed = new List<Object>();
 
-		/// <summary>True once Application.Quit was called: Run stops.</summary>
+		/// <summary>True once Application.Quit was called: the host stops.</summary>
 		public static bool HasQuit { get; internal set; }
 
-		/// <summary>One frame: Start of new scripts, Update, coroutines, LateUpdate, end-of-frame coroutines; objects given to Destroy end after each phase.</summary>
+		/// <summary>One frame: Start of new scripts, Update, coroutines, LateUpdate; objects given to Destroy end after each phase.</summary>
 		public static void Step(float deltaTime)
 		{
 			Time.Advance(deltaTime);
@@ -24,25 +24,8 @@ namespace UnityEngine
 			}
 			Flush();
 			Each("Update");
-			Coroutines(false);
+			Coroutines();
 			Each("LateUpdate");
-			Coroutines(true);
-		}
-
-		/// <summary>Steps the given number of frames, or until Application.Quit; false once quit.</summary>
-		public static bool Run(int frames, float deltaTime = 1f / 30f)
-		{
-			for (int i = 0; i < frames && !HasQuit; i++)
-			{
-				Step(deltaTime);
-			}
-			return !HasQuit;
-		}
-
-		/// <summary>Steps frames until that much game time has passed, or until Application.Quit; false once quit.</summary>
-		public static bool RunFor(float seconds, float deltaTime = 1f / 30f)
-		{
-			return Run((int)System.Math.Ceiling(seconds / deltaTime), deltaTime);
 		}
 
 		/// <summary>Calls the method of that name (e.g. OnApplicationPause with true) on every active script, as the engine does on device events.</summary>
@@ -69,7 +52,7 @@ namespace UnityEngine
 			Flush();
 		}
 
-		private static void Coroutines(bool endOfFrame)
+		private static void Coroutines()
 		{
 			foreach (MonoBehaviour mb in MonoBehaviour.s_live.ToArray())
 			{
@@ -77,7 +60,7 @@ namespace UnityEngine
 				{
 					if (!mb.m_destroyed)
 					{
-						co.Step(endOfFrame);
+						co.Step();
 					}
 				}
 				mb.m_coroutines.RemoveAll(co => co.m_done);

@@ -214,7 +214,7 @@ namespace UnityEngine
 			}
 			if (!received)
 			{
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+				Debug.LogError("SendMessage: no script on '" + name + "' has a method " + methodName + ".");
 			}
 		}
 

@@ -17,7 +17,7 @@ namespace UnityEngine
 
 		public static Touch GetTouch(int index)
 		{
-			throw new ArgumentException("Index out of bounds.");
+			throw new ArgumentOutOfRangeException(nameof(index), "This device has no touches.");
 		}
 
 		public static bool GetKeyDown(KeyCode key)

@@ -21,7 +21,7 @@ namespace UnityEngine
 		{
 			if (!gameObject.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				Debug.LogError("StartCoroutine on '" + name + "': the object is inactive, so the coroutine does not run.");
 				return null;
 			}
 			Coroutine co = new Coroutine();

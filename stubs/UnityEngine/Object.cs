@@ -154,7 +154,7 @@ namespace UnityEngine
 		{
 			if (!original)
 			{
-				throw new ArgumentException("The Object you want to instantiate is null.");
+				throw new ArgumentException("Instantiate was given no object to copy.");
 			}
 			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
 			if (source == null)

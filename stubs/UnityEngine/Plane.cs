@@ -1,27 +1,30 @@
-// Stand-in for the engine's Plane: a normal and a distance from the origin, with ray intersection.
+// Stand-in for the engine's Plane: a unit normal through a point, with ray intersection.
 namespace UnityEngine
 {
 	public struct Plane
 	{
-		private Vector3 m_Normal;
-		private float m_Distance;
+		/// <summary>Below this, a ray counts as running along the plane.</summary>
+		private const float Parallel = 1e-6f;
+
+		private Vector3 normal;
+		private Vector3 point;
 
 		public Plane(Vector3 inNormal, Vector3 inPoint)
 		{
-			m_Normal = inNormal.normalized;
-			m_Distance = -Vector3.Dot(m_Normal, inPoint);
+			normal = inNormal.normalized;
+			point = inPoint;
 		}
 
+		/// <summary>True when the ray meets the plane ahead of its origin; enter is the distance along it, 0 for a ray along the plane.</summary>
 		public bool Raycast(Ray ray, out float enter)
 		{
-			float vdot = Vector3.Dot(ray.direction, m_Normal);
-			float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
-			if (Mathf.Abs(vdot) < 1E-06f)
+			float along = Vector3.Dot(normal, ray.direction);
+			if (Mathf.Abs(along) < Parallel)
 			{
 				enter = 0f;
 				return false;
 			}
-			enter = ndot / vdot;
+			enter = Vector3.Dot(normal, point - ray.origin) / along;
 			return enter > 0f;
 		}
 	}

@@ -32,16 +32,6 @@ namespace UnityEngine
 			return s_values.ContainsKey(key);
 		}
 
-		public static void DeleteKey(string key)
-		{
-			s_values.Remove(key);
-		}
-
-		public static void DeleteAll()
-		{
-			s_values.Clear();
-		}
-
 		public static void Save()
 		{
 		}

@@ -1,23 +1,20 @@
-// Stand-in for the engine's Ray: an origin and a normalized direction.
+// Stand-in for the engine's Ray: a start point and a unit direction.
 namespace UnityEngine
 {
 	public struct Ray
 	{
-		private Vector3 m_Origin;
-		private Vector3 m_Direction;
+		public Vector3 origin;
+		public Vector3 direction;
 
 		public Ray(Vector3 origin, Vector3 direction)
 		{
-			m_Origin = origin;
-			m_Direction = direction.normalized;
+			this.origin = origin;
+			this.direction = direction.normalized;
 		}
-
-		public Vector3 origin { get { return m_Origin; } }
-		public Vector3 direction { get { return m_Direction; } }
 
 		public Vector3 GetPoint(float distance)
 		{
-			return m_Origin + m_Direction * distance;
+			return origin + direction * distance;
 		}
 	}
 }

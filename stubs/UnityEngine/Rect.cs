@@ -3,37 +3,34 @@ namespace UnityEngine
 {
 	public struct Rect
 	{
-		private float m_XMin;
-		private float m_YMin;
-		private float m_Width;
-		private float m_Height;
+		public float x;
+		public float y;
+		public float width;
+		public float height;
 
 		public Rect(float x, float y, float width, float height)
 		{
-			m_XMin = x;
-			m_YMin = y;
-			m_Width = width;
-			m_Height = height;
+			this.x = x;
+			this.y = y;
+			this.width = width;
+			this.height = height;
 		}
 
-		public float x { get { return m_XMin; } set { m_XMin = value; } }
-		public float y { get { return m_YMin; } set { m_YMin = value; } }
-		public float width { get { return m_Width; } set { m_Width = value; } }
-		public float height { get { return m_Height; } set { m_Height = value; } }
-		public float xMin { get { return m_XMin; } }
-		public float yMin { get { return m_YMin; } }
-		public float xMax { get { return m_XMin + m_Width; } }
-		public float yMax { get { return m_YMin + m_Height; } }
-		public Vector2 center { get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); } }
+		public float xMin { get { return x; } }
+		public float yMin { get { return y; } }
+		public float xMax { get { return x + width; } }
+		public float yMax { get { return y + height; } }
+		public Vector2 center { get { return new Vector2(x + width * 0.5f, y + height * 0.5f); } }
 
+		/// <summary>True for a point inside, on the low edges included and the high edges not.</summary>
 		public bool Contains(Vector2 point)
 		{
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+			return point.x >= x && point.y >= y && point.x < xMax && point.y < yMax;
 		}
 
 		public override string ToString()
 		{
-			return string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
+			return "Rect at " + x + ", " + y + " sized " + width + " by " + height;
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's SystemInfo: a device without graphics or sensors, with fixed values.
+// Stand-in for the engine's SystemInfo: a device without graphics or sensors, with fixed values but the machine's operating system and processor.
 namespace UnityEngine
 {
 	public static class SystemInfo

@@ -67,25 +67,17 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>The direct path "a/b/c" below this transform; a placeholder adds the parts it lacks.</summary>
+		/// <summary>The direct path "a/b/c" below this transform; null where a part is missing.</summary>
 		public Transform Find(string name)
 		{
 			Transform t = this;
 			foreach (string part in name.Split('/'))
 			{
-				Transform next = t.m_children.Find(c => c.name == part && !c.m_destroyed);
-				if (next == null)
+				t = t.m_children.Find(c => c.name == part && !c.m_destroyed);
+				if (t == null)
 				{
-					if (!t.gameObject.m_placeholder || t.m_destroyed)
-					{
-						return null;
-					}
-					GameObject child = new GameObject(part, t.gameObject.m_asset);
-					next = child.transform;
-					next.m_parent = t;
-					t.m_children.Add(next);
+					return null;
 				}
-				t = next;
 			}
 			return t;
 		}

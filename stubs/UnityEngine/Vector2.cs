@@ -5,6 +5,9 @@ namespace UnityEngine
 {
 	public struct Vector2 : IEquatable<Vector2>
 	{
+		/// <summary>How far apart two vectors may be and still count as equal.</summary>
+		private const float Tolerance = 1e-5f;
+
 		public float x;
 		public float y;
 
@@ -32,14 +35,11 @@ namespace UnityEngine
 			return (a - b).magnitude;
 		}
 
+		/// <summary>The unsigned angle between the two directions in degrees, 0 to 180; 0 when either is zero.</summary>
 		public static float Angle(Vector2 from, Vector2 to)
 		{
-			float d = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-			if (d < 1E-15f)
-			{
-				return 0f;
-			}
-			return (float)(Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1f, 1f)) * 180.0 / Math.PI);
+			double turn = Math.Atan2(from.x * to.y - from.y * to.x, Dot(from, to));
+			return (float)Math.Abs(turn * 180.0 / Math.PI);
 		}
 
 		public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
@@ -56,7 +56,7 @@ namespace UnityEngine
 
 		public static bool operator ==(Vector2 a, Vector2 b)
 		{
-			return (a - b).sqrMagnitude < 9.99999944E-11f;
+			return Distance(a, b) < Tolerance;
 		}
 
 		public static bool operator !=(Vector2 a, Vector2 b)
@@ -86,12 +86,12 @@ namespace UnityEngine
 
 		public override int GetHashCode()
 		{
-			return x.GetHashCode() ^ (y.GetHashCode() << 2);
+			return HashCode.Combine(x, y);
 		}
 
 		public override string ToString()
 		{
-			return string.Format("({0:F1}, {1:F1})", x, y);
+			return "(" + x + ", " + y + ")";
 		}
 	}
 }

@@ -5,6 +5,9 @@ namespace UnityEngine
 {
 	public struct Vector3 : IEquatable<Vector3>
 	{
+		/// <summary>How far apart two vectors may be and still count as equal; shorter ones have no direction.</summary>
+		private const float Tolerance = 1e-5f;
+
 		public float x;
 		public float y;
 		public float z;
@@ -37,7 +40,7 @@ namespace UnityEngine
 			get
 			{
 				float m = magnitude;
-				return m > 1E-05f ? this / m : zero;
+				return m > Tolerance ? this / m : zero;
 			}
 		}
 
@@ -81,7 +84,7 @@ namespace UnityEngine
 
 		public static bool operator ==(Vector3 a, Vector3 b)
 		{
-			return (a - b).sqrMagnitude < 9.99999944E-11f;
+			return Distance(a, b) < Tolerance;
 		}
 
 		public static bool operator !=(Vector3 a, Vector3 b)
@@ -101,12 +104,12 @@ namespace UnityEngine
 
 		public override int GetHashCode()
 		{
-			return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
+			return HashCode.Combine(x, y, z);
 		}
 
 		public override string ToString()
 		{
-			return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z);
+			return "(" + x + ", " + y + ", " + z + ")";
 		}
 	}
 }

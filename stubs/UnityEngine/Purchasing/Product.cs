@@ -11,7 +11,7 @@ namespace UnityEngine.Purchasing
 
 		public ProductDefinition definition { get; private set; }
 		public ProductMetadata metadata { get; private set; }
-		public string receipt { get; internal set; }
-		public string transactionID { get; internal set; }
+		public string receipt { get; }
+		public string transactionID { get; }
 	}
 }

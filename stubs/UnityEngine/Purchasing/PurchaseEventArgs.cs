@@ -1,13 +1,12 @@
-// Stand-in for the engine's purchase result.
+// Stand-in for the engine's purchase result (the store stand-in completes no purchase, so none is made).
 namespace UnityEngine.Purchasing
 {
 	public class PurchaseEventArgs
 	{
-		internal PurchaseEventArgs(Product purchasedProduct)
+		private PurchaseEventArgs()
 		{
-			this.purchasedProduct = purchasedProduct;
 		}
 
-		public Product purchasedProduct { get; private set; }
+		public Product purchasedProduct { get; }
 	}
 }

@@ -5,12 +5,6 @@ namespace UnityEngine.Purchasing
 {
 	public static class UnityPurchasing
 	{
-		/// <summary>
-		/// Null (always, unless a test sets it): the next purchase fails. A test may set a receipt so
-		/// that the next purchase completes with it; it is cleared once used. No code in src/ or host/ sets it.
-		/// </summary>
-		public static string NextPurchaseReceipt;
-
 		/// <summary>Initializes at once with the configured products, which have no price.</summary>
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
@@ -33,22 +27,7 @@ namespace UnityEngine.Purchasing
 			public void InitiatePurchase(string productId, string payload)
 			{
 				Product product = Array.Find(products.all, p => p.definition.id == productId);
-				string receipt = NextPurchaseReceipt;
-				NextPurchaseReceipt = null;
-				if (product == null)
-				{
-					m_Listener.OnPurchaseFailed(null, PurchaseFailureReason.ProductUnavailable);
-				}
-				else if (receipt == null)
-				{
-					m_Listener.OnPurchaseFailed(product, PurchaseFailureReason.PurchasingUnavailable);
-				}
-				else
-				{
-					product.receipt = receipt;
-					product.transactionID = Guid.NewGuid().ToString("N");
-					m_Listener.ProcessPurchase(new PurchaseEventArgs(product));
-				}
+				m_Listener.OnPurchaseFailed(product, product == null ? PurchaseFailureReason.ProductUnavailable : PurchaseFailureReason.PurchasingUnavailable);
 			}
 
 			public void ConfirmPendingPurchase(Product product)

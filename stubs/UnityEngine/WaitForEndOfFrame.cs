@@ -1,7 +1,0 @@
-// Stand-in for the engine's WaitForEndOfFrame: a coroutine yielding it resumes at the end of the frame.
-namespace UnityEngine
-{
-	public sealed class WaitForEndOfFrame : YieldInstruction
-	{
-	}
-}
