@@ -1,5 +1,6 @@
 // The engine's part of starting the program: the persistent objects, the Home scene with its
-// script, the scene names mapped to the scene scripts, and the frame loop for a bounded time.
+// script, the scene names mapped to the scene scripts, the frame loop for a bounded time, and the
+// application's end.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -15,13 +16,14 @@ public static class Program
 	/// </summary>
 	private static readonly Dictionary<string, string> Scenes = new Dictionary<string, string>
 	{
-		{ "Home", "SH.Scene.HomeScene" },
 		{ Constants.SCENE_NAME_HOME, "SH.Scene.HomeScene" },
 		{ "Layout", "SH.Scene.LayoutScene" },
 		{ Constants.SCENE_NAME_MAIN, "SH.Scene.MainScene" },
-		{ "Splash_Scene", "SH.Scene.SplashScene" },
+		{ "Main_Scene", "SH.Scene.SplashScene" },
 		{ "ReplayScene", "SH.Scene.ReplayScene" },
 		{ "ResourceScene", "SH.Scene.ResourceScene" },
+		{ Constants.SCENE_NAME_DB_SPY, "SH.Scene.SpyScene" },
+		{ Constants.SCENE_NAME_IAP, "SH.Scene.WP8IAPScene" },
 	};
 
 	/// <summary>
@@ -36,6 +38,7 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		double seconds = args.Length > 0 ? double.Parse(args[0]) : 10;
+		SceneManager.InBuild = Scenes.ContainsKey;
 		SceneManager.Populate = (name, root) =>
 		{
 			string script;
@@ -55,7 +58,7 @@ public static class Program
 		{
 			AddScript(loader, script);
 		}
-		SceneManager.LoadScene("Home");
+		SceneManager.LoadScene(Constants.SCENE_NAME_HOME);
 
 		Stopwatch clock = Stopwatch.StartNew();
 		double last = 0;
@@ -67,6 +70,10 @@ public static class Program
 			last = now;
 		}
 		Console.WriteLine("Host: stopped after {0:0.0} s, {1} frames", clock.Elapsed.TotalSeconds, Time.frameCount);
+		// The engine ends the application: the scripts get OnApplicationQuit, then the process ends,
+		// whatever threads still run.
+		Application.Quit();
+		Environment.Exit(0);
 		return 0;
 	}
 

@@ -4,7 +4,7 @@
 public static class Constants
 {
 	public const string SCENE_NAME_HOME = "Home_Scene";
-	public const string SCENE_NAME_MAIN = "Main_Scene";
+	public const string SCENE_NAME_MAIN = "Home";
 	public const string SCENE_NAME_IAP = "IAP_Scene";
 	public const string SCENE_NAME_DB_SPY = "Spy_Scene";
 }

@@ -39,19 +39,26 @@ public sealed class StartupController : DisposableObject
 	}
 
 	/// <summary>
-	/// Opens the socket at the address that ServerSettings gives, registers the handlers of the
-	/// server's pushes and of the socket's own events, then logs in.
+	/// Opens a new socket at the address that ServerSettings builds (a second start drops the one
+	/// before, with its handlers), registers the handlers of the server's pushes and of the
+	/// socket's own events, then logs in.
 	/// </summary>
 	public void Start(bool tutorialFinished)
 	{
 		_ReportProgress(0.2f, 0.4f);
-		string url = ServerSettings.GetServerUrl();
+		ManagedSocket.RemoveAll(true);
+		string url = ServerSettings.BuildLoginUrl();
 		ManagedSocket socket = ManagedSocket.GetOrCreate(url, url);
 		socket.RegisterHandler(-1, () => new ResponseHandler());
 		socket.RegisterHandler(-3, () => new ZoneOverlay());
 		socket.RegisterHandler(-4, () => new BattleSceneEntry());
+		socket.RegisterHandler(700, () => new ReportRequest());
+		socket.RegisterHandler(701, () => new MapUpdateRequest());
 		socket.RegisterHandler(702, () => new SyncResponseHandler());
+		socket.RegisterHandler(703, () => new GuildUpdateRequest());
+		socket.RegisterHandler(704, () => new ChatHistoryRequest2());
 		socket.RegisterHandler(705, () => new ProfileSyncRequest());
+		socket.RegisterHandler(706, () => new LoginRequest());
 
 		Player player = Player.Current;
 		new ConnectRequest()

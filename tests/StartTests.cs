@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Mineria.GUI;
@@ -47,6 +48,38 @@ public class StartTests
 			SceneManager.RegisterCurrent(null);
 			TouchGestureListener.IdleCallback = null;
 			TouchGestureListener.ManualIdleDetection = false;
+		}
+	}
+
+	/// <summary>
+	/// NavigateTo's second name: the incoming scene shows it as its loading overlay until its
+	/// FinishLoading, unless the build holds a scene of that name, which then loads instead.
+	/// </summary>
+	[Fact]
+	public void NavigationShowsTheOverlayOnTheIncomingSceneOrLoadsTheLoadingScene()
+	{
+		var build = new Dictionary<string, System.Type> { { "Layout", typeof(LayoutScene) }, { Constants.SCENE_NAME_DB_SPY, typeof(SpyScene) } };
+		UnityEngine.SceneManagement.SceneManager.InBuild = build.ContainsKey;
+		UnityEngine.SceneManagement.SceneManager.Populate = (name, root) => root.AddComponent(build[name]);
+		try
+		{
+			SceneManager.NavigateTo("Layout", "Move");
+			EngineLoop.Step(0.1f);
+			var layout = Assert.IsType<LayoutScene>(SceneManager.CurrentScene);
+			Assert.True(layout.IsLoadingVisible);
+			layout.FinishLoading();
+			Assert.False(layout.IsLoadingVisible);
+
+			SceneManager.NavigateTo(Constants.SCENE_NAME_MAIN, Constants.SCENE_NAME_DB_SPY);
+			EngineLoop.Step(0.1f);
+			Assert.False(Assert.IsType<SpyScene>(SceneManager.CurrentScene).IsLoadingVisible);
+			Object.DestroyImmediate(SceneManager.CurrentScene.gameObject);
+		}
+		finally
+		{
+			UnityEngine.SceneManagement.SceneManager.InBuild = null;
+			UnityEngine.SceneManagement.SceneManager.Populate = null;
+			SceneManager.RegisterCurrent(null);
 		}
 	}
 }

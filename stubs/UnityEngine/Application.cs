@@ -32,6 +32,12 @@ namespace UnityEngine
 
 		public static int targetFrameRate { get; set; } = -1;
 
+		/// <summary>Whether the build holds a scene of that name, as the host says.</summary>
+		public static bool CanStreamedLevelBeLoaded(string levelName)
+		{
+			return SceneManagement.SceneManager.InBuild != null && SceneManagement.SceneManager.InBuild(levelName);
+		}
+
 		/// <summary>No browser here: the URL is written to the log.</summary>
 		public static void OpenURL(string url)
 		{

@@ -9,6 +9,7 @@ namespace Mineria.GUI
 	public static class SceneManager
 	{
 		private static BaseScene _currentScene;
+		private static string _loadingName;
 
 		public static BaseScene CurrentScene
 		{
@@ -22,11 +23,17 @@ namespace Mineria.GUI
 		}
 
 		/// <summary>
-		/// Called by each scene when it starts, and with null when the application ends.
+		/// Called by each scene when it starts, and with null when the application ends. The scene
+		/// that starts shows the loading overlay that its navigation named, until it hides it.
 		/// </summary>
 		public static void RegisterCurrent(BaseScene scene)
 		{
 			_currentScene = scene;
+			if (scene != null)
+			{
+				scene.ShowLoading(_loadingName);
+				_loadingName = null;
+			}
 		}
 
 		public static void NavigateTo(string sceneName)
@@ -35,15 +42,18 @@ namespace Mineria.GUI
 		}
 
 		/// <summary>
-		/// The scene that runs now shows the loading overlay loadingName, if one is given, while
-		/// sceneName loads.
+		/// Loads sceneName, which shows the loading overlay loadingName while it loads. Where the
+		/// build holds a scene named loadingName (the spy report, the purchase check), that scene
+		/// loads instead, and leads on to sceneName by its own calls.
 		/// </summary>
 		public static void NavigateTo(string sceneName, string loadingName)
 		{
-			if (_currentScene != null)
+			if (loadingName != null && UnityEngine.Application.CanStreamedLevelBeLoaded(loadingName))
 			{
-				_currentScene.ShowLoading(loadingName);
+				sceneName = loadingName;
+				loadingName = null;
 			}
+			_loadingName = loadingName;
 			UnityEngine.SceneManagement.SceneManager.LoadScene(sceneName);
 		}
 	}

@@ -8,6 +8,9 @@ namespace UnityEngine.SceneManagement
 		/// <summary>The host's part: puts the scene's content (its script) on the scene's blank root, given the scene's name.</summary>
 		public static Action<string, GameObject> Populate;
 
+		/// <summary>The host's part: whether the build holds a scene of that name (Application.CanStreamedLevelBeLoaded).</summary>
+		public static Predicate<string> InBuild;
+
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
 		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
