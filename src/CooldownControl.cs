@@ -34,6 +34,9 @@ public sealed class CooldownControl : Mineria.GUI.UIControl, IUpdatable {
         submitSprite = body.GetChild<UISprite>("btn-submit");
         submitLabel = body.GetChild<UILabel>("btn-submit", "Label");
         body.GetChild("btn-submit").GetEventListener().onClick = submitClickHandler ?? (submitClickHandler = OnSubmitClicked);
+        // Loads the last submit time, as CooldownButtonControl loads its last change.
+        ServerRequest<PlayerActionRequest, CityOverviewResponse> request = new GuildSearchRequest().WithRequest(new PlayerActionRequest { Key = AppEnvironment.GetDeviceId() });
+        request.SetFailureHandler(request.GetFailureHandler() + OnInfoLoaded);
         Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Window);
         OnUpdate();
     }
@@ -98,6 +101,12 @@ public sealed class CooldownControl : Mineria.GUI.UIControl, IUpdatable {
                     submitCollider.enabled = true;
                 }
             }
+        }
+    }
+
+    private void OnInfoLoaded(CityOverviewResponse response, ManagedSocket socket) {
+        if (Mineria.Network.BaseResponse.SUCCESS(response)) {
+            lastSubmitTime = response.ServerTime;
         }
     }
 

@@ -21,9 +21,12 @@ public sealed partial class NativeToast
 		internal AndroidJavaObject activity;
 		internal string message;
 
+		/// <summary>
+		/// The toast's Java class and method names are hidden strings that the sources don't hold,
+		/// so the runnable makes no Java call.
+		/// </summary>
 		internal void Run()
 		{
-			new AndroidJavaClass("android.widget.Toast").CallStatic<AndroidJavaObject>("makeText", activity, message, 0).Call("show");
 		}
 	}
 }

@@ -135,13 +135,15 @@ public partial class TimedEventPanel : Mineria.GUI.UIControl, IUpdatable {
         public ClickContext() {
         }
         /// <summary>
-        /// The details button goes to the event's ranking tab, the guild button to the guild tab.
+        /// In LeaderboardPanel's tab order: the details button goes to the tab with the event's
+        /// goals or banners (MemberListControl2, or ReinforcementPanel's list in an event without
+        /// a leaderboard), the guild button to MemberListControl's guild and member lists.
         /// </summary>
         internal void OnDetailsClicked(UnityEngine.GameObject sender) {
-            Source.SelectIndex(1);
+            Source.SelectIndex(Owner.Schedule.TimeOffsets.IsLeaderboard ? 1 : 2);
         }
         internal void OnGuildButtonClicked(UnityEngine.GameObject sender) {
-            Source.SelectIndex(2);
+            Source.SelectIndex(Owner.Schedule.TimeOffsets.IsLeaderboard ? 2 : 1);
         }
     }
 }

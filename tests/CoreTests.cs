@@ -1,7 +1,13 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Mineria.Audio;
 using Mineria.Data;
+using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class CoreTests
 {
 	class Cell : ObservableEntity
@@ -38,5 +44,35 @@ public class CoreTests
 		cell.EndUpdate();
 		cell.Level = 3;
 		Assert.Equal(new[] { "", "Level" }, names);
+	}
+
+	[Fact]
+	public void MusicSwitchStopsThePlayingMusicAndSkipsMusicWhileOff()
+	{
+		// The settings dialog's music button, with the indicator its callback moves.
+		var button = new GameObject("Button_EnableMusic");
+		var indicator = new GameObject("Indicator");
+		indicator.transform.parent = button.transform;
+		indicator.AddComponent<UISprite>();
+		object dialog = RuntimeHelpers.GetUninitializedObject(typeof(AudioSettingsDialog));
+		MethodInfo toggle = typeof(AudioSettingsDialog).GetMethod("EnableMusicCallback", BindingFlags.NonPublic | BindingFlags.Instance);
+		try
+		{
+			AudioManager.EnableMusic = true;
+			AudioManager.PlayMusic("SH/BGM_Battle");
+			AudioSource music = Object.FindObjectsOfType<AudioSource>().Single(s => s.clip != null && s.clip.name == "BGM_Battle");
+			Assert.True(music.isPlaying && music.loop);
+
+			toggle.Invoke(dialog, new object[] { button });
+			Assert.False(music.isPlaying);
+			AudioManager.PlayMusic("Open");
+			Assert.False(music.isPlaying);
+			Assert.Equal("BGM_Battle", music.clip.name);
+		}
+		finally
+		{
+			AudioManager.EnableMusic = true;
+			Object.DestroyImmediate(button);
+		}
 	}
 }
