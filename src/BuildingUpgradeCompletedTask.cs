@@ -12,12 +12,4 @@ public sealed class BuildingUpgradeCompletedTask : CityOverviewResponse {
 	public SH.Model.LordInfo fgz { get { return Lord; } }
 	[Singleton]
 	public int ifk { get { return StatusCode; } }
-	/// <summary>
-	/// Other names (guessed from FriendGiftList's use): the gift the reply carries (I) and its
-	/// armies (H).
-	/// </summary>
-	[Singleton]
-	public GiftOffer fu { get { return Research; } }
-	[Singleton]
-	public SH.Model.Army[] fs { get { return Armies; } }
 }

@@ -2,9 +2,7 @@ using System.ComponentModel;
 using Mineria.Data;
 using Mineria.GUI;
 using UnityEngine;
-using SH.Model;
 
-using afy = BlockingDialog;
 using da = ListItemFactory13;
 using bbn = ListItemView;
 
@@ -57,31 +55,14 @@ public sealed class FriendGiftList : UIControl {
     // Selecting the null placeholder does nothing.
     var b = a.Data as GiftOffer;
     if (b != null) {
-      var c = BlockingDialog.CreateBlockingDialog();
+      // The gift dialog opens empty and shows the gift the server answers with.
+      var c = ReferralGiftDialog.OpenReferralGift((GiftOffer)null);
       var d = new AccountRequestBody();
       d.bop(b.Id);
-      // The handler runs with whatever response arrives; a null response leaves the blocking
-      // dialog untouched.
       new AsnRequest().WithRequest(d).SetFailureHandler(delegate(BuildingUpgradeCompletedTask e, ManagedSocket f) {
-        if (e != null) {
-          if (e.fu != null && e.fu.fup != null) {
-            c.Fleets = e.fu.fup;
-          }
-          if (e.fs != null) {
-            c.fhk = e.fs;
-          }
-          c.HomeMap = b.cce;
-          c.fhn = b.cce;
-          // A sender identity is filled in only when the gift carries a non-empty short code.
-          if (b.ccg != null && b.ccg.Length > 0) {
-            c.fhq = new LordInfo() {
-              Name = b.ccf,
-              ShortCode = b.ccg
-            };
-            c.VisibleName = c.fhq.Name;
-          }
+        if (Mineria.Network.BaseResponse.SUCCESS(e) && !c.IsDisposed) {
+          c.SetSelection(e.Research);
           AppEnvironment.fmq("DIALOG_POINT_INFO_ENTITY");
-          afy.hgs(c);
         }
       });
     }

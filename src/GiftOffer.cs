@@ -51,18 +51,6 @@ public sealed class GiftOffer
 	public string GiftId { get { return Id; } }
 
 	/// <summary>
-	/// Other names, as a mail's: the sender, the title and the message; fup is the items.
-	/// </summary>
-	[Singleton]
-	public LordInfo cce { get { return Sender; } }
-	[Singleton]
-	public string ccf { get { return Title; } }
-	[Singleton]
-	public string ccg { get { return Message; } }
-	[Singleton]
-	public Item[] fup { get { return Items; } }
-
-	/// <summary>
 	/// A stored 0 reads as -1 once the offer has expired; other states are returned unchanged.
 	/// </summary>
 	[Singleton]

@@ -1073,7 +1073,12 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 		{
 			if (BaseResponse.SUCCESS(response))
 			{
-				onComplete();
+				Player.Current.CurrentGuild = response.Troops;
+				Player.Current.GuildInfo = response.Guild;
+				if (onComplete != null)
+				{
+					onComplete();
+				}
 			}
 		}
 	}

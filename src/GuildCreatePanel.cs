@@ -238,12 +238,17 @@ public sealed partial class GuildCreatePanel : UIControl
         }
 
         /// <summary>
-        /// The new guild reaches the player through the sync that follows, which rebuilds the
-        /// guild dialog.
+        /// The created guild becomes the player's, and the guild dialog reopens on it.
         /// </summary>
         internal void lgz(PlayerSyncResponse response, ManagedSocket socket)
         {
             gameId.CloseDialog();
+            if (Mineria.Network.BaseResponse.SUCCESS(response))
+            {
+                Player.Current.CurrentGuild = response.Troops;
+                Player.Current.GuildInfo = response.Guild;
+                owner.guildDialog.ReopenDialog();
+            }
         }
     }
 }

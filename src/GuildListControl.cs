@@ -21,9 +21,7 @@ public sealed class GuildListControl : UIControl
         /// <summary>
         /// Requests to join the guild are displayed.
         /// </summary>
-        MemberRequest,
-        Applicants,
-        Invited
+        MemberRequest
     }
 
     #endregion Enums

@@ -807,25 +807,6 @@ public sealed class BlockingDialog : Mineria.GUI.UIDialog
         return Mineria.GUI.UIDialog.CreateDialog<BlockingDialog>(GameViewHelper.GetRootObject(), StringTable.Get(-474668993));
     }
 
-    /// <summary>
-    /// What a friend gift's reply tells about its sender (set by FriendGiftList before afy.hgs).
-    /// The dialog that showed them is not in the sources, so nothing reads them yet.
-    /// </summary>
-    public SH.Model.Item[] Fleets { get; set; }
-    public SH.Model.Army[] fhk { get; set; }
-    public SH.Model.LordInfo HomeMap { get; set; }
-    public SH.Model.LordInfo fhn { get; set; }
-    public SH.Model.LordInfo fhq { get; set; }
-    public string VisibleName { get; set; }
-
-    /// <summary>
-    /// Ends the wait for a friend gift's reply (FriendGiftList names this afy.hgs).
-    /// </summary>
-    public static void hgs(BlockingDialog dialog)
-    {
-        dialog.Close();
-    }
-
     public static BlockingDialog.Question keh()
     {
         return new BlockingDialog.Question();

@@ -100,7 +100,7 @@ public sealed class TabbedDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
             {
                 Key = StringTable.Get(-474669149),
                 Title = Localization.Get(StringTable.Get(-474669135)),
-                IconPath = StringTable.Get(-474671707),
+                IconName = StringTable.Get(-474671707),
                 IconSize = new Vector2(58f, 76f),
                 Callback = delegate
                 {
@@ -111,7 +111,7 @@ public sealed class TabbedDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
             {
                 Key = StringTable.Get(-474669179),
                 Title = Localization.Get(StringTable.Get(-474658629)),
-                IconPath = StringTable.Get(-474658675),
+                IconName = StringTable.Get(-474658675),
                 IconSize = new Vector2(104f, 66f),
                 Callback = delegate
                 {
@@ -248,10 +248,6 @@ public sealed class TabbedDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
     {
         #region Property
         public Action Callback;
-        public string Key;
-        public string Title;
-        public string IconPath;
-        public Vector2 IconSize;
         #endregion
     }
     #endregion

@@ -1060,12 +1060,12 @@ namespace SH.GUI.Dialog
 
 		private void _OnReceivedApplicationsClicked()
 		{
-			_SetAndShowUI(new GuildListControl(_changeControlGrid, this, GuildListControl.GuildListMode.Applicants));
+			_SetAndShowUI(new GuildListControl(_changeControlGrid, this, GuildListControl.GuildListMode.MemberRequest));
 		}
 
 		private void _OnSentInvitesClicked()
 		{
-			_SetAndShowUI(new GuildListControl(_changeControlGrid, this, GuildListControl.GuildListMode.Invited));
+			_SetAndShowUI(new GuildListControl(_changeControlGrid, this, GuildListControl.GuildListMode.Members));
 		}
 
 		private void _OnSearchPlayersClicked()
