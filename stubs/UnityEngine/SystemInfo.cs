@@ -1,4 +1,4 @@
-// Stand-in for the engine's SystemInfo: a device without graphics or sensors, with fixed values but the machine's operating system and processor.
+// Stand-in for the engine's SystemInfo: a device without graphics or sensors, with fixed values but the machine's name, operating system and processor.
 namespace UnityEngine
 {
 	public static class SystemInfo
@@ -6,14 +6,14 @@ namespace UnityEngine
 		public static string deviceModel { get { return "Standalone"; } }
 		public static string deviceName { get { return "Standalone"; } }
 
-		/// <summary>The engine's value where no identifier is available.</summary>
-		public static string deviceUniqueIdentifier { get { return "n/a"; } }
+		/// <summary>No device identifier here: the machine's name stands for one.</summary>
+		public static string deviceUniqueIdentifier { get { return System.Environment.MachineName; } }
 		public static string operatingSystem { get { return System.Runtime.InteropServices.RuntimeInformation.OSDescription; } }
 		public static int processorCount { get { return System.Environment.ProcessorCount; } }
 		public static string processorType { get { return System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString(); } }
 		public static int systemMemorySize { get { return 0; } }
-		public static string graphicsDeviceName { get { return "Null Device"; } }
-		public static string graphicsDeviceVersion { get { return "NULL 1.0 [1.0]"; } }
+		public static string graphicsDeviceName { get { return "None"; } }
+		public static string graphicsDeviceVersion { get { return "None"; } }
 		public static int graphicsMemorySize { get { return 0; } }
 		public static int graphicsShaderLevel { get { return 0; } }
 		public static int maxTextureSize { get { return 8192; } }

@@ -1065,7 +1065,7 @@ namespace SH.GUI.Dialog
 
 		private void _OnSentInvitesClicked()
 		{
-			_SetAndShowUI(new GuildListControl(_changeControlGrid, this, GuildListControl.GuildListMode.Members));
+			_SetAndShowUI(new GuildListControl(_changeControlGrid, this, GuildListControl.GuildListMode.MemberRequest));
 		}
 
 		private void _OnSearchPlayersClicked()
