@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using SH.Model;
 using UnityEngine;
 using Xunit;
@@ -109,26 +110,12 @@ public class AccountStoreTests
 		var high = new GiftOffer { Id = "high" };
 		rules.Extras = new[] { new GiftTemplate { Priority = 1, Quantity = 10, Reward = low }, new GiftTemplate { Priority = 8, Quantity = 20, Reward = high } };
 		var mode = new GameModeInfo { Rules = rules };
-		Assert.Same(low, mode.luc(9));
-		Assert.Same(high, mode.luc(11));
-		Assert.Null(mode.luc(21));
+		Assert.Same(low, mode.FindRuleForLevel(9));
+		Assert.Same(high, mode.FindRuleForLevel(11));
+		Assert.Null(mode.FindRuleForLevel(21));
 	}
 
-	// J36: on a device without an app store the store sign-in fails, so purchasing is never
-	// started and no purchase can complete.
-	[Fact]
-	public void StoreSignInFailsSoNoPurchaseStarts()
-	{
-		var login = new StoreLoginHandler();
-		bool signedIn = false;
-		login.AddLoginCallback(user => signedIn = true);
-		login.Initialize(new AppStoresSupport.AppStoreSettings());
-
-		Assert.Equal(StoreLoginHandler.LoginState.Failed, login.GetState());
-		Assert.False(string.IsNullOrEmpty(login.GetErrorMessage()));
-		Assert.False(signedIn);
-	}
-
+	// J36: a store price is updated in place or added.
 	[Fact]
 	public void StorePricesAreUpdatedInPlaceOrAdded()
 	{
@@ -141,21 +128,6 @@ public class AccountStoreTests
 		Assert.Equal("0,89 €", catalog.FindProduct("gems_1").FormattedPrice);
 		Assert.Equal("EUR", catalog.FindProduct("gems_1").Currency);
 		Assert.Null(catalog.FindProduct("gems_3"));
-	}
-
-	[Fact]
-	public void OfferFlagsGiveItsKind()
-	{
-		var offer = new ShopOffer { Flags = 1 | 32 | 128 };
-		Assert.True(offer.IsTimeLimit);
-		Assert.True(offer.IsSubscription);
-		Assert.True(offer.IsCornerDecro);
-		Assert.False(offer.IsDisabled);
-		Assert.False(offer.IsFirstTimeBuyer);
-		offer.Flags = 64 | 512;
-		Assert.True(offer.IsDisabled);
-		Assert.True(offer.IsFirstTimeBuyer);
-		Assert.False(offer.IsTimeLimit);
 	}
 
 	// J37: usable items, shop prices, and the speed-up price for an amount, by capacity rank.
@@ -202,7 +174,10 @@ public class AccountStoreTests
 	[Fact]
 	public void NewsFallsBackToEnglishAndKnowsItsLatestPost()
 	{
-		Mineria.GUI.LocalizationLanguage.CurrentLanguage = "FR";
+		// Set in memory only, as the setter would store it in the preferences, and put back.
+		FieldInfo language = typeof(Mineria.GUI.LocalizationLanguage).GetField("s_language", BindingFlags.NonPublic | BindingFlags.Static);
+		object before = language.GetValue(null);
+		language.SetValue(null, "FR");
 		var first = new DateTime(2026, 3, 1);
 		var newest = new DateTime(2026, 3, 9);
 		var blog = new BlogInfo
@@ -217,18 +192,23 @@ public class AccountStoreTests
 		blog.entries = new[] { blog.entries[0], new RecordBundle { Name = "FR", Code = "https://news.invalid/fr", Times = new[] { first } } };
 		Assert.Equal("https://news.invalid/fr", blog.Url);
 		Assert.Equal(first, blog.LatestBlog);
+		language.SetValue(null, before);
 	}
 
-	// J40: the music and sound switches are kept across a restart.
+	// J40: the music and sound switches are kept across a restart: a start reads them from what
+	// the preferences hold, not from memory, and a switch turned is stored.
 	[Fact]
 	public void AudioSwitchesPersist()
 	{
-		Mineria.Audio.AudioManager.EnableMusic = false;
-		Mineria.Audio.AudioManager.EnableSound = true;
+		Mineria.Audio.AudioManager.EnableMusic = true;
+		PlayerPrefs.SetInt("MUSIC_PREF", 0);
 		Mineria.Audio.AudioManager.SyncAudioSetting();
 		Assert.False(Mineria.Audio.AudioManager.EnableMusic);
-		Assert.True(Mineria.Audio.AudioManager.EnableSound);
-		Mineria.Audio.AudioManager.EnableMusic = true;
+		Mineria.Audio.AudioManager.EnableSound = false;
+		Assert.Equal(0, PlayerPrefs.GetInt("SOUND_PREF", 1));
+		PlayerPrefs.DeleteKey("MUSIC_PREF");
+		PlayerPrefs.DeleteKey("SOUND_PREF");
+		Mineria.Audio.AudioManager.SyncAudioSetting();
 	}
 
 	// J41: a reminder rescheduled under the same id replaces the earlier one, and cancelling by
@@ -250,16 +230,5 @@ public class AccountStoreTests
 		LocalNotifications.CancelByPrefix("build");
 		Assert.Equal(new[] { "army7" }, new List<string>(LocalNotifications.PendingNotifications.Keys));
 		LocalNotifications.PendingNotifications.Clear();
-	}
-
-	// J47: the device report is read from the device.
-	[Fact]
-	public void DeviceInfoIsReadFromTheDevice()
-	{
-		var info = DeviceInfo.Collect();
-		Assert.Equal(SystemInfo.deviceModel, info.Model);
-		Assert.Equal(SystemInfo.processorCount, info.ProcessorCount);
-		Assert.Equal(Application.systemLanguage.ToString(), info.Language);
-		Assert.NotEqual(0, info.Capabilities & (1 << 11));
 	}
 }

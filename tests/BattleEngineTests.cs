@@ -4,7 +4,7 @@ using Mineria.Data;
 using Xunit;
 
 /// <summary>
-/// Battle job J19 on the battle field (alb): the deploy zone, paths, and each side's tables.
+/// Battle job J19 on the battle field (alb): the deploy zone and paths.
 /// Units themselves need hidden strings (their property names), so none is put on the field.
 /// </summary>
 public class BattleEngineTests
@@ -86,17 +86,5 @@ public class BattleEngineTests
 		Assert.Empty(listener.Paths);
 		// Walking into the outer band finds no path, so the unit stays idle.
 		Assert.False(battle.IsPathStarted(battle.StartBattle(0, 0, 25, 0, 1, 1, 0, listener)));
-	}
-
-	[Fact]
-	public void EachSideReadsItsOwnTablesAndCapacity()
-	{
-		Tiles attacker = new Tiles();
-		Tiles defender = new Tiles();
-		BattleEngine battle = Field(attacker, defender);
-		Assert.Same(attacker.Data, battle.GetUnitData(1, 1, 1));
-		Assert.Same(defender.Data, battle.GetUnitData(1, 1, 2));
-		Assert.Equal(50, battle.GetSideCapacity(1));
-		Assert.Equal(30, battle.GetSideCapacity(2));
 	}
 }

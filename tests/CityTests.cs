@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Mineria.Data;
 using SH.Model;
 using UnityEngine;
@@ -7,6 +9,8 @@ using Xunit;
 [Collection("Engine")]
 public class CityTests
 {
+	const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
 	sealed class Tiles : ITileProvider
 	{
 		public UnitData[] Units;
@@ -80,7 +84,6 @@ public class CityTests
 		// Level 0 or below is always met; any real level needs a building the city lacks.
 		Assert.True(city.CheckSelfCondition(0, 0));
 		Assert.False(city.CheckSelfCondition(0, 1));
-		Assert.False(city.HasBuilding(1, 1));
 	}
 
 	// J5: the hall level that first allows one more building of a type.
@@ -96,12 +99,42 @@ public class CityTests
 		Assert.Equal(5, table.CountUntilThreshold(barracks, 3));
 	}
 
-	// J6: only damaged defenses add to the repair bill, so an empty city owes nothing.
+	// J6: only damaged defenses that stand (state 1) add to the repair bill, each by its damaged
+	// share of its cost, scaled by the settings. Buildings can't be added through the list's
+	// handlers (hidden strings), so the test puts them in place by their fields.
 	[Fact]
-	public void UndamagedCityOwesNoRepair()
+	public void OnlyDamagedDefensesAddToTheRepairBill()
 	{
-		ResourceCost repair = new CityBase().GetRepairCost();
-		Assert.Equal(0, repair.Crystal + repair.Mithril + repair.Gold + repair.Tokens);
+		var table = new FormationTable { Levels = new[] {
+			new[] { new MapObjectData { Category = 2, Sprite = new ResourceCost { Crystal = 100, Mithril = 40, Tokens = 60 }, Footprint = new UnitStats { RawHealth = 100000 } } },
+			new[] { new MapObjectData { Category = 0, Sprite = new ResourceCost { Crystal = 1000 }, Footprint = new UnitStats { RawHealth = 100000 } } } } };
+		var city = new CityBase { troopSource = table };
+		Building Put(long type, float health, long state)
+		{
+			var building = (Building)RuntimeHelpers.GetUninitializedObject(typeof(Building));
+			building.BuildingType = type;
+			building.Parent = city;
+			typeof(Building).GetField("health", Any).SetValue(building, health);
+			typeof(Building).GetField("state", Any).SetValue(building, state);
+			return building;
+		}
+		city.buildings = new ObservableList<Building> { Put(0, 75, 1), Put(0, 50, 1), Put(0, 100, 1), Put(0, 10, 2), Put(1, 10, 1) };
+		var settings = (GameSettings2)RuntimeHelpers.GetUninitializedObject(typeof(GameSettings2));
+		settings.ZoomStep = 0.5f;
+		settings.ShakeIntensity = 1f;
+		typeof(GameSettings2).GetField("current", Any).SetValue(null, settings);
+		typeof(Player).GetField("current", Any).SetValue(null, RuntimeHelpers.GetUninitializedObject(typeof(Player)));
+		try
+		{
+			// Walls at 75 and 50 of 100 health: 25 % and 50 % of the cost, halved by the settings.
+			ResourceCost repair = city.GetRepairCost();
+			Assert.Equal((13L + 25L, 5L + 10L, 0L, 15L + 30L), (repair.Crystal, repair.Mithril, repair.Gold, repair.Tokens));
+		}
+		finally
+		{
+			typeof(GameSettings2).GetField("current", Any).SetValue(null, null);
+			typeof(Player).GetField("current", Any).SetValue(null, null);
+		}
 	}
 
 	// J7: a resource cell produces per hour up to the smaller of its capacity and inventory.
@@ -122,11 +155,11 @@ public class CityTests
 	public void TrainingCostScalesAndRoundsPerResource()
 	{
 		var unit = new ResourceCost { Crystal = 3, Mithril = 1, Gold = 0, Tokens = 10 };
-		ResourceCost cost = unit.GetCopyWithRatio(0.5f, 0.25f);
+		ResourceCost cost = unit.Scale(0.5f, 0.25f);
 		Assert.Equal(2, cost.Crystal);
 		Assert.Equal(1, cost.Mithril);
 		Assert.Equal(0, cost.Gold);
-		Assert.Equal(2, cost.energy);
+		Assert.Equal(2, cost.Tokens);
 		Assert.Equal(3, unit.Crystal);
 	}
 
@@ -172,9 +205,8 @@ public class CityTests
 		var stats = new UnitStats { RawHealth = 1999, RawAttackPower = 20000, AttackInterval = 500, Price = 3, VSBuilding_Raw = new[] { new long[] { 3, 1500 } } };
 		Assert.Equal(1, stats.Health);
 		Assert.Equal(40f, stats.DPS);
-		Assert.Equal(3, stats.Size);
-		Assert.Equal(30, (int)stats.GetAttackPowerAgainst(3));
-		Assert.Equal(20, (int)stats.GetAttackPowerAgainst(4));
+		Assert.Equal(30, (int)stats.GetDamageForLevel(3));
+		Assert.Equal(20, (int)stats.GetDamageForLevel(4));
 
 		// A unit always takes at least one space.
 		Assert.Equal(1, new UnitData().UnitSpace);

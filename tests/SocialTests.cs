@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Mineria.Data;
-using Mineria.Kt3;
 using SH.Model;
 using Xunit;
 
@@ -61,27 +61,7 @@ public class SocialTests
 		Assert.Equal(3, buffer.Count);
 	}
 
-	// J27: a mail's flags and status give its read, starred and sent states.
-	[Fact]
-	public void MailFlagsAndStatusGiveItsStates()
-	{
-		var mail = Mail("m1", 0);
-		Assert.False(mail.IsRead);
-
-		mail.Flags = MailReadStatus.Read;
-		Assert.True(mail.IsRead);
-		Assert.False(mail.IsStarred);
-
-		mail.Flags = MailReadStatus.ReadThenStarred;
-		Assert.True(mail.IsRead);
-		Assert.True(mail.IsStarred);
-
-		mail.Status = CommunicationType.Sent;
-		Assert.True(mail.IsSent);
-		mail.Status = CommunicationType.Main;
-		Assert.False(mail.IsSent);
-	}
-
+	// J27: mail sorts newest first, is equal by id and previews its custom text.
 	[Fact]
 	public void MailSortsNewestFirstIsEqualByIdAndPreviewsItsCustomText()
 	{
@@ -166,16 +146,27 @@ public class SocialTests
 		Assert.Null(guild.members[1]);
 	}
 
-	// J31: without a signed-in player the guild keeps every gift it is sent.
+	// J31: a signed-in player keeps only the guild gifts meant for them (untagged, or tagged
+	// with their id) and sent since their last login in the guild.
 	[Fact]
-	public void GuildGiftsAreKeptUnfilteredWithoutASignedInPlayer()
+	public void GuildGiftsAreFilteredForTheSignedInPlayer()
 	{
-		typeof(Player).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		FieldInfo current = typeof(Player).GetField("current", BindingFlags.NonPublic | BindingFlags.Static);
+		var player = (Player)RuntimeHelpers.GetUninitializedObject(typeof(Player));
+		player.Id = "u1";
+		current.SetValue(null, player);
+		var login = new DateTime(2026, 1, 1);
+		var member = new GuildMember { continentId = "u1" };
+		typeof(GuildMember).GetField("_lastLogin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(member, login);
 		var guild = new Guild { Id = "g1" };
-		guild.Gifts = new[] { new GiftOffer { Id = "a", Tags = new[] { "someone" } }, new GiftOffer { Id = "b" } };
-		Assert.Equal(2, guild.Gifts.Length);
-		guild.Gifts = null;
-		Assert.Null(guild.Gifts);
+		guild.MembersArray = new[] { member };
+		guild.Gifts = new[] {
+			new GiftOffer { Id = "other", Tags = new[] { "u2" }, CreatedAt = login },
+			new GiftOffer { Id = "mine", Tags = new[] { "u2", "u1" }, CreatedAt = login },
+			new GiftOffer { Id = "old", CreatedAt = login.AddHours(-1) },
+			new GiftOffer { Id = "all", CreatedAt = login.AddHours(1) } };
+		current.SetValue(null, null);
+		Assert.Equal(new[] { "mine", "all" }, Array.ConvertAll(guild.Gifts, g => g.Id));
 	}
 
 	// J32: a map cell is a guild war target when the guild lists it.

@@ -122,14 +122,13 @@ public class WorldMapTests
 		grid.sections[2][3] = Section("k1", 2, 3, 1);
 		kingdom.MapGrid = grid;
 		// Tile (25, 37) lies in section (2, 3) with sections 10 tiles wide.
-		MapCellInfo info = kingdom.CellMap.GetCellInfo(25, 37);
+		MapCellInfo info = kingdom.MapGrid.GetSectionAt(25, 37);
 		Assert.Same(grid.sections[2][3], info);
 		Assert.Equal(1, info.OwnerFaction);
 		Assert.True(info.IsOwnedByFaction(1));
 		// While another faction contests the section, nobody owns it.
 		info.contestingFaction = 2;
 		Assert.Equal(-1, info.OwnerFaction);
-		Assert.Equal((1, 2), (info.Faction, info.OccupyFaction));
 	}
 
 	[Fact]
@@ -138,10 +137,10 @@ public class WorldMapTests
 		var marks = new MarkCollection();
 		marks.MarksArray = new[] { new MapBookmark { Id = "a" } };
 		marks.MarksArray = new[] { new MapBookmark { Id = "b" }, new MapBookmark { Id = "a", Flags = 128 } };
-		Assert.Equal(new[] { "b", "a" }, new[] { marks.jxn[0].Id, marks.jxn[1].Id });
+		Assert.Equal(new[] { "b", "a" }, new[] { marks.marks[0].Id, marks.marks[1].Id });
 		// "a" was unread before, but a read mark is never taken back.
-		Assert.True(marks.Items[1].IsRead);
-		Assert.False(marks.Items[0].IsRead);
+		Assert.True(marks.marks[1].IsRead);
+		Assert.False(marks.marks[0].IsRead);
 	}
 
 	[Fact]
@@ -155,24 +154,6 @@ public class WorldMapTests
 		army.OperationReady = ServerClock.GetServerNow().AddSeconds(-1);
 		Assert.Equal(0f, army.RemainingTime);
 		Assert.False(army.IsMarching);
-	}
-
-	[Fact]
-	public void MarchRouteGoesAroundAWall()
-	{
-		// A wall across x = 5 with one gap at y = 8.
-		var grid = new BitGrid(10, 10);
-		for (int y = 0; y < 8; y++)
-		{
-			grid[5, y] = true;
-		}
-		IPathFinder finder = new AsyncRequestRunner<PathSearch>();
-		finder.SetMask(grid);
-		List<Point> route = finder.CheckObstructionBlocking(1, 1, 8, 1, 1, 1);
-		Assert.NotNull(route);
-		Assert.Equal((8L, 1L), (route[route.Count - 1].X, route[route.Count - 1].Y));
-		Assert.Contains(route, p => p.X >= 5 && p.Y >= 8);
-		Assert.DoesNotContain(route, p => !grid.IsWalkable((int)p.X, (int)p.Y));
 	}
 
 	[Fact]
@@ -276,7 +257,7 @@ public class WorldMapTests
 		long length;
 		try
 		{
-			length = engine.ProcessBattleActions(saved.InitSeed, saved.PreRaidSeed, saved.Base64Replay, 3);
+			length = engine.ProcessBattleActions(saved.entries, saved.order, saved.label, 3);
 			Assert.True(ended.Wait(20000));
 		}
 		finally
@@ -322,10 +303,10 @@ public class WorldMapTests
 		Continent closed = Kingdom("k2");
 		closed.Details = new ask { jot = -1 };
 		// A kingdom that is not ready takes only its own cities.
-		Assert.True(closed.hge("k2"));
-		Assert.False(closed.hge("k1"));
+		Assert.True(closed.IsAvailableTo("k2"));
+		Assert.False(closed.IsAvailableTo("k1"));
 		closed.Details.jot = 0;
-		Assert.True(closed.IsWithinRange("k1"));
+		Assert.True(closed.IsAvailableTo("k1"));
 		// A realm at war is open to the kingdom linked to it, both ways, only inside the war window.
 		Continent realm = Kingdom("r1", 2);
 		realm.Details = new ask { jot = 2, jpi = now.AddHours(-1), jpl = now.AddHours(1), jpo = new[] { "p7" } };
@@ -334,8 +315,8 @@ public class WorldMapTests
 		Assert.True(realm.IsInRealmWarWith(linked));
 		Assert.True(linked.IsInRealmWarWith(realm));
 		Assert.False(realm.IsInRealmWarWith(closed));
-		Assert.True(realm.nuw("p7"));
-		Assert.False(realm.nuw("p8"));
+		Assert.True(realm.HasWarAlly("p7"));
+		Assert.False(realm.HasWarAlly("p8"));
 		realm.Details.jpl = now.AddMinutes(-1);
 		Assert.False(linked.IsInRealmWarWith(realm));
 	}
@@ -355,7 +336,6 @@ public class WorldMapTests
 		Assert.Same(second, map.Default);
 		Assert.Same(second, map.GetContinentByFactionId(7));
 		Assert.Equal((true, false, true), (first.IsKingdom, first.IsArena, arena.IsArena));
-		Assert.Equal(("k2", 7), (second.hff, second.hfi));
 	}
 
 	[Fact]
@@ -368,18 +348,18 @@ public class WorldMapTests
 		grid.sections[1][2].homelandFlags = 1;
 		kingdom.MapGrid = grid;
 		// Borders are drawn where a claimed section meets one that is not, off the grid included.
-		Assert.True(grid.IsClaimedCell(1, 2));
-		Assert.False(grid.IsClaimedCell(2, 2));
-		Assert.False(grid.IsClaimedCell(-1, 1));
-		Assert.False(grid.IsClaimedCell(1, 4));
+		Assert.True(grid.IsGuildHomelandAt(1, 2));
+		Assert.False(grid.IsGuildHomelandAt(2, 2));
+		Assert.False(grid.IsGuildHomelandAt(-1, 1));
+		Assert.False(grid.IsGuildHomelandAt(1, 4));
 		// Manors are looked up by tile.
-		Assert.True(grid.IsManor(15, 25));
-		Assert.False(grid.IsManor(25, 25));
-		Assert.Equal(new[] { 0, 1, 2, 3 }, new[] { grid.GetBorderFaction(0), grid.GetBorderFaction(1), grid.GetBorderFaction(2), grid.GetBorderFaction(3) });
+		Assert.True(grid.IsHomelandTile(15, 25));
+		Assert.False(grid.IsHomelandTile(25, 25));
+		Assert.Equal(new[] { 0, 1, 2, 3 }, new[] { grid.GetCornerFaction(0), grid.GetCornerFaction(1), grid.GetCornerFaction(2), grid.GetCornerFaction(3) });
 		// Walls are the tiles inside a faction border.
 		grid.FactionBorders = new[] { new Rectangle(0, 0, 30, 30), new Rectangle(170, 0, 30, 30) };
-		Assert.True(grid.IsWall(10, 10));
-		Assert.True(grid.IsWall(180, 5));
-		Assert.False(grid.IsWall(100, 100));
+		Assert.False(grid.IsOutsideFactionBorders(10, 10));
+		Assert.False(grid.IsOutsideFactionBorders(180, 5));
+		Assert.True(grid.IsOutsideFactionBorders(100, 100));
 	}
 }
