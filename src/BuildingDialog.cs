@@ -131,7 +131,7 @@ public sealed class BuildingDialog : ControlRowDialog
         controls = new ClickableControl[]
         {
             new BuildingHeaderControl(container, this),
-            new BuildingStatsControl(container, this),
+            new TechnologyResearchButton(container, this),
             new TroopSummaryControl(container, this),
             new ArmyCountPanel(container, this),
             new BarrackBoostPanel(container, this),

@@ -21,7 +21,16 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
             owner.CloseDialog();
         }
 
+        /// <summary>
+        /// Like the gem upgrade, the price shown on the button is confirmed before the gems are
+        /// spent.
+        /// </summary>
         internal void OnGemRepairClicked(UnityEngine.GameObject target)
+        {
+            MessageDialog.CreateMessageWithLabel(Localization.Get(StringTable.Get(-474654838)), Localization.Get(StringTable.Get(-474654831)), StringTable.Get(-474654593), repairCost).AddDismissListener(new System.Action(BuyRepair));
+        }
+
+        private void BuyRepair()
         {
             if (owner._building != null)
                 owner._city.BuyRepair(Player.Current, owner._building);

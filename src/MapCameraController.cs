@@ -1,11 +1,13 @@
 using Mineria.Data;
+using Mineria.HumanInput;
 using SH.Model;
 using UnityEngine;
 
 /// <summary>
 /// The world map's camera: it keeps the camera over GridPosition (tile units), gives the tiles in
 /// view as ViewRect, and holds the selected tile and cell and the attack and teleport area
-/// switches. Each change raises PropertyChanged under the property's name.
+/// switches. Each change raises PropertyChanged under the property's name. While enabled, a drag
+/// moves the map, a pinch or the wheel zooms and a tap selects the tile.
 /// </summary>
 public sealed class MapCameraController : ObservableEntity
 {
@@ -19,6 +21,9 @@ public sealed class MapCameraController : ObservableEntity
 	private bool mShowAttackArea;
 	private bool mShowTeleportArea;
 	private bool mIsEnabled = true;
+	private float mZoom = 0.5f;
+	private float mOnTouchZoom;
+	private Vector2 mOnTouchGridPosition;
 
 	public MapCameraController(GameObject root, Camera camera, Transform container)
 	{
@@ -27,6 +32,20 @@ public sealed class MapCameraController : ObservableEntity
 		// The camera keeps its height and tilt; only the ground point under the screen centre
 		// moves.
 		mCameraOffset = mCamera.transform.position - ScreenGeometry.GetScreenCenter(mCamera);
+
+		TouchGestureListener.RegisterDragHandler(TouchTargets.Everything, _HandleDrag);
+		TouchGestureListener.RegisterPinchHandler(TouchTargets.Everything, _HandlePinch);
+		TouchGestureListener.RegisterScrollWheelHandler(TouchTargets.Everything, _HandleScrollWheel);
+		TouchGestureListener.RegisterTapHandler(TouchTargets.Everything, _HandleTap);
+	}
+
+	protected override void _DisposeInternal()
+	{
+		TouchGestureListener.UnregisterDragHandler(_HandleDrag);
+		TouchGestureListener.UnregisterPinchHandler(_HandlePinch);
+		TouchGestureListener.UnregisterScrollWheelHandler(_HandleScrollWheel);
+		TouchGestureListener.UnregisterTapHandler(_HandleTap);
+		base._DisposeInternal();
 	}
 
 	public Vector2 GridPosition
@@ -37,12 +56,34 @@ public sealed class MapCameraController : ObservableEntity
 		}
 		set
 		{
-			mCamera.transform.position = ScreenGeometry.GridToWorld(value) + mCameraOffset;
+			mCamera.transform.position = ScreenGeometry.GridToWorld(value) + mCameraOffset * (0.5f + mZoom);
 			Rect bounds = ScreenGeometry.GetScreenBoundsRect(mCamera);
-			BeginUpdate();
-			_SetProperty(ref mGridPosition, value);
+			// Raised one by one, ViewRect first, so that a move is not taken for a change of every
+			// property (a new selection among them).
 			_SetProperty("ViewRect", ref mViewRect, new Rectangle((long)bounds.x, (long)bounds.y, (long)Mathf.Ceil(bounds.width), (long)Mathf.Ceil(bounds.height)));
-			EndUpdate();
+			_SetProperty(ref mGridPosition, value);
+		}
+	}
+
+	/// <summary>
+	/// 0 brings the camera to half its distance in the scene from the ground point under the screen
+	/// centre, 1 takes it to one and a half times; the scene's own distance is 0.5.
+	/// </summary>
+	public float Zoom
+	{
+		get
+		{
+			return mZoom;
+		}
+		set
+		{
+			value = Mathf.Clamp01(value);
+			if (mZoom != value)
+			{
+				mZoom = value;
+				GridPosition = mGridPosition;
+				_NotifyPropertyChanged("Zoom");
+			}
 		}
 	}
 
@@ -65,7 +106,11 @@ public sealed class MapCameraController : ObservableEntity
 		}
 		set
 		{
+			// ContinentManager selects the known cell there, which MapController and MapActionDialog
+			// read; this camera keeps the same cell.
+			ContinentManager.Instance.drq(value);
 			_SetProperty(ref mSelectedGrid, value);
+			_SetProperty("SelectedMapCell", ref mSelectedMapCell, ContinentManager.Instance.SelectedMapCell);
 		}
 	}
 
@@ -77,7 +122,7 @@ public sealed class MapCameraController : ObservableEntity
 		}
 		set
 		{
-			_SetProperty(ref mSelectedMapCell, value);
+			SelectedGrid = value.MapLocation;
 		}
 	}
 
@@ -139,5 +184,60 @@ public sealed class MapCameraController : ObservableEntity
 	public void FollowArmy(Army army)
 	{
 		GridPosition = army.CurrentDisplayLocation;
+	}
+
+	/// <summary>
+	/// The ground point under the finger stays under it: the view moves back by the grid distance
+	/// the finger has gone since the drag started.
+	/// </summary>
+	private bool _HandleDrag(TouchGesturePhase phase, Vector3 start, Vector3 end)
+	{
+		if (mIsEnabled)
+		{
+			if (phase == TouchGesturePhase.Start)
+			{
+				mOnTouchGridPosition = mGridPosition;
+			}
+			GridPosition = mOnTouchGridPosition + ScreenGeometry.ScreenToGridFloat(mCamera, start) - ScreenGeometry.ScreenToGridFloat(mCamera, end);
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Spreading the fingers zooms in: a spread grown by the screen's width goes from the farthest
+	/// view to the nearest.
+	/// </summary>
+	private bool _HandlePinch(TouchGesturePhase phase, Vector3 startOne, Vector3 startTwo, Vector3 endOne, Vector3 endTwo)
+	{
+		if (mIsEnabled)
+		{
+			if (phase == TouchGesturePhase.Start)
+			{
+				mOnTouchZoom = mZoom;
+			}
+			Zoom = mOnTouchZoom - (Vector3.Distance(endOne, endTwo) - Vector3.Distance(startOne, startTwo)) / Screen.width;
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// As in the city, only when no full-screen dialog covers the map; the wheel forward zooms in.
+	/// </summary>
+	private bool _HandleScrollWheel(float amount)
+	{
+		if (mIsEnabled && !GameViewHelper.HasFullScreenDialog())
+		{
+			Zoom = mZoom - (amount > 0 ? 0.05f : -0.05f);
+		}
+		return false;
+	}
+
+	private bool _HandleTap(Vector3 point)
+	{
+		if (mIsEnabled)
+		{
+			SelectedGrid = ScreenGeometry.ScreenToGridPosition(mCamera, point);
+		}
+		return false;
 	}
 }

@@ -26,7 +26,6 @@ public sealed class MarkCollection : ObservableEntity
 	}
 
 	[StringKey("A")]
-	[Singleton]
 	public MapBookmark[] MarksArray
 	{
 		get

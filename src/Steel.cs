@@ -1235,9 +1235,16 @@ public sealed partial class KingdomListPanel : Mineria.GUI.UIControl
             {
             }
 
+            /// <summary>
+            /// The reply's player is the new account, which the game switches to.
+            /// </summary>
             internal void OnResponse(CityOverviewResponse response, ManagedSocket socket)
             {
                 ResourceHelper.DestroyAndClear(ref this.dialog);
+                if (Mineria.Network.BaseResponse.SUCCESS(response))
+                {
+                    SH.Scene.SplashScene.OpenWithPlayer(response.Player);
+                }
             }
         }
     }

@@ -168,14 +168,21 @@ public sealed partial class SummonPortraitDialog : UIDialog
 		}
 
 		/// <summary>
-		/// The selected portrait's code becomes the player's portrait.
+		/// A newly selected portrait is sent with request 162 behind a wait dialog; the reply sets it
+		/// as the player's portrait.
 		/// </summary>
 		internal void OnConfirmClicked(GameObject sender)
 		{
 			int index = Owner.GetSelectedIndex();
-			if (index >= 0)
+			if (index >= 0 && index != Owner.m_CurrentIndexHighlighted)
 			{
-				Portrait.PortraitID = Owner.m_Lords[index].Code;
+				var portraitContext = new PortraitInitContext();
+				portraitContext.Context = this;
+				portraitContext.PortraitCode = Owner.m_Lords[index].Code;
+				portraitContext.WaitDialog = BlockingDialog.CreateBlockingDialog();
+				var body = new AccountRequestBody();
+				body.SetKey(portraitContext.PortraitCode);
+				new FlagRequestHandler().WithRequest(body).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(portraitContext.OnPortraitChanged));
 			}
 			Owner.CloseDialog();
 		}
@@ -188,6 +195,15 @@ public sealed partial class SummonPortraitDialog : UIDialog
 
 			public PortraitInitContext()
 			{
+			}
+
+			internal void OnPortraitChanged(BuildingUpgradeCompletedTask response, ManagedSocket socket)
+			{
+				WaitDialog.CloseDialog();
+				if (Mineria.Network.BaseResponse.SUCCESS(response))
+				{
+					Context.Portrait.PortraitID = PortraitCode;
+				}
 			}
 		}
 	}

@@ -1218,7 +1218,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			{
 				ContinentManager.Instance.drr(response.ArmyData);
 				Player.Current.Report.lbv(response.ArmyData);
-				this.garrison.Gold -= this.goldCost;
+				Player.Current.MainCity.Gold -= this.goldCost;
 				for (int i = 0; i < this.troops.Length; i++)
 				{
 					Troop.RemoveTroop(this.garrison.troops, this.troops[i], true);
@@ -1277,7 +1277,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			{
 				ContinentManager.Instance.drr(response.ArmyData);
 				Player.Current.Report.lbv(response.ArmyData);
-				this.owner.targetFriendly.Gold -= this.owner._requiredGold;
+				Player.Current.MainCity.Gold -= this.owner._requiredGold;
 				for (int i = 0; i < this.troops.Length; i++)
 				{
 					Troop.RemoveTroop(this.owner.targetFriendly.troops, this.troops[i], true);
@@ -1300,7 +1300,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			{
 				ContinentManager.Instance.drr(response.ArmyData);
 				Player.Current.Report.lbv(response.ArmyData);
-				this.owner.targetFriendly.Gold -= this.owner._requiredGold;
+				Player.Current.MainCity.Gold -= this.owner._requiredGold;
 				for (int i = 0; i < this.troops.Length; i++)
 				{
 					Troop.RemoveTroop(this.owner.targetFriendly.troops, this.troops[i], true);

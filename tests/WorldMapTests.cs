@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Mineria.Data;
+using Mineria.HumanInput;
 using SH.Model;
 using Xunit;
 
@@ -142,6 +143,55 @@ public class WorldMapTests
 		// "a" was unread before, but a read mark is never taken back.
 		Assert.True(marks.Items[1].IsRead);
 		Assert.False(marks.Items[0].IsRead);
+	}
+
+	// Fires a gesture at the handlers registered with the listener, as its frame update does.
+	private static void Fire(string handlers, params object[] args)
+	{
+		object listener = typeof(TouchGestureListener).GetProperty("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		foreach (object entry in (System.Collections.IEnumerable)typeof(TouchGestureListener).GetField(handlers, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(listener))
+		{
+			((Delegate)entry.GetType().GetField("Handler").GetValue(entry)).DynamicInvoke(args);
+		}
+	}
+
+	[Fact]
+	public void MapCameraDragsZoomsAndHandsATappedCellToTheActionDialog()
+	{
+		Install(Kingdom("k1"));
+		MapCell city = MapCell.Create(MapCell.MAP_CELL_TYPE_CITY, 5, 5, 1, "k1");
+		city.LastUpdate = DateTime.UtcNow;
+		ContinentManager.Instance.drq(city, MapCell.MAP_CELL_CHANGE_NEW);
+		var eye = new UnityEngine.GameObject("MapCamera").AddComponent<UnityEngine.Camera>();
+		eye.transform.position = new UnityEngine.Vector3(0f, 10f, 0f);
+		eye.transform.rotation = UnityEngine.Quaternion.Euler(90f, 0f, 0f);
+		var map = new MapCameraController(eye.gameObject, eye, new UnityEngine.GameObject("Marks").transform) { GridPosition = new UnityEngine.Vector2(5.5f, 5.5f) };
+		try
+		{
+			var centre = new UnityEngine.Vector3(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2, 0f);
+			var aside = centre + new UnityEngine.Vector3(100f, 40f, 0f);
+			// The ground point under the finger stays under it.
+			UnityEngine.Vector2 ground = ScreenGeometry.ScreenToGridFloat(eye, centre);
+			Fire("_rgDragHandler", TouchGesturePhase.Start, centre, centre);
+			Fire("_rgDragHandler", TouchGesturePhase.Progress, centre, aside);
+			UnityEngine.Vector2 moved = ScreenGeometry.ScreenToGridFloat(eye, aside);
+			Assert.Equal((Math.Round(ground.x, 3), Math.Round(ground.y, 3)), (Math.Round(moved.x, 3), Math.Round(moved.y, 3)));
+			// Spreading two fingers zooms in.
+			Fire("_rgPinchHandler", TouchGesturePhase.Start, centre, aside, centre, aside);
+			Fire("_rgPinchHandler", TouchGesturePhase.Progress, centre, aside, centre - new UnityEngine.Vector3(200f, 0f, 0f), aside);
+			Assert.True(map.Zoom < 0.5f);
+			// A tap selects the known cell in ContinentManager, where MapController and MapActionDialog read it.
+			map.GridPosition = new UnityEngine.Vector2(5.5f, 5.5f);
+			Fire("_rgTapHandler", centre);
+			Assert.Same(city, ContinentManager.Instance.SelectedMapCell);
+			Assert.Same(city, map.SelectedMapCell);
+		}
+		finally
+		{
+			ResourceHelper.DestroyAndClear(ref map);
+			ContinentManager.Release();
+			UnityEngine.Object.DestroyImmediate(eye.gameObject);
+		}
 	}
 
 	[Fact]

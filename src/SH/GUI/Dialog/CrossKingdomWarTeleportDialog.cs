@@ -83,7 +83,7 @@ namespace SH.GUI.Dialog
 			CloseDialog();
 			if (jumpToMap)
 			{
-				SH.Scene.MainScene.SetMapViewPosition(Player.Current.MainCity.MapLocation);
+				SH.Scene.MainScene.FocusTileAt(Player.Current.MainCity.Continent, new Vector2((float)Player.Current.MainCity.TileX, (float)Player.Current.MainCity.TileY));
 			}
 		}
 
