@@ -58,7 +58,10 @@ public class JobTests
 			UserBatchCommand.Execute(201, "build", now);
 			UserBatchCommand.Execute(225, "repair", now);
 			Assert.Empty(sent);
-			EngineLoop.RunFor(0.5f);
+			for (int i = 0; i < 5; i++)
+			{
+				EngineLoop.Step(0.1f);
+			}
 
 			IItemHandler batch = Assert.Single(sent).Handler();
 			Assert.Equal(100, batch.ActionCode);
@@ -83,11 +86,20 @@ public class JobTests
 		root.AddComponent<UIRoot>().manualHeight = 1536;
 		// The tab's prefab with the list its code looks up, wired as a list view is.
 		GameObject prefab = (GameObject)Resources.Load("GuildViewDialog");
-		GameObject list = prefab.transform.Find("Group/AbilitiesList").gameObject;
+		GameObject list = prefab;
+		foreach (string name in new[] { "Group", "AbilitiesList" })
+		{
+			GameObject child = new GameObject(name);
+			child.transform.parent = list.transform;
+			list = child;
+		}
+		list.AddComponent<UIWidget>();
 		var view = list.AddComponent<VirtualizedListView>();
 		view.Panel = list.AddComponent<UIPanel>();
 		view.ScrollView = list.AddComponent<UIScrollView>();
-		view.Container = list.transform.Find("Content").gameObject.AddComponent<UIWidget>();
+		GameObject content = new GameObject("Content");
+		content.transform.parent = list.transform;
+		view.Container = content.AddComponent<UIWidget>();
 		var dialog = new GuildDialog();
 		typeof(GuildDialog).GetField("_data", Any).SetValue(dialog, new Guild { Id = "g7" });
 		try

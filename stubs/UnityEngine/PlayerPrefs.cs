@@ -32,6 +32,11 @@ namespace UnityEngine
 			return s_values.ContainsKey(key);
 		}
 
+		public static void DeleteKey(string key)
+		{
+			s_values.Remove(key);
+		}
+
 		public static void Save()
 		{
 		}
