@@ -91,11 +91,11 @@ public sealed class ActionButtonControl : UIControl
     {
         if (this._state != null)
         {
-            UIObject.GetChild<UILabel>(StringTable.Get(-474622391)).text = this._state.Label;
+            UIObject.GetChild<UILabel>(StringTable.Get(-474622391)).text = this._state.OptionalString;
             // A count of zero or less hides the count badge.
-            if (this._state.Count > 0)
+            if (this._state.Optional2DLimit > 0)
             {
-                UIObject.GetChild<UILabel>(StringTable.Get(-474635804), StringTable.Get(-474624785)).text = this._state.Count.ToString(StringTable.Get(-474631807));
+                UIObject.GetChild<UILabel>(StringTable.Get(-474635804), StringTable.Get(-474624785)).text = this._state.Optional2DLimit.ToString(StringTable.Get(-474631807));
                 UIObject.GetChild(StringTable.Get(-474635804)).SetActive(true);
             }
             else
@@ -103,9 +103,9 @@ public sealed class ActionButtonControl : UIControl
                 UIObject.GetChild(StringTable.Get(-474635804)).SetActive(false);
             }
             UISprite icon = UIObject.GetChild<UISprite>(StringTable.Get(-474635681));
-            icon.spriteName = this._state.IconSprite;
-            icon.width = (int)this._state.IconSize.x;
-            icon.height = (int)this._state.IconSize.y;
+            icon.spriteName = this._state.IconName;
+            icon.width = (int)this._state.Optional2DVector.x;
+            icon.height = (int)this._state.Optional2DVector.y;
             UIObject.GetChild(StringTable.Get(-474640567)).SetActive(this._state.IsHighlighted);
             // Anchors are reset after the icon size changes so the layout follows.
             WidgetLayoutHelper.ResetAnchors(UIObject);

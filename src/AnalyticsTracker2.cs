@@ -28,8 +28,6 @@ public sealed class AnalyticsTracker2 : Mineria.Data.DisposableObject
     /// Double-checked lock. The outer test skips locking once the instance exists; the inner test
     /// stops two threads from both creating one.
     /// </summary>
-    public static AnalyticsTracker2 Instance() { return GetInstance(); }
-
     public static AnalyticsTracker2 GetInstance()
     {
         if (instance == null)
@@ -121,8 +119,6 @@ public sealed class AnalyticsTracker2 : Mineria.Data.DisposableObject
         SendCustomEvent(eventName, data);
     }
 
-    public void AddTimeNotification(long level, System.TimeSpan accountAge) { TrackDuration(level, accountAge); }
-
     public void TrackDuration(long level, System.TimeSpan accountAge) {
         string eventName = StringTable.GetString(-474622481);
         System.Collections.Generic.Dictionary<string, object> data = new System.Collections.Generic.Dictionary<string, object>();
@@ -165,10 +161,6 @@ public sealed class AnalyticsTracker2 : Mineria.Data.DisposableObject
         com.adjust.sdk.Adjust.trackEvent(adjustEvent);
     }
 
-    public void TrackEarlyGuildJoin(System.TimeSpan accountAge) { TrackSpan(accountAge); }
-
-    public void TrackElapsed(System.TimeSpan accountAge) { TrackElapsedSpan(accountAge); }
-
     public void TrackElapsedSpan(System.TimeSpan accountAge) {
         string eventName = StringTable.GetString(-474622451);
         System.Collections.Generic.Dictionary<string, object> data = new System.Collections.Generic.Dictionary<string, object>();
@@ -207,18 +199,6 @@ public sealed class AnalyticsTracker2 : Mineria.Data.DisposableObject
         data.Add(StringTable.GetString(-474622323), third);
         SendCustomEvent(eventName, data);
     }
-
-    public void ReportLatency(double min, double max, double average) { TrackMeasurements(min, max, average); }
-
-    public void TrackGemsSpent(long gems) { TrackValue(gems); }
-
-    public void TrackItemUsed(int itemType, string itemName) { TrackStatus(itemType, itemName); }
-
-    public void TrackItemPurchase(int itemType, string itemName) { TrackCounter(itemType, itemName); }
-
-    public static AnalyticsTracker2 ldi() { return GetInstance(); }
-
-    public void ldi(int index) { TrackIndex(index); }
 
     public void TrackIndex(int index) {
         string eventName = StringTable.GetString(-474622305);

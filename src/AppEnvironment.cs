@@ -13,13 +13,12 @@ public static partial class AppEnvironment
   }
 
   /// <summary>
-  /// The device class by screen; Mobile is the callers' other name for Phone.
+  /// The device class by screen.
   /// </summary>
   public enum DeviceType
   {
     Phone,
-    Tablet,
-    Mobile = Phone
+    Tablet
   }
 
   /// <summary>

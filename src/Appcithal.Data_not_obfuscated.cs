@@ -13,8 +13,6 @@ public sealed class UnitData : ICloneable {
     public UnitStats heroTemplate;
     [StringKey("F")]
     public PrefabEntry visual;
-    [Singleton]
-    public PrefabEntry Appearance { get { return visual; } }
     [StringKey("G")]
     public long experience;
     [StringKey("H")]
@@ -52,7 +50,7 @@ public sealed class UnitData : ICloneable {
         get {
             int result = 1;
             // A unit takes at least one space even if its template is missing or reports less.
-            int value = unitTemplate != null ? unitTemplate.lrw : 1;
+            int value = unitTemplate != null ? unitTemplate.MinimumLevel : 1;
             return Math.Max(result, value);
         }
     }
@@ -227,11 +225,11 @@ public sealed class GuildUpdateRequest :  ServerRequest<SettingsRequest, GiftRes
             }
             if (res.MapCell != null) {
                 // Bit 8 picks which notice to show; the map cell position goes in a single long,
-                // gff in the high 32 bits and gfg in the low.
+                // X in the high 32 bits and Y in the low.
                 if ((res.Remaining & 8L) > 0) {
                     string msg = string.Format(Localization.Get("guild_formulateStrategy_hint_4"), res.Message, res.MapCell.NameWithRegion);
                     Action proc = delegate () {
-                        SH.Scene.MainScene.IntoScene((long)res.MapCell.gff << 32 | res.MapCell.gfg);
+                        SH.Scene.MainScene.IntoScene((long)res.MapCell.X << 32 | res.MapCell.Y);
                     };
                     MessageDialog2.ShowMessageWithCallback(msg, proc);
                 } else {

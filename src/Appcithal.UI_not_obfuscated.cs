@@ -156,8 +156,8 @@ public sealed class ItemSlotView {
                 // shows as "over: 2.5s".
                 if (value.IsBuff) {
                     ai = value.FindAttribute(15);
-                    if (ai != null && ai.bzp > 0) {
-                        valueLabel.text = string.Format("over: {0}s", ai.bzp / 1000f);
+                    if (ai != null && ai.Value > 0) {
+                        valueLabel.text = string.Format("over: {0}s", ai.Value / 1000f);
                     } else {
                         ai = null;
                     }
@@ -165,33 +165,33 @@ public sealed class ItemSlotView {
                 if (null == ai) {
                     ai = value.FindAttribute(9);
                     if (null != ai) {
-                        valueLabel.text = TextHelper.FormatSecondsAs(ai.bzp, TextHelper.DurationFormat.Short);
+                        valueLabel.text = TextHelper.FormatSecondsAs(ai.Value, TextHelper.DurationFormat.Short);
                     }
                 }
                 if (null == ai) {
                     ai = value.FindAttribute(18);
                     if (null != ai) {
-                        valueLabel.text = ai.bzp.ToString("F00");
+                        valueLabel.text = ai.Value.ToString("F00");
                     }
                 }
                 if (null == ai) {
                     ai = value.FindAttribute(16);
                     if (null != ai) {
-                        valueLabel.text = string.Format("{0}s", ai.bzp);
+                        valueLabel.text = string.Format("{0}s", ai.Value);
                     }
                 }
                 if (null == ai) {
                     ai = value.FindAttribute(17);
                     if (null != ai) {
-                        valueLabel.text = TextHelper.FormatSecondsAs(ai.bzp, TextHelper.DurationFormat.Short);
+                        valueLabel.text = TextHelper.FormatSecondsAs(ai.Value, TextHelper.DurationFormat.Short);
                     }
                 }
             }
             if (countLabel != null) {
                 var ai = value.FindAttribute(20);
                 // A count of 1 or less shows nothing, so only real stacks get an "x" label.
-                if (ai != null && ai.bzp > 1) {
-                    countLabel.text = string.Format("x{0}", ai.bzp);
+                if (ai != null && ai.Value > 1) {
+                    countLabel.text = string.Format("x{0}", ai.Value);
                 }
                 else {
                     countLabel.text = string.Empty;
@@ -236,9 +236,6 @@ public sealed class CountChoiceDialog : Mineria.GUI.UIDialog {
         return selectedIndex;
     }
 
-    public void Hide() {
-        CloseDialog();
-    }
     protected void _InitializeDialog(int[] options, int selected) {
         int itemWidth = 560, itemHeight = 128;
         this._backgroundMode = Mineria.GUI.UIDialog.BackgroundMode.BlockedAndTapToDismiss;
@@ -279,7 +276,7 @@ public sealed class CountChoiceDialog : Mineria.GUI.UIDialog {
             int unitIndex = i;
             item.GetEventListener().onClick = delegate (GameObject go) {
                 selectedIndex = unitIndex;
-                this.Hide();
+                this.CloseDialog();
             };
         }
 
@@ -317,15 +314,15 @@ public sealed class LordMembersDialog : Mineria.GUI.UIDialog {
 
         var body = new AccountRequestBody();
         body.bou(0);
-        body.boc = currentLord.Continent.hff;
+        body.Region = currentLord.Continent.Id;
         // The reply handler is set through SetFailureHandler yet checks SUCCESS itself, so it runs
         // on both outcomes and hides the empty hint either way.
         new BuildingRequest().WithRequest(body).SetFailureHandler((bo, r) => {
             listView.GetChild("EmptyHint").SetActive(false);
             if (Mineria.Network.BaseResponse.SUCCESS(bo)) {
                 List<ItemInfo2> campList = new List<ItemInfo2>();
-                if(null != bo.dgl) {
-                    foreach (var camp in bo.dgl) {
+                if(null != bo.Buildings) {
+                    foreach (var camp in bo.Buildings) {
                         // Only camps with no lord attached are listed.
                         if (null == camp.lordInfo) {
                             campList.Add(camp);
@@ -347,11 +344,11 @@ public sealed class LordMembersDialog : Mineria.GUI.UIDialog {
         var c = desc.Data as ItemInfo2;
         // Only a camp without a lord can be removed; any other shows a notice instead.
         if (null == c.lordInfo) {
-            ConfirmDialog2.leh(Localization.Get("common_CancelConfirm"), Localization.Format("dialog_13252", c.Name, currentLord.NameWithShortCode)).leg((action, window) => {
+            ConfirmDialog2.CreateAlternateDialog(Localization.Get("common_CancelConfirm"), Localization.Format("dialog_13252", c.Name, currentLord.NameWithShortCode)).leg((action, window) => {
                 BlockingDialog.keh().kem(Localization.Get("dialog_13254"), Localization.Get("dialog_13255")).kek((btn, sr) => {
                     if (sr.success()) {
-                        bh.INSTANCE.kwb(c.kuy, currentLord.Continent);
-                        window.Hide();
+                        bh.INSTANCE.kwb(c.key, currentLord.Continent);
+                        window.CloseDialog();
                     }
                     else {
                         hl.kei(sr.error(), 0L, true);
@@ -602,7 +599,7 @@ public sealed class EventStatCache {
             var info = events[aStats.Label];
             // Opens the inventory dialog only when the amount reaches the event's threshold and no
             // blocking scene is shown.
-            if(null != info && info.TimeOffsets.lts.czl(aStats.Amount) >= 0) {
+            if(null != info && info.TimeOffsets.Rules.FindTierIndexAt(aStats.Amount) >= 0) {
                 InventoryListDialog.Open(info, aStats.Amount);
             }
         }
@@ -615,7 +612,7 @@ public sealed class EventStatCache {
         bool result = false;
         foreach (var info in events.Values) {
             if(info.IsActive && info.TimeOffsets.IsKingdom && info.TimeOffsets.IsInvasion) {
-                if(info.TimeOffsets.ltt != null && Array.IndexOf(info.TimeOffsets.ltt, lprop) >= 0 && Array.IndexOf(info.TimeOffsets.ltt, rprop) >= 0) {
+                if(info.TimeOffsets.Members != null && Array.IndexOf(info.TimeOffsets.Members, lprop) >= 0 && Array.IndexOf(info.TimeOffsets.Members, rprop) >= 0) {
                     result = true;
                     break;
                 }
@@ -628,7 +625,7 @@ public sealed class EventStatCache {
         bool result = false;
         foreach (var info in events.Values) {
             if (info.IsActive && info.TimeOffsets.IsKingdom) {
-                if (info.TimeOffsets.ltt != null && info.TimeOffsets.lud(en, other)) {
+                if (info.TimeOffsets.Members != null && info.TimeOffsets.AreInSameTeam(en, other)) {
                     result = true;
                     break;
                 }
@@ -641,7 +638,7 @@ public sealed class EventStatCache {
         bool result = false;
         foreach (var info in events.Values) {
             if (info.IsActive && info.TimeOffsets.IsKingdom) {
-                if (info.TimeOffsets.ltt != null && info.TimeOffsets.luc(en, af)) {
+                if (info.TimeOffsets.Members != null && info.TimeOffsets.ContainsMemberPair(en, af)) {
                     result = true;
                     break;
                 }
@@ -654,7 +651,7 @@ public sealed class EventStatCache {
         bool result = false;
         foreach (var info in events.Values) {
             if (info.IsActive && info.TimeOffsets.IsKingdom && info.TimeOffsets.IsTempleOpen) {
-                if (info.TimeOffsets.ltt != null && Array.IndexOf(info.TimeOffsets.ltt, lprop) >= 0 && Array.IndexOf(info.TimeOffsets.ltt, rprop) >= 0) {
+                if (info.TimeOffsets.Members != null && Array.IndexOf(info.TimeOffsets.Members, lprop) >= 0 && Array.IndexOf(info.TimeOffsets.Members, rprop) >= 0) {
                     result = true;
                     break;
                 }
@@ -667,7 +664,7 @@ public sealed class EventStatCache {
         bool result = false;
         foreach (var info in events.Values) {
             if (info.IsActive && info.TimeOffsets.IsKingdom && info.TimeOffsets.IsFortressOpen) {
-                if (info.TimeOffsets.ltt != null && Array.IndexOf(info.TimeOffsets.ltt, lprop) >= 0 && Array.IndexOf(info.TimeOffsets.ltt, rprop) >= 0) {
+                if (info.TimeOffsets.Members != null && Array.IndexOf(info.TimeOffsets.Members, lprop) >= 0 && Array.IndexOf(info.TimeOffsets.Members, rprop) >= 0) {
                     result = true;
                     break;
                 }
@@ -680,7 +677,7 @@ public sealed class EventStatCache {
         bool result = false;
         foreach (var info in events.Values) {
             if (info.IsActive && info.TimeOffsets.IsKingdom && info.TimeOffsets.IsInvasion) {
-                if (info.TimeOffsets.ltt != null && Array.IndexOf(info.TimeOffsets.ltt, rprop) >= 0) {
+                if (info.TimeOffsets.Members != null && Array.IndexOf(info.TimeOffsets.Members, rprop) >= 0) {
                     result = true;
                     break;
                 }

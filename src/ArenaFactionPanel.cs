@@ -31,7 +31,7 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
         m_switchStartSprite = UIObject.GetChild<UISprite>("SwitchStart");
         m_switchSprite.gameObject.GetEventListener().onClick = _OnSwitchClick;
         m_switchStartSprite.gameObject.GetEventListener().onClick = _OnSwitchStartClick;
-        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Default);
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         OnUpdate();
     }
 
@@ -86,17 +86,17 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
                         if(clan != null && clan.CurrentContinent.Details != null)
                         {
                             var continent = clan.CurrentContinent;
-                            if(continent.Details.IsFaction(clan.Faction))
+                            if(continent.Details.IsScheduledAhead(clan.Faction))
                             {
                                 // The plain switch countdown takes priority; the start countdown
                                 // and Cancel sprite are only shown when no switch is running.
-                                if(continent.Details.IsSwitchMask(clan.Faction))
+                                if(continent.Details.IsCoolingDown(clan.Faction))
                                 {
-                                    m_remainingTimeLabel.text = Localization.Format("GUI_REMAINING_TIME_FORMAT", TextHelper.FormatSeconds((float)continent.Details.GetSwitchTime(clan.Faction)));
+                                    m_remainingTimeLabel.text = Localization.Format("GUI_REMAINING_TIME_FORMAT", TextHelper.FormatSeconds((float)continent.Details.GetRemainingCooldown(clan.Faction)));
                                 }
-                                else if(continent.Details.IsSwitchStartMask(clan.Faction))
+                                else if(continent.Details.IsWithinCooldown(clan.Faction))
                                 {
-                                    m_remainingTimeLabel.text = Localization.Format("GUI_CLAN_BATTLE_START_IN_FORMAT", TextHelper.FormatSeconds((float)continent.Details.GetSwitchStartTime(clan.Faction)));
+                                    m_remainingTimeLabel.text = Localization.Format("GUI_CLAN_BATTLE_START_IN_FORMAT", TextHelper.FormatSeconds((float)continent.Details.GetElapsedCooldown(clan.Faction)));
                                     m_switchSprite.spriteName = KnightSpiritResources.Cancel;
                                 }
 
@@ -113,15 +113,15 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
                         if(player != null && player.CurrentContinent.Details != null)
                         {
                             var continent = player.CurrentContinent;
-                            if(continent.Details.IsFaction(player.Faction))
+                            if(continent.Details.IsScheduledAhead(player.Faction))
                             {
-                                if(continent.Details.IsSwitchMask(player.Faction))
+                                if(continent.Details.IsCoolingDown(player.Faction))
                                 {
-                                    m_remainingTimeLabel.text = Localization.Format("GUI_REMAINING_TIME_FORMAT", TextHelper.FormatSeconds((float)continent.Details.GetSwitchTime(player.Faction)));
+                                    m_remainingTimeLabel.text = Localization.Format("GUI_REMAINING_TIME_FORMAT", TextHelper.FormatSeconds((float)continent.Details.GetRemainingCooldown(player.Faction)));
                                 }
-                                else if(continent.Details.IsSwitchStartMask(player.Faction))
+                                else if(continent.Details.IsWithinCooldown(player.Faction))
                                 {
-                                    m_remainingTimeLabel.text = Localization.Format("GUI_CLAN_BATTLE_START_IN_FORMAT", TextHelper.FormatSeconds((float)continent.Details.GetSwitchStartTime(player.Faction)));
+                                    m_remainingTimeLabel.text = Localization.Format("GUI_CLAN_BATTLE_START_IN_FORMAT", TextHelper.FormatSeconds((float)continent.Details.GetElapsedCooldown(player.Faction)));
                                     m_switchSprite.spriteName = KnightSpiritResources.Cancel;
                                 }
 
@@ -228,7 +228,7 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
         // frozen until something outside re-registers it.
         if(!keepUpdating)
         {
-            UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+            UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
         }
     }
 
@@ -236,7 +236,7 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
     {
         // Unregisters before base disposal so OnUpdate is not called on a disposed panel;
         // repeating the unregister after OnUpdate already did so is expected here.
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
         base._DisposeInternal();
     }
 
@@ -251,14 +251,14 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
         {
             if(player.GuildInfo == null)
             {
-                ConfirmDialog2 box = ConfirmDialog2.Create(Localization.Get(KnightSpiritResources.Confirm), Localization.Get("GUI_WARNING_FACTION_CHANGE"));
+                ConfirmDialog2 box = ConfirmDialog2.CreateConfirmDialog(Localization.Get(KnightSpiritResources.Confirm), Localization.Get("GUI_WARNING_FACTION_CHANGE"));
                 // The handler is static and created once, so every dialog shares the same delegate
                 // instance.
                 if(m_playerSwitchConfirmationHandler == null)
                 {
                     m_playerSwitchConfirmationHandler = new ConfirmDialog2.DialogCallback(_OnPlayerSwitchConfirmed);
                 }
-                box.Subscribe(m_playerSwitchConfirmationHandler);
+                box.AddSelectionHandler(m_playerSwitchConfirmationHandler);
             }
             else
             {
@@ -280,12 +280,12 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
             // in this panel.
             if(Player.Current.HasGuildPermission(1024))
             {
-                var box = ConfirmDialog2.Create(Localization.Get(KnightSpiritResources.Confirm), Localization.Get("GUI_WARNING_FACTION_CHANGE"));
+                var box = ConfirmDialog2.CreateConfirmDialog(Localization.Get(KnightSpiritResources.Confirm), Localization.Get("GUI_WARNING_FACTION_CHANGE"));
                 if(m_clanSwitchConfirmationHandler == null)
                 {
                     m_clanSwitchConfirmationHandler = new ConfirmDialog2.DialogCallback(_OnClanSwitchConfirmed);
                 }
-                box.Subscribe(m_clanSwitchConfirmationHandler);
+                box.AddSelectionHandler(m_clanSwitchConfirmationHandler);
             }
             else
             {
@@ -307,7 +307,7 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
             {
                 // Opens the selection on the arena continent of the player's continent, with tab 4
                 // matching m_state 4.
-                TabSelectionDialog.Open(WorldMap.Current.FindContinent(player.Continent.Details.ArenaContinentId), 4);
+                TabSelectionDialog.Open(WorldMap.Current.FindContinent(player.Continent.Details.jpf), 4);
             }
             else
             {
@@ -328,7 +328,7 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
             if(Player.Current.HasGuildPermission(1024))
             {
                 // Tab 5 matches the clan faction-selection state.
-                TabSelectionDialog.Open(WorldMap.Current.FindContinent(guildInfo.Continent.Details.ArenaContinentId), 5);
+                TabSelectionDialog.Open(WorldMap.Current.FindContinent(guildInfo.Continent.Details.jpf), 5);
             }
             else
             {
@@ -347,7 +347,7 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
         Continent continent = guildInfo != null ? guildInfo.CurrentContinent : null;
         // guildInfo is checked before continent is used, because continent is null whenever
         // guildInfo is null.
-        if(guildInfo != null && continent.Details != null && continent.Details.IsFaction(guildInfo.Faction) && continent.Details.IsSwitchStartMask(guildInfo.Faction))
+        if(guildInfo != null && continent.Details != null && continent.Details.IsScheduledAhead(guildInfo.Faction) && continent.Details.IsWithinCooldown(guildInfo.Faction))
         {
             if(Player.Current.HasGuildPermission(1024))
             {
@@ -368,7 +368,7 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
     {
         var player = Player.Current;
         Continent continent = player != null ? player.CurrentContinent : null;
-        if(player != null && continent.Details != null && continent.Details.IsFaction(player.Faction) && continent.Details.IsSwitchStartMask(player.Faction))
+        if(player != null && continent.Details != null && continent.Details.IsScheduledAhead(player.Faction) && continent.Details.IsWithinCooldown(player.Faction))
         {
             if(player.GuildInfo == null)
             {
@@ -400,15 +400,15 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
                 {
                     // The cancel warning states a duration of one game day, formatted from
                     // DayLengthSeconds.
-                    var box = ConfirmDialog2.Create(Localization.Get(KnightSpiritResources.Confirm), Localization.Format("GUI_CANCEL_SIGNUP_FOR_THE_ARENA_FORMAT", TextHelper.FormatSecondsAs((float)GameSettings2.Current.DayLengthSeconds, TextHelper.DurationFormat.Full)));
-                    box.Subscribe(new ConfirmDialog2.DialogCallback(closure.OnCancelConfirmed));
+                    var box = ConfirmDialog2.CreateConfirmDialog(Localization.Get(KnightSpiritResources.Confirm), Localization.Format("GUI_CANCEL_SIGNUP_FOR_THE_ARENA_FORMAT", TextHelper.FormatSecondsAs((float)GameSettings2.Current.DayLengthSeconds, TextHelper.DurationFormat.Full)));
+                    box.AddSelectionHandler(new ConfirmDialog2.DialogCallback(closure.OnCancelConfirmed));
                 }
                 else
                 {
                     // The signup text names the arena faction of the current player's continent,
                     // even on this clan path.
-                    var box = ConfirmDialog2.Create(Localization.Get(KnightSpiritResources.Confirm), Localization.Format("GUI_SIGNING_UP_FOR_ARENA_CALENDAR_WEEK_FORMAT", Player.GetFactionName(Player.Current.Continent.Details.ArenaFactionId)));
-                    box.Subscribe(new ConfirmDialog2.DialogCallback(closure.OnSignupConfirmed));
+                    var box = ConfirmDialog2.CreateConfirmDialog(Localization.Get(KnightSpiritResources.Confirm), Localization.Format("GUI_SIGNING_UP_FOR_ARENA_CALENDAR_WEEK_FORMAT", Player.GetFactionName(Player.Current.Continent.Details.ArenaFactionId)));
+                    box.AddSelectionHandler(new ConfirmDialog2.DialogCallback(closure.OnSignupConfirmed));
                 }
             }
             else
@@ -435,13 +435,13 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
             {
                 if(closure.session.IsArenaSignedUp)
                 {
-                    var box = ConfirmDialog2.Create(Localization.Get(KnightSpiritResources.Confirm), Localization.Format("GUI_CANCEL_SIGNUP_FOR_THE_ARENA_FORMAT", TextHelper.FormatSecondsAs((float)GameSettings2.Current.DayLengthSeconds, TextHelper.DurationFormat.Full)));
-                    box.Subscribe(new ConfirmDialog2.DialogCallback(closure.OnCancelConfirmed));
+                    var box = ConfirmDialog2.CreateConfirmDialog(Localization.Get(KnightSpiritResources.Confirm), Localization.Format("GUI_CANCEL_SIGNUP_FOR_THE_ARENA_FORMAT", TextHelper.FormatSecondsAs((float)GameSettings2.Current.DayLengthSeconds, TextHelper.DurationFormat.Full)));
+                    box.AddSelectionHandler(new ConfirmDialog2.DialogCallback(closure.OnCancelConfirmed));
                 }
                 else
                 {
-                    var box = ConfirmDialog2.Create(Localization.Get(KnightSpiritResources.Confirm), Localization.Format("GUI_SIGNING_UP_FOR_ARENA_CALENDAR_WEEK_FORMAT", Player.GetFactionName(Player.Current.Continent.Details.ArenaFactionId)));
-                    box.Subscribe(new ConfirmDialog2.DialogCallback(closure.OnSignupConfirmed));
+                    var box = ConfirmDialog2.CreateConfirmDialog(Localization.Get(KnightSpiritResources.Confirm), Localization.Format("GUI_SIGNING_UP_FOR_ARENA_CALENDAR_WEEK_FORMAT", Player.GetFactionName(Player.Current.Continent.Details.ArenaFactionId)));
+                    box.AddSelectionHandler(new ConfirmDialog2.DialogCallback(closure.OnSignupConfirmed));
                 }
             }
             else

@@ -71,13 +71,13 @@ public sealed class ArmyActionDialog : AnchoredPopupDialog
     {
         // The return request is sent only if the army is not under attack. Otherwise the
         // under-attack error code is shown instead.
-        if (!ContinentManager.Instance.IsArmyUnderAttack(army))
+        if (!ContinentManager.Instance.nkd(army))
         {
             ServerRequest<TroopTransferRequest, ArmyBattleResponse> request = new GetMapCellGiftProtocol().WithRequest(new TroopTransferRequest
             {
                 Message = Player.Current.MainCity.Continent.Id,
-                SourceCityId = (int)Player.Current.MainCity.X,
-                TargetCityId = (int)Player.Current.MainCity.Y,
+                SourceCityId = (int)Player.Current.MainCity.PosX,
+                TargetCityId = (int)Player.Current.MainCity.PosY,
                 TargetName = army.ArmyID
             });
             // Chains OnReturnResponse onto any existing failure handler with delegate +, so
@@ -156,7 +156,7 @@ public sealed class ArmyActionDialog : AnchoredPopupDialog
         if (response.Error == null)
         {
             MessageDialog2.ShowMessage(Localization.Get(StringTable.Get(-474629357)));
-            ContinentManager.Instance.UpdateArmy(response.ArmyData);
+            ContinentManager.Instance.drr(response.ArmyData);
             Player.Current.Report.AddArmy(response.ArmyData);
             CloseDialog();
         }

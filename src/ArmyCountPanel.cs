@@ -29,7 +29,7 @@ public sealed class ArmyCountPanel : ClickableControl
     {
         // Click is allowed only when the source type id is 9 and the target city is in the Normal
         // state.
-        return GetSourceData() != null && GetSourceData().TypeId == 9 && ResolveTarget().state == CityBase.CityState.Normal;
+        return GetSourceData() != null && GetSourceData().BuildingType == 9 && ResolveTarget().state == CityBase.CityState.Normal;
     }
     protected override void OnActivated()
     {

@@ -105,7 +105,7 @@ public sealed class ArmyData : ObservableEntity, IAssignable, IComparable<ArmyDa
                 // Setting false does nothing; only marking as read is passed to the mail store.
                 if (value == true)
                 {
-                    Player.Current.Mail.dpl(this);
+                    Player.Current.Mail.MarkAsRead(this);
                     _NotifyPropertyChanged("IsRead");
                 }
             }
@@ -122,24 +122,12 @@ public sealed class ArmyData : ObservableEntity, IAssignable, IComparable<ArmyDa
         {
             if (IsStarred != value)
             {
-                // The change is announced only when nka reports true.
-                if (Player.Current.Mail.nka(this, value))
+                // The change is announced only when TrySetStarred reports true.
+                if (Player.Current.Mail.TrySetStarred(this, value))
                     _NotifyPropertyChanged("IsStarred");
             }
         }
     }
-    /// <summary>
-    /// Other names of the fields above.
-    /// </summary>
-    [Singleton] public string ccd { get { return Id; } set { Id = value; } }
-    [Singleton] public LordInfo cce { get { return Sender; } set { Sender = value; } }
-    [Singleton] public string ccf { get { return Title; } set { Title = value; } }
-    [Singleton] public string ccg { get { return Content; } set { Content = value; } }
-    [Singleton] public DateTime cch { get { return SentAt; } }
-    [Singleton] public byte cci { get { return Flags; } set { Flags = value; } }
-    [Singleton] public byte ccj { get { return Status; } }
-    [Singleton] public string Subject { get { return Title; } set { Title = value; } }
-    [Singleton] public DateTime SentTime { get { return SentAt; } }
     [Singleton] public string TranslatedContent { get { return CustomContent; } }
     [Singleton] public string Language { get { return CustomContent; } set { CustomContent = value; } }
 #endregion properties

@@ -101,7 +101,7 @@ public sealed class ArmyListItem2 : UIControl, IUpdatable
         listener.onClick = HandleClicked;
         this.isRefreshSlider = false;
         // Register the update call back with the manager.
-        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.NetLogic);
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
 	}
 
     #endregion
@@ -173,7 +173,7 @@ public sealed class ArmyListItem2 : UIControl, IUpdatable
         // callback is removed.
         nameClickedHandler.Dispose();
         SetArmy(null);
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.NetLogic);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
         base._DisposeInternal();
 	}
 
@@ -238,10 +238,10 @@ public sealed class ArmyListItem2 : UIControl, IUpdatable
                 amountText.text = string.Format(StringTable.igx(-474628156), army.TotalUnitCount);
 
                 MapPoint currentMapPoint = this.army.CurrentMapPoint;
-                this.distanceText.text = String.Format(Localization.Get(StringTable.igx(-474635859)), currentMapPoint.mapService.hfi, (int)currentMapPoint.X, (int)currentMapPoint.Y);
+                this.distanceText.text = String.Format(Localization.Get(StringTable.igx(-474635859)), currentMapPoint.mapService.KingdomId, (int)currentMapPoint.X, (int)currentMapPoint.Y);
                 // Orange marks a position on a different continent from the player's; pale yellow
                 // marks the same continent.
-                distanceText.color = currentMapPoint.mapService.hff != Player.Current.Continent.hff ? GameViewHelper.GetOrangeColor() : GameViewHelper.GetPaleYellowColor();
+                distanceText.color = currentMapPoint.mapService.Id != Player.Current.Continent.Id ? GameViewHelper.GetOrangeColor() : GameViewHelper.GetPaleYellowColor();
             }
 
             // Show the icon of the camping target
@@ -296,7 +296,7 @@ public sealed class ArmyListItem2 : UIControl, IUpdatable
                 MapPoint currentMapPoint = this.army.CurrentMapPoint;
                 this.distanceText.text = TextHelper.FormatSecondsAs(
                     (float)(int)this.army.RemainingTime, TextHelper.DurationFormat.Shortened);
-                distanceText.color = currentMapPoint.mapService.hff != Player.Current.Continent.hff ? GameViewHelper.GetOrangeColor() : GameViewHelper.GetPaleYellowColor();
+                distanceText.color = currentMapPoint.mapService.Id != Player.Current.Continent.Id ? GameViewHelper.GetOrangeColor() : GameViewHelper.GetPaleYellowColor();
 
                 // The bar fills as the march goes on, for example 30 seconds left of 120 gives
                 // 0.75; a total of zero is not guarded.

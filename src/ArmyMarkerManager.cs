@@ -38,7 +38,7 @@ public sealed class ArmyMarkerManager : DisposableObject, IUpdatable
         _unitViews = new Dictionary<string, ArmyUnitView>();
         _armyViews = new Dictionary<string, ArmyView>();
         _container = container;
-        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Update);
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
     }
 
     public GameObject GetContainer()
@@ -200,7 +200,7 @@ public sealed class ArmyMarkerManager : DisposableObject, IUpdatable
     /// </summary>
     protected override void _DisposeInternal()
     {
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
         foreach (MapCellView cellView in _cellViews.Values)
         {
             cellView.Dispose();
@@ -262,7 +262,7 @@ public sealed class ArmyMarkerManager : DisposableObject, IUpdatable
             }
             if (_container.activeSelf)
             {
-                Mineria.Audio.AudioManager.PlaySound(selected.Info.cgz.jed);
+                Mineria.Audio.AudioManager.PlaySound(selected.Info.ViewInfo.Variant);
             }
         }
     }

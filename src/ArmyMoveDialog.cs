@@ -57,9 +57,9 @@ public sealed partial class ArmyMoveDialog : MapCellControl
                     // A stationary army's travel time to the main city is shown in the
                     // confirmation before anything is sent.
                     var param = Player.Current.GetTravelTime(GetSelectedCell().Army.CurrentDisplayMapPoint, Player.Current.MainCity.MapPoint, false);
-                    string timeSpan = TextHelper.FormatSeconds(param);
+                    string timeSpan = TextHelper.FormatDuration(param);
 
-                    ConfirmDialog2.leg(Localization.Get(StringTable.igx(-474630924)), string.Format(Localization.Get("MapGemRecallOnTheWay"), timeSpan)).leg(new ConfirmDialog2.DialogCallback(OnRecallConfirmed));
+                    ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.igx(-474630924)), string.Format(Localization.Get("MapGemRecallOnTheWay"), timeSpan)).AddSelectionHandler(new ConfirmDialog2.DialogCallback(OnRecallConfirmed));
                 }
             }
         }

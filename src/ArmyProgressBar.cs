@@ -21,7 +21,7 @@ public sealed class ArmyProgressBar : DisposableObject, IUpdatable
         // Listens on the report so the bar reappears when a new target army arrives. The same
         // handler is removed in _DisposeInternal.
         Player.Current.Report.lbo.PropertyChanged += Report_OnPropertyChanged;
-        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Normal);
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         // Runs once at construction so a target army that already exists shows at once, without
         // waiting for a change event.
         Report_OnPropertyChanged();
@@ -54,7 +54,7 @@ public sealed class ArmyProgressBar : DisposableObject, IUpdatable
     {
         // Undoes both registrations made in the constructor, so the report no longer holds this
         // object.
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Normal);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
         Player.Current.Report.lbo.PropertyChanged -= Report_OnPropertyChanged;
     }
 

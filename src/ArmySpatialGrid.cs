@@ -66,7 +66,7 @@ public sealed class ArmySpatialGrid : DisposableObject
 
     /// <summary>
     /// Scans every cell the square of side 2*radius touches, then keeps only armies strictly inside
-    /// the circle that also pass ofh(side).
+    /// the circle that also pass MatchesTargetKind(side).
     /// </summary>
     public List<IArmyUnit> FindArmiesInRange(int side, Fix64Point position, Fix64 radius)
     {
@@ -88,7 +88,7 @@ public sealed class ArmySpatialGrid : DisposableObject
                 {
                     for (i = 0; i < list.Count; i = i + 1)
                     {
-                        if (Fix64Point.Distance(position, list[i].Position) < radius && list[i].ArmyUnitInfo.ofh(side))
+                        if (Fix64Point.Distance(position, list[i].Position) < radius && list[i].ArmyUnitInfo.MatchesTargetKind(side))
                         {
                             result.Add(list[i]);
                         }

@@ -17,12 +17,12 @@ public sealed partial class ArmyUnitView : DisposableObject, IVectorProvider
     /// </summary>
     public ArmyUnitView(IArmyUnit source, Transform parentTransform, IUnitLocator unitLocator, Vector3 isoPosition, bool isAttacker)
     {
-        m_root = ResourceHelper.LoadInstance(source.ArmyViewInfo.prefabPath);
+        m_root = ResourceHelper.LoadInstance(source.ArmyViewInfo.PrefabForCurrentVersion);
         m_root.transform.parent = parentTransform;
         // The position is multiplied by the same scale so that any offset baked into the prefab
         // grows with the model. An offset of (0, 0.5, 0) at scale 2 becomes (0, 1, 0).
-        m_root.transform.localScale *= source.ArmyViewInfo.modelScale;
-        m_root.transform.localPosition *= source.ArmyViewInfo.modelScale;
+        m_root.transform.localScale *= source.ArmyViewInfo.Scale;
+        m_root.transform.localPosition *= source.ArmyViewInfo.Scale;
         if (MarchCommandFactory.IsBaseUnit(source))
         {
             IUnitState unitState = source as IUnitState;
@@ -377,7 +377,7 @@ public sealed partial class ArmyUnitView : DisposableObject, IVectorProvider
         int result2;
         if (this.m_isAttacker)
         {
-            result2 = ClientConstants.InvertUnitTag(result);
+            result2 = ClientConstants._FlipUnitTag(result);
         }
         else
         {
@@ -399,7 +399,7 @@ public sealed partial class ArmyUnitView : DisposableObject, IVectorProvider
         loadingProgress.Progress = loadingProgress.Target = startProgress;
         for (int i = 0; i < units.Count; i++)
         {
-            GameObject instance = ResourceHelper.LoadInstance(units[i].visual.prefabPath);
+            GameObject instance = ResourceHelper.LoadInstance(units[i].visual.PrefabForCurrentVersion);
             loadingProgress.Progress = Mathf.Lerp(startProgress, loadingProgressLimit, (float)i / (float)units.Count);
             yield return null;
             ResourceHelper.DestroyAndClear(ref instance);
@@ -413,10 +413,10 @@ public sealed partial class ArmyUnitView : DisposableObject, IVectorProvider
     /// </summary>
     public static GameObject CreateGhostView(UnitData unitData, Transform parentTransform, float modelScale, Color spriteColor)
     {
-        GameObject gameObject = ResourceHelper.LoadInstance(unitData.visual.prefabPath);
+        GameObject gameObject = ResourceHelper.LoadInstance(unitData.visual.PrefabForCurrentVersion);
         gameObject.transform.parent = parentTransform;
-        gameObject.transform.localScale *= unitData.visual.modelScale * modelScale;
-        gameObject.transform.localPosition *= unitData.visual.modelScale * modelScale;
+        gameObject.transform.localScale *= unitData.visual.Scale * modelScale;
+        gameObject.transform.localPosition *= unitData.visual.Scale * modelScale;
         Animator component = MineriaExtensions.FindChildComponentByTag<Animator>(gameObject, StringTable.Get(-474696721));
         if (component != null)
         {

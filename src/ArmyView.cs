@@ -56,7 +56,7 @@ public sealed class ArmyView : ObservableEntity, IArmyUnit, IUpdatable, System.C
     /// </summary>
     protected override void _DisposeInternal()
     {
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Local);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Decisecond);
         
         if (m_armyReference != null)
         {
@@ -180,15 +180,15 @@ public sealed class ArmyView : ObservableEntity, IArmyUnit, IUpdatable, System.C
             switch (m_animAction)
             {
                 case UnitAction.Attack:
-                    UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Local);
+                    UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Decisecond);
                     this.OnUpdate();
                     break;
                 case UnitAction.Spying:
-                    UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Local);
+                    UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Decisecond);
                     break;
                 default:
                     UpdateManager.UnregisterCallback(this,
-                                                     UpdateManager.UpdateStage.Local);
+                                                     UpdateManager.UpdateStage.Decisecond);
                     break;
             }
         }
@@ -262,11 +262,11 @@ public sealed class ArmyView : ObservableEntity, IArmyUnit, IUpdatable, System.C
     /// </summary>
     public OwnerKind OwnerType {
         get {
-            OwnerKind result = OwnerKind.Barbarian;
+            OwnerKind result = OwnerKind.Neutral;
             if (m_armyReference.IsOwnedBy(Player.Current)) {
-                result = OwnerKind.Player;
+                result = OwnerKind.Own;
             } else if (m_armyReference.IsOwnedByGuildMember(Player.Current)) {
-                result = OwnerKind.GuildMate;
+                result = OwnerKind.Ally;
             } else if (m_armyReference.Lord.Faction != Player.Current.Faction) {
                 result = OwnerKind.Enemy;
             }
@@ -358,8 +358,8 @@ public sealed class ArmyView : ObservableEntity, IArmyUnit, IUpdatable, System.C
                 m_armyReference.Source != null && 
                 m_armyReference.Lord != null && 
                 m_armyReference.Lord.GuildInfo != null &&
-                m_armyReference.Source.Continent.BaseInfo != null &&
-                m_armyReference.Source.Continent.BaseInfo.ShowCoAInstead)
+                m_armyReference.Source.Continent.Details != null &&
+                m_armyReference.Source.Continent.Details.ShowCoAInstead)
             {
                 // The lock is taken on the instance itself, so outside code that locks this object
                 // shares it.
@@ -369,8 +369,8 @@ public sealed class ArmyView : ObservableEntity, IArmyUnit, IUpdatable, System.C
                         m_armyReference.Source != null && 
                         m_armyReference.Lord != null && 
                         m_armyReference.Lord.GuildInfo != null &&
-                        m_armyReference.Source.Continent.BaseInfo != null &&
-                        m_armyReference.Source.Continent.BaseInfo.ShowCoAInstead)
+                        m_armyReference.Source.Continent.Details != null &&
+                        m_armyReference.Source.Continent.Details.ShowCoAInstead)
                     {
                         this.m_guildCoA = Emblem.FromPacked(m_armyReference.Lord.GuildInfo.CoA);
                     }

@@ -62,9 +62,9 @@ public sealed partial class DialogFactory2 : Mineria.GUI.UIDialog
 			StringTable.igx(-474624785)
 		});
 		// && binds tighter than ||. Travel time is shown when the tile is on the main city's
-		// continent (compared by hff), or when its continent is open for war and cross-kingdom
+		// continent (compared by Id), or when its continent is open for war and cross-kingdom
 		// operations are enabled.
-		if (context.Tile.Continent.hff == Player.Current.MainCity.Continent.hff || context.Tile.Continent.IsCurrentlyOpenForWar && GameSettings2.Current.CrossKingdomArmyOperationEnabled)
+		if (context.Tile.Continent.Id == Player.Current.MainCity.Continent.Id || context.Tile.Continent.IsCurrentlyOpenForWar && GameSettings2.Current.CrossKingdomArmyOperationEnabled)
 		{
 			coordLabel.text = TextHelper.FormatDuration(Player.Current.GetRoundTripTime(context.Tile.CenterMapPoint, Player.Current.MainCity.MapPoint));
 		}
@@ -96,12 +96,6 @@ public sealed partial class DialogFactory2 : Mineria.GUI.UIDialog
 		// 1136, y = -568 + 480 = -88. z keeps its current value.
 		position = new Vector3(0f, AppEnvironment.GetManualScreenSize().y / -2f + 480f, this.DialogObject.transform.localPosition.z);
 		this.DialogObject.transform.localPosition = position;
-	}
-
-
-	public static DialogFactory2 dkt(SH.Model.MapCell cell, int lightDismissLayer)
-	{
-		return Show(cell, lightDismissLayer);
 	}
 
 	public static DialogFactory2 Show(SH.Model.MapCell cell, int lightDismissLayer)

@@ -698,15 +698,6 @@ public sealed partial class LatencyTracker : Mineria.Data.DisposableObject
 		this._pending.Enqueue(new Sample{SentAt = sentAt, ReceivedAt = receivedAt, AckAt = ackAt, ReplyAt = replyAt, IsReliable = isReliable});
 	}
 
-	/// <summary>
-	/// One reply: sent and received by the client's clock, arrival (ARR) and departure (DPT) by
-	/// the server's.
-	/// </summary>
-	public void RecordData(DateTime sentAt, DateTime receivedAt, DateTime ackAt, DateTime replyAt, bool isReliable)
-	{
-		this.AddSample(sentAt, receivedAt, ackAt, replyAt, isReliable);
-	}
-
 	public void Reset()
 	{
 		this._samples.Clear();
@@ -727,11 +718,6 @@ public sealed partial class LatencyTracker : Mineria.Data.DisposableObject
 	public double Max
 	{
 		get { return this.RoundTripBound(true); }
-	}
-
-	public double Average
-	{
-		get { return this.AverageRoundTrip; }
 	}
 
 	private double RoundTripBound(bool max)
@@ -903,7 +889,7 @@ public sealed class BuildingIconControl : ClickableControl
 	
 	protected override bool CanActivate()
 	{
-		return this.GetSourceData() != null && (int)this.ResolveTarget().dxz == 0 && !this.GetSourceData().IsUpgrading && this.GetSourceData().cel == 17L;
+		return this.GetSourceData() != null && (int)this.ResolveTarget().state == 0 && !this.GetSourceData().IsUpgrading && this.GetSourceData().BuildingType == 17L;
 	}
 	
 	protected override void OnActivated()
@@ -957,10 +943,6 @@ public sealed class SlotView
 	{
 		return MineriaExtensions.GetChild<UISprite>(this._gameObject, StringTable.igx(-474652315));
 	}
-
-	public UnityEngine.GameObject dnr() { return GetGameObject(); }
-	public UILabel njv() { return GetLabel(); }
-	public UISprite njw() { return GetSprite(); }
 }
 
 public sealed partial class GuildInviteDialog : AnchoredPopupDialog
@@ -1027,10 +1009,10 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 	{
 		// The sender's name with short code is put into the localized text. This dialog closes
 		// only after the confirmation is created.
-		ConfirmDialog2.leh(Localization.Get(StringTable.igx(-474620529)), TextHelper.FormatLocalized(StringTable.igx(-474659084), new object[]
+		ConfirmDialog2.CreateAlternateDialog(Localization.Get(StringTable.igx(-474620529)), TextHelper.FormatLocalized(StringTable.igx(-474659084), new object[]
 		{
 			this._message.Sender.NameWithShortCode
-		})).leg(new ConfirmDialog2.DialogCallback(this.OnConfirmationClosed));
+		})).AddSelectionHandler(new ConfirmDialog2.DialogCallback(this.OnConfirmationClosed));
 		this.CloseDialog();
 	}
 	
@@ -1232,7 +1214,7 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 		{
 			ServerRequest<LookupRequest, Mineria.Network.BaseResponse> request = new ServerInfoRequest().WithRequest(new LookupRequest
 			{
-				firstText = this._message.lib
+				firstText = this._message.ID
 			});
 			// Created once and shared by every dialog, since the handler is static.
 			if (GuildInviteDialog._confirmationCallback == null)

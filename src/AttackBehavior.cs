@@ -52,7 +52,7 @@ class AttackBehavior : MapUnit
       // The leader stays marked as working until the unit is idle with no target in CanMove.
       Leader.IsWorking  = true;
 
-      MapView.dzo (new System.EventHandler (_onMapViewChanged));
+      MapView.RegisterLayoutChanged (new System.EventHandler (_onMapViewChanged));
       SetTarget (c);
 
       return;
@@ -94,9 +94,9 @@ class AttackBehavior : MapUnit
                {
                   Fix64Point targetPoint = new Fix64Point (CurrentTarget2.X, CurrentTarget2.Y);
 
-                  // Attacks only within 1.5 times the target's lum value, e.g. lum 4 gives a reach
+                  // Attacks only within 1.5 times the target's Price value, e.g. Price 4 gives a reach
                   // of 6; farther away it paths again.
-                  if (Fix64Point.Distance (CurrentPosition, targetPoint) < (Fix64) (CurrentTarget2.Info.jxf.lum * 1.5))
+                  if (Fix64Point.Distance (CurrentPosition, targetPoint) < (Fix64) (CurrentTarget2.Info.Footprint.Price * 1.5))
                   {
                      // Action and target change inside one update batch so listeners see both
                      // together.
@@ -145,7 +145,7 @@ class AttackBehavior : MapUnit
                {
                   ClearTarget ();
                }
-               else if (LastAttackTime.AddMilliseconds (UnitInfo.DefaultAttackInfo.khv) < DateTime.UtcNow)
+               else if (LastAttackTime.AddMilliseconds (UnitInfo.DefaultAttackInfo.Attack) < DateTime.UtcNow)
                {
                   LastAttackTime = DateTime.UtcNow;
                   Listeners.Invoke (this, null);
@@ -182,7 +182,7 @@ class AttackBehavior : MapUnit
    {
       if (MapView != null)
       {
-         MapView.dzp (new System.EventHandler (_onMapViewChanged));
+         MapView.UnregisterLayoutChanged (new System.EventHandler (_onMapViewChanged));
       }
 
       base._DisposeInternal ();

@@ -243,7 +243,7 @@ public sealed class AttackMarch : ObservableEntity, IUnitState, IPositionable, I
     // Hits every unit that the attack line passes through.
     private void HitLine()
     {
-        List<IArmyUnit> units = context.CollectUnits(ClientConstants.GetEnemySide(side), attackInfo.Speed, target.Position, (Fix64)attackInfo.Range);
+        List<IArmyUnit> units = context.CollectUnits(ClientConstants._FlipUnitTag(side), attackInfo.Speed, target.Position, (Fix64)attackInfo.Range);
         if (units.Count == 0)
         {
             return;
@@ -293,11 +293,11 @@ public sealed class AttackMarch : ObservableEntity, IUnitState, IPositionable, I
         List<IArmyUnit> units = null;
         if (attackInfo.UnitKind == 8)
         {
-            units = context.FindUnitsNear(ClientConstants.GetEnemySide(side), attackInfo.Speed, target.Position, (Fix64)attackInfo.Range);
+            units = context.FindUnitsNear(ClientConstants._FlipUnitTag(side), attackInfo.Speed, target.Position, (Fix64)attackInfo.Range);
         }
         else
         {
-            units = context.CollectUnits(ClientConstants.GetEnemySide(side), attackInfo.Speed, target.Position, (Fix64)attackInfo.Range);
+            units = context.CollectUnits(ClientConstants._FlipUnitTag(side), attackInfo.Speed, target.Position, (Fix64)attackInfo.Range);
         }
         // Base units pass flag 1 to every hit.
         bool fromBase = MarchCommandFactory.IsBaseUnit(source as IArmyUnit);

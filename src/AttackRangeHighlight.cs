@@ -54,9 +54,9 @@ public sealed class AttackRangeHighlight : DisposableObject
 			attackRange.gameObject.SetActive(true);
 			if (!ContinentManager.Instance.drq(targetCell))
 			{
-				// Offsets by half the cell size (cgx) in both x and z, plus 0.01 on the height so
+				// Offsets by half the cell size (Dimension) in both x and z, plus 0.01 on the height so
 				// the overlay sits just above the ground.
-				attackRange.transform.localPosition = ScreenGeometry.GridToWorld(targetCell.MapLocation) + new Vector3(targetCell.Info.cgx * 0.5f * ScreenGeometry.tileSize, 0.01f, targetCell.Info.cgx * 0.5f * ScreenGeometry.tileSize);
+				attackRange.transform.localPosition = ScreenGeometry.GridToWorld(targetCell.MapLocation) + new Vector3(targetCell.Info.Dimension * 0.5f * ScreenGeometry.tileSize, 0.01f, targetCell.Info.Dimension * 0.5f * ScreenGeometry.tileSize);
 				// A 5x5 grid is enough for the 3x3 neighbourhood plus a margin of one tile, so
 				// indices run from 0 to 4.
 				attackRange.Tiles = new TileMap(attackRange.transform, attackRange.Grid, 4, 4, 5, 5, ScreenGeometry.tileSize, ScreenGeometry.tileSize);
@@ -67,7 +67,7 @@ public sealed class AttackRangeHighlight : DisposableObject
 						MapCell neighbour = ContinentManager.Instance.drq(targetCell.Continent, new Vector2(targetCell.X + x, targetCell.Y + y));
 						// Only neighbours of type 1 or 22 that are not the player's main city add
 						// tiles.
-						if (neighbour != null && (neighbour.Type == 1 || neighbour.Type == 22) && neighbour.CityID != Player.Current.MainCity.dxn)
+						if (neighbour != null && (neighbour.Type == 1 || neighbour.Type == 22) && neighbour.CityID != Player.Current.MainCity.Id)
 						{
 							for (int dx = -1; dx <= 1; dx++)
 							{
@@ -112,8 +112,8 @@ public sealed class AttackRangeHighlight : DisposableObject
 				}
 				if (nearest != null)
 				{
-					// The (X+1)%2 factor adds the cgx offset only on even coordinates.
-					attackRange.transform.localPosition = ScreenGeometry.GridToWorld(nearest.MapLocation) + new Vector3(nearest.Info.cgx * ((nearest.X + 1) % 2) * ScreenGeometry.tileSize, 0.01f, nearest.Info.cgx * ((nearest.Y + 1) % 2) * ScreenGeometry.tileSize);
+					// The (X+1)%2 factor adds the Dimension offset only on even coordinates.
+					attackRange.transform.localPosition = ScreenGeometry.GridToWorld(nearest.MapLocation) + new Vector3(nearest.Info.Dimension * ((nearest.X + 1) % 2) * ScreenGeometry.tileSize, 0.01f, nearest.Info.Dimension * ((nearest.Y + 1) % 2) * ScreenGeometry.tileSize);
 					attackRange.Tiles = new TileMap(attackRange.transform, attackRange.Grid, 4, 4, (int)area.Width, (int)area.Height, ScreenGeometry.tileSize, ScreenGeometry.tileSize);
 					for (int column = 0; column < area.Width; column++)
 					{

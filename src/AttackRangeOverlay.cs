@@ -63,13 +63,13 @@ public sealed class AttackRangeOverlay : DisposableObject
       // example, level 5 gives 2.
       int num = CityBonus.GetBonusLevel(37, Player.Current.Bonus) / 2;
       // Centers the overlay on the cell's footprint, lifted 0.01 so it draws above the ground.
-      this.attackRange.transform.localPosition = ScreenGeometry.GridToWorld(this.cell.MapLocation) + new Vector3((float)this.cell.Info.Size * 0.5f * ScreenGeometry.tileSize, 0.01f, (float)this.cell.Info.Size * 0.5f * ScreenGeometry.tileSize);
+      this.attackRange.transform.localPosition = ScreenGeometry.GridToWorld(this.cell.MapLocation) + new Vector3((float)this.cell.Info.Dimension * 0.5f * ScreenGeometry.tileSize, 0.01f, (float)this.cell.Info.Dimension * 0.5f * ScreenGeometry.tileSize);
       // The grid covers the cell size plus the range on both sides. For example, size 3 with range
       // 2 gives 7x7.
-      this.attackRange.Tiles = new TileMap(this.attackRange.transform, this.attackRange.Grid, 4, 4, this.cell.Info.Size + num * 2, this.cell.Info.Size + num * 2, ScreenGeometry.tileSize, ScreenGeometry.tileSize);
-      for (int i = -num; i < this.cell.Info.Size + num; i++)
+      this.attackRange.Tiles = new TileMap(this.attackRange.transform, this.attackRange.Grid, 4, 4, this.cell.Info.Dimension + num * 2, this.cell.Info.Dimension + num * 2, ScreenGeometry.tileSize, ScreenGeometry.tileSize);
+      for (int i = -num; i < this.cell.Info.Dimension + num; i++)
       {
-        for (int j = -num; j < this.cell.Info.Size + num; j++)
+        for (int j = -num; j < this.cell.Info.Dimension + num; j++)
         {
           Vector2 key = new Vector2((float)(this.cell.X + i), (float)(this.cell.Y + j));
           // Tiles under the cell itself are left empty.

@@ -59,11 +59,11 @@ public abstract class AttackTargetAction : MapCellControl
 		{
 			// Outside every kingdom, a temple is attackable only in a homeland or while the
 			// warzone fortress is open.
-			if (GetSelectedCell().Continent.IsPositionOutsideAnyKingdom(GetSelectedCell().X, GetSelectedCell().Y)
+			if (GetSelectedCell().Continent.IsOutsideHomelands(GetSelectedCell().X, GetSelectedCell().Y)
 				&& !GetSelectedCell().Continent.IsPositionHomeland(GetSelectedCell().X, GetSelectedCell().Y)
 				&& !GetSelectedCell().Continent.IsWarzoneFortressOpen)
 			{
-				ConfirmDialog2.lei(Localization.Get(StringTable.igx(-474631416)), Localization.Get(StringTable.igx(-474631403)));
+				ConfirmDialog2.CreateMessageDialog(Localization.Get(StringTable.igx(-474631416)), Localization.Get(StringTable.igx(-474631403)));
 				return;
 			}
 			if (GetSelectedCell().IsInsideForeignLand)
@@ -83,7 +83,7 @@ public abstract class AttackTargetAction : MapCellControl
 			}
 			// Cross-kingdom targets during an invasion need the matching open flag: temples one,
 			// fortresses and citadels the other.
-			if (GetSelectedCell().Continent.IsUnderKvKInvasion && GetSelectedCell().Continent.ContinentID != Player.Current.Continent.ContinentID)
+			if (GetSelectedCell().Continent.IsUnderKvKInvasion && GetSelectedCell().Continent.Id != Player.Current.Continent.Id)
 			{
 				if (GetSelectedCell().Info.IsTemple)
 				{
@@ -221,7 +221,7 @@ public abstract class AttackTargetAction : MapCellControl
 				// dialog, quoting the session lifetime.
 				if (Player.Current.IsBuffActive(0, ServerClock.GetServerNow()) && GetSelectedCell().HasOwner)
 				{
-					ConfirmDialog2.leg(Localization.Get(StringTable.igx(-474630924)), string.Format(Localization.Get(StringTable.igx(-474630958)), TextHelper.FormatDurationAs(TimeSpan.FromSeconds(GameSettings2.Current.SessionLifetimeSeconds), TextHelper.DurationFormat.Medium))).leg(() =>
+					ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.igx(-474630924)), string.Format(Localization.Get(StringTable.igx(-474630958)), TextHelper.FormatDurationAs(TimeSpan.FromSeconds(GameSettings2.Current.SessionLifetimeSeconds), TextHelper.DurationFormat.Medium))).leg(() =>
 					{
 						_StartAttackSecondDialog(armiesNearby, chosenTargetCity);
 					});

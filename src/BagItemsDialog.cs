@@ -145,13 +145,13 @@ public sealed partial class BagItemsDialog : ResourceBadgeDialog
     private static int _SortComperatorFactory(Item item, Item item1)
     {
         int i;
-        if (item.Info.Quality == item1.Info.Quality)
+        if (item.Info.Rarity == item1.Info.Rarity)
         {
             i = item.Info.Id.CompareTo(item1.Info.Id);
         }
         else
         {
-            i = item.Info.Quality.CompareTo(item1.Info.Quality);
+            i = item.Info.Rarity.CompareTo(item1.Info.Rarity);
         }
         return i;
     }

@@ -45,7 +45,7 @@ public sealed class BarrackBoostPanel : ClickableControl, IUpdatable
 		{
 			// Once the boost ends or the panel is gone, per-frame updates stop. A live panel is
 			// then redrawn into its purchasable state.
-			UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
+			UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 			if (!this.IsDisposed)
 			{
 				this.CanActivate();
@@ -81,7 +81,7 @@ public sealed class BarrackBoostPanel : ClickableControl, IUpdatable
 					// unregisters them.
 					this.UIObject.Grayscale(true);
 
-					UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Update);
+					UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
 				}
 				else
 				{
@@ -132,13 +132,13 @@ public sealed class BarrackBoostPanel : ClickableControl, IUpdatable
 	protected override void _DisposeInternal()
 	{
 		// Unregistering here stops OnUpdate being called on a disposed panel.
-		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
+		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 		base._DisposeInternal();
 	}
 
 	void OnBoostConfirmed()
 	{
-		this.ResolveTarget().dzu(Player.Current, this.GetSourceData());
-		DialogService.gmq();
+		this.ResolveTarget().PurchaseTroopBoost(Player.Current, this.GetSourceData());
+		Mineria.GUI.UIDialog.ClearLightDismissDialogs();
 	}
 }

@@ -18,9 +18,9 @@ public sealed class BarrackBoostPanel2 : ClickableControl
     protected override bool CanActivate()
     {
         bool result = false;
-        // Shows the offer only for a building in state 1, with dxz at 0, when the player has
+        // Shows the offer only for a building in state 1, with state at 0, when the player has
         // barrack boosts enabled.
-        if (GetSourceData() != null && GetSourceData().State == 1L && ResolveTarget().dxz == 0 && Player.Current.IsBarrackBoostEnabled)
+        if (GetSourceData() != null && GetSourceData().State == 1L && ResolveTarget().state == 0 && Player.Current.IsBarrackBoostEnabled)
         {
 			long level = GetSourceData().BuildingType;
             // Only building types 7 and 8 get the boost panel.
@@ -32,7 +32,7 @@ public sealed class BarrackBoostPanel2 : ClickableControl
 			DateTime time = ServerClock.GetServerNow();
             if (!GetSourceData().IsTroopBoostActive(time))
             {
-                int coinCount = ResolveTarget().dzp(time);
+                int coinCount = ResolveTarget().BarrackBoostCostTotal(time);
                 mDailyAmount.text = TextHelper.FormatSecondsAs((float)GameSettings2.Current.LongCooldownSeconds, TextHelper.DurationFormat.Short);
                 mCoinLabel.text = coinCount.ToString("N0");
                 // Needs strictly more coins than the cost; an equal count hides the panel.
@@ -50,8 +50,8 @@ public sealed class BarrackBoostPanel2 : ClickableControl
         if (!GetSourceData().IsTroopBoostActive(time))
         {
             MessageDialog popup = MessageDialog.CreateMessage(Localization.Get(StringTable.igx(-474630924)),
-				TextHelper.FormatLocalized(StringTable.igx(-474628580), new object[] { ResolveTarget().BarrackBoostRatio, TextHelper.FormatSecondsAs((float)GameSettings2.Current.LongCooldownSeconds, TextHelper.DurationFormat.Short), ResolveTarget().dzo(time) }),
-				(long)ResolveTarget().dzp(time));
+				TextHelper.FormatLocalized(StringTable.igx(-474628580), new object[] { ResolveTarget().BarrackBoostRatio, TextHelper.FormatSecondsAs((float)GameSettings2.Current.LongCooldownSeconds, TextHelper.DurationFormat.Short), ResolveTarget().CountUnboostedBarracks(time) }),
+				(long)ResolveTarget().BarrackBoostCostTotal(time));
 
             var post = popup.DialogObject.GetChild<UILocalize>(StringTable.igx(-474628355), StringTable.igx(-474628401), "TitleLabel");
             post.key = StringTable.igx(-474628392);
@@ -67,7 +67,7 @@ public sealed class BarrackBoostPanel2 : ClickableControl
 
     private void OnConfirm()
     {
-        ResolveTarget().dzq(Player.Current);
+        ResolveTarget().PurchaseAllTroopBoosts(Player.Current);
         // Resets the controller after the purchase so the panel re-evaluates.
         controller.Reset();
     }

@@ -68,7 +68,7 @@ public sealed partial class BattleFieldView : DisposableObject, IUpdatable, IUni
 		FPSController.SwitchToHighFPS();
 		FPSController.FPSLocked = true;
 
-		UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.BeforeUpdate);
+		UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
 
 		// The countdown starts from the reconnect window setting.
 		SetRemainingTime(GameSettings2.Current.ReconnectWindowMs);
@@ -183,7 +183,7 @@ public sealed partial class BattleFieldView : DisposableObject, IUpdatable, IUni
 		// Undoes the constructor's FPS lock and update registration, in reverse order of setup.
 		FPSController.FPSLocked = false;
 		FPSController.SwitchToLowFPS();
-		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.BeforeUpdate);
+		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 		ResourceHelper.DestroyAndClear(ref m_Grid);
 		m_FinishedEvent.Dispose();
 		if (m_BattleField != null)
@@ -222,7 +222,7 @@ public sealed partial class BattleFieldView : DisposableObject, IUpdatable, IUni
 			m_TimeLabel.text = TextHelper.FormatSeconds(0f);
 			// Stops updates once time runs out, so the counter label is no longer refreshed
 			// either.
-			UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.BeforeUpdate);
+			UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 			_NotifyFinished();
 		}
 	}

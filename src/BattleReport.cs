@@ -73,25 +73,6 @@ public sealed class BattleReport : Mineria.Data.ObservableEntity, System.ICompar
     [Singleton]
     private bool isRead;
 
-    // Other names the report list and its popup use for the fields above.
-    [Singleton] public SH.Model.MapCell gqq { get { return Cell; } }
-    [Singleton] public int gqr { get { return Kind; } }
-    [Singleton] public SH.Model.LordInfo gqt { get { return DefenderLord; } }
-    [Singleton] public System.DateTime gqv { get { return BattleTime; } }
-    [Singleton] public long gqw { get { return AttackerGold; } }
-    [Singleton] public long gqx { get { return DefenderGold; } }
-    [Singleton] public long gqy { get { return LootGold; } }
-    [Singleton] public string grb { get { return DefenderName; } }
-    [Singleton] public SH.Model.Troop[] grc { get { return AttackerSentTroops; } }
-    [Singleton] public SH.Model.Troop[] grd { get { return DefenderSentTroops; } }
-    [Singleton] public SH.Model.Troop[] grl { get { return DefenderRemainingTroops; } }
-    [Singleton] public SH.Model.Troop[] grm { get { return AttackerRemainingTroops; } }
-
-    public bool grw(Player player)
-    {
-        return IsPlayerDefender(player);
-    }
-
     [Singleton]
     public SH.Model.LordInfo Defender
     {

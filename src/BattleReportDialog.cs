@@ -75,7 +75,7 @@ public sealed partial class BattleReportDialog : AnchoredPopupDialog
 					// The pending view is recorded before the scene switch, so the main scene can
 					// return to it.
 					MainScene.SetPendingView(pendingView);
-					switch (capture.report.Sender.gqr)
+					switch (capture.report.Sender.Kind)
 					{
 						case 1:
 							ReplayScene.Show(capture.report.Sender, LordInfo.FromUser(Player.Current));
@@ -96,7 +96,7 @@ public sealed partial class BattleReportDialog : AnchoredPopupDialog
 				{
 					if (Player.Current.GuildInfo != null)
 					{
-						ConfirmDialog2.leh(Localization.Get(StringTable.igx(-474656127)), Localization.Get(StringTable.igx(-474656108))).leg(new ConfirmDialog2.DialogCallback(capture.gkc));
+						ConfirmDialog2.CreateAlternateDialog(Localization.Get(StringTable.igx(-474656127)), Localization.Get(StringTable.igx(-474656108))).AddSelectionHandler(new ConfirmDialog2.DialogCallback(capture.gkc));
 					}
 					else
 					{
@@ -115,23 +115,23 @@ public sealed partial class BattleReportDialog : AnchoredPopupDialog
 				ArmyCompareDialog.OpenInDialog(null, capture.report.Sender, capture.report, Player.Current.Id);
 				break;
 			case ReportAction.Profile:
-				// Uses gqq.Lord when grw is true for the current player, and gqt otherwise. The
+				// Uses Cell.Lord when IsPlayerDefender is true for the current player, and DefenderLord otherwise. The
 				// dialog closes either way.
-				if (capture.report.Sender.grw(Player.Current))
+				if (capture.report.Sender.IsPlayerDefender(Player.Current))
 				{
-					if (capture.report.Sender.gqq.Lord != null)
+					if (capture.report.Sender.Cell.Lord != null)
 					{
-						LordProfileDialog.ShowInHostForLord(null, capture.report.Sender.gqq.Lord);
+						LordProfileDialog.ShowInHostForLord(null, capture.report.Sender.Cell.Lord);
 					}
 				}
-				else if (capture.report.Sender.gqt != null)
+				else if (capture.report.Sender.DefenderLord != null)
 				{
-					LordProfileDialog.ShowInHostForLord(null, capture.report.Sender.gqt);
+					LordProfileDialog.ShowInHostForLord(null, capture.report.Sender.DefenderLord);
 				}
 				CloseDialog();
 				break;
 			case ReportAction.Locate:
-				MainScene.FocusTileAt(capture.report.Sender.gqq.Continent, new Vector2(capture.report.Sender.gqq.X, capture.report.Sender.gqq.Y));
+				MainScene.FocusTileAt(capture.report.Sender.Cell.Continent, new Vector2(capture.report.Sender.Cell.X, capture.report.Sender.Cell.Y));
 				break;
 			case ReportAction.Delete:
 				DeleteReport(capture.report);
@@ -150,25 +150,25 @@ public sealed partial class BattleReportDialog : AnchoredPopupDialog
 		this.pendingView = pendingView;
 		List<UIWidget> buttons = new List<UIWidget>();
 		// Button order decides the popup layout: Replay/Compare, then Share, Profile, Locate and
-		// Delete. Only gqr values 1 and 0 add the first buttons.
-		switch (report.Sender.gqr)
+		// Delete. Only Kind values 1 and 0 add the first buttons.
+		switch (report.Sender.Kind)
 		{
 			case 1:
 				buttons.Add(CreateActionButton(DialogObject, report, ReportAction.Replay).GetComponent<UIWidget>());
 				buttons.Add(CreateActionButton(DialogObject, report, ReportAction.Compare).GetComponent<UIWidget>());
 				break;
 			case 0:
-				if (report.Sender.grw(Player.Current))
+				if (report.Sender.IsPlayerDefender(Player.Current))
 				{
 					buttons.Add(CreateActionButton(DialogObject, report, ReportAction.Replay).GetComponent<UIWidget>());
 				}
 				break;
 		}
-		if (report.Sender.gqr == 1)
+		if (report.Sender.Kind == 1)
 		{
 			buttons.Add(CreateActionButton(DialogObject, report, ReportAction.Share).GetComponent<UIWidget>());
 		}
-		if (report.Sender.gqq.HasOwner || !report.Sender.grw(Player.Current))
+		if (report.Sender.Cell.HasOwner || !report.Sender.IsPlayerDefender(Player.Current))
 		{
 			buttons.Add(CreateActionButton(DialogObject, report, ReportAction.Profile).GetComponent<UIWidget>());
 		}

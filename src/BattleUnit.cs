@@ -55,12 +55,6 @@ public sealed class BattleUnit : ICloneable
     [StringKey("V")]
     public int Tier;
 
-    /// <summary>
-    /// The attack interval in milliseconds (Attack), under the name the view's attack loop uses.
-    /// </summary>
-    [Singleton]
-    public int khv { get { return Attack; } }
-
     [Singleton]
     public int attackInterval { get { return Attack; } }
 

@@ -6,11 +6,11 @@ public sealed class BlockBufferStream : CipherTransform {
     private readonly IPayloadSerializer padding;
 
     public BlockBufferStream(IBlockCipher cipher, IPayloadSerializer padding) {
-        this.lsh = cipher;
+        this.engine = cipher;
         this.padding = padding;
         // The buffer holds exactly one cipher block and starts out empty.
-        this.lse = new byte[cipher.__n76a0fbbec83b7917784f5aad()];
-        this.lsf = 0;
+        this.buffer = new byte[cipher.__n76a0fbbec83b7917784f5aad()];
+        this.bufferPosition = 0;
     }
 
     public BlockBufferStream(IBlockCipher cipher) : this(cipher, new PkcsPadding()) {
@@ -21,16 +21,16 @@ public sealed class BlockBufferStream : CipherTransform {
     /// padding and the inner parameters go to the cipher.
     /// </summary>
     public override void FinishStream(bool forEncryption, BinaryBase parameters) {
-        this.lsg = forEncryption;
+        this.forEncryption = forEncryption;
         ReseedingRandom random = null;
         if (parameters is OptionsWrapper) {
             OptionsWrapper wrapper = (OptionsWrapper)parameters;
             random = wrapper.GetOptionsCore();
             parameters = wrapper.GetInner();
         }
-        ((ByteStreamCodec)this).__n82675ae02940f45754e2a5f5();
+        ((ByteStreamCodec)this).Reset();
         padding.Serialize(random);
-        lsh.__n76a0fbbec83b7917784f5aad(forEncryption, parameters);
+        engine.__n76a0fbbec83b7917784f5aad(forEncryption, parameters);
     }
 
     /// <summary>
@@ -38,15 +38,15 @@ public sealed class BlockBufferStream : CipherTransform {
     /// 16-byte blocks, 32 bytes give 48, and 20 bytes give 32.
     /// </summary>
     public override int GetOutputSize(int length) {
-        int total = length + lsf;
-        int leftOver = total % lse.Length;
+        int total = length + bufferPosition;
+        int leftOver = total % buffer.Length;
         if (leftOver == 0) {
-            if (lsg) {
-                return total + lse.Length;
+            if (forEncryption) {
+                return total + buffer.Length;
             }
             return total;
         }
-        return total - leftOver + lse.Length;
+        return total - leftOver + buffer.Length;
     }
 
     /// <summary>
@@ -54,10 +54,10 @@ public sealed class BlockBufferStream : CipherTransform {
     /// 20 bytes give 16.
     /// </summary>
     public override int GetUnpaddedSize(int length) {
-        int total = length + lsf;
-        int leftOver = total % lse.Length;
+        int total = length + bufferPosition;
+        int leftOver = total % buffer.Length;
         if (leftOver == 0) {
-            return total - lse.Length;
+            return total - buffer.Length;
         }
         return total - leftOver;
     }
@@ -68,11 +68,11 @@ public sealed class BlockBufferStream : CipherTransform {
     /// </summary>
     public override int WriteByte(byte input, byte[] output, int outOffset) {
         int written = 0;
-        if (lsf == lse.Length) {
-            written = lsh.__n76a0fbbec83b7917784f5aad(lse, 0, output, outOffset);
-            lsf = 0;
+        if (bufferPosition == buffer.Length) {
+            written = engine.__n76a0fbbec83b7917784f5aad(buffer, 0, output, outOffset);
+            bufferPosition = 0;
         }
-        lse[lsf++] = input;
+        buffer[bufferPosition++] = input;
         return written;
     }
 
@@ -86,71 +86,65 @@ public sealed class BlockBufferStream : CipherTransform {
             throw new ServiceException(StringTable.igx(-474617362));
         }
         int written = 0;
-        int gap = lse.Length - lsf;
+        int gap = buffer.Length - bufferPosition;
         // The buffer is flushed only when the input is longer than its free space; an exact fill
         // stays buffered.
         if (length > gap) {
-            System.Array.Copy(input, inOffset, lse, lsf, gap);
-            written += lsh.__n76a0fbbec83b7917784f5aad(lse, 0, output, outOffset);
-            lsf = 0;
+            System.Array.Copy(input, inOffset, buffer, bufferPosition, gap);
+            written += engine.__n76a0fbbec83b7917784f5aad(buffer, 0, output, outOffset);
+            bufferPosition = 0;
             length -= gap;
             inOffset += gap;
             // Strict ">" keeps the final full block in the buffer, where finishing can still pad
             // or unpad it.
-            while (length > lse.Length) {
-                written += lsh.__n76a0fbbec83b7917784f5aad(input, inOffset, output, outOffset + written);
+            while (length > buffer.Length) {
+                written += engine.__n76a0fbbec83b7917784f5aad(input, inOffset, output, outOffset + written);
                 length -= blockSize;
                 inOffset += blockSize;
             }
         }
-        System.Array.Copy(input, inOffset, lse, lsf, length);
-        lsf += length;
+        System.Array.Copy(input, inOffset, buffer, bufferPosition, length);
+        bufferPosition += length;
         return written;
     }
 
     public override int FinishWithPadding(byte[] output, int outOffset) {
-        int blockSize = lsh.__n76a0fbbec83b7917784f5aad();
+        int blockSize = engine.__n76a0fbbec83b7917784f5aad();
         int written = 0;
-        if (lsg) {
-            if (lsf == blockSize) {
+        if (forEncryption) {
+            if (bufferPosition == blockSize) {
                 // A full buffer plus a padding block needs two blocks of room in the output.
                 if (outOffset + 2 * blockSize > output.Length) {
-                    ((ByteStreamCodec)this).__n82675ae02940f45754e2a5f5();
+                    ((ByteStreamCodec)this).Reset();
                     throw new ServiceException(StringTable.igx(-474617362));
                 }
-                written = lsh.__n76a0fbbec83b7917784f5aad(lse, 0, output, outOffset);
-                lsf = 0;
+                written = engine.__n76a0fbbec83b7917784f5aad(buffer, 0, output, outOffset);
+                bufferPosition = 0;
             }
             // On encryption, a padding block is always written, even when the input is empty.
-            padding.Serialize(lse, lsf);
-            written += lsh.__n76a0fbbec83b7917784f5aad(lse, 0, output, outOffset + written);
-            ((ByteStreamCodec)this).__n82675ae02940f45754e2a5f5();
+            padding.Serialize(buffer, bufferPosition);
+            written += engine.__n76a0fbbec83b7917784f5aad(buffer, 0, output, outOffset + written);
+            ((ByteStreamCodec)this).Reset();
         } else {
             // A decrypt needs exactly one full block left; anything else is rejected.
-            if (lsf == blockSize) {
-                written = lsh.__n76a0fbbec83b7917784f5aad(lse, 0, lse, 0);
-                lsf = 0;
+            if (bufferPosition == blockSize) {
+                written = engine.__n76a0fbbec83b7917784f5aad(buffer, 0, buffer, 0);
+                bufferPosition = 0;
             } else {
-                ((ByteStreamCodec)this).__n82675ae02940f45754e2a5f5();
+                ((ByteStreamCodec)this).Reset();
                 throw new ServiceException(StringTable.igx(-474616901));
             }
             try {
                 // The padding length is subtracted from the count before the plain bytes are
                 // copied out.
-                written -= padding.Serialize(lse);
-                System.Array.Copy(lse, 0, output, outOffset, written);
+                written -= padding.Serialize(buffer);
+                System.Array.Copy(buffer, 0, output, outOffset, written);
             } finally {
-                ((ByteStreamCodec)this).__n82675ae02940f45754e2a5f5();
+                ((ByteStreamCodec)this).Reset();
             }
         }
         return written;
     }
-
-    // The names this class uses for CipherTransform's fields.
-    private IBlockCipher lsh { get => engine; set => engine = value; }
-    private byte[] lse { get => buffer; set => buffer = value; }
-    private int lsf { get => bufferPosition; set => bufferPosition = value; }
-    private bool lsg { get => forEncryption; set => forEncryption = value; }
 
     // The base names lead to the padded versions above.
     public override void Encode(bool forEncryption, BinaryBase parameters) => FinishStream(forEncryption, parameters);

@@ -6,9 +6,6 @@ public sealed class BonusCatalog
     [StringKey("B")]
     public CityBonus[] entries;
 
-    [Singleton]
-    public CityBonus[] Bonuses { get { return entries; } }
-
     /// <summary>
     /// The entry with this bonus id, or null.
     /// </summary>

@@ -61,7 +61,7 @@ public sealed class BonusPanelControl : Mineria.GUI.UIControl
     private Dictionary<Int32, Int32> __getBonuses(Int32 tier)
     {
         Dictionary<Int32, Int32> bonuses = new Dictionary<Int32, Int32>();
-        foreach (CityBonus bonus in BonusCatalog.Current.Bonuses)
+        foreach (CityBonus bonus in BonusCatalog.Current.entries)
         {
             // Ids past the end of the player's bonus array, or a null array, are skipped; a
             // duplicate BonusId would throw in Add.

@@ -472,15 +472,15 @@ public sealed partial class Building : ObservableEntity
 		var ready = false;
 		// Ready only when the city is idle, a builder is free, a next level exists, dependencies
 		// are met and all three resources cover the cost.
-		if (Parent.state == CityBase.CityState.IDLE &&
+		if (Parent.state == CityBase.CityState.Normal &&
 			Parent.AvailableBuilderCount > 0 &&
 			Level < NextLevel)
 		{
 			var next = NextLevelInfo;
-			if (Parent.CheckDependency(next.Sprite.Dependency, next.Sprite.DependencyLevel) &&
-				Parent.CrystalAvailable >= next.Sprite.CostCrystal &&
-				Parent.MithrilAvailable >= next.Sprite.CostMithril &&
-				Parent.GoldAvailable >= next.Sprite.CostGold)
+			if (Parent.CheckSelfCondition(next.Sprite.Bonus, next.Sprite.Reward) &&
+				Parent.CrystalAvailable >= next.Sprite.Crystal &&
+				Parent.MithrilAvailable >= next.Sprite.Mithril &&
+				Parent.GoldAvailable >= next.Sprite.Gold)
 			{
 				ready = true;
 			}
@@ -753,7 +753,7 @@ public sealed partial class Building : ObservableEntity
 				var unit = Parent.GetTile(a.Type, 0);
 				// Sum over all lines of unit time * amount * ratio, less the boosted time already
 				// spent, floored at 0.
-				new_training_time += unit.unitTemplate.CostTime * a.Amount * TroopTimeCostRatio;
+				new_training_time += unit.unitTemplate.Tokens * a.Amount * TroopTimeCostRatio;
 			}
 
 			// now - last harvet - speed up (considering speed up and etc)
@@ -819,7 +819,7 @@ public sealed partial class Building : ObservableEntity
 		
 			// Remaining time for the head unit only. It is 0 when the queue is empty.
 			if (Troops.Count > 0)
-				new_training_time = Math.Max(0d, Parent.GetTile(Troops[0].Type, 0).unitTemplate.CostTime * TroopTimeCostRatio - GetBoostedHarvestSeconds(time));
+				new_training_time = Math.Max(0d, Parent.GetTile(Troops[0].Type, 0).unitTemplate.Tokens * TroopTimeCostRatio - GetBoostedHarvestSeconds(time));
 
 			_SetProperty(StringTable.Get(-474659772), ref currentUnitTrainingTime, TimeSpan.FromSeconds(new_training_time));
 		}
@@ -1082,13 +1082,13 @@ public sealed partial class Building : ObservableEntity
 		{
 			// Category 3 uses the current level's cost. Others sum half of each level's build cost
 			// from 1 to Level. Example with level costs 10 and 20: 5 + 10 = 15.
-			Double seconds = Info.Sprite.CostTime;
+			Double seconds = Info.Sprite.Tokens;
 
 			if (Info.Category != 3)
 			{
 				seconds = 0;
 				for (int i = 1; i <= Level; i++)
-					seconds += Parent.GetCell(BuildingType, (Int64)i).Sprite.CostTime / 2L;
+					seconds += Parent.GetCell(BuildingType, (Int64)i).Sprite.Tokens / 2L;
 			}
 
 			return seconds;
@@ -1279,7 +1279,7 @@ public sealed partial class Building : ObservableEntity
 						Name = Parent.Id,
 						Timestamp = this.BuildingId,
 					}, time);
-					DialogManager.GetInstance().SendSpeedUp();
+					DialogManager.GetInstance().Flush();
 
 					user.Gem -= GetUpgradeGemCost(time);
 
@@ -1314,14 +1314,14 @@ public sealed partial class Building : ObservableEntity
 					Name = Parent.Id,
 					Timestamp = this.BuildingId,
 				}, time);
-				DialogManager.GetInstance().SendSpeedUp();
+				DialogManager.GetInstance().Flush();
 
 				Parent.BeginUpdate();
 				// Subtracting at most what is available keeps the stored amounts from going
 				// negative. Gems pay for the shortfall.
-				Parent.Crystal -= Math.Min(airCost.CostCrystal, Parent.CrystalAvailable);
-				Parent.Mithril -= Math.Min(airCost.CostMithril, Parent.MithrilAvailable);
-				Parent.Gold -= Math.Min(airCost.CostGold, Parent.GoldAvailable);
+				Parent.Crystal -= Math.Min(airCost.Crystal, Parent.CrystalAvailable);
+				Parent.Mithril -= Math.Min(airCost.Mithril, Parent.MithrilAvailable);
+				Parent.Gold -= Math.Min(airCost.Gold, Parent.GoldAvailable);
 				Parent.EndUpdate();
 
 				user.Gem -= gemCost;
@@ -1357,7 +1357,7 @@ public sealed partial class Building : ObservableEntity
 		{
 			var next = NextLevelInfo;
 
-			if (Parent.CheckDependency(next.Sprite.Dependency, next.Sprite.DependencyLevel))
+			if (Parent.CheckSelfCondition(next.Sprite.Bonus, next.Sprite.Reward))
 			{
 				var gemCost = GetNextLevelGemCost();
 
@@ -1368,21 +1368,21 @@ public sealed partial class Building : ObservableEntity
 						Name = Parent.Id,
 						Timestamp = this.BuildingId,
 					}, time);
-					DialogManager.GetInstance().SendSpeedUp();
+					DialogManager.GetInstance().Flush();
 
 					Parent.BeginUpdate();
 					// Same clamp as in BuyRepair: resources cover what they can and gems pay the
 					// rest.
-					Parent.Crystal -= Math.Min(next.Sprite.CostCrystal, Parent.CrystalAvailable);
-					Parent.Mithril -= Math.Min(next.Sprite.CostMithril, Parent.MithrilAvailable);
-					Parent.Gold -= Math.Min(next.Sprite.CostGold, Parent.GoldAvailable);
+					Parent.Crystal -= Math.Min(next.Sprite.Crystal, Parent.CrystalAvailable);
+					Parent.Mithril -= Math.Min(next.Sprite.Mithril, Parent.MithrilAvailable);
+					Parent.Gold -= Math.Min(next.Sprite.Gold, Parent.GoldAvailable);
 					Parent.EndUpdate();
 
 					user.Gem -= gemCost;
 
 					if (BuildingType == 0L)
 					{
-						AnalyticsTracker2.GetInstance().AddTimeNotification(Level + 1L, ServerClock.GetServerNow() - Player.Current.registeredAt);
+						AnalyticsTracker2.GetInstance().TrackDuration(Level + 1L, ServerClock.GetServerNow() - Player.Current.registeredAt);
 					}
 
 					BeginUpdate();
@@ -1399,7 +1399,7 @@ public sealed partial class Building : ObservableEntity
 					MessageDialog2.ShowErrorCode(ServerError.ERROR_NOT_ENOUGH_GEM);
 			}
 			else
-				MessageDialog2.ShowNotice(string.Format(Localization.Get(StringTable.Get(-474659686)), Parent.GetCell(next.Sprite.Dependency, next.Sprite.DependencyLevel).Name, next.Sprite.DependencyLevel));
+				MessageDialog2.ShowNotice(string.Format(Localization.Get(StringTable.Get(-474659686)), Parent.GetCell(next.Sprite.Bonus, next.Sprite.Reward).Name, next.Sprite.Reward));
 		}
 
 		return success;
@@ -1412,10 +1412,10 @@ public sealed partial class Building : ObservableEntity
 		// cost.
 		var damage = 1f - Health / Info.Footprint.Health;
 
-		cost.CostCrystal = (Int64)Mathf.Ceil(cost.CostCrystal * damage * GameSettings2.Current.ZoomStep * (1f - CityBonus.GetBonusValue(29, Player.Current.Bonus)));
-		cost.CostMithril = (Int64)Mathf.Ceil(cost.CostMithril * damage * GameSettings2.Current.ZoomStep * (1f - CityBonus.GetBonusValue(29, Player.Current.Bonus)));
-		cost.CostGold = (Int64)Mathf.Ceil(cost.CostGold * damage * GameSettings2.Current.ZoomStep * (1f - CityBonus.GetBonusValue(29, Player.Current.Bonus)));
-		cost.CostTime = (Int64)Mathf.Ceil(cost.CostTime * damage * GameSettings2.Current.ShakeIntensity);
+		cost.Crystal = (Int64)Mathf.Ceil(cost.Crystal * damage * GameSettings2.Current.ZoomStep * (1f - CityBonus.GetBonusValue(29, Player.Current.Bonus)));
+		cost.Mithril = (Int64)Mathf.Ceil(cost.Mithril * damage * GameSettings2.Current.ZoomStep * (1f - CityBonus.GetBonusValue(29, Player.Current.Bonus)));
+		cost.Gold = (Int64)Mathf.Ceil(cost.Gold * damage * GameSettings2.Current.ZoomStep * (1f - CityBonus.GetBonusValue(29, Player.Current.Bonus)));
+		cost.Tokens = (Int64)Mathf.Ceil(cost.Tokens * damage * GameSettings2.Current.ShakeIntensity);
 
 		return cost;
 	}
@@ -1426,9 +1426,9 @@ public sealed partial class Building : ObservableEntity
 		{
 			var cost = CalculateRepairCost();
 
-			if (Parent.CrystalAvailable >= cost.CostCrystal &&
-				Parent.MithrilAvailable >= cost.CostMithril &&
-				Parent.GoldAvailable >= cost.CostGold)
+			if (Parent.CrystalAvailable >= cost.Crystal &&
+				Parent.MithrilAvailable >= cost.Mithril &&
+				Parent.GoldAvailable >= cost.Gold)
 			{
 				UserBatchCommand.Execute(222, new BattleReportData()
 				{
@@ -1437,12 +1437,12 @@ public sealed partial class Building : ObservableEntity
 				}, time);
 
 				if (showMessage)
-					DialogManager.GetInstance().SendSpeedUp();
+					DialogManager.GetInstance().Flush();
 
 				Parent.BeginUpdate();
-				Parent.Crystal -= cost.CostCrystal;
-				Parent.Mithril -= cost.CostMithril;
-				Parent.Gold -= cost.CostGold;
+				Parent.Crystal -= cost.Crystal;
+				Parent.Mithril -= cost.Mithril;
+				Parent.Gold -= cost.Gold;
 				Parent.EndUpdate();
 
 				BeginUpdate();
@@ -1452,7 +1452,7 @@ public sealed partial class Building : ObservableEntity
 				// repair in UpdateState. Changing either alters repair progress.
 				Inventory = (Int64)Health;
 				LastHarvest = time;
-				UpgradeReady = time.AddSeconds(cost.CostTime);
+				UpgradeReady = time.AddSeconds(cost.Tokens);
 				ReCalculateBuildingTime(time);
 
 				EndUpdate();
@@ -1461,7 +1461,7 @@ public sealed partial class Building : ObservableEntity
 			}
 			else if (showMessage)
 			{
-				ResourceShortageDialog.OpenCostRequest((Int64)Math.Ceiling(cost.GetCost(Parent))).OnOk(() => OnRepairResourceShortage(cost, user, time, showMessage));
+				ResourceShortageDialog.Open((Int64)Math.Ceiling(cost.ComputeCostValue(Parent))).AddCloseListener(() => OnRepairResourceShortage(cost, user, time, showMessage));
 			}
 		}
 	}
@@ -1500,9 +1500,9 @@ public sealed partial class Building : ObservableEntity
 			var next = NextLevelInfo;
 
 			// Is it enough to build
-			if (Parent.CheckDependency(next.Sprite.Dependency, next.Sprite.DependencyLevel))
+			if (Parent.CheckSelfCondition(next.Sprite.Bonus, next.Sprite.Reward))
 			{
-				var gemCost = next.Sprite.GemCost;
+				var gemCost = next.Sprite.FixedCost;
 
 				// Data ids 56 and 57 take their gem cost from the main city, not from the sprite.
 				if (next.Id == 56)
@@ -1519,9 +1519,9 @@ public sealed partial class Building : ObservableEntity
 					if (!simulate)
 					{ 
 						// We have enough resource to upgrade
-						if (Parent.CrystalAvailable >= next.Sprite.CostCrystal &&
-							Parent.MithrilAvailable >= next.Sprite.CostMithril &&
-							Parent.GoldAvailable >= next.Sprite.CostGold)
+						if (Parent.CrystalAvailable >= next.Sprite.Crystal &&
+							Parent.MithrilAvailable >= next.Sprite.Mithril &&
+							Parent.GoldAvailable >= next.Sprite.Gold)
 						{
 							// A first build sends type and position. Later upgrades send only the
 							// ids.
@@ -1545,26 +1545,26 @@ public sealed partial class Building : ObservableEntity
 								}, time);
 							}
 
-							DialogManager.GetInstance().SendSpeedUp();
+							DialogManager.GetInstance().Flush();
 
 							user.Gem -= gemCost;
 
 							Parent.BeginUpdate();
 
-							Parent.Crystal -= next.Sprite.CostCrystal;
-							Parent.Mithril -= next.Sprite.CostMithril;
-							Parent.Gold -= next.Sprite.CostGold;
+							Parent.Crystal -= next.Sprite.Crystal;
+							Parent.Mithril -= next.Sprite.Mithril;
+							Parent.Gold -= next.Sprite.Gold;
 
 							Parent.EndUpdate();
 
 							if (BuildingType == 0L)
 							{
-								AnalyticsTracker2.GetInstance().AddTimeNotification(Level + 1L, ServerClock.GetServerNow() - Player.Current.registeredAt);
+								AnalyticsTracker2.GetInstance().TrackDuration(Level + 1L, ServerClock.GetServerNow() - Player.Current.registeredAt);
 							}
 
 							BeginUpdate();
 
-							UpgradeReady = time.AddSeconds(next.Sprite.CostTime);
+							UpgradeReady = time.AddSeconds(next.Sprite.Tokens);
 							
 							State = 0L;
 							// Clears only bit 0x0001, the destruction flag, and keeps the damaged
@@ -1590,7 +1590,7 @@ public sealed partial class Building : ObservableEntity
 						}
 						else
 						{
-							ResourceShortageDialog.OpenCostRequest((Int64) Math.Ceiling(next.Sprite.GetCost(Parent))).OnOk(() => OnUpgradeResourceShortage(next, user, time, simulate));
+							ResourceShortageDialog.Open((Int64) Math.Ceiling(next.Sprite.ComputeCostValue(Parent))).AddCloseListener(() => OnUpgradeResourceShortage(next, user, time, simulate));
 						}
 					}
 					else
@@ -1602,7 +1602,7 @@ public sealed partial class Building : ObservableEntity
 					MessageDialog2.ShowErrorCode(ServerError.ERROR_NOT_ENOUGH_GEM);
 			}
 			else
-				MessageDialog2.ShowNotice(string.Format(Localization.Get(StringTable.Get(-474659686)), Parent.GetCell(next.Sprite.Dependency, next.Sprite.DependencyLevel).Name, next.Sprite.DependencyLevel));
+				MessageDialog2.ShowNotice(string.Format(Localization.Get(StringTable.Get(-474659686)), Parent.GetCell(next.Sprite.Bonus, next.Sprite.Reward).Name, next.Sprite.Reward));
 		}
 
 		return searched;
@@ -1623,7 +1623,7 @@ public sealed partial class Building : ObservableEntity
 					Timestamp 	= this.BuildingId,
 					Count		= 87,
 				}, time);
-				DialogManager.GetInstance().SendSpeedUp();
+				DialogManager.GetInstance().Flush();
 				// The instant demolish uses up one item 87.
 				Player.Current.BuyAndConsume(87, 1);
 
@@ -1664,7 +1664,7 @@ public sealed partial class Building : ObservableEntity
 					Name = Parent.Id,
 					Timestamp = this.BuildingId,
 				}, time);
-				DialogManager.GetInstance().SendSpeedUp();
+				DialogManager.GetInstance().Flush();
 				BeginUpdate();
 
 				// Demolition ends after TimeToDestroy seconds. UpdateState then removes the
@@ -1698,7 +1698,7 @@ public sealed partial class Building : ObservableEntity
 				if (next != null)
 				{
 					// Is it enough to build
-					if (Parent.CheckDependency(next.category.Dependency, next.category.DependencyLevel) &&
+					if (Parent.CheckSelfCondition(next.category.Bonus, next.category.Reward) &&
 						BuildingSlot.AreRequirementsMet(user.Technologies, next.prerequisites))
 					{
 						var gemCost = tech.GetUpgradeCost(Parent);
@@ -1711,14 +1711,14 @@ public sealed partial class Building : ObservableEntity
 								Timestamp = this.BuildingId,
 								Level = tech_id,
 							}, time);
-							DialogManager.GetInstance().SendSpeedUp();
+							DialogManager.GetInstance().Flush();
 
 							Parent.BeginUpdate();
 
 							// Same clamp for research paid partly with gems.
-							Parent.Crystal -= Math.Min(next.category.CostCrystal, Parent.CrystalAvailable);
-							Parent.Mithril -= Math.Min(next.category.CostMithril, Parent.MithrilAvailable);
-							Parent.Gold -= Math.Min(next.category.CostGold, Parent.GoldAvailable);
+							Parent.Crystal -= Math.Min(next.category.Crystal, Parent.CrystalAvailable);
+							Parent.Mithril -= Math.Min(next.category.Mithril, Parent.MithrilAvailable);
+							Parent.Gold -= Math.Min(next.category.Gold, Parent.GoldAvailable);
 
 							Parent.EndUpdate();
 
@@ -1769,7 +1769,7 @@ public sealed partial class Building : ObservableEntity
 							Timestamp = this.BuildingId,
 							Count = item_id,
 						}, time);
-						DialogManager.GetInstance().SendSpeedUp();
+						DialogManager.GetInstance().Flush();
 
 						user.BuyAndConsume(item_id, 1);
 
@@ -1796,7 +1796,7 @@ public sealed partial class Building : ObservableEntity
 				Name 		= Parent.Id,
 				Timestamp 	= this.BuildingId,
 			}, time);
-			DialogManager.GetInstance().SendSpeedUp();
+			DialogManager.GetInstance().Flush();
 
 			State = 1L;
 			// Restores the health saved in Inventory when the repair began, dropping any progress
@@ -1821,12 +1821,12 @@ public sealed partial class Building : ObservableEntity
 
 					if (next != null)
 					{
-						if (Parent.CheckDependency(next.category.Dependency, next.category.DependencyLevel) &&
+						if (Parent.CheckSelfCondition(next.category.Bonus, next.category.Reward) &&
 							BuildingSlot.AreRequirementsMet(user.Technologies, next.prerequisites))
 						{
-							if (Parent.CrystalAvailable >= next.category.CostCrystal &&
-								Parent.MithrilAvailable >= next.category.CostMithril &&
-								Parent.GoldAvailable >= next.category.CostGold)
+							if (Parent.CrystalAvailable >= next.category.Crystal &&
+								Parent.MithrilAvailable >= next.category.Mithril &&
+								Parent.GoldAvailable >= next.category.Gold)
 							{
 								UserBatchCommand.Execute(211, new BattleReportData()
 								{
@@ -1834,31 +1834,31 @@ public sealed partial class Building : ObservableEntity
 									Timestamp = this.BuildingId,
 									Level = tech_id,
 								}, time);
-								DialogManager.GetInstance().SendSpeedUp();
+								DialogManager.GetInstance().Flush();
 
 								Parent.BeginUpdate();
 
-								Parent.Crystal -= next.category.CostCrystal;
-								Parent.Mithril -= next.category.CostMithril;
-								Parent.Gold -= next.category.CostGold;
+								Parent.Crystal -= next.category.Crystal;
+								Parent.Mithril -= next.category.Mithril;
+								Parent.Gold -= next.category.Gold;
 
 								Parent.EndUpdate();
 
 								tech.BeginUpdate();
 
 								tech.State = 1;
-								tech.UpgradeReady = time.AddSeconds(next.category.CostTime);
+								tech.UpgradeReady = time.AddSeconds(next.category.Tokens);
 								tech.UpdateResearchTime(time);
 
 								tech.EndUpdate();
 
-								Parent.RunBuildingTechnology(tech, 0, 1);
+								Parent.OnTechnologyChanged(tech, 0, 1);
 
 								MessageDialog2.ShowMessage(string.Format(Localization.Get(StringTable.Get(-474678768)), tech.Info.Name));
 							}
 							else
 							{
-								ResourceShortageDialog.OpenCostRequest((Int64)Math.Ceiling(next.category.GetCost(Parent))).OnOk(() => OnResearchResourceShortage(next, user, tech_id, time));
+								ResourceShortageDialog.Open((Int64)Math.Ceiling(next.category.ComputeCostValue(Parent))).AddCloseListener(() => OnResearchResourceShortage(next, user, tech_id, time));
 							}
 						}
 						else
@@ -1891,14 +1891,14 @@ public sealed partial class Building : ObservableEntity
 					Timestamp = this.BuildingId,
 					Level = tech_id,
 				}, time);
-				DialogManager.GetInstance().SendSpeedUp();
+				DialogManager.GetInstance().Flush();
 
 				tech.State = 0;
 				// Cancelling resets the help request to the current level, so help can be asked
 				// again.
 				tech.HelpRequest = tech.Level;
 
-				Parent.RunBuildingTechnology(tech, 1, -1);
+				Parent.OnTechnologyChanged(tech, 1, -1);
 
 				MessageDialog2.ShowMessage(Localization.Get(StringTable.Get(-474678736)));
 			}
@@ -1925,7 +1925,7 @@ public sealed partial class Building : ObservableEntity
 						Timestamp 	= this.BuildingId,
 						Level		= tech_id,
 					}, time);
-					DialogManager.GetInstance().SendSpeedUp();
+					DialogManager.GetInstance().Flush();
 
 					user.Gem -= cost;
 
@@ -1963,7 +1963,7 @@ public sealed partial class Building : ObservableEntity
 							Level		= tech_id,
 							Count		= item_id,
 						}, time);
-						DialogManager.GetInstance().SendSpeedUp();
+						DialogManager.GetInstance().Flush();
 
 						user.BuyAndConsume(item_id, 1);
 
@@ -1973,7 +1973,7 @@ public sealed partial class Building : ObservableEntity
 						// Research still running after the item is restarted in the building.
 						// Finished research is handled by UpdateState.
 						if (tech.UpgradeReady > ServerClock.GetServerNow())
-							Parent.RunBuildingTechnology(tech, 1, 1);
+							Parent.OnTechnologyChanged(tech, 1, 1);
 
 						MessageDialog2.ShowMessage(string.Format(Localization.Get(StringTable.Get(-474678542)), TextHelper.FormatSecondsAs((Single)effect.Value, TextHelper.DurationFormat.Full)));
 					}
@@ -2086,7 +2086,7 @@ public sealed partial class Building : ObservableEntity
 				Health = Info.Footprint.Health;
 
 			// research progress
-			if (BuildingType == 10L && Parent.state == CityBase.CityState.IDLE)
+			if (BuildingType == 10L && Parent.state == CityBase.CityState.Normal)
 			{
 				var isWorking = false;
 
@@ -2107,7 +2107,7 @@ public sealed partial class Building : ObservableEntity
 								techs[i].EndUpdate();
 
 								MessageDialog2.ShowMessage(string.Format(Localization.Get(StringTable.Get(-474678600)), techs[i].Info.Name, techs[i].Level));
-								Parent.RunBuildingTechnology(techs[i], 1, 0);
+								Parent.OnTechnologyChanged(techs[i], 1, 0);
 							}
 							else
 							{
@@ -2140,7 +2140,7 @@ public sealed partial class Building : ObservableEntity
 						// Get complete amount
 						var troops = Math.Min(Troops[0].Amount,
 										(Int64)Math.Floor(
-										passedHour / (unit.unitTemplate.CostTime * TroopTimeCostRatio)));
+										passedHour / (unit.unitTemplate.Tokens * TroopTimeCostRatio)));
 
 						if (troops > 0)
 						{
@@ -2157,7 +2157,7 @@ public sealed partial class Building : ObservableEntity
 							// passedHour now holds only the training seconds actually spent on the
 							// completed troops. Any leftover progress on the next unit stays
 							// counted against LastHarvest.
-							passedHour = unit.unitTemplate.CostTime * TroopTimeCostRatio * troops;
+							passedHour = unit.unitTemplate.Tokens * TroopTimeCostRatio * troops;
 
 							// Advances LastHarvest by the wall time those training seconds took.
 							// The loop can run again without counting the same time twice. Boosted
@@ -2207,7 +2207,7 @@ public sealed partial class Building : ObservableEntity
 
 					// Notify training completed
 					if (completedArray.Count > 0)
-						Parent.OnBuildingTrainingComplete(completedArray.ToArray(), this);
+						Parent.AddTroops(completedArray.ToArray(), this);
 				}
 			}
 
@@ -2326,17 +2326,17 @@ public sealed partial class Building : ObservableEntity
 			// request that carries the harvested amount.
 			switch (Parent.state)
 			{
-				case CityBase.CityState.IDLE:
+				case CityBase.CityState.Normal:
 					UserBatchCommand.Execute(203, new BattleReportData()
 					{
 						Name = this.Parent.Id,
 						Timestamp = this.BuildingId,
 					}, time);
 					break;
-				case CityBase.CityState.BOARD_OTHER:
+				case CityBase.CityState.Remote:
 					new GuildMembersRequest().WithRequest(new LordInfoRequest()
 					{
-						PlayerName = Parent.Continent.cne_id,
+						PlayerName = Parent.Continent.Id,
 						Season = (Int32)Parent.PosX,
 						Count = (Int32)Parent.PosY,
 						Slot = (Int32)harvested,
@@ -2366,10 +2366,10 @@ public sealed partial class Building : ObservableEntity
 			{
 				// 클라이언트 우선 소모
 				var resource = unit.unitTemplate.SelectiveTrainingCost(GameSettings2.Current.DragThreshold, GameSettings2.Current.ShakeDecay);
-				var price_crystal = troop.Amount * resource.CostCrystal;
-				var price_mithril = troop.Amount * resource.CostMithril;
-				var price_gold = troop.Amount * resource.CostGold;
-				var estimated_time = troop.Amount * resource.CostTime;
+				var price_crystal = troop.Amount * resource.Crystal;
+				var price_mithril = troop.Amount * resource.Mithril;
+				var price_gold = troop.Amount * resource.Gold;
+				var estimated_time = troop.Amount * resource.Tokens;
 
 				// Energy only blocks when this building has an energy cap.
 				if (RebuildEnergy(time) >= ScaleEnergyCost(estimated_time) || HasEnergyCap == false)
@@ -2516,9 +2516,9 @@ public sealed partial class Building : ObservableEntity
 				Parent.ReleaseTroopCapacity(troop);
 				// Refund is the cancelled amount times cost, scaled by a setting, then truncated
 				// to whole units.
-				Parent.Crystal += (Int64)(cancel * resource.CostCrystal * GameSettings2.Current.CameraDeadZone);
-				Parent.Mithril += (Int64)(cancel * resource.CostMithril * GameSettings2.Current.CameraDeadZone);
-				Parent.Gold += (Int64)(cancel * resource.CostGold * GameSettings2.Current.CameraDeadZone);
+				Parent.Crystal += (Int64)(cancel * resource.Crystal * GameSettings2.Current.CameraDeadZone);
+				Parent.Mithril += (Int64)(cancel * resource.Mithril * GameSettings2.Current.CameraDeadZone);
+				Parent.Gold += (Int64)(cancel * resource.Gold * GameSettings2.Current.CameraDeadZone);
 
 				Parent.EndUpdate();
 
@@ -2539,7 +2539,7 @@ public sealed partial class Building : ObservableEntity
 			{
 				var unit = Parent.GetTile(troop.Type, 0);
 				// 건물과 레벨 요구 검사
-				if (BuildingType == unit.unitTemplate.Dependency && Level >= unit.unitTemplate.DependencyLevel)
+				if (BuildingType == unit.unitTemplate.Bonus && Level >= unit.unitTemplate.Reward)
 				{
 					var info = Info;
 					var space = TotalTroopsSpaceInTraining;
@@ -2548,10 +2548,10 @@ public sealed partial class Building : ObservableEntity
 					if (space + unit.UnitSpace * troop.Amount <= info.CreatedAt)
 					{
 						// 클라이언트 우선 소모
-						var price_crystal = unit.unitTemplate.CostCrystal * troop.Amount;
-						var price_mithril = unit.unitTemplate.CostMithril * troop.Amount;
-						var price_gold = unit.unitTemplate.CostGold * troop.Amount;
-						var estimated_time = unit.unitTemplate.CostTime * troop.Amount;
+						var price_crystal = unit.unitTemplate.Crystal * troop.Amount;
+						var price_mithril = unit.unitTemplate.Mithril * troop.Amount;
+						var price_gold = unit.unitTemplate.Gold * troop.Amount;
+						var estimated_time = unit.unitTemplate.Tokens * troop.Amount;
 
 						if (RebuildEnergy(time) >= ScaleEnergyCost(estimated_time) || HasEnergyCap == false)
 						{ 
@@ -2695,9 +2695,9 @@ public sealed partial class Building : ObservableEntity
 				var unit = Parent.GetTile(troop.Type, 0);
 
 				Parent.BeginUpdate();
-				Parent.Crystal += (Int64)(unit.unitTemplate.CostCrystal * cancel * GameSettings2.Current.CameraDeadZone);
-				Parent.Mithril += (Int64)(unit.unitTemplate.CostMithril * cancel * GameSettings2.Current.CameraDeadZone);
-				Parent.Gold += (Int64)(unit.unitTemplate.CostGold * cancel * GameSettings2.Current.CameraDeadZone);
+				Parent.Crystal += (Int64)(unit.unitTemplate.Crystal * cancel * GameSettings2.Current.CameraDeadZone);
+				Parent.Mithril += (Int64)(unit.unitTemplate.Mithril * cancel * GameSettings2.Current.CameraDeadZone);
+				Parent.Gold += (Int64)(unit.unitTemplate.Gold * cancel * GameSettings2.Current.CameraDeadZone);
 
 				Parent.EndUpdate();
 
@@ -2718,13 +2718,13 @@ public sealed partial class Building : ObservableEntity
 				Name 		= Parent.Id,
 				Timestamp 	= this.BuildingId,
 			}, time);
-			DialogManager.GetInstance().SendSpeedUp();
+			DialogManager.GetInstance().Flush();
 
 			user.Gem -= cost;
 
 			// Hands the whole queue to the city as completed before it is cleared. TroopsArray
 			// copies it, so the clear does not affect the copy.
-			Parent.OnBuildingTrainingComplete(TroopsArray, this);
+			Parent.AddTroops(TroopsArray, this);
 
 			Troops.Clear();
 
@@ -2745,7 +2745,7 @@ public sealed partial class Building : ObservableEntity
 					Name = Parent.Id,
 					Timestamp = this.BuildingId,
 				}, time);
-				DialogManager.GetInstance().SendSpeedUp();
+				DialogManager.GetInstance().Flush();
 
 				user.Gem -= Parent.BarrackBoostCost;
 
@@ -2780,7 +2780,7 @@ public sealed partial class Building : ObservableEntity
 							Timestamp = this.BuildingId,
 							Count = item_id,
 						}, time);
-						DialogManager.GetInstance().SendSpeedUp();
+						DialogManager.GetInstance().Flush();
 
 						user.BuyAndConsume(item_id, 1);
 
@@ -2830,10 +2830,10 @@ public sealed partial class Building : ObservableEntity
 			var unit_info = Parent.GetTile(troops[i].Type, 0);
 			var cost = unit_info.unitTemplate.SelectiveTrainingCost(TroopResourceCostRatio, TroopTimeCostRatio);
 
-			total.CostCrystal += troops[i].Amount * cost.CostCrystal;
-			total.CostMithril += troops[i].Amount * cost.CostMithril;
-			total.CostGold += troops[i].Amount * cost.CostGold;
-			total.CostTime += troops[i].Amount * cost.CostTime;
+			total.Crystal += troops[i].Amount * cost.Crystal;
+			total.Mithril += troops[i].Amount * cost.Mithril;
+			total.Gold += troops[i].Amount * cost.Gold;
+			total.Tokens += troops[i].Amount * cost.Tokens;
 		}
 
 		return total;
@@ -2955,14 +2955,6 @@ public sealed partial class Building : ObservableEntity
 		}
 	}
 
-	public void cfz(DateTime time) { FreeUpgrade(time); }
-
-	[Singleton]
-	public Int64 cel { get { return BuildingType; } }
-
-	[Singleton]
-	public Int64 TypeId { get { return BuildingType; } }
-
 	public void FreeUpgrade(DateTime time)
 	{
 		if (IsFreeUpgradeAvailable && IsUpgrading)
@@ -2972,7 +2964,7 @@ public sealed partial class Building : ObservableEntity
 				Name = Parent.Id,
 				Timestamp = this.BuildingId,
 			}, time);
-			DialogManager.GetInstance().SendSpeedUp();
+			DialogManager.GetInstance().Flush();
 
 			BeginUpdate();
 
@@ -2992,7 +2984,7 @@ public sealed partial class Building : ObservableEntity
 				Name = Parent.Id,
 				Timestamp = this.BuildingId,
 			}, time);
-			DialogManager.GetInstance().SendSpeedUp();
+			DialogManager.GetInstance().Flush();
 
 			HelpRequest = Level + 1L;
 			MessageDialog2.ShowMessage(Localization.Get(StringTable.Get(-474678455)));
@@ -3009,7 +3001,7 @@ public sealed partial class Building : ObservableEntity
 				Timestamp 	= this.BuildingId,
 				Level 		= tech.BuildingId,
 			}, time);
-			DialogManager.GetInstance().SendSpeedUp();
+			DialogManager.GetInstance().Flush();
 
 			tech.HelpRequest = tech.Level + 1;
 			MessageDialog2.ShowMessage(Localization.Get(StringTable.Get(-474678486)));

@@ -84,19 +84,19 @@ public sealed class BuildingDialog : ControlRowDialog
         if (!IsDisposed)
         {
             // Types 7 and 17 show the training dialog only while the building is working and the
-            // city is in state aob.enj; every other case falls back to DialogFactory.jop.
+            // city is in state CityState.Normal; every other case falls back to DialogFactory.CreateFor.
             switch (building.BuildingType)
             {
                 case 7:
-                    ShowDialog(building.IsWorking && city.state == aob.enj ? (Mineria.GUI.UIDialog)TroopTrainingDialog2.Create(city, building) : DialogFactory.jop(building, _lightDismissLayer));
+                    ShowDialog(building.IsWorking && city.state == CityBase.CityState.Normal ? (Mineria.GUI.UIDialog)TroopTrainingDialog2.Create(city, building) : DialogFactory.CreateFor(building, _lightDismissLayer));
                     break;
 
                 case 17:
-                    ShowDialog(building.IsWorking && city.state == aob.enj ? (Mineria.GUI.UIDialog)TroopTrainingDialog2.Create(city, building) : DialogFactory.jop(building, _lightDismissLayer));
+                    ShowDialog(building.IsWorking && city.state == CityBase.CityState.Normal ? (Mineria.GUI.UIDialog)TroopTrainingDialog2.Create(city, building) : DialogFactory.CreateFor(building, _lightDismissLayer));
                     break;
 
                 default:
-                    ShowDialog(DialogFactory.jop(building, _lightDismissLayer));
+                    ShowDialog(DialogFactory.CreateFor(building, _lightDismissLayer));
                     break;
             }
         }

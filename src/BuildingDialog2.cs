@@ -282,7 +282,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
                                 totalCost.Crystal += repairCost.Crystal;
                                 totalCost.Mithril += repairCost.Mithril;
                                 totalCost.Gold += repairCost.Gold;
-                                totalCost.Time += repairCost.Time;
+                                totalCost.Tokens += repairCost.Tokens;
                                 // The counts are grouped by building type, so each type gets one
                                 // grid item showing how many of that type need repair.
                                 if (counts.ContainsKey(current.BuildingType))
@@ -348,7 +348,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
         UnityEngine.GameObject costGroup = gameObject.GetChild(StringTable.Get(-474654220));
         UnityEngine.GameObject timeButton = gameObject.GetChild(StringTable.Get(-474654268));
         UnityEngine.GameObject gemButton = gameObject.GetChild(StringTable.Get(-474628401));
-        timeButton.GetChild<UILabel>(StringTable.Get(-474636078)).text = TextHelper.FormatSeconds((float)cost.Time);
+        timeButton.GetChild<UILabel>(StringTable.Get(-474636078)).text = TextHelper.FormatSeconds((float)cost.Tokens);
         timeButton.GetEventListener().onClick = new UIEventListener.VoidDelegate(capture.OnRepairClicked);
         // The gem price is rounded up to a whole gem. For example, a fractional cost of 12.3 is
         // shown and stored as 13, and 12.0 stays 12.
@@ -419,7 +419,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
                 // Each counted type is shown with its level-1 prefab. The icon and info children
                 // are hidden because these items carry no info action.
                 MapObjectData data = this._city.GetCell(current.Key, 1L);
-                item.GetComponent<Mineria.GUI.UIPrefabLoader>().Prefab = data.Stats.PrefabName;
+                item.GetComponent<Mineria.GUI.UIPrefabLoader>().Prefab = data.Stats.PrefabForCurrentVersion;
                 item.GetChild<UILabel>(StringTable.Get(-474631756)).text = string.Format(StringTable.Get(-474641899), current.Value);
                 item.GetChild(StringTable.Get(-474654316)).SetActive(false);
                 item.GetChild(StringTable.Get(-474636089)).SetActive(false);
@@ -444,9 +444,9 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
         {
             // Unlock levels are compared by index between the current and next level data. This
             // assumes the current level's Levels array is at least as long as the next level's
-            // array. Only entries whose MaxCount rises produce a row, and that row shows the
+            // array. Only entries whose High rises produce a row, and that row shows the
             // increase, for example 2 going to 3 shows 1.
-            if (nextLevelInfo.Levels[i].MaxCount > info.Levels[i].MaxCount)
+            if (nextLevelInfo.Levels[i].High > info.Levels[i].High)
             {
                 UnityEngine.GameObject item = ResourceHelper.AddResourceChild(StringTable.Get(-474654326), grid.gameObject);
                 // Types 1 and 11 are shown as limit rows with their own icon and an info button.
@@ -456,21 +456,21 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
                 {
                     case 1:
                         item.GetComponent<Mineria.GUI.UIPrefabLoader>().Prefab = StringTable.Get(-474654124);
-                        item.GetChild<UILabel>(StringTable.Get(-474631756)).text = string.Format(StringTable.Get(-474654119), nextLevelInfo.Levels[i].MaxCount - info.Levels[i].MaxCount);
+                        item.GetChild<UILabel>(StringTable.Get(-474631756)).text = string.Format(StringTable.Get(-474654119), nextLevelInfo.Levels[i].High - info.Levels[i].High);
                         item.GetChild<UISprite>(StringTable.Get(-474654316)).spriteName = StringTable.Get(-474654200);
                         item.GetChild(StringTable.Get(-474636089)).GetEventListener().onClick = new UIEventListener.VoidDelegate(this.OnResourceLimitInfoClicked);
                         break;
                     case 11:
                         item.GetComponent<Mineria.GUI.UIPrefabLoader>().Prefab = StringTable.Get(-474654086);
-                        item.GetChild<UILabel>(StringTable.Get(-474631756)).text = string.Format(StringTable.Get(-474654119), nextLevelInfo.Levels[i].MaxCount - info.Levels[i].MaxCount);
+                        item.GetChild<UILabel>(StringTable.Get(-474631756)).text = string.Format(StringTable.Get(-474654119), nextLevelInfo.Levels[i].High - info.Levels[i].High);
                         item.GetChild<UISprite>(StringTable.Get(-474654316)).spriteName = StringTable.Get(-474651381);
                         item.GetChild(StringTable.Get(-474636089)).GetEventListener().onClick = new UIEventListener.VoidDelegate(this.OnDefenseLimitInfoClicked);
                         break;
                     default:
                         {
                             MapObjectData unlocked = this._city.GetCell(nextLevelInfo.Levels[i].BuildingType, 1L);
-                            item.GetComponent<Mineria.GUI.UIPrefabLoader>().Prefab = unlocked.Stats.PrefabName;
-                            item.GetChild<UILabel>(StringTable.Get(-474631756)).text = string.Format(StringTable.Get(-474654119), nextLevelInfo.Levels[i].MaxCount - info.Levels[i].MaxCount);
+                            item.GetComponent<Mineria.GUI.UIPrefabLoader>().Prefab = unlocked.Stats.PrefabForCurrentVersion;
+                            item.GetChild<UILabel>(StringTable.Get(-474631756)).text = string.Format(StringTable.Get(-474654119), nextLevelInfo.Levels[i].High - info.Levels[i].High);
                             item.GetChild(StringTable.Get(-474654316)).SetActive(false);
                             item.GetChild(StringTable.Get(-474636089)).SetActive(false);
                             break;
@@ -561,10 +561,10 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
         // away.
         if (GameSettings2.Current.EnableCityLevelAsReferralCodeCap && this._building.BuildingType == 0L && this._building.Level == GameSettings2.Current.MaxDiscountTiers)
         {
-            ConfirmDialog2.Show(Localization.Get(StringTable.Get(-474630924)), TextHelper.FormatLocalized(StringTable.Get(-474653946), new object[]
+            ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474630924)), TextHelper.FormatLocalized(StringTable.Get(-474653946), new object[]
 			{
 				GameSettings2.Current.MaxDiscountTiers
-			})).OnClosed(new ConfirmDialog2.DialogCallback(this.OnReferralCapResult));
+			})).AddSelectionHandler(new ConfirmDialog2.DialogCallback(this.OnReferralCapResult));
         }
         else
         {
@@ -588,10 +588,10 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
         // dialog closes.
         if (GameSettings2.Current.EnableCityLevelAsReferralCodeCap && this._building.BuildingType == 0L && this._building.Level == GameSettings2.Current.MaxDiscountTiers)
         {
-            ConfirmDialog2.Show(Localization.Get(StringTable.Get(-474630924)), TextHelper.FormatLocalized(StringTable.Get(-474653946), new object[]
+            ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474630924)), TextHelper.FormatLocalized(StringTable.Get(-474653946), new object[]
 			{
 				GameSettings2.Current.MaxDiscountTiers
-			})).OnClosed(new ConfirmDialog2.DialogCallback(capture.OnConfirmResult));
+			})).AddSelectionHandler(new ConfirmDialog2.DialogCallback(capture.OnConfirmResult));
         }
         else
         {
@@ -616,7 +616,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
         UnityEngine.GameObject costGroup = gameObject.GetChild(StringTable.Get(-474654220));
         UnityEngine.GameObject timeButton = gameObject.GetChild(StringTable.Get(-474654268));
         UnityEngine.GameObject gemButton = gameObject.GetChild(StringTable.Get(-474628401));
-        timeButton.GetChild<UILabel>(StringTable.Get(-474636078)).text = TextHelper.FormatSeconds((float)next.Sprite.Time);
+        timeButton.GetChild<UILabel>(StringTable.Get(-474636078)).text = TextHelper.FormatSeconds((float)next.Sprite.Tokens);
         timeButton.GetEventListener().onClick = new UIEventListener.VoidDelegate(capture.OnUpgradeClicked);
         capture.upgradeCost = this._building.GetNextLevelGemCost();
         gemButton.GetChild<UILabel>(StringTable.Get(-474636078)).text = capture.upgradeCost.ToString(StringTable.Get(-474631807));
@@ -625,7 +625,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
         // Costs are shown only when the required building and level exist. Otherwise the cost
         // group is hidden, a requirement message is shown instead, and both the time and gem
         // buttons are grayed.
-        if (this._city.HasBuilding(next.Sprite.RequiredBuildingType, next.Sprite.RequiredLevel))
+        if (this._city.CheckSelfCondition(next.Sprite.Bonus, next.Sprite.Reward))
         {
             UILabel uILabel = costGroup.GetChild<UILabel>(new object[]
 			{
@@ -671,26 +671,26 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
             uILabel.text = string.Format(
                 Localization.Get(StringTable.Get(-474653783)),
                 this._city.GetCell(
-                    next.Sprite.RequiredBuildingType,
-                    next.Sprite.RequiredLevel).Name,
-                next.Sprite.RequiredLevel);
+                    next.Sprite.Bonus,
+                    next.Sprite.Reward).Name,
+                next.Sprite.Reward);
             // A required type of -1 replaces the building-name text with a level-requirement label
             // and shows the level group. The label and the level group are repositioned because
             // both are now visible together.
-            if (next.Sprite.RequiredBuildingType == -1L)
+            if (next.Sprite.Bonus == -1L)
             {
                 uILabel.text = Localization.Get(StringTable.Get(-474653823));
                 UnityEngine.GameObject levelGroup = requirementGroup.GetChild(StringTable.Get(-474639924));
                 levelGroup.SetActive(true);
                 levelGroup.GetChild<UILabel>(StringTable.Get(-474636078)).text = TextHelper.FormatLocalized(StringTable.Get(-474648574), new object[]
 				{
-					next.Sprite.RequiredLevel
+					next.Sprite.Reward
 				});
                 levelGroup.GetChild(new string[]
 				{
 					StringTable.Get(-474622568),
 					StringTable.Get(-474624785)
-				}).GetComponent<UILabel>().text = next.Sprite.RequiredLevel.ToString();
+				}).GetComponent<UILabel>().text = next.Sprite.Reward.ToString();
                 UIEventListener infoListener = levelGroup.GetChild(StringTable.Get(-474636089)).GetEventListener();
                 // A single static delegate is created once and shared by every dialog instance.
                 // ShowRequirementInfo is static, so the shared handler holds no reference to any
@@ -849,7 +849,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
             case 9L:
                 if (this._mode == BuildingDialog2.DialogMode.Info)
                 {
-                    if (this._city.state == CityBase.CityState.Own)
+                    if (this._city.state == CityBase.CityState.Normal)
                     {
                         // The bar sprite switches once the available troops reach the city's total
                         // capacity.
@@ -861,7 +861,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
                     }
                     // A spied city shows spy-formatted amounts and a placeholder in place of the
                     // exact troop and wounded figures.
-                    if (this._city.state != CityBase.CityState.Spied)
+                    if (this._city.state != CityBase.CityState.Spy)
                     {
                         base.DialogObject.GetChild<UILabel>(StringTable.Get(-474653622), StringTable.Get(-474636078)).text = string.Format(StringTable.Get(-474653605), this._city.TotalTroopSpace, Localization.Format(StringTable.Get(-474653659), this._city.TotalTroopCount));
                         // While troops are healing, the wounded figure also includes the number in
@@ -879,7 +879,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
             default:
                 if (this._building.Info.Footprint.IsArmyStation)
                 {
-                    if (this._city.state == CityBase.CityState.Spied)
+                    if (this._city.state == CityBase.CityState.Spy)
                     {
                         this.SetStatRow(base.DialogObject.GetChild(StringTable.Get(-474653444)), Player.Current.FormatSpyAmount(this._city.TotalTroopCount), 0f, 0f, null, null);
                     }
@@ -901,7 +901,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
     {
         UnityEngine.GameObject gameObject = ResourceHelper.AddResourceChild(StringTable.Get(-474653509), this._background.gameObject);
         UIWidget component = gameObject.GetComponent<UIWidget>();
-        if (this._city.state == CityBase.CityState.Own)
+        if (this._city.state == CityBase.CityState.Normal)
         {
             this.SetStatRow(gameObject.GetChild(StringTable.Get(-474653593)), string.Format(Localization.Get(StringTable.Get(-474654426)), Player.Current.AvailableTroopSpace, this._city.TotalTroopCapacity), 0f, (float)Player.Current.AvailableTroopSpace / (float)this._city.TotalTroopCapacity, null, Player.Current.AvailableTroopSpace < this._city.TotalTroopCapacity ? StringTable.Get(-474652383) : StringTable.Get(-474635821));
             gameObject.GetChild<UILabel>(StringTable.Get(-474653552), StringTable.Get(-474636078)).text = string.Format(StringTable.Get(-474653605), Player.Current.Report.OwnedArmyUnitSpace, Localization.Format(StringTable.Get(-474653659), Player.Current.Report.OwnedArmyUnitCount));
@@ -911,7 +911,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
             this.SetStatRow(gameObject.GetChild(StringTable.Get(-474653593)), Localization.Get(StringTable.Get(-474652514)), 0f, 0f, null, null);
             gameObject.GetChild<UILabel>(StringTable.Get(-474653552), StringTable.Get(-474636078)).text = Localization.Get(StringTable.Get(-474652514));
         }
-        if (this._city.state != CityBase.CityState.Spied)
+        if (this._city.state != CityBase.CityState.Spy)
         {
             base.DialogObject.GetChild<UILabel>(StringTable.Get(-474653622), StringTable.Get(-474636078)).text = string.Format(StringTable.Get(-474653605), this._city.TotalTroopSpace, Localization.Format(StringTable.Get(-474653659), this._city.TotalTroopCount));
             string wounded = (this._city.TroopsInHealing > 0L) ? string.Format(StringTable.Get(-474653462), this._city.TotalWoundedTroop, this._city.TroopsInHealing) : this._city.TotalWoundedTroop.ToString(StringTable.Get(-474631807));
@@ -1020,7 +1020,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
                 list.Add(this.SetStatRow(gameObject.GetChild(StringTable.Get(-474653444)), string.Format(StringTable.Get(-474646318), info.CreatedAt), (float)(nextLevelInfo.CreatedAt - info.CreatedAt), 0f, null, null));
                 gameObject.GetChild(StringTable.Get(-474653444)).GetChild<UILocalize>(StringTable.Get(-474642339)).key = StringTable.Get(-474652814);
                 gameObject.GetChild(StringTable.Get(-474654491)).GetChild(StringTable.Get(-474636089)).GetEventListener().onClick += new UIEventListener.VoidDelegate(this.OnEnergyInfoClicked);
-                if (this._city.state == CityBase.CityState.Own && this._mode == BuildingDialog2.DialogMode.Info)
+                if (this._city.state == CityBase.CityState.Normal && this._mode == BuildingDialog2.DialogMode.Info)
                 {
                     list.Add(this.SetStatRow(gameObject.GetChild(StringTable.Get(-474652964)), string.Format(StringTable.Get(-474652886), info.Duration, TextHelper.FormatLocalized(StringTable.Get(-474653961), new object[]
 					{
@@ -1104,7 +1104,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
             default:
                 if (this._building.Info.Footprint.IsArmyStation)
                 {
-                    if (this._city.state == CityBase.CityState.Spied)
+                    if (this._city.state == CityBase.CityState.Spy)
                     {
                         list.Add(this.SetStatRow(gameObject.GetChild(StringTable.Get(-474653444)), Player.Current.FormatSpyAmount(this._city.TotalTroopCount), 0f, 0f, null, null));
                     }
@@ -1322,7 +1322,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
     /// </summary>
     private void InstantUpgrade()
     {
-        this._city.InstantUpgrade(Player.Current, this._building);
+        this._city.PurchaseUpgrade(Player.Current, this._building);
         base.CloseDialog();
     }
 

@@ -113,7 +113,7 @@ public sealed class BuildingDragController : DisposableObject
                         {
                             // In normal state, buildings with property type 3 are not draggable.
                             // Layout mode allows them.
-                            if (bfsDirector.SelectedBuilding.Info.PropertyType != 3 || bfsDirector.IsLayoutMode)
+                            if (bfsDirector.SelectedBuilding.Info.Category != 3 || bfsDirector.IsLayoutMode)
                             {
                                 mIsDragging = true;
                                 mIsMove = false;
@@ -255,7 +255,7 @@ public sealed class BuildingDragController : DisposableObject
                 }
                 // When scouting, spy level 1 or lower can select nothing. Higher levels can only
                 // select buildings whose level info is visible to spies.
-                if (bfsDirector.state == CityBase.CityState.Scouting)
+                if (bfsDirector.state == CityBase.CityState.Spy)
                 {
                     if (Player.Current.SpyLevel > 1)
                     {

@@ -12,9 +12,6 @@ public sealed class BuildingSlot : ObservableEntity
     [StringKey("A")]
     public int BuildingId;
 
-    [Singleton]
-    public int cps { get { return BuildingId; } }
-
     /// <summary>
     /// Holds the current level of the technology the player has researched.
     /// </summary>
@@ -197,9 +194,9 @@ public sealed class BuildingSlot : ObservableEntity
 
                 if (nextInfo != null)
                 {
-                    // Progress is one minus the remaining seconds over the full duration lrr, so
+                    // Progress is one minus the remaining seconds over the full duration Tokens, so
                     // 30 seconds left of 120 gives 0.75; no clamp is applied here.
-                    progress = 1.0f - (float)((UpgradeReady - ServerClock.GetServerNow()).TotalSeconds / nextInfo.category.lrr);
+                    progress = 1.0f - (float)((UpgradeReady - ServerClock.GetServerNow()).TotalSeconds / nextInfo.category.Tokens);
                 }
             }
 
@@ -249,7 +246,7 @@ public sealed class BuildingSlot : ObservableEntity
 
                 // Upgradable only when the next level is unlocked and the main city passes its dzo
                 // check with the two category values.
-                if ((info != null) && (Player.Current.MainCity.dzo(info.category.lrs, info.category.lrt)))
+                if ((info != null) && (Player.Current.MainCity.CheckSelfCondition(info.category.Bonus, info.category.Reward)))
                     isUpgradable = true;
             }
 
@@ -276,9 +273,9 @@ public sealed class BuildingSlot : ObservableEntity
                 {
                     // All three resources must cover the next level's cost; it only gets here once
                     // IsUpgradable is true.
-                    if ((Player.Current.MainCity.CrystalAvailable >= info.category.lrp) &&
-                        (Player.Current.MainCity.MithrilAvailable >= info.category.lrq) &&
-                        (Player.Current.MainCity.GoldAvailable >= info.category.lru))
+                    if ((Player.Current.MainCity.CrystalAvailable >= info.category.Crystal) &&
+                        (Player.Current.MainCity.MithrilAvailable >= info.category.Mithril) &&
+                        (Player.Current.MainCity.GoldAvailable >= info.category.Gold))
                     {
                         isReady = true;
                     }
@@ -300,15 +297,13 @@ public sealed class BuildingSlot : ObservableEntity
         Technology info = UnitLayoutData.Current.GetUnit(BuildingId, Level + 1);
         // Negative costs are clamped to zero and fractional costs round up, for example 12.1
         // becomes 13.
-        return (long)Math.Ceiling(Math.Max(0d, info.category.lry(city)));
+        return (long)Math.Ceiling(Math.Max(0d, info.category.ComputeTotalValue(city)));
     }
 
     /// <summary>
     /// Returns the price to complete this task immediately.
     /// </summary>
     /// <param name="completionTime">The time to measure the remaining time from.</param>
-    public long ngp(DateTime completionTime) { return GetRemainingSeconds(completionTime); }
-
     public long GetRemainingSeconds(DateTime completionTime)
     {
         // The span is cast to whole seconds by truncation, so 59.9 seconds is priced as 59; a

@@ -14,7 +14,7 @@ public sealed class BuildingTimerControl : ClickableControl
 
         if (GetSourceData() != null)
         {
-            switch (GetSourceData().cel)
+            switch (GetSourceData().BuildingType)
             {
             case 2:
             case 59:
@@ -40,11 +40,11 @@ public sealed class BuildingTimerControl : ClickableControl
 
         if (GetSourceData() != null)
         {
-            if (ResolveTarget().state == CityBase.CityState.Idle || ResolveTarget().state == CityBase.CityState.Upgrading)
+            if (ResolveTarget().state == CityBase.CityState.Normal || ResolveTarget().state == CityBase.CityState.Upgrading)
             {
                 if (GetSourceData().State == 1)
                 {
-                    updated = GetSourceData().cel == 1 || GetSourceData().cel == 2 || GetSourceData().cel == 58 || GetSourceData().cel == 59 || GetSourceData().cel == 61 || GetSourceData().cel == 0;
+                    updated = GetSourceData().BuildingType == 1 || GetSourceData().BuildingType == 2 || GetSourceData().BuildingType == 58 || GetSourceData().BuildingType == 59 || GetSourceData().BuildingType == 61 || GetSourceData().BuildingType == 0;
                 }
             }
         }
@@ -59,7 +59,7 @@ public sealed class BuildingTimerControl : ClickableControl
 
     protected override void OnActivated()
     {
-        ResolveTarget().dzv(GetSourceData());
+        ResolveTarget().Harvest(GetSourceData());
 
         CanActivate();
     }

@@ -15,7 +15,7 @@ public sealed class BuildingUpgradeControl : ClickableControl
     /// </summary>
     protected override bool CanActivate()
     {
-		return GetSourceData() != null && (GetSourceData().State == 0 || GetSourceData().State == 2) && ResolveTarget().state == CityBase.CityState.None;
+		return GetSourceData() != null && (GetSourceData().State == 0 || GetSourceData().State == 2) && ResolveTarget().state == CityBase.CityState.Normal;
     }
 
     protected override void OnActivated()
@@ -56,10 +56,10 @@ public sealed class BuildingUpgradeControl : ClickableControl
 
                 // Destroying shows the current Level; upgrading shows NextLevel. Option index 0
                 // confirms.
-                ConfirmDialog2.MultiOptionsAlert(
+                ConfirmDialog2.CreateConfirmDialog(
                     Localization.Get(sTitle),
                     String.Format(Localization.Get(sMessage), GetSourceData().Info.Name, (GetSourceData().IsDestroying) ? GetSourceData().Level : GetSourceData().NextLevel)
-                ).Add(
+                ).AddSelectionHandler(
                     delegate(int _result)
                     {
                         if (_result == 0)
@@ -72,10 +72,10 @@ public sealed class BuildingUpgradeControl : ClickableControl
             case 2:
                 // The current upgrade is still running; confirming with option 0 offers to
                 // expedite it.
-                ConfirmDialog2.MultiOptionsAlert(
+                ConfirmDialog2.CreateConfirmDialog(
                     Localization.Get("%BUILDING_UPGRADE_CURRENT_NOT_COMPLETE_TITLE%"),
                     Localization.Get("%BUILDING_UPGRADE_CURRENT_NOT_COMPLETE_TEXT%")
-                ).Add(
+                ).AddSelectionHandler(
                     delegate(int _result)
                     {
                         if (_result == 0)

@@ -215,7 +215,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
         if (visible && _moveHighlight == null)
         {
             _moveHighlight = MoveHighlight.Create(_data.Info.Footprint.Size, _view.transform.parent);
-            _moveHighlight.SetValid(_worldState.IsPlacementValid(_data));
+            _moveHighlight.SetIsValid(_worldState.IsPlacementValid(_data));
             _moveHighlight.SetMoving(_data.IsMoving);
 
             MoveHighlight moveHighlight = _moveHighlight;
@@ -231,7 +231,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
             moveHighlight.SetRange(range);
             // The highlight is placed at the view's offset from its prefab position, which is the
             // building's tile offset.
-            _moveHighlight.GetRoot().transform.localPosition = new Vector3(_view.transform.localPosition.x - _viewPosition.x, 0, _view.transform.localPosition.z - _viewPosition.z);
+            _moveHighlight.GetRingObject().transform.localPosition = new Vector3(_view.transform.localPosition.x - _viewPosition.x, 0, _view.transform.localPosition.z - _viewPosition.z);
 
             BumpSelection.Bump(_view, 0.3f);
 
@@ -244,7 +244,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
         {
             // Deselecting while the spot is invalid moves the building back to its stored
             // position.
-            if (!_moveHighlight.IsValid())
+            if (!_moveHighlight.GetIsValid())
                 _data.ApplyStoredPosition();
 
             ResourceHelper.DestroyAndClear(ref _moveHighlight);
@@ -280,7 +280,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
         }
         else
         {
-            UpdateManager.UnregisterCallback(this, UpdateStage.Normal);
+            UpdateManager.UnregisterCallback(this, UpdateStage.Second);
         }
     }
 
@@ -649,21 +649,21 @@ public sealed class BuildingView : DisposableObject, IUpdatable
 
         if (_moveHighlight != null)
         {
-            prevPos = _moveHighlight.GetRoot().transform.localPosition;
+            prevPos = _moveHighlight.GetRingObject().transform.localPosition;
             // The highlight keeps its own height. Its valid and moving flags are refreshed because
             // the position changed.
-            _moveHighlight.GetRoot().transform.localPosition = new Vector3(x, _moveHighlight.GetRoot().transform.position.y, y);
-            _moveHighlight.SetValid(_worldState.IsPlacementValid(_data));
+            _moveHighlight.GetRingObject().transform.localPosition = new Vector3(x, _moveHighlight.GetRingObject().transform.position.y, y);
+            _moveHighlight.SetIsValid(_worldState.IsPlacementValid(_data));
             _moveHighlight.SetMoving(_data.IsMoving);
 
             if (withAnimation)
             {
-                TransformMessage(prevPos, _moveHighlight.GetRoot());
+                TransformMessage(prevPos, _moveHighlight.GetRingObject());
                 string sfxId;
 
                 // Moving with animation plays one sound for a valid spot and another for an
                 // invalid one.
-                if (_moveHighlight.IsValid())
+                if (_moveHighlight.GetIsValid())
                     sfxId = "ua_sword_legacy_08";
                 else
                     sfxId = "ua_sword_legacy_09";
@@ -692,7 +692,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
             switch (_data.State)
             {
                 case 0:
-                    _worldLoadingBar.GetSlider().EnableCountdown((float)(1 - (_data.BuildingTime.TotalSeconds / (_data.IsDestroying ? _data.TimeToDestroy : _data.NextLevelInfo.Sprite.ConstructionSeconds))), 1, (float)_data.BuildingTime.TotalSeconds);
+                    _worldLoadingBar.GetSlider().EnableCountdown((float)(1 - (_data.BuildingTime.TotalSeconds / (_data.IsDestroying ? _data.TimeToDestroy : _data.NextLevelInfo.Sprite.Tokens))), 1, (float)_data.BuildingTime.TotalSeconds);
                     _worldLoadingBar.SetText(TextHelper.FormatDuration(_data.BuildingTime));
                     break;
                 case 2:
@@ -773,7 +773,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
                     ReleaseChildren(_worldLoadingBar);
                 }
 
-                _worldLoadingBar.GetSlider().EnableCountdown((float)(1 - (_data.BuildingTime.TotalSeconds / _data.NextLevelInfo.Sprite.ConstructionSeconds)), 1, (float)_data.BuildingTime.TotalSeconds);
+                _worldLoadingBar.GetSlider().EnableCountdown((float)(1 - (_data.BuildingTime.TotalSeconds / _data.NextLevelInfo.Sprite.Tokens)), 1, (float)_data.BuildingTime.TotalSeconds);
 
                 UpdateWorldLoadingBar();
             }
@@ -860,7 +860,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
 
                                 // While troops train, the per-frame callback keeps the training
                                 // timer current.
-                                UpdateManager.RegisterCallback(this, UpdateStage.Normal);
+                                UpdateManager.RegisterCallback(this, UpdateStage.Second);
                             }
                         }
                         break;
@@ -932,7 +932,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
     /// </summary>
     void UpdateRepairButton()
     {
-        if (_data.Info.IsDefense && _worldState.state == CityState.Own && _prefabLoader != null)
+        if (_data.Info.IsDefense && _worldState.state == CityState.Normal && _prefabLoader != null)
         {
             if (_data.State == 1 && _data.Health < _data.Info.Footprint.Health)
             {
@@ -1010,7 +1010,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
                 if (_prefabLoader != null && _harvestBlocked == false)
                 {
                     // Only the player's own city or the tutorial city offers harvesting.
-                    if (_data.Parent.state == CityState.Own || _data.Parent.state == CityState.Tutorial)
+                    if (_data.Parent.state == CityState.Normal || _data.Parent.state == CityState.Tutorial)
                     {
                         // A harvest button appears only after the level-based interval since the
                         // last harvest has passed. When storage has no room left, the full variant
@@ -1266,7 +1266,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
             {
                 // The highlight keeps its moving look while the spot is invalid, even after the
                 // move ends.
-                _moveHighlight.SetMoving(!_moveHighlight.IsValid() || _data.IsMoving);
+                _moveHighlight.SetMoving(!_moveHighlight.GetIsValid() || _data.IsMoving);
             }
         }
         
@@ -1332,7 +1332,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
 
         if (properties.Contains(StringTable.Get(-474678793)) && _data.IsTroopBoostActive(ServerClock.GetServerNow()))
         {
-            UpdateManager.RegisterCallback(this, UpdateStage.Normal);
+            UpdateManager.RegisterCallback(this, UpdateStage.Second);
         }
 
         if (properties.Contains(StringTable.Get(-474665757)))
@@ -1566,7 +1566,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
     /// </summary>
     protected override void _DisposeInternal()
     {
-        UpdateManager.UnregisterCallback(this, UpdateStage.Normal);
+        UpdateManager.UnregisterCallback(this, UpdateStage.Second);
         DestroyObjects();
         ResourceHelper.DestroyAndClear(ref _moveHighlight);
 
@@ -1593,9 +1593,9 @@ public sealed class BuildingView : DisposableObject, IUpdatable
         {
             // Cancelling is always passed on. Confirming needs a valid spot. The buttons close
             // only when the city accepts the move.
-            if ((_moveHighlight != null && _moveHighlight.IsValid()) || !confirmed)
+            if ((_moveHighlight != null && _moveHighlight.GetIsValid()) || !confirmed)
             {
-                if (_worldState.ConfirmMove(Player.Current, _data, confirmed))
+                if (_worldState.ConfirmConstruction(Player.Current, _data, confirmed))
                     ResourceHelper.DestroyAndClear(ref _moveButtons);
             }
             else
@@ -1626,7 +1626,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
         ResourceHelper.DestroyAndClear(ref _button);
         _prefabLoader.Prefab = null;
 
-        _worldState.CollectResources(_data);
+        _worldState.Harvest(_data);
     }
 
     void OnHarvestCoolDown()

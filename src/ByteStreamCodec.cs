@@ -40,19 +40,6 @@ public abstract partial class ByteStreamCodec : IByteCodec
 
     public abstract void Reset();
 
-    /// <summary>
-    /// The terminating sequence, under the name the buffer overloads use.
-    /// </summary>
-    public Byte[] Encode()
-    {
-        return Finish();
-    }
-
-    public void __n82675ae02940f45754e2a5f5()
-    {
-        Reset();
-    }
-
     protected ByteStreamCodec()
     {
     }
@@ -156,7 +143,7 @@ public abstract partial class ByteStreamCodec : IByteCodec
     {
         // Unlike the other overloads there is no null check here, so the terminating sequence must
         // not be null.
-        Byte[] encoded = Encode();
+        Byte[] encoded = Finish();
         if (offset + encoded.Length > buffer.Length)
         {
             throw new ServiceException(StringTable.Get(-474617362));

@@ -13,7 +13,7 @@ public sealed class CampManager
 	{
 		AccountRequestBody body = new AccountRequestBody();
 		body.SetId(campId);
-		body.boc = continent.hff;
+		body.Region = continent.Id;
 		new SkillCatalog().WithRequest(body);
 	}
 }

@@ -99,7 +99,7 @@ public sealed partial class CellInfoDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
 
         buttonOptionList.AddRange(new TileInfo[]
         {
-            new CellActionItem() { Key = StringTable.Get(-474676462), Label = Localization.Get(StringTable.Get(-474676465)), Icon = StringTable.Get(-474671540), ButtonSize = new UnityEngine.Vector2(64f, 64f), IconPadding = 0, OnSelect = context.OnSelected }
+            new CellActionItem() { Key = StringTable.Get(-474676462), OptionalString = Localization.Get(StringTable.Get(-474676465)), IconName = StringTable.Get(-474671540), Optional2DVector = new UnityEngine.Vector2(64f, 64f), Optional2DLimit = 0, OnSelect = context.OnSelected }
         });
 
         _searchOptions.Push(null, buttonOptionList.ToArray());

@@ -53,7 +53,7 @@ public sealed partial class CellOccupyDialog : AnchoredPopupDialog
             // Route markers go up before the request and come down in OnLordInfoResponse.
             TroopDeployDialog.ShowRouteMarkers(Player.Current.MainCity.MapLocation, _cell.CenterMapLocation);
             new LordInfoHandler().WithRequest(new LordInfoRequest(){
-                PlayerName = _cell.Continent.hff,
+                PlayerName = _cell.Continent.Id,
                 Season = _cell.X,
                 Count = _cell.Y
             }).SetFailureHandler(new ServerRequest<LordInfoRequest, ResultResponse>.ResponseCallback(OnLordInfoResponse));

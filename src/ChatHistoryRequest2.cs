@@ -26,17 +26,17 @@ public sealed class ChatHistoryRequest2 : ServerRequest<SettingsRequest, ChatRes
 /// </summary>
 private static void OnResponse(ChatResponse response, ManagedSocket socket)
 {
-  if (response != null && response.Error == null && response.cvq != null)
+  if (response != null && response.Error == null && response.MemberList != null)
   {
-    if (response.cvp == Player.Current.FactionRecruitChannel)
+    if (response.Message == Player.Current.FactionRecruitChannel)
     {
       System.Collections.Generic.Dictionary<string, ChatMessage> messageInfos = new System.Collections.Generic.Dictionary<string, ChatMessage>();
-      for(int i = 0; i < response.cvq.Length; i++)
+      for(int i = 0; i < response.MemberList.Length; i++)
       {
-        if(!Player.Current.IsUserIgnored(response.cvq[i].Sender.UserID))
+        if(!Player.Current.IsUserIgnored(response.MemberList[i].Sender.UserID))
         {
           // Dictionary.Add throws on a repeated key, so keys must be unique within one reply.
-          messageInfos.Add(response.cvq[i].lib, response.cvq[i]);
+          messageInfos.Add(response.MemberList[i].ID, response.MemberList[i]);
         }
       }
 
@@ -44,14 +44,14 @@ private static void OnResponse(ChatResponse response, ManagedSocket socket)
       // Only world chat is sorted after merging.
       ChatMessage.WorldChat.Sort();
     }
-    else if (Player.Current.GuildInfo != null && Player.Current.GuildInfo.GuildID == response.cvp)
+    else if (Player.Current.GuildInfo != null && Player.Current.GuildInfo.GuildID == response.Message)
     {
       System.Collections.Generic.Dictionary<string, ChatMessage> messageInfos = new System.Collections.Generic.Dictionary<string, ChatMessage>();
-      for(int i = 0; i < response.cvq.Length; i++)
+      for(int i = 0; i < response.MemberList.Length; i++)
       {
-        if (!Player.Current.IsUserIgnored(response.cvq[i].Sender.UserID))
+        if (!Player.Current.IsUserIgnored(response.MemberList[i].Sender.UserID))
         {
-          messageInfos.Add(response.cvq[i].lib, response.cvq[i]);
+          messageInfos.Add(response.MemberList[i].ID, response.MemberList[i]);
         }
       }
 

@@ -15,8 +15,6 @@ public sealed class ChatMessage : global::Mineria.Data.ObservableEntity, System.
 {
 	[StringKey("ID")]
 	public string ID;
-	[Singleton]
-	public string lib { get { return ID; } set { ID = value; } }
 	[StringKey("A")]
 	public global::SH.Model.LordInfo Sender;
 	[StringKey("B")]

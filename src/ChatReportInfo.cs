@@ -18,13 +18,4 @@ public sealed class ChatReportInfo
     public int Tier;
     [StringKey("F")]
     public long Limit;
-
-    /// <summary>
-    /// Other names of the fields, in their order.
-    /// </summary>
-    [Singleton] public DateTime cby { get { return Timestamp; } }
-    [Singleton] public int cbz { get { return Count; } }
-    [Singleton] public long cca { get { return Bytes; } }
-    [Singleton] public int ccb { get { return Tier; } }
-    [Singleton] public long ccc { get { return Limit; } }
 }

@@ -10,11 +10,5 @@ public sealed class ChatResponse : BaseResponse {
 	
     #endregion
 
-    /// <summary>
-    /// Other names of MemberList (the messages) and Message (their channel).
-    /// </summary>
-    [Singleton] public ChatMessage[] cvq { get { return MemberList; } }
-    [Singleton] public string cvp { get { return Message; } }
-
     public ChatResponse() {}
 }

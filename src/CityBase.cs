@@ -18,13 +18,6 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 	[StringKey("C")] public long PosY;
 
-	[Singleton] public long X { get { return PosX; } }
-	[Singleton] public long Y { get { return PosY; } }
-	[Singleton] public long MapX { get { return PosX; } }
-	[Singleton] public long MapY { get { return PosY; } }
-	[Singleton] public long CityX { get { return PosX; } }
-	[Singleton] public long CityY { get { return PosY; } }
-
 	[Singleton] public ResourceInfo resourceInfo;
 
 	[Singleton] public CityState state;
@@ -405,7 +398,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 			if (changed)
 			{
 				UserBatchCommand.Execute(233, new BattleReportData { Name = Id }, ServerClock.GetServerNow());
-				DialogManager.fbt().nou();
+				DialogManager.GetInstance().Flush();
 			}
 		}
 	}
@@ -1474,7 +1467,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 				long type = buildings[i].BuildingType;
 				if (type == 17)
 				{
-					amount += buildings[i].Info.Sprite.lrw;
+					amount += buildings[i].Info.Sprite.MinimumLevel;
 				}
 			}
 			return amount;
@@ -1608,7 +1601,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 	}
 
 	/// <summary>
-	/// Sums space units (Sprite.lrw) rather than building count, so one building can use several
+	/// Sums space units (Sprite.MinimumLevel) rather than building count, so one building can use several
 	/// slots.
 	/// </summary>
 	public int CountBuildingsOfKind(int kind)
@@ -1619,7 +1612,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 			MapObjectData info = buildings[i].Info;
 			if (info.Category == kind)
 			{
-				count += info.Sprite.lrw;
+				count += info.Sprite.MinimumLevel;
 			}
 		}
 		return count;
@@ -1668,7 +1661,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 	/// </summary>
 	public Point GetBuildingPoint(Building building, int x, int y)
 	{
-		bool isPositionEven = MineriaExtensions.IsEven((Size - building.Info.Footprint.lum) / 2);
+		bool isPositionEven = MineriaExtensions.IsEven((Size - building.Info.Footprint.Price) / 2);
 		return new Point {
 			X = MineriaExtensions.SnapTo(x, isPositionEven),
 			Y = MineriaExtensions.SnapTo(y, isPositionEven)
@@ -1713,16 +1706,6 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 			}
 		}
 		return valid;
-	}
-
-	public bool HasBuilding(long type, long level)
-	{
-		return CheckSelfCondition(type, level);
-	}
-
-	public bool dzo(long type, long level)
-	{
-		return CheckSelfCondition(type, level);
 	}
 
 	public bool CheckSelfCondition(long type, long level)
@@ -1836,13 +1819,13 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		placement.info = GetCell(placement.buildingType, 1L);
 		if (CheckBuildingLimit(placement.info))
 		{
-			if (CheckSelfCondition(placement.info.Sprite.lrs, placement.info.Sprite.lrt))
+			if (CheckSelfCondition(placement.info.Sprite.Bonus, placement.info.Sprite.Reward))
 			{
-				if (Player.Current.Gem >= placement.info.Sprite.lrv)
+				if (Player.Current.Gem >= placement.info.Sprite.FixedCost)
 				{
-					if (CrystalAvailable >= placement.info.Sprite.lrp
-						&& MithrilAvailable >= placement.info.Sprite.lrq
-						&& GoldAvailable >= placement.info.Sprite.lru)
+					if (CrystalAvailable >= placement.info.Sprite.Crystal
+						&& MithrilAvailable >= placement.info.Sprite.Mithril
+						&& GoldAvailable >= placement.info.Sprite.Gold)
 					{
 						if (HasFreeBuilder(placement.buildingType))
 						{
@@ -1883,8 +1866,8 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 					}
 					else
 					{
-						ResourceShortageDialog.ica((long)Math.Ceiling(placement.info.Sprite.oez(this)))
-							.ica(new Action(placement.eap));
+						ResourceShortageDialog.Open((long)Math.Ceiling(placement.info.Sprite.ComputeCostValue(this)))
+							.AddCloseListener(new Action(placement.eap));
 						success = true;
 					}
 				}
@@ -1897,8 +1880,8 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 			{
 				MessageDialog2.ShowNotice(string.Format(
 					Localization.Get(StringTable.igx(-474659686)),
-					GetCell(placement.info.Sprite.lrs, placement.info.Sprite.lrt).Name,
-					placement.info.Sprite.lrt));
+					GetCell(placement.info.Sprite.Bonus, placement.info.Sprite.Reward).Name,
+					placement.info.Sprite.Reward));
 			}
 		}
 		else if (placement.info.Category == 2 || placement.info.Category == 1 || placement.info.Category == 4)
@@ -2211,10 +2194,10 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 			if (building.Health < building.Info.Footprint.Health && building.Info.IsDefense && building.State == 1)
 			{
 				ResourceCost healingCost = building.CalculateRepairCost();
-				cost.lrp += healingCost.lrp;
-				cost.lrq += healingCost.lrq;
-				cost.lru += healingCost.lru;
-				cost.lrr += healingCost.lrr;
+				cost.Crystal += healingCost.Crystal;
+				cost.Mithril += healingCost.Mithril;
+				cost.Gold += healingCost.Gold;
+				cost.Tokens += healingCost.Tokens;
 			}
 		}
 		return cost;
@@ -2230,19 +2213,19 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		_InvalidateQueue(serverTime);
 		ResourceCost totalCost = GetRepairCost();
 
-		if (CrystalAvailable >= totalCost.lrp && MithrilAvailable >= totalCost.lrq && GoldAvailable >= totalCost.lru)
+		if (CrystalAvailable >= totalCost.Crystal && MithrilAvailable >= totalCost.Mithril && GoldAvailable >= totalCost.Gold)
 		{
 			for (int i = 0; i < buildings.Count; i++)
 			{
 				buildings[i].RepairBuilding(player, serverTime, false);
 			}
-			DialogManager.fbt().nou();
+			DialogManager.GetInstance().Flush();
 		}
 		else
 		{
-			ResourceShortageDialog.ica((long)Math.Ceiling(totalCost.oez(this))).ica(delegate
+			ResourceShortageDialog.Open((long)Math.Ceiling(totalCost.ComputeCostValue(this))).AddCloseListener(delegate
 			{
-				ResourceLoot missing = totalCost.lrx(this);
+				ResourceLoot missing = totalCost.ComputeShortfall(this);
 				BuyResource(player, missing.Crystal, missing.Mithril, missing.Gold);
 				RepairAll(player);
 			});
@@ -2256,15 +2239,15 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		ResourceCost totalCost = GetRepairCost();
 		// The gem price covers the whole repair. Resources are deducted only up to what is
 		// available, so stock never goes below the unlocked amount, and the gems pay for the rest.
-		long price = (long)Math.Ceiling(totalCost.lry(this));
+		long price = (long)Math.Ceiling(totalCost.ComputeTotalValue(this));
 
 		if (Player.Current.Gem >= price)
 		{
 			UserBatchCommand.Execute(225, new BattleReportData { Name = Id }, httpTime);
-			DialogManager.fbt().nou();
-			Crystal -= Math.Min(totalCost.lrp, CrystalAvailable);
-			Mithril -= Math.Min(totalCost.lrq, MithrilAvailable);
-			Gold -= Math.Min(totalCost.lru, GoldAvailable);
+			DialogManager.GetInstance().Flush();
+			Crystal -= Math.Min(totalCost.Crystal, CrystalAvailable);
+			Mithril -= Math.Min(totalCost.Mithril, MithrilAvailable);
+			Gold -= Math.Min(totalCost.Gold, GoldAvailable);
 			Player.Current.Gem -= price;
 
 			for (int i = 0; i < buildings.Count; i++)
@@ -2315,7 +2298,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 				buildings.Remove(building);
 			}
 			UserBatchCommand.Execute(207, new BattleReportData { Name = Id, Timestamp = building.BuildingId }, currentDate);
-			DialogManager.fbt().nou();
+			DialogManager.GetInstance().Flush();
 			MessageDialog2.ShowMessage(Localization.Get(StringTable.igx(-474678736)));
 		}
 	}
@@ -2573,13 +2556,13 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		if (buildings.Contains(building))
 		{
 			ResourceCost cost = building.CalculateTroopCost((IList<Troop>)queueOfTroop);
-			long price = ItemCatalog.Current.GetPrice(cost.lrr);
+			long price = ItemCatalog.Current.GetPrice(cost.Tokens);
 			if (price <= player.Gem)
 			{
-				if (building.Energy >= building.ScaleEnergyCost(cost.lrr) || !building.HasEnergyCap)
+				if (building.Energy >= building.ScaleEnergyCost(cost.Tokens) || !building.HasEnergyCap)
 				{
-					if (CrystalAvailable >= cost.lrp && MithrilAvailable >= cost.lrq
-						&& GoldAvailable >= cost.lru)
+					if (CrystalAvailable >= cost.Crystal && MithrilAvailable >= cost.Mithril
+						&& GoldAvailable >= cost.Gold)
 					{
 						UserBatchCommand.Execute(
 							234,
@@ -2590,14 +2573,14 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 								Troops = queueOfTroop
 							},
 							currentDate);
-						DialogManager.fbt().nou();
+						DialogManager.GetInstance().Flush();
 
 						player.Gem -= price;
 
 						BeginUpdate();
-						Crystal -= cost.lrp;
-						Mithril -= cost.lrq;
-						Gold -= cost.lru;
+						Crystal -= cost.Crystal;
+						Mithril -= cost.Mithril;
+						Gold -= cost.Gold;
 						if (building.BuildingType == 17)
 						{
 							for (int i = 0; i < queueOfTroop.Length; i++)
@@ -2606,19 +2589,19 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 							}
 						}
 						EndUpdate();
-						building.ConsumeEnergy(cost.lrr, currentDate);
+						building.ConsumeEnergy(cost.Tokens, currentDate);
 						AddTroops(queueOfTroop, building);
 						available = true;
 					}
-					else if (CrystalAvailable < cost.lrp)
+					else if (CrystalAvailable < cost.Crystal)
 					{
 						MessageDialog2.ShowMessage(Localization.Get(StringTable.igx(-474659935)));
 					}
-					else if (MithrilAvailable < cost.lrq)
+					else if (MithrilAvailable < cost.Mithril)
 					{
 						MessageDialog2.ShowMessage(Localization.Get(StringTable.igx(-474659968)));
 					}
-					else if (GoldAvailable < cost.lru)
+					else if (GoldAvailable < cost.Gold)
 					{
 						MessageDialog2.ShowMessage(Localization.Get(StringTable.igx(-474659899)));
 					}
@@ -2686,7 +2669,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		_InvalidateQueue(currentDate);
 		Troop.RemoveTroop(troops, troop, false);
 		UserBatchCommand.Execute(231, new BattleReportData { Name = Id, LeadTroop = troop }, currentDate);
-		DialogManager.fbt().nou();
+		DialogManager.GetInstance().Flush();
 	}
 
 	public void DismissWoundedTroop(Troop troop)
@@ -2695,7 +2678,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		_InvalidateQueue(currentDate);
 		Troop.RemoveTroop(woundedTroops, troop, false);
 		UserBatchCommand.Execute(232, new BattleReportData { Name = Id, LeadTroop = troop }, currentDate);
-		DialogManager.fbt().nou();
+		DialogManager.GetInstance().Flush();
 	}
 
 	public void SpeedUpTrainingWithItem(Player player, Building building, int itemId)
@@ -2765,7 +2748,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 					Loot = new ResourceLoot { Crystal = crystal, Mithril = mithril, Gold = gold }
 				},
 				currentDate);
-			DialogManager.fbt().nou();
+			DialogManager.GetInstance().Flush();
 
 			player.Gem -= cost;
 			Crystal += crystal;
@@ -3119,7 +3102,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 			{
 				if (GameSettings2.Current != null && GameSettings2.Current.EnableBuildingHealthBuffFix)
 				{
-					long baseHealth = info.Footprint.lue;
+					long baseHealth = info.Footprint.Health;
 					// Adds the health gained by moving from oldBuff to newBuff, scaled by 1000 and
 					// rounded up, plus 1.
 					buildings[i].Health += (float)Math.Ceiling((double)((baseHealth * (1f + newBuff) / (1f + oldBuff) - baseHealth) / 1000f)) + 1f;
@@ -3248,7 +3231,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 	/// <summary>
 	/// Kinds 1, 2 and 4 share a category cap from the CityHall level table, and each building
-	/// counts as its Sprite.lrw in space units. Other types are capped per type and count 1 each.
+	/// counts as its Sprite.MinimumLevel in space units. Other types are capped per type and count 1 each.
 	/// Allowed when count + space &lt;= limit. With no hall, no info or no level table, the limit
 	/// is 0 and nothing is allowed.
 	/// </summary>
@@ -3294,7 +3277,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 				case 1:
 				case 2:
 				case 4:
-					space = info.Sprite.lrw; break;
+					space = info.Sprite.MinimumLevel; break;
 				default:
 					space = 1; break;
 			}
@@ -3464,70 +3447,12 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		_InvalidateQueue(ServerClock.GetServerNow());
 	}
 
-	public void OnBuildingTrainingComplete(Troop[] added, Building building) { AddTroops(added, building); }
-	public void RunBuildingTechnology(BuildingSlot slot, int oldLevel, int newLevel) { OnTechnologyChanged(slot, oldLevel, newLevel); }
-	public bool CheckDependency(long type, long level) { return CheckSelfCondition(type, level); }
-	public bool HasBuildingLevel(long type, long level) { return CheckSelfCondition(type, level); }
-	public bool MeetsRequirement(long type, long level) { return CheckSelfCondition(type, level); }
-	public bool dzo(Building building, Troop[] toTrain) { return TrainTroops(building, toTrain); }
-	public bool dzp(Building building, Troop[] toQueue) { return QueueTroopTraining(building, toQueue); }
-	public bool dzo(Player player, Building building, Troop[] queueOfTroop) { return BuyInstantTraining(player, building, queueOfTroop); }
-	public bool dzo(Player player, Building building, bool confirm) { return ConfirmConstruction(player, building, confirm); }
-	public bool ConfirmMove(Player player, Building building, bool confirm) { return ConfirmConstruction(player, building, confirm); }
-	public void dzo(Player player, long crystal, long mithril, long gold) { BuyResource(player, crystal, mithril, gold); }
-	public int dzo(DateTime now) { return CountUnboostedBarracks(now); }
-	public int dzp(DateTime now) { return BarrackBoostCostTotal(now); }
-	public void dzq(Player player) { PurchaseAllTroopBoosts(player); }
-	public void dzq(Building building) { NotifyStateChanged(building); }
-	public void dzr(Building building) { InstantDemolish(building); }
-	public void dzr(Player player, Building building, int techId) { SpeedUpTechnology(player, building, techId); }
-	public void dzt(Player player, Building building, int itemId) { SpeedUpTrainingWithItem(player, building, itemId); }
-	public void dzu(Player player, Building building) { PurchaseTroopBoost(player, building); }
-	public void dzv(Building building) { Harvest(building); }
-	public void CollectResources(Building building) { Harvest(building); }
-	public void nln(Building building, Troop troop) { RemoveTroopsFromTraining(building, troop); }
-	public void InstantUpgrade(Player player, Building building) { PurchaseUpgrade(player, building); }
-	public void StartResearch(Player player, Building building, int techId) { StartTechnologyResearch(player, building, techId); }
-	public void CompleteResearch(Player player, Building building, int techId) { SpeedUpTechnology(player, building, techId); }
-	public void BuyResearch(Player player, Building building, int techId) { StartTechnologyUpgrade(player, building, techId); }
-	public void CancelResearch(Player player, Building building, int techId) { CancelTechnologyResearch(player, building, techId); }
-	public void UseResearchSpeedupItem(Player player, Building building, int techId, int itemId) { SpeedUpTechnologyWithItem(player, building, techId, itemId); }
-	public Building GetBuilding(int type) { return FindBuildingOfType(type); }
-	public Building GetBuildingAt(long buildingId) { return FindBuilding(buildingId); }
 	public void ApplyBonusChange(float oldBuff, float newBuff) { ApplyHealthBuff(oldBuff, newBuff); }
-	[Singleton] public long CityModelX { get { return PosX; } set { PosX = value; } }
-	[Singleton] public long CityModelY { get { return PosY; } set { PosY = value; } }
 	public Point CheckCityLayout(Building building, int x, int y) { return GetBuildingPoint(building, x, y); }
-	public void AddHandler(TroopsAddedHandler callback) { RegisterTroopChanged(callback); }
-	public void RemoveHandler(TroopsAddedHandler callback) { UnregisterTroopChanged(callback); }
-	public void AddHandler(BuildingUpgradedHandler callback) { RegisterUpgrading(callback); }
-	public void RemoveHandler(BuildingUpgradedHandler callback) { UnregisterUpgrading(callback); }
-	public void AddHandler(ValueCallback<Building> callback) { RegisterStateChanged(callback); }
-	public void RemoveHandler(ValueCallback<Building> callback) { UnregisterStateChanged(callback); }
-	public void dzo(Player player, Building building, int itemId) { SpeedUpBuildingWithItem(player, building, itemId); }
-	public void dzo(EventHandler callback) { RegisterLayoutChanged(callback); }
-	public void dzp(EventHandler callback) { UnregisterLayoutChanged(callback); }
 	public void OnCALLBACK_BuildingUpgradeCreate(Building building) { CancelConstruction(building); }
 	public void OnCALLBACK_BuildingUpgradeExpedite(Building building) { SpeedUpUpgrade(Player.Current, building); }
-	public bool dzo(long buildingType, int x, int y) { return Construct(buildingType, x, y); }
-	public void AddTechChangedListener(TechChangedHandler callback) { RegisterTechChanged(callback); }
-	public void RemoveTechChangedListener(TechChangedHandler callback) { UnregisterTechChanged(callback); }
 	public void AddTownHallUpgradedHandler(EventHandler callback) { RegisterLayoutChanged(callback); }
 	public void RemoveTownHallUpgradedHandler(EventHandler callback) { UnregisterLayoutChanged(callback); }
-	public void AddChangedHandler(EventHandler callback) { RegisterLayoutChanged(callback); }
-	public void RemoveChangedHandler(EventHandler callback) { UnregisterLayoutChanged(callback); }
-	[Singleton] public ObservableList<Troop> Troops { get { return troops; } }
-	[Singleton] public long TileX { get { return PosX; } }
-	[Singleton] public long TileY { get { return PosY; } }
-	[Singleton] public CityState dxz { get { return state; } }
-	[Singleton] public long dxp { get { return PosX; } set { PosX = value; } }
-	[Singleton] public long dxq { get { return PosY; } set { PosY = value; } }
-	[Singleton] public ObservableList<Building> dxs { get { return buildings; } }
-	[Singleton] public ObservableList<Building> Buildings { get { return buildings; } }
-	[Singleton] public string CityId { get { return Id; } }
-	[Singleton] public string dxn { get { return Id; } }
-	public Building nlf(int type) { return FindBuildingOfType(type); }
-	public void UseTeleportation(int itemId) { TeleportToCell(itemId); }
 
 	private static void RecalculatePlayerPower()
 	{
@@ -3564,7 +3489,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		/// </summary>
 		internal void eap()
 		{
-			ResourceLoot missing = info.Sprite.lrx(city);
+			ResourceLoot missing = info.Sprite.ComputeShortfall(city);
 			city.BuyResource(Player.Current, missing.Crystal, missing.Mithril, missing.Gold);
 			city.Construct(buildingType, x, y);
 		}
@@ -3705,22 +3630,12 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		Tutorial,
 		Preview,
 		Battle,
-		Own = Normal,
-		None = Normal,
-		DEFAULT = Normal,
-		IDLE = Normal,
-		Idle = Normal,
 		Upgrading = Normal,
 		State_StandBy = Normal,
 		Protected = Normal,
-		SPY = Spy,
-		Spied = Spy,
 		Enemy = Spy,
 		IGNORED = Spy,
-		Scouting = Spy,
 		Mayhem = Spy,
-		BOARD_OTHER = Remote,
-		Build = Layout
 	}
 
 	public delegate void BuildingUpgradedHandler(Building building, long oldLevel, long newLevel);

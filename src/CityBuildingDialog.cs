@@ -87,8 +87,8 @@ public sealed partial class CityBuildingDialog : ControlGridDialog
             ContinentInfoPanel panel = new ContinentInfoPanel(prefab);
             panel.SetSelection(info);
             panel.SetLabelText(info.Name);
-            panel.SetPrefab(info.Stats.jeb);
-            panel.GetSubtitleLabel().text = TextHelper.FormatSeconds((float)info.Sprite.lrr);
+            panel.SetPrefab(info.Stats.PrefabForCurrentVersion);
+            panel.GetSubtitleLabel().text = TextHelper.FormatSeconds((float)info.Sprite.Tokens);
             MineriaExtensions.GetEventListener(panel.UIObject).onClick = context.bwr;
 
             switch (_category)
@@ -110,7 +110,7 @@ public sealed partial class CityBuildingDialog : ControlGridDialog
 
             // Ids 56 and 57 use the city's next builder or sage cost in place of the fixed gem
             // cost.
-            long gemCost = info.Sprite.lrv;
+            long gemCost = info.Sprite.FixedCost;
             switch (info.Id)
             {
                 case 56:
@@ -125,28 +125,28 @@ public sealed partial class CityBuildingDialog : ControlGridDialog
             // mithril. Costs beyond the number of slots are not shown.
             int slotCount = 0;
             slotCount = _AddCostSlot(panel, slotCount, gemCost, Player.Current.Gem, StringTable.igx(-474646382));
-            slotCount = _AddCostSlot(panel, slotCount, info.Sprite.lru, city.GoldAvailable, StringTable.igx(-474651170));
-            slotCount = _AddCostSlot(panel, slotCount, info.Sprite.lrp, city.CrystalAvailable, StringTable.igx(-474651160));
-            slotCount = _AddCostSlot(panel, slotCount, info.Sprite.lrq, city.MithrilAvailable, StringTable.igx(-474651151));
+            slotCount = _AddCostSlot(panel, slotCount, info.Sprite.Gold, city.GoldAvailable, StringTable.igx(-474651170));
+            slotCount = _AddCostSlot(panel, slotCount, info.Sprite.Crystal, city.CrystalAvailable, StringTable.igx(-474651160));
+            slotCount = _AddCostSlot(panel, slotCount, info.Sprite.Mithril, city.MithrilAvailable, StringTable.igx(-474651151));
 
             var slots = panel.GetSlots();
             // Slot counts above 2 leave the slot positions unchanged.
             switch (slotCount)
             {
                 case 0:
-                    slots[0].dnr().SetActive(false);
-                    slots[1].dnr().SetActive(false);
+                    slots[0].GetGameObject().SetActive(false);
+                    slots[1].GetGameObject().SetActive(false);
                     break;
                 case 1:
-                    slots[0].dnr().SetActive(true);
-                    slots[0].dnr().transform.localPosition = new Vector3(40f, 24f, 0f);
-                    slots[1].dnr().SetActive(false);
+                    slots[0].GetGameObject().SetActive(true);
+                    slots[0].GetGameObject().transform.localPosition = new Vector3(40f, 24f, 0f);
+                    slots[1].GetGameObject().SetActive(false);
                     break;
                 case 2:
-                    slots[0].dnr().SetActive(true);
-                    slots[0].dnr().transform.localPosition = new Vector3(-80f, 24f, 0f);
-                    slots[1].dnr().SetActive(true);
-                    slots[1].dnr().transform.localPosition = new Vector3(160f, 24f, 0f);
+                    slots[0].GetGameObject().SetActive(true);
+                    slots[0].GetGameObject().transform.localPosition = new Vector3(-80f, 24f, 0f);
+                    slots[1].GetGameObject().SetActive(true);
+                    slots[1].GetGameObject().transform.localPosition = new Vector3(160f, 24f, 0f);
                     break;
             }
 
@@ -157,19 +157,19 @@ public sealed partial class CityBuildingDialog : ControlGridDialog
             switch (info.Category)
             {
                 case 4:
-                    count = info.Sprite.lrw;
+                    count = info.Sprite.MinimumLevel;
                     limit = city.DecorationBuildingSpace;
                     _ShowBuildingSpace(panel, count, limit, StringTable.igx(-474660538), numberFormat);
                     _badgeCounter.SetBadgeCount(ResourceStock.Current.GetTokenCount(city));
                     break;
                 case 2:
-                    count = info.Sprite.lrw;
+                    count = info.Sprite.MinimumLevel;
                     limit = city.DefenseBuildingSpace;
                     _ShowBuildingSpace(panel, count, limit, StringTable.igx(-474651381), numberFormat);
                     _badgeCounter.SetBadgeCount(ResourceStock.Current.GetGemCount(city));
                     break;
                 case 1:
-                    count = info.Sprite.lrw;
+                    count = info.Sprite.MinimumLevel;
                     limit = city.ResourceBuildingSpace;
                     _ShowBuildingSpace(panel, count, limit, StringTable.igx(-474654200), numberFormat);
                     _badgeCounter.SetBadgeCount(ResourceStock.Current.GetCoinCount(city));
@@ -194,7 +194,7 @@ public sealed partial class CityBuildingDialog : ControlGridDialog
             bool canBuild = count <= limit;
             if (canBuild)
             {
-                canBuild = city.dzo(info.Sprite.lrs, info.Sprite.lrt);
+                canBuild = city.CheckSelfCondition(info.Sprite.Bonus, info.Sprite.Reward);
             }
             else
             {
@@ -220,14 +220,14 @@ public sealed partial class CityBuildingDialog : ControlGridDialog
             return slot;
         }
 
-        UILabel label = panel.GetSlots()[slot].njv();
+        UILabel label = panel.GetSlots()[slot].GetLabel();
         label.text = amount.ToString(StringTable.igx(-474631807));
         // A cost the player cannot pay is shown in orange but still listed.
         if (amount > available)
         {
             label.color = GameViewHelper.GetOrangeColor();
         }
-        panel.GetSlots()[slot].njw().spriteName = spriteName;
+        panel.GetSlots()[slot].GetSprite().spriteName = spriteName;
         return slot + 1;
     }
 

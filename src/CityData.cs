@@ -14,8 +14,6 @@ public sealed class CityData : ObservableEntity, IAssignable
 	[StringKey("B")]
 	public Int32 HeroId;
 	[Singleton]
-	public Int32 exk { get { return HeroId; } }
-	[Singleton]
 	public Int32 HeroClass { get { return HeroId; } }
 	[StringKey("C")]
 	public String Label;

@@ -32,14 +32,6 @@ public class CityOverviewResponse : BaseResponse
     public RewardBundle Reward;
     [StringKey("L")]
     public ItemInfo2[] Buildings;
-    [Singleton]
-    public ItemInfo2[] dgl { get { return Buildings; } }
     [StringKey("M")]
     public bool IsSuccess;
-
-    [Singleton]
-    public Player dga
-    {
-        get { return Player; }
-    }
 }

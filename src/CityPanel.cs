@@ -664,7 +664,7 @@ public sealed partial class CityPanel : DisposableObject, IUpdatable
 			{
 				// The mode index defaults to 0 when there is no city, continent or details.
 				// Callers then fall back to the honor variants.
-				value = continent.Details.ModeIndex;
+				value = continent.Details.jpk;
 			}
 		}
 		return value;

@@ -99,21 +99,6 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
 		return flippedTag;
 	}
 
-	public static int GetEnemySide(int unitTag)
-	{
-		return _FlipUnitTag(unitTag);
-	}
-
-	public static int GetOpponentTag(int unitTag)
-	{
-		return _FlipUnitTag(unitTag);
-	}
-
-	public static int InvertUnitTag(int unitTag)
-	{
-		return _FlipUnitTag(unitTag);
-	}
-
 	public static bool HasText(string text)
 	{
 		return !string.IsNullOrEmpty(text);

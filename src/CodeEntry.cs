@@ -12,15 +12,6 @@ public sealed class CodeEntry
 	[StringKey("B")]
 	public String Description;
 
-	/// <summary>
-	/// Other names of Code (a day limit) and Description (a text key).
-	/// </summary>
-	[Singleton]
-	public Int32 etf { get { return Code; } }
-
-	[Singleton]
-	public String etg { get { return Description; } }
-
 	public CodeEntry()
 	{
 		return;

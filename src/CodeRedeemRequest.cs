@@ -24,12 +24,6 @@ public sealed class CodeRedeemRequest : BaseRequest
 	[Singleton]
 	public int ImageId { get { return Kind; } set { Kind = value; } }
 
-	[Singleton]
-	public int ItemType { get { return Kind; } set { Kind = value; } }
-
-	[Singleton]
-	public int img { get { return Kind; } set { Kind = value; } }
-
 	public string GetCode()
 	{
 		return Code;

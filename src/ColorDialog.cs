@@ -43,7 +43,7 @@ public sealed class ColorDialog : UIDialog
 
     private void OnConfirmButton(GameObject obj)
     {
-        ConfirmDialog2.leg(Localization.Get(StringTable.igx(-474630924)), Localization.Get(StringTable.igx(-474659305))).leg(new ConfirmDialog2.DialogCallback(OnConfirmButtonClick));
+        ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.igx(-474630924)), Localization.Get(StringTable.igx(-474659305))).AddSelectionHandler(new ConfirmDialog2.DialogCallback(OnConfirmButtonClick));
     }
 
     private void _OnColorSelectChanged()

@@ -240,14 +240,14 @@ public sealed class ConfirmDialog : UIDialog
 		// Only yes stores the flag; both answers run the callback, so it fires exactly once per
 		// click.
 		yesButt.onClick = (v) => {
-			Dismiss();
+			CloseDialog();
 			UnityEngine.PlayerPrefs.SetInt(dialogId, 1);
 			callback();
 		};
 		// No
 		var noButt = DialogObject.GetChild("table_choices", "button_cancel").GetEventListener();
 		noButt.onClick = (v) => {
-			Dismiss();
+			CloseDialog();
 			callback();
 		};
 	}

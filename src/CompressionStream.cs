@@ -39,7 +39,7 @@ public sealed class CompressionStream : Stream
 
     public CompressionDictionary GetCodebook()
     {
-        return Engine.Codebook;
+        return Engine.FlushMode;
     }
 
     public void SetCodebook(CompressionDictionary value)
@@ -48,12 +48,12 @@ public sealed class CompressionStream : Stream
         {
             throw new ObjectDisposedException("DeflateStream");
         }
-        Engine.Codebook = value;
+        Engine.FlushMode = value;
     }
 
     public int GetBufferSize()
     {
-        return Engine._bufferSize;
+        return Engine.BufferSize;
     }
 
     /// <summary>
@@ -66,7 +66,7 @@ public sealed class CompressionStream : Stream
         {
             throw new ObjectDisposedException("DeflateStream");
         }
-        if (Engine._workingBuffer != null)
+        if (Engine.OutputBuffer != null)
         {
             throw new GameException2("The working buffer is already set.");
         }
@@ -74,7 +74,7 @@ public sealed class CompressionStream : Stream
         {
             throw new GameException2(String.Format("Don't be silly. That buffer is too small ({0} bytes) (< {1}) bytes.", value, 1024));
         }
-        Engine._bufferSize = value;
+        Engine.BufferSize = value;
     }
 
     public FlushOptions GetOptions()
@@ -93,12 +93,12 @@ public sealed class CompressionStream : Stream
 
     public long GetBytesIn()
     {
-        return Engine._z.TotalBytesIn;
+        return Engine.Codec.TotalIn;
     }
 
     public long GetBytesOut()
     {
-        return Engine._z.TotalBytesOut;
+        return Engine.Codec.TotalOut;
     }
 
     /// <summary>
@@ -133,7 +133,7 @@ public sealed class CompressionStream : Stream
             {
                 throw new ObjectDisposedException("DeflateStream");
             }
-            return Engine._stream.CanRead;
+            return Engine.InnerStream.CanRead;
         }
     }
 
@@ -152,7 +152,7 @@ public sealed class CompressionStream : Stream
             {
                 throw new ObjectDisposedException("DeflateStream");
             }
-            return Engine._stream.CanWrite;
+            return Engine.InnerStream.CanWrite;
         }
     }
 
@@ -179,13 +179,13 @@ public sealed class CompressionStream : Stream
     {
         get
         {
-            if (Engine._streamMode == DeflateCore.PositionMode.Writer)
+            if (Engine.StreamState == DeflateCore.PositionMode.Writer)
             {
-                return Engine._z.TotalBytesOut;
+                return Engine.Codec.TotalOut;
             }
-            if (Engine._streamMode == DeflateCore.PositionMode.Reader)
+            if (Engine.StreamState == DeflateCore.PositionMode.Reader)
             {
-                return Engine._z.TotalBytesIn;
+                return Engine.Codec.TotalIn;
             }
             return 0;
         }
@@ -230,7 +230,7 @@ public sealed class CompressionStream : Stream
         using (MemoryStream ms = new MemoryStream())
         {
             Stream compressor = new CompressionStream(ms, EncodingMode.Compress, CompressionStrength.BestCompression);
-            DeflateCore.CompressString(s, compressor);
+            DeflateCore.WriteString(s, compressor);
             return ms.ToArray();
         }
     }
@@ -240,7 +240,7 @@ public sealed class CompressionStream : Stream
         using (MemoryStream ms = new MemoryStream())
         {
             Stream compressor = new CompressionStream(ms, EncodingMode.Compress, CompressionStrength.BestCompression);
-            DeflateCore.CompressBuffer(b, compressor);
+            DeflateCore.WriteBytes(b, compressor);
             return ms.ToArray();
         }
     }
@@ -253,7 +253,7 @@ public sealed class CompressionStream : Stream
         using (MemoryStream ms = new MemoryStream(compressed))
         {
             Stream decompressor = new CompressionStream(ms, EncodingMode.Decompress);
-            return DeflateCore.UncompressString(compressed, decompressor);
+            return DeflateCore.ReadAllText(compressed, decompressor);
         }
     }
 
@@ -262,7 +262,7 @@ public sealed class CompressionStream : Stream
         using (MemoryStream ms = new MemoryStream(compressed))
         {
             Stream decompressor = new CompressionStream(ms, EncodingMode.Decompress);
-            return DeflateCore.UncompressBuffer(compressed, decompressor);
+            return DeflateCore.ReadAllBytes(compressed, decompressor);
         }
     }
 }

@@ -70,12 +70,12 @@ public sealed class CompressionStream2 : Stream
 
     public long GetTotalIn()
     {
-        return core.Compressor.TotalBytesIn;
+        return core.Compressor.TotalIn;
     }
 
     public long GetTotalOut()
     {
-        return core.Compressor.TotalBytesOut;
+        return core.Compressor.TotalOut;
     }
 
     /// <summary>
@@ -153,11 +153,11 @@ public sealed class CompressionStream2 : Stream
         {
             if (core.StreamState == DeflateCore.PositionMode.Writer)
             {
-                return core.Compressor.TotalBytesOut;
+                return core.Compressor.TotalOut;
             }
             if (core.StreamState == DeflateCore.PositionMode.Reader)
             {
-                return core.Compressor.TotalBytesIn;
+                return core.Compressor.TotalIn;
             }
             return 0L;
         }

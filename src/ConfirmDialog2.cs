@@ -186,55 +186,11 @@ public sealed partial class ConfirmDialog2 : Mineria.GUI.UIDialog
         return Mineria.GUI.UIDialog.CreateDialog<ConfirmDialog2>(parent, StringTable.GetString(-474672142), title, message, options, backgroundMode);
     }
 
-    public bool lee { get { return IsBackLocked; } set { IsBackLocked = value; } }
-
-    public bool lef { get { return IsDismissable; } set { IsDismissable = value; } }
-
-    public static ConfirmDialog2 leg(UnityEngine.GameObject parent, string title, string message, BadgeControl.BadgeOptions[] options, Mineria.GUI.UIDialog.BackgroundMode backgroundMode) {
-        return CreateDialog(parent, title, message, options, backgroundMode);
-    }
-
-    public static ConfirmDialog2 ShowQuestion(string title, string message) {
-        return CreateConfirmDialog(title, message);
-    }
-
-    public static ConfirmDialog2 ShowConfirm(string title, string message) {
-        return CreateConfirmDialog(title, message);
-    }
-
-    public static ConfirmDialog2 Create(UnityEngine.GameObject parent, string title, string message, BadgeControl.BadgeOptions[] options, Mineria.GUI.UIDialog.BackgroundMode backgroundMode) {
-        return CreateDialog(parent, title, message, options, backgroundMode);
-    }
-
-    public static ConfirmDialog2 leh(string title, string message) {
-        return CreateAlternateDialog(title, message);
-    }
-
-    public static ConfirmDialog2 Create(string title, string message) {
-        return CreateConfirmDialog(title, message);
-    }
-
-    public static ConfirmDialog2 Show(string title, string message) {
-        return CreateConfirmDialog(title, message);
-    }
-
-    public static ConfirmDialog2 leg(string title, string message) {
-        return CreateConfirmDialog(title, message);
-    }
-
-    public void leg(ConfirmDialog2.DialogCallback handler) {
-        AddSelectionHandler(handler);
-    }
-
     /// <summary>
     /// An action run when the first button (the confirmation) is chosen.
     /// </summary>
     public void leg(System.Action onConfirmed) {
         AddSelectionHandler(delegate (int buttonIndex) { if (buttonIndex == 0) { onConfirmed(); } });
-    }
-
-    public static ConfirmDialog2 lei(string title, string message) {
-        return CreateMessageDialog(title, message);
     }
 
     /// <summary>
@@ -245,52 +201,8 @@ public sealed partial class ConfirmDialog2 : Mineria.GUI.UIDialog
         AddSelectionHandler(delegate (int buttonIndex) { if (buttonIndex == 0) { handler(buttonIndex, this); } });
     }
 
-    public void Hide() {
-        CloseDialog();
-    }
-
-    public static ConfirmDialog2 ShowPrompt(string title, string message) {
-        return CreateConfirmDialog(title, message);
-    }
-
     public void ShowPrompt() {
         RaiseDepth();
-    }
-
-    public static ConfirmDialog2 MultiOptionsAlert(string title, string message) {
-        return CreateConfirmDialog(title, message);
-    }
-
-    public static ConfirmDialog2 ShowMessage(string title, string message) {
-        return CreateMessageDialog(title, message);
-    }
-
-    public void OnClosed(ConfirmDialog2.DialogCallback handler) {
-        AddSelectionHandler(handler);
-    }
-
-    public void Add(ConfirmDialog2.DialogCallback handler) {
-        AddSelectionHandler(handler);
-    }
-
-    public void AddCallback(ConfirmDialog2.DialogCallback handler) {
-        AddSelectionHandler(handler);
-    }
-
-    public void SetCallback(ConfirmDialog2.DialogCallback handler) {
-        AddSelectionHandler(handler);
-    }
-
-    public void SetResultCallback(ConfirmDialog2.DialogCallback handler) {
-        AddSelectionHandler(handler);
-    }
-
-    public void Subscribe(ConfirmDialog2.DialogCallback handler) {
-        AddSelectionHandler(handler);
-    }
-
-    public void AddChoiceHandler(ConfirmDialog2.DialogCallback handler) {
-        AddSelectionHandler(handler);
     }
 
     private sealed partial class ButtonClickHandler

@@ -72,9 +72,6 @@ public sealed class Continent
 	public ask Region { get { return Details; } }
 
 	[Singleton]
-	public string cne_id { get { return Id; } }
-
-	[Singleton]
 	public ContinentMap2 MapGrid;
 
 	[Singleton]
@@ -1367,11 +1364,6 @@ public sealed class Continent
 		return result;
 	}
 
-	public bool Contains(int x, int y)
-	{
-		return IsInsideCellRect(x, y);
-	}
-
 	public bool IsInsideCellRect(int x, int y)
 	{
 		// Converts tile coordinates to sections to find the area, then tests the tile against that
@@ -1566,51 +1558,12 @@ public sealed class Continent
 		}
 	}
 
-	/// <summary>
-	/// Other names under which callers reach the members above.
-	/// </summary>
-	[Singleton]
-	public string hff
-	{
-		get
-		{
-			return Id;
-		}
-	}
-
-	[Singleton]
-	public string ID
-	{
-		get
-		{
-			return Id;
-		}
-	}
-
-	[Singleton]
-	public string ContinentID
-	{
-		get
-		{
-			return Id;
-		}
-	}
-
 	[Singleton]
 	public string ID_HexFieldList
 	{
 		get
 		{
 			return Id;
-		}
-	}
-
-	[Singleton]
-	public int hfi
-	{
-		get
-		{
-			return KingdomId;
 		}
 	}
 
@@ -1632,61 +1585,9 @@ public sealed class Continent
 		}
 	}
 
-	[Singleton]
-	public ask hfp
-	{
-		get
-		{
-			return Details;
-		}
-	}
-
-	[Singleton]
-	public ask BaseInfo
-	{
-		get
-		{
-			return Details;
-		}
-	}
-
-	[Singleton]
-	public ContinentMap2 CellMap
-	{
-		get
-		{
-			return MapGrid;
-		}
-	}
-
-	public bool hge(string continentId)
-	{
-		return IsAvailableTo(continentId);
-	}
-
-	public bool IsWithinRange(string continentId)
-	{
-		return IsAvailableTo(continentId);
-	}
-
-	public bool nuw(string playerId)
-	{
-		return HasWarAlly(playerId);
-	}
-
-	public Vector2 nvd(Vector2 position)
-	{
-		return ToWorldPosition(position);
-	}
-
 	public Vector2 GetRegionXY(Vector2 position)
 	{
 		return ToWorldPosition(position);
-	}
-
-	public bool nvk(int x, int y)
-	{
-		return IsNearAreaCenter(x, y);
 	}
 
 	public bool IsMapTypeAvailable(int x, int y)
@@ -1694,19 +1595,9 @@ public sealed class Continent
 		return IsNearAreaCenter(x, y);
 	}
 
-	public bool nvn(int x, int y)
-	{
-		return IsInTargetRange(x, y);
-	}
-
 	public bool IsPositionInternationalWaters(Continent other)
 	{
 		return IsSameContinent(other);
-	}
-
-	public bool IsPositionOutsideAnyKingdom(int x, int y)
-	{
-		return IsOutsideHomelands(x, y);
 	}
 
 	/// <summary>
@@ -1720,20 +1611,5 @@ public sealed class Continent
 	public bool IsSlotOccupied(int x, int y)
 	{
 		return IsInsideCellRect(x, y);
-	}
-
-	public bool IsCentral(int x, int y, int radius)
-	{
-		return IsWithinCellRadius(x, y, radius);
-	}
-
-	public MapObject GetObjectAt(int x, int y)
-	{
-		return GetCellDefinitionAt(x, y);
-	}
-
-	public void RequestCellMap(Action callback)
-	{
-		RunWhenLoaded(callback);
 	}
 }

@@ -135,21 +135,21 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog, Mineria.GUI.
 
       // Prepare button list.
       var buttonList = new System.Collections.Generic.List<TileInfo> ();
-      buttonList.Add (new MenuEntry { hlx = StringTable.igx (-474671848), hly = Localization.Get (StringTable.igx (-474671633)), hlz = StringTable.igx (-474671625), hma = new Vector2 (68, 64), OnActivate = _showHeroes});
-      buttonList.Add (new MenuEntry { hlx = StringTable.igx (-474671674), hly = Localization.Get (StringTable.igx (-474639700)), hlz = StringTable.igx (-474658675), hma = new Vector2 (104, 66), hmc = true, OnActivate = _showCards});
-      buttonList.Add (new MenuEntry { hlx = StringTable.igx (-474671657), hly = Localization.Get (StringTable.igx (-474639675)), hlz = StringTable.igx (-474671707), hma = new Vector2 (58, 76), hmc = true, OnActivate = _showEquipment});
+      buttonList.Add (new MenuEntry { Key = StringTable.igx (-474671848), OptionalString = Localization.Get (StringTable.igx (-474671633)), IconName = StringTable.igx (-474671625), Optional2DVector = new Vector2 (68, 64), OnActivate = _showHeroes});
+      buttonList.Add (new MenuEntry { Key = StringTable.igx (-474671674), OptionalString = Localization.Get (StringTable.igx (-474639700)), IconName = StringTable.igx (-474658675), Optional2DVector = new Vector2 (104, 66), OptionalBool = true, OnActivate = _showCards});
+      buttonList.Add (new MenuEntry { Key = StringTable.igx (-474671657), OptionalString = Localization.Get (StringTable.igx (-474639675)), IconName = StringTable.igx (-474671707), Optional2DVector = new Vector2 (58, 76), OptionalBool = true, OnActivate = _showEquipment});
 
-      // The fourth entry is added only inside an arena on a continent whose hfp is set and whose
-      // jpk is Esoteric; the hfp null check must stay first.
-      if (Player.Current.IsInsideArena && Player.Current.CurrentContinent.hfp != null
-         && Player.Current.CurrentContinent.hfp.jpk == aty.Esoteric)
+      // The fourth entry is added only inside an arena on a continent whose Details is set and whose
+      // jpk is Esoteric; the Details null check must stay first.
+      if (Player.Current.IsInsideArena && Player.Current.CurrentContinent.Details != null
+         && Player.Current.CurrentContinent.Details.jpk == aty.Esoteric)
       {
          // The context captures the continent name at build time, so the entry keeps that name
          // even if the current continent changes later.
          ContinentDialog.SelectionContext context = new ContinentDialog.SelectionContext ();
          context.Owner = this;
-         context.ContinentName = Player.Current.CurrentContinent.hff;
-         buttonList.Add (new MenuEntry { hlx = StringTable.igx (-474671733), hly = Localization.Get (StringTable.igx (-474671840)), hlz = GameSettings2.Current.PrivacyUrl, hma = new Vector2 (72, 64), OnActivate = context._toEsotericItems});
+         context.ContinentName = Player.Current.CurrentContinent.Id;
+         buttonList.Add (new MenuEntry { Key = StringTable.igx (-474671733), OptionalString = Localization.Get (StringTable.igx (-474671840)), IconName = GameSettings2.Current.PrivacyUrl, Optional2DVector = new Vector2 (72, 64), OnActivate = context._toEsotericItems});
       }
 
       // The root level is pushed with a null key; OnBack treats depth 1 as this root.
@@ -366,14 +366,14 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog, Mineria.GUI.
    void _showCards ()
    {
       _navigation.Push (StringTable.igx (-474671674), new TileInfo[] {
-               new MenuEntry { hlx = StringTable.igx (-474671514), hly = Localization.Get (StringTable.igx (-474643301)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onCardsFilterAll},
-               new MenuEntry { hlx = StringTable.igx (-474671535), hly = Localization.Get (StringTable.igx (-474643101)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onCardsFilterMundane},
-               new MenuEntry { hlx = StringTable.igx (-474671553), hly = Localization.Get (StringTable.igx (-474643059)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onCardsFilterGold},
-               new MenuEntry { hlx = StringTable.igx (-474671592), hly = Localization.Get (StringTable.igx (-474643084)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onCardsFilterMythril},
-               new MenuEntry { hlx = StringTable.igx (-474671368), hly = Localization.Get (StringTable.igx (-474643114)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onCardsFilterAdamantine},
-               new MenuEntry { hlx = StringTable.igx (-474671400), hly = Localization.Get (StringTable.igx (-474643152)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onCardsFilterChaos},
-               new MenuEntry { hlx = StringTable.igx (-474671431), hly = Localization.Get (StringTable.igx (-474642975)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onCardsFilterEsoteric},
-               new MenuEntry { hlx = StringTable.igx (-474671464), hly = Localization.Get (StringTable.igx (-474642990)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onCardsFilterOther}});
+               new MenuEntry { Key = StringTable.igx (-474671514), OptionalString = Localization.Get (StringTable.igx (-474643301)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onCardsFilterAll},
+               new MenuEntry { Key = StringTable.igx (-474671535), OptionalString = Localization.Get (StringTable.igx (-474643101)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onCardsFilterMundane},
+               new MenuEntry { Key = StringTable.igx (-474671553), OptionalString = Localization.Get (StringTable.igx (-474643059)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onCardsFilterGold},
+               new MenuEntry { Key = StringTable.igx (-474671592), OptionalString = Localization.Get (StringTable.igx (-474643084)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onCardsFilterMythril},
+               new MenuEntry { Key = StringTable.igx (-474671368), OptionalString = Localization.Get (StringTable.igx (-474643114)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onCardsFilterAdamantine},
+               new MenuEntry { Key = StringTable.igx (-474671400), OptionalString = Localization.Get (StringTable.igx (-474643152)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onCardsFilterChaos},
+               new MenuEntry { Key = StringTable.igx (-474671431), OptionalString = Localization.Get (StringTable.igx (-474642975)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onCardsFilterEsoteric},
+               new MenuEntry { Key = StringTable.igx (-474671464), OptionalString = Localization.Get (StringTable.igx (-474642990)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onCardsFilterOther}});
       _navigation.DeselectByKey (PlayerPrefs.GetString (StringTable.igx (-474671240), StringTable.igx (-474671514)));
       return;
    }
@@ -386,13 +386,13 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog, Mineria.GUI.
    void _showEquipment ()
    {
       _navigation.Push (StringTable.igx (-474671657), new TileInfo[] {
-               new MenuEntry { hlx = StringTable.igx (-474671276), hly = Localization.Get (StringTable.igx (-474643301)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onEquipmentFilterAll},
-               new MenuEntry { hlx = StringTable.igx (-474671309), hly = Localization.Get (StringTable.igx (-474643101)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onEquipmentFilterMundane},
-               new MenuEntry { hlx = StringTable.igx (-474671330), hly = Localization.Get (StringTable.igx (-474643059)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onEquipmentFilterGold},
-               new MenuEntry { hlx = StringTable.igx (-474671112), hly = Localization.Get (StringTable.igx (-474643114)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onEquipmentFilterAdamantine},
-               new MenuEntry { hlx = StringTable.igx (-474671143), hly = Localization.Get (StringTable.igx (-474643152)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onEquipmentFilterChaos},
-               new MenuEntry { hlx = StringTable.igx (-474671169), hly = Localization.Get (StringTable.igx (-474642975)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onEquipmentFilterEsoteric},
-               new MenuEntry { hlx = StringTable.igx (-474671201), hly = Localization.Get (StringTable.igx (-474642990)), hlz = StringTable.igx (-474671540), hma = new Vector2 (64, 64), OnActivate = _onEquipmentFilterOther}});
+               new MenuEntry { Key = StringTable.igx (-474671276), OptionalString = Localization.Get (StringTable.igx (-474643301)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onEquipmentFilterAll},
+               new MenuEntry { Key = StringTable.igx (-474671309), OptionalString = Localization.Get (StringTable.igx (-474643101)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onEquipmentFilterMundane},
+               new MenuEntry { Key = StringTable.igx (-474671330), OptionalString = Localization.Get (StringTable.igx (-474643059)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onEquipmentFilterGold},
+               new MenuEntry { Key = StringTable.igx (-474671112), OptionalString = Localization.Get (StringTable.igx (-474643114)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onEquipmentFilterAdamantine},
+               new MenuEntry { Key = StringTable.igx (-474671143), OptionalString = Localization.Get (StringTable.igx (-474643152)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onEquipmentFilterChaos},
+               new MenuEntry { Key = StringTable.igx (-474671169), OptionalString = Localization.Get (StringTable.igx (-474642975)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onEquipmentFilterEsoteric},
+               new MenuEntry { Key = StringTable.igx (-474671201), OptionalString = Localization.Get (StringTable.igx (-474642990)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onEquipmentFilterOther}});
       _navigation.DeselectByKey (PlayerPrefs.GetString (StringTable.igx (-474670980), StringTable.igx (-474671276)));
       return;
    }

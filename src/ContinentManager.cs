@@ -168,22 +168,12 @@ public sealed class ContinentManager : ObservableEntity
 		}
 	}
 
-	public void UpdateMapCell(MapCell cell, int change)
-	{
-		drq(cell, change);
-	}
-
 	/// <summary>
 	/// The known cell at a continent's local position, or null.
 	/// </summary>
 	public MapCell drq(Continent continent, Vector2 position)
 	{
 		return continent == null ? null : _cells[MapCell.CreateMapCellID(continent.Id, (int)position.x, (int)position.y)];
-	}
-
-	public MapCell GetCell(Continent continent, Vector2 position)
-	{
-		return drq(continent, position);
 	}
 
 	/// <summary>
@@ -193,21 +183,6 @@ public sealed class ContinentManager : ObservableEntity
 	{
 		Continent continent = WorldMap.Current.GetContinentAt((int)position.x, (int)position.y);
 		return drq(continent, continent == null ? position : continent.ToLocalPosition(position));
-	}
-
-	public MapCell GetMapCell(Vector2 position)
-	{
-		return nke(position);
-	}
-
-	public MapCell GetTileCell(Vector2 position)
-	{
-		return nke(position);
-	}
-
-	public MapCell GetTileAt(Vector2 position)
-	{
-		return nke(position);
 	}
 
 	/// <summary>
@@ -235,16 +210,6 @@ public sealed class ContinentManager : ObservableEntity
 			}
 		}
 		return true;
-	}
-
-	public bool IsLandCell(MapCell cell)
-	{
-		return drq(cell);
-	}
-
-	public bool ValidateBuildRange(MapCell cell)
-	{
-		return drq(cell);
 	}
 
 	/// <summary>
@@ -290,11 +255,6 @@ public sealed class ContinentManager : ObservableEntity
 		}
 	}
 
-	public void AddCellMarker(Vector2 position, int type, int level, string name)
-	{
-		nki(position, type, level, name);
-	}
-
 	public void drr(Vector2 position, int type, int level, string name)
 	{
 		MapCell marker = _CreateMarker(position, type, level, name);
@@ -302,11 +262,6 @@ public sealed class ContinentManager : ObservableEntity
 		{
 			drq(marker, MapCell.MAP_CELL_CHANGE_REMOVE);
 		}
-	}
-
-	public void RemoveCellMarker(Vector2 position, int type, int level, string name)
-	{
-		drr(position, type, level, name);
 	}
 
 	private MapCell _CreateMarker(Vector2 position, int type, int level, string name)
@@ -373,11 +328,6 @@ public sealed class ContinentManager : ObservableEntity
 		}
 	}
 
-	public void UpdateArmy(Army army)
-	{
-		drr(army);
-	}
-
 	/// <summary>
 	/// Updates the army and shows the message that came with it, if any.
 	/// </summary>
@@ -396,18 +346,8 @@ public sealed class ContinentManager : ObservableEntity
 	public bool nkd(Army army)
 	{
 		MapPoint point = army.CurrentMapPoint;
-		MapCell cell = GetCell(point.mapService, (Vector2)(PointF)point);
+		MapCell cell = drq(point.mapService, (Vector2)(PointF)point);
 		return cell != null && cell.IsUnderAttack;
-	}
-
-	public bool IsArmyUnderAttack(Army army)
-	{
-		return nkd(army);
-	}
-
-	public bool _IsInCombat(Army army)
-	{
-		return nkd(army);
 	}
 	#endregion
 }

@@ -53,7 +53,7 @@ public sealed partial class ContinentMap : UIControl
         this.tileMaterial = material;
 
         // This temple object is a placeholder. SetContinent replaces it with the continent's own
-        // TempleObjectIndex once details exist.
+        // jpa once details exist.
         this.templeObject = ResourceHelper.AddResourceChild(MapObject.FindByIndex(8, 4).RegionTitleKey, this.mapWidget.gameObject);
         this.citadelTopLeftObject = ResourceHelper.AddResourceChild(MapObject.FindByIndex(8, 3).RegionTitleKey, this.mapWidget.gameObject);
         this.citadelBottomRightObject = ResourceHelper.AddResourceChild(MapObject.FindByIndex(8, 3).RegionTitleKey, this.mapWidget.gameObject);
@@ -80,7 +80,7 @@ public sealed partial class ContinentMap : UIControl
         if ((this.continent != null) && (this.continent.Details != null))
         {
             ResourceHelper.DestroyAndClear(ref this.templeObject);
-            this.templeObject = ResourceHelper.AddResourceChild(MapObject.FindByIndex(8, this.continent.Details.TempleObjectIndex).RegionTitleKey, this.mapWidget.gameObject);
+            this.templeObject = ResourceHelper.AddResourceChild(MapObject.FindByIndex(8, this.continent.Details.jpa).RegionTitleKey, this.mapWidget.gameObject);
 
             // The stored overlay preference only applies under guild war. Otherwise the overlay is
             // forced off without overwriting the stored value.
@@ -249,11 +249,6 @@ public sealed partial class ContinentMap : UIControl
             hidden = this.continent.Details.HideTempleOnMiniMap;
         }
         return hidden;
-    }
-
-    public void nib()
-    {
-        RefreshMarkers(true);
     }
 
     public void HideAllMarkers()
@@ -522,9 +517,9 @@ public sealed partial class ContinentMap : UIControl
     private MapCellInfo GetCell(int x, int y)
     {
         MapCellInfo result = null;
-        if (continent != null && continent.MapGrid != null && x < continent.MapGrid.Cells.Length && y < continent.MapGrid.Cells[x].Length)
+        if (continent != null && continent.MapGrid != null && x < continent.MapGrid.sections.Length && y < continent.MapGrid.sections[x].Length)
         {
-            result = continent.MapGrid.Cells[x][y];
+            result = continent.MapGrid.sections[x][y];
         }
         if (result == null)
         {
@@ -766,11 +761,11 @@ public sealed partial class ContinentMap : UIControl
         maxAttribute = 0;
         if ((continent != null) && (continent.MapGrid != null))
         {
-            for (int k = 0; k < continent.MapGrid.Cells.Length; k++)
+            for (int k = 0; k < continent.MapGrid.sections.Length; k++)
             {
-                for (int l = 0; l < continent.MapGrid.Cells[k].Length; l++)
+                for (int l = 0; l < continent.MapGrid.sections[k].Length; l++)
                 {
-                    var cell = continent.MapGrid.Cells[k][l];
+                    var cell = continent.MapGrid.sections[k][l];
                     if (cell != null)
                     {
                         if (cell.ownershipFlags >= 0 && cell.attributeFlags > 0)
@@ -931,7 +926,7 @@ public sealed partial class ContinentMap : UIControl
                 for (int m = 0; m < continent.MapGrid.FactionBorders.Length; m++)
                 {
                     var rect = continent.MapGrid.FactionBorders[m];
-                    var lineColor = (Player.Current.Faction == continent.MapGrid.GetBorderFaction(m)) ? white : orange;
+                    var lineColor = (Player.Current.Faction == continent.MapGrid.GetCornerFaction(m)) ? white : orange;
                     DrawFactionBorder(rect, lineColor);
                 }
             }
@@ -950,13 +945,13 @@ public sealed partial class ContinentMap : UIControl
             // Create the user's "Home" marker if their home is on this continent.
             if (continent.Id == Player.Current.MainCity.Continent.Id)
             {
-                AddMarker(StringTable.Get(-474641075), new UnityEngine.Vector2(Player.Current.MainCity.MapX, Player.Current.MainCity.MapY));
+                AddMarker(StringTable.Get(-474641075), new UnityEngine.Vector2(Player.Current.MainCity.PosX, Player.Current.MainCity.PosY));
             }
 
             // Create the map-center "Gate" marker at any gate locations.
-            if ((continent.Details != null) && (continent.Details.GatePosition != null))
+            if ((continent.Details != null) && (continent.Details.jpm != null))
             {
-                AddMarker(StringTable.Get(-474641105), new UnityEngine.Vector2(continent.Details.GatePosition.X, continent.Details.GatePosition.Y));
+                AddMarker(StringTable.Get(-474641105), new UnityEngine.Vector2(continent.Details.jpm.X, continent.Details.jpm.Y));
             }
 
             // Set the background stretch size.
@@ -1008,31 +1003,31 @@ public sealed partial class ContinentMap : UIControl
 
     /// <summary>
     /// Draws one segment on every edge where a claimed cell meets an unclaimed or out-of-grid
-    /// neighbour. IsClaimedCell is therefore called with indices from -1 up to the grid length.
+    /// neighbour. IsGuildHomelandAt is therefore called with indices from -1 up to the grid length.
     /// </summary>
     private void DrawGuildBorders(UnityEngine.Color ownColor, UnityEngine.Color otherColor)
     {
-        for (int i = 0; i < this.continent.MapGrid.Cells.Length; i++)
+        for (int i = 0; i < this.continent.MapGrid.sections.Length; i++)
         {
-            for (int j = 0; j < this.continent.MapGrid.Cells[i].Length; j++)
+            for (int j = 0; j < this.continent.MapGrid.sections[i].Length; j++)
             {
-                if (this.continent.MapGrid.IsClaimedCell(i, j))
+                if (this.continent.MapGrid.IsGuildHomelandAt(i, j))
                 {
-                    UnityEngine.Color result = (this.continent.MapGrid.Cells[i][j].IsContestingGuild(Player.Current.GuildInfo) ? ownColor : otherColor);
+                    UnityEngine.Color result = (this.continent.MapGrid.sections[i][j].IsContestingGuild(Player.Current.GuildInfo) ? ownColor : otherColor);
 
-                    if (!this.continent.MapGrid.IsClaimedCell(i - 1, j))
+                    if (!this.continent.MapGrid.IsGuildHomelandAt(i - 1, j))
                     {
                         AddBorderSegment((i), (j + 0.5f), result, true);
                     }
-                    if (!this.continent.MapGrid.IsClaimedCell(i + 1, j))
+                    if (!this.continent.MapGrid.IsGuildHomelandAt(i + 1, j))
                     {
                         AddBorderSegment((i + 1), (j + 0.5f), result, true);
                     }
-                    if (!this.continent.MapGrid.IsClaimedCell(i, j - 1))
+                    if (!this.continent.MapGrid.IsGuildHomelandAt(i, j - 1))
                     {
                         AddBorderSegment((i + 0.5f), (j), result, false);
                     }
-                    if (!this.continent.MapGrid.IsClaimedCell(i, j + 1))
+                    if (!this.continent.MapGrid.IsGuildHomelandAt(i, j + 1))
                     {
                         AddBorderSegment((i + 0.5f), (j + 1), result, false);
                     }

@@ -239,56 +239,11 @@ public sealed class ContinentMap2
 	}
 
 	/// <summary>
-	/// Other names under which callers reach the members of this class.
-	/// </summary>
-	[Singleton]
-	public string eqd
-	{
-		get
-		{
-			return continentKey;
-		}
-	}
-
-	[Singleton]
-	public MapCellInfo[][] Cells
-	{
-		get
-		{
-			return sections;
-		}
-	}
-
-	[Singleton]
-	public MapCellInfo[][] Map
-	{
-		get
-		{
-			return sections;
-		}
-	}
-
-	public bool IsClaimedCell(int x, int y)
-	{
-		return IsGuildHomelandAt(x, y);
-	}
-
-	/// <summary>
 	/// A wall tile lies inside one of the faction borders.
 	/// </summary>
 	public bool IsWall(int x, int y)
 	{
 		return !IsOutsideFactionBorders(x, y);
-	}
-
-	public bool IsManor(int x, int y)
-	{
-		return IsHomelandTile(x, y);
-	}
-
-	public int GetBorderFaction(int corner)
-	{
-		return GetCornerFaction(corner);
 	}
 
 	public int GetSpecialZoneCooldown(int x, int y, int faction)
@@ -299,16 +254,6 @@ public sealed class ContinentMap2
 	public int GetContestDuration(int x, int y, int faction)
 	{
 		return GetOwnerAt(x, y, faction);
-	}
-
-	public MapCellInfo GetStructureAt(int x, int y)
-	{
-		return GetSectionAt(x, y);
-	}
-
-	public MapCellInfo GetCellInfo(int x, int y)
-	{
-		return GetSectionAt(x, y);
 	}
 
 	public MapCellInfo OffsetBy(int x, int y)

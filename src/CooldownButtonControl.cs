@@ -74,12 +74,12 @@ public sealed partial class CooldownButtonControl : UIControl, IUpdatable
 		// Per-frame updates start only for a future end; OnUpdate stops them once both timers
 		// expire.
 		if(value > DateTime.UtcNow)
-			UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Default);
+			UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
 	}
 	
 	protected override void _DisposeInternal ()
 	{
-		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 		
 		ResourceHelper.DestroyAndClear(ref nameIndicator);
 		base._DisposeInternal();
@@ -128,43 +128,43 @@ public sealed partial class CooldownButtonControl : UIControl, IUpdatable
 			}
 			// Unregisters only when neither timer is running.
 			if(stop)
-				UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+				UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 		}
 	}
 	private static void ValidateName (InputStatusIndicator a)
 	{
 		if(!string.IsNullOrEmpty(a.GetInput().value))
 		{
-			a.SetState(InputStatusIndicator.IndicatorState.Checking);
+			a.SetState(InputStatusIndicator.IndicatorState.Verifying);
 			// Whitespace is stripped and written back into the field, so the user sees the cleaned
 			// name.
 			a.GetInput().value = a.GetInput().value.RemoveWhitespace();
 			// Matching the current name, ignoring case, is rejected.
 			if(string.Equals(Player.Current.secondaryId, a.GetInput().value, StringComparison.OrdinalIgnoreCase))
 			{
-				a.SetState(InputStatusIndicator.IndicatorState.Invalid);
+				a.SetState(InputStatusIndicator.IndicatorState.Error);
 				MessageDialog2.ShowNotice(Localization.Get("txt_prev_err"));
 			}
 			else if(TextHelper.MatchesFilter(a.GetInput().value.Trim().ToLower())) // Validated
 			{
-				a.SetState(InputStatusIndicator.IndicatorState.Valid);
+				a.SetState(InputStatusIndicator.IndicatorState.Correct);
 			}
 			else
 			{
-				a.SetState(InputStatusIndicator.IndicatorState.Invalid);
+				a.SetState(InputStatusIndicator.IndicatorState.Error);
 				MessageDialog2.ShowNotice(Localization.Get("txt_other_err"));
 			}
 		}
 		else
-			a.SetState(InputStatusIndicator.IndicatorState.Invalid);
+			a.SetState(InputStatusIndicator.IndicatorState.Error);
 	}
 	private void OnCheckClicked (GameObject gameObject)
 	{
 		// Both a non-empty value and a Valid state are needed; the state alone may be stale after
 		// editing.
-		if(!string.IsNullOrEmpty(nameIndicator.GetInput().value) && nameIndicator.GetState() == InputStatusIndicator.IndicatorState.Valid)
+		if(!string.IsNullOrEmpty(nameIndicator.GetInput().value) && nameIndicator.GetState() == InputStatusIndicator.IndicatorState.Correct)
 		{
-			ConfirmDialog2.ShowQuestion(Localization.Get("txt_r_u_sure"), string.Format(Localization.Get("txt_the_name_is_not"), nameIndicator.GetInput().value)).SetCallback(OnCheckConfirmed);
+			ConfirmDialog2.CreateConfirmDialog(Localization.Get("txt_r_u_sure"), string.Format(Localization.Get("txt_the_name_is_not"), nameIndicator.GetInput().value)).AddSelectionHandler(OnCheckConfirmed);
 		}
 		else
 		{
@@ -173,9 +173,9 @@ public sealed partial class CooldownButtonControl : UIControl, IUpdatable
 	}
 	private void OnChangeClicked (GameObject gameObject)
 	{
-		if(!string.IsNullOrEmpty(nameIndicator.GetInput().value) && nameIndicator.GetState() == InputStatusIndicator.IndicatorState.Valid)
+		if(!string.IsNullOrEmpty(nameIndicator.GetInput().value) && nameIndicator.GetState() == InputStatusIndicator.IndicatorState.Correct)
 		{
-			ConfirmDialog2.ShowConfirm(Localization.Get("lbl_a_to_continue2"), string.Format(Localization.Get("txt_by_tapping_ok"), nameIndicator.GetInput().value)).SetCallback(OnChangeConfirmed);
+			ConfirmDialog2.CreateConfirmDialog(Localization.Get("lbl_a_to_continue2"), string.Format(Localization.Get("txt_by_tapping_ok"), nameIndicator.GetInput().value)).AddSelectionHandler(OnChangeConfirmed);
 		}
 		else
 		{
@@ -192,7 +192,7 @@ public sealed partial class CooldownButtonControl : UIControl, IUpdatable
 			{
 				if(lastChange > DateTime.UtcNow.AddHours(-GameSettings2.Current.HistoryWindowHours))
 				{
-					UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Default);
+					UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
 				}
 			}
 		} 

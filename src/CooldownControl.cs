@@ -37,7 +37,7 @@ public sealed class CooldownControl : Mineria.GUI.UIControl, IUpdatable {
         // Loads the last submit time, as CooldownButtonControl loads its last change.
         ServerRequest<PlayerActionRequest, CityOverviewResponse> request = new GuildSearchRequest().WithRequest(new PlayerActionRequest { Key = AppEnvironment.GetDeviceId() });
         request.SetFailureHandler(request.GetFailureHandler() + OnInfoLoaded);
-        Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Window);
+        Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
         OnUpdate();
     }
 
@@ -63,7 +63,7 @@ public sealed class CooldownControl : Mineria.GUI.UIControl, IUpdatable {
     }
 
     protected override void _DisposeInternal() {
-        Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Window);
+        Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
         base._DisposeInternal();
     }
 

@@ -11,8 +11,6 @@ public sealed class CountRange : CloneableObject {
   public int High;
   /// <summary>The building type a level row unlocks (Low).</summary>
   [Singleton] public int BuildingType { get { return Low; } }
-  /// <summary>How many of that type the level allows (High).</summary>
-  [Singleton] public int MaxCount { get { return High; } }
   public CountRange() {
   }
 }

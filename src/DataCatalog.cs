@@ -109,16 +109,6 @@ public sealed class DataCatalog
         return item;
     }
 
-    public ItemInfo2 lsd(string code)
-    {
-        return FindTitle(code);
-    }
-
-    public void CollectTitles(List<ItemInfo2> ghs, Continent Guild, GuildInfo onwer)
-    {
-        AddMatchingItems(ghs, Guild, onwer);
-    }
-
     [Singleton]
     public static DataCatalog Current
     {

@@ -9,9 +9,9 @@ public sealed class DefenseBadge : ClickableControl
 
     protected override bool CanActivate()
     {
-        // Shown only for a defense building in state 1 whose target has dxz of 0 and whose health
+        // Shown only for a defense building in state 1 whose target has state of 0 and whose health
         // is below its maximum.
-        return this.GetSourceData() != null && this.GetSourceData().State == 1L && this.GetSourceData().Info.IsDefense && this.ResolveTarget().dxz == 0 && this.GetSourceData().Health < this.GetSourceData().Info.jxf.Health;
+        return this.GetSourceData() != null && this.GetSourceData().State == 1L && this.GetSourceData().Info.IsDefense && this.ResolveTarget().state == 0 && this.GetSourceData().Health < this.GetSourceData().Info.Footprint.Health;
     }
 
     protected override void OnActivated()

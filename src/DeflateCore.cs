@@ -296,7 +296,7 @@ internal sealed partial class DeflateCore : System.IO.Stream {
 
     /// <summary>
     /// Reads one byte at a time up to a zero byte, which is not included in the result. End of
-    /// stream before that zero throws. The bytes are decoded with GzipStream.dir.
+    /// stream before that zero throws. The bytes are decoded with GzipStream.headerEncoding.
     /// </summary>
     private string ReadZeroTerminatedString() {
         System.Collections.Generic.List<byte> bytes = new System.Collections.Generic.List<byte>();
@@ -313,7 +313,7 @@ internal sealed partial class DeflateCore : System.IO.Stream {
             }
         } while (!done);
         byte[] data = bytes.ToArray();
-        return GzipStream.dir.GetString(data, 0, data.Length);
+        return GzipStream.headerEncoding.GetString(data, 0, data.Length);
     }
 
     /// <summary>
@@ -578,26 +578,8 @@ internal sealed partial class DeflateCore : System.IO.Stream {
         Undefined
     }
 
-    // The names the stream wrappers use for the members above.
-    internal int _bufferSize { get => BufferSize; set => BufferSize = value; }
-    internal System.IO.Stream _stream => InnerStream;
-    internal System.IO.Stream BaseStream => InnerStream;
-    internal DeflateCore.PositionMode _streamMode => StreamState;
-    internal byte[] _workingBuffer => OutputBuffer;
-    internal byte[] WorkingBuffer => OutputBuffer;
-    internal ZStream _z => GetCompressor();
     internal ZStream Codec => GetCompressor();
-    internal CompressionDictionary Codebook { get => FlushMode; set => FlushMode = value; }
-    internal CompressionDictionary Level { get => FlushMode; set => FlushMode = value; }
     internal FlushOptions Strategy { get => PresetDictionary; set => PresetDictionary = value; }
-    internal string GzipFileName => FileName;
-    internal string GzipComment => Comment;
-    internal int GzipHeaderLength => HeaderLength;
-    internal int GetCrc32() => ReadChecksum();
     internal bool WantsCompression() => IsRawMode();
-    public static void CompressString(string text, System.IO.Stream stream) => WriteString(text, stream);
-    public static void CompressBuffer(byte[] data, System.IO.Stream stream) => WriteBytes(data, stream);
-    public static string UncompressString(byte[] data, System.IO.Stream stream) => ReadAllText(data, stream);
-    public static byte[] UncompressBuffer(byte[] data, System.IO.Stream stream) => ReadAllBytes(data, stream);
 
 }

@@ -31,11 +31,6 @@ public class DialogBase : UIDialog
 		_message.text = text;
 	}
 
-	protected void gpa(string text)
-	{
-		SetMessage(text);
-	}
-
 	/// <summary>
 	/// The single action button (the first button).
 	/// </summary>
@@ -52,21 +47,6 @@ public class DialogBase : UIDialog
 	protected UIButton _ratingButton1
 	{
 		get { return _GetButton(ref _button2, "Button2"); }
-	}
-
-	protected UIButton gow
-	{
-		get { return _actionButton; }
-	}
-
-	protected UIButton gox
-	{
-		get { return _ratingButton0; }
-	}
-
-	protected UIButton goy
-	{
-		get { return _ratingButton1; }
 	}
 
 	protected UIButton MessageBar

@@ -1,7 +1,7 @@
 public sealed class DialogFactory : Mineria.GUI.UIDialog {
     public DialogFactory() {}
     /// <summary>
-    /// A light-dismiss tooltip with no animation. Buildings whose Info.jxd is 3 or 4 show only the
+    /// A light-dismiss tooltip with no animation. Buildings whose Info.Category is 3 or 4 show only the
     /// name; all others show name and level.
     /// </summary>
     protected void _InitializeDialog(Building building, int dismissLayer) {
@@ -10,7 +10,7 @@ public sealed class DialogFactory : Mineria.GUI.UIDialog {
         _fullScreenEffect = Mineria.GUI.UIDialog.FullScreenEffect.Disabled;
         _lightDismissLayer = dismissLayer;
         UILabel child = MineriaExtensions.GetChild<UILabel>(DialogObject, StringTable.igx(-474642339));
-        if (building.Info.jxd != 3 && building.Info.jxd != 4) {
+        if (building.Info.Category != 3 && building.Info.Category != 4) {
             child.text = string.Format(Localization.Get(StringTable.igx(-474651298)), building.Info.Name, building.Level);
         } else {
             child.text = building.Info.Name;
@@ -18,9 +18,6 @@ public sealed class DialogFactory : Mineria.GUI.UIDialog {
         // Places the dialog 240 units above the bottom edge and keeps its z. A 1280-high screen
         // gives y = -640 + 240 = -400.
         DialogObject.transform.localPosition = new UnityEngine.Vector3(0f, AppEnvironment.GetManualScreenSize().y / -2f + 240f, DialogObject.transform.localPosition.z);
-    }
-    public static DialogFactory jop(Building building, int dismissLayer) {
-        return CreateFor(building, dismissLayer);
     }
     public static DialogFactory CreateFor(Building building, int dismissLayer) {
         return Mineria.GUI.UIDialog.CreateDialog<DialogFactory>(GameViewHelper.GetRootObject(), StringTable.igx(-474654768), building, dismissLayer);

@@ -75,7 +75,7 @@ public sealed partial class DialogHost : UIDialog
             DialogObject.GetChild<UIInput>("OCID_INPUT_2"));
         // The confirmation box starts hidden and only shows a state once the primary input
         // changes.
-        _confirmAnswerInput.SetState(InputStatusIndicator.IndicatorState.Hidden);
+        _confirmAnswerInput.SetState(InputStatusIndicator.IndicatorState.Disabled);
         _confirmAnswerInput.AddListener((j) => UpdateLabelForInput());
 
         DialogObject.GetEventListener("OCID_BUTTON_SUBMIT").onClick =
@@ -98,7 +98,7 @@ public sealed partial class DialogHost : UIDialog
         }
         else
         {
-            _confirmAnswerInput.SetState(InputStatusIndicator.IndicatorState.Invalid);
+            _confirmAnswerInput.SetState(InputStatusIndicator.IndicatorState.Error);
         }
     }
 
@@ -121,13 +121,13 @@ public sealed partial class DialogHost : UIDialog
     private void OnSubmitInputAttempt(GameObject go)
     {
         string value = _shortAnswerInput.GetInput().value;
-        if (string.IsNullOrEmpty(value) || _shortAnswerInput.GetState() == InputStatusIndicator.IndicatorState.Invalid)
+        if (string.IsNullOrEmpty(value) || _shortAnswerInput.GetState() == InputStatusIndicator.IndicatorState.Error)
         {
-            _shortAnswerInput.SetState(InputStatusIndicator.IndicatorState.Invalid);
+            _shortAnswerInput.SetState(InputStatusIndicator.IndicatorState.Error);
         }
         else if (_confirmAnswerInput.GetInput().value != value)
         {
-            _confirmAnswerInput.SetState(InputStatusIndicator.IndicatorState.Invalid);
+            _confirmAnswerInput.SetState(InputStatusIndicator.IndicatorState.Error);
         }
         else
         {

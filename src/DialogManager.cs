@@ -32,11 +32,6 @@ public sealed class DialogManager
 		return s_instance;
 	}
 
-	public static DialogManager fbt()
-	{
-		return GetInstance();
-	}
-
 	/// <summary>
 	/// Drops the queue without sending it; callers flush first.
 	/// </summary>
@@ -87,34 +82,6 @@ public sealed class DialogManager
 		}
 		_rgPending.Clear();
 		_rgPendingTypes.Clear();
-	}
-
-	public void SendSpeedUp()
-	{
-		Flush();
-	}
-
-	public void Refresh()
-	{
-		Flush();
-	}
-
-	public void RefreshAll()
-	{
-		Flush();
-	}
-
-	public void nou()
-	{
-		Flush();
-	}
-
-	/// <summary>
-	/// Sends the queue before the city is left for the map.
-	/// </summary>
-	public void HideAll()
-	{
-		Flush();
 	}
 
 	private void _Send(Type requestType, akt.Command[] commands)

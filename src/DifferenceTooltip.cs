@@ -19,11 +19,11 @@ public sealed class DifferenceTooltip : InfoRowsPanel
         // going from 5 to 8 shows 3, and a first level of 8 shows 8.
         if (current != null)
         {
-            difference = next.bonus.flr - current.bonus.flr;
+            difference = next.bonus.MinValue - current.bonus.MinValue;
         }
         else
         {
-            difference = next.bonus.flr;
+            difference = next.bonus.MinValue;
         }
         rows.Add(bonusTitle, string.Format(bonusFormat, difference));
         rows.Add(Localization.Get(StringTable.igx(-474651063)) + StringTable.igx(-474651054), next.Description);

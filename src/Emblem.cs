@@ -75,11 +75,6 @@ public sealed class Emblem
 
     #region Methods
 
-    public int fod()
-    {
-        return ToPacked();
-    }
-
     /// <summary>
     /// Packs shape, symbol and color into a single value.
     /// </summary>

@@ -56,12 +56,12 @@ public sealed class EmblemSelectDialog : UIDialog
 		for (byte b2 = 0; b2 < SymbolTable.Current.SymbolsArray.Length; b2++)
 		{
 			// Symbols are selected by their eff id, not by their position in the list.
-			byte symbolIndex = SymbolTable.Current.SymbolsArray[b2].eff;
+			byte symbolIndex = SymbolTable.Current.SymbolsArray[b2].Index;
 			GameObject gameObject2 = ResourceHelper.AddResourceChild("Prefab_UISlotItem", child.gameObject);
 			gameObject2.GetComponent<UIDragScrollView>().scrollView = child;
 			gameObject2.transform.localPosition = new Vector3(200 * b2, -324f, 0f);
 			UIPrefabLoader component2 = gameObject2.GetComponent<UIPrefabLoader>();
-			component2.Prefab = SymbolTable.Current.SymbolsArray[b2].efe;
+			component2.Prefab = SymbolTable.Current.SymbolsArray[b2].Symbol;
 			UISprite component3 = gameObject2.GetComponent<UISprite>();
 			component3.width = 176;
 			component3.height = 176;
@@ -115,7 +115,7 @@ public sealed class EmblemSelectDialog : UIDialog
 		// current x. If several match, the last one wins.
 		for (int i = 0; i < SymbolTable.Current.SymbolsArray.Length; i++)
 		{
-			if (SymbolTable.Current.SymbolsArray[i].eff == selection.SymbolIndex)
+			if (SymbolTable.Current.SymbolsArray[i].Index == selection.SymbolIndex)
 			{
 				localPosition.x = 200 * i;
 			}

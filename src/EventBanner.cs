@@ -27,7 +27,7 @@ public sealed class EventBanner : System.IDisposable, IUpdatable {
         }
         // Runs once before registering so the banner has content before the first frame callback.
         OnUpdate();
-        Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Update);
+        Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
     }
     public void OnUpdate() {
         // Switches only after two full fade cycles and only while Label2 is fully transparent. For
@@ -64,10 +64,10 @@ public sealed class EventBanner : System.IDisposable, IUpdatable {
                     if (!announcedEventIds.Contains(timedEvent.Id)) {
                         announcedEventIds.Add(timedEvent.Id);
                         System.DateTime now = ServerClock.GetServerNow();
-                        // A start notice appears only if the event began less than TimeOffsets.ltq
+                        // A start notice appears only if the event began less than TimeOffsets.Order
                         // plus 5 seconds ago. An event noticed later is marked announced but stays
                         // silent.
-                        if ((now - timedEvent.Begin).TotalSeconds < timedEvent.TimeOffsets.ltq + 5) {
+                        if ((now - timedEvent.Begin).TotalSeconds < timedEvent.TimeOffsets.Order + 5) {
                             NoticeDialog.ShowColoredNotice(Localization.Get(StringTable.igx(-474640047)), timedEvent.TimeOffsets.Name, GameViewHelper.GetGoldColor());
                         }
                     }
@@ -105,6 +105,6 @@ public sealed class EventBanner : System.IDisposable, IUpdatable {
     /// Must be called, or the update manager keeps calling OnUpdate on this banner.
     /// </summary>
     public void Dispose() {
-        Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Update);
+        Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
     }
 }

@@ -120,12 +120,12 @@ public sealed class CityObjectsController : Mineria.Data.DisposableObject
 		{
 			_Add( (System.Collections.Generic.IList<Building>)_city.buildings );
 			
-			Mineria.Utils.UpdateManager.RegisterCallback( _city, Mineria.Utils.UpdateManager.UpdateStage.Game );
+			Mineria.Utils.UpdateManager.RegisterCallback( _city, Mineria.Utils.UpdateManager.UpdateStage.Second );
 			
 			if( _effects != null )
 			{
 				_Add( (System.Collections.Generic.IList<MapUnit>)_effects.Citizen );
-				Mineria.Utils.UpdateManager.RegisterCallback( _effects, Mineria.Utils.UpdateManager.UpdateStage.Effects );
+				Mineria.Utils.UpdateManager.RegisterCallback( _effects, Mineria.Utils.UpdateManager.UpdateStage.Decisecond );
 			}
 			return ;
 		}
@@ -154,7 +154,7 @@ public sealed class CityObjectsController : Mineria.Data.DisposableObject
 		}
 		
 		// The city is registered for updates only after all its building views exist.
-		Mineria.Utils.UpdateManager.RegisterCallback( _city, Mineria.Utils.UpdateManager.UpdateStage.Game );
+		Mineria.Utils.UpdateManager.RegisterCallback( _city, Mineria.Utils.UpdateManager.UpdateStage.Second );
 		
 		if( _effects != null )
 		{
@@ -169,7 +169,7 @@ public sealed class CityObjectsController : Mineria.Data.DisposableObject
 				yield return null;
 			}
 			
-			Mineria.Utils.UpdateManager.RegisterCallback( _effects, Mineria.Utils.UpdateManager.UpdateStage.Effects );
+			Mineria.Utils.UpdateManager.RegisterCallback( _effects, Mineria.Utils.UpdateManager.UpdateStage.Decisecond );
 		}
 		
 		_ldProgress.FinishLoading();
@@ -190,7 +190,7 @@ public sealed class CityObjectsController : Mineria.Data.DisposableObject
 		if( _city != null )
 		{
 			// Unsubscribing here stops callbacks into a disposed controller.
-			Mineria.Utils.UpdateManager.UnregisterCallback( _city, Mineria.Utils.UpdateManager.UpdateStage.Game );
+			Mineria.Utils.UpdateManager.UnregisterCallback( _city, Mineria.Utils.UpdateManager.UpdateStage.Second );
 			
 			_city.buildings.CollectionChanged -= _OnBuildingsChanged;
 			_city.PropertyChanged -= _OnUpdate;
@@ -200,7 +200,7 @@ public sealed class CityObjectsController : Mineria.Data.DisposableObject
 		if( _effects != null )
 		{
 			// Unregisters from the Game stage although registration used Effects.
-			Mineria.Utils.UpdateManager.UnregisterCallback( _effects, Mineria.Utils.UpdateManager.UpdateStage.Game );
+			Mineria.Utils.UpdateManager.UnregisterCallback( _effects, Mineria.Utils.UpdateManager.UpdateStage.Second );
 			
 			_effects.UnregisterChangeHandler( _OnCitizensChanged );
 			_effects = null;

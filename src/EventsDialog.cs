@@ -73,9 +73,9 @@ public sealed class EventsDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
                 // changes, which spares a redraw every frame.
                 int cooldown = EventStatCache.Instance.ComputeEventValue(a.Id);
 
-                if (cooldown != info.GetState().BadgeCount)
+                if (cooldown != info.GetState().Optional2DLimit)
                 {
-                    info.GetState().BadgeCount = cooldown;
+                    info.GetState().Optional2DLimit = cooldown;
                     InfoPanel.UpdateItem(info.GetState());
                 }
             }
@@ -195,13 +195,13 @@ public sealed class EventsDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
             _segments = new TileInfo[events.Length];
             for (int i = 0; i < events.Length; i++)
             {
-                _segments[i] = new TileInfo {Key = events[i].Id, Title = Localization.Get(events[i].Schedule.TitleKey), IconName = events[i].Schedule.IconName, IconSize = new Vector2((float)events[i].Schedule.IconWidth, (float)events[i].Schedule.IconHeight), BadgeCount = 0, Style = StringTable.Get(-474656865)};
+                _segments[i] = new TileInfo {Key = events[i].Id, OptionalString = Localization.Get(events[i].Schedule.TitleKey), IconName = events[i].Schedule.Icon, Optional2DVector = new Vector2((float)events[i].Schedule.IconWidth, (float)events[i].Schedule.IconHeight), Optional2DLimit = 0, Style = StringTable.Get(-474656865)};
             }
         }
         else
         {
             _segments = new TileInfo[1];
-            _segments[0] = new TileInfo {Key = StringTable.Get(-474664835), Title = Localization.Get(StringTable.Get(-474664891)), BadgeCount = 0, Style = StringTable.Get(-474640608)};
+            _segments[0] = new TileInfo {Key = StringTable.Get(-474664835), OptionalString = Localization.Get(StringTable.Get(-474664891)), Optional2DLimit = 0, Style = StringTable.Get(-474640608)};
         }
 
         InfoPanel.Push(null, _segments);
@@ -230,7 +230,7 @@ public sealed class EventsDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
         OnUpdate();
 
         // Register for updates.
-        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Realtime);
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Decisecond);
     }
 
     /// <summary>
@@ -278,7 +278,7 @@ public sealed class EventsDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
     /// </summary>
     protected override void _DestroyDialog()
     {
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Realtime);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Decisecond);
 
         ResourceHelper.DestroyAndClear<NavigationBar>(ref InfoPanel);
         ResourceHelper.DestroyAndClear<LeaderboardPanel>(ref _statistics);
@@ -448,7 +448,7 @@ public sealed class EventsDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
     /// </summary>
     private static int _EventSortByIndex(TimedEvent a, TimedEvent b)
     {
-        return a.Schedule.SortIndex - b.Schedule.SortIndex;
+        return a.Schedule.Order - b.Schedule.Order;
     }
 
     /// <summary>
@@ -592,8 +592,8 @@ public sealed class ReferralDialog : UIDialog, IHostedDialog, IHostedDialogBackA
         // Code tab badge is ReferralCount minus ReferralGiftCount, invite tab badge is
         // ReferralGiftCount; for example, 5 referrals with 2 gifts show 3 and 2.
         segments.AddRange(new TileInfo[]{
-            new ReferralListItem {Key = StringTable.Get(-474670530), Title = Localization.Get(StringTable.Get(-474662811)), IconName = StringTable.Get(-474668483), IconSize = new Vector2(64f, 64f), BadgeCount = Player.Current.Counts.ReferralCount - Player.Current.Counts.ReferralGiftCount, onSelected = _ReferralCodeControl},
-            new ReferralListItem {Key = StringTable.Get(-474670590), Title = Localization.Get(StringTable.Get(-474644722)), IconName = StringTable.Get(-474658463), IconSize = new Vector2(64f, 48f), BadgeCount = Player.Current.Counts.ReferralGiftCount, onSelected = _InviteControl}
+            new ReferralListItem {Key = StringTable.Get(-474670530), OptionalString = Localization.Get(StringTable.Get(-474662811)), IconName = StringTable.Get(-474668483), Optional2DVector = new Vector2(64f, 64f), Optional2DLimit = Player.Current.Counts.ReferralCount - Player.Current.Counts.ReferralGiftCount, onSelected = _ReferralCodeControl},
+            new ReferralListItem {Key = StringTable.Get(-474670590), OptionalString = Localization.Get(StringTable.Get(-474644722)), IconName = StringTable.Get(-474658463), Optional2DVector = new Vector2(64f, 48f), Optional2DLimit = Player.Current.Counts.ReferralGiftCount, onSelected = _InviteControl}
         });
 
         InfoPanel.Push(null, segments.ToArray());
@@ -616,11 +616,11 @@ public sealed class ReferralDialog : UIDialog, IHostedDialog, IHostedDialogBackA
         if (pnc.Contains(StringTable.Get(-474670356)))
         {
             TileInfo info = InfoPanel.FindItem(StringTable.Get(-474670590));
-            info.BadgeCount = Player.Current.Counts.ReferralGiftCount;
+            info.Optional2DLimit = Player.Current.Counts.ReferralGiftCount;
             InfoPanel.UpdateItem(info);
 
             info = InfoPanel.FindItem(StringTable.Get(-474670530));
-            info.BadgeCount = Player.Current.Counts.ReferralCount - Player.Current.Counts.ReferralGiftCount;
+            info.Optional2DLimit = Player.Current.Counts.ReferralCount - Player.Current.Counts.ReferralGiftCount;
             InfoPanel.UpdateItem(info);
         }
     }
@@ -795,9 +795,9 @@ public sealed class CombatEffectsManager : DisposableObject, IUpdatable
         _added = new List<MapUnit>();
         _removed = new List<MapUnit>();
         _village = village;
-        _village.AddHandler(new CityBase.TroopsAddedHandler(_AddArmyMark));
-        _village.AddHandler(new CityBase.BuildingUpgradedHandler(_OnArmyActionUpdated));
-        _village.AddHandler(new ValueCallback<Building>(_OnBuildingComplete));
+        _village.RegisterTroopChanged(new CityBase.TroopsAddedHandler(_AddArmyMark));
+        _village.RegisterUpgrading(new CityBase.BuildingUpgradedHandler(_OnArmyActionUpdated));
+        _village.RegisterStateChanged(new ValueCallback<Building>(_OnBuildingComplete));
         _enabled = true;
         _warriors = 0;
         // Creates units for the buildings already in the city.
@@ -856,11 +856,6 @@ public sealed class CombatEffectsManager : DisposableObject, IUpdatable
     {
         Building building = this._FindBuilding(9);
         this._AddTrainee(type, location, building, direction);
-    }
-
-    public void ild(int type, Point location, int direction)
-    {
-        SpawnEffectAt(type, location, direction);
     }
 
     /// <summary>
@@ -1222,9 +1217,9 @@ public sealed class CombatEffectsManager : DisposableObject, IUpdatable
     /// </summary>
     protected override void _DisposeInternal()
     {
-        _village.RemoveHandler(new CityBase.TroopsAddedHandler(_AddArmyMark));
-        _village.RemoveHandler(new CityBase.BuildingUpgradedHandler(_OnArmyActionUpdated));
-        _village.RemoveHandler(new ValueCallback<Building>(_OnBuildingComplete));
+        _village.UnregisterTroopChanged(new CityBase.TroopsAddedHandler(_AddArmyMark));
+        _village.UnregisterUpgrading(new CityBase.BuildingUpgradedHandler(_OnArmyActionUpdated));
+        _village.UnregisterStateChanged(new ValueCallback<Building>(_OnBuildingComplete));
         _RemoveFromView(_citizen);
         _RemoveFromView(_added);
         _RemoveFromView(_removed);

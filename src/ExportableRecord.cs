@@ -27,21 +27,8 @@ public sealed class ExportableRecord {
 	}
 
 	[Singleton]
-	public Int32 fiz {
-		get { return this.FirstNumber; }
-	}
-
-	[Singleton]
 	public Int32 KeyPair {
 		get { return this.FirstNumber; }
-	}
-
-	public PurchaseManager.PurchaseInfo fjc() {
-		return this.ToMessage();
-	}
-
-	public PurchaseManager.PurchaseInfo ToPurchaseInfo() {
-		return this.ToMessage();
 	}
 
 	/// <summary>

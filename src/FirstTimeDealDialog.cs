@@ -21,7 +21,7 @@ internal sealed partial class FirstTimeDealDialog : DialogBase
 
         new ClaimRewardRequest2().WithRequest(new AccountRequestBody());
 
-        gpa(Localization.Get(StringTable.igx(-474664213)));
+        SetMessage(Localization.Get(StringTable.igx(-474664213)));
 
         mPackage = null;
         // Takes the first offer that is marked for first-time buyers and not disabled; later
@@ -40,25 +40,25 @@ internal sealed partial class FirstTimeDealDialog : DialogBase
 
         if (mPackage != null)
         { 
-            gow.gameObject.SetActive(true);
+            _actionButton.gameObject.SetActive(true);
 
-            gow.GetComponent<UISprite>().spriteName = "brt_byn_off";
+            _actionButton.GetComponent<UISprite>().spriteName = "brt_byn_off";
 
-            gow.GetChild<UILocalize>("TitleLabel").enabled = false;
-            gow.GetChild<UILabel>("TitleLabel").text = Localization.Format(StringTable.igx(-474664201),
+            _actionButton.GetChild<UILocalize>("TitleLabel").enabled = false;
+            _actionButton.GetChild<UILabel>("TitleLabel").text = Localization.Format(StringTable.igx(-474664201),
                                                                  mPackage.BannerKey,
                                                                  mPackage.DisplayPrice);
 
-            gow.GetEventListener().onClick = OnOfferClicked;
+            _actionButton.GetEventListener().onClick = OnOfferClicked;
 
             // Widens the button 300 units to each side of its anchors to fit the price text.
-            UIWidget widget = gow.GetComponent<UIWidget>();
+            UIWidget widget = _actionButton.GetComponent<UIWidget>();
             widget.leftAnchor.absolute = -300;
             widget.rightAnchor.absolute = 300;
             widget.ResetAndUpdateAnchors();
 
             mArrowPointer = new ArrowPointer(DialogObject);
-            mArrowPointer.PointAtWidget(gow.gameObject, ArrowPointer.PointerSide.Bottom);
+            mArrowPointer.PointAtWidget(_actionButton.gameObject, ArrowPointer.PointerSide.Bottom);
             // Depth 25 keeps the arrow drawn above the button.
             mArrowPointer.UIObject.GetComponent<UIWidget>().depth = 25;
         }

@@ -12,7 +12,7 @@ public sealed class FreeUpgradeCondition : ClickableControl {
 	}
 	protected override void OnActivated(){
 		// Uses the server clock so the request time matches server time, not device time.
-		this.GetSourceData().cfz(ServerClock.GetServerNow());
+		this.GetSourceData().FreeUpgrade(ServerClock.GetServerNow());
 		if(this.controller!=null&&!this.controller.IsDisposed) {
 			this.controller.Reset();
 		}

@@ -58,7 +58,7 @@ public sealed partial class GemPurchaseDialog: AnchoredPopupDialog
 	private void Purchase()
 	{
 		if(Player.Current.CanAfford(87, 1))
-			_building.Parent.dzr(_building);
+			_building.Parent.InstantDemolish(_building);
 		else
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_NOT_ENOUGH_GEM);
 			

@@ -6,9 +6,9 @@ using UnityEngine;
 public sealed class GemRewardDialog : DialogBase {
 	private void SetupContent() {
 		// The text shows the player name and the weekday count from the current settings.
-		this.gpa( TextHelper.FormatLocalized( (String)"Received Reward By {0} Connecting {1}.", new object[] { Player.Current.Name, GameSettings2.Current.WeekdayCount } ) );
-		this.gow.gameObject.SetActive( true );
-		this.gow.GetEventListener().onClick = new UIEventListener.VoidDelegate( this.OnClaimClicked );
+		this.SetMessage( TextHelper.FormatLocalized( (String)"Received Reward By {0} Connecting {1}.", new object[] { Player.Current.Name, GameSettings2.Current.WeekdayCount } ) );
+		this._actionButton.gameObject.SetActive( true );
+		this._actionButton.GetEventListener().onClick = new UIEventListener.VoidDelegate( this.OnClaimClicked );
 	}
 
 	public static GemRewardDialog Show() {

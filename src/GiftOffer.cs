@@ -23,12 +23,6 @@ public sealed class GiftOffer
 	[StringKey("E")]
 	public Item[] Items;
 
-	[Singleton]
-	public Item[] iak
-	{
-		get { return this.Items; }
-	}
-
 	[StringKey("F")]
 	public LordInfo Sender;
 
@@ -43,12 +37,6 @@ public sealed class GiftOffer
 
 	[Singleton]
 	private int _State;
-
-	/// <summary>
-	/// Another name of Id.
-	/// </summary>
-	[Singleton]
-	public string GiftId { get { return Id; } }
 
 	/// <summary>
 	/// A stored 0 reads as -1 once the offer has expired; other states are returned unchanged.

@@ -81,12 +81,12 @@ internal sealed partial class GiftReferralPanel : UIControl
             _popupJoiningReferral.GetWidget().gameObject.SetActive(false);
         }
 
-        _popupGuildSearch.GetWidget().width = _popupWidth;
+        _popupGuildSearch.GetOwnerWidget().width = _popupWidth;
 
-        _popupGuildSearch.GetWidget().transform.localPosition = _localPosition;
-        _popupGuildSearch.Refresh();
+        _popupGuildSearch.GetOwnerWidget().transform.localPosition = _localPosition;
+        _popupGuildSearch.UpdateLayout();
 
-        _localPosition = _localPosition + new Vector3(0, -20 - _popupGuildSearch.GetWidget().height, 0);
+        _localPosition = _localPosition + new Vector3(0, -20 - _popupGuildSearch.GetOwnerWidget().height, 0);
 
         _popupReferralInputAndGifts.GetRoot().width = _popupWidth;
 

@@ -89,7 +89,7 @@ public sealed class GridDialog : UIDialog
                 if(j >= 0 && j < iconPaths.Length)
                 {
                     selectedIndex = j;
-                    Dismiss();
+                    CloseDialog();
                 }
             };
 

@@ -14,12 +14,6 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 	[Singleton] public ObservableList<GuildMember> members = new ObservableList<GuildMember>("Guild.Members", true, true);
 	[Singleton] public bool membersDirty;
 
-	/// <summary>
-	/// Other names of Id and members.
-	/// </summary>
-	[Singleton] public string NetworkID { get { return Id; } }
-	[Singleton] public string hpe { get { return Id; } }
-	[Singleton] public ObservableList<GuildMember> hph { get { return members; } }
 	[Singleton] private long _GiftScore;
 	[Singleton] private long _Fund;
 	[Singleton] private int _CoA;
@@ -275,7 +269,7 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 			int count = 0;
 			if (Homeland != null && Homeland.MapGrid != null)
 			{
-				MapCellInfo[][] map = Homeland.MapGrid.Map;
+				MapCellInfo[][] map = Homeland.MapGrid.sections;
 				if (map != null)
 				{
 					GuildInfo filter = GuildInfo.FromGuild(this);
@@ -352,11 +346,6 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 			}
 		}
 		return res;
-	}
-
-	public int nwl(string complexId)
-	{
-		return HasConquerTarget(complexId);
 	}
 
 	public int GetConquercedTempleFlag(string complexId)
@@ -536,7 +525,7 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 				try
 				{
 					// An unparsable date gives 0 instead of throwing, and past dates clamp to 0.
-					res = (float)Math.Max(0, (JsonHelper.GetDefault().ParseDateTime(ArenaSignupDate) - ServerClock.GetServerNow()).TotalSeconds);
+					res = (float)Math.Max(0, (JsonHelper.GetInstance().ParseDateTime(ArenaSignupDate) - ServerClock.GetServerNow()).TotalSeconds);
 				}
 				catch
 				{
@@ -560,7 +549,7 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 			if (IsArenaFactionSelectionEnabled)
 			{
 				//make sure the guild signup continent info is available
-				Continent guildContinent = WorldMap.Current.FindContinent(Continent.Details.ArenaSignupContinentKey);
+				Continent guildContinent = WorldMap.Current.FindContinent(Continent.Details.jpf);
 				if (guildContinent != null && guildContinent.IsArenaFactionSelectionOpen)
 				{
 					res = guildContinent.ArenaFactionSelectionTime;
@@ -579,7 +568,7 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 			// key. An existing signup stays enabled only while its countdown is still running.
 			bool res = false;
 			Continent ga = Continent;
-			if (ga.Details != null && ga.Details.ArenaEndTime != -1 && !string.IsNullOrEmpty(ga.Details.ArenaSignupContinentKey))
+			if (ga.Details != null && ga.Details.ArenaEndTime != -1 && !string.IsNullOrEmpty(ga.Details.jpf))
 			{
 				if (IsArenaSignedUp)
 				{
@@ -605,11 +594,11 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 			if (!IsArenaFactionSelected)
 			{
 				Continent ga = Continent;
-				if (ga.Details != null && ga.Details.ArenaEndTime != -1 && !string.IsNullOrEmpty(ga.Details.ArenaSignupContinentKey))
+				if (ga.Details != null && ga.Details.ArenaEndTime != -1 && !string.IsNullOrEmpty(ga.Details.jpf))
 				{
-					if (IsArenaSignedUp && CurrentContinentID == ga.Details.ArenaSignupContinentKey)
+					if (IsArenaSignedUp && CurrentContinentID == ga.Details.jpf)
 					{
-						Continent guildContinent = WorldMap.Current.FindContinent(ga.Details.ArenaSignupContinentKey);
+						Continent guildContinent = WorldMap.Current.FindContinent(ga.Details.jpf);
 						if (guildContinent != null)
 						{
 							res = guildContinent.IsArenaFactionSelectionOpen;
@@ -685,7 +674,7 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 					{
 						for (int j = 0; j < Player.Current.Gifts.GuildGiftState.Length; ++j)
 						{
-							if (Player.Current.Gifts.GuildGiftState[j].GiftID == Gifts[i].Id)
+							if (Player.Current.Gifts.GuildGiftState[j].Id == Gifts[i].Id)
 							{
 								state = Player.Current.Gifts.GuildGiftState[j].GiftState;
 								break;
@@ -861,7 +850,7 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 		if (BaseResponse.SUCCESS(response))
 		{
 			if (response.HasCooldown)
-				AnalyticsTracker2.Instance().TrackElapsed(ServerClock.GetServerNow() - Player.Current.registeredAt);
+				AnalyticsTracker2.GetInstance().TrackElapsedSpan(ServerClock.GetServerNow() - Player.Current.registeredAt);
 
 			MessageDialog2.ShowMessage(Localization.Get("guild_application_sent"));
 		}

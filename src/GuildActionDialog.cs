@@ -98,7 +98,7 @@ public sealed class GuildActionDialog : AnchoredPopupDialog
             if (response.HasCooldown)
             {
                 // The time since registration is reported only when the response has a cooldown.
-                AnalyticsTracker2.GetInstance().TrackEarlyGuildJoin(ServerClock.GetServerNow() - Player.Current.registeredAt);
+                AnalyticsTracker2.GetInstance().TrackSpan(ServerClock.GetServerNow() - Player.Current.registeredAt);
             }
 
             parentDialog.ReopenDialog();

@@ -26,14 +26,14 @@ public sealed class LordInfoDialog : ControlGridDialog
         var groundPanel = new ArmyInfoPanel(objContainer);
         groundPanel.SetLabelText(Localization.Get("CheckMemberGround"));
         groundPanel.SetPrefab("DeveloperInfoEditButton");
-        groundPanel.DetailView.SetLevelData(ResourceStock.Current.GetAttributeCount(2));
+        groundPanel.DetailView.SetBadgeCount(ResourceStock.Current.GetAttributeCount(2));
         MineriaExtensions.GetEventListener(groundPanel.UIObject).onClick = OnCheckMemberGroundClick;
         controls.Add(groundPanel);
 
         var armyPanel = new ArmyInfoPanel(objContainer);
         armyPanel.SetLabelText(Localization.Get("CheckAlicanceArmy"));
         armyPanel.SetPrefab("PersonalState");
-        armyPanel.DetailView.SetLevelData(ResourceStock.Current.GetAttributeCount(6));
+        armyPanel.DetailView.SetBadgeCount(ResourceStock.Current.GetAttributeCount(6));
         MineriaExtensions.GetEventListener(armyPanel.UIObject).onClick = OnCheckMemberArmyClick;
         controls.Add(armyPanel);
     }

@@ -46,17 +46,17 @@ public sealed partial class GuildCreatePanel : UIControl
     {
         if (Player.Current.GuildInfo == null)
         {
-            if (Player.Current.MainCity.dzo(0L, 5L))
+            if (Player.Current.MainCity.CheckSelfCondition(0L, 5L))
             {
                 if (Player.Current.MainCity.GoldAvailable >= GameSettings2.Current.RequestTimeoutMs)
                 {
                     if (!string.IsNullOrEmpty(this.nameIndicator.GetInput().value) && this.nameIndicator.GetInput().value.Length >= GameSettings2.Current.MaxSquadCount)
                     {
-                        if (this.nameIndicator.GetState() == InputStatusIndicator.IndicatorState.Valid)
+                        if (this.nameIndicator.GetState() == InputStatusIndicator.IndicatorState.Correct)
                         {
                             if (!string.IsNullOrEmpty(this.codeIndicator.GetInput().value))
                             {
-                                if (this.codeIndicator.GetState() == InputStatusIndicator.IndicatorState.Valid)
+                                if (this.codeIndicator.GetState() == InputStatusIndicator.IndicatorState.Correct)
                                 {
                                     GuildCreatePanel.CreateGuildContext context = new GuildCreatePanel.CreateGuildContext();
                                     context.owner = this;
@@ -65,7 +65,7 @@ public sealed partial class GuildCreatePanel : UIControl
                                     {
                                         Token = this.nameIndicator.GetInput().value,
                                         DeviceId = this.codeIndicator.GetInput().value,
-                                        Version = this.emblemView.GetEmblem().fod(),
+                                        Version = this.emblemView.GetEmblem().ToPacked(),
                                         Locale = this.selectedLanguage
                                     }).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.lgz));
                                 }
@@ -91,7 +91,7 @@ public sealed partial class GuildCreatePanel : UIControl
                 }
                 else
                 {
-                    ResourceShortageDialog.ica((long)Math.Ceiling((double)GeometryUtil.InterpolateCurve(GameSettings2.Current.ScoutTiers, GameSettings2.Current.RequestTimeoutMs - Player.Current.MainCity.GoldAvailable))).ica(new Action(this.BuyGoldAndCreate));
+                    ResourceShortageDialog.Open((long)Math.Ceiling((double)GeometryUtil.InterpolateCurve(GameSettings2.Current.ScoutTiers, GameSettings2.Current.RequestTimeoutMs - Player.Current.MainCity.GoldAvailable))).AddCloseListener(new Action(this.BuyGoldAndCreate));
                 }
             }
             else
@@ -118,7 +118,7 @@ public sealed partial class GuildCreatePanel : UIControl
 
     private void OnEmblemClicked(GameObject sender)
     {
-        EmblemSelectDialog.Open(this.emblemView.GetEmblem().fod()).OnDialogClosed += new UIDialog.OnDialogClosedHandler(this.OnEmblemDialogClosed);
+        EmblemSelectDialog.Open(this.emblemView.GetEmblem().ToPacked()).OnDialogClosed += new UIDialog.OnDialogClosedHandler(this.OnEmblemDialogClosed);
     }
 
     private void CheckName(InputStatusIndicator indicator)
@@ -128,7 +128,7 @@ public sealed partial class GuildCreatePanel : UIControl
         context.owner = this;
         if (!string.IsNullOrEmpty(context.input.GetInput().value) && context.input.GetInput().value.Length >= GameSettings2.Current.MaxSquadCount)
         {
-            context.input.SetState(InputStatusIndicator.IndicatorState.Checking);
+            context.input.SetState(InputStatusIndicator.IndicatorState.Verifying);
             new TroopListPanel().WithRequest(new ProfileUpdateRequest
             {
                 Token = context.input.GetInput().value
@@ -136,7 +136,7 @@ public sealed partial class GuildCreatePanel : UIControl
         }
         else
         {
-            context.input.SetState(InputStatusIndicator.IndicatorState.Invalid);
+            context.input.SetState(InputStatusIndicator.IndicatorState.Error);
         }
     }
 
@@ -147,7 +147,7 @@ public sealed partial class GuildCreatePanel : UIControl
         context.owner = this;
         if (!string.IsNullOrEmpty(context.input.GetInput().value))
         {
-            context.input.SetState(InputStatusIndicator.IndicatorState.Checking);
+            context.input.SetState(InputStatusIndicator.IndicatorState.Verifying);
             new KingdomInfoRequest().WithRequest(new ProfileUpdateRequest
             {
                 DeviceId = context.input.GetInput().value
@@ -155,7 +155,7 @@ public sealed partial class GuildCreatePanel : UIControl
         }
         else
         {
-            context.input.SetState(InputStatusIndicator.IndicatorState.Invalid);
+            context.input.SetState(InputStatusIndicator.IndicatorState.Error);
         }
     }
 
@@ -176,7 +176,7 @@ public sealed partial class GuildCreatePanel : UIControl
 
     private void BuyGoldAndCreate()
     {
-        Player.Current.MainCity.dzo(Player.Current, 0L, 0L, GameSettings2.Current.RequestTimeoutMs - Player.Current.MainCity.GoldAvailable);
+        Player.Current.MainCity.BuyResource(Player.Current, 0L, 0L, GameSettings2.Current.RequestTimeoutMs - Player.Current.MainCity.GoldAvailable);
         this.CreateGuild();
     }
 
@@ -208,7 +208,7 @@ public sealed partial class GuildCreatePanel : UIControl
         /// </summary>
         internal void lgt(PlayerSyncResponse response, ManagedSocket socket)
         {
-            input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Valid : InputStatusIndicator.IndicatorState.Invalid);
+            input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error);
         }
     }
     private sealed partial class CodeSubmitContext
@@ -225,7 +225,7 @@ public sealed partial class GuildCreatePanel : UIControl
         /// </summary>
         internal void lgw(PlayerSyncResponse response, ManagedSocket socket)
         {
-            input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Valid : InputStatusIndicator.IndicatorState.Invalid);
+            input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error);
         }
     }
     private sealed partial class CreateGuildContext

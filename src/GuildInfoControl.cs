@@ -210,15 +210,15 @@ public sealed class GuildInfoControl : UIControl
 			part.GetChild("GLandID").SetActive(false);
 			
 			Continent arenaInfo = data.CurrentContinent;
-			if (arenaInfo != null && arenaInfo.Details != null && arenaInfo.Details.EventType != 0)
+			if (arenaInfo != null && arenaInfo.Details != null && arenaInfo.Details.jpk != 0)
 			{
 				part.GetChild("Condition").SetActive(true);
-				part.GetChild<UISprite>("Condition", "Image").spriteName = BattleReport.GetPointsIcon(arenaInfo.Details.EventType);
-				part.GetChild<UILocalize>("Condition", "Label").key = BattleReport.GetSideIcon(arenaInfo.Details.EventType);
+				part.GetChild<UISprite>("Condition", "Image").spriteName = BattleReport.GetPointsIcon(arenaInfo.Details.jpk);
+				part.GetChild<UILocalize>("Condition", "Label").key = BattleReport.GetSideIcon(arenaInfo.Details.jpk);
 				
 				// Only event type 1 fills in a value, which is the arena points. Other event types
 				// keep whatever value text the label already holds.
-				switch (arenaInfo.Details.EventType)
+				switch (arenaInfo.Details.jpk)
 				{
 				case 1:
 					part.GetChild<UILabel>("Condition", "Value").text = data.ArenaPoints.ToString("#,0");

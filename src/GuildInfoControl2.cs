@@ -39,7 +39,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 		// Per-frame updates for the broadcast countdown are registered only if the player may
 		// broadcast.
 		if( Player.Current.HasGuildPermissionFor( this.guildDialog.Data, 128 ) ) {
-			UpdateManager.RegisterCallback( this, UpdateManager.UpdateStage.Normal );
+			UpdateManager.RegisterCallback( this, UpdateManager.UpdateStage.Second );
 			((MonoBehaviour)button).GetEventListener().onClick = new UIEventListener.VoidDelegate( this.OnBroadcastClicked );
 			buttons.Add( button );
 		}
@@ -123,7 +123,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 
 	protected override void _DisposeInternal() {
 		this.guildDialog.Data.PropertyChanged -= new PropertyChangedEventHandler(this.OnDataPropertyChanged);
-		UpdateManager.UnregisterCallback( this, UpdateManager.UpdateStage.Normal );
+		UpdateManager.UnregisterCallback( this, UpdateManager.UpdateStage.Second );
 		base._DisposeInternal();
 	}
 
@@ -265,7 +265,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 			}
 			text = Localization.Get( "GUILD_CONFIRM_DIALOG_DESCRIPTION2" );
 		}
-		ConfirmDialog2.leg( Localization.Get( "GUILD_CONFIRM_DIALOG_TITLE" ), text ).leg( new ConfirmDialog2.DialogCallback( this.OnLeaveConfirmed ) );
+		ConfirmDialog2.CreateConfirmDialog( Localization.Get( "GUILD_CONFIRM_DIALOG_TITLE" ), text ).AddSelectionHandler( new ConfirmDialog2.DialogCallback( this.OnLeaveConfirmed ) );
 	}
 
 	private void OnPowerLevelDialogClosed(

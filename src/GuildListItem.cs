@@ -39,7 +39,7 @@ public sealed class GuildListItem : Mineria.GUI.VirtualizedListItemBase
 			_nameLabel.color		= _defaultColor;
 			_infoLabel.text			= string.Format("x{0}", tItem.Amount);
 
-			if(tItem.Info.IsResource && tItem.Info.noo(19).bzp == 3)
+			if(tItem.Info.IsResource && tItem.Info.FindAttribute(19).Value == 3)
 			{
 				_nameLabel.fontSize		= 40;
 				_nameLabel.color		= GameViewHelper.GetGoldColor();

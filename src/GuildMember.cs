@@ -153,8 +153,8 @@ public sealed class GuildMember : ObservableEntity
                 for (var i = 0; i < ServerConfig.Current.rules.Length; i++) {
                     // Takes the first rule whose day limit covers the time since last login, so
                     // the rules are expected in ascending order.
-                    if (devTime.TotalDays <= ServerConfig.Current.rules[i].etf) {
-                        ret = Localization.Get(ServerConfig.Current.rules[i].etg);
+                    if (devTime.TotalDays <= ServerConfig.Current.rules[i].Code) {
+                        ret = Localization.Get(ServerConfig.Current.rules[i].Description);
                         break;
                     }
                 }
@@ -162,7 +162,7 @@ public sealed class GuildMember : ObservableEntity
                 // When no rule matches, the last rule is used, and an empty array would throw
                 // here. A matching rule that localises to empty also falls through to it.
                 if (string.IsNullOrEmpty(ret)) {
-                    ret = Localization.Get(ServerConfig.Current.rules[ServerConfig.Current.rules.Length - 1].etg);
+                    ret = Localization.Get(ServerConfig.Current.rules[ServerConfig.Current.rules.Length - 1].Description);
                 }
             }
 

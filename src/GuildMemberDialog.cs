@@ -75,7 +75,7 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
         // the no-permission error.
         if (__hofMember != null && Player.Current.HasGuildPermissionFor(__guildDialog.Data, 4) && __hofMember.GuildRank > __hof.GuildRank)
         {
-            ConfirmDialog2.Show(Localization.Get(StringTable.Get(-474662545)), string.Format(Localization.Get(StringTable.Get(-474662531)), __hof.Name)).AddChoiceHandler(__onManageAlliance);
+            ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474662545)), string.Format(Localization.Get(StringTable.Get(-474662531)), __hof.Name)).AddSelectionHandler(__onManageAlliance);
         }
         else
         {
@@ -195,7 +195,7 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
             if (__guildDialog.Data.IsThroneWar)
             {
                 //- If this is a throne war guild, we show a warning dialog.
-                ConfirmDialog2.Show(Localization.Get(StringTable.Get(-474630924)), Localization.Get(StringTable.Get(-474662454))).AddChoiceHandler(__onThroneWarConfirmed);
+                ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474630924)), Localization.Get(StringTable.Get(-474662454))).AddSelectionHandler(__onThroneWarConfirmed);
             }
             else
             {

@@ -30,7 +30,7 @@ public sealed class GuildMemberListControl : UIControl
         // Both subscriptions are removed in _DisposeInternal; keep them paired or the dialog data
         // keeps this control alive.
         mMailArmySelectionDialog.Data.PropertyChanged += GuildDialog_DataChangedListener;
-		this.mMailArmySelectionDialog.Data.hph.CollectionChanged += Refresh;
+		this.mMailArmySelectionDialog.Data.members.CollectionChanged += Refresh;
 
         Vector2 uiRoot = AppEnvironment.GetManualScreenSize();
         UIWidget panel = UIObject.GetChild<UIWidget>(StringTable.igx(-474624897));
@@ -46,7 +46,7 @@ public sealed class GuildMemberListControl : UIControl
 
         // The warning shows only while the dialog has no members; a successful server reply hides
         // it.
-        if (mMailArmySelectionDialog.Data.hph.Count == 0)
+        if (mMailArmySelectionDialog.Data.members.Count == 0)
         {
             warning.gameObject.SetActive(true);
         }
@@ -58,7 +58,7 @@ public sealed class GuildMemberListControl : UIControl
     protected override void _DisposeInternal()
     {
         mMailArmySelectionDialog.Data.PropertyChanged -= GuildDialog_DataChangedListener;
-		this.mMailArmySelectionDialog.Data.hph.CollectionChanged -= Refresh;
+		this.mMailArmySelectionDialog.Data.members.CollectionChanged -= Refresh;
         ResourceHelper.DestroyAndClear(ref mList);
 
         base._DisposeInternal();
@@ -106,7 +106,7 @@ public sealed class GuildMemberListControl : UIControl
         GuildMembersRequest3 cmd = new GuildMembersRequest3();
         cmd.WithRequest(new ProfileUpdateRequest
         {
-            Build = mMailArmySelectionDialog.Data.hpe
+            Build = mMailArmySelectionDialog.Data.Id
         }).SetFailureHandler(ProcessUpdateDataFromServer);
     }
 
@@ -127,13 +127,13 @@ public sealed class GuildMemberListControl : UIControl
             List<GuildMember> data = new List<GuildMember>();
             
             // With no members the list is cleared and nothing else is built.
-            if (mMailArmySelectionDialog.Data.hph.Count > 0)
+            if (mMailArmySelectionDialog.Data.members.Count > 0)
             {
                 Dictionary<int, List<GuildMember>> leaderList = new Dictionary<int, List<GuildMember>>();
 
-                for (int i = 0; i < mMailArmySelectionDialog.Data.hph.Count; i++)
+                for (int i = 0; i < mMailArmySelectionDialog.Data.members.Count; i++)
                 {
-                    GuildMember gmi = mMailArmySelectionDialog.Data.hph[i];
+                    GuildMember gmi = mMailArmySelectionDialog.Data.members[i];
                     List<GuildMember> gmiList;
 
                     if (leaderList.ContainsKey(gmi.GuildRank))

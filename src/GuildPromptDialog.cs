@@ -13,17 +13,17 @@ public sealed class GuildPromptDialog : DialogBase
 	
 	private void InitializeButtons()
 	{
-		base.gpa(Localization.Get("ui_recruit_guild"));
-		this.gox.gameObject.SetActive(true);
+		base.SetMessage(Localization.Get("ui_recruit_guild"));
+		this._ratingButton0.gameObject.SetActive(true);
 		// Setting the key alone does not refresh the label text; OnLocalize is sent so the new key
 		// shows at once.
-		this.gox.GetChild<UILocalize>(Local.Label).key = "ui_find_guild";
-		this.gox.GetChild<UILocalize>(Local.Label).SendMessage("OnLocalize");
-		this.gox.GetEventListener().onClick = new UIEventListener.VoidDelegate(this.OnFindGuildClick);
-		this.goy.gameObject.SetActive(true);
-		this.goy.GetChild<UILocalize>(Local.Label).key = "ui_create_my_guild";
-		this.goy.GetChild<UILocalize>(Local.Label).SendMessage("OnLocalize");
-		this.goy.GetEventListener().onClick = new UIEventListener.VoidDelegate(this.OnCreateGuildClick);
+		this._ratingButton0.GetChild<UILocalize>(Local.Label).key = "ui_find_guild";
+		this._ratingButton0.GetChild<UILocalize>(Local.Label).SendMessage("OnLocalize");
+		this._ratingButton0.GetEventListener().onClick = new UIEventListener.VoidDelegate(this.OnFindGuildClick);
+		this._ratingButton1.gameObject.SetActive(true);
+		this._ratingButton1.GetChild<UILocalize>(Local.Label).key = "ui_create_my_guild";
+		this._ratingButton1.GetChild<UILocalize>(Local.Label).SendMessage("OnLocalize");
+		this._ratingButton1.GetEventListener().onClick = new UIEventListener.VoidDelegate(this.OnCreateGuildClick);
 	}
 	
 	public static GuildPromptDialog Create()

@@ -19,7 +19,7 @@ public sealed class GuildResetAction : MapCellControl, IUpdatable
 		if (available) {
 			UIObject.Grayscale(!Player.Current.CurrentGuild.IsComplexResetReady);
 			if (!Player.Current.CurrentGuild.IsComplexResetReady) {
-				UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Update);
+				UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
 				OnUpdate();
 			}
 		}
@@ -34,8 +34,8 @@ public sealed class GuildResetAction : MapCellControl, IUpdatable
 		if (GetSelectedCell().Type == 8 && !GetSelectedCell().IsTempleContested && GetSelectedCell().IsOwnedByGuildMember(Player.Current) && GetSelectedCell().Continent.IsUnderGuildWar) {
 			if (Player.Current.HasGuildPermission(4096)) {
 				if (Player.Current.CurrentGuild.IsComplexResetReady) {
-					ConfirmDialog2.Create(Localization.Get("guild_complex_reset_title"), Localization.Get("guild_complex_reset_confirm"))
-						.SetCallback(new ConfirmDialog2.DialogCallback(OnResetConfirmed));
+					ConfirmDialog2.CreateConfirmDialog(Localization.Get("guild_complex_reset_title"), Localization.Get("guild_complex_reset_confirm"))
+						.AddSelectionHandler(new ConfirmDialog2.DialogCallback(OnResetConfirmed));
 				} else {
 					MessageDialog2.ShowErrorCode(ServerError.ERROR_GUILD_COMPLEX_RESET_COOLDOWN);
 				}
@@ -49,7 +49,7 @@ public sealed class GuildResetAction : MapCellControl, IUpdatable
 
 	protected override void _DisposeInternal()
 	{
-		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
+		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 		base._DisposeInternal();
 	}
 
@@ -61,9 +61,9 @@ public sealed class GuildResetAction : MapCellControl, IUpdatable
 	{
 		if (!IsDisposed && Player.Current.CurrentGuild != null && !Player.Current.CurrentGuild.IsComplexResetReady) {
 			UIObject.GetChild("label_cooldown").SetActive(true);
-			UIObject.GetChild<UILabel>("label_cooldown").text = TextHelper.FormatDuration(Player.Current.CurrentGuild.RemainingComplexResetCooldown);
+			UIObject.GetChild<UILabel>("label_cooldown").text = TextHelper.FormatSeconds(Player.Current.CurrentGuild.RemainingComplexResetCooldown);
 		} else {
-			UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
+			UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 			UIObject.GetChild("label_cooldown").SetActive(false);
 			UIObject.GetChild<UILabel>("label_cooldown").text = string.Empty;
 			if (!IsDisposed) {
@@ -78,8 +78,8 @@ public sealed class GuildResetAction : MapCellControl, IUpdatable
 	private void OnResetConfirmed(int choice)
 	{
 		if (choice == 0) {
-			ConfirmDialog2.Create(Localization.Get("guild_complex_reset_title"), Localization.Get("guild_complex_reset_confirm_again"))
-				.SetCallback(new ConfirmDialog2.DialogCallback(OnResetConfirmedAgain));
+			ConfirmDialog2.CreateConfirmDialog(Localization.Get("guild_complex_reset_title"), Localization.Get("guild_complex_reset_confirm_again"))
+				.AddSelectionHandler(new ConfirmDialog2.DialogCallback(OnResetConfirmedAgain));
 		}
 	}
 
@@ -87,7 +87,7 @@ public sealed class GuildResetAction : MapCellControl, IUpdatable
 	{
 		if (choice == 0) {
 			ServerRequest<LordInfoRequest, MapCellResponse2> request = new GiftListRequest().WithRequest(new LordInfoRequest() {
-				PlayerName = GetSelectedCell().Continent.ContinentID,
+				PlayerName = GetSelectedCell().Continent.Id,
 				Season = GetSelectedCell().X,
 				Count = GetSelectedCell().Y
 			});

@@ -17,7 +17,7 @@ public sealed partial class GuildWarActionButton : MapCellControl
 	/// </summary>
 	protected override bool _CanActivate()
 	{
-		bool flag = GetSelectedCell() != null && GetSelectedCell().Type == 8 && GetSelectedCell().Continent.IsUnderGuildWar && Player.Current.CurrentGuild != null && Player.Current.CurrentGuild.nwl(GetSelectedCell().MapCellID) == 1;
+		bool flag = GetSelectedCell() != null && GetSelectedCell().Type == 8 && GetSelectedCell().Continent.IsUnderGuildWar && Player.Current.CurrentGuild != null && Player.Current.CurrentGuild.HasConquerTarget(GetSelectedCell().MapCellID) == 1;
 		if (flag)
 		{
 			// Without guild permission 8192 the button stays visible but greyed.

@@ -130,7 +130,7 @@ public sealed class GuildWarPanel : UIControl
 			// the target cap.
 			if (guildDialog.Data.AvailableConquerTargetCount > 0)
 			{
-				GuildConquerDialog.Open(guildDialog.Data.Homeland);
+				GuildMarkDialog.Create(guildDialog.Data.Homeland);
 			}
 			else
 			{

@@ -21,7 +21,6 @@ public sealed class GzipStream : System.IO.Stream {
     /// Header names and comments are encoded with this encoding when written.
     /// </summary>
     internal static readonly System.Text.Encoding headerEncoding = System.Text.Encoding.GetEncoding(StringTable.Get(-474611893));
-    internal static System.Text.Encoding dir => headerEncoding;
     public string GetComment() {
         return comment;
     }
@@ -61,13 +60,13 @@ public sealed class GzipStream : System.IO.Stream {
     }
     public CompressionDictionary CompressionLevel {
         get {
-            return deflateCore.Level;
+            return deflateCore.FlushMode;
         }
         set {
             if (disposed) {
                 throw new System.ObjectDisposedException(StringTable.Get(-474611880));
             }
-            deflateCore.Level = value;
+            deflateCore.FlushMode = value;
         }
     }
     public int GetBufferSize() {
@@ -80,7 +79,7 @@ public sealed class GzipStream : System.IO.Stream {
         if (disposed) {
             throw new System.ObjectDisposedException(StringTable.Get(-474611880));
         }
-        if (deflateCore.WorkingBuffer != null) {
+        if (deflateCore.OutputBuffer != null) {
             throw new GameException2(StringTable.Get(-474612007));
         }
         if (size < 1024) {
@@ -90,12 +89,12 @@ public sealed class GzipStream : System.IO.Stream {
     }
     public long InputSize {
         get {
-            return deflateCore.Codec.TotalBytesIn;
+            return deflateCore.Codec.TotalIn;
         }
     }
     public long OutputSize {
         get {
-            return deflateCore.Codec.TotalBytesOut;
+            return deflateCore.Codec.TotalOut;
         }
     }
     public FlushOptions GetStrategy() {
@@ -116,7 +115,7 @@ public sealed class GzipStream : System.IO.Stream {
             if (!disposed) {
                 if (disposing && deflateCore != null) {
                     deflateCore.Close();
-                    crc = deflateCore.GetCrc32();
+                    crc = deflateCore.ReadChecksum();
                 }
                 disposed = true;
             }
@@ -129,7 +128,7 @@ public sealed class GzipStream : System.IO.Stream {
             if (disposed) {
                 throw new System.ObjectDisposedException(StringTable.Get(-474611880));
             }
-            return deflateCore.BaseStream.CanRead;
+            return deflateCore.InnerStream.CanRead;
         }
     }
     public override bool CanSeek {
@@ -142,7 +141,7 @@ public sealed class GzipStream : System.IO.Stream {
             if (disposed) {
                 throw new System.ObjectDisposedException(StringTable.Get(-474611880));
             }
-            return deflateCore.BaseStream.CanWrite;
+            return deflateCore.InnerStream.CanWrite;
         }
     }
     public override void Flush() {
@@ -163,10 +162,10 @@ public sealed class GzipStream : System.IO.Stream {
     public override long Position {
         get {
             if (deflateCore.StreamState == DeflateCore.PositionMode.Writer) {
-                return deflateCore.Codec.TotalBytesOut + headerLength;
+                return deflateCore.Codec.TotalOut + headerLength;
             }
             if (deflateCore.StreamState == DeflateCore.PositionMode.Reader) {
-                return deflateCore.Codec.TotalBytesIn + deflateCore.GzipHeaderLength;
+                return deflateCore.Codec.TotalIn + deflateCore.HeaderLength;
             }
             return 0L;
         }
@@ -182,8 +181,8 @@ public sealed class GzipStream : System.IO.Stream {
         // The name and comment become known only after the first read has parsed the header.
         if (!headerRead) {
             headerRead = true;
-            SetFileName(deflateCore.GzipFileName);
-            SetComment(deflateCore.GzipComment);
+            SetFileName(deflateCore.FileName);
+            SetComment(deflateCore.Comment);
         }
         return read;
     }
@@ -248,7 +247,7 @@ public sealed class GzipStream : System.IO.Stream {
             pos += commentBytes.Length;
             header[pos++] = 0;
         }
-        deflateCore.BaseStream.Write(header, 0, header.Length);
+        deflateCore.InnerStream.Write(header, 0, header.Length);
         return header.Length;
     }
     public static byte[] Compress(string text) {
@@ -257,7 +256,7 @@ public sealed class GzipStream : System.IO.Stream {
             // The gzip stream writes into the memory stream, whose bytes are read out before it is
             // disposed.
             System.IO.Stream s = new GzipStream(memoryStream, EncodingMode.Compress, CompressionStrength.BestCompression);
-            DeflateCore.CompressString(text, s);
+            DeflateCore.WriteString(text, s);
             return memoryStream.ToArray();
         } finally {
             if (memoryStream != null)
@@ -268,7 +267,7 @@ public sealed class GzipStream : System.IO.Stream {
         System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
         try {
             System.IO.Stream s = new GzipStream(memoryStream, EncodingMode.Compress, CompressionStrength.BestCompression);
-            DeflateCore.CompressBuffer(data, s);
+            DeflateCore.WriteBytes(data, s);
             return memoryStream.ToArray();
         } finally {
             if (memoryStream != null)
@@ -279,7 +278,7 @@ public sealed class GzipStream : System.IO.Stream {
         System.IO.MemoryStream memoryStream = new System.IO.MemoryStream(data);
         try {
             System.IO.Stream s = new GzipStream(memoryStream, EncodingMode.Decompress);
-            return DeflateCore.UncompressString(data, s);
+            return DeflateCore.ReadAllText(data, s);
         } finally {
             if (memoryStream != null)
                 ((System.IDisposable)memoryStream).Dispose();
@@ -289,7 +288,7 @@ public sealed class GzipStream : System.IO.Stream {
         System.IO.MemoryStream memoryStream = new System.IO.MemoryStream(data);
         try {
             System.IO.Stream s = new GzipStream(memoryStream, EncodingMode.Decompress);
-            return DeflateCore.UncompressBuffer(data, s);
+            return DeflateCore.ReadAllBytes(data, s);
         } finally {
             if (memoryStream != null)
                 ((System.IDisposable)memoryStream).Dispose();

@@ -11,9 +11,6 @@ public sealed class AccountRequestBody : PlayerActionRequest {
     [Singleton] public string UserId { get { return Session; } set { Session = value; } }
     [Singleton] public string TargetId { get { return Session; } set { Session = value; } }
     [Singleton] public int Faction { get { return Count; } set { Count = value; } }
-    [Singleton] public string boa { get { return Name; } set { Name = value; } }
-    [Singleton] public string RewardKey { get { return Key; } set { Key = value; } }
-    [Singleton] public string boc { get { return Region; } set { Region = value; } }
 
     public void bou(int value) { Page = value; }
 
@@ -25,8 +22,6 @@ public sealed class AccountRequestBody : PlayerActionRequest {
 
     [Singleton] public System.DateTime LastBlogID { get { return Timestamp; } set { Timestamp = value; } }
     [Singleton] public string EnteredLoginID { get { return Session; } set { Session = value; } }
-    [Singleton] public string bod { get { return Title; } set { Title = value; } }
-    [Singleton] public string bof { get { return Region; } set { Region = value; } }
 
     public void bor(string value) { Name = value; }
 

@@ -80,7 +80,7 @@ public sealed partial class HeroSkillUpgradeDialog : AnchoredPopupDialog
         // Upgrades costing more than one point ask for confirmation first.
         if (this._talent.NextLevelInfo.PointCost > 1)
         {
-            ConfirmDialog2.Show(Localization.Get(StringTable.Get(-474630924)), Localization.Format(StringTable.Get(-474661898), this._talent.NextLevelInfo.PointCost)).SetCallback(new ConfirmDialog2.DialogCallback(this._OnConfirm));
+            ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474630924)), Localization.Format(StringTable.Get(-474661898), this._talent.NextLevelInfo.PointCost)).AddSelectionHandler(new ConfirmDialog2.DialogCallback(this._OnConfirm));
         }
         else
         {

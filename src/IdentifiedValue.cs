@@ -12,12 +12,5 @@ public sealed class IdentifiedValue
     [StringKey("A")]
     public int Value;
 
-    /// <summary>
-    /// Other names of Id and Value, for a guild gift's state.
-    /// </summary>
-    [Singleton] public string GiftID { get { return Id; } }
-
-    [Singleton] public string GiftId { get { return Id; } }
-
     [Singleton] public int GiftState { get { return Value; } }
 }

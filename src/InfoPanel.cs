@@ -37,12 +37,6 @@ internal sealed class InfoPanel : Mineria.Data.DisposableObject {
     public UIWidget GetOwnerWidget() {
         return widget;
     }
-    public UIWidget GetWidget() {
-        return GetOwnerWidget();
-    }
-    public void Refresh() {
-        UpdateLayout();
-    }
     /// <summary>
     /// Splits the code into groups of three separated by spaces, so "ABCDEFGH" becomes "ABC DEF
     /// GH". Trim drops the trailing space, and an empty code gives "".

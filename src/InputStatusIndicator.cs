@@ -7,8 +7,7 @@ public sealed partial class InputStatusIndicator : DisposableObject
 	public delegate void StateListener (InputStatusIndicator where);
 
 	/// <summary>
-	/// Four looks: hidden, error mark, check mark and spinner; the other names are the callers'
-	/// names for them.
+	/// Four looks: hidden, error mark, check mark and spinner.
 	/// </summary>
 	public enum IndicatorState
 	{
@@ -16,17 +15,6 @@ public sealed partial class InputStatusIndicator : DisposableObject
 		Error,
 		Correct,
 		Verifying,
-		Hidden = Disabled,
-		Empty = Disabled,
-		Fail = Error,
-		Invalid = Error,
-		OK = Correct,
-		Success = Correct,
-		Valid = Correct,
-		Ready = Correct,
-		Checking = Verifying,
-		Validate = Verifying,
-		Validating = Verifying
 	}
 	public enum LabelDisplayMode
 	{

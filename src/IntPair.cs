@@ -7,10 +7,6 @@ public sealed class IntPair
 	public int FirstValue;
 	[StringKey("B")]
 	public int SecondValue;
-	[Singleton]
-	public int cso { get { return FirstValue; } }
-	[Singleton]
-	public int csp { get { return SecondValue; } }
 	
 	public IntPair()
 	{

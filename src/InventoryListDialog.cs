@@ -18,7 +18,7 @@ public sealed partial class InventoryListDialog : UIDialog {
 		InitializeContext context = new InitializeContext();
 		context.source = source;
 		context.owner = this;
-		ProgressTable table = context.source.TimeOffsets.lts;
+		ProgressTable table = context.source.TimeOffsets.Rules;
 
 		_backgroundMode = UIDialog.BackgroundMode.BlockedAndTapToDismiss;
 		_fullScreenEffect = UIDialog.FullScreenEffect.Disabled;
@@ -45,7 +45,7 @@ public sealed partial class InventoryListDialog : UIDialog {
 		// skips the deferred call.
 		int tier = table.FindTierIndexAt(value);
 		if (table.Thresholds != null && 0 <= tier && tier < table.Thresholds.Length) {
-			items.AddRange(table.Thresholds[tier].hmq.iak);
+			items.AddRange(table.Thresholds[tier].Category.Items);
 			// Sorted by Index first and Type second, so rows keep a stable order regardless of the
 			// source order.
 			items.Sort(CompareItems);

@@ -30,7 +30,7 @@ public sealed partial class InviteDialog : DialogBase
         var request = new LordFetchRequest();
         var body = new AccountRequestBody();
         // The request is scoped to the player's current continent.
-        body.SetContinentId(Player.Current.Continent.Details.ContinentId);
+        body.SetContinentId(Player.Current.Continent.Details.jor);
         request.WithRequest(body).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(state.OnResponse));
     }
 

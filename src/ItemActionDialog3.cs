@@ -81,7 +81,7 @@ public sealed partial class ItemActionDialog3 : AnchoredPopupDialog
         {
             // Removes the bookmark locally and refreshes only on success. On failure the list
             // keeps the bookmark.
-            Player.Current.Marks.Items.Remove(_bookmark);
+            Player.Current.Marks.marks.Remove(_bookmark);
             Player.Current.Marks.Refresh();
             MessageDialog2.ShowMessage(Localization.Get(StringTable.Get(-474665330)));
         }

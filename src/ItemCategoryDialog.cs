@@ -53,7 +53,7 @@ public sealed class ItemCategoryDialog : ControlGridDialog
       icon.SetPrefab("btn_use");
 
       // The count uses inventory type 9 with subtype 3, which matches the filter above.
-      icon.DetailView.SetCount(ResourceStock.Current.CountInventoryMatching(Player.Current, 9, 3));
+      icon.DetailView.SetBadgeCount(ResourceStock.Current.CountInventoryMatching(Player.Current, 9, 3));
 
       // The lambda captures this list, so a click uses the items found when the dialog was built,
       // not the current inventory.
@@ -79,7 +79,7 @@ public sealed class ItemCategoryDialog : ControlGridDialog
       icon.UIObject.GetComponent<UIPrefabLoader>().Scale = Vector3.one * 0.42f;
       icon.SetPrefab("btn_population");
 
-      icon.DetailView.SetCount(ResourceStock.Current.CountInventoryMatching(Player.Current, 9, 2));
+      icon.DetailView.SetBadgeCount(ResourceStock.Current.CountInventoryMatching(Player.Current, 9, 2));
 
       icon.UIObject.GetEventListener().onClick = e => MakeUseItemsDialog(groupTwoItems, 1);
 
@@ -100,7 +100,7 @@ public sealed class ItemCategoryDialog : ControlGridDialog
       icon.SetLabelText(Localization.Get("SHOP_ITEM_NAME_9_0"));
       icon.SetPrefab("btn_attack");
 
-      icon.DetailView.SetCount(ResourceStock.Current.CountInventoryMatching(Player.Current, 9, 0));
+      icon.DetailView.SetBadgeCount(ResourceStock.Current.CountInventoryMatching(Player.Current, 9, 0));
 
       icon.UIObject.GetEventListener().onClick = e => MakeUseItemsDialog(groupZeroItems, 2);
 
@@ -122,7 +122,7 @@ public sealed class ItemCategoryDialog : ControlGridDialog
       icon.UIObject.GetComponent<UIPrefabLoader>().Scale = Vector3.one * 0.45f;
       icon.SetPrefab("btn_health");
 
-      icon.DetailView.SetCount(ResourceStock.Current.CountInventoryMatching(Player.Current, 9, 1));
+      icon.DetailView.SetBadgeCount(ResourceStock.Current.CountInventoryMatching(Player.Current, 9, 1));
 
       icon.UIObject.GetEventListener().onClick = e => MakeUseItemsDialog(groupOneItems, 3);
 
@@ -142,7 +142,7 @@ public sealed class ItemCategoryDialog : ControlGridDialog
       icon = new ArmyInfoPanel(badgeHolder);
       icon.SetLabelText(Localization.Get("SHOP_ITEM_NAME_2_0"));
       icon.SetPrefab("btn_speedup");
-      icon.DetailView.SetCount(ResourceStock.Current.CountInventoryMatching(Player.Current, 2, 0));
+      icon.DetailView.SetBadgeCount(ResourceStock.Current.CountInventoryMatching(Player.Current, 2, 0));
       icon.UIObject.GetEventListener().onClick = e => MakeUseItemsDialog(typeTwoItems, 4);
 
       if (typeTwoItems.Count == 0)
@@ -160,7 +160,7 @@ public sealed class ItemCategoryDialog : ControlGridDialog
       icon = new ArmyInfoPanel(badgeHolder);
       icon.SetLabelText(Localization.Get("SHOP_ITEM_NAME_6_0"));
       icon.SetPrefab("btn_bag");
-      icon.DetailView.SetCount(ResourceStock.Current.CountInventoryMatching(Player.Current, 6, 0));
+      icon.DetailView.SetBadgeCount(ResourceStock.Current.CountInventoryMatching(Player.Current, 6, 0));
       icon.UIObject.GetEventListener().onClick = e => MakeUseItemsDialog(typeSixItems, 5);
       if (typeSixItems.Count == 0)
       {
@@ -177,7 +177,7 @@ public sealed class ItemCategoryDialog : ControlGridDialog
       icon = new ArmyInfoPanel(badgeHolder);
       icon.SetLabelText(Localization.Get("SHOP_ITEM_NAME_1_0"));
       icon.SetPrefab("btn_collect");
-      icon.DetailView.SetCount(ResourceStock.Current.CountInventoryMatching(Player.Current, 1, 0));
+      icon.DetailView.SetBadgeCount(ResourceStock.Current.CountInventoryMatching(Player.Current, 1, 0));
       icon.UIObject.GetEventListener().onClick = e => MakeUseItemsDialog(typeOneItems, 6);
 
       if (typeOneItems.Count == 0)

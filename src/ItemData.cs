@@ -227,7 +227,7 @@ public sealed class ItemData
 		String text;
 		if (effect != null)
 		{
-			text = effect.Describe(this);
+			text = effect.Format(this);
 		}
 		else
 		{
@@ -236,34 +236,14 @@ public sealed class ItemData
 		return text;
 	}
 
-	public Int32 Quality
-	{
-		get { return Rarity; }
-	}
-
 	public Int32 Id
 	{
 		get { return ItemType; }
 	}
 
-	public String IconPrefab
-	{
-		get { return IconName; }
-	}
-
 	public Int32 GetSlotCount(Int32 key)
 	{
 		return GetAttributeValue(key);
-	}
-
-	public ItemEffect noo(Int32 key)
-	{
-		return FindAttribute(key);
-	}
-
-	public ItemEffect GetElement(Int32 key)
-	{
-		return FindAttribute(key);
 	}
 
 	public ItemEffect FindAttribute(Int32 key)

@@ -66,7 +66,7 @@ sealed partial class ItemDetailControl : UIControl
             context.owner = this;
             context.source = ReferralGiftDialog.OpenReferralGift((GiftOffer)null);
             new ArmyListWindow().WithRequest(new AccountRequestBody(){
-                bof = _template.Key
+                Region = _template.Key
             }).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(context.iby));
         }
 	}

@@ -33,12 +33,6 @@ public sealed class ItemInfo2
 	public ItemInfo2()
 	{
 	}
-
-	/// <summary>
-	/// Another name of key.
-	/// </summary>
-	[Singleton]
-	public string kuy { get { return key; } }
 	
 	[Singleton]
 	public string Icon
@@ -94,6 +88,6 @@ public sealed class ItemInfo2
 	
 	public static ItemInfo2 Find(string a)
 	{
-		return DataCatalog.Current.lsd(a);
+		return DataCatalog.Current.FindTitle(a);
 	}
 }

@@ -19,14 +19,14 @@ public sealed class ItemInfoDialog : PositionedDialog
         // an extra format applied.
         for (int i = 0; i < info.Attributes.Length; i++)
         {
-            string line = info.Attributes[i].Describe(info);
+            string line = info.Attributes[i].Format(info);
             if (!string.IsNullOrEmpty(line))
             {
                 if (!string.IsNullOrEmpty(description))
                 {
                     description += StringTable.Get(-474661372);
                 }
-                switch (info.Attributes[i].Type)
+                switch (info.Attributes[i].Kind)
                 {
                     case 13:
                     case 14:

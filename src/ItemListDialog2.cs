@@ -44,11 +44,6 @@ public abstract partial class ItemListDialog2 : UIDialog
 		MineriaExtensions.GetChild<UILabel>(DialogObject, new object[] { StringTable.igx(-474631528), StringTable.igx(-474633488), StringTable.igx(-474622391) }).text = text;
 	}
 
-	public void dwy(string text)
-	{
-		SetHeaderText(text);
-	}
-
 	/// <summary>
 	/// Builds a 720-wide, full-height side panel. Subclasses fill the list in OnInitializeList
 	/// before the selection is applied.

@@ -48,7 +48,7 @@ public class ItemSlotControl : PrefabLabelControl, IUpdatable
 	protected override void _DisposeInternal()
 	{
 		// Unregisters from per-frame updates before the parts the update reads are destroyed.
-		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 		Player.Current.itemList.PropertyChanged -= new PropertyChangedEventHandler(OnItemListChanged);
 		ResourceHelper.DestroyAndClear<BadgeCounter>(ref _badge);
 		base._DisposeInternal();
@@ -85,7 +85,7 @@ public class ItemSlotControl : PrefabLabelControl, IUpdatable
 			if (_item.IsExpirable)
 			{
 				// Per-frame updates are registered only for expirable items.
-				UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Default);
+				UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
 			}
 			SetInfo(_item.Info);
 		}
@@ -117,7 +117,7 @@ public class ItemSlotControl : PrefabLabelControl, IUpdatable
 			ItemEffect levelEffect = GetInfo().FindAttribute(9);
 			if (levelEffect != null)
 			{
-				this.UIObject.GetChild<UILabel>(Local.Level).text = TextHelper.FormatSecondsAs((float)levelEffect.bzp, TextHelper.DurationFormat.Compact);
+				this.UIObject.GetChild<UILabel>(Local.Level).text = TextHelper.FormatSecondsAs((float)levelEffect.Value, TextHelper.DurationFormat.Compact);
 			}
 			else
 			{
@@ -165,7 +165,7 @@ public class ItemSlotControl : PrefabLabelControl, IUpdatable
 			ItemEffect descriptionEffect = GetInfo().FindAttribute(12);
 			if (descriptionEffect != null)
 			{
-				string text = Localization.Get(descriptionEffect.bzq);
+				string text = Localization.Get(descriptionEffect.Text);
 				if (GetInfo().IsBuff && GetInfo().HasAttribute(8))
 				{
 					// For buffs with attribute 8, attribute 15 is divided by 1000 before it fills
@@ -180,7 +180,7 @@ public class ItemSlotControl : PrefabLabelControl, IUpdatable
 				descriptionEffect = GetInfo().FindAttribute(14);
 				if (descriptionEffect != null)
 				{
-					this.UIObject.GetChild<UILabel>(Local.Description).text = descriptionEffect.bzr(GetInfo()).LimitLengthTo(64);
+					this.UIObject.GetChild<UILabel>(Local.Description).text = descriptionEffect.Format(GetInfo()).LimitLengthTo(64);
 				}
 				else
 				{
@@ -188,9 +188,9 @@ public class ItemSlotControl : PrefabLabelControl, IUpdatable
 				}
 			}
 			ItemEffect timerEffect = GetInfo().FindAttribute(10);
-			if (timerEffect != null && timerEffect.bzp > 0)
+			if (timerEffect != null && timerEffect.Value > 0)
 			{
-				this.UIObject.GetChild<UILabel>(Local.TimerPanel, Local.Timer).text = TextHelper.FormatSecondsAs((float)timerEffect.bzp, TextHelper.DurationFormat.Full);
+				this.UIObject.GetChild<UILabel>(Local.TimerPanel, Local.Timer).text = TextHelper.FormatSecondsAs((float)timerEffect.Value, TextHelper.DurationFormat.Full);
 			}
 			else
 			{
@@ -238,7 +238,7 @@ public class ItemSlotControl : PrefabLabelControl, IUpdatable
 			{
 				child.GetChild<UILabel>(Local.Label).text = Localization.Get("ui_disappear_item");
 				this.UIObject.Grayscale(true);
-				UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+				UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 			}
 		}
 	}
@@ -251,6 +251,6 @@ public class ItemSlotControl : PrefabLabelControl, IUpdatable
 			this.UIObject.GetChild(Local.RemainingTime).SetActive(false);
 			this.UIObject.Grayscale(false);
 		}
-		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 	}
 }

@@ -131,7 +131,7 @@ public sealed partial class ItemSlotDialog : UIDialog
 		// closed dialog alive.
 		itemTable.PropertyChanged += this.HandleItemTablePropertyChanged;
 
-		this.DialogObject.GetChild<UIPrefabLoader>( "Icon" ).Prefab = itemTable.Info.IconPrefab;
+		this.DialogObject.GetChild<UIPrefabLoader>( "Icon" ).Prefab = itemTable.Info.IconName;
 		// The background grows 170 per extra row over a 244 base. For example, line=1 gives 414.
 		this.DialogObject.GetChild<UISprite>( "Bg_base" ).height = ( ( 244 + ( 170 * line ) ) );
 	}

@@ -76,11 +76,11 @@ public sealed class ItemView : VirtualizedListItem2Base
     {
         if (Data is GiftTemplate)
         {
-            ReferralGiftDialog.OpenReferralGift((Data as GiftTemplate).Reward).dwy((Data as GiftTemplate).TitleText.Localize());
+            ReferralGiftDialog.OpenReferralGift((Data as GiftTemplate).Reward).SetHeaderText((Data as GiftTemplate).TitleText.Localize());
         }
         else if (Data is QuestStateMessage)
         {
-            ReferralGiftDialog.OpenReferralGift((Data as QuestStateMessage).Category).dwy((Data as QuestStateMessage).TitlePhrase.Localize());
+            ReferralGiftDialog.OpenReferralGift((Data as QuestStateMessage).Category).SetHeaderText((Data as QuestStateMessage).TitlePhrase.Localize());
         }
     }
 }

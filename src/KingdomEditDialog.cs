@@ -52,12 +52,12 @@ public sealed partial class KingdomEditDialog : UIDialog
         // Both inputs start in the Valid state, because they are prefilled with the kingdom's
         // current values. The listener is added after SetState, so this initial state does not
         // raise a change.
-        this.mNameInput.SetState(InputStatusIndicator.IndicatorState.Valid);
+        this.mNameInput.SetState(InputStatusIndicator.IndicatorState.Correct);
         this.mNameInput.AddListener(new InputStatusIndicator.StateListener(this._OnNameStateChanged));
 
         this.mShortCodeInput = new InputStatusIndicator(container.GetChild<UIInput>(StringTable.Get(-474637841)));
         this.mShortCodeInput.GetInput().value = kingdom.ShortCode;
-        this.mShortCodeInput.SetState(InputStatusIndicator.IndicatorState.Valid);
+        this.mShortCodeInput.SetState(InputStatusIndicator.IndicatorState.Correct);
         this.mShortCodeInput.AddListener(new InputStatusIndicator.StateListener(this._OnShortCodeStateChanged));
 
         container.GetChild(StringTable.Get(-474637834)).GetEventListener().onClick = go => this._OnLanguageClick(go, kingdom);
@@ -73,7 +73,7 @@ public sealed partial class KingdomEditDialog : UIDialog
 
     private void _OnEmblemClick(GameObject sender, Guild kingdom)
     {
-        EmblemSelectDialog.Open(this.mEmblemView.GetEmblem().fod()).OnDialogClosed += dialog => this.mEmblemView.SetEmblem((dialog as EmblemSelectDialog).GetResult());
+        EmblemSelectDialog.Open(this.mEmblemView.GetEmblem().ToPacked()).OnDialogClosed += dialog => this.mEmblemView.SetEmblem((dialog as EmblemSelectDialog).GetResult());
     }
 
     /// <summary>
@@ -83,13 +83,13 @@ public sealed partial class KingdomEditDialog : UIDialog
     {
         if (!string.IsNullOrEmpty(input.GetInput().value) && input.GetInput().value.Length >= GameSettings2.Current.MaxSquadCount)
         {
-            input.SetState(InputStatusIndicator.IndicatorState.Checking);
+            input.SetState(InputStatusIndicator.IndicatorState.Verifying);
             new TroopListPanel().WithRequest(new ProfileUpdateRequest { Token = input.GetInput().value })
-                .SetFailureHandler((response, socket) => input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Valid : InputStatusIndicator.IndicatorState.Invalid));
+                .SetFailureHandler((response, socket) => input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error));
         }
         else
         {
-            input.SetState(InputStatusIndicator.IndicatorState.Invalid);
+            input.SetState(InputStatusIndicator.IndicatorState.Error);
         }
     }
 
@@ -100,13 +100,13 @@ public sealed partial class KingdomEditDialog : UIDialog
     {
         if (!string.IsNullOrEmpty(input.GetInput().value))
         {
-            input.SetState(InputStatusIndicator.IndicatorState.Checking);
+            input.SetState(InputStatusIndicator.IndicatorState.Verifying);
             new KingdomInfoRequest().WithRequest(new ProfileUpdateRequest { DeviceId = input.GetInput().value })
-                .SetFailureHandler((response, socket) => input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Valid : InputStatusIndicator.IndicatorState.Invalid));
+                .SetFailureHandler((response, socket) => input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error));
         }
         else
         {
-            input.SetState(InputStatusIndicator.IndicatorState.Invalid);
+            input.SetState(InputStatusIndicator.IndicatorState.Error);
         }
     }
 
@@ -145,11 +145,11 @@ public sealed partial class KingdomEditDialog : UIDialog
         {
             MessageDialog2.ShowErrorCode(ServerError.ERROR_NOT_ENOUGH_RESOURCE);
         }
-        else if (this.mNameInput.GetState() != InputStatusIndicator.IndicatorState.Valid)
+        else if (this.mNameInput.GetState() != InputStatusIndicator.IndicatorState.Correct)
         {
             MessageDialog2.ShowErrorCode(ServerError.ERROR_GUILD_NAME_ALREADY_EXISTS);
         }
-        else if (this.mShortCodeInput.GetState() != InputStatusIndicator.IndicatorState.Valid)
+        else if (this.mShortCodeInput.GetState() != InputStatusIndicator.IndicatorState.Correct)
         {
             MessageDialog2.ShowErrorCode(ServerError.ERROR_GUILD_SHORT_CODE_ALREADY_EXISTS);
         }
@@ -161,7 +161,7 @@ public sealed partial class KingdomEditDialog : UIDialog
                 Build = kingdom.Id,
                 Token = this.mNameInput.GetInput().value,
                 DeviceId = this.mShortCodeInput.GetInput().value,
-                Version = this.mEmblemView.GetEmblem().fod(),
+                Version = this.mEmblemView.GetEmblem().ToPacked(),
                 Locale = this.mLanguage
             }).SetFailureHandler((response, socket) =>
             {

@@ -11,22 +11,22 @@ public sealed class KingdomPairItem : TimedEventPanel
     public KingdomPairItem(GameObject parent, TabBar tabBar, UIScrollView scroll_view, TimedEvent timedEvent, long row_id)
         : base("kingdom_item_full", parent, tabBar, scroll_view, timedEvent, row_id)
     {
-        if (Schedule.TimeOffsets.KingdomIds.Length > 2)//more than two kingdoms
+        if (Schedule.TimeOffsets.Members.Length > 2)//more than two kingdoms
         {
             UIObject.GetChild("kingdoms_grid", "col_left").SetActive(false);
             UIObject.GetChild("kingdoms_grid", "col_right").SetActive(false);
 
             GameObject group = UIObject.GetChild("kingdoms_grid");
-            if (Schedule.TimeOffsets.IsTeam && Schedule.TimeOffsets.TeamKingdomIds != null && Schedule.TimeOffsets.TeamKingdomIds.Length == 2)//VS fight and two teams
+            if (Schedule.TimeOffsets.IsTeam && Schedule.TimeOffsets.TeamGroups != null && Schedule.TimeOffsets.TeamGroups.Length == 2)//VS fight and two teams
             {
                 UIObject.GetChild("kingdoms_grid", "UIWidgetList").SetActive(true);
 
                 // Cells are 60 px tall, and the offset moves down by half the column height. With
                 // 3 kingdoms, the first top is -410+90 = -320, then -380 and -440.
-                int init_offset = -410 + Schedule.TimeOffsets.TeamKingdomIds[0].Length * 30;
-                for (int index = 0; index < Schedule.TimeOffsets.TeamKingdomIds[0].Length; ++index)
+                int init_offset = -410 + Schedule.TimeOffsets.TeamGroups[0].Length * 30;
+                for (int index = 0; index < Schedule.TimeOffsets.TeamGroups[0].Length; ++index)
                 {
-                    var kingdom = WorldMap.Current.FindContinent(Schedule.TimeOffsets.TeamKingdomIds[0][index]);
+                    var kingdom = WorldMap.Current.FindContinent(Schedule.TimeOffsets.TeamGroups[0][index]);
                     int top = init_offset - (index * 60);
 
                     var obj = ResourceHelper.AddResourceChild(@"kingdom_name", group);
@@ -44,10 +44,10 @@ public sealed class KingdomPairItem : TimedEventPanel
 
                     obj.GetChild<UILabel>("kingdom_name").text = kingdom.KingdomNameWithID;
                 }
-                init_offset = -410 + Schedule.TimeOffsets.TeamKingdomIds[1].Length * 30;
-                for (int index = 0; index < Schedule.TimeOffsets.TeamKingdomIds[1].Length; ++index)
+                init_offset = -410 + Schedule.TimeOffsets.TeamGroups[1].Length * 30;
+                for (int index = 0; index < Schedule.TimeOffsets.TeamGroups[1].Length; ++index)
                 {
-                    var kingdom = WorldMap.Current.FindContinent(Schedule.TimeOffsets.TeamKingdomIds[1][index]);
+                    var kingdom = WorldMap.Current.FindContinent(Schedule.TimeOffsets.TeamGroups[1][index]);
                     int top = init_offset - (index * 60);
 
                     var obj = ResourceHelper.AddResourceChild(@"kingdom_name", group);
@@ -70,13 +70,13 @@ public sealed class KingdomPairItem : TimedEventPanel
             {
                 UIObject.GetChild("kingdoms_grid", "UIWidgetList").SetActive(false);
                 // Rows are rounded up. For example, 7 kingdoms need 3 rows.
-                int rows = (int)Math.Ceiling(Schedule.TimeOffsets.KingdomIds.Length / 3.0f);
+                int rows = (int)Math.Ceiling(Schedule.TimeOffsets.Members.Length / 3.0f);
 
                 int init_offset = -410 + rows * 30;
 
-                for (int index = 0; index < Schedule.TimeOffsets.KingdomIds.Length; ++index)
+                for (int index = 0; index < Schedule.TimeOffsets.Members.Length; ++index)
                 {
-                    var kingdom = WorldMap.Current.FindContinent(Schedule.TimeOffsets.KingdomIds[index]);
+                    var kingdom = WorldMap.Current.FindContinent(Schedule.TimeOffsets.Members[index]);
                     int top = init_offset - (index / 3) * 60;
 
                     var obj = ResourceHelper.AddResourceChild(@"kingdom_name", group);
@@ -107,10 +107,10 @@ public sealed class KingdomPairItem : TimedEventPanel
 
             // With only one id, both sides show the same kingdom. With no ids, att stays null and
             // the assignment below throws.
-            if (Schedule.TimeOffsets.KingdomIds.Length > 0)
-                att = def = WorldMap.Current.FindContinent(Schedule.TimeOffsets.KingdomIds[0]);
-            if (Schedule.TimeOffsets.KingdomIds.Length > 1)
-                def = WorldMap.Current.FindContinent(Schedule.TimeOffsets.KingdomIds[1]);
+            if (Schedule.TimeOffsets.Members.Length > 0)
+                att = def = WorldMap.Current.FindContinent(Schedule.TimeOffsets.Members[0]);
+            if (Schedule.TimeOffsets.Members.Length > 1)
+                def = WorldMap.Current.FindContinent(Schedule.TimeOffsets.Members[1]);
 
             UIObject.GetChild<UILabel>("kingdoms_grid", "col_left", "kingdom_name").text
                 = att.KingdomNameWithID;

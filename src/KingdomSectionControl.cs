@@ -42,16 +42,16 @@ public sealed class KingdomSectionControl : Mineria.GUI.UIControl
 
             // With a guild, the guild line and the age line show; without one, the age moves to
             // the line the guild tag normally uses.
-            if (_cacheInfo.CurrentSection != null && _cacheInfo.CurrentSection.Guild != null)
+            if (_cacheInfo.CurrentSection != null && _cacheInfo.CurrentSection.ownerGuild != null)
             {
                 //- Show the other items.
                 UIObject.GetChild(StringTable.Get(-474639587)).SetActive(true);
                 UIObject.GetChild(StringTable.Get(-474641715)).SetActive(true);
 
-                UIObject.GetChild<UILabel>(StringTable.Get(-474641701), StringTable.Get(-474624785)).text = String.Format(Localization.Get(StringTable.Get(-474641706)), _cacheInfo.CurrentSection.Guild.GuildShortCode, _cacheInfo.CurrentSection.GuildRank);
+                UIObject.GetChild<UILabel>(StringTable.Get(-474641701), StringTable.Get(-474624785)).text = String.Format(Localization.Get(StringTable.Get(-474641706)), _cacheInfo.CurrentSection.ownerGuild.GuildShortCode, _cacheInfo.CurrentSection.GuildRank);
                 UIObject.GetChild<UILabel>(StringTable.Get(-474641701), StringTable.Get(-474624785)).color = _cacheInfo.CurrentSection.TextColor;
 
-                UIObject.GetChild<UILabel>(StringTable.Get(-474639587), StringTable.Get(-474624785)).text = String.Format(StringTable.Get(-474641738), Localization.Get(StringTable.Get(-474641792)), _cacheInfo.CurrentSection.Guild.GuildName);
+                UIObject.GetChild<UILabel>(StringTable.Get(-474639587), StringTable.Get(-474624785)).text = String.Format(StringTable.Get(-474641738), Localization.Get(StringTable.Get(-474641792)), _cacheInfo.CurrentSection.ownerGuild.GuildName);
                 UIObject.GetChild<UILabel>(StringTable.Get(-474639587), StringTable.Get(-474624785)).color = _cacheInfo.CurrentSection.TextColor;
 
                 // The age line is turned on above and then hidden here when the setting says so.
@@ -62,7 +62,7 @@ public sealed class KingdomSectionControl : Mineria.GUI.UIControl
                 }
                 else
                 {
-                    UIObject.GetChild<UILabel>(StringTable.Get(-474641715), StringTable.Get(-474624785)).text = String.Format(StringTable.Get(-474641738), Localization.Get(StringTable.Get(-474641555)), TextHelper.FormatDuration(ServerClock.GetServerNow() - _cacheInfo.Details.TotemCreatedTime));
+                    UIObject.GetChild<UILabel>(StringTable.Get(-474641715), StringTable.Get(-474624785)).text = String.Format(StringTable.Get(-474641738), Localization.Get(StringTable.Get(-474641555)), TextHelper.FormatDuration(ServerClock.GetServerNow() - _cacheInfo.Details.jos));
                 }
             }
             else
@@ -78,7 +78,7 @@ public sealed class KingdomSectionControl : Mineria.GUI.UIControl
                 }
                 else
                 {
-                    UIObject.GetChild<UILabel>(StringTable.Get(-474641701), StringTable.Get(-474624785)).text = String.Format(StringTable.Get(-474641738), Localization.Get(StringTable.Get(-474641555)), TextHelper.FormatDuration(ServerClock.GetServerNow() - _cacheInfo.Details.TotemCreatedTime));
+                    UIObject.GetChild<UILabel>(StringTable.Get(-474641701), StringTable.Get(-474624785)).text = String.Format(StringTable.Get(-474641738), Localization.Get(StringTable.Get(-474641555)), TextHelper.FormatDuration(ServerClock.GetServerNow() - _cacheInfo.Details.jos));
                 }
             }
         }

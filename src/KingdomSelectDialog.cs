@@ -28,7 +28,7 @@ public sealed partial class KingdomSelectDialog : UIDialog {
 			mKingdom = kingdom;
 			mKingdomLabel.text = mKingdom.KingdomNameWithID;
 			for (int i = 0; i < mRegions.Length; i++) {
-				mRegions[i].Grayscale(!GetKingdom().Details.nzz(i));
+				mRegions[i].Grayscale(!GetKingdom().Details.IsNotScheduled(i));
 			}
 			SetSelectedIndex(-1);
 		}
@@ -142,8 +142,8 @@ public sealed partial class KingdomSelectDialog : UIDialog {
 		} else if (GetKingdom() == Player.Current.Continent && GetSelectedIndex() == Player.Current.Faction) {
 			MessageDialog2.ShowNotice(Localization.Get(StringTable.igx(-474633887)));
 		} else {
-			ConfirmDialog2.leh(Localization.Get(StringTable.igx(-474630924)), Localization.Get(StringTable.igx(-474633913)))
-				.leg(new ConfirmDialog2.DialogCallback(_OnConfirmResult));
+			ConfirmDialog2.CreateAlternateDialog(Localization.Get(StringTable.igx(-474630924)), Localization.Get(StringTable.igx(-474633913)))
+				.AddSelectionHandler(new ConfirmDialog2.DialogCallback(_OnConfirmResult));
 		}
 	}
 
@@ -179,7 +179,7 @@ public sealed partial class KingdomSelectDialog : UIDialog {
 		/// Selects the region when the kingdom has it open.
 		/// </summary>
 		internal void jzo(GameObject go) {
-			if (owner.GetKingdom().Details.nzz(index)) {
+			if (owner.GetKingdom().Details.IsNotScheduled(index)) {
 				owner.SetSelectedIndex(index);
 			}
 		}

@@ -21,11 +21,4 @@ public sealed class LayoutSymbol
     [StringKey("Order")]
     public int Order;
 
-    /// <summary>
-    /// Other names of Symbol and Index.
-    /// </summary>
-    [Singleton] public string efe { get { return Symbol; } }
-
-    [Singleton] public byte eff { get { return Index; } }
-
 } // End of class: LayoutSymbol

@@ -48,8 +48,8 @@ public sealed class LevelBonusDialog : PositionedDialog
                 {
                     stringBuilder.Append(Localization.Format("TraitDialogLockedTraitEntry", new object[]
                     {
-                        LevelTable.Current.SumEntryValues(nextLevelInfo.Requirements[i].cso, nextLevelInfo.Requirements[i].csp),
-                        LevelTable.Current.GetEntry(nextLevelInfo.Requirements[i].cso, nextLevelInfo.Requirements[i].csp).Name
+                        LevelTable.Current.SumEntryValues(nextLevelInfo.Requirements[i].FirstValue, nextLevelInfo.Requirements[i].SecondValue),
+                        LevelTable.Current.GetEntry(nextLevelInfo.Requirements[i].FirstValue, nextLevelInfo.Requirements[i].SecondValue).Name
                     }));
                     stringBuilder.Append(' ');
                 }

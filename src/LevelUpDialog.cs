@@ -17,7 +17,7 @@ public sealed class LevelUpDialog : PositionedDialog
         {
             // Duration is scaled by 1 plus bonus 22 and rounded up to whole seconds. For example,
             // 100 with a 0.25 bonus gives 125.
-            stringBuilder.AppendFormat(Localization.Get(StringTable.Get(-474676722)), TextHelper.FormatSeconds((float)Math.Ceiling((double)(technology.category.Duration * (1f + CityBonus.GetBonusValue(22, Player.Current.Bonus))))));
+            stringBuilder.AppendFormat(Localization.Get(StringTable.Get(-474676722)), TextHelper.FormatSeconds((float)Math.Ceiling((double)(technology.category.Tokens * (1f + CityBonus.GetBonusValue(22, Player.Current.Bonus))))));
             stringBuilder.AppendLine();
         }
         stringBuilder.AppendFormat(Localization.Get(StringTable.Get(-474676502)), slot.Level, slot.MaxLevel);

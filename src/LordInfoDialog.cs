@@ -355,7 +355,7 @@ public sealed partial class LordInfoPanel : UIControl
 		}
 		else
 		{
-			LordContextDialog.CreateDialog4(new Rect(worldCoords.x-100, worldCoords.y-100,200,200), _lordInfo);
+			LordActionDialog3.ShowLordActions(new Rect(worldCoords.x-100, worldCoords.y-100,200,200), _lordInfo);
 		}
 	}
 

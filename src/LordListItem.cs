@@ -123,9 +123,9 @@ public sealed class LordListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtualiz
             // The marker is shown only on the current player's own row.
             currentPlayerMarker.gameObject.SetActive(Player.Current != null && Player.Current.Id == player.Id);
             if (player.GuildInfo != null) {
-                guildLabel.text = string.Format(StringTable.igx(-474646868), player.GuildInfo.GuildName, player.GuildInfo.GuildShortCode, player.Continent.hfi);
+                guildLabel.text = string.Format(StringTable.igx(-474646868), player.GuildInfo.GuildName, player.GuildInfo.GuildShortCode, player.Continent.KingdomId);
             } else {
-                guildLabel.text = string.Format(StringTable.igx(-474646857), player.Continent.hfi);
+                guildLabel.text = string.Format(StringTable.igx(-474646857), player.Continent.KingdomId);
             }
             if (player.IsSelected) {
                 // A selected row shows its pressed sprite in every state.

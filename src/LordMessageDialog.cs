@@ -51,7 +51,7 @@ public sealed class LordMessageDialog : UIDialog {
       // We got a name cached, so set the name and automatically start checking the name.
       recipientIndicator.GetInput().value = recipient.Name;
       // A known recipient is shown as already checking, without a lookup.
-      recipientIndicator.SetState(InputStatusIndicator.IndicatorState.Checking);
+      recipientIndicator.SetState(InputStatusIndicator.IndicatorState.Verifying);
     }
     if (b != null) {
       signInput.value = b;
@@ -91,7 +91,7 @@ public sealed class LordMessageDialog : UIDialog {
         if (recipient != null) {
           // The dialog closes without waiting for the server reply; the result only shows up in
           // OnMessageSent.
-          new ReportSubmitRequest().WithRequest(new MailActionRequest(){Target=new ArmyData(){ccf=signInput.value,ccg=messageInput.value,cce=recipient}}).SetFailureHandler(OnMessageSent);
+          new ReportSubmitRequest().WithRequest(new MailActionRequest(){Target=new ArmyData(){Title=signInput.value,Content=messageInput.value,Sender=recipient}}).SetFailureHandler(OnMessageSent);
           CloseDialog();
         } else {
           MessageDialog2.ShowNotice(Localization.Get("PLEASE_SELECT_RECEIVER"));
@@ -130,17 +130,17 @@ public sealed class LordMessageDialog : UIDialog {
   private void OnRecipientChanged(InputStatusIndicator a) {
     if (!string.IsNullOrEmpty(a.GetInput().value)) {
       // Change button status to validating
-      a.SetState(InputStatusIndicator.IndicatorState.Validating);
+      a.SetState(InputStatusIndicator.IndicatorState.Verifying);
       var b = new ClaimRewardRequest();
-      b.WithRequest(new AccountRequestBody(){boa=a.GetInput().value}).SetFailureHandler((c, d) => {
+      b.WithRequest(new AccountRequestBody(){Name=a.GetInput().value}).SetFailureHandler((c, d) => {
         // Update button status
-        a.SetState(c.ifk.ToMemberFilterType());
-        if (aqt.ifu(c.ifk) || aqt.ifv(c.ifk)) {
-          recipient = c.fgz;
+        a.SetState(c.StatusCode.ToMemberFilterType());
+        if (aqt.ifu(c.StatusCode) || aqt.ifv(c.StatusCode)) {
+          recipient = c.Lord;
         }
       });
     } else {
-      a.SetState(InputStatusIndicator.IndicatorState.Empty);
+      a.SetState(InputStatusIndicator.IndicatorState.Disabled);
     }
   }
   private void OnMessageAreaClicked(GameObject a) {

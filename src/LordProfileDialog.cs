@@ -59,7 +59,7 @@ public sealed class LordProfileDialog : UIDialog, IHostedDialog, IUpdatable
             Continent planet = manager.CurrentContinent;
             // Planet protection is tested before arena sign-up, which is tested before faction
             // selection, so at most one countdown is tracked per frame.
-            if (planet.Details != null && planet.Details.IsOwnerAFriendlyGuild(manager.Faction))
+            if (planet.Details != null && planet.Details.IsScheduledAhead(manager.Faction))
             {
                 ActionButtonControl cell = _menuList.FindButton("PlanetTag");
                 if (cell != null)
@@ -69,15 +69,15 @@ public sealed class LordProfileDialog : UIDialog, IHostedDialog, IUpdatable
                     {
                         // Blue shows the time left under protection; red shows the time left while
                         // vulnerable. If neither applies, the label is left as it was.
-                        if (planet.Details.IsOwnerAFriendlyGuildUnderProtection(manager.Faction))
+                        if (planet.Details.IsCoolingDown(manager.Faction))
                         {
                             label.color = GameViewHelper.GetBlueColor();
-                            label.text = TextHelper.FormatSeconds((float)planet.Details.GetProtectionSecondsLeft(manager.Faction));
+                            label.text = TextHelper.FormatSeconds((float)planet.Details.GetRemainingCooldown(manager.Faction));
                         }
-                        else if (planet.Details.IsOwnerAFriendlyGuildVulnerable(manager.Faction))
+                        else if (planet.Details.IsWithinCooldown(manager.Faction))
                         {
                             label.color = Color.red;
-                            label.text = TextHelper.FormatSeconds((float)planet.Details.GetVulnerableSecondsLeft(manager.Faction));
+                            label.text = TextHelper.FormatSeconds((float)planet.Details.GetElapsedCooldown(manager.Faction));
                         }
                     }
                 }
@@ -132,7 +132,7 @@ public sealed class LordProfileDialog : UIDialog, IHostedDialog, IUpdatable
         }
         // With no condition left to track, the callback stops itself so it does not keep running
         // every frame.
-        if (!isTracking) { UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.PreLateUpdate); }
+        if (!isTracking) { UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second); }
     }
     #endregion
 
@@ -197,79 +197,79 @@ public sealed class LordProfileDialog : UIDialog, IHostedDialog, IUpdatable
         {
             var cells = new List<TileInfo>();
             var profileCell = new TileInfo();
-            profileCell.tag = "ProfileTab";
-            profileCell.name = Localization.Get("Opponent");
-            profileCell.icon = "ProfileIcon";
-            profileCell.iconSize = new Vector2(64, 76);
-            profileCell.data = 0;
+            profileCell.Key = "ProfileTab";
+            profileCell.OptionalString = Localization.Get("Opponent");
+            profileCell.IconName = "ProfileIcon";
+            profileCell.Optional2DVector = new Vector2(64, 76);
+            profileCell.Optional2DLimit = 0;
             cells.Add(profileCell);
             var appData = Player.Current;
             // At most one countdown tab is added, chosen in the same precedence order as OnUpdate,
             // and the update callback is registered only then.
             if (appData.CurrentContinent.Details != null)
             {
-                if (appData.CurrentContinent.Details.IsOwnerAFriendlyGuild(appData.Faction))
+                if (appData.CurrentContinent.Details.IsScheduledAhead(appData.Faction))
                 {
                     var planetCell = new TileInfo();
-                    planetCell.tag = "PlanetTag";
-                    planetCell.name = Localization.Get(StringTable.Get(-474634017));
-                    planetCell.icon = "ProfileIcon";
-                    planetCell.iconSize = new Vector2(64, 75);
+                    planetCell.Key = "PlanetTag";
+                    planetCell.OptionalString = Localization.Get(StringTable.Get(-474634017));
+                    planetCell.IconName = "ProfileIcon";
+                    planetCell.Optional2DVector = new Vector2(64, 75);
                     planetCell.secondaryText = "Listview_Planet";
-                    planetCell.data = 0;
+                    planetCell.Optional2DLimit = 0;
                     cells.Add(planetCell);
-                    UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.PreLateUpdate);
+                    UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
                 }
                 else if (appData.IsArenaSignupEnabled && appData.GuildInfo == null)
                 {
                     var signUpCell = new TileInfo();
-                    signUpCell.tag = "ArenaSignUpTag";
-                    signUpCell.name = Localization.Get("WarSignUp");
-                    signUpCell.icon = "ProfileIcon";
-                    signUpCell.iconSize = new Vector2(64, 75);
-                    signUpCell.data = 0;
+                    signUpCell.Key = "ArenaSignUpTag";
+                    signUpCell.OptionalString = Localization.Get("WarSignUp");
+                    signUpCell.IconName = "ProfileIcon";
+                    signUpCell.Optional2DVector = new Vector2(64, 75);
+                    signUpCell.Optional2DLimit = 0;
                     if (appData.IsArenaSignedUp)
                     {
                         signUpCell.secondaryText = "Listview_Planet";
                     }
                     cells.Add(signUpCell);
-                    UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.PreLateUpdate);
+                    UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
                 }
                 else if (appData.IsArenaFactionSelectionEnabled)
                 {
                     var factionCell = new TileInfo();
-                    factionCell.tag = "ArenaFactionTag";
-                    factionCell.name = Localization.Get(StringTable.Get(-474634017));
-                    factionCell.icon = "ProfileIcon";
-                    factionCell.iconSize = new Vector2(64, 75);
+                    factionCell.Key = "ArenaFactionTag";
+                    factionCell.OptionalString = Localization.Get(StringTable.Get(-474634017));
+                    factionCell.IconName = "ProfileIcon";
+                    factionCell.Optional2DVector = new Vector2(64, 75);
                     factionCell.secondaryText = "Listview_Planet";
-                    factionCell.data = 0;
+                    factionCell.Optional2DLimit = 0;
                     cells.Add(factionCell);
-                    UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.PreLateUpdate);
+                    UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
                 }
             }
             var equipmentCell = new TileInfo();
-            equipmentCell.tag = "EquipmentTab";
-            equipmentCell.name = Localization.Get("Equipment");
-            equipmentCell.icon = StringTable.Get(-474668483);
-            equipmentCell.iconSize = new Vector2(64, 64);
-            equipmentCell.data = 0;
+            equipmentCell.Key = "EquipmentTab";
+            equipmentCell.OptionalString = Localization.Get("Equipment");
+            equipmentCell.IconName = StringTable.Get(-474668483);
+            equipmentCell.Optional2DVector = new Vector2(64, 64);
+            equipmentCell.Optional2DLimit = 0;
             cells.Add(equipmentCell);
 
             var heroesCell = new TileInfo();
-            heroesCell.tag = "HeroesTab";
-            heroesCell.name = Localization.Get("Heroes");
-            heroesCell.icon = "HeroRollIcon";
-            heroesCell.iconSize = new Vector2(64, 48);
-            heroesCell.data = 0;
+            heroesCell.Key = "HeroesTab";
+            heroesCell.OptionalString = Localization.Get("Heroes");
+            heroesCell.IconName = "HeroRollIcon";
+            heroesCell.Optional2DVector = new Vector2(64, 48);
+            heroesCell.Optional2DLimit = 0;
             cells.Add(heroesCell);
 
             var titlesCell = new TileInfo();
-            titlesCell.tag = "TitlesTab";
-            titlesCell.name = Localization.Get("Titles");
-            titlesCell.icon = StringTable.Get(-474668483);
-            titlesCell.iconSize = new Vector2(64, 64);
-            titlesCell.data = 0;
+            titlesCell.Key = "TitlesTab";
+            titlesCell.OptionalString = Localization.Get("Titles");
+            titlesCell.IconName = StringTable.Get(-474668483);
+            titlesCell.Optional2DVector = new Vector2(64, 64);
+            titlesCell.Optional2DLimit = 0;
             cells.Add(titlesCell);
             _menuList.Push(null, cells.ToArray());
             // Fills the countdown label at once instead of waiting for the first update stage.
@@ -279,19 +279,19 @@ public sealed class LordProfileDialog : UIDialog, IHostedDialog, IUpdatable
         {
             var cells = new List<TileInfo>();
             var profileCell = new TileInfo();
-            profileCell.tag = "ProfileTab";
-            profileCell.name = Localization.Get("Opponent");
-            profileCell.icon = "ProfileIcon";
-            profileCell.iconSize = new Vector2(64, 76);
-            profileCell.data = 0;
+            profileCell.Key = "ProfileTab";
+            profileCell.OptionalString = Localization.Get("Opponent");
+            profileCell.IconName = "ProfileIcon";
+            profileCell.Optional2DVector = new Vector2(64, 76);
+            profileCell.Optional2DLimit = 0;
             cells.Add(profileCell);
 
             var titlesCell = new TileInfo();
-            titlesCell.tag = "TitlesTab";
-            titlesCell.name = Localization.Get("Titles");
-            titlesCell.icon = StringTable.Get(-474668483);
-            titlesCell.iconSize = new Vector2(64, 64);
-            titlesCell.data = 0;
+            titlesCell.Key = "TitlesTab";
+            titlesCell.OptionalString = Localization.Get("Titles");
+            titlesCell.IconName = StringTable.Get(-474668483);
+            titlesCell.Optional2DVector = new Vector2(64, 64);
+            titlesCell.Optional2DLimit = 0;
             cells.Add(titlesCell);
             _menuList.Push(null, cells.ToArray());
         }
@@ -351,7 +351,7 @@ public sealed class LordProfileDialog : UIDialog, IHostedDialog, IUpdatable
     }
     private void MenuList_OnCellClicked(NavigationBar control, TileInfo cell, bool aDrag)
     {
-        switch (cell.tag)
+        switch (cell.Key)
         {
             case "ProfileTab":
                 {
@@ -384,7 +384,7 @@ public sealed class LordProfileDialog : UIDialog, IHostedDialog, IUpdatable
     {
         // The unsubscribe is harmless when this dialog never subscribed, for example when showing
         // another lord.
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.PreLateUpdate);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
         Player.Current.PropertyChanged -= OnCurrentManagerDidChange;
         ResourceHelper.DestroyAndClear(ref _tab);
         ResourceHelper.DestroyAndClear(ref _menuList);

@@ -29,25 +29,25 @@ public sealed class LordShopDialog : ControlGridDialog
         this.hasResourceHeader = false;
 
         var donateBadge = new ArmyInfoPanel(parent);
-        donateBadge.SetText(Localization.Get("G066"));
+        donateBadge.SetLabelText(Localization.Get("G066"));
         donateBadge.UIObject.GetComponent<Mineria.GUI.UIPrefabLoader>().Scale = Vector3.one * 0.42f;
-        donateBadge.SetLoadPrefab("Guild_Donation_Normal");
-        donateBadge.DetailView.SetNumber(ResourceStock.Current.GetResourceCount(2));
+        donateBadge.SetPrefab("Guild_Donation_Normal");
+        donateBadge.DetailView.SetBadgeCount(ResourceStock.Current.GetResourceCount(2));
         MineriaExtensions.GetEventListener(donateBadge.UIObject).onClick = this.GuildDonation;
         this.controls.Add(donateBadge);
 
         var prestigeBadge = new ArmyInfoPanel(parent);
-        prestigeBadge.SetText(Localization.Get("G065"));
-        prestigeBadge.SetLoadPrefab("Guild_Donation_Prestige");
-        prestigeBadge.DetailView.SetNumber(ResourceStock.Current.GetResourceCount(0));
+        prestigeBadge.SetLabelText(Localization.Get("G065"));
+        prestigeBadge.SetPrefab("Guild_Donation_Prestige");
+        prestigeBadge.DetailView.SetBadgeCount(ResourceStock.Current.GetResourceCount(0));
         MineriaExtensions.GetEventListener(prestigeBadge.UIObject).onClick = this.GuildPrestige;
         this.controls.Add(prestigeBadge);
 
         var capacityBadge = new ArmyInfoPanel(parent);
-        capacityBadge.SetText(Localization.Get("G064"));
+        capacityBadge.SetLabelText(Localization.Get("G064"));
         capacityBadge.UIObject.GetComponent<Mineria.GUI.UIPrefabLoader>().Scale = Vector3.one * 0.45f;
-        capacityBadge.SetLoadPrefab("Guild_Donation_Capacity");
-        capacityBadge.DetailView.SetNumber(ResourceStock.Current.GetResourceCount(1));
+        capacityBadge.SetPrefab("Guild_Donation_Capacity");
+        capacityBadge.DetailView.SetBadgeCount(ResourceStock.Current.GetResourceCount(1));
         MineriaExtensions.GetEventListener(capacityBadge.UIObject).onClick = this.GuildCapacity;
         this.controls.Add(capacityBadge);
     }

@@ -48,32 +48,8 @@ public sealed class MailBox : ObservableEntity {
     }
   }
 
-  public ObservableList<ArmyData> Inbox {
-    get { return inbox; }
-  }
-
-  public ObservableList<ArmyData> SystemMails {
-    get { return reports; }
-  }
-
   public ObservableList<ArmyData> SentMails {
     get { return trash; }
-  }
-
-  public ObservableList<ArmyData> StarredMails {
-    get { return starred; }
-  }
-
-  public void Flush() {
-    Save();
-  }
-
-  public void dpl(ArmyData a) {
-    MarkAsRead(a);
-  }
-
-  public bool nka(ArmyData a, bool b) {
-    return TrySetStarred(a, b);
   }
 
   public static MailBox GetInstance() {
@@ -92,14 +68,14 @@ public sealed class MailBox : ObservableEntity {
   public void MarkAsRead(ArmyData a) {
     if (!a.IsRead) {
       // The server call is fired before the local state changes, and its result is not waited for.
-      new BattleReportDetailHandler().WithRequest(new MailActionRequest(){Target=new ArmyData(){ccd=a.ccd}});
-      switch (a.ccj) {
+      new BattleReportDetailHandler().WithRequest(new MailActionRequest(){Target=new ArmyData(){Id=a.Id}});
+      switch (a.Status) {
       // Only main inbox mail lowers the unread counter; reports and sent mail never touch it.
       case Mineria.Kt3.CommunicationType.Main:
         InboxUnreadCount--;
         break;
       }
-      a.cci = Mineria.Kt3.MailReadStatus.Read;
+      a.Flags = Mineria.Kt3.MailReadStatus.Read;
     }
   }
 
@@ -107,8 +83,8 @@ public sealed class MailBox : ObservableEntity {
     // Clearing the flags before removal; the starred list and StarredCount are not touched here.
     a.IsRead = false;
     a.IsStarred = false;
-    new UnitRequest().WithRequest(new MailActionRequest(){Target=new ArmyData(){ccd=a.ccd}});
-    switch (a.ccj) {
+    new UnitRequest().WithRequest(new MailActionRequest(){Target=new ArmyData(){Id=a.Id}});
+    switch (a.Status) {
     case Mineria.Kt3.CommunicationType.Main:
       inbox.Remove(a);
       break;
@@ -127,16 +103,16 @@ public sealed class MailBox : ObservableEntity {
   private void UpdateStarState(ObservableList<ArmyData> a, ArmyData b, bool c) {
     var d = a.IndexOf(b);
     if (d >= 0) {
-      a[d].cci = c ? Mineria.Kt3.MailReadStatus.ReadThenStarred : Mineria.Kt3.MailReadStatus.Read;
+      a[d].Flags = c ? Mineria.Kt3.MailReadStatus.ReadThenStarred : Mineria.Kt3.MailReadStatus.Read;
     }
   }
 
   private void SetStarred(ArmyData a, bool b) {
     a.IsRead = true;
-    a.cci = b ? Mineria.Kt3.MailReadStatus.ReadThenStarred : Mineria.Kt3.MailReadStatus.Read;
-    new SetMailStateRequest().WithRequest(new MailActionRequest(){Confirmed=b,Target=new ArmyData(){ccd=a.ccd}});
+    a.Flags = b ? Mineria.Kt3.MailReadStatus.ReadThenStarred : Mineria.Kt3.MailReadStatus.Read;
+    new SetMailStateRequest().WithRequest(new MailActionRequest(){Confirmed=b,Target=new ArmyData(){Id=a.Id}});
     // Update lists
-    switch (a.ccj) {
+    switch (a.Status) {
     case Mineria.Kt3.CommunicationType.Main:
       UpdateStarState(inbox, a, b);
       break;
@@ -181,18 +157,14 @@ public sealed class MailBox : ObservableEntity {
     return c;
   }
 
-  public void Add(ArmyData a) {
-    AddMail(a);
-  }
-
   public void AddMail(ArmyData a) {
-    switch (a.ccj) {
+    switch (a.Status) {
     case Mineria.Kt3.CommunicationType.Main:
       // The unread count rises even for mail already in the inbox, so adding the same unread mail
       // twice counts it twice.
       if (!a.IsRead) {
-        if (a.cce != null) {
-          MessageDialog2.ShowMessage(string.Format(Localization.Get("NEW_MAIL_ATTACK_LANDED"), a.cce.NameWithShortCode));
+        if (a.Sender != null) {
+          MessageDialog2.ShowMessage(string.Format(Localization.Get("NEW_MAIL_ATTACK_LANDED"), a.Sender.NameWithShortCode));
         }
         InboxUnreadCount++;
       }

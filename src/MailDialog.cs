@@ -183,10 +183,10 @@ public sealed partial class MailDialog : Mineria.GUI.UIDialog, Mineria.GUI.IHost
 		this.starredFactory = new ListItemFactory12(true, true, new ValueCallback<MailListItem>(this.OnMailItemClicked));
 		this.systemFactory = new ListItemFactory12(false, true, new ValueCallback<MailListItem>(this.OnMailItemClicked));
 		this.sentFactory = new ListItemFactory12(false, false, new ValueCallback<MailListItem>(this.OnMailItemClicked));
-		this.inboxFilter = new MailDialog.MailFilter(Player.Current.Mail.Inbox, 0);
-		this.systemFilter = new MailDialog.MailFilter(Player.Current.Mail.SystemMails, 1);
+		this.inboxFilter = new MailDialog.MailFilter(Player.Current.Mail.inbox, 0);
+		this.systemFilter = new MailDialog.MailFilter(Player.Current.Mail.reports, 1);
 		this.sentFilter = new MailDialog.MailFilter(Player.Current.Mail.SentMails, 2);
-		this.starredFilter = new MailDialog.MailFilter(Player.Current.Mail.StarredMails, 5);
+		this.starredFilter = new MailDialog.MailFilter(Player.Current.Mail.starred, 5);
 		this.titleLabel = base.DialogObject.GetChild<UILabel>(new object[]
 		{
 			StringTable.Get(-474632861),
@@ -255,7 +255,7 @@ public sealed partial class MailDialog : Mineria.GUI.UIDialog, Mineria.GUI.IHost
 		Player.Current.Mail.PropertyChanged -= this.OnMailChanged;
 		// Flushed after unsubscribing so flushing cannot re-enter OnMailChanged on a dialog being
 		// destroyed.
-		Player.Current.Mail.Flush();
+		Player.Current.Mail.Save();
 		ResourceHelper.DestroyAndClear(ref this.inboxFilter);
 		ResourceHelper.DestroyAndClear(ref this.systemFilter);
 		ResourceHelper.DestroyAndClear(ref this.sentFilter);

@@ -294,7 +294,7 @@ public sealed partial class MailDialog2 : UIDialog
 		}
 		// Shows how long ago the post was sent, measured against the server clock rather than the
 		// device clock.
-		this.timeLabel.text = string.Format(Localization.Get("App_DateTimeAgo"), TextHelper.FormatDuration(ServerClock.GetServerNow() - this.mail.SentTime));
+		this.timeLabel.text = string.Format(Localization.Get("App_DateTimeAgo"), TextHelper.FormatDuration(ServerClock.GetServerNow() - this.mail.SentAt));
 		if (this.showTranslation)
 		{
 			// In translated mode the title comes from TitlePreview. In original mode it is the

@@ -193,7 +193,7 @@ public sealed class MailListItem : UIControl, IVirtualizedListItem
 			return;
 		}
 		bool selected = mail.IsSelected;
-		switch (mail.ccj)
+		switch (mail.Status)
 		{
 		case 4:
 			UIObject.GetChild("PlayerMail").SetActive(false);
@@ -220,9 +220,9 @@ public sealed class MailListItem : UIControl, IVirtualizedListItem
 			UIObject.GetChild("GuildRally").SetActive(false);
 			sentLabel.gameObject.SetActive(mail.IsSent);
 			receivedLabel.gameObject.SetActive(!mail.IsSent);
-			lordNameplate.SetLordInfo(mail.cce);
-			portraitLoader.Prefab = mail.cce.PortraitPrefab;
-			timeLabel.text = string.Format(Localization.Get("Forum_PostedTime"), TextHelper.FormatDuration(ServerClock.GetServerNow() - mail.cch));
+			lordNameplate.SetLordInfo(mail.Sender);
+			portraitLoader.Prefab = mail.Sender.PortraitPrefab;
+			timeLabel.text = string.Format(Localization.Get("Forum_PostedTime"), TextHelper.FormatDuration(ServerClock.GetServerNow() - mail.SentAt));
 			titleLabel.text = mail.TitlePreview;
 			contentLabel.text = mail.ContentPreview;
 			// Sent mail never shows the unread marker, even when IsRead is false.

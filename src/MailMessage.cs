@@ -23,12 +23,6 @@ public sealed class MailMessage : ObservableEntity, IComparable<MailMessage>
     public byte Flags;
 
     [Singleton]
-    public byte Type
-    {
-        get { return Kind; }
-    }
-
-    [Singleton]
     private bool _isSelected;
 
     [Singleton]

@@ -78,7 +78,7 @@ public sealed class MainMenuDialog2 : UIDialog, IHostedDialog
         MineriaExtensions.GetChild(DialogObject, StringTable.Get(-474672491)).SetActive(GameSettings2.Current.EnableZendeskSupport);
         // Research shows grey until building 10 reaches level 1. The same check guards
         // OnResearchClicked.
-        MineriaExtensions.Grayscale(GetChildObject(StringTable.Get(-474672440)), !Player.Current.MainCity.HasBuildingLevel(10L, 1L));
+        MineriaExtensions.Grayscale(GetChildObject(StringTable.Get(-474672440)), !Player.Current.MainCity.CheckSelfCondition(10L, 1L));
         grid.Reposition();
 
         _mailBadge = new BadgeCounter(MineriaExtensions.GetChild(DialogObject, StringTable.Get(-474672386), StringTable.Get(-474635757)));
@@ -217,9 +217,9 @@ public sealed class MainMenuDialog2 : UIDialog, IHostedDialog
 
     private void OnResearchClicked(GameObject sender)
     {
-        if (Player.Current.MainCity.HasBuildingLevel(10L, 1L))
+        if (Player.Current.MainCity.CheckSelfCondition(10L, 1L))
         {
-            ResearchLayoutDialog.ShowInDialog(_host, Player.Current.MainCity.GetBuilding(10));
+            ResearchLayoutDialog.ShowInDialog(_host, Player.Current.MainCity.FindBuildingOfType(10));
         }
         else
         {
@@ -257,7 +257,7 @@ public sealed class MainMenuDialog2 : UIDialog, IHostedDialog
         // Without a secondaryId only a message is shown, and the name dialog is not opened.
         if (string.IsNullOrEmpty(Player.Current.secondaryId))
         {
-            ConfirmDialog2.ShowMessage(Localization.Get(StringTable.Get(-474672337)), Localization.Get(StringTable.Get(-474672336)));
+            ConfirmDialog2.CreateMessageDialog(Localization.Get(StringTable.Get(-474672337)), Localization.Get(StringTable.Get(-474672336)));
         }
         else
         {

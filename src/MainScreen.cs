@@ -27,7 +27,7 @@ public sealed class ArenaStatusLabel : DisposableObject, IUpdatable
         
         this.panel.GetEventListener().onClick = OnPanelClicked;
         
-        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Default);
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
     }
 
     /// <summary>
@@ -36,7 +36,7 @@ public sealed class ArenaStatusLabel : DisposableObject, IUpdatable
     /// </summary>
     protected override void _DisposeInternal()
     {
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
         
         ResourceHelper.DestroyAndClear(ref arrowPointer);
     }
@@ -59,7 +59,7 @@ public sealed class ArenaStatusLabel : DisposableObject, IUpdatable
         // The branch order is the priority. A valid arena faction comes first, then solo sign-up,
         // guild sign-up, solo faction selection and guild faction selection. OnPanelClicked must
         // keep this same order so that a tap opens the dialog matching what is shown.
-        if (continent.Details != null && continent.Details.IsValidArenaFaction(player.Faction))
+        if (continent.Details != null && continent.Details.IsScheduledAhead(player.Faction))
         {
             // The key is per continent id and faction, for example "arena_confirmation_7_2". A
             // stored 1 means the dialog was already answered, so it is not shown again.
@@ -67,8 +67,8 @@ public sealed class ArenaStatusLabel : DisposableObject, IUpdatable
             {
                 arenaConfirmOpenQueued = true;
                 
-                ConfirmDialog2.Show(Localization.Get("AncientRuins"), Localization.Get("ArenaInfo"))
-                    .SetCallback(confirmed =>
+                ConfirmDialog2.CreateConfirmDialog(Localization.Get("AncientRuins"), Localization.Get("ArenaInfo"))
+                    .AddSelectionHandler(confirmed =>
                     {
                         // The key is set whatever the answer, so declining also stops the prompt.
                         // The callback reads Player.Current again, which may differ from the
@@ -84,15 +84,15 @@ public sealed class ArenaStatusLabel : DisposableObject, IUpdatable
             // the text and colour from the last frame that set them.
             if (timer)
             {
-                if (continent.Details.IsSignedUp(player.Faction))
+                if (continent.Details.IsCoolingDown(player.Faction))
                 {
                     timer.color = GameViewHelper.GetBlueColor();
-                    timer.text = TextHelper.FormatSeconds((float)continent.Details.GetSignupTime(player.Faction));
+                    timer.text = TextHelper.FormatSeconds((float)continent.Details.GetRemainingCooldown(player.Faction));
                 }
-                else if (continent.Details.IsActive(player.Faction))
+                else if (continent.Details.IsWithinCooldown(player.Faction))
                 {
                     timer.color = Color.red;
-                    timer.text = TextHelper.FormatSeconds((float)continent.Details.GetRemainingTime(player.Faction));
+                    timer.text = TextHelper.FormatSeconds((float)continent.Details.GetElapsedCooldown(player.Faction));
                 }
             }
         }
@@ -100,15 +100,15 @@ public sealed class ArenaStatusLabel : DisposableObject, IUpdatable
         {
             // Unlike the first branch, this key uses the continent and arena ids from Details. A
             // prompt answered in one branch does not cover the others.
-            if (!arenaConfirmOpenQueued && PlayerPrefs.GetInt(string.Format("arena_confirmation_{0}_{1}", player.Continent.Details.ContinentID, player.Continent.Details.ArenaID), 0) == 0)
+            if (!arenaConfirmOpenQueued && PlayerPrefs.GetInt(string.Format("arena_confirmation_{0}_{1}", player.Continent.Details.jor, player.Continent.Details.jpj), 0) == 0)
             {
                 arenaConfirmOpenQueued = true;
                 
-                ConfirmDialog2.Show(Localization.Get("AncientRuins"), Localization.Get("ArenaInfo"))
-                    .SetCallback(confirmed =>
+                ConfirmDialog2.CreateConfirmDialog(Localization.Get("AncientRuins"), Localization.Get("ArenaInfo"))
+                    .AddSelectionHandler(confirmed =>
                     {
                         arenaConfirmOpenQueued = false;
-                        PlayerPrefs.SetInt(string.Format("arena_confirmation_{0}_{1}", Player.Current.Continent.Details.ContinentID, Player.Current.Continent.Details.ArenaID), 1);
+                        PlayerPrefs.SetInt(string.Format("arena_confirmation_{0}_{1}", Player.Current.Continent.Details.jor, Player.Current.Continent.Details.jpj), 1);
                     });
             }
             
@@ -132,15 +132,15 @@ public sealed class ArenaStatusLabel : DisposableObject, IUpdatable
         }
         else if (player.CurrentGuild != null && player.CurrentGuild.IsArenaSignupEnabled)
         {
-            if (!arenaConfirmOpenQueued && PlayerPrefs.GetInt(string.Format("arena_confirmation_{0}_{1}", player.CurrentGuild.Continent.Details.ContinentID, player.CurrentGuild.Continent.Details.ArenaID), 0) == 0)
+            if (!arenaConfirmOpenQueued && PlayerPrefs.GetInt(string.Format("arena_confirmation_{0}_{1}", player.CurrentGuild.Continent.Details.jor, player.CurrentGuild.Continent.Details.jpj), 0) == 0)
             {
                 arenaConfirmOpenQueued = true;
                 
-                ConfirmDialog2.Show(Localization.Get("AncientRuins"), Localization.Get("ArenaInfo"))
-                    .SetCallback(confirmed =>
+                ConfirmDialog2.CreateConfirmDialog(Localization.Get("AncientRuins"), Localization.Get("ArenaInfo"))
+                    .AddSelectionHandler(confirmed =>
                     {
                         arenaConfirmOpenQueued = false;
-                        PlayerPrefs.SetInt(string.Format("arena_confirmation_{0}_{1}", Player.Current.CurrentGuild.Continent.Details.ContinentID, Player.Current.CurrentGuild.Continent.Details.ArenaID), 1);
+                        PlayerPrefs.SetInt(string.Format("arena_confirmation_{0}_{1}", Player.Current.CurrentGuild.Continent.Details.jor, Player.Current.CurrentGuild.Continent.Details.jpj), 1);
                     });
             }
 
@@ -200,7 +200,7 @@ public sealed class ArenaStatusLabel : DisposableObject, IUpdatable
         
         var continent = player.CurrentContinent;
         
-        if (continent.Details != null && continent.Details.IsValidArenaFaction(player.Faction))
+        if (continent.Details != null && continent.Details.IsScheduledAhead(player.Faction))
         {
             ChoiceDialog2.Open();
         }

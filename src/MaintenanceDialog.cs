@@ -39,7 +39,7 @@ public sealed class MaintenanceDialog : UIDialog, IUpdatable
 		m_Continent = continent;
 
 		// Make sure the dialog updates.
-		UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.BeforeUpdate);
+		UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
 
 		_UpdateGui();
 	}
@@ -75,11 +75,11 @@ public sealed class MaintenanceDialog : UIDialog, IUpdatable
 			MaintenanceInfo info = CatalogData.FindEntry(m_Continent.Id);
 			if (info != null)
 			{
-				m_LabelTimer.text = TextHelper.FormatDuration(info.StartTime - ServerClock.GetServerNow());
-				if (!info.IsOpenEnded)
+				m_LabelTimer.text = TextHelper.FormatDuration(info.igl - ServerClock.GetServerNow());
+				if (!info.ign)
 				{
 					// Shows the planned length; an open-ended entry keeps the placeholder.
-					m_LabelDate.text = TextHelper.FormatDurationAs(info.EndTime - info.StartTime, TextHelper.DurationFormat.Long);
+					m_LabelDate.text = TextHelper.FormatDurationAs(info.igm - info.igl, TextHelper.DurationFormat.Long);
 				}
 			}
 		}
@@ -96,9 +96,9 @@ public sealed class MaintenanceDialog : UIDialog, IUpdatable
 			m_LabelTimer.text = Localization.Get(StringTable.Get(-474667524));
 
 			MaintenanceInfo info = CatalogData.FindEntry(m_Continent.Id);
-			if (info != null && !info.IsOpenEnded)
+			if (info != null && !info.ign)
 			{
-				m_LabelTimer.text = TextHelper.FormatDuration(info.EndTime - ServerClock.GetServerNow());
+				m_LabelTimer.text = TextHelper.FormatDuration(info.igm - ServerClock.GetServerNow());
 			}
 		}
 		else
@@ -112,7 +112,7 @@ public sealed class MaintenanceDialog : UIDialog, IUpdatable
 
 	protected override void _DestroyDialog()
 	{
-		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.BeforeUpdate);
+		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 		base._DestroyDialog();
 	}
 

@@ -22,12 +22,12 @@ public sealed class MaintenanceNotice : DisposableObject, IUpdatable
 		UIEventListener uIEventListener = pDialog.GetEventListener();
 		uIEventListener.onClick = BoardClick;
 
-		Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.TinyIntervalMode);
+		Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Decisecond);
 	}
 
 	protected override void _DisposeInternal()
 	{
-		Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.TinyIntervalMode);
+		Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Decisecond);
 	}
 
 	public void OnUpdate()
@@ -36,7 +36,7 @@ public sealed class MaintenanceNotice : DisposableObject, IUpdatable
 		{
 			// Unregistering before the dialog opens keeps the next tick from opening it a second
 			// time.
-			Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.TinyIntervalMode);
+			Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Decisecond);
 
 			SupportTicketHelper.ShowSupportDialog(Localization.Get("ProtectionBusy"), Localization.Get("ProtectionNotOver"), false, false);
 			return;
@@ -51,7 +51,7 @@ public sealed class MaintenanceNotice : DisposableObject, IUpdatable
 				mDialog.SetActive(true);
 				// The label can go negative if the end time passes before the near-maintenance
 				// flag is cleared.
-				mDialog.GetChild<UILabel>("Countdown").text = TextHelper.FormatDuration(manager.EndTime - ServerClock.GetServerNow());
+				mDialog.GetChild<UILabel>("Countdown").text = TextHelper.FormatDuration(manager.igm - ServerClock.GetServerNow());
 			}
 			else
 			{

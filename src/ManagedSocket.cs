@@ -516,7 +516,7 @@ public sealed partial class ManagedSocket : Mineria.Data.DisposableObject {
             try {
                 sent.MessageBytes(data);
                 if (sent.Arrival() != null) {
-                    _LatencyRecorder.RecordData(sent.SocketSendUTC(),
+                    _LatencyRecorder.AddSample(sent.SocketSendUTC(),
                                                 sent.Arrival().ArrivalTime,
                                                 sent.Arrival().DepartureTime,
                                                 utc,

@@ -66,12 +66,12 @@ public sealed class SpeedUpItemAction : MapCellControl
 		var retval = Localization.Get(StringTable.Get(-474629967));
 		if (GetSelectedCell().Army != null && GetSelectedCell().Army.IsMarching)
 		{
-			var speedUp = selectedItem.Info.GetElement(16);
+			var speedUp = selectedItem.Info.FindAttribute(16);
 			if (speedUp != null)
 			{
 				// The element value is a percentage. Example: 120 s remaining with a 25 percent
 				// item shows 90 s.
-				retval = TextHelper.FormatSeconds(GetSelectedCell().Army.RemainingTime * (1f - (speedUp.FloatValue / 100f)));
+				retval = TextHelper.FormatSeconds(GetSelectedCell().Army.RemainingTime * (1f - (speedUp.Value / 100f)));
 			}
 		}
 		return retval;

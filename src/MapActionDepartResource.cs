@@ -28,7 +28,7 @@ public sealed class MapActionDepartResource : MapCellControl
     {
         // When the used slots equal or exceed MaxMarks, the slots-full error is shown instead of
         // the menu.
-        if (Player.Current.Marks.jxn.Count < Player.Current.MaxMarks)
+        if (Player.Current.Marks.marks.Count < Player.Current.MaxMarks)
         {
             dialog.SecondaryDialog = MapCellMenuDialog.Show(GetSelectedCell(), dialog.LightDismissLayer);
         }

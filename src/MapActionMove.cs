@@ -16,10 +16,10 @@ public sealed partial class MapActionMove : MapCellControl {
     /// <summary>
     /// The null test must come first because every later term reads the selected cell again. The
     /// action is offered only for an unowned MainCity on a non-system continent the player is in,
-    /// where nvn is false and at least one usable item of kind 28 exists.
+    /// where IsInTargetRange is false and at least one usable item of kind 28 exists.
     /// </summary>
     protected override bool _CanActivate() {
-        return GetSelectedCell() != null && GetSelectedCell().Type == SH.Model.MapCellType.MainCity && !GetSelectedCell().HasOwner && !GetSelectedCell().Continent.IsSystem && Player.Current.IsInContinent(GetSelectedCell().Continent) && !GetSelectedCell().Continent.nvn(GetSelectedCell().X, GetSelectedCell().Y) && Player.Current.CountUsableItems(28) > 0;
+        return GetSelectedCell() != null && GetSelectedCell().Type == SH.Model.MapCellType.MainCity && !GetSelectedCell().HasOwner && !GetSelectedCell().Continent.IsSystem && Player.Current.IsInContinent(GetSelectedCell().Continent) && !GetSelectedCell().Continent.IsInTargetRange(GetSelectedCell().X, GetSelectedCell().Y) && Player.Current.CountUsableItems(28) > 0;
     }
     /// <summary>
     /// Checks run in a fixed order and each failure has its own error code: under attack, then

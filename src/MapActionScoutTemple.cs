@@ -24,10 +24,10 @@ public sealed class MapActionScoutTemple : AttackTargetAction
 
         bool isPlayerOwnerGroup = false;
 
-        if (eyw() != null && eyw().HasOwner && !eyw().IsOwnedBy(Player.Current) && eyw().Type == 8 && eyw().Continent.IsUnderGuildWar)
+        if (GetSelectedCell() != null && GetSelectedCell().HasOwner && !GetSelectedCell().IsOwnedBy(Player.Current) && GetSelectedCell().Type == 8 && GetSelectedCell().Continent.IsUnderGuildWar)
         {
-            isPlayerOwnerGroup = (!eyw().IsOwnedByGuildMember(Player.Current) &&
-                                 !eyw().IsGuildConquerTarget);
+            isPlayerOwnerGroup = (!GetSelectedCell().IsOwnedByGuildMember(Player.Current) &&
+                                 !GetSelectedCell().IsGuildConquerTarget);
 
             if (isPlayerOwnerGroup)
             {
@@ -35,14 +35,14 @@ public sealed class MapActionScoutTemple : AttackTargetAction
                 // in foreign land, in a guild homeland barring fortress attacks, or when the
                 // player has no guild.
                 MineriaExtensions.Grayscale(UIObject,
-                    (eyw().Continent.IsUnderKvKInvasion && 
-                     eyw().Continent.hff != Player.Current.Continent.hff && 
-                     ( (eyw().Info.IsFortress || eyw().Info.IsCitadel) && !eyw().Continent.IsFortressOpenForKvK)) ||
-                    (eyw().Continent.IsUnderKvKInvasion && 
-                     eyw().Continent.hff != Player.Current.Continent.hff && 
-                     eyw().Info.IsTemple && !eyw().Continent.IsTempleOpenForKvK) ||
-                    eyw().IsInsideForeignLand ||
-                    (eyw().IsInsideOtherGuildHomeland && !eyw().Section.IsGuildHomelandAllowFortressAttack) ||
+                    (GetSelectedCell().Continent.IsUnderKvKInvasion && 
+                     GetSelectedCell().Continent.Id != Player.Current.Continent.Id && 
+                     ( (GetSelectedCell().Info.IsFortress || GetSelectedCell().Info.IsCitadel) && !GetSelectedCell().Continent.IsFortressOpenForKvK)) ||
+                    (GetSelectedCell().Continent.IsUnderKvKInvasion && 
+                     GetSelectedCell().Continent.Id != Player.Current.Continent.Id && 
+                     GetSelectedCell().Info.IsTemple && !GetSelectedCell().Continent.IsTempleOpenForKvK) ||
+                    GetSelectedCell().IsInsideForeignLand ||
+                    (GetSelectedCell().IsInsideOtherGuildHomeland && !GetSelectedCell().Section.IsGuildHomelandAllowFortressAttack) ||
                     Player.Current.GuildInfo == null);
             }
         }

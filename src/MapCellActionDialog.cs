@@ -80,7 +80,7 @@ public sealed class MapCellActionDialog : AnchoredPopupDialog
 
             Count = _dialogCell.Y,
 
-            PlayerName = _dialogCell.Continent.hff,
+            PlayerName = _dialogCell.Continent.Id,
 
             Slot = _dialogItem.Type
 
@@ -98,7 +98,7 @@ public sealed class MapCellActionDialog : AnchoredPopupDialog
 
 			Count = _dialogCell.Y,
 
-			PlayerName = _dialogCell.Continent.hff,
+			PlayerName = _dialogCell.Continent.Id,
 
 			Slot = _dialogItem.Type
 
@@ -133,11 +133,11 @@ public sealed class MapCellActionDialog : AnchoredPopupDialog
 			{
 				if (!_dialogInstance.IsDisposed)
 				{
-					if (response.Army != null && response.Army.gsb != null && response.Army.gsb.Length > 0)
+					if (response.Army != null && response.Army.Items != null && response.Army.Items.Length > 0)
 					{
                         _dialogInstance.GetItems().Clear();
 
-                        _dialogInstance.GetItems().AddRange(response.Army.gsb);
+                        _dialogInstance.GetItems().AddRange(response.Army.Items);
 					}
 					else
 					{
@@ -164,13 +164,13 @@ public sealed class MapCellActionDialog : AnchoredPopupDialog
 	{
 		if (BaseResponse.SUCCESS(response))
 		{
-			if (response.Army != null && response.Army.gsb != null && response.Army.gsb.Length > 0)
+			if (response.Army != null && response.Army.Items != null && response.Army.Items.Length > 0)
 			{
 				if (!_dialogInstance.IsDisposed)
 				{
                     _dialogInstance.GetItems().Clear();
 
-                    _dialogInstance.GetItems().AddRange(response.Army.gsb);
+                    _dialogInstance.GetItems().AddRange(response.Army.Items);
 				}
 			}
 			else if (!_dialogInstance.IsDisposed)

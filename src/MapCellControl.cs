@@ -25,11 +25,6 @@ public class MapCellControl : UIControl
 		return dialog.SelectedMapCell;
 	}
 
-	protected MapCell eyw()
-	{
-		return GetSelectedCell();
-	}
-
 	public bool CanActivate()
 	{
 		return _CanActivate();

@@ -188,7 +188,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
 
     private void ClearWidgets()
     {
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Time_Game);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
         for (int i = 0; i < this.widgets.Count; i++)
         {
             UnityEngine.Object.Destroy(this.widgets[i].gameObject);
@@ -326,18 +326,18 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         GameObject box = ResourceHelper.AddResourceChild("NGUI/UIBoxTempleOwner", this.panel.gameObject);
         UIWidget widget = box.GetComponent<UIWidget>();
         Continent continent = WorldMap.Current.FindContinent(this.cell.CityID);
-        if ((continent.CurrentSection != null) && (continent.CurrentSection.OwnerFaction != -1) && (continent.CurrentSection.OwnerFaction == continent.CurrentSection.ControllingFaction) && (continent.CurrentSection.OwnerGuild != null) && !string.IsNullOrEmpty(continent.CurrentSection.OwnerName))
+        if ((continent.CurrentSection != null) && (continent.CurrentSection.OwnerFaction != -1) && (continent.CurrentSection.OwnerFaction == continent.CurrentSection.ownerFaction) && (continent.CurrentSection.ownerGuild != null) && !string.IsNullOrEmpty(continent.CurrentSection.ownerName))
         {
             box.GetChild(new object[] { "guild_tag" }).SetActive(false);
-            box.GetChild<UILabel>(new object[] { "owner_title", "occupant_name", "label_name" }).text = string.Format("ValueXSSSS", continent.CurrentSection.OwnerGuild.GuildShortCode, continent.CurrentSection.OwnerName);
+            box.GetChild<UILabel>(new object[] { "owner_title", "occupant_name", "label_name" }).text = string.Format("ValueXSSSS", continent.CurrentSection.ownerGuild.GuildShortCode, continent.CurrentSection.ownerName);
             box.GetChild<UISprite>(new object[] { "icon_faction" }).spriteName = Player.GetFactionSymbol(continent.CurrentSection.OwnerFaction);
             box.GetChild<UILabel>(new object[] { "icon_faction", "label_guild" }).text = Player.GetFactionName(continent.CurrentSection.OwnerFaction);
             UILabel guildLabel = box.GetChild<UILabel>(new object[] { "coa", "label_guild" });
-            guildLabel.text = continent.CurrentSection.OwnerGuild.GuildName;
+            guildLabel.text = continent.CurrentSection.ownerGuild.GuildName;
             guildLabel.color = Color.white;
             EmblemView emblem = new EmblemView(box.GetChild(new object[] { "coa" }));
-            emblem.SetEmblem(Emblem.FromPacked(continent.CurrentSection.OwnerGuild.CoA));
-            box.GetChild<UILabel>(new object[] { "occupationsince_title", "label_guild" }).text = TextHelper.FormatDuration(ServerClock.GetServerNow() - continent.Details.OccupiedSince);
+            emblem.SetEmblem(Emblem.FromPacked(continent.CurrentSection.ownerGuild.CoA));
+            box.GetChild<UILabel>(new object[] { "occupationsince_title", "label_guild" }).text = TextHelper.FormatDuration(ServerClock.GetServerNow() - continent.Details.jos);
             widget.height -= 64;
         }
         else
@@ -347,7 +347,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
             box.GetChild(new object[] { "icon_faction" }).SetActive(false);
             box.GetChild(new object[] { "guild_tag" }).transform.localPosition = box.GetChild(new object[] { "owner_title" }).transform.localPosition;
             box.GetChild(new object[] { "occupationsince_title" }).transform.localPosition = box.GetChild(new object[] { "coa" }).transform.localPosition;
-            box.GetChild<UILabel>(new object[] { "occupationsince_title", "label_guild" }).text = TextHelper.FormatDuration(ServerClock.GetServerNow() - continent.Details.OccupiedSince);
+            box.GetChild<UILabel>(new object[] { "occupationsince_title", "label_guild" }).text = TextHelper.FormatDuration(ServerClock.GetServerNow() - continent.Details.jos);
             widget.height -= 192;
         }
         if (GameSettings2.Current.HideKingdomAge)
@@ -365,7 +365,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         this.timerSlider = box.GetChild<UISlider>(new object[] { "timeclock" });
         this.timerLabel = this.timerSlider.GetChild<UILabel>(new object[] { "label" });
         this.UpdateGiftTimer();
-        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Time_Game);
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         return box.GetComponent<UIWidget>();
     }
 
@@ -385,7 +385,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         this.timerSlider = box.GetChild<UISlider>(new object[] { "timeclock" });
         this.timerLabel = this.timerSlider.GetChild<UILabel>(new object[] { "label" });
         this.UpdateMarchTimer();
-        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Time_Game);
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         return box.GetComponent<UIWidget>();
     }
 
@@ -416,7 +416,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         this.timerSlider = box.GetChild<UISlider>(new object[] { "timeclock" });
         this.timerLabel = this.timerSlider.GetChild<UILabel>(new object[] { "label" });
         this.UpdateTempleTimer();
-        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Time_Game);
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         return box.GetComponent<UIWidget>();
     }
 
@@ -436,7 +436,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
             box.GetComponent<UIPrefabLoader>().Prefab = Player.GetFactionBackground(this.cell.OwnerFaction);
         }
         this.UpdateTempleTimer();
-        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Time_Game);
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         return box.GetComponent<UIWidget>();
     }
 
@@ -465,7 +465,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         this.UpdateResourceInfo();
         if (this.cell.HasOwner)
         {
-            UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Time_Game);
+            UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         }
         return box.GetComponent<UIWidget>();
     }
@@ -495,7 +495,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         this.UpdateResourceInfo();
         if (this.cell.HasOwner)
         {
-            UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Time_Game);
+            UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         }
         return box.GetComponent<UIWidget>();
     }
@@ -529,7 +529,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         this.UpdateResourceInfo();
         if (this.cell.HasOwner)
         {
-            UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Time_Game);
+            UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         }
         return box.GetComponent<UIWidget>();
     }
@@ -562,7 +562,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         this.UpdateResourceInfo();
         if (this.cell.HasOwner)
         {
-            UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Time_Game);
+            UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         }
         return box.GetComponent<UIWidget>();
     }
@@ -611,8 +611,8 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         if (this.cell.Continent.IsUnderGuildWar && this.cell.Continent.Details.IsElementResourceMode)
         {
             box.GetChild<UILocalize>(new object[] { "info4", "txt_Name" }).key = "Title_TempleOwner";
-            box.GetChild<UISprite>(new object[] { "info4" }).spriteName = Player.GetFactionSymbol(this.cell.Section.OccupyFaction);
-            box.GetChild<UILabel>(new object[] { "info4", "label_guild" }).text = Player.GetFactionName(this.cell.Section.OccupyFaction);
+            box.GetChild<UISprite>(new object[] { "info4" }).spriteName = Player.GetFactionSymbol(this.cell.Section.contestingFaction);
+            box.GetChild<UILabel>(new object[] { "info4", "label_guild" }).text = Player.GetFactionName(this.cell.Section.contestingFaction);
         }
         return box.GetComponent<UIWidget>();
     }
@@ -697,8 +697,8 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         if (this.cell.Continent.IsUnderGuildWar && this.cell.Continent.Details.IsElementResourceMode)
         {
             box.GetChild<UILocalize>(new object[] { "info4", "txt_Name" }).key = "Title_TempleOwner";
-            box.GetChild<UISprite>(new object[] { "info4" }).spriteName = Player.GetFactionSymbol(this.cell.Section.OccupyFaction);
-            box.GetChild<UILabel>(new object[] { "info4", "label_guild" }).text = Player.GetFactionName(this.cell.Section.OccupyFaction);
+            box.GetChild<UISprite>(new object[] { "info4" }).spriteName = Player.GetFactionSymbol(this.cell.Section.contestingFaction);
+            box.GetChild<UILabel>(new object[] { "info4", "label_guild" }).text = Player.GetFactionName(this.cell.Section.contestingFaction);
         }
         if (occupant != null)
         {

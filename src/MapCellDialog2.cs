@@ -63,10 +63,10 @@ public sealed partial class MapCellDialog2 : AnchoredPopupDialog
 		GameObject marker = ResourceHelper.LoadInstance (StringTable.Get (-474663945));
 		// Centres the marker on the cell: a size-2 cell is offset by one tile on x and z.
 		marker.transform.localPosition = ScreenGeometry.GridToWorld (mapCell.MapLocation)
-			+ new Vector3 (mapCell.Info.Size * 0.5f * ScreenGeometry.tileSize, 0f, mapCell.Info.Size * 0.5f * ScreenGeometry.tileSize);
+			+ new Vector3 (mapCell.Info.Dimension * 0.5f * ScreenGeometry.tileSize, 0f, mapCell.Info.Dimension * 0.5f * ScreenGeometry.tileSize);
 		AudioManager.PlaySound (StringTable.Get (-474664545));
 		// This marker is removed in OnResponse with the same location, arguments and key.
-		ContinentManager.Instance.AddCellMarker (mapCell.CenterMapLocation, 11, 2, StringTable.Get (-474664022));
+		ContinentManager.Instance.nki (mapCell.CenterMapLocation, 11, 2, StringTable.Get (-474664022));
 
 		new PlayerStatusEndpoint ()
 			.WithRequest (new LordInfoRequest {
@@ -79,7 +79,7 @@ public sealed partial class MapCellDialog2 : AnchoredPopupDialog
 
 	void OnResponse (MapCellResponse2 response, ManagedSocket socket)
 	{
-		ContinentManager.Instance.RemoveCellMarker (mapCell.CenterMapLocation, 11, 2, StringTable.Get (-474664022));
+		ContinentManager.Instance.drr (mapCell.CenterMapLocation, 11, 2, StringTable.Get (-474664022));
 		// On failure the map marker is removed but no message is shown here.
 		if (BaseResponse.SUCCESS (response)) {
 			// A success with no items is shown as a permission error, yet the gift log and cell
@@ -98,7 +98,7 @@ public sealed partial class MapCellDialog2 : AnchoredPopupDialog
 			Player.Current.Gifts.MapCellGiftLog = response.Reinforcements;
 			if (response.Cell != null) {
 				MainScene.SetMapAutoScroll (false);
-				ContinentManager.Instance.UpdateMapCell (response.Cell, 2);
+				ContinentManager.Instance.drq (response.Cell, 2);
 			}
 		}
 	}

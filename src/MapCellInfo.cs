@@ -61,13 +61,13 @@ public sealed class MapCellInfo
     [Singleton]
     public bool IsGuildHomelandAllowEnemyTeleport
     {
-        get { return Continent.IsUnderGuildWar && ((homelandFlags | Continent.Details.HomelandFlags) & 2) > 0; }
+        get { return Continent.IsUnderGuildWar && ((homelandFlags | Continent.Details.flags) & 2) > 0; }
     }
 
     [Singleton]
     public bool IsGuildHomelandAllowFortressAttack
     {
-        get { return Continent.IsUnderGuildWar && ((homelandFlags | Continent.Details.HomelandFlags) & 4) > 0; }
+        get { return Continent.IsUnderGuildWar && ((homelandFlags | Continent.Details.flags) & 4) > 0; }
     }
 
     [Singleton]
@@ -283,13 +283,6 @@ public sealed class MapCellInfo
     }
 
     [Singleton] public int RegionId { get { return OwnerFaction; } }
-    [Singleton] public int Faction { get { return ownerFaction; } }
-    [Singleton] public int ControllingFaction { get { return ownerFaction; } }
-    [Singleton] public int OccupyFaction { get { return contestingFaction; } }
-    [Singleton] public SH.Model.GuildInfo OwnerGuild { get { return ownerGuild; } }
-    [Singleton] public SH.Model.GuildInfo Guild { get { return ownerGuild; } }
-    [Singleton] public SH.Model.GuildInfo OccupyingGuild { get { return sectionGuild; } }
-    [Singleton] public string OwnerName { get { return ownerName; } }
     [Singleton] public string GuildRank { get { return ownerName; } }
 
     [Singleton]

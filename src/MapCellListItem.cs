@@ -81,15 +81,15 @@ public sealed partial class MapCellListItem : VirtualizedListItemBase
 				mIconLoader.Prefab = info.IconKey;
 				// Without a loaded cell map the guild is cleared now and filled in by the callback
 				// once the map is requested and loaded.
-				if (point.mapService.CellMap != null)
+				if (point.mapService.MapGrid != null)
 				{
-					MapCellInfo cellInfo = point.mapService.CellMap.GetCellInfo(capture.cell.X, capture.cell.Y);
+					MapCellInfo cellInfo = point.mapService.MapGrid.GetSectionAt(capture.cell.X, capture.cell.Y);
 					_SetGuild(cellInfo.ownerGuild);
 				}
 				else
 				{
 					_SetGuild(null);
-					point.mapService.RequestCellMap(new Action(capture.OnMapLoaded));
+					point.mapService.RunWhenLoaded(new Action(capture.OnMapLoaded));
 				}
 			}
 			catch
@@ -144,7 +144,7 @@ public sealed partial class MapCellListItem : VirtualizedListItemBase
 		/// </summary>
 		internal void OnMapLoaded()
 		{
-			item._SetGuild(cell.Continent.CellMap.GetCellInfo(cell.X, cell.Y).ownerGuild);
+			item._SetGuild(cell.Continent.MapGrid.GetSectionAt(cell.X, cell.Y).ownerGuild);
 		}
 	}
 	//===================================================================================

@@ -26,7 +26,7 @@ public sealed class MapCellRecord
         {
             MapPoint point = MapPoint;
             // Point coordinates are divided by the section size to find the section object.
-            return point.mapService.GetObjectAt((int)point.X / point.mapService.SectionWidth, (int)point.Y / point.mapService.SectionHeight);
+            return point.mapService.GetCellDefinitionAt((int)point.X / point.mapService.SectionWidth, (int)point.Y / point.mapService.SectionHeight);
         }
     }
 

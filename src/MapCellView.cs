@@ -149,7 +149,7 @@ public sealed partial class MapCellView
         UpdateManager.CancelInvoke(_callbackShine);
         UpdateManager.CancelInvoke(_callbackProtect);
         UpdateManager.CancelInvoke(_callbackSpy);
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 
         _callbackShine = null;
         _callbackProtect = null;
@@ -211,9 +211,9 @@ public sealed partial class MapCellView
         // are all released, and the per-frame update is unregistered, before the current state is
         // drawn again.
         DestroyObjects();
-        if (!string.IsNullOrEmpty(_view.Info.PrefabInfo.PrefabName))
+        if (!string.IsNullOrEmpty(_view.Info.ViewInfo.PrefabForCurrentVersion))
         {
-            var name = _view.Info.PrefabInfo.PrefabForCurrentVersion;
+            var name = _view.Info.ViewInfo.PrefabForCurrentVersion;
 
             // The prefab name gets a variant suffix from the lord's relation to the player. "_b"
             // marks another faction, or a guild war where the city is neither the player's nor a
@@ -259,7 +259,7 @@ public sealed partial class MapCellView
                     // A homeland inside the temple area uses the second prefab name instead.
                     if (_view.IsInsideTempleArea)
                     {
-                        name = _view.Info.PrefabInfo.Name_2;
+                        name = _view.Info.ViewInfo.Name_2;
                     }
                     break;
             }
@@ -330,7 +330,7 @@ public sealed partial class MapCellView
                     // the cell comes back to the player.
                     if (_view.IsOwnedBy(Player.Current))
                     {
-                        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Default);
+                        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
                         DrawResBuild();
                     }
                     else
@@ -403,7 +403,7 @@ public sealed partial class MapCellView
                             // UpdateHeroTempleContestTime unregisters it when the contest ends.
                             if (_view.IsTempleContested)
                             {
-                                UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Default);
+                                UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
                                 UpdateHeroTempleContestTime();
                             }
                             break;
@@ -420,7 +420,7 @@ public sealed partial class MapCellView
                                         refContinent.CrossKingdomWarEndCountdown ||
                                         refContinent.CrossKingdomWarStartCountdown)
                                     {
-                                        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Default);
+                                        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
                                         UpdateKvKCaptureProtection();
                                     }
                                 }
@@ -626,9 +626,9 @@ public sealed partial class MapCellView
         if (!kingdom.IsReady)
         {
             string nameKey = StringTable.Get(-474659654);
-            if (kingdom.Details != null && !string.IsNullOrEmpty(kingdom.Details.NameKey))
+            if (kingdom.Details != null && !string.IsNullOrEmpty(kingdom.Details.jow))
             {
-                nameKey = kingdom.Details.NameKey;
+                nameKey = kingdom.Details.jow;
             }
             ShowKingdomPlaceholder(nameKey, objKingdomIcon.transform, medalLocalPos, num);
             return;
@@ -660,10 +660,10 @@ public sealed partial class MapCellView
         if (kingdom.IsUnderGuildWar)
         {
             MarkerPrefabHost flagHost = null;
-            if (section.OccupyingGuild != null)
+            if (section.sectionGuild != null)
             {
                 flagHost = new MarkerPrefabHost(objKingdomIcon.transform);
-                flagHost.SetStyle(Emblem.FromPacked(section.OccupyingGuild.CoA));
+                flagHost.SetStyle(Emblem.FromPacked(section.sectionGuild.CoA));
             }
             if (flagHost != null)
             {
@@ -673,7 +673,7 @@ public sealed partial class MapCellView
         }
         else
         {
-            string flagName = Player.GetFactionBorder(section.Faction);
+            string flagName = Player.GetFactionBorder(section.ownerFaction);
             if (!string.IsNullOrEmpty(flagName))
             {
                 _flag = ResourceHelper.LoadInstance(flagName);
@@ -692,19 +692,19 @@ public sealed partial class MapCellView
         // The countdown moves up to the first free row: 0.52 when only the owner line is shown,
         // 0.3 when there is no owner.
         float countdownOffset = 0.3f;
-        if (!string.IsNullOrEmpty(section.OwnerName) && section.OwnerGuild != null)
+        if (!string.IsNullOrEmpty(section.ownerName) && section.ownerGuild != null)
         {
             _ownerLabel = new FloatingLabel("GuildWarFlag", objKingdomIcon.transform);
             // The owner and guild are named only when the owner's faction matches the section's
             // faction. Otherwise a fixed localized text replaces them.
-            if (section.OwnerFaction == section.Faction)
+            if (section.OwnerFaction == section.ownerFaction)
             {
-                _ownerLabel.Text(string.Format(Localization.Get(StringTable.Get(-474641706)), section.OwnerGuild.GuildShortCode, section.OwnerName));
+                _ownerLabel.Text(string.Format(Localization.Get(StringTable.Get(-474641706)), section.ownerGuild.GuildShortCode, section.ownerName));
                 _ownerLabel.TextColor(Color.white);
                 PlaceLabel(_ownerLabel, medalLocalPos - Vector3.up * 0.3f * num, num);
 
                 _guildLabel = new FloatingLabel("GuildWarFlag", objKingdomIcon.transform);
-                _guildLabel.Text(string.Format(StringTable.Get(-474641738), Localization.Get(StringTable.Get(-474641792)), section.OwnerGuild.GuildName));
+                _guildLabel.Text(string.Format(StringTable.Get(-474641738), Localization.Get(StringTable.Get(-474641792)), section.ownerGuild.GuildName));
                 _guildLabel.TextColor(Color.white);
                 PlaceLabel(_guildLabel, medalLocalPos - Vector3.up * 0.52f * num, num);
 
@@ -740,20 +740,20 @@ public sealed partial class MapCellView
             if (!GameSettings2.Current.HideKingdomAge)
             {
                 _countdownHC = new FloatingLabel("GuildWarFlag", parent);
-                _countdownHC.Text(string.Format(StringTable.Get(-474641738), Localization.Get(StringTable.Get(-474641555)), TextHelper.FormatDuration(ServerClock.GetServerNow() - kingdom.Details.CreatedAt)));
+                _countdownHC.Text(string.Format(StringTable.Get(-474641738), Localization.Get(StringTable.Get(-474641555)), TextHelper.FormatDuration(ServerClock.GetServerNow() - kingdom.Details.jos)));
                 _countdownHC.TextColor(Color.white);
             }
         }
         else if (kingdom.CrossKingdomWarStartCountdown)
         {
             _countdownHC = new FloatingLabel("GuildWarFlag", parent);
-            _countdownHC.Text(Localization.Format(StringTable.Get(-474639383), new object[] { TextHelper.FormatDuration(kingdom.Details.KingdomEndTime - ServerClock.GetServerNow()) }));
+            _countdownHC.Text(Localization.Format(StringTable.Get(-474639383), new object[] { TextHelper.FormatDuration(kingdom.Details.jpi - ServerClock.GetServerNow()) }));
             _countdownHC.TextColor(GameViewHelper.GetBlueColor());
         }
         else if (kingdom.IsHostingCrossKingdomGuildWar || kingdom.CrossKingdomWarEndCountdown)
         {
             _countdownHC = new FloatingLabel("GuildWarFlag", parent);
-            _countdownHC.Text(Localization.Format(StringTable.Get(-474639409), new object[] { TextHelper.FormatDuration(kingdom.Details.EndTimeOwnerProtection - ServerClock.GetServerNow()) }));
+            _countdownHC.Text(Localization.Format(StringTable.Get(-474639409), new object[] { TextHelper.FormatDuration(kingdom.Details.jpl - ServerClock.GetServerNow()) }));
             _countdownHC.TextColor(GameViewHelper.GetBlueColor());
         }
 
@@ -945,7 +945,7 @@ public sealed partial class MapCellView
             else
             {
                 _countdownHC.GetRoot().SetActive(false);
-                UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+                UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
             }
         }
     }
@@ -957,18 +957,18 @@ public sealed partial class MapCellView
             Continent refContinent = _view.Kingdom;
             if (refContinent != null && refContinent.CrossKingdomWarStartCountdown)
             {
-                _countdownHC.Text(Localization.Format(StringTable.Get(-474639383), new object[] { TextHelper.FormatDuration(refContinent.Details.KingdomEndTime - ServerClock.GetServerNow()) }));
+                _countdownHC.Text(Localization.Format(StringTable.Get(-474639383), new object[] { TextHelper.FormatDuration(refContinent.Details.jpi - ServerClock.GetServerNow()) }));
                 _countdownHC.TextColor(GameViewHelper.GetBlueColor());
             }
             else if (refContinent != null && (refContinent.IsHostingCrossKingdomGuildWar || refContinent.CrossKingdomWarEndCountdown))
             {
-                _countdownHC.Text(Localization.Format(StringTable.Get(-474639409), new object[] { TextHelper.FormatDuration(refContinent.Details.EndTimeOwnerProtection - ServerClock.GetServerNow()) }));
+                _countdownHC.Text(Localization.Format(StringTable.Get(-474639409), new object[] { TextHelper.FormatDuration(refContinent.Details.jpl - ServerClock.GetServerNow()) }));
                 _countdownHC.TextColor(GameViewHelper.GetBlueColor());
             }
             else
             {
                 _countdownHC.GetRoot().SetActive(false);
-                UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+                UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
             }
         }
     }
@@ -1380,7 +1380,7 @@ public sealed partial class MapCellView
         // is harvest locked.
         ResourceHelper.DestroyAndClear(ref _harvestBut);
         ResourceHelper.DestroyAndClear(ref _resBuild);
-        _ctrlDown = MapRules.IsHarvestLocked(ContinentManager.Instance.GetTileAt(_view.MapLocation));
+        _ctrlDown = MapRules.Harvest(ContinentManager.Instance.nke(_view.MapLocation));
     }
 
     private void CheckProtections()
@@ -1478,7 +1478,7 @@ public sealed partial class MapCellView
         ResourceHelper.DestroyAndClear(ref _protectBut);
         if (_view.Gift != null)
         {
-            var stamp = Player.Current.Gifts.Time(_view.MapCellID);
+            var stamp = Player.Current.Gifts.GetMapCellGiftTime(_view.MapCellID);
 
             // Skip showing the gift if the refresh period has started and
             // only the cooldown is left.
@@ -1494,7 +1494,7 @@ public sealed partial class MapCellView
                     {
                         var obj = ResourceHelper.LoadInstance(isGuildGfit ? "__1_gild_1" : "__1_change_1");
                         obj.transform.parent = _gameObject.transform;
-                        var bottomShift = _view.Info.PrefabInfo.OffsetY;
+                        var bottomShift = _view.Info.ViewInfo.OffsetY;
                         // Decal types 1–4 replace the prefab's OffsetY with fixed heights. Other
                         // types keep OffsetY.
                         switch (_view.Info.DecalType)
@@ -1584,10 +1584,10 @@ public sealed partial class MapCellView
         {
             if (!dialog.IsDisposed)
             {
-                if (Mineria.Network.BaseResponse.SUCCESS(response) && response.Army != null && response.Army.gsb != null && response.Army.gsb.Length > 0)
+                if (Mineria.Network.BaseResponse.SUCCESS(response) && response.Army != null && response.Army.Items != null && response.Army.Items.Length > 0)
                 {
                     ObservableList<Item> items = new ObservableList<Item>();
-                    items.AddRange(response.Army.gsb);
+                    items.AddRange(response.Army.Items);
                     dialog.SetItems(items);
                 }
                 else

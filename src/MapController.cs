@@ -133,7 +133,7 @@ public sealed class MapController:DisposableObject,
 		// coordinates to world coordinates.
 		mMiniMap = new MapCameraController(mDialogObject, mMiniMapCamera, mRenderTextures.GetContainer().transform)
 		{
-			GridPosition = Player.Current.MainCity.Continent.ToWorldPosition(new Vector2(Player.Current.MainCity.CityX, Player.Current.MainCity.CityY))
+			GridPosition = Player.Current.MainCity.Continent.ToWorldPosition(new Vector2(Player.Current.MainCity.PosX, Player.Current.MainCity.PosY))
 		};
 		mMiniMap.PropertyChanged += miniMap_PropertyChanged;
 
@@ -358,7 +358,7 @@ public sealed class MapController:DisposableObject,
 
 					// On a continent under guild war, manor cells go back to the normal look even
 					// when they are walls.
-					if (continent.IsUnderGuildWar && continent.MapGrid.IsManor((int)v2.x, (int)v2.y))
+					if (continent.IsUnderGuildWar && continent.MapGrid.IsHomelandTile((int)v2.x, (int)v2.y))
 					{
 						render = mNormalState;
 					}

@@ -22,12 +22,7 @@ public sealed class MapObject
 
     [Singleton] public int SelectionSize { get { return SelectionExtent; } }
     [Singleton] public int DecalType { get { return SelectionExtent; } }
-    [Singleton] public int cgx { get { return Dimension; } }
-    [Singleton] public PrefabEntry cgz { get { return ViewInfo; } }
     [Singleton] public int X { get { return Dimension; } }
-    [Singleton] public int Size { get { return Dimension; } }
-    [Singleton] public PrefabEntry PrefabInfo { get { return ViewInfo; } }
-    [Singleton] public string Icon { get { return IconKey; } }
     /// <summary>
     /// Category 8 holds the three stronghold subtypes: 1 fortress, 2 citadel, 3 temple.
     /// </summary>

@@ -60,18 +60,6 @@ public sealed class MapObjectData : ICloneable
 	public int Yield;
 
 	[Singleton]
-	public ResourceCost jxb { get { return Sprite; } }
-
-	[Singleton]
-	public int jxd { get { return Category; } }
-
-	[Singleton]
-	public int PropertyType { get { return Category; } }
-
-	[Singleton]
-	public UnitStats jxf { get { return Footprint; } }
-
-	[Singleton]
 	public UnitStats Definition { get { return Footprint; } }
 
 	public UnitStats BuildingType { get { return Footprint; } }

@@ -79,11 +79,6 @@ public sealed class MapRules : MapCellControl
         Harvest(GetSelectedCell());
     }
 
-    public static bool IsHarvestLocked(SH.Model.MapCell _mapCell)
-    {
-        return Harvest(_mapCell);
-    }
-
     /// <summary>
     /// Returns true when the army has no room left (a notice is shown) or for type 19 cells.
     /// Returns false after a request is sent, when nothing has accumulated, when the resource or
@@ -169,13 +164,13 @@ public sealed class MapRules : MapCellControl
 
                         SpawnHarvestEffect(_mapCell);
 
-                        // Offsets the grid origin by half of cgx tiles on X and Z to reach the
+                        // Offsets the grid origin by half of Dimension tiles on X and Z to reach the
                         // point the text rises from.
                         UnityEngine.Vector3 floatTextLocation = ScreenGeometry.GridToWorld(_mapCell.MapLocation) +
                             new UnityEngine.Vector3(
-                                _mapCell.Info.cgx * 0.5f * ScreenGeometry.tileSize,
+                                _mapCell.Info.Dimension * 0.5f * ScreenGeometry.tileSize,
                                 0.0f,
-                                _mapCell.Info.cgx * 0.5f * ScreenGeometry.tileSize);
+                                _mapCell.Info.Dimension * 0.5f * ScreenGeometry.tileSize);
                         
                         // The text moves from one tile above that point to two tiles above it.
                         SH.GUI.Control.FloatingText.Show(
@@ -238,9 +233,9 @@ public sealed class MapRules : MapCellControl
         
         UnityEngine.Vector3 floatTextLocation = ScreenGeometry.GridToWorld(_mapCell.MapLocation) +
                                                 new UnityEngine.Vector3(
-                                                    _mapCell.Info.cgx * 0.5f * ScreenGeometry.tileSize,
+                                                    _mapCell.Info.Dimension * 0.5f * ScreenGeometry.tileSize,
                                                     0.0f,
-                                                    _mapCell.Info.cgx * 0.5f * ScreenGeometry.tileSize);
+                                                    _mapCell.Info.Dimension * 0.5f * ScreenGeometry.tileSize);
 
         UnityEngine.GameObject lHarvestEffectObject = ResourceHelper.LoadInstance(lPrefabName);
         lHarvestEffectObject.GetComponent<UnityEngine.Renderer>().sortingLayerName = StringTable.GetString(-474623896);

@@ -39,7 +39,7 @@ public sealed class MapUpdateRequest : ServerRequest<SettingsRequest, MapCellRes
             }
             if (result.Building != null)
             {
-                WorldMap.Current.FindContinent(result.Building.eqd).MapGrid = result.Building;
+                WorldMap.Current.FindContinent(result.Building.continentKey).MapGrid = result.Building;
             }
             if (result.Army != null)
             {

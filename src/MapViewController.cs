@@ -73,8 +73,8 @@ public sealed class MapViewController : DisposableObject, IUpdatable
         moveToMainCityListener.onClick = m_moveToMainCityDelegate;
         // Subscribes to mark changes; _DisposeInternal removes this handler again and is needed to
         // release the player.
-        m_player.Marks.Items.PropertyChanged += _MarksChanged;
-        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Default);
+        m_player.Marks.marks.PropertyChanged += _MarksChanged;
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         // Called once directly so the unread indicator is right before any mark changes.
         _MarksChanged();
     }
@@ -161,7 +161,7 @@ public sealed class MapViewController : DisposableObject, IUpdatable
 
     protected override void _DisposeInternal()
     {
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
         m_visibilityChanged.Dispose();
         if(m_alignerList != null)
         {
@@ -173,7 +173,7 @@ public sealed class MapViewController : DisposableObject, IUpdatable
         }
         // Removing the handler before clearing m_player stops mark changes from reaching a
         // disposed controller.
-        m_player.Marks.Items.PropertyChanged -= _MarksChanged;
+        m_player.Marks.marks.PropertyChanged -= _MarksChanged;
         m_player = null;
     }
 
@@ -186,9 +186,9 @@ public sealed class MapViewController : DisposableObject, IUpdatable
     {
         bool hasUnread = false;
         // Stops at the first unread mark, so the indicator shows whenever at least one is unread.
-        for(int i = 0; i < Player.Current.Marks.Items.Count; ++i)
+        for(int i = 0; i < Player.Current.Marks.marks.Count; ++i)
         {
-            if(!Player.Current.Marks.Items[i].IsRead)
+            if(!Player.Current.Marks.marks[i].IsRead)
             {
                 hasUnread = true;
                 break;
@@ -223,9 +223,9 @@ public sealed class MapViewController : DisposableObject, IUpdatable
             Continent tmp_continent = item.Key as Continent;
             if(tmp_continent != null)
             {
-                if(tmp_continent.Details != null && tmp_continent.Details.Location != null)
+                if(tmp_continent.Details != null && tmp_continent.Details.jpm != null)
                 {
-                    item.Value.SetOffset(tmp_continent.ToWorldPosition(new Vector2(tmp_continent.Details.Location.X, tmp_continent.Details.Location.Y)));
+                    item.Value.SetOffset(tmp_continent.ToWorldPosition(new Vector2(tmp_continent.Details.jpm.X, tmp_continent.Details.jpm.Y)));
                 }
                 else
                 {
@@ -282,9 +282,9 @@ public sealed class MapViewController : DisposableObject, IUpdatable
     {
         // Indexes are only checked against the upper bounds, and items that already have a marker
         // are skipped.
-        if(a_x < a_continent.MapGrid.Map.Length && a_y < a_continent.MapGrid.Map[a_x].Length && !m_alignerList.ContainsKey(a_continent.MapGrid.Map[a_x][a_y]))
+        if(a_x < a_continent.MapGrid.sections.Length && a_y < a_continent.MapGrid.sections[a_x].Length && !m_alignerList.ContainsKey(a_continent.MapGrid.sections[a_x][a_y]))
         {
-            _CheckStructure(a_spritename, a_continent.MapGrid.Map[a_x][a_y], a_worldposition);
+            _CheckStructure(a_spritename, a_continent.MapGrid.sections[a_x][a_y], a_worldposition);
         }
     }
 
@@ -308,9 +308,9 @@ public sealed class MapViewController : DisposableObject, IUpdatable
         }
 
         Continent currentLand = WorldMap.Current.GetContinentAt((int)m_worldPosition.x, (int)m_worldPosition.y);
-        if(currentLand != null && currentLand.Details != null && currentLand.Details.Location != null && !m_alignerList.ContainsKey(currentLand))
+        if(currentLand != null && currentLand.Details != null && currentLand.Details.jpm != null && !m_alignerList.ContainsKey(currentLand))
         {
-            _CheckStructure(KnightSpiritResources.Archive, currentLand, currentLand.ToWorldPosition(new Vector2(currentLand.Details.Location.X, currentLand.Details.Location.Y)));
+            _CheckStructure(KnightSpiritResources.Archive, currentLand, currentLand.ToWorldPosition(new Vector2(currentLand.Details.jpm.X, currentLand.Details.jpm.Y)));
         }
 
 
@@ -357,7 +357,7 @@ public sealed class MapViewController : DisposableObject, IUpdatable
 
             if(currentLand.MapGrid != null)
             {
-                regionId = currentLand.MapGrid.GetStructureAt((int)sectionPosition.x, (int)sectionPosition.y).RegionId;
+                regionId = currentLand.MapGrid.GetSectionAt((int)sectionPosition.x, (int)sectionPosition.y).RegionId;
             }
         }
         else

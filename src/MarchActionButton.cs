@@ -32,8 +32,8 @@ public sealed class MarchActionButton : MapCellControl
             // The warning shows SessionLifetimeSeconds as a long duration. For example, 3600 gives
             // a one-hour text.
             string duration = TextHelper.FormatDurationAs(TimeSpan.FromSeconds(GameSettings2.Current.SessionLifetimeSeconds), TextHelper.DurationFormat.Long);
-            ConfirmDialog2.Show(Localization.Get(StringTable.Get(-474630924)), string.Format(Localization.Get(StringTable.Get(-474630958)), duration))
-                .SetCallback(new ConfirmDialog2.DialogCallback(OnConfirm));
+            ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474630924)), string.Format(Localization.Get(StringTable.Get(-474630958)), duration))
+                .AddSelectionHandler(new ConfirmDialog2.DialogCallback(OnConfirm));
         }
         else
         {

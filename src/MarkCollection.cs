@@ -7,24 +7,6 @@ public sealed class MarkCollection : ObservableEntity
 	[Singleton]
 	public ObservableList<MapBookmark> marks = new ObservableList<MapBookmark>("Marks", true, true);
 
-	[Singleton]
-	public ObservableList<MapBookmark> jxn
-	{
-		get
-		{
-			return marks;
-		}
-	}
-
-	[Singleton]
-	public ObservableList<MapBookmark> Items
-	{
-		get
-		{
-			return marks;
-		}
-	}
-
 	[StringKey("A")]
 	public MapBookmark[] MarksArray
 	{

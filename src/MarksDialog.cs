@@ -23,7 +23,7 @@ public sealed class MarksDialog : UIDialog {
     player = a;
     // Subscribed here and removed in _DestroyDialog; a dialog that skips destroy keeps receiving
     // refreshes.
-    player.Marks.jxn.PropertyChanged += OnMarksChanged;
+    player.Marks.marks.PropertyChanged += OnMarksChanged;
     _backgroundMode = BackgroundMode.LightDismiss;
     _fullScreenEffect = FullScreenEffect.Disabled;
     var b = AppEnvironment.GetManualScreenSize();
@@ -40,12 +40,12 @@ public sealed class MarksDialog : UIDialog {
     items = new List<NoticeItemControl>();
     Refresh();
     MineriaExtensions.GetEventListener(DialogObject, "Top/Close").onClick = d => CloseDialog();
-    MineriaExtensions.GetEventListener(DialogObject, "Bottom/Button").onClick = d => SH.GUI.ManagerUI.Windows.GotoStore();
+    MineriaExtensions.GetEventListener(DialogObject, "Bottom/Button").onClick = d => SH.GUI.Dialog.ShopDialog.Show();
     // Queued for a later update, so the dialog closes again right after being built.
     Mineria.Utils.UpdateManager.BeginInvoke(() => CloseDialog());
   }
   protected override void _DestroyDialog() {
-    player.Marks.jxn.PropertyChanged -= OnMarksChanged;
+    player.Marks.marks.PropertyChanged -= OnMarksChanged;
     DestroyItems(items);
     base._DestroyDialog();
   }
@@ -73,8 +73,8 @@ public sealed class MarksDialog : UIDialog {
     items.Clear();
 
     // Create new all
-    for (var a = 0; a < player.Marks.jxn.Count; ++a) {
-      var d = player.Marks.jxn[a];
+    for (var a = 0; a < player.Marks.marks.Count; ++a) {
+      var d = player.Marks.marks[a];
       NoticeItemControl e = null;
 
       // Re-use objects

@@ -3,7 +3,7 @@ using Mineria.GUI;
 using UnityEngine;
 
 /// <summary>
-/// Shows the groups (czj) and members (czk) of a defend event as two virtualized lists that share
+/// Shows the groups (Thresholds) and members (Extras) of a defend event as two virtualized lists that share
 /// one scroll view.
 /// </summary>
 public sealed class MemberListControl : UIControl
@@ -21,19 +21,19 @@ public sealed class MemberListControl : UIControl
 		// Both lists use the manual screen size less a 580 by 128 margin.
 		m_GuildListView.ViewSize = AppEnvironment.GetManualScreenSize() - new Vector2(580f,  128f);
 		m_GuildListView.Factory = new ListItemFactory14();
-		m_GuildListView.Data = m_DefendInfo.TimeOffsets.lts.czj;
+		m_GuildListView.Data = m_DefendInfo.TimeOffsets.Rules.Thresholds;
 
 		m_MemberListView = UIObject.GetChild<VirtualizedListView2>(StringTable.igx(-474638937), StringTable.igx(-474639868));
 		m_MemberListView.ScrollView = scrollView;
 		m_MemberListView.Panel = scrollView.GetComponent<UIPanel>();
 		m_MemberListView.ViewSize = AppEnvironment.GetManualScreenSize() - new Vector2(580f,  128f);
 		m_MemberListView.Factory = new ListItemFactory14();
-		m_MemberListView.Data = m_DefendInfo.TimeOffsets.lts.czk;
+		m_MemberListView.Data = m_DefendInfo.TimeOffsets.Rules.Extras;
 
 		// When groups exist, the member list is placed below them, at the group widget's height
 		// plus 120 units. Otherwise it takes the group list's position and the group list is
 		// hidden.
-		if (m_DefendInfo.TimeOffsets.lts.czj != null && m_DefendInfo.TimeOffsets.lts.czj.Length > 0)
+		if (m_DefendInfo.TimeOffsets.Rules.Thresholds != null && m_DefendInfo.TimeOffsets.Rules.Thresholds.Length > 0)
 		{
 			UIWidget widget = UIObject.GetChild<UIWidget>(StringTable.igx(-474638889), StringTable.igx(-474639868));
 			GameObject gameObject = UIObject.GetChild(StringTable.igx(-474638937));
@@ -46,8 +46,8 @@ public sealed class MemberListControl : UIControl
 			gameObject2.transform.localPosition = gameObject.transform.localPosition;
 			gameObject.SetActive(false);
 		}
-		// The member list is hidden when czk is null or empty.
-		UIObject.GetChild(StringTable.igx(-474638937)).SetActive(m_DefendInfo.TimeOffsets.lts.czk != null && m_DefendInfo.TimeOffsets.lts.czk.Length > 0);
+		// The member list is hidden when Extras is null or empty.
+		UIObject.GetChild(StringTable.igx(-474638937)).SetActive(m_DefendInfo.TimeOffsets.Rules.Extras != null && m_DefendInfo.TimeOffsets.Rules.Extras.Length > 0);
 		
 		UILocalize memberText = UIObject.GetChild<UILocalize>(StringTable.igx(-474636089), StringTable.igx(-474624897), StringTable.igx(-474633469));
 		string mkey;
@@ -61,14 +61,14 @@ public sealed class MemberListControl : UIControl
 		}
 		memberText.key = mkey;
 
-		// A non-empty lub replaces the localized caption with lub formatted with the group count,
-		// which is 0 when czj is null.
-		if (!string.IsNullOrEmpty(defend.TimeOffsets.lub))
+		// A non-empty Alias replaces the localized caption with Alias formatted with the group count,
+		// which is 0 when Thresholds is null.
+		if (!string.IsNullOrEmpty(defend.TimeOffsets.Alias))
 		{
 			int glen;
-			if (m_DefendInfo.TimeOffsets.lts.czj != null)
+			if (m_DefendInfo.TimeOffsets.Rules.Thresholds != null)
 			{
-				glen = m_DefendInfo.TimeOffsets.lts.czj.Length;
+				glen = m_DefendInfo.TimeOffsets.Rules.Thresholds.Length;
 			}
 			else
 			{
@@ -76,7 +76,7 @@ public sealed class MemberListControl : UIControl
 			}
 			int tcount = glen;
 			UIObject.GetChild<UILocalize>(StringTable.igx(-474636089), StringTable.igx(-474624897), StringTable.igx(-474635409)).enabled = false;
-			UIObject.GetChild<UILabel>(StringTable.igx(-474636089), StringTable.igx(-474624897), StringTable.igx(-474635409)).text = Localization.Format(defend.TimeOffsets.lub, new object[]{
+			UIObject.GetChild<UILabel>(StringTable.igx(-474636089), StringTable.igx(-474624897), StringTable.igx(-474635409)).text = Localization.Format(defend.TimeOffsets.Alias, new object[]{
 			tcount});
 		}
 	}

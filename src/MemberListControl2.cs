@@ -45,17 +45,17 @@ public sealed class MemberListControl2 : Mineria.GUI.UIControl
             MineriaExtensions.GetChild(UIObject, StringTable.GetString(-474638937), StringTable.GetString(-474639868), StringTable.GetString(-474639621)).SetActive(true);
         }
 
-        // When lub is set, both labels get the same formatted text, using the czj count (0 when
-        // czj is null). UILocalize is disabled first so it cannot replace the text.
-        if (!string.IsNullOrEmpty(_dialog.TimeOffsets.lub))
+        // When Alias is set, both labels get the same formatted text, using the Thresholds count (0 when
+        // Thresholds is null). UILocalize is disabled first so it cannot replace the text.
+        if (!string.IsNullOrEmpty(_dialog.TimeOffsets.Alias))
         {
-            int lTotalCount = (timedEvent.TimeOffsets.lts.czj != null) ? timedEvent.TimeOffsets.lts.czj.Length : 0;
+            int lTotalCount = (timedEvent.TimeOffsets.Rules.Thresholds != null) ? timedEvent.TimeOffsets.Rules.Thresholds.Length : 0;
 
             MineriaExtensions.GetChild<UILocalize>(UIObject, StringTable.GetString(-474636089), StringTable.GetString(-474624897), StringTable.GetString(-474635409)).enabled = false;
-            MineriaExtensions.GetChild<UILabel>(UIObject, StringTable.GetString(-474636089), StringTable.GetString(-474624897), StringTable.GetString(-474635409)).text = Localization.Format(_dialog.TimeOffsets.lub, lTotalCount);
+            MineriaExtensions.GetChild<UILabel>(UIObject, StringTable.GetString(-474636089), StringTable.GetString(-474624897), StringTable.GetString(-474635409)).text = Localization.Format(_dialog.TimeOffsets.Alias, lTotalCount);
 
             MineriaExtensions.GetChild<UILocalize>(UIObject, StringTable.GetString(-474638937), StringTable.GetString(-474639868), StringTable.GetString(-474639621)).enabled = false;
-            MineriaExtensions.GetChild<UILabel>(UIObject, StringTable.GetString(-474638937), StringTable.GetString(-474639868), StringTable.GetString(-474639621)).text = Localization.Format(_dialog.TimeOffsets.lub, lTotalCount);
+            MineriaExtensions.GetChild<UILabel>(UIObject, StringTable.GetString(-474638937), StringTable.GetString(-474639868), StringTable.GetString(-474639621)).text = Localization.Format(_dialog.TimeOffsets.Alias, lTotalCount);
         }
     }
 

@@ -206,7 +206,7 @@ public sealed class MessageListItem : UIControl, IVirtualizedListItem2
             // The button position is converted to screen space and divided by the manual UI scale
             // to give a rectangle centred on the button.
             Vector3 vector = ((Component)UICamera.current).GetComponent<Camera>().WorldToScreenPoint(((Component)this.mReviewButton).transform.position) / AppEnvironment.GetManualScale();
-            alr.ifp(new Rect(vector.x - ((UIWidget)this.mReviewButton).width / 2, vector.y - ((UIWidget)this.mReviewButton).height / 2, (float)((UIWidget)this.mReviewButton).width, (float)((UIWidget)this.mReviewButton).height), message);
+            ReportDialog3.Create(new Rect(vector.x - ((UIWidget)this.mReviewButton).width / 2, vector.y - ((UIWidget)this.mReviewButton).height / 2, (float)((UIWidget)this.mReviewButton).width, (float)((UIWidget)this.mReviewButton).height), message);
         }
     }
 
@@ -231,7 +231,7 @@ public sealed class MessageListItem : UIControl, IVirtualizedListItem2
                     message.AddHelpReceiver(Player.Current.Id);
                     this.OnDataChanged();
                     ChatMessage.RefreshGuildHelp();
-                    new BgcRequest().WithRequest(new LookupRequest() { firstText = message.lib });
+                    new BgcRequest().WithRequest(new LookupRequest() { firstText = message.ID });
                     break;
                 case 2:
                     MessageDialog2.ShowMessage(TextHelper.FormatLocalized(StringTable.igx(-474632910), new object[]
@@ -241,7 +241,7 @@ public sealed class MessageListItem : UIControl, IVirtualizedListItem2
                     message.AddHelpReceiver(Player.Current.Id);
                     this.OnDataChanged();
                     ChatMessage.RefreshGuildHelp();
-                    new ProfileRequest().WithRequest(new LookupRequest() { firstText = message.lib });
+                    new ProfileRequest().WithRequest(new LookupRequest() { firstText = message.ID });
                     break;
                 }
             }
@@ -323,14 +323,14 @@ public sealed class MessageListItem : UIControl, IVirtualizedListItem2
                     ChatReportInfo reportInfo = data.ReportInfo;
                     if (reportInfo != null)
                     {
-                        this.mBattleReportResult.text = BattleReport.GetBattleTypeName(reportInfo.cbz);
-                        ((UIWidget)this.mBattleReportResult).color = BattleReport.GetResultColor(reportInfo.cbz);
-                        // Head count comes from ccc when ccb equals 1, otherwise from cca.
-                        this.mBattleReportHeadCount.text = string.Format(StringTable.igx(-474630258), (object)((reportInfo.ccb == 1) ? reportInfo.ccc : reportInfo.cca));
-                        this.mBattleReportType.spriteName = BattleReport.GetPointsIcon(reportInfo.ccb);
+                        this.mBattleReportResult.text = BattleReport.GetBattleTypeName(reportInfo.Count);
+                        ((UIWidget)this.mBattleReportResult).color = BattleReport.GetResultColor(reportInfo.Count);
+                        // Head count comes from Limit when Tier equals 1, otherwise from Bytes.
+                        this.mBattleReportHeadCount.text = string.Format(StringTable.igx(-474630258), (object)((reportInfo.Tier == 1) ? reportInfo.Limit : reportInfo.Bytes));
+                        this.mBattleReportType.spriteName = BattleReport.GetPointsIcon(reportInfo.Tier);
                         // Review stays enabled for ReportRetentionDays after the report time; with
                         // the default of 3 a report is reviewable for three days.
-                        this.mWantToReview = reportInfo.cby.AddDays((double)((float)GameSettings2.Current.ReportRetentionDays)) > ServerClock.GetServerNow();
+                        this.mWantToReview = reportInfo.Timestamp.AddDays((double)((float)GameSettings2.Current.ReportRetentionDays)) > ServerClock.GetServerNow();
                     }
                     break;
                 }

@@ -90,9 +90,6 @@ public sealed class MoveHighlight : Mineria.Data.DisposableObject
         selectionRing.IsGridVisible = isVisible;
     }
 
-    public GameObject GetRoot() { return GetRingObject(); }
-    public bool IsValid() { return GetIsValid(); }
-    public void SetValid(bool isValid) { SetIsValid(isValid); }
     public void SetMoving(bool isMoving) { SetIsGridVisible(isMoving); }
     public void SetRange(int range) { SetGridScale(range); }
 

@@ -85,7 +85,7 @@ public sealed class LordActionDialog : ControlGridDialog {
 			badge.SetLabelText(Localization.Get("PageTitle35"));
 			badge.UIObject.GetComponent<Mineria.GUI.UIPrefabLoader>().Scale = Vector3.one * 0.46f;
 			badge.SetPrefab("Page/images/orient");
-			badge.DetailView.SetTroops(ResourceStock.Current.GetCoinCount(Player.Current.MainCity));
+			badge.DetailView.SetBadgeCount(ResourceStock.Current.GetCoinCount(Player.Current.MainCity));
 			MineriaExtensions.GetEventListener(badge.UIObject).onClick = GoToMyProvince;
 			controls.Add(badge);
 		}
@@ -94,7 +94,7 @@ public sealed class LordActionDialog : ControlGridDialog {
 			badge = new ArmyInfoPanel(container);
 			badge.SetLabelText(Localization.Get("PageTitle36"));
 			badge.SetPrefab("Page/images/meminfo");
-			badge.DetailView.SetTroops(ResourceStock.Current.GetGemCount(Player.Current.MainCity));
+			badge.DetailView.SetBadgeCount(ResourceStock.Current.GetGemCount(Player.Current.MainCity));
 			MineriaExtensions.GetEventListener(badge.UIObject).onClick = GoToMainCityInfo;
 
 			controls.Add(badge);
@@ -104,7 +104,7 @@ public sealed class LordActionDialog : ControlGridDialog {
 			badge = new ArmyInfoPanel(container);
 			badge.SetLabelText(Localization.Get("PageTitle37"));
 			badge.SetPrefab("Page/images/marchinfo");
-			badge.DetailView.SetTroops(ResourceStock.Current.GetOtherCount(Player.Current.MainCity));
+			badge.DetailView.SetBadgeCount(ResourceStock.Current.GetOtherCount(Player.Current.MainCity));
 			MineriaExtensions.GetEventListener(badge.UIObject).onClick = GoToMarchInfo;
 			controls.Add(badge);
 		}
@@ -113,7 +113,7 @@ public sealed class LordActionDialog : ControlGridDialog {
 			badge = new ArmyInfoPanel(container);
 			badge.SetLabelText(Localization.Get("PageTitle38"));
 			badge.SetPrefab("Page/images/barrack");
-			badge.DetailView.SetTroops(ResourceStock.Current.GetResourceTotal());
+			badge.DetailView.SetBadgeCount(ResourceStock.Current.GetResourceTotal());
 			MineriaExtensions.GetEventListener(badge.UIObject).onClick = GoToBarrackAdvanceLine;
 			controls.Add(badge);
 		}
@@ -122,13 +122,13 @@ public sealed class LordActionDialog : ControlGridDialog {
 			badge = new ArmyInfoPanel(container);
 			badge.SetLabelText(Localization.Get("PageTitle39"));
 			badge.SetPrefab("Page/images/train");
-			badge.DetailView.SetTroops(ResourceStock.Current.GetAttributeCount(2));
+			badge.DetailView.SetBadgeCount(ResourceStock.Current.GetAttributeCount(2));
 			MineriaExtensions.GetEventListener(badge.UIObject).onClick = GoToBarrackTrain;
 			controls.Add(badge);
 			badge = new ArmyInfoPanel(container);
 			badge.SetLabelText(Localization.Get("PageTitle40"));
 			badge.SetPrefab("Page/images/cure");
-			badge.DetailView.SetTroops(ResourceStock.Current.GetAttributeCount(6));
+			badge.DetailView.SetBadgeCount(ResourceStock.Current.GetAttributeCount(6));
 			MineriaExtensions.GetEventListener(badge.UIObject).onClick = GoToBarrackCure;
 			controls.Add(badge);
 		}
@@ -137,7 +137,7 @@ public sealed class LordActionDialog : ControlGridDialog {
 			badge = new ArmyInfoPanel(container);
 			badge.SetLabelText(Localization.Get("PageTitle41"));
 			badge.SetPrefab("Page/images/tech");
-			badge.DetailView.SetTroops(ResourceStock.Current.GetBuffTotal());
+			badge.DetailView.SetBadgeCount(ResourceStock.Current.GetBuffTotal());
 			MineriaExtensions.GetEventListener(badge.UIObject).onClick = GoToTechAdvanceLine;
 			controls.Add(badge);
 		}
@@ -428,14 +428,14 @@ public sealed partial class RelocateMapAction : MapCellControl {
 		}
 
 		CityBase mainCity = Player.Current.MainCity;
-		SH.Model.MapCell mainCell = ContinentManager.Instance.GetMapCell(mainCity.Continent.ToWorldPosition(new Vector2((float)mainCity.PosX, (float)mainCity.PosY)));
+		SH.Model.MapCell mainCell = ContinentManager.Instance.nke(mainCity.Continent.ToWorldPosition(new Vector2((float)mainCity.PosX, (float)mainCity.PosY)));
 		// error on moving a city under attack //
 		if (mainCell.IsUnderAttack || Player.Current.MainCity.IsUnderAttack) {
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_TELEPORT_UNDER_ATTACK);
 			return;
 		}
 
-		if (ContinentManager.Instance.IsLandCell(GetSelectedCell()) == false) {
+		if (ContinentManager.Instance.drq(GetSelectedCell()) == false) {
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_TELEPORT_NEAR_CITY);
 			SH.Scene.MainScene.SetMapFollowing(true);
 			return;
@@ -638,7 +638,7 @@ public sealed partial class TroopTrainingDialog : ControlRowDialog {
 		slotContext.slot = m;
 		slotContext.owner = this;
 		/// <! 弹出训练兵力Popup //
-		if (_slider == null || _slider.GetTroopType() != m.Troop.Type){
+		if (_slider == null || _slider.GetRequiredCount() != m.Troop.Type){
 			TrainingUnitContext unitContext = new TrainingUnitContext();
 			unitContext.context = slotContext;
 			ResourceHelper.DestroyAndClear(ref _slider);
@@ -654,14 +654,14 @@ public sealed partial class TroopTrainingDialog : ControlRowDialog {
 
 			/// <! 资源检测 给兵力再算一次可以允许的最大数量 //
 			ResourceCost troopCost1 = _building.CalculateTroopCost(_totalTroops);
-			ResourceCost troopCost2 = baseTroopInfo.unitTemplate.GetCopyWithRatio(_building.TroopResourceCostRatio, _building.TroopTimeCostRatio);
+			ResourceCost troopCost2 = baseTroopInfo.unitTemplate.Scale(_building.TroopResourceCostRatio, _building.TroopTimeCostRatio);
 			/// <! 兵种替换了，占用资源也要扣除 //
 			long oldTroopCount = SH.Model.Troop.GetTroopCountByType(_totalTroops, baseTroopInfo.unitId);
 			if (oldTroopCount > 0) {
-				troopCost1.crystal -= troopCost2.crystal * oldTroopCount;
-				troopCost1.mithril -= troopCost2.mithril * oldTroopCount;
-				troopCost1.gold -= troopCost2.gold * oldTroopCount;
-				troopCost1.energy -= troopCost2.energy * oldTroopCount;
+				troopCost1.Crystal -= troopCost2.Crystal * oldTroopCount;
+				troopCost1.Mithril -= troopCost2.Mithril * oldTroopCount;
+				troopCost1.Gold -= troopCost2.Gold * oldTroopCount;
+				troopCost1.Tokens -= troopCost2.Tokens * oldTroopCount;
 			} else {
 				// A type not yet queued needs a free type slot. When every slot is taken the
 				// slider maximum is zero.
@@ -670,30 +670,30 @@ public sealed partial class TroopTrainingDialog : ControlRowDialog {
 				}
 			}
 
-			if (baseTroopInfo.unitTemplate.gold > 0) {
+			if (baseTroopInfo.unitTemplate.Gold > 0) {
 				// Each resource limit is (available minus cost of the other queued units) divided
 				// by the per-unit cost. The division only runs when the template cost is above
 				// zero, which keeps a zero divisor out.
-				maxCnt = Math.Min(maxCnt, (_proInfo.GoldAvailable - troopCost1.gold) / troopCost2.gold);
+				maxCnt = Math.Min(maxCnt, (_proInfo.GoldAvailable - troopCost1.Gold) / troopCost2.Gold);
 			}
-			if (baseTroopInfo.unitTemplate.crystal > 0) {
-				maxCnt = Math.Min(maxCnt, (_proInfo.CrystalAvailable - troopCost1.crystal) / troopCost2.crystal);
+			if (baseTroopInfo.unitTemplate.Crystal > 0) {
+				maxCnt = Math.Min(maxCnt, (_proInfo.CrystalAvailable - troopCost1.Crystal) / troopCost2.Crystal);
 			}
-			if (baseTroopInfo.unitTemplate.mithril > 0) {
-				maxCnt = Math.Min(maxCnt, (_proInfo.MithrilAvailable - troopCost1.mithril) / troopCost2.mithril);
+			if (baseTroopInfo.unitTemplate.Mithril > 0) {
+				maxCnt = Math.Min(maxCnt, (_proInfo.MithrilAvailable - troopCost1.Mithril) / troopCost2.Mithril);
 			}
-			if (baseTroopInfo.unitTemplate.energy > 0 && _building.HasEnergyCap) {
+			if (baseTroopInfo.unitTemplate.Tokens > 0 && _building.HasEnergyCap) {
 				// Energy is only limited when the building has an energy cap. Both sides are
 				// scaled by the building before dividing.
-				maxCnt = (long)Math.Min(maxCnt, (_building.Energy - _building.ScaleEnergyCost(troopCost1.energy)) / _building.ScaleEnergyCost(troopCost2.energy));
+				maxCnt = (long)Math.Min(maxCnt, (_building.Energy - _building.ScaleEnergyCost(troopCost1.Tokens)) / _building.ScaleEnergyCost(troopCost2.Tokens));
 			}
 			// A negative maximum is clamped to zero. It happens when the current queue already
 			// costs more than is available or when space is overfull.
 			maxCnt = Math.Max(0, maxCnt);
 
 			Vector3 pos = UICamera.currentCamera.WorldToScreenPoint(m.UIObject.transform.position) / AppEnvironment.GetManualScale();
-			_slider = SliderDialog.CreateSlider(new Rect(pos.x - 100, pos.y - 100, 200, 200), SliderDialog.SliderType.SLIDER_TOP, m.Troop.Type, maxCnt, _totalTroops);
-			_slider.SetSubmitHandler(unitContext.OnSliderEvent);
+			_slider = SliderDialog.Show(new Rect(pos.x - 100, pos.y - 100, 200, 200), SliderDialog.SliderPosition.SLIDER_TOP, m.Troop.Type, maxCnt, _totalTroops);
+			_slider.AddValueListener(unitContext.OnSliderEvent);
 			_slider.OnDialogClosed += unitContext.OnSliderEvent;
 		}
 	}
@@ -731,19 +731,19 @@ public sealed partial class TroopTrainingDialog : ControlRowDialog {
 			long ownedUnitSpace = SH.Model.Troop.CalculateUnitSpace(_totalTroops, _proInfo);
 			if (ownedUnitSpace + baseTroopInfo.UnitSpace * count <= _building.Info.maxSpace) {
 				ResourceCost troopCost1 = _building.CalculateTroopCost(_totalTroops);
-				ResourceCost troopCost2 = baseTroopInfo.unitTemplate.GetCopyWithRatio(_building.TroopResourceCostRatio, _building.TroopTimeCostRatio);
-				troopCost1.crystal += troopCost2.crystal * count;
-				troopCost1.mithril += troopCost2.mithril * count;
-				troopCost1.gold += troopCost2.gold * count;
-				troopCost1.energy += troopCost2.energy * count;
+				ResourceCost troopCost2 = baseTroopInfo.unitTemplate.Scale(_building.TroopResourceCostRatio, _building.TroopTimeCostRatio);
+				troopCost1.Crystal += troopCost2.Crystal * count;
+				troopCost1.Mithril += troopCost2.Mithril * count;
+				troopCost1.Gold += troopCost2.Gold * count;
+				troopCost1.Tokens += troopCost2.Tokens * count;
 				// The energy check comes first and stops the add. Crystal, mithril and gold are
 				// then checked in that order, and only the first shortfall is reported.
-				if (_building.Energy < _building.ScaleEnergyCost(troopCost1.energy) && _building.HasEnergyCap == true) {
+				if (_building.Energy < _building.ScaleEnergyCost(troopCost1.Tokens) && _building.HasEnergyCap == true) {
 					MessageDialog2.ShowMessage(TextHelper.FormatLocalized("ERROR_OVER_ENERGY_CAP", new object[] { _building.Info.Name }));
 				} else {
-					if (_proInfo.CrystalAvailable >= troopCost1.crystal) {
-						if (_proInfo.MithrilAvailable >= troopCost1.mithril) {
-							if (_proInfo.GoldAvailable >= troopCost1.gold) {
+					if (_proInfo.CrystalAvailable >= troopCost1.Crystal) {
+						if (_proInfo.MithrilAvailable >= troopCost1.Mithril) {
+							if (_proInfo.GoldAvailable >= troopCost1.Gold) {
 								SH.Model.Troop.AddTroop(_totalTroops, new SH.Model.Troop() { Type = baseTroopInfo.unitId, Amount = count });
 								// Queued units move out of the scanned pool, so the amount left to
 								// pick from goes down by the same count.

@@ -47,7 +47,7 @@ public sealed class NameChangeDialog : UIDialog, IUpdatable
         OnUpdate();
         if (value > DateTime.UtcNow)
         {
-            UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Always);
+            UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         }
     }
     
@@ -93,7 +93,7 @@ public sealed class NameChangeDialog : UIDialog, IUpdatable
     
     protected override void _DestroyDialog()
     {
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Always);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
         ResourceHelper.DestroyAndClear(ref _inputCheckControl);
     }
     
@@ -123,7 +123,7 @@ public sealed class NameChangeDialog : UIDialog, IUpdatable
             }
             if (flag)
             {
-                UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Always);
+                UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
             }
         }
     }
@@ -137,30 +137,30 @@ public sealed class NameChangeDialog : UIDialog, IUpdatable
     {
         if (!string.IsNullOrEmpty(sender.GetInput().value))
         {
-            sender.SetState(InputStatusIndicator.IndicatorState.Checking);
+            sender.SetState(InputStatusIndicator.IndicatorState.Verifying);
             // The code is checked after trimming and lowercasing, the same form sent to the
             // server.
             if (TextHelper.MatchesFilter(sender.GetInput().value.Trim().ToLower()))
             {
-                sender.SetState(InputStatusIndicator.IndicatorState.Success);
+                sender.SetState(InputStatusIndicator.IndicatorState.Correct);
             }
             else
             {
-                sender.SetState(InputStatusIndicator.IndicatorState.Fail);
+                sender.SetState(InputStatusIndicator.IndicatorState.Error);
                 MessageDialog2.ShowNotice(Localization.Get(StringTable.Get(-474632113)));
             }
         }
         else
         {
-            sender.SetState(InputStatusIndicator.IndicatorState.Fail);
+            sender.SetState(InputStatusIndicator.IndicatorState.Error);
         }
     }
     
     private void OnConfirmButtonClicked(GameObject go)
     {
-        if (!string.IsNullOrEmpty(this._inputCheckControl.GetInput().value) && this._inputCheckControl.GetState() == InputStatusIndicator.IndicatorState.Success)
+        if (!string.IsNullOrEmpty(this._inputCheckControl.GetInput().value) && this._inputCheckControl.GetState() == InputStatusIndicator.IndicatorState.Correct)
         {
-            ConfirmDialog2.Show(Localization.Get(StringTable.Get(-474625232)), string.Format(Localization.Get(StringTable.Get(-474625252)), this._inputCheckControl.GetInput().value)).SetCallback(new ConfirmDialog2.DialogCallback(OnConfirmMessageBoxResult));
+            ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474625232)), string.Format(Localization.Get(StringTable.Get(-474625252)), this._inputCheckControl.GetInput().value)).AddSelectionHandler(new ConfirmDialog2.DialogCallback(OnConfirmMessageBoxResult));
         }
         else
         {
@@ -170,9 +170,9 @@ public sealed class NameChangeDialog : UIDialog, IUpdatable
     
     private void OnRenameButtonClicked(GameObject go)
     {
-        if (!string.IsNullOrEmpty(this._inputCheckControl.GetInput().value) && this._inputCheckControl.GetState() == InputStatusIndicator.IndicatorState.Success)
+        if (!string.IsNullOrEmpty(this._inputCheckControl.GetInput().value) && this._inputCheckControl.GetState() == InputStatusIndicator.IndicatorState.Correct)
         {
-            ConfirmDialog2.ShowPrompt(Localization.Get(StringTable.Get(-474631910)), string.Format(Localization.Get(StringTable.Get(-474631706)), this._inputCheckControl.GetInput().value)).SetCallback(new ConfirmDialog2.DialogCallback(OnRenameMessageBoxResult));
+            ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474631910)), string.Format(Localization.Get(StringTable.Get(-474631706)), this._inputCheckControl.GetInput().value)).AddSelectionHandler(new ConfirmDialog2.DialogCallback(OnRenameMessageBoxResult));
         }
         else
         {

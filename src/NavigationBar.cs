@@ -85,24 +85,24 @@ public sealed class NavigationBar : DisposableObject
             this.background.GetChild("HeadingButton").SetActive(true);
             this.backButton.GetChild("BackLabel").SetActive(false);
             this.backButton.GetChild("BackSprite").SetActive(false);
-            // The back label and sprite come from the entry in the level below whose hlx equals
+            // The back label and sprite come from the entry in the level below whose Key equals
             // the top level's key; when no entry matches, the heading stays visible.
             if (!string.IsNullOrEmpty(backKey) && this.levels.Count > 1)
             {
                 array = this.levels[this.levels.Count - 2];
                 for (int i = 0; i < array.Length; i++)
                 {
-                    if (array[i].hlx == backKey)
+                    if (array[i].Key == backKey)
                     {
                         this.background.GetChild("HeadingButton").SetActive(false);
                         UILabel child = this.backButton.GetChild<UILabel>("BackLabel");
                         child.gameObject.SetActive(true);
-                        child.text = array[i].hly;
+                        child.text = array[i].OptionalString;
                         UISprite child2 = this.backButton.GetChild<UISprite>("BackSprite");
                         child2.gameObject.SetActive(true);
-                        child2.spriteName = array[i].hlz;
-                        child2.width = (int)array[i].hma.x;
-                        child2.height = (int)array[i].hma.y;
+                        child2.spriteName = array[i].IconName;
+                        child2.width = (int)array[i].Optional2DVector.x;
+                        child2.height = (int)array[i].Optional2DVector.y;
                         break;
                     }
                 }
@@ -112,9 +112,9 @@ public sealed class NavigationBar : DisposableObject
             for (int j = 0; j < this.buttons.Count; j++)
             {
                 ActionButtonControl button = this.buttons[j];
-                // Only plain buttons, those whose state hmd is empty, are kept for reuse; buttons
+                // Only plain buttons, those whose state Style is empty, are kept for reuse; buttons
                 // made from a custom prefab are destroyed.
-                if (string.IsNullOrEmpty(button.GetState().hmd))
+                if (string.IsNullOrEmpty(button.GetState().Style))
                 {
                     list.Add(button);
                 }
@@ -136,7 +136,7 @@ public sealed class NavigationBar : DisposableObject
             for (int k = 0; k < array.Length; k++)
             {
                 ActionButtonControl entryButton = null;
-                if (list.Count > 0 && string.IsNullOrEmpty(array[k].hmd))
+                if (list.Count > 0 && string.IsNullOrEmpty(array[k].Style))
                 {
                     entryButton = list[0];
                     list.RemoveAt(0);
@@ -145,7 +145,7 @@ public sealed class NavigationBar : DisposableObject
                 {
                     // An entry with its own prefab id always gets a fresh button, and plain
                     // entries get a fresh one once the reuse pool runs out.
-                    string id = (!string.IsNullOrEmpty(array[k].hmd)) ? array[k].hmd : "sBackgroundButtonEntry";
+                    string id = (!string.IsNullOrEmpty(array[k].Style)) ? array[k].Style : "sBackgroundButtonEntry";
                     entryButton = new ActionButtonControl(id, this.background.gameObject);
                     entryButton.UIObject.GetEventListener().onClick = new UIEventListener.VoidDelegate(this.OnButtonClick);
                 }
@@ -236,7 +236,7 @@ public sealed class NavigationBar : DisposableObject
 
     public void ClearSelection(string key)
     {
-        if (this.selectedButton != null && this.selectedButton.GetState() != null && this.selectedButton.GetState().hlx == key)
+        if (this.selectedButton != null && this.selectedButton.GetState() != null && this.selectedButton.GetState().Key == key)
         {
             this.selectedButton.SetSelected(false);
             this.selectedButton = null;
@@ -259,7 +259,7 @@ public sealed class NavigationBar : DisposableObject
         {
             // Matches only buttons of the top level, and the first one wins; FindItem searches
             // every level from the bottom up.
-            if (this.buttons[i].GetState().hlx == key)
+            if (this.buttons[i].GetState().Key == key)
             {
                 result = this.buttons[i];
                 break;
@@ -275,7 +275,7 @@ public sealed class NavigationBar : DisposableObject
         {
             for (int j = 0; j < this.levels[i].Length && result == null; j++)
             {
-                if (this.levels[i][j].hlx == key)
+                if (this.levels[i][j].Key == key)
                 {
                     result = this.levels[i][j];
                 }
@@ -288,7 +288,7 @@ public sealed class NavigationBar : DisposableObject
     {
         for (int i = 0; i < this.buttons.Count; i++)
         {
-            if (this.buttons[i].GetState().hlx == entry.hlx)
+            if (this.buttons[i].GetState().Key == entry.Key)
             {
                 this.buttons[i].SetState(entry);
                 break;

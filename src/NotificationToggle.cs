@@ -28,7 +28,7 @@ public sealed class NotificationToggle :UIControl {
     
     void OnToggle(GameObject sender, int option) {
         if (!PushNotificationService.HasRegistrationId()) {
-            ConfirmDialog2.Show( Localization.Get("tips_switchoffWarning"),
+            ConfirmDialog2.CreateConfirmDialog( Localization.Get("tips_switchoffWarning"),
                     Localization.Get("tips_forgetAccountWarning") );
             if (PushNotificationService.IsRegistrationOptedOut()) {
                 PushNotificationService.SaveRegistrationId(null);

@@ -127,11 +127,11 @@ public sealed partial class OptionsDialog : Mineria.GUI.UIDialog, IUpdatable {
 
         // Registered for per-frame updates here and unregistered in _DestroyDialog, which must run
         // to stop the callbacks.
-        Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Update);
+        Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
     }
 
     protected override void _DestroyDialog() {
-        Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Update);
+        Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
         for (int i = 0; i < _slots.Length; i++) {
             ResourceHelper.DestroyAndClear(ref _slots[i]);
         }

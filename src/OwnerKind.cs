@@ -9,9 +9,6 @@ public enum OwnerKind
 	Ally,
 	Enemy,
 	Hidden,
-	Barbarian = Neutral,
-	Player = Own,
-	GuildMate = Ally,
 	Defender = Own,
 	Attacker = Enemy
 }

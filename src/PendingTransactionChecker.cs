@@ -134,7 +134,7 @@ public sealed partial class PendingTransactionChecker : DisposableObject
 					{
 						Index = context.request.StoreId,
 						Code = context.request.Receipt,
-						img = state.savedSlot
+						Kind = state.savedSlot
 					}).SetFailureHandler(new ServerRequest<CodeRedeemRequest, LoginResponse>.ResponseCallback(state.erb));
 				}
 				else if (context.onComplete != null)
@@ -168,10 +168,10 @@ public sealed partial class PendingTransactionChecker : DisposableObject
 		{
 			for (int i = 0; i < response.Rewards.Length; i++)
 			{
-				PurchaseManager.PurchaseInfo info = response.Rewards[i].fjc();
+				PurchaseManager.PurchaseInfo info = response.Rewards[i].ToMessage();
 				// The slot is stored before ProcessRequest because ProcessRequest reads it back
 				// from PlayerPrefs.
-				PlayerPrefs.SetInt(StringTable.igx(-474621969), response.Rewards[i].fiz);
+				PlayerPrefs.SetInt(StringTable.igx(-474621969), response.Rewards[i].FirstNumber);
 				ProcessRequest(info, null);
 			}
 		}

@@ -676,7 +676,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 					MaintenanceInfo info = CatalogData.FindEntry(continent.Id);
 					MaintenanceInfo info2 = CatalogData.FindEntry(MainCity.Continent.Id);
 					// If either catalog entry is missing, the player's own continent is kept.
-					if (info != null && info2 != null && info.UtcMaintenanceStart > info2.UtcMaintenanceStart)
+					if (info != null && info2 != null && info.igl > info2.igl)
 					{
 						continent = MainCity.Continent;
 					}
@@ -708,7 +708,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 				{
 					MaintenanceInfo info = CatalogData.FindEntry(continent.Id);
 					MaintenanceInfo info2 = CatalogData.FindEntry(MainCity.Continent.Id);
-					if (info != null && info2 != null && info.UtcMaintenanceEnd < info2.UtcMaintenanceEnd)
+					if (info != null && info2 != null && info.igm < info2.igm)
 					{
 						continent = MainCity.Continent;
 					}
@@ -731,7 +731,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 			// and negative values are not tracked.
 			if (0L <= value && value < gem)
 			{
-				AnalyticsTracker2.GetInstance().TrackGemsSpent(gem - value);
+				AnalyticsTracker2.GetInstance().TrackValue(gem - value);
 			}
 			_SetProperty<long>(StringTable.Get(-474628465), ref gem, value);
 		}
@@ -745,7 +745,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 			bool result = false;
 			// Continent is dereferenced without a null check, so this needs WorldMap to resolve
 			// the player's Id.
-			if (Continent.Details != null && Continent.Details.AllowsFactionSwitch(Faction) && !string.IsNullOrEmpty(Continent.Details.FactionSwitchGift) && Gifts != null && !Gifts.HasClaimedOneTimeGift(Continent.GetSectionId(Faction)))
+			if (Continent.Details != null && Continent.Details.IsScheduledAhead(Faction) && !string.IsNullOrEmpty(Continent.Details.url) && Gifts != null && !Gifts.HasClaimedOneTimeGift(Continent.GetSectionId(Faction)))
 			{
 				result = true;
 			}
@@ -974,7 +974,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 		{
 			if (slot.Level > 0)
 			{
-				num += (long)slot.Info.Reward.Power;
+				num += (long)slot.Info.bonus.Power;
 			}
 		}
 		num += MainHero.LevelInfo.Power;
@@ -1479,7 +1479,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 				{
 					// Seconds remaining until the signup date, never below zero. An unparsable
 					// date gives 0.
-					num = (float)Math.Max(0.0, (JsonHelper.GetInstance().ParseDate(ArenaSignupDate) - ServerClock.GetServerNow()).TotalSeconds);
+					num = (float)Math.Max(0.0, (JsonHelper.GetInstance().ParseDateTime(ArenaSignupDate) - ServerClock.GetServerNow()).TotalSeconds);
 				}
 				catch
 				{
@@ -1500,7 +1500,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 			{
 				try
 				{
-					num = (float)Math.Max(0.0, (ServerClock.GetServerNow() - JsonHelper.GetInstance().ParseDate(ArenaSignupDate)).TotalSeconds);
+					num = (float)Math.Max(0.0, (ServerClock.GetServerNow() - JsonHelper.GetInstance().ParseDateTime(ArenaSignupDate)).TotalSeconds);
 				}
 				catch
 				{
@@ -1519,7 +1519,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 			float result = 0f;
 			if (IsArenaFactionSelectionEnabled)
 			{
-				Continent continent = WorldMap.Current.FindContinent(Continent.Details.ArenaContinentId);
+				Continent continent = WorldMap.Current.FindContinent(Continent.Details.jpf);
 				if (continent != null && continent.IsArenaFactionSelectionOpen)
 				{
 					result = continent.ArenaFactionSelectionTime;
@@ -1542,7 +1542,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 		{
 			bool result = false;
 			Continent continent = Continent;
-			if (continent.Details != null && continent.Details.ArenaSeason != -1 && !string.IsNullOrEmpty(continent.Details.ArenaContinentId))
+			if (continent.Details != null && continent.Details.ArenaSeason != -1 && !string.IsNullOrEmpty(continent.Details.jpf))
 			{
 				if (IsArenaSignedUp)
 				{
@@ -1568,9 +1568,9 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 			if (!IsArenaFactionSelected)
 			{
 				Continent continent = Continent;
-				if (continent.Details != null && continent.Details.ArenaSeason != -1 && !string.IsNullOrEmpty(continent.Details.ArenaContinentId) && IsArenaSignedUp && GuildInfo == null && MainCity.Continent.Id == continent.Details.ArenaContinentId && ElapsedArenaTime < GameSettings2.Current.WeekLengthSeconds)
+				if (continent.Details != null && continent.Details.ArenaSeason != -1 && !string.IsNullOrEmpty(continent.Details.jpf) && IsArenaSignedUp && GuildInfo == null && MainCity.Continent.Id == continent.Details.jpf && ElapsedArenaTime < GameSettings2.Current.WeekLengthSeconds)
 				{
-					Continent continent2 = WorldMap.Current.FindContinent(continent.Details.ArenaContinentId);
+					Continent continent2 = WorldMap.Current.FindContinent(continent.Details.jpf);
 					if (continent2 != null)
 					{
 						// Even when the selection window is closed, players whose city hall level
@@ -1597,7 +1597,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 				// continent linked to the player's home continent.
 				if (continent != null && continent2 != null && continent.Id != continent2.Id)
 				{
-					result = (continent.Details != null && continent.Details.ArenaContinentId == continent2.Id);
+					result = (continent.Details != null && continent.Details.jpf == continent2.Id);
 				}
 			}
 			return result;
@@ -1765,7 +1765,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 							int j = 0;
 							while (j < Gifts.GuildGiftState.Length)
 							{
-								if (Gifts.GuildGiftState[j].GiftId == CurrentGuild.Gifts[i].GiftId)
+								if (Gifts.GuildGiftState[j].Id == CurrentGuild.Gifts[i].Id)
 								{
 									flag = true;
 									break;
@@ -2202,10 +2202,10 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 		context.Text = b;
 		context.Subject = a;
 		context.Owner = this;
-		ConfirmDialog2.Show(Localization.Get(StringTable.Get(-474687958)), TextHelper.FormatLocalized(StringTable.Get(-474687949), new object[]
+		ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474687958)), TextHelper.FormatLocalized(StringTable.Get(-474687949), new object[]
 		{
 			context.Subject
-		})).SetCallback(new ConfirmDialog2.DialogCallback(context.OnConfirmed));
+		})).AddSelectionHandler(new ConfirmDialog2.DialogCallback(context.OnConfirmed));
 	}
 
 	public void RemoveIgnoredUser(string a, string b)
@@ -2595,10 +2595,10 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 			}
 			UserBatchCommand.Execute(303, new CodeRedeemRequest
 			{
-				ItemType = a.ItemType
+				Kind = a.ItemType
 			}, ServerClock.GetServerNow());
-			DialogManager.GetInstance().Refresh();
-			AnalyticsTracker2.GetInstance().TrackItemPurchase(a.ItemType, a.Name);
+			DialogManager.GetInstance().Flush();
+			AnalyticsTracker2.GetInstance().TrackCounter(a.ItemType, a.Name);
 		}
 		else
 		{
@@ -2614,10 +2614,10 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 			MessageDialog2.ShowMessage(string.Format(Localization.Get(StringTable.Get(-474687792)), b.Name, a.Name));
 			int cid = 305;
 			CodeRedeemRequest request = new CodeRedeemRequest();
-			request.ItemType = b.ItemType;
+			request.Kind = b.ItemType;
 			request.SetCode(a.UserID);
 			UserBatchCommand.Execute(cid, request, ServerClock.GetServerNow());
-			DialogManager.GetInstance().Refresh();
+			DialogManager.GetInstance().Flush();
 		}
 		else
 		{
@@ -2705,7 +2705,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 
 	public void SendBonusUpdate()
 	{
-		DialogManager.GetInstance().Refresh();
+		DialogManager.GetInstance().Flush();
 		DeviceInfoHandler handler = new DeviceInfoHandler();
 		DeviceInfoRequest request = new DeviceInfoRequest();
 		DeviceInfoRequest request2 = request;
@@ -2799,7 +2799,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 		{
 			if (continent.IsUnderCrossKingdomWar)
 			{
-				if (MainCity != null && MainCity.Continent != null && MainCity.Continent.Id != continent.Details.ArenaContinentId && UIDialog.GetFirstDialogOfType(typeof(CrossKingdomWarTeleportDialog)) == null)
+				if (MainCity != null && MainCity.Continent != null && MainCity.Continent.Id != continent.Details.jpf && UIDialog.GetFirstDialogOfType(typeof(CrossKingdomWarTeleportDialog)) == null)
 				{
 					CrossKingdomWarTeleportDialog.Show(true);
 				}
@@ -2819,7 +2819,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 			result = (Continent.Id == a.Id);
 			if (!result && Continent.Details != null)
 			{
-				result = (Continent.Details.ArenaContinentId == a.Id);
+				result = (Continent.Details.jpf == a.Id);
 			}
 		}
 		return result;

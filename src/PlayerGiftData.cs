@@ -23,11 +23,6 @@ public sealed class PlayerGiftData : ObservableEntity
     /// Returns the timestamp of the first log entry for the map cell, or DateTime.MinValue when
     /// there is no log or no match.
     /// </summary>
-    public DateTime Time(string mapcellId)
-    {
-        return GetMapCellGiftTime(mapcellId);
-    }
-
     public DateTime GetMapCellGiftTime(string mapcellId)
     {
         var coolDown = DateTime.MinValue;
@@ -109,10 +104,6 @@ public sealed class PlayerGiftData : ObservableEntity
     /// <summary>
     /// Entries whose message does not resolve to a known reward are skipped.
     /// </summary>
-    public GiftOffer[] GetGiftsByFlag(int rewardType) { return GetReferralRewardsByType(rewardType); }
-
-    public GiftOffer FindGift(string achievementId, string userid) { return FindReferralReward(achievementId, userid); }
-
     public GiftOffer[] GetReferralRewardsByType(int rewardType)
     {
         var rewards = new List<GiftOffer>();
@@ -130,16 +121,6 @@ public sealed class PlayerGiftData : ObservableEntity
         }
 
         return rewards.ToArray();
-    }
-
-    public GiftOffer[] QueryGiftsByUser(string userid)
-    {
-        return GetReferralRewardsByUser(userid);
-    }
-
-    public GiftOffer[] nqx(string userid)
-    {
-        return GetReferralRewardsByUser(userid);
     }
 
     /// <summary>

@@ -43,7 +43,7 @@ internal sealed class PlayerListItem : UIControl, IVirtualizedListItem, IUpdatab
             {
                 _giftTimeLabel.text = Localization.Get(StringTable.igx(-474645040));
                 MineriaExtensions.Grayscale(MineriaExtensions.GetChild(UIObject, new object[] { StringTable.igx(-474632861), StringTable.igx(-474638626) }), _gift.IsReferralGiftExpired);
-                UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
+                UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
             }
         }
     }
@@ -114,7 +114,7 @@ internal sealed class PlayerListItem : UIControl, IVirtualizedListItem, IUpdatab
 
     protected override void _DisposeInternal()
     {
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
         // Setting Data to null removes the listener from the entity.
         Data = null;
         base._DisposeInternal();
@@ -157,11 +157,11 @@ internal sealed class PlayerListItem : UIControl, IVirtualizedListItem, IUpdatab
             // Clears the gift and its update before checking again, so a recycled item does not
             // keep the previous player's timer.
             _gift = null;
-            UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
+            UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 
             GameObject giftIcon = MineriaExtensions.GetChild(UIObject, new object[] { StringTable.igx(-474632861), StringTable.igx(-474638626) });
             giftIcon.SetActive(false);
-            GiftOffer[] gifts = Player.Current.Gifts.nqx(player.Id);
+            GiftOffer[] gifts = Player.Current.Gifts.GetReferralRewardsByUser(player.Id);
             if (gifts != null && gifts.Length > 0)
             {
                 // Only the first gift for this player is shown.
@@ -171,17 +171,17 @@ internal sealed class PlayerListItem : UIControl, IVirtualizedListItem, IUpdatab
             {
                 giftIcon.SetActive(true);
                 MineriaExtensions.Grayscale(giftIcon, _gift.IsReferralGiftExpired);
-                UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Update);
+                UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
                 OnUpdate();
             }
 
             if (player.GuildInfo != null)
             {
-                _guildLabel.text = string.Format(StringTable.igx(-474646868), player.GuildInfo.GuildName, player.GuildInfo.GuildShortCode, player.Continent.hfi);
+                _guildLabel.text = string.Format(StringTable.igx(-474646868), player.GuildInfo.GuildName, player.GuildInfo.GuildShortCode, player.Continent.KingdomId);
             }
             else
             {
-                _guildLabel.text = string.Format(StringTable.igx(-474646857), player.Continent.hfi);
+                _guildLabel.text = string.Format(StringTable.igx(-474646857), player.Continent.KingdomId);
             }
 
             if (player.IsSelected)

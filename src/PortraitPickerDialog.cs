@@ -58,11 +58,7 @@ public sealed class PortraitPickerDialog : UIDialog
         // The stored portrait is shown selected at start. An out-of-range value leaves no
         // selection, giving -1.
         SetSelectedIndex(this.data.Portrait);
-        DialogObject.GetEventListener("btn_close").onClick = delegate { this.Destroy(); };
-    }
-    private void Destroy()
-    {
-        CloseDialog();
+        DialogObject.GetEventListener("btn_close").onClick = delegate { this.CloseDialog(); };
     }
 
     /// <summary>

@@ -7,9 +7,6 @@ public sealed class PositionPair
 	[StringKey ("A")]
 	public int MinValue;
 
-	[Singleton]
-	public int flr { get { return MinValue; } }
-
 	[StringKey ("B")]
 	public int MaxValue;
 

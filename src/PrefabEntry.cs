@@ -19,22 +19,13 @@ public sealed class PrefabEntry : CloneableObject
     [StringKey("K")]public string IconName;
     [StringKey("L")]public float Weight;
 
-    [Singleton] public string Icon { get { return IconName; } }
-    [Singleton] public string Prefab { get { return PrefabForCurrentVersion; } }
-    [Singleton] public string prefab { get { return PrefabForCurrentVersion; } }
-    [Singleton] public string PrefabName { get { return PrefabForCurrentVersion; } }
-    [Singleton] public string Asset { get { return PrefabForCurrentVersion; } }
-    [Singleton] public string jeb { get { return PrefabForCurrentVersion; } }
     [Singleton] public string Name { get { return PrefabForCurrentVersion; } }
     [Singleton] public string portraitPrefab { get { return AltPrefab; } }
     [Singleton] public string Name_2 { get { return AltPrefab; } }
     [Singleton] public float OffsetY { get { return Weight; } }
-    [Singleton] public string prefabPath { get { return PrefabForCurrentVersion; } }
-    [Singleton] public float modelScale { get { return Scale; } }
     [Singleton] public int spriteDirection { get { return RequiredLevel; } }
     /// <summary>The sound of selecting or deploying it (B).</summary>
     [Singleton] public string SelectSound { get { return Variant; } }
-    [Singleton] public string jed { get { return Variant; } }
     [Singleton] public string SoundName { get { return Variant; } }
     [Singleton] public string deploySound { get { return Variant; } }
     /// <summary>How the model follows its direction: -1 as is, 0 or 1 mirrored (F).</summary>

@@ -41,13 +41,11 @@ public partial class PrefabLabelControl : Mineria.GUI.UIControl
     {
         UIObject.GetChild<UILabel>(StringTable.Get(-474624785)).text = val;
     }
+
     /// <summary>
     /// Sets the prefab path to use.
     /// </summary>
     /// <param name="val">The path to use.</param>
-    public void SetText(String val) { SetLabelText(val); }
-    public void SetLoadPrefab(String val) { SetPrefab(val); }
-
     public void SetPrefab(String val)
     {
         // Looks for the loader on the root first, then on the named child; if neither has one, the

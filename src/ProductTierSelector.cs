@@ -43,7 +43,7 @@ public sealed class ProductTierSelector : InfoRowsPanel
             // Levels are 1-based while rows are 0-based; level 0 highlights nothing.
             if (this.m_Skill.Level > 0)
             {
-                this.GetRows()[this.m_Skill.Level - 1].dws(true);
+                this.GetRows()[this.m_Skill.Level - 1].SetButtonDisabled(true);
             }
         }
     }

@@ -362,7 +362,7 @@ public class InventoryItemPanel : PrefabLabelControl, IUpdatable
 	/// </summary>
 	protected override void _DisposeInternal()
 	{
-		UpdateManager.UnregisterCallback(this, UpdateStage.Update);
+		UpdateManager.UnregisterCallback(this, UpdateStage.Second);
 		Player.Current.itemList.PropertyChanged -= OnItemListChanged;
 		ResourceHelper.DestroyAndClear(ref badgeCounter);
 		base._DisposeInternal();
@@ -399,7 +399,7 @@ public class InventoryItemPanel : PrefabLabelControl, IUpdatable
 		{
 			if (item.IsExpirable)
 			{
-				UpdateManager.RegisterCallback(this, UpdateStage.Update);
+				UpdateManager.RegisterCallback(this, UpdateStage.Second);
 			}
 			SetInfo(item.Info);
 		}
@@ -446,7 +446,7 @@ public class InventoryItemPanel : PrefabLabelControl, IUpdatable
 		string description;
 		if (effect != null)
 		{
-			description = MineriaExtensions.LimitLengthTo(effect.bzr(GetInfo()), 48);
+			description = MineriaExtensions.LimitLengthTo(effect.Format(GetInfo()), 48);
 		}
 		else
 		{
@@ -538,7 +538,7 @@ public class InventoryItemPanel : PrefabLabelControl, IUpdatable
 			{
 				child.GetChild<UILabel>(StringTable.igx(-474622543)).text = Localization.Get(StringTable.igx(-474635502));
 				base.UIObject.Grayscale(true);
-				UpdateManager.UnregisterCallback(this, UpdateStage.Update);
+				UpdateManager.UnregisterCallback(this, UpdateStage.Second);
 			}
 		}
 	}
@@ -554,7 +554,7 @@ public class InventoryItemPanel : PrefabLabelControl, IUpdatable
 			base.UIObject.GetChild(StringTable.igx(-474635519)).SetActive(false);
 			base.UIObject.Grayscale(false);
 		}
-		UpdateManager.UnregisterCallback(this, UpdateStage.Update);
+		UpdateManager.UnregisterCallback(this, UpdateStage.Second);
 	}
 }
 public sealed class LanguagePanel : UIControl

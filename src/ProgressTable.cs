@@ -15,34 +15,11 @@ public sealed class ProgressTable
 	{
 	}
 
-	public QuestStateMessage[] czj
-	{
-		get { return this.Thresholds; }
-	}
-
-	public GiftTemplate[] czk
-	{
-		get { return this.Extras; }
-	}
-
-	public int czl(long exp)
-	{
-		return this.FindTierIndexAt(exp);
-	}
-
 	/// <summary>
 	/// The rows of the event's list and its milestone thresholds, under the event panel's names.
 	/// </summary>
 	[Singleton]
 	public ResultRecord[] Items { get { return this.Bonuses; } }
-
-	[Singleton]
-	public QuestStateMessage[] Milestones { get { return this.Thresholds; } }
-
-	public float GetProgress(long exp)
-	{
-		return this.GetProgressRatio(exp);
-	}
 
 	public int GetPoints(RecordEntry current)
 	{

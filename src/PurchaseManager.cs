@@ -248,7 +248,7 @@ public sealed partial class PurchaseManager : DisposableObject, IStoreListener
             storeLogin.AddLoginCallback(new Action<UnityEngine.Store.UserInfo>(context.lfu));
             storeLogin.Initialize(Resources.Load<AppStoresSupport.AppStoreSettings>(StringTable.igx(-474622076)));
         }
-        else if (storeLogin.GetState() == StoreLoginHandler.LoginState.LoggedIn)
+        else if (storeLogin.GetState() == StoreLoginHandler.LoginState.Login)
         {
             if (!this.purchasingInitialized)
             {

@@ -64,7 +64,7 @@ public sealed class PushNotificationService : DisposableObject, IUpdatable
         if (Player.Current != null && Player.Current.MainCity != null && Player.Current.Continent != null && !Player.Current.Continent.IsTutorial && Player.Current.HasNotificationFlag(1))
         {
             System.DateTime utcNow = ServerClock.GetServerNow();
-            foreach (Building building in Player.Current.MainCity.Buildings)
+            foreach (Building building in Player.Current.MainCity.buildings)
             {
                 // Only buildings in state 0 whose upgrade finishes in the future get a reminder.
                 if (building.State == 0L && building.UpgradeReady > utcNow)
@@ -81,11 +81,11 @@ public sealed class PushNotificationService : DisposableObject, IUpdatable
                         message = string.Format(Localization.Get(StringTable.Get(-474626591)), building.Info.Name, building.Level + 1L);
                     }
                     // One id per building, so each building keeps its own reminder.
-                    PushUtility.QueuePush(PushNotificationService.GeneratePushID(StringTable.Get(-474626621), building.BuildingId.ToString(StringTable.Get(-474620922))), message, building.UpgradeReady);
+                    LocalNotifications.Schedule(PushNotificationService.GeneratePushID(StringTable.Get(-474626621), building.BuildingId.ToString(StringTable.Get(-474620922))), message, building.UpgradeReady);
                 }
                 if (building.IsTroopBoostActive(utcNow))
                 {
-                    PushUtility.QueuePush(PushNotificationService.GeneratePushID(StringTable.Get(-474626600), building.BuildingId.ToString(StringTable.Get(-474620922))), Localization.Format(StringTable.Get(-474626607), new object[]
+                    LocalNotifications.Schedule(PushNotificationService.GeneratePushID(StringTable.Get(-474626600), building.BuildingId.ToString(StringTable.Get(-474620922))), Localization.Format(StringTable.Get(-474626607), new object[]
                     {
                         building.Info.Name
                     }), building.TroopBoostEnd);
@@ -104,7 +104,7 @@ public sealed class PushNotificationService : DisposableObject, IUpdatable
                 // reminder. The array index is used as the item id.
                 if (ServerClock.GetServerNow().AddMinutes(10.0) < Player.Current.Buffs[i])
                 {
-                    PushUtility.QueuePush(PushNotificationService.GeneratePushID(StringTable.Get(-474626625), i.ToString()), TextHelper.FormatLocalized(StringTable.Get(-474626636), new object[]
+                    LocalNotifications.Schedule(PushNotificationService.GeneratePushID(StringTable.Get(-474626625), i.ToString()), TextHelper.FormatLocalized(StringTable.Get(-474626636), new object[]
                     {
                         ItemInfo.GetById(i).Name
                     }), Player.Current.Buffs[i].AddMinutes(-10.0));
@@ -122,7 +122,7 @@ public sealed class PushNotificationService : DisposableObject, IUpdatable
             {
                 string message = string.Format(Localization.Get(StringTable.Get(-474626668)), technologyInResearch.Info.Name, technologyInResearch.Level + 1);
                 // Uses a fixed id, so there is only ever one research reminder.
-                PushUtility.QueuePush(StringTable.Get(-474626446), message, technologyInResearch.UpgradeReady);
+                LocalNotifications.Schedule(StringTable.Get(-474626446), message, technologyInResearch.UpgradeReady);
             }
         }
     }
@@ -136,7 +136,7 @@ public sealed class PushNotificationService : DisposableObject, IUpdatable
             // the longest for id 17. Only the slowest of each group is reminded.
             double val = 0.0;
             double val2 = 0.0;
-            foreach (Building building in Player.Current.MainCity.Buildings)
+            foreach (Building building in Player.Current.MainCity.buildings)
             {
                 if (building.Info.Width == 2)
                 {
@@ -154,11 +154,11 @@ public sealed class PushNotificationService : DisposableObject, IUpdatable
             // A value of zero or less means nothing is running, so no push is queued.
             if (val > 0.0)
             {
-                PushUtility.QueuePush(StringTable.Get(-474626483), Localization.Get(StringTable.Get(-474626471)), utcNow.AddSeconds(val));
+                LocalNotifications.Schedule(StringTable.Get(-474626483), Localization.Get(StringTable.Get(-474626471)), utcNow.AddSeconds(val));
             }
             if (val2 > 0.0)
             {
-                PushUtility.QueuePush(StringTable.Get(-474626523), Localization.Get(StringTable.Get(-474626511)), utcNow.AddSeconds(val2));
+                LocalNotifications.Schedule(StringTable.Get(-474626523), Localization.Get(StringTable.Get(-474626511)), utcNow.AddSeconds(val2));
             }
         }
     }
@@ -176,22 +176,22 @@ public sealed class PushNotificationService : DisposableObject, IUpdatable
                     // State 5 gets a generic message, and no target check applies to it.
                     if (army.State == 5)
                     {
-                        PushUtility.QueuePush(PushNotificationService.GeneratePushID(StringTable.Get(-474621541), army.ArmyID), Localization.Get(StringTable.Get(-474626532)), army.OperationReady);
+                        LocalNotifications.Schedule(PushNotificationService.GeneratePushID(StringTable.Get(-474621541), army.ArmyID), Localization.Get(StringTable.Get(-474626532)), army.OperationReady);
                     }
                     else if (army.Target.Type != 8 || army.Target.IsOwnedByGuildMember(Player.Current))
                     {
-                        if (Player.Current.MainCity.CityId == army.Target.CityID)
+                        if (Player.Current.MainCity.Id == army.Target.CityID)
                         {
                             // An army coming home to the main city is only reported when it
                             // carries no crystal, mithril or gold.
                             if (army.Crystal == 0L && army.Mithril == 0L && army.Gold == 0L)
                             {
-                                PushUtility.QueuePush(PushNotificationService.GeneratePushID(StringTable.Get(-474621541), army.ArmyID), string.Format(Localization.Get(StringTable.Get(-474626312)), army.Name), army.OperationReady);
+                                LocalNotifications.Schedule(PushNotificationService.GeneratePushID(StringTable.Get(-474621541), army.ArmyID), string.Format(Localization.Get(StringTable.Get(-474626312)), army.Name), army.OperationReady);
                             }
                         }
                         else
                         {
-                            PushUtility.QueuePush(PushNotificationService.GeneratePushID(StringTable.Get(-474621541), army.ArmyID), string.Format(Localization.Get(StringTable.Get(-474626367)), army.Name), army.OperationReady);
+                            LocalNotifications.Schedule(PushNotificationService.GeneratePushID(StringTable.Get(-474621541), army.ArmyID), string.Format(Localization.Get(StringTable.Get(-474626367)), army.Name), army.OperationReady);
                         }
                     }
                 }
@@ -205,14 +205,14 @@ public sealed class PushNotificationService : DisposableObject, IUpdatable
     /// </summary>
     public static void ClearNotifications()
     {
-        PushUtility.QueuePush();
+        LocalNotifications.ClearAll();
     }
     
     public static void RefreshNotifications()
     {
         // This clears everything before rebuilding, so stale reminders do not stay after their
         // timers change.
-        PushUtility.QueuePush();
+        LocalNotifications.ClearAll();
         PushNotificationService.UpdateBuildingNotificaions();
         PushNotificationService.UpdateResourceNotifications();
         PushNotificationService.UpdateTechnologyNotifications();
@@ -222,7 +222,7 @@ public sealed class PushNotificationService : DisposableObject, IUpdatable
     
     protected override void _DisposeInternal()
     {
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Always);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
         _warInfo.PropertyChanged -= OnWarPropertyChanged;
     }
     
@@ -307,8 +307,8 @@ public sealed class PushNotificationService : DisposableObject, IUpdatable
             MiPush.registerPush(StringTable.Get(-474626221), StringTable.Get(-474626247));
             // Unregistering first keeps the callback from being added twice when Initialize runs
             // again.
-            UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Always);
-            UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Always);
+            UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
+            UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         }
     }
     
@@ -340,7 +340,7 @@ public sealed class PushNotificationService : DisposableObject, IUpdatable
                     }
                     _uploadingPushToken = false;
                     // The poll stops after any response, success or not.
-                    UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Always);
+                    UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
                 };
                 request.SetFailureHandler(request.GetFailureHandler() + callback);
             }

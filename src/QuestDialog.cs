@@ -175,7 +175,7 @@ public sealed partial class QuestDialog : ControlGridDialog
     {
         if (Mineria.Network.BaseResponse.SUCCESS(response))
         {
-            Player.Current.Quests = response.dga.Quests;
+            Player.Current.Quests = response.Player.Quests;
         }
     }
 
@@ -183,7 +183,7 @@ public sealed partial class QuestDialog : ControlGridDialog
     {
         if (Mineria.Network.BaseResponse.SUCCESS(response))
         {
-            Player.Current.Quests = response.dga.Quests;
+            Player.Current.Quests = response.Player.Quests;
         }
     }
 
@@ -191,7 +191,7 @@ public sealed partial class QuestDialog : ControlGridDialog
     {
         if (Mineria.Network.BaseResponse.SUCCESS(response))
         {
-            Player.Current.Quests = response.dga.Quests;
+            Player.Current.Quests = response.Player.Quests;
         }
     }
 

@@ -39,7 +39,7 @@ public sealed class QuestProgress2
             this.questIds = new string[profile.Quests.Quests.Length];
             for (int i = 0; i < profile.Quests.Quests.Length; i++)
             {
-                this.questIds[i] = profile.Quests.Quests[i].definition.jzw;
+                this.questIds[i] = profile.Quests.Quests[i].definition.label;
             }
             AppEnvironment.SavePersistent<QuestProgress2>(this, "bcc");
         }
@@ -52,7 +52,7 @@ public sealed class QuestProgress2
         {
             for (int i = 0; i < this.questIds.Length && result; i++)
             {
-                if (this.questIds[i] == quest.definition.jzw)
+                if (this.questIds[i] == quest.definition.label)
                 {
                     result = false;
                 }

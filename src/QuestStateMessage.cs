@@ -37,11 +37,5 @@ public sealed class QuestStateMessage
     [StringKey("K")]
     public LocalizedStringPhrase DescriptionPhrase;
 
-    [Singleton]
-    public GiftOffer hmq
-    {
-        get { return Category; }
-    }
-
     #endregion
 }

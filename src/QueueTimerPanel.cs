@@ -26,7 +26,7 @@ public sealed class QueueTimerPanel : PrefabLabelControl, IUpdatable
 
         IconView = new BadgeCounter(this.UIObject.GetChild("icon_name"));
 
-        Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Update);
+        Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
     }
 
     public ItemInfo GetCurrentItem()
@@ -83,7 +83,7 @@ public sealed class QueueTimerPanel : PrefabLabelControl, IUpdatable
 
     protected override void _DisposeInternal()
     {
-        Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Update);
+        Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
         ResourceHelper.DestroyAndClear<BadgeCounter>(ref IconView);
 
         base._DisposeInternal();

@@ -126,7 +126,7 @@ public sealed class ReferralGiftDialog : ItemListDialog2
 				serverRequest.WithRequest(request).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(delegate
 				{
 					// The blocking dialog is closed here, in the failure handler.
-					blockingDialog.Close();
+					blockingDialog.CloseDialog();
 				}));
 			}
 			else

@@ -177,7 +177,7 @@ internal sealed class ReferralGiftPanel : UIControl
         {
             // When gifts exist for a player, the first gift's CreatedAt becomes that row's
             // registration time used for sorting. Players with no gifts keep their existing value.
-            var refItems = Player.Current.Gifts.QueryGiftsByUser(items[i].Id);
+            var refItems = Player.Current.Gifts.GetReferralRewardsByUser(items[i].Id);
             if(refItems != null && refItems.Length > 0)
             {
                 items[i].registeredAt = refItems[0].CreatedAt;

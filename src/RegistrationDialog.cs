@@ -33,7 +33,7 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 		if (!string.IsNullOrEmpty(Player.Current.referralCode))
 		{
 			nameInput.GetInput().value = Player.Current.referralCode;
-			nameInput.SetState(InputStatusIndicator.IndicatorState.OK);
+			nameInput.SetState(InputStatusIndicator.IndicatorState.Correct);
 		}
 		sprDevIDCollider = widget.GetChild<Collider>(StringTable.igx(-474624138), StringTable.igx(-474624505));
 		sprDevID = widget.GetChild<UISprite>(StringTable.igx(-474624138), StringTable.igx(-474624505));
@@ -68,12 +68,12 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 		// the time has passed.
 		if (time > DateTime.UtcNow)
 		{
-			UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Default);
+			UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
 		}
 	}
 	protected override void _DisposeInternal()
 	{
-		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 		ResourceHelper.DestroyAndClear(ref nameInput);
 		ResourceHelper.DestroyAndClear(ref txtNewUser);
 		ResourceHelper.DestroyAndClear(ref txtConfirmUser);
@@ -84,12 +84,12 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 	{
 		if (!string.IsNullOrEmpty(txtConfirmUser.GetInput().value))
 		{
-			txtConfirmUser.SetState(InputStatusIndicator.IndicatorState.Validate);
+			txtConfirmUser.SetState(InputStatusIndicator.IndicatorState.Verifying);
 			// The first field must hold at least 6 characters. The second field must equal the
 			// first.
 			if (!string.IsNullOrEmpty(txtConfirmUser.GetInput().value) && txtConfirmUser.GetInput().value.Length >= 6)
 			{
-				txtConfirmUser.SetState(InputStatusIndicator.IndicatorState.OK);
+				txtConfirmUser.SetState(InputStatusIndicator.IndicatorState.Correct);
 			}
 			else
 			{
@@ -103,10 +103,10 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 		}
 		if (!string.IsNullOrEmpty(txtConfirmPass.GetInput().value))
 		{
-			txtConfirmPass.SetState(InputStatusIndicator.IndicatorState.Validate);
+			txtConfirmPass.SetState(InputStatusIndicator.IndicatorState.Verifying);
 			if (!string.IsNullOrEmpty(txtConfirmPass.GetInput().value) && txtConfirmPass.GetInput().value == txtConfirmUser.GetInput().value)
 			{
-				txtConfirmPass.SetState(InputStatusIndicator.IndicatorState.OK);
+				txtConfirmPass.SetState(InputStatusIndicator.IndicatorState.Correct);
 			}
 			else
 			{
@@ -134,7 +134,7 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 			{
 				EnableSendButton();
 				lblDevID.text = Localization.Get(StringTable.igx(-474632082));
-				UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+				UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 			}
 		}
 	}
@@ -161,7 +161,7 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 		context.Owner = this;
 		if (!string.IsNullOrEmpty(context.Input.GetInput().value))
 		{
-			context.Input.SetState(InputStatusIndicator.IndicatorState.Validate);
+			context.Input.SetState(InputStatusIndicator.IndicatorState.Verifying);
 			// Whitespace is removed before the filter check and the request. The server receives
 			// the value trimmed and lowercased.
 			context.Input.GetInput().value = MineriaExtensions.RemoveWhitespace(context.Input.GetInput().value);
@@ -218,7 +218,7 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 		context.Owner = this;
 		if (!string.IsNullOrEmpty(context.Input.GetInput().value))
 		{
-			context.Input.SetState(InputStatusIndicator.IndicatorState.Validate);
+			context.Input.SetState(InputStatusIndicator.IndicatorState.Verifying);
 			context.Input.GetInput().value = MineriaExtensions.RemoveWhitespace(context.Input.GetInput().value);
 			new CheckNameRequest().WithRequest(new PlayerActionRequest()
 			{
@@ -244,13 +244,13 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 		// OnSendResponse), and all four fields must be non-empty and in the OK state.
 		if (Player.Current.secondaryId == null && Player.Current.referralCode != null)
 		{
-			if (!string.IsNullOrEmpty(nameInput.GetInput().value) && nameInput.GetState() == InputStatusIndicator.IndicatorState.OK)
+			if (!string.IsNullOrEmpty(nameInput.GetInput().value) && nameInput.GetState() == InputStatusIndicator.IndicatorState.Correct)
 			{
-				if (!string.IsNullOrEmpty(txtNewUser.GetInput().value) && txtNewUser.GetState() == InputStatusIndicator.IndicatorState.OK)
+				if (!string.IsNullOrEmpty(txtNewUser.GetInput().value) && txtNewUser.GetState() == InputStatusIndicator.IndicatorState.Correct)
 				{
-					if (!string.IsNullOrEmpty(txtConfirmUser.GetInput().value) && txtConfirmUser.GetState() == InputStatusIndicator.IndicatorState.OK)
+					if (!string.IsNullOrEmpty(txtConfirmUser.GetInput().value) && txtConfirmUser.GetState() == InputStatusIndicator.IndicatorState.Correct)
 					{
-						if (!string.IsNullOrEmpty(txtConfirmPass.GetInput().value) && txtConfirmPass.GetState() == InputStatusIndicator.IndicatorState.OK)
+						if (!string.IsNullOrEmpty(txtConfirmPass.GetInput().value) && txtConfirmPass.GetState() == InputStatusIndicator.IndicatorState.Correct)
 						{
 							RegisterContext context = new RegisterContext();
 							context.Owner = this;
@@ -306,7 +306,7 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 		{
 			if (!Owner._isDisposed)
 			{
-				Input.SetState(BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.OK : InputStatusIndicator.IndicatorState.Error);
+				Input.SetState(BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error);
 			}
 		}
 	}
@@ -319,7 +319,7 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 		{
 			if (!Owner._isDisposed)
 			{
-				Input.SetState(BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.OK : InputStatusIndicator.IndicatorState.Error);
+				Input.SetState(BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error);
 			}
 		}
 	}

@@ -19,13 +19,13 @@ public sealed class ReinforcementPanel : Mineria.GUI.UIControl
         _rewardList.ViewSize = AppEnvironment.GetManualScreenSize() - new UnityEngine.Vector2(580f, 128f);
         // The gift caption is only rewritten when a format string is present; the localize
         // component is disabled first so it cannot overwrite the formatted text with its own key.
-        if (!string.IsNullOrEmpty(timedEvent.TimeOffsets.lub))
+        if (!string.IsNullOrEmpty(timedEvent.TimeOffsets.Alias))
         {
             var giftCount = 0;
             // With no gift array the caption still shows, formatted with a count of zero.
-            if (_event.TimeOffsets.lts.czj != null)
+            if (_event.TimeOffsets.Rules.Thresholds != null)
             {
-                giftCount = _event.TimeOffsets.lts.czj.Length;
+                giftCount = _event.TimeOffsets.Rules.Thresholds.Length;
             }
 
             MineriaExtensions.GetChild<UILocalize>(UIObject, new object[]
@@ -39,7 +39,7 @@ public sealed class ReinforcementPanel : Mineria.GUI.UIControl
                 StringTable.igx(-474639639),
                 StringTable.igx(-474639868),
                 StringTable.igx(-474639621)
-            }).text = Localization.Format(timedEvent.TimeOffsets.lub, new object[] { giftCount });
+            }).text = Localization.Format(timedEvent.TimeOffsets.Alias, new object[] { giftCount });
         }
 
         // A closed or expired event is never fetched again: priority 2 shows whatever rewards it
@@ -172,7 +172,7 @@ public sealed class ReinforcementPanel : Mineria.GUI.UIControl
     {
         // Offers are looked up by a 1-based position, so the first row asks for offer 1; a missing
         // offer makes the click do nothing.
-        var offer = _event.TimeOffsets.luc(item.Index + 1);
+        var offer = _event.TimeOffsets.FindRuleForLevel(item.Index + 1);
         if (offer == null)
         {
             return;
@@ -183,7 +183,7 @@ public sealed class ReinforcementPanel : Mineria.GUI.UIControl
 
     private void OnGuildGiftClicked(GuildGiftListItem item)
     {
-        var offer = _event.TimeOffsets.luc(item.Index + 1);
+        var offer = _event.TimeOffsets.FindRuleForLevel(item.Index + 1);
         if (offer == null)
         {
             return;

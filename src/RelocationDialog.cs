@@ -161,7 +161,7 @@ public sealed partial class RelocationDialog : Mineria.GUI.UIDialog, Mineria.GUI
             else
             {
                 _relocateCounter.gameObject.SetActive(false);
-                UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Standard);
+                UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
             }
         }
     }
@@ -191,7 +191,7 @@ public sealed partial class RelocationDialog : Mineria.GUI.UIDialog, Mineria.GUI
     /// </summary>
     protected override void _DestroyDialog()
     {
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Standard);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 
         ResourceHelper.DestroyAndClear(ref _alert);
         base._DestroyDialog();
@@ -247,7 +247,7 @@ public sealed partial class RelocationDialog : Mineria.GUI.UIDialog, Mineria.GUI
             {
                 label.text = response.Event.Counts[Player.Current.Faction].ToString("N0");
                 owner._relocateCounterStart = response.Event.Timestamp;
-                UpdateManager.RegisterCallback(owner, UpdateManager.UpdateStage.Standard);
+                UpdateManager.RegisterCallback(owner, UpdateManager.UpdateStage.Second);
             }
         }
     }

@@ -35,7 +35,7 @@ public sealed class ReportDialog : UIDialog
 		// The count label is filled before the saved draft is loaded, so it shows the empty
 		// field's length until the text next changes.
 		m_countLabel.text = string.Format(StringTable.Get(-474635017), m_chatTextInput.value.Length, m_chatTextInput.characterLimit);
-		m_nameLabel.text = FormatSubject(report.Subject).LimitLengthTo(40);
+		m_nameLabel.text = FormatSubject(report.Title).LimitLengthTo(40);
 		m_messageLabel.text = string.Format(StringTable.Get(-474670309), Localization.Get(StringTable.Get(-474648261)), m_report.Content.LimitLengthTo(50).Replace('\r', ' ').Replace('\n', ' '));
 		m_lordNameplate.SetLordInfo(m_report.Sender);
 		m_chatTextInput.value = UnityEngine.PlayerPrefs.GetString("chatSayingText", string.Empty);
@@ -75,7 +75,7 @@ public sealed class ReportDialog : UIDialog
 				{
 					Target = new ArmyData()
 					{
-						Subject = FormatSubject(m_report.Subject),
+						Title = FormatSubject(m_report.Title),
 						Content = m_chatTextInput.value,
 						Sender = m_report.Sender
 					}

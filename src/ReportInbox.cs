@@ -439,11 +439,6 @@ public sealed class ReportInbox : ObservableEntity
 		return null;
 	}
 
-	public Army GetArmyAt(string continentId, int x, int y, bool ownOnly)
-	{
-		return GetArmy(continentId, x, y, ownOnly);
-	}
-
 	/// <summary>
 	/// True while an army of others attacks the city's tile.
 	/// </summary>

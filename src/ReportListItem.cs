@@ -182,7 +182,7 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 			(this.alertLabel as UnityEngine.Component).gameObject.SetActive(false);
 			if(message.Sender!=null) {
 				// Elapsed time since the report, measured against the server clock.
-				this.timeLabel.text=string.Format(Localization.Get("SL_ASSET_WORDS_AGO_FORMAT_PARAM"), TextHelper.FormatDuration(ServerClock.GetServerNow()-message.Sender.gqv));
+				this.timeLabel.text=string.Format(Localization.Get("SL_ASSET_WORDS_AGO_FORMAT_PARAM"), TextHelper.FormatDuration(ServerClock.GetServerNow()-message.Sender.BattleTime));
 			}
 			bool highlight;
 			highlight=message.IsSelected;
@@ -201,11 +201,11 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 					format=Localization.Get("SL_CHAT_NOTIFICATION_ENEMY_WAS_ATTACKED_FORMAT");
 					nameWithShortCode=message.Sender.Defender.NameWithShortCode;
 					// Tile type 0 is shown by the water name instead of a region name.
-					if(message.Sender.gqq.Type==0) {
+					if(message.Sender.Cell.Type==0) {
 						tileName=Localization.Get("SL_WORLD_CHAT_TILE_NAME_WATER");
 					}
  else {
-						tileName=message.Sender.gqq.NameWithRegion;
+						tileName=message.Sender.Cell.NameWithRegion;
 					}
 					label.text=string.Format(format, nameWithShortCode, tileName);
 					(this.subtitleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(64f, 0f, 0f);
@@ -213,17 +213,17 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 					(this.subtitleLabel as UnityEngine.MonoBehaviour).GetChild<UISprite>("PROFILE_FACTION_SYMBOL").spriteName=message.Sender.Defender.FactionSymbol;
 				}
  else {
-					this.subtitleLabel.text=message.Sender.gqq.NameWithRegion;
+					this.subtitleLabel.text=message.Sender.Cell.NameWithRegion;
 					(this.subtitleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(8f, 0f, 0f);
 					(this.subtitleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(false);
 				}
 				this.subtitleLabel.text=string.Format("[504E18]{0}", this.subtitleLabel.text);
-				this.titleLabel.text=string.Format(Localization.Get("SL_UI_AT_COORDS_FORMAT"), message.Sender.grb);
+				this.titleLabel.text=string.Format(Localization.Get("SL_UI_AT_COORDS_FORMAT"), message.Sender.DefenderName);
 				(this.titleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(8f, 52f, 0f);
 				(this.titleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(false);
 				this.resultLabel.text=message.Sender.CurrentUserReportResultString;
 				(this.resultLabel as UnityEngine.Component).gameObject.SetActive(true);
-				this.ShowStats(message.Sender.gqw, message.Sender.gqx, message.Sender.gqy, SH.Model.Troop.CalculateUnitCount(message.Sender.grc), SH.Model.Troop.CalculateUnitCount(message.Sender.grl), message.IsRevivable);
+				this.ShowStats(message.Sender.AttackerGold, message.Sender.DefenderGold, message.Sender.LootGold, SH.Model.Troop.CalculateUnitCount(message.Sender.AttackerSentTroops), SH.Model.Troop.CalculateUnitCount(message.Sender.DefenderRemainingTroops), message.IsRevivable);
 				if(message.Sender.AttackerPoints>0L) {
 					this.pointsRoot.SetActive(true);
 					this.pointsRoot.GetChild<UISprite>("TILE_POINTS_ICON").spriteName=message.Sender.BattlePointsIcon;
@@ -234,20 +234,20 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 				}
 				break;
 			case 2:
-				this.titleLabel.text=string.Format("[504E18]{0}", message.Sender.gqt.NameWithShortCode);
+				this.titleLabel.text=string.Format("[504E18]{0}", message.Sender.DefenderLord.NameWithShortCode);
 				(this.titleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(64f, 52f, 0f);
 				(this.titleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(true);
-				(this.titleLabel as UnityEngine.MonoBehaviour).GetChild<UISprite>("PROFILE_FACTION_SYMBOL").spriteName=message.Sender.gqt.FactionSymbol;
+				(this.titleLabel as UnityEngine.MonoBehaviour).GetChild<UISprite>("PROFILE_FACTION_SYMBOL").spriteName=message.Sender.DefenderLord.FactionSymbol;
 				UILabel attackedLabel;
 				string attackedFormat;
 				string nameWithRegion;
 				attackedLabel=this.subtitleLabel;
 				attackedFormat=Localization.Get("SL_CHAT_NOTIFICATION_YOU_WERE_UNDER_ATTACK_FORMAT");
-				if(message.Sender.gqq.Type==0) {
+				if(message.Sender.Cell.Type==0) {
 					nameWithRegion=Localization.Get("SL_WORLD_CHAT_TILE_NAME_WATER");
 				}
  else {
-					nameWithRegion=message.Sender.gqq.NameWithRegion;
+					nameWithRegion=message.Sender.Cell.NameWithRegion;
 				}
 				attackedLabel.text=string.Format(attackedFormat, nameWithRegion);
 				(this.subtitleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(8f, 0f, 0f);
@@ -256,7 +256,7 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 				(this.resultLabel as UnityEngine.Component).gameObject.SetActive(true);
 				// The defender's view negates the three stats, so an attacker's gains show as the
 				// defender's losses.
-				this.ShowStats(message.Sender.gqw*-1L, message.Sender.gqx*-1L, message.Sender.gqy*-1L, SH.Model.Troop.CalculateUnitCount(message.Sender.grd), SH.Model.Troop.CalculateUnitCount(message.Sender.grm), message.IsRevivable);
+				this.ShowStats(message.Sender.AttackerGold*-1L, message.Sender.DefenderGold*-1L, message.Sender.LootGold*-1L, SH.Model.Troop.CalculateUnitCount(message.Sender.DefenderSentTroops), SH.Model.Troop.CalculateUnitCount(message.Sender.AttackerRemainingTroops), message.IsRevivable);
 				if(message.Sender.DefenderPoints>0L) {
 					this.pointsRoot.SetActive(true);
 					this.pointsRoot.GetChild<UISprite>("TILE_POINTS_ICON").spriteName=message.Sender.BattlePointsIcon;
@@ -273,10 +273,10 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 				this.statsRoot.SetActive(false);
 				(this.alertLabel as UnityEngine.Component).gameObject.SetActive(true);
 				// The key is used as the format string itself, not looked up through Localization.
-				this.alertLabel.text=string.Format("SL_CHAT_NOTIFICATION_UNDER_ATTACK_AT_COORDS_FORMAT", message.Sender.gqq.Coords);
+				this.alertLabel.text=string.Format("SL_CHAT_NOTIFICATION_UNDER_ATTACK_AT_COORDS_FORMAT", message.Sender.Cell.Coords);
 				// The row shows the attacker's layout or the defender's layout depending on this
 				// check against the current player.
-				if(message.Sender.grw(Player.Current)) {
+				if(message.Sender.IsPlayerDefender(Player.Current)) {
 					if(message.Sender.Defender!=null) {
 						UILabel enemyLabel;
 						string enemyFormat;
@@ -285,11 +285,11 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 						enemyLabel=this.subtitleLabel;
 						enemyFormat=Localization.Get("SL_CHAT_NOTIFICATION_ENEMY_WAS_ATTACKED_FORMAT");
 						defenderName=message.Sender.Defender.NameWithShortCode;
-						if(message.Sender.gqq.Type==0) {
+						if(message.Sender.Cell.Type==0) {
 							tileName=Localization.Get("SL_WORLD_CHAT_TILE_NAME_WATER");
 						}
  else {
-							tileName=message.Sender.gqq.NameWithRegion;
+							tileName=message.Sender.Cell.NameWithRegion;
 						}
 						enemyLabel.text=string.Format(enemyFormat, defenderName, tileName);
 						(this.subtitleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(64f, 0f, 0f);
@@ -297,30 +297,30 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 						(this.subtitleLabel as UnityEngine.MonoBehaviour).GetChild<UISprite>("PROFILE_FACTION_SYMBOL").spriteName=message.Sender.Defender.FactionSymbol;
 					}
  else {
-						this.subtitleLabel.text=message.Sender.gqq.NameWithRegion;
+						this.subtitleLabel.text=message.Sender.Cell.NameWithRegion;
 						(this.subtitleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(8f, 0f, 0f);
 						(this.subtitleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(false);
 					}
 					this.subtitleLabel.text=string.Format("[504E18]{0}", this.subtitleLabel.text);
-					this.titleLabel.text=string.Format(Localization.Get("SL_UI_AT_COORDS_FORMAT"), message.Sender.grb);
+					this.titleLabel.text=string.Format(Localization.Get("SL_UI_AT_COORDS_FORMAT"), message.Sender.DefenderName);
 					(this.titleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(8f, 52f, 0f);
 					(this.titleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(false);
 				}
  else {
-					this.titleLabel.text=string.Format("[504E18]{0}", message.Sender.gqt.NameWithShortCode);
+					this.titleLabel.text=string.Format("[504E18]{0}", message.Sender.DefenderLord.NameWithShortCode);
 					(this.titleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(64f, 52f, 0f);
 					(this.titleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(true);
-					(this.titleLabel as UnityEngine.MonoBehaviour).GetChild<UISprite>("PROFILE_FACTION_SYMBOL").spriteName=message.Sender.gqt.FactionSymbol;
+					(this.titleLabel as UnityEngine.MonoBehaviour).GetChild<UISprite>("PROFILE_FACTION_SYMBOL").spriteName=message.Sender.DefenderLord.FactionSymbol;
 					UILabel attackingLabel;
 					string attackingFormat;
 					string attackedTileName;
 					attackingLabel=this.subtitleLabel;
 					attackingFormat=Localization.Get("SL_CHAT_NOTIFICATION_ENEMY_IS_ATTACKING_FORMAT");
-					if(message.Sender.gqq.Type==0) {
+					if(message.Sender.Cell.Type==0) {
 						attackedTileName=Localization.Get("SL_WORLD_CHAT_TILE_NAME_WATER");
 					}
  else {
-						attackedTileName=message.Sender.gqq.NameWithRegion;
+						attackedTileName=message.Sender.Cell.NameWithRegion;
 					}
 					attackingLabel.text=string.Format(attackingFormat, attackedTileName);
 					(this.subtitleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(8f, 0f, 0f);

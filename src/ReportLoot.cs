@@ -8,6 +8,5 @@ public sealed class ReportLoot
     [StringKey("B")]
     public SH.Model.Item[] Items;
 
-    [Singleton] public SH.Model.Item[] gsb { get { return Items; } }
     [Singleton] public long ShardCount { get { return Amount; } }
 }

@@ -19,7 +19,7 @@ public sealed class ResourceCollectAction : MapCellControl {
       // Make sure that target is not our own
       if (!GetSelectedCell().IsOwnedBy(Player.Current)) {
         // Make sure that not in preservation zone
-        if (GetSelectedCell().Continent.IsCurrentlyOpenForWar && !GetSelectedCell().Continent.IsWorldMap && !GetSelectedCell().Continent.nvk(GetSelectedCell().X, GetSelectedCell().Y)) {
+        if (GetSelectedCell().Continent.IsCurrentlyOpenForWar && !GetSelectedCell().Continent.IsWorldMap && !GetSelectedCell().Continent.IsNearAreaCenter(GetSelectedCell().X, GetSelectedCell().Y)) {
           // Make sure arena is standard.
           if (!GetSelectedCell().IsInsideArena || GetSelectedCell().IsInsideOpenArena) {
             // Make sure target is a free resource
@@ -35,7 +35,7 @@ public sealed class ResourceCollectAction : MapCellControl {
     // With buff 0 active against a collision target, the player first confirms a chained
     // collection.
     if (Player.Current.IsBuffActive(0, ServerClock.GetServerNow()) && GetSelectedCell().IsCollisionTarget) {
-      ConfirmDialog2.leg(Localization.Get("COLLECT_RESOURCE_TITLE"), string.Format(Localization.Get("COLLECT_RESOURCE_CHAIN"), TextHelper.FormatDurationAs(System.TimeSpan.FromSeconds(GameSettings2.Current.SessionLifetimeSeconds), TextHelper.DurationFormat.S))).leg(OnConfirmResult);
+      ConfirmDialog2.CreateConfirmDialog(Localization.Get("COLLECT_RESOURCE_TITLE"), string.Format(Localization.Get("COLLECT_RESOURCE_CHAIN"), TextHelper.FormatDurationAs(System.TimeSpan.FromSeconds(GameSettings2.Current.SessionLifetimeSeconds), TextHelper.DurationFormat.S))).AddSelectionHandler(OnConfirmResult);
     } else {
       dialog.SecondaryDialog = ArmyListDialog2.CreateArmyListDialog(GetSelectedCell(), dialog.LightDismissLayer, false);
     }

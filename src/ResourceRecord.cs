@@ -31,8 +31,6 @@ public sealed class ResourceRecord
     /// The names the events bar reads: title key (F), icon (E), icon size (B by C) and order (H).
     /// </summary>
     [Singleton] public string TitleKey { get { return Label; } }
-    [Singleton] public string IconName { get { return Icon; } }
     [Singleton] public int IconWidth { get { return Tier; } }
     [Singleton] public int IconHeight { get { return Count; } }
-    [Singleton] public int SortIndex { get { return Order; } }
 }

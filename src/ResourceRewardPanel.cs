@@ -49,11 +49,11 @@ public sealed class ResourceRewardPanel : DisposableObject
 	{
 		ClearEntries();
 		LordListEntry entry = null;
-		if (rewardData.unitTemplate.GoldCost > 0L)
+		if (rewardData.unitTemplate.Gold > 0L)
 		{
 			entry = new LordListEntry(container.gameObject);
 			entry.SetName(Localization.Get(StringTable.Get(-474650743)) + StringTable.Get(-474651054));
-			entry.SetDescription(rewardData.unitTemplate.GoldCost.ToString(StringTable.Get(-474631807)));
+			entry.SetDescription(rewardData.unitTemplate.Gold.ToString(StringTable.Get(-474631807)));
 			entry.GetIcon().spriteName = StringTable.Get(-474651160);
 			entry.GetIcon().width = 88;
 			entry.GetIcon().height = 84;
@@ -79,11 +79,11 @@ public sealed class ResourceRewardPanel : DisposableObject
 			entry.GetIcon().height = 84;
 			entries.Add(entry);
 		}
-		if (rewardData.unitTemplate.TrainTime > 0L)
+		if (rewardData.unitTemplate.Tokens > 0L)
 		{
 			entry = new LordListEntry(container.gameObject);
 			entry.SetName(Localization.Get(StringTable.Get(-474650583)));
-			entry.SetDescription(TextHelper.FormatSeconds((float)rewardData.unitTemplate.TrainTime));
+			entry.SetDescription(TextHelper.FormatSeconds((float)rewardData.unitTemplate.Tokens));
 			entry.GetIcon().spriteName = StringTable.Get(-474650573);
 			// The time and space icons use their own sizes, not 88x84.
 			entry.GetIcon().width = 48;

@@ -29,12 +29,6 @@ sealed public class ResourceShortageDialog : UIDialog
 		return ResourceShortageDialog.CreateDialog<ResourceShortageDialog>(GameViewHelper.GetRootObject(), amc.igx(-474659581), (object)d);
 	}
 
-	public static ResourceShortageDialog ica(long d) { return Open(d); }
-	public static ResourceShortageDialog OpenCostRequest(long d) { return Open(d); }
-	public void ica(Action seen) { AddCloseListener(seen); }
-	public void OnOk(Action seen) { AddCloseListener(seen); }
-	public void AddConfirmedHandler(Action seen) { AddCloseListener(seen); }
-
 	private void OnBtnClaim(UnityEngine.GameObject obj)
     {
 		// Claim does nothing unless a listener is registered; the dialog is closed before the

@@ -92,19 +92,19 @@ public sealed class ResourceStock : DisposableObject
 						if (category == 4)
 						{
 							key = 30;
-							val = info.Sprite.Level;
+							val = info.Sprite.MinimumLevel;
 						}
 					}
 					else
 					{
 						key = 11;
-						val = info.Sprite.Level;
+						val = info.Sprite.MinimumLevel;
 					}
 				}
 				else
 				{
 					key = 1;
-					val = info.Sprite.Level;
+					val = info.Sprite.MinimumLevel;
 				}
 				if (dictionary.ContainsKey(key))
 				{

@@ -76,16 +76,16 @@ public sealed class RewardPreviewPanel : DisposableObject {
 
 		// The first badge is always the building requirement; its met flag comes from the main
 		// city's check for that building and level.
-		MapObjectData building = FormationTable.Current.GetCell(mCurrentInfo.category.lrs, mCurrentInfo.category.lrt);
-		_AddBadge(string.Format(Localization.Get(StringTable.igx(-474651298)), building.Name, mCurrentInfo.category.lrt),
-			Player.Current.MainCity.dzo(mCurrentInfo.category.lrs, mCurrentInfo.category.lrt),
+		MapObjectData building = FormationTable.Current.GetCell(mCurrentInfo.category.Bonus, mCurrentInfo.category.Reward);
+		_AddBadge(string.Format(Localization.Get(StringTable.igx(-474651298)), building.Name, mCurrentInfo.category.Reward),
+			Player.Current.MainCity.CheckSelfCondition(mCurrentInfo.category.Bonus, mCurrentInfo.category.Reward),
 			StringTable.igx(-474651381), 88, 84);
 
 		// Prerequisites may be null, meaning no technology requirements.
 		if (mCurrentInfo.prerequisites != null) {
 			for (int i = 0; i < mCurrentInfo.prerequisites.Length; i++) {
-				Technology required = UnitLayoutData.Current.GetUnit(mCurrentInfo.prerequisites[i].cso, mCurrentInfo.prerequisites[i].csp);
-				_AddBadge(string.Format(Localization.Get(StringTable.igx(-474651298)), required.Name, mCurrentInfo.prerequisites[i].csp),
+				Technology required = UnitLayoutData.Current.GetUnit(mCurrentInfo.prerequisites[i].FirstValue, mCurrentInfo.prerequisites[i].SecondValue);
+				_AddBadge(string.Format(Localization.Get(StringTable.igx(-474651298)), required.Name, mCurrentInfo.prerequisites[i].SecondValue),
 					BuildingSlot.IsRequirementMet(Player.Current.Technologies, mCurrentInfo.prerequisites[i]),
 					StringTable.igx(-474651368), 64, 60);
 			}
@@ -93,19 +93,19 @@ public sealed class RewardPreviewPanel : DisposableObject {
 
 		// Resource badges appear only for positive costs and show as met when the city's available
 		// amount covers the cost.
-		if (mCurrentInfo.category.lrp > 0) {
-			_AddBadge(mCurrentInfo.category.lrp.ToString(StringTable.igx(-474631807)),
-				Player.Current.MainCity.CrystalAvailable >= mCurrentInfo.category.lrp,
+		if (mCurrentInfo.category.Crystal > 0) {
+			_AddBadge(mCurrentInfo.category.Crystal.ToString(StringTable.igx(-474631807)),
+				Player.Current.MainCity.CrystalAvailable >= mCurrentInfo.category.Crystal,
 				StringTable.igx(-474651160), 88, 84);
 		}
-		if (mCurrentInfo.category.lrq > 0) {
-			_AddBadge(mCurrentInfo.category.lrq.ToString(StringTable.igx(-474631807)),
-				Player.Current.MainCity.MithrilAvailable >= mCurrentInfo.category.lrq,
+		if (mCurrentInfo.category.Mithril > 0) {
+			_AddBadge(mCurrentInfo.category.Mithril.ToString(StringTable.igx(-474631807)),
+				Player.Current.MainCity.MithrilAvailable >= mCurrentInfo.category.Mithril,
 				StringTable.igx(-474651151), 88, 84);
 		}
-		if (mCurrentInfo.category.lru > 0) {
-			_AddBadge(mCurrentInfo.category.lru.ToString(StringTable.igx(-474631807)),
-				Player.Current.MainCity.GoldAvailable >= mCurrentInfo.category.lru,
+		if (mCurrentInfo.category.Gold > 0) {
+			_AddBadge(mCurrentInfo.category.Gold.ToString(StringTable.igx(-474631807)),
+				Player.Current.MainCity.GoldAvailable >= mCurrentInfo.category.Gold,
 				StringTable.igx(-474651170), 88, 84);
 		}
 

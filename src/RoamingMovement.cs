@@ -17,7 +17,7 @@ public sealed class RoamingMovement : MapUnit {
 		SpeedOverride = speed;
 		mTarget = target;
 
-		MapView.dzo(new EventHandler(_OnMapChanged));
+		MapView.RegisterLayoutChanged(new EventHandler(_OnMapChanged));
 		_MoveToTarget();
 	}
 
@@ -41,7 +41,7 @@ public sealed class RoamingMovement : MapUnit {
 
 	protected override void _DisposeInternal() {
 		if (MapView != null)
-			MapView.dzp(new EventHandler(_OnMapChanged));
+			MapView.UnregisterLayoutChanged(new EventHandler(_OnMapChanged));
 
 		base._DisposeInternal();
 	}
@@ -59,17 +59,17 @@ public sealed class RoamingMovement : MapUnit {
 		// Picks one of two sides at random, half the footprint below or left of the target's
 		// position, so units spread around the building.
 		if (UnityEngine.Random.Range(0, 2) == 0) {
-			Point point = new Point { X = mTarget.X, Y = mTarget.Y - mTarget.Info.Footprint.lum / 2 };
+			Point point = new Point { X = mTarget.X, Y = mTarget.Y - mTarget.Info.Footprint.Price / 2 };
 			if (FindPath(point, MapView.Grid)) {
 				// The final waypoint is 0.2 past the path end toward the building, and is added
 				// only when a path was found.
-				Waypoints.Add(new Fix64Point((float)mTarget.X, mTarget.Y - mTarget.Info.Footprint.lum / 2 + 0.2f));
+				Waypoints.Add(new Fix64Point((float)mTarget.X, mTarget.Y - mTarget.Info.Footprint.Price / 2 + 0.2f));
 				AdvanceWaypoint();
 			}
 		} else {
-			Point point = new Point { X = mTarget.X - mTarget.Info.Footprint.lum / 2, Y = mTarget.Y };
+			Point point = new Point { X = mTarget.X - mTarget.Info.Footprint.Price / 2, Y = mTarget.Y };
 			if (FindPath(point, MapView.Grid)) {
-				Waypoints.Add(new Fix64Point(mTarget.X - mTarget.Info.Footprint.lum / 2 + 0.2f, (float)mTarget.Y));
+				Waypoints.Add(new Fix64Point(mTarget.X - mTarget.Info.Footprint.Price / 2 + 0.2f, (float)mTarget.Y));
 				AdvanceWaypoint();
 			}
 		}

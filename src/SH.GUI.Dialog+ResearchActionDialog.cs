@@ -1,11 +1,11 @@
 public sealed class TechnologyResearchButton : ClickableControl {
     public TechnologyResearchButton(UnityEngine.GameObject root, BuildingDialog parentDialog) : base(StringTable.igx(-474630483), root, parentDialog) {
         UILabel component = MineriaExtensions.FindChildComponentByName<UILabel>(UIObject, StringTable.igx(-474622701));
-        // The gem cost comes from ngp at the current server time, or 0 when nothing is
+        // The gem cost comes from GetRemainingSeconds at the current server time, or 0 when nothing is
         // researching. It is computed once at construction and not refreshed.
         long num;
         if (Player.Current.TechnologyInResearch != null) {
-            num = Player.Current.TechnologyInResearch.ngp(ServerClock.GetServerNow());
+            num = Player.Current.TechnologyInResearch.GetRemainingSeconds(ServerClock.GetServerNow());
         } else {
             num = 0L;
         }
@@ -23,16 +23,16 @@ public sealed class TechnologyResearchButton : ClickableControl {
     }
 
     protected override bool CanActivate() {
-        // Offered only on building type 10 that is not upgrading, when the target's dxz is 0 and a
+        // Offered only on building type 10 that is not upgrading, when the target's state is 0 and a
         // research is in progress.
-        return GetSourceData() != null && GetSourceData().BuildingType == 10L && !GetSourceData().IsUpgrading && ResolveTarget().dxz == 0 && Player.Current.TechnologyInResearch != null;
+        return GetSourceData() != null && GetSourceData().BuildingType == 10L && !GetSourceData().IsUpgrading && ResolveTarget().state == 0 && Player.Current.TechnologyInResearch != null;
     }
 
     protected override void OnActivated() {
         // Research can end between building the button and clicking it, so null is checked again
         // here.
         if (Player.Current.TechnologyInResearch != null) {
-            ResolveTarget().dzr(Player.Current, GetSourceData(), Player.Current.TechnologyInResearch.cps);
+            ResolveTarget().SpeedUpTechnology(Player.Current, GetSourceData(), Player.Current.TechnologyInResearch.BuildingId);
         }
     }
 }

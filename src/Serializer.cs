@@ -40,16 +40,7 @@ public sealed class ItemEffect
         get { return Kind; }
     }
 
-    public int Type
-    {
-        get { return Kind; }
-    }
-
     public int ObjectID
-    {
-        get { return Value; }
-    }
-    public float FloatValue
     {
         get { return Value; }
     }
@@ -59,29 +50,9 @@ public sealed class ItemEffect
         get { return Value; }
     }
 
-    public int bzp
-    {
-        get { return Value; }
-    }
-
-    public string bzq
-    {
-        get { return Text; }
-    }
-
     public static string GetKindName(int argEventType)
     {
         return LookupKey(argEventType);
-    }
-
-    public string Describe(ItemData argItem)
-    {
-        return Format(argItem);
-    }
-
-    public string bzr(ItemData argItem)
-    {
-        return Format(argItem);
     }
 
     public static string LookupKey(int argEventType)
@@ -348,15 +319,12 @@ public sealed class JsonHelper
         return GetInstance().DeserializeGeneric(argS);
     }
 
-    // The names other callers use for the members above.
-    public static JsonHelper GetDefault() => GetInstance();
     public static string Serialize<T>(T argT) => SerializeGeneric<T>(argT);
     public static string ToJson<T>(T argT) => SerializeGeneric<T>(argT);
     public static string cag<T>(T argT) => SerializeGeneric<T>(argT);
     public static T Deserialize<T>(string argS) => DeserializeGeneric<T>(argS);
     public static T FromJson<T>(string argS) => DeserializeGeneric<T>(argS);
     public static T cah<T>(string argS) => DeserializeGeneric<T>(argS);
-    public DateTime ParseDate(string argValue) => ParseDateTime(argValue);
 
     public string SerializeObject(object argObject)
     {

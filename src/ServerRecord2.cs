@@ -31,12 +31,6 @@ public sealed class ServerRecord2 {
 	public string note;
 
 	[Singleton]
-	public string jzw
-	{
-		get { return label; }
-	}
-
-	[Singleton]
 	public int ActionCode
 	{
 		get { return score; }

@@ -30,24 +30,12 @@ public sealed class ShopItemView : PrefabLabelControl, SectionBreakControl {
 		return HasSubscription;
 	}
 
-	public ShopOffer GetItem() {
-		return hunterPass;
-	}
-
 	public void SetName(string text) {
 		GetTitleLabel().text = text;
 	}
 
 	public void SetDescription(string icon) {
 		SetPrefab(icon);
-	}
-
-	public UILabel GetPrice() {
-		return GetPriceLabel();
-	}
-
-	public UILabel GetTime() {
-		return GetDurationLabel();
 	}
 
 	public UILabel GetCash() {
@@ -76,10 +64,6 @@ public sealed class ShopItemView : PrefabLabelControl, SectionBreakControl {
 
 	public void ShowCornerDecoration(bool value) {
 		UIObject.GetChild(@"Corner").SetActive(value);
-	}
-
-	public void UpdateCountDownTimer() {
-		RefreshTimeLimit();
 	}
 
 	#region properties

@@ -20,21 +20,6 @@ public sealed class SliderDialog : Mineria.GUI.UIDialog {
 		SLIDER_BOTTOM = 1,
 	}
 
-	/// <summary>
-	/// SliderPosition and ValueChangedHandler under the names other callers use.
-	/// </summary>
-	public enum gg {
-		SLIDER_TOP = 0,
-		SLIDER_BOTTOM = 1,
-	}
-
-	public enum SliderType {
-		SLIDER_TOP = 0,
-		SLIDER_BOTTOM = 1,
-	}
-
-	public delegate void gf(long value);
-
 	DisposableEvent _disposableEvent = new DisposableEvent();
 	int UIDID;
 	long maxValue;
@@ -65,11 +50,6 @@ public sealed class SliderDialog : Mineria.GUI.UIDialog {
 		return UIDID;
 	}
 
-	public int cvk() { return GetRequiredCount(); }
-	public int GetTroopType() { return GetRequiredCount(); }
-	public void cvk(gf listener) { AddValueListener(new ValueChangedHandler(listener)); }
-	public void SetSubmitHandler(ValueChangedHandler listener) { AddValueListener(listener); }
-	public void AddValueChangedHandler(ValueChangedHandler listener) { AddValueListener(listener); }
 
 	#endregion
 
@@ -188,18 +168,6 @@ public sealed class SliderDialog : Mineria.GUI.UIDialog {
 		}
 	}
 	#endregion
-
-	public static SliderDialog cvk(Rect basePosition, gg position, int UIDID, long maxValue, ObservableList<Troop> troops) {
-		return Show(basePosition, (SliderPosition)position, UIDID, maxValue, troops);
-	}
-
-	public static SliderDialog CreateSlider(Rect basePosition, SliderType position, int UIDID, long maxValue, ObservableList<Troop> troops) {
-		return Show(basePosition, (SliderPosition)position, UIDID, maxValue, troops);
-	}
-
-	public static SliderDialog Open(Rect basePosition, SliderPosition position, int UIDID, long maxValue, ObservableList<Troop> troops) {
-		return Show(basePosition, position, UIDID, maxValue, troops);
-	}
 
 	public static SliderDialog Show(Rect basePosition, SliderPosition position, int UIDID, long maxValue, ObservableList<Troop> troops) {
 		return CreateDialog<SliderDialog>(GameViewHelper.GetRootObject(), StringTable.igx(-474676144), basePosition, position, UIDID, maxValue, troops);

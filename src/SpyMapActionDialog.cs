@@ -77,14 +77,14 @@ public sealed class SpyMapActionDialog : MapCellControl
                     // first. The prompt shows the session lifetime as a long duration.
                     if (Player.Current.IsBuffActive(0, ServerClock.GetServerNow()) && GetSelectedCell().HasOwner)
                     {
-                        ConfirmDialog2.leg(
+                        ConfirmDialog2.CreateConfirmDialog(
                             Localization.Get(StringTable.igx(-474630924)),
                             string.Format(Localization.Get(StringTable.igx(-474630958)), TextHelper.FormatDurationAs(TimeSpan.FromSeconds(GameSettings2.Current.SessionLifetimeSeconds), TextHelper.DurationFormat.Long)))
-                            .leg(new ConfirmDialog2.DialogCallback(OnSpyConfirmed));
+                            .AddSelectionHandler(new ConfirmDialog2.DialogCallback(OnSpyConfirmed));
                     }
                     else
                     {
-                        dialog.SecondaryDialog = DialogFactory2.dkt(GetSelectedCell(), dialog.LightDismissLayer);
+                        dialog.SecondaryDialog = DialogFactory2.Show(GetSelectedCell(), dialog.LightDismissLayer);
                     }
                 }
                 else
@@ -112,7 +112,7 @@ public sealed class SpyMapActionDialog : MapCellControl
     {
         if (button == 0)
         {
-            dialog.SecondaryDialog = DialogFactory2.dkt(GetSelectedCell(), dialog.LightDismissLayer);
+            dialog.SecondaryDialog = DialogFactory2.Show(GetSelectedCell(), dialog.LightDismissLayer);
         }
     }
 }

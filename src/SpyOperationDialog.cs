@@ -28,7 +28,7 @@ public sealed partial class SpyOperationDialog : AnchoredPopupDialog
 
 	private void OnActionPressed()
 	{
-		ConfirmDialog2.leh(Localization.Get(StringTable.igx(-474624757)), Localization.Get(StringTable.igx(-474624748))).leg(new ConfirmDialog2.DialogCallback(this.OnConfirmResult));
+		ConfirmDialog2.CreateAlternateDialog(Localization.Get(StringTable.igx(-474624757)), Localization.Get(StringTable.igx(-474624748))).AddSelectionHandler(new ConfirmDialog2.DialogCallback(this.OnConfirmResult));
 		return;
 	}
 

@@ -61,11 +61,11 @@ public sealed class StatsPanel : DisposableObject
 		long total = 0L;
 		// Total counts troops of this unit both in the main city and in every reported army;
 		// armies or troop arrays that are null are skipped.
-		for (int i = 0; i < Player.Current.MainCity.Troops.Count; i++)
+		for (int i = 0; i < Player.Current.MainCity.troops.Count; i++)
 		{
-			if (Player.Current.MainCity.Troops[i].Type == mUnit.unitId)
+			if (Player.Current.MainCity.troops[i].Type == mUnit.unitId)
 			{
-				total += Player.Current.MainCity.Troops[i].Amount;
+				total += Player.Current.MainCity.troops[i].Amount;
 			}
 		}
 		for (int i = 0; i < Player.Current.Report.Armies.Count; i++)

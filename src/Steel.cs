@@ -270,7 +270,7 @@ public sealed class TroopDeployController : Mineria.Data.ObservableEntity
     {
         // The margin of -1 shrinks each footprint by one cell per side, so a tap near a building's
         // edge misses it.
-        IArmyUnit target = this.FindBaseUnitAt(this.battle.Engine.GetUnits(ClientConstants.GetOpponentTag(this.unitTag)), point, -1f);
+        IArmyUnit target = this.FindBaseUnitAt(this.battle.Engine.GetUnits(ClientConstants._FlipUnitTag(this.unitTag)), point, -1f);
         if (target != null)
         {
             // A notice is shown when no selected unit received the command. The explosion plays
@@ -428,26 +428,6 @@ public sealed class BadgeCounter : Mineria.Data.DisposableObject
     public int GetBadgeCount()
     {
         return this.badgeCount;
-    }
-
-    public void SetLevelData(int count)
-    {
-        SetBadgeCount(count);
-    }
-
-    public void SetCount(int count)
-    {
-        SetBadgeCount(count);
-    }
-
-    public void SetTroops(int count)
-    {
-        SetBadgeCount(count);
-    }
-
-    public void SetNumber(int count)
-    {
-        SetBadgeCount(count);
     }
 
     /// <summary>
@@ -786,11 +766,6 @@ public sealed class BlockingDialog : Mineria.GUI.UIDialog
     protected override bool _OnBackButtonPressed()
     {
         return false;
-    }
-
-    public void Close()
-    {
-        CloseDialog();
     }
 
     /// <summary>

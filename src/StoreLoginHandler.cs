@@ -94,7 +94,6 @@ public sealed partial class StoreLoginHandler : ILoginListener {
 	public enum LoginState {
 		Initialized,
 		Failed,
-		Login,
-		LoggedIn = Login
+		Login
 	}
 }

@@ -42,21 +42,21 @@ public sealed partial class SupportTicketHelper
         // The extra button appears only when an alternate choice was offered.
         if(lOptions.showBrowserButton)
         {
-          lContext.dialog = ConfirmDialog2.leg(GameViewHelper.GetRootObject(), title, message, 
+          lContext.dialog = ConfirmDialog2.CreateDialog(GameViewHelper.GetRootObject(), title, message, 
                             new BadgeControl.BadgeOptions[] { BadgeControl.CreateOption(Localization.Get("BTN_CrashResort"), BadgeControl.BadgeKind.Secondary),
                                                         BadgeControl.CreateOption(Localization.Get("CanNotReconnet_SDK"), BadgeControl.BadgeKind.Primary) }, 
                             UIDialog.BackgroundMode.BlockedAndTopLevel);
         }
         else
         {
-          lContext.dialog = ConfirmDialog2.leg(GameViewHelper.GetRootObject(), title, message, 
+          lContext.dialog = ConfirmDialog2.CreateDialog(GameViewHelper.GetRootObject(), title, message, 
                                        BadgeControl.CreateOptions( new string[] { Localization.Get("CanNotReconnet_SDK") }, BadgeControl.BadgeKind.Primary), 
                                        UIDialog.BackgroundMode.BlockedAndTopLevel);
         }
         
-        lContext.dialog.lee = true;
-        lContext.dialog.lef = false;
-        lContext.dialog.leg(new ConfirmDialog2.DialogCallback(lContext.OnButtonPressed));
+        lContext.dialog.IsBackLocked = true;
+        lContext.dialog.IsDismissable = false;
+        lContext.dialog.AddSelectionHandler(new ConfirmDialog2.DialogCallback(lContext.OnButtonPressed));
         lContext.dialog.OnDialogClosed += new Mineria.GUI.UIDialog.OnDialogClosedHandler(OnSupportDialogClosed);
       }
     }

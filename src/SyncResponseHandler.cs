@@ -33,10 +33,10 @@ public sealed class SyncResponseHandler : ServerRequest<SettingsRequest, ServerS
             {
                 // Shop type 2 also fires a separate request before the entry is added to the
                 // report.
-                if (response.Shop.Type == 2) (new OrderPlunderSeed()).WithRequest(new Mineria.Network.BaseRequest());
+                if (response.Shop.Kind == 2) (new OrderPlunderSeed()).WithRequest(new Mineria.Network.BaseRequest());
                 Player.Current.Report.Add(response.Shop);
             }
-            if (response.Alliance != null) Player.Current.Mail.Add(response.Alliance);
+            if (response.Alliance != null) Player.Current.Mail.AddMail(response.Alliance);
             if (response.Schedule != null) Player.Current.Buffs = response.Schedule;
             if (response.Events != null) Player.Current.BuffStartTime = response.Events;
             if (response.Deadlines != null) Player.Current.BuffCooldown = response.Deadlines;
@@ -49,7 +49,7 @@ public sealed class SyncResponseHandler : ServerRequest<SettingsRequest, ServerS
                 // that tile, if one is found.
                 if (response.Cell.Type == 0)
                 {
-                    var army = Player.Current.Report.GetArmyAt(response.Cell.Continent.ID_HexFieldList, response.Cell.X, response.Cell.Y, true);
+                    var army = Player.Current.Report.GetArmy(response.Cell.Continent.ID_HexFieldList, response.Cell.X, response.Cell.Y, true);
                     if (army != null) regionName = string.Format(Localization.Get(Localization.Common_ArmyTile), army.Name);
                 }
                 switch (response.Flags)
@@ -155,7 +155,7 @@ public sealed class SyncResponseHandler : ServerRequest<SettingsRequest, ServerS
                 case 7:
                     // Flag 7: Timestamp is used as the building slot and StartTime as the time the
                     // upgrade is ready. The message shows the level the building is going to.
-                    var buildingOrTech = Player.Current.MainCity.GetBuildingAt(response.Timestamp);
+                    var buildingOrTech = Player.Current.MainCity.FindBuilding(response.Timestamp);
                     if (buildingOrTech != null)
                     {
                         buildingOrTech.UpgradeReady = response.StartTime;
@@ -244,8 +244,8 @@ public sealed class SyncResponseHandler : ServerRequest<SettingsRequest, ServerS
             }
             if (response.Map != null)
             {
-                if (response.Map.reinforcedTroop != null)
-                    Player.Current.Report.MarchingArmyTroopsBack(response.Map.reinforcedTroop);
+                if (response.Map.MainArmy != null)
+                    Player.Current.Report.MarchingArmyTroopsBack(response.Map.MainArmy);
             }
             if (response.Profile != null)
             {
@@ -287,8 +287,8 @@ public sealed class SyncResponseHandler : ServerRequest<SettingsRequest, ServerS
             // Player.Current is null-checked only here, while earlier sections use it directly.
             if (response.TargetCell != null && Player.Current != null && Player.Current.MainCity != null)
             {
-                Player.Current.MainCity.CityModelX = response.TargetCell.X;
-                Player.Current.MainCity.CityModelY = response.TargetCell.Y;
+                Player.Current.MainCity.PosX = response.TargetCell.X;
+                Player.Current.MainCity.PosY = response.TargetCell.Y;
                 Player.Current.MainCity.MapCellID = response.TargetCell.MapCellID;
             }
         }

@@ -308,7 +308,7 @@ public sealed partial class NameInputDialog : Mineria.GUI.UIDialog {
     /// </summary>
     private void TryClose() {
         if (!string.IsNullOrEmpty(descriptionInput.value)) {
-            ConfirmDialog2.Create(Localization.Get(StringTable.Get(-474630924)), Localization.Get(StringTable.Get(-474654862))).SetCallback(new ConfirmDialog2.DialogCallback(this.OnDiscardConfirmed));
+            ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474630924)), Localization.Get(StringTable.Get(-474654862))).AddSelectionHandler(new ConfirmDialog2.DialogCallback(this.OnDiscardConfirmed));
         } else {
             CloseDialog();
         }

@@ -46,7 +46,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 		_fullScreenEffect = FullScreenEffect.Disabled;
 		selectionMarker = DialogObject.GetChild<UISprite>(StringTable.igx(-474633952));
 		selectionMarker.gameObject.SetActive(false);
-		// Exactly four tabs; index i is also the value passed to Details.nzz.
+		// Exactly four tabs; index i is also the value passed to Details.IsNotScheduled.
 		tabs = new GameObject[4];
 		tabs[0] = DialogObject.GetChild(StringTable.igx(-474633936));
 		tabs[1] = DialogObject.GetChild(StringTable.igx(-474633972));
@@ -58,8 +58,8 @@ public sealed partial class TabSelectionDialog : UIDialog
 			TabClickContext click = new TabClickContext();
 			click.context = context;
 			click.tabIndex = i;
-			// Tabs for which nzz is false are greyed but still get a click handler.
-			tabs[i].Grayscale(!context.info.Details.nzz(i));
+			// Tabs for which IsNotScheduled is false are greyed but still get a click handler.
+			tabs[i].Grayscale(!context.info.Details.IsNotScheduled(i));
 			tabs[i].GetEventListener().onClick += click.esh;
 		}
 		DialogObject.GetEventListener(StringTable.igx(-474633755)).onClick = context.ery;
@@ -214,7 +214,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 
 		internal void esh(GameObject go)
 		{
-			if (context.info.Details.nzz(tabIndex))
+			if (context.info.Details.IsNotScheduled(tabIndex))
 			{
 				context.owner.SetSelectedTab(tabIndex);
 			}

@@ -99,9 +99,9 @@ public sealed class TabbedDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
             new TabbedDialog.TabEntry()
             {
                 Key = StringTable.Get(-474669149),
-                Title = Localization.Get(StringTable.Get(-474669135)),
+                OptionalString = Localization.Get(StringTable.Get(-474669135)),
                 IconName = StringTable.Get(-474671707),
-                IconSize = new Vector2(58f, 76f),
+                Optional2DVector = new Vector2(58f, 76f),
                 Callback = delegate
                 {
                     ShowPlayerSearch();
@@ -110,9 +110,9 @@ public sealed class TabbedDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
             new TabbedDialog.TabEntry()
             {
                 Key = StringTable.Get(-474669179),
-                Title = Localization.Get(StringTable.Get(-474658629)),
+                OptionalString = Localization.Get(StringTable.Get(-474658629)),
                 IconName = StringTable.Get(-474658675),
-                IconSize = new Vector2(104f, 66f),
+                Optional2DVector = new Vector2(104f, 66f),
                 Callback = delegate
                 {
                     ShowGuildSearch();

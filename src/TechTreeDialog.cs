@@ -342,7 +342,7 @@ public sealed partial class TechTreeDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
 
 		treeWidget.transform.localPosition = new Vector3(treeWidget.width / -2, _host.ViewRect.height / 2f, 0f);
 
-		troopCity.Parent.AddTechChangedListener (new CityBase.TechChangedHandler (OnTechChanged));
+		troopCity.Parent.RegisterTechChanged (new CityBase.TechChangedHandler (OnTechChanged));
 
 		RefreshNodes();
 	}
@@ -461,7 +461,7 @@ public sealed partial class TechTreeDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
 
 		// Unsubscribes with a fresh delegate of the same target and method, which matches the one
 		// added in _InitializeDialog.
-		troopCity.Parent.RemoveTechChangedListener (new CityBase.TechChangedHandler (OnTechChanged));
+		troopCity.Parent.UnregisterTechChanged (new CityBase.TechChangedHandler (OnTechChanged));
 
 
 
@@ -556,7 +556,7 @@ public sealed partial class TechTreeDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
 					titlePanel.GetChild("Doing").SetActive(true);
 					titlePanel.GetChild("Expired").SetActive(false);
 
-					titlePanel.GetChild <UILabel> ("Doing", "Label").text = TextHelper.FormatSeconds(inf.category.ResearchSeconds);
+					titlePanel.GetChild <UILabel> ("Doing", "Label").text = TextHelper.FormatSeconds(inf.category.Tokens);
 
 
 					rewardPreview.GetContainer().gameObject.SetActive(true);
@@ -725,9 +725,9 @@ public sealed partial class TechTreeDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
 
 					if(!inf.IsAvailableFor(Player.Current.Continent)) {
 
-						if(troopCity.Parent.HasBuilding(inf.category.RequiredBuildingType, inf.category.RequiredBuildingLevel) && BuildingSlot.AreRequirementsMet(Player.Current.Technologies, inf.prerequisites)) {
+						if(troopCity.Parent.CheckSelfCondition(inf.category.Bonus, inf.category.Reward) && BuildingSlot.AreRequirementsMet(Player.Current.Technologies, inf.prerequisites)) {
 
-							troopCity.Parent.StartResearch(Player.Current, troopCity, selectedNode.GetNode().BuildingId);
+							troopCity.Parent.StartTechnologyResearch(Player.Current, troopCity, selectedNode.GetNode().BuildingId);
 
 						} else {
 							MessageDialog2.ShowErrorCode(ServerError.ERROR_BUILDING_DEPENDENCY_MISSING);
@@ -754,7 +754,7 @@ public sealed partial class TechTreeDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
 	{
 		if(selectedNode != null && selectedNode.GetNode() != null) {
 
-			troopCity.Parent.CompleteResearch(Player.Current, troopCity, selectedNode.GetNode().BuildingId);
+			troopCity.Parent.SpeedUpTechnology(Player.Current, troopCity, selectedNode.GetNode().BuildingId);
 		}
 	}
 
@@ -762,7 +762,7 @@ public sealed partial class TechTreeDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
 	{
 		if(selectedNode != null && selectedNode.GetNode() != null) {
 
-			ConfirmDialog2.Show(Localization.Get ("CANCEL_RESEARCH"), Localization.Get ("CANCEL_RESEARCH_CONFIRM")).AddCallback(new ConfirmDialog2.DialogCallback(OnCancelConfirmed));
+			ConfirmDialog2.CreateConfirmDialog(Localization.Get ("CANCEL_RESEARCH"), Localization.Get ("CANCEL_RESEARCH_CONFIRM")).AddSelectionHandler(new ConfirmDialog2.DialogCallback(OnCancelConfirmed));
 
 		}
 
@@ -791,7 +791,7 @@ public sealed partial class TechTreeDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
 	/// </summary>
 	void OnUpgradeConfirmed()
 	{
-		troopCity.Parent.BuyResearch(Player.Current, troopCity, selectedNode.GetNode().BuildingId);
+		troopCity.Parent.StartTechnologyUpgrade(Player.Current, troopCity, selectedNode.GetNode().BuildingId);
 	}
 
 	void OnCancelConfirmed(int state)
@@ -799,7 +799,7 @@ public sealed partial class TechTreeDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
 
 		// A result of 0 confirms the cancel; other results do nothing.
 		if(state == 0) {
-			troopCity.Parent.CancelResearch (Player.Current, troopCity, selectedNode.GetNode().BuildingId);
+			troopCity.Parent.CancelTechnologyResearch (Player.Current, troopCity, selectedNode.GetNode().BuildingId);
 		}
 	}
 
@@ -807,7 +807,7 @@ public sealed partial class TechTreeDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
 	{
 		// One unit of the chosen item must be affordable before it is used.
 		if(Player.Current.CanAfford(item.Type, 1)) {
-			Player.Current.MainCity.UseResearchSpeedupItem(Player.Current, troopCity, selectedNode.GetNode().BuildingId, item.Type);
+			Player.Current.MainCity.SpeedUpTechnologyWithItem(Player.Current, troopCity, selectedNode.GetNode().BuildingId, item.Type);
 		} else {
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_NOT_ENOUGH_GEM);
 		}

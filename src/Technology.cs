@@ -31,12 +31,6 @@ public sealed class Technology
     [StringKey("H")]
     public PositionPair bonus;
 
-    /// <summary>
-    /// What a level gives: the bonus (MinValue) and the power (MaxValue).
-    /// </summary>
-    [Singleton]
-    public PositionPair Reward { get { return bonus; } }
-
     [StringKey("I")]
     public int level;
 
@@ -147,7 +141,7 @@ public sealed class Technology
         // available. Everything else returns false.
         if (IsFactionWarTechnology && continent.Details.CheckFactionWarTechnology)
         {
-            switch (Player.Current.Continent.Details.FactionWarState)
+            switch (Player.Current.Continent.Details.jot)
             {
                 // Only states -1 and 0 are available. Note that this reads the player's own
                 // continent, not the continent argument.

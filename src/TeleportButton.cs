@@ -24,11 +24,11 @@ public sealed partial class TeleportButton : MapCellControl, IUpdatable
         if (!IsDisposed && Player.Current.MainCity != null && !Player.Current.MainCity.IsTeleportAvailable)
         {
             MineriaExtensions.GetChild(UIObject, timerName).SetActive(true);
-            MineriaExtensions.GetChild<UILabel>(UIObject, timerName).text = TextHelper.FormatDuration(Player.Current.MainCity.RemainingTeleportCooldown);
+            MineriaExtensions.GetChild<UILabel>(UIObject, timerName).text = TextHelper.FormatSeconds(Player.Current.MainCity.RemainingTeleportCooldown);
         }
         else
         {
-            UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
+            UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
             if (!IsDisposed)
             {
                 MineriaExtensions.GetChild(UIObject, timerName).SetActive(false);
@@ -40,7 +40,7 @@ public sealed partial class TeleportButton : MapCellControl, IUpdatable
 
     protected override void _DisposeInternal()
     {
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
         base._DisposeInternal();
     }
 
@@ -54,7 +54,7 @@ public sealed partial class TeleportButton : MapCellControl, IUpdatable
         bool available = cell != null
             && !cell.HasOwner
             && cell.Type == 22
-            && (cell.Continent.hff == Player.Current.MainCity.Continent.hff || cell.Continent.nuw(Player.Current.Id));
+            && (cell.Continent.Id == Player.Current.MainCity.Continent.Id || cell.Continent.HasWarAlly(Player.Current.Id));
         if (available)
         {
             MineriaExtensions.Grayscale(UIObject, !Player.Current.MainCity.IsTeleportAvailable);
@@ -62,7 +62,7 @@ public sealed partial class TeleportButton : MapCellControl, IUpdatable
             {
                 // During cooldown, updates are turned on to count down the timer, and OnUpdate
                 // runs at once so the label is filled straight away.
-                UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Update);
+                UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
                 OnUpdate();
             }
         }
@@ -76,7 +76,7 @@ public sealed partial class TeleportButton : MapCellControl, IUpdatable
     protected override void _OnActivate()
     {
         CityBase city = Player.Current.MainCity;
-        if (GetSelectedCell().Continent.hge(city.Continent.hff))
+        if (GetSelectedCell().Continent.IsAvailableTo(city.Continent.Id))
         {
             if (!GetSelectedCell().IsUnderAttack)
             {
@@ -85,7 +85,7 @@ public sealed partial class TeleportButton : MapCellControl, IUpdatable
                     TargetCellContext target = new TargetCellContext();
                     // The target is first set to the city's current cell to check for attacks,
                     // then replaced by the selected cell before the dialog opens.
-                    target.targetCell = ContinentManager.Instance.nke(city.Continent.nvd(new Vector2(city.PosX, city.PosY)));
+                    target.targetCell = ContinentManager.Instance.nke(city.Continent.ToWorldPosition(new Vector2(city.PosX, city.PosY)));
                     if (!target.targetCell.IsUnderAttack && !city.IsUnderAttack)
                     {
                         TeleportDialogContext context = new TeleportDialogContext();

@@ -17,13 +17,13 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 		if (!IsDisposed && Player.Current.MainCity != null && !Player.Current.MainCity.IsTeleportAvailable)
 		{
 			MineriaExtensions.GetChild(UIObject, StringTable.igx(-474622543)).SetActive(true);
-			MineriaExtensions.GetChild<UILabel>(UIObject, StringTable.igx(-474622543)).text = TextHelper.FormatDuration(Player.Current.MainCity.RemainingTeleportCooldown);
+			MineriaExtensions.GetChild<UILabel>(UIObject, StringTable.igx(-474622543)).text = TextHelper.FormatSeconds(Player.Current.MainCity.RemainingTeleportCooldown);
 			return;
 		}
 
 		// Once the cooldown ends, the city is gone or the button is disposed, the callback removes
 		// itself. Per-frame work stops until the visibility check registers it again.
-		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
+		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 		if (!IsDisposed)
 		{
 			MineriaExtensions.GetChild(UIObject, StringTable.igx(-474622543)).SetActive(false);
@@ -42,14 +42,14 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 	{
 		MapCell cell = GetSelectedCell();
 		// The base rules are: an unowned tile of type 0 on a continent open for war, not on the
-		// world map, not inside a closed arena, and not rejected by nvk.
+		// world map, not inside a closed arena, and not rejected by IsNearAreaCenter.
 		bool visible = cell != null
 			&& cell.Type == 0
 			&& cell.Continent.IsCurrentlyOpenForWar
 			&& !cell.HasOwner
 			&& !cell.Continent.IsWorldMap
 			&& (!cell.IsInsideArena || cell.IsInsideOpenArena)
-			&& !cell.Continent.nvk(cell.X, cell.Y);
+			&& !cell.Continent.IsNearAreaCenter(cell.X, cell.Y);
 
 		// A player eligible for relocation, targeting a kingdom outside a warzone, may only land
 		// in their own homeland and not inside foreign land.
@@ -68,7 +68,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 			&& cell.Continent == Player.Current.Continent
 			&& Player.Current.MainCity != null
 			&& Player.Current.MainCity.Continent != cell.Continent
-			&& Player.Current.MainCity.Continent.hfp.jot != 2)
+			&& Player.Current.MainCity.Continent.Details.jot != 2)
 		{
 			visible = false;
 		}
@@ -82,13 +82,13 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 				cell.IsInsideForeignLand
 				|| cell.IsInsideOtherGuildHomeland && !cell.Section.IsGuildHomelandAllowEnemyTeleport
 				|| (cell.IsUnderAttack || city.IsUnderAttack || !city.IsTeleportAvailable || !cell.IsOpenForTeleport(city))
-				|| !cell.Continent.hge(city.Continent.hff));
+				|| !cell.Continent.IsAvailableTo(city.Continent.Id));
 
 			// While on cooldown, registers the per-frame update. The immediate OnUpdate call shows
 			// the remaining time without waiting a frame.
 			if (!city.IsTeleportAvailable)
 			{
-				UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Update);
+				UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
 				OnUpdate();
 			}
 		}
@@ -99,7 +99,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 	protected override void _DisposeInternal()
 	{
 		// Unregisters before base disposal so OnUpdate never runs against a disposed object.
-		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
+		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 		base._DisposeInternal();
 	}
 
@@ -113,7 +113,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 		// flag, the player must confirm first. The teleport then runs through the pending
 		// context's callback instead of directly.
 		if (GameSettings2.Current.ShopRefreshLimit > 0
-			&& (pending.cell.Continent.hfp == null || !pending.cell.Continent.hfp.TeleportCooldownAfterAttack))
+			&& (pending.cell.Continent.Details == null || !pending.cell.Continent.Details.TeleportCooldownAfterAttack))
 		{
 			ConfirmDialog.ShowOnce(Localization.Get(StringTable.igx(-474630924)), Localization.Get(StringTable.igx(-474628654)), StringTable.igx(-474628688), new Action(pending.dwn));
 			return;
@@ -130,7 +130,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 	{
 		MapCell cell = GetSelectedCell();
 
-		if (!cell.Continent.hge(Player.Current.MainCity.Continent.hff))
+		if (!cell.Continent.IsAvailableTo(Player.Current.MainCity.Continent.Id))
 		{
 			MessageDialog2.ShowMessage(Localization.Get(StringTable.igx(-474626894)));
 			return;
@@ -157,7 +157,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 
 		// The under-attack check covers both the tile the city currently stands on and the city
 		// itself.
-		MapCell cityCell = ContinentManager.Instance.nke(city.Continent.nvd(new Vector2(city.PosX, city.PosY)));
+		MapCell cityCell = ContinentManager.Instance.nke(city.Continent.ToWorldPosition(new Vector2(city.PosX, city.PosY)));
 		if (cityCell.IsUnderAttack || Player.Current.MainCity.IsUnderAttack)
 		{
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_TELEPORT_UNDER_ATTACK);
@@ -184,10 +184,10 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 			return;
 		}
 
-		// Same hff value means a local move, which allows a throne holder only if drr accepts the
-		// cell. A different hff value needs the continent to be open for war and refuses throne
+		// Same Id value means a local move, which allows a throne holder only if drr accepts the
+		// cell. A different Id value needs the continent to be open for war and refuses throne
 		// holders entirely.
-		if (cell.Continent.hff == Player.Current.MainCity.Continent.hff)
+		if (cell.Continent.Id == Player.Current.MainCity.Continent.Id)
 		{
 			TeleportSelection selection = new TeleportSelection();
 			selection.owner = this;

@@ -37,7 +37,7 @@ public sealed partial class TeleportButton3 : MapCellControl, IUpdatable
         {
             // Once the cooldown ends or the control is disposed, the callback unregisters itself
             // so it stops running every frame.
-            UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.High);
+            UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Decisecond);
             if (!IsDisposed)
             {
                 UIObject.GetChild("Cooldown").SetActive(false);
@@ -56,7 +56,7 @@ public sealed partial class TeleportButton3 : MapCellControl, IUpdatable
     {
         // The callback is unregistered before disposing, so OnUpdate is not called on a disposed
         // control.
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.High);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Decisecond);
         base._DisposeInternal();
     } // End of method: _DisposeInternal
 
@@ -68,7 +68,7 @@ public sealed partial class TeleportButton3 : MapCellControl, IUpdatable
         // The button applies only for an emperor, on an unowned normal cell, on a kingdom
         // continent other than the player's, that is not the world map, not available for the map
         // type, and not open for war.
-        bool result = Player.Current.IsEmperor && (GetSelectedCell() != null) && GetSelectedCell().Continent.IsKingdom && GetSelectedCell().Continent.ContinentID != Player.Current.Continent.ContinentID
+        bool result = Player.Current.IsEmperor && (GetSelectedCell() != null) && GetSelectedCell().Continent.IsKingdom && GetSelectedCell().Continent.Id != Player.Current.Continent.Id
         && (GetSelectedCell().Type == MapType.Normal) && !GetSelectedCell().HasOwner
         && !GetSelectedCell().Continent.IsWorldMap && !GetSelectedCell().Continent.IsMapTypeAvailable(GetSelectedCell().X, GetSelectedCell().Y) && !GetSelectedCell().Continent.IsCurrentlyOpenForWar;
 
@@ -89,12 +89,12 @@ public sealed partial class TeleportButton3 : MapCellControl, IUpdatable
         {
             // The button stays visible but turns gray when a teleport would currently fail. The
             // same checks are repeated, with messages, in ActionButtonClicked.
-            UIObject.Grayscale((GetSelectedCell().IsUnderAttack || Player.Current.MainCity.IsUnderAttack || !Player.Current.MainCity.IsTeleportAvailable || !GetSelectedCell().IsOpenForTeleport(Player.Current.MainCity) || !GetSelectedCell().Continent.IsWithinRange(Player.Current.MainCity.Continent.ContinentID)));
+            UIObject.Grayscale((GetSelectedCell().IsUnderAttack || Player.Current.MainCity.IsUnderAttack || !Player.Current.MainCity.IsTeleportAvailable || !GetSelectedCell().IsOpenForTeleport(Player.Current.MainCity) || !GetSelectedCell().Continent.IsAvailableTo(Player.Current.MainCity.Continent.Id)));
             if (!Player.Current.MainCity.IsTeleportAvailable)
             {
                 // Register before calling OnUpdate, so the first countdown frame is drawn right
                 // away and later frames keep it updated.
-                UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.High);
+                UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Decisecond);
                 OnUpdate();
             }
         }
@@ -109,7 +109,7 @@ public sealed partial class TeleportButton3 : MapCellControl, IUpdatable
     {
         // The nested checks run in the same order as the grayscale conditions, and each failure
         // shows its own error.
-        if (GetSelectedCell().Continent.IsWithinRange(Player.Current.MainCity.Continent.ContinentID))
+        if (GetSelectedCell().Continent.IsAvailableTo(Player.Current.MainCity.Continent.Id))
         {
             if (!GetSelectedCell().IsUnderAttack)
             {
@@ -122,11 +122,11 @@ public sealed partial class TeleportButton3 : MapCellControl, IUpdatable
                         TeleportTargetContext targetContext = new TeleportTargetContext();
                         // The target first holds the tile under the main city, so it can check
                         // whether the city's own tile is under attack.
-                        targetContext.Cell = ContinentManager.Instance.GetTileCell(city.Continent.GetRegionXY(new Vector2(city.PosX, city.PosY)));
+                        targetContext.Cell = ContinentManager.Instance.nke(city.Continent.GetRegionXY(new Vector2(city.PosX, city.PosY)));
 
                         if (!targetContext.Cell.IsUnderAttack && !Player.Current.MainCity.IsUnderAttack)
                         {
-                            if (ContinentManager.Instance.ValidateBuildRange(GetSelectedCell()))
+                            if (ContinentManager.Instance.drq(GetSelectedCell()))
                             {
                                 dialogContext = new TeleportDialogContext();
                                 dialogContext.Target = targetContext;

@@ -57,11 +57,6 @@ public sealed class TeleportCostPanel : UIControl
 		UIObject.GetComponent<UIButton>().isEnabled = !disabled;
 	}
 
-	public void dws(bool disabled)
-	{
-		SetButtonDisabled(disabled);
-	}
-
 	private void UpdateHeight()
 	{
 		// Height is the taller label plus 24 padding, never below 128. For example, a 150-tall

@@ -61,11 +61,11 @@ public sealed class TerrainMap {
 						{
 							var kind = TerrainLookup.Current.GetTerrain(t);
 							// the main castle position is predetermined
-							if (chunk.Parent.IsCentral(localX, localY, 10) && kind.Category == 2)
+							if (chunk.Parent.IsWithinCellRadius(localX, localY, 10) && kind.Category == 2)
 							{
 								continue;
 							}
-							var cell = MapCell.Create(kind.Category, localX, localY, kind.Level, chunk.Parent.ContinentID);
+							var cell = MapCell.Create(kind.Category, localX, localY, kind.Level, chunk.Parent.Id);
 							// The suffix marks these cells as coming from the static map rather
 							// than the server.
 							cell.MapCellID += PERMANENT_FLAG;

@@ -100,7 +100,7 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
         ResourceHelper.DestroyAndClear(ref _continentMap);
         ResourceHelper.DestroyAndClear(ref _sectionControl);
 
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.EveryUpdate);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Decisecond);
 
         base._DestroyDialog();
     }
@@ -508,13 +508,13 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
 
     #region Destroying and Update
     void _RegisterUpdateCallback() {
-        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.EveryUpdate);
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Decisecond);
         OnUpdate();
     }
 
     public void OnUpdate() {
         if (IsDisposed) {
-            UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.EveryUpdate);
+            UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Decisecond);
             return;
         }
 
@@ -543,7 +543,7 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
                 _flagIntro.SetActive(false);
                 // Once both times have passed, the flag is hidden and the per-frame callback stops
                 // itself.
-                UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.EveryUpdate);
+                UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Decisecond);
             }
         }
     }
@@ -575,7 +575,7 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
         {
             if (!owner.IsDisposed)
             {
-                owner._continentMap.nib();
+                owner._continentMap.RefreshMarkers(true);
             }
         }
 

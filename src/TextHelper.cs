@@ -84,16 +84,6 @@ public sealed class TextHelper
         return FormatDuration( TimeSpan.FromSeconds( sec ) );
     }
 
-    public static string FormatSeconds( TimeSpan ts )
-    {
-        return FormatDuration( ts );
-    }
-
-    public static string FormatDuration( float sec )
-    {
-        return FormatSeconds( sec );
-    }
-
     public static string FormatDuration( TimeSpan ts )
     {
         return FormatDurationAs( ts, DurationFormat.Completed );

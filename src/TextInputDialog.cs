@@ -82,7 +82,7 @@ public sealed class TextInputDialog : Mineria.GUI.UIDialog
         }
         else
         {
-            ConfirmDialog2.Show(Localization.Get(StringTable.Get(-474630924)), Localization.Get(StringTable.Get(-474657018))).SetCallback(new ConfirmDialog2.DialogCallback(OnDiscardConfirmed));
+            ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474630924)), Localization.Get(StringTable.Get(-474657018))).AddSelectionHandler(new ConfirmDialog2.DialogCallback(OnDiscardConfirmed));
         }
     }
     private void OnInputAreaClick(UnityEngine.GameObject sender)

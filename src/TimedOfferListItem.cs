@@ -64,7 +64,7 @@ public sealed class TimedOfferListItem : Mineria.GUI.VirtualizedListItem2Base, I
             {
                 // Once the offer leaves state 0 the countdown stops ticking and the row is redrawn
                 // for the new state.
-                Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Update);
+                Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
                 _UpdateItem();
             }
         }
@@ -72,7 +72,7 @@ public sealed class TimedOfferListItem : Mineria.GUI.VirtualizedListItem2Base, I
     protected override void _DisposeInternal()
     {
         // Unregistered here so a disposed row never receives further update ticks.
-        Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Update);
+        Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
         base._DisposeInternal();
     }
     protected override void _UpdateButton()
@@ -124,7 +124,7 @@ public sealed class TimedOfferListItem : Mineria.GUI.VirtualizedListItem2Base, I
                     MineriaExtensions.Grayscale(MineriaExtensions.GetChild(UIObject, StringTable.Get(-474638855)), false);
                     // Only the open state keeps the per-frame countdown running; the other states
                     // unregister it.
-                    Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Update);
+                    Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
                     break;
                 }
                 case 1:
@@ -141,7 +141,7 @@ public sealed class TimedOfferListItem : Mineria.GUI.VirtualizedListItem2Base, I
                         StringTable.Get(-474640013)
                     }).spriteName = StringTable.Get(-474624671);
                     MineriaExtensions.Grayscale(MineriaExtensions.GetChild(UIObject, StringTable.Get(-474638855)), false);
-                    Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Update);
+                    Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
                     break;
                 }
                 case -1:
@@ -159,7 +159,7 @@ public sealed class TimedOfferListItem : Mineria.GUI.VirtualizedListItem2Base, I
                     }).spriteName = StringTable.Get(-474624649);
                     // An expired offer (state -1) is shown grayed out.
                     MineriaExtensions.Grayscale(MineriaExtensions.GetChild(UIObject, StringTable.Get(-474638855)), true);
-                    Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Update);
+                    Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
                     break;
                 }
             }

@@ -163,9 +163,9 @@ public sealed class TroopAmountDialog : UIDialog
         long cur_amount = (long)(m_Troop.Amount * QuantitySlider.value);
         var troop_info = LevelTable2.Current.GetLevel(m_Troop.Type, m_Troop.Level);
 
-        ConfirmDialog2.Show(Localization.Get("Army_Add_Title"),
+        ConfirmDialog2.CreateConfirmDialog(Localization.Get("Army_Add_Title"),
         TextHelper.FormatLocalized("Army_Add_Message", new object[] { cur_amount, troop_info.Name }))
-            .SetCallback(new ConfirmDialog2.DialogCallback(OnVerifyResult));
+            .AddSelectionHandler(new ConfirmDialog2.DialogCallback(OnVerifyResult));
 
 
     }

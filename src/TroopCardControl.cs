@@ -22,7 +22,7 @@ public sealed class TroopCardControl : UIControl
 		m_Target.PropertyChanged += _OnTargetPropertyChanged;
 
 		m_IconLoader = new TroopDetail(UIObject.GetChild(StringTable.Get(-474636113)));
-		_gameObject.GetComponent<UIPrefabLoader>().Prefab = m_Host.GetTile(m_Target.Type, 0).visual.Prefab;
+		_gameObject.GetComponent<UIPrefabLoader>().Prefab = m_Host.GetTile(m_Target.Type, 0).visual.PrefabForCurrentVersion;
 
 		_UpdateGui();
 	}
@@ -43,7 +43,7 @@ public sealed class TroopCardControl : UIControl
 		// Icons are scaled to the width less 24 and laid out relative to a 200 wide card. For
 		// example, a width of 300 gives 276 and a layout scale of 1.5.
 		m_IconLoader.Scale(value - 24);
-		m_IconLoader.LayoutScale(value / 200f);
+		m_IconLoader.Scale(value / 200f);
 		m_IconLoader.RearrangeIcons(m_IconLoader.GetGearCount());
 	}
 

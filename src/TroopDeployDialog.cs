@@ -128,7 +128,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			});
 			new PlayerStatusHandler().WithRequest(new LordInfoRequest
 			{
-				PlayerName = this.targetAttackable.Continent.hff,
+				PlayerName = this.targetAttackable.Continent.Id,
 				Season = this.targetAttackable.X,
 				Count = this.targetAttackable.Y
 			}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(this.HandleRetrieveTempleTroopSlotSuccess));
@@ -146,7 +146,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			{
 				this.unselectedTroops.Add(new Troop
 				{
-					Type = Player.Current.MainHero.exk,
+					Type = Player.Current.MainHero.HeroId,
 					Level = Player.Current.MainHero.Level,
 					Amount = 1L
 				});
@@ -441,7 +441,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		{
 			// The missing gold is mapped through the tier curve and rounded up to a whole purchase
 			// amount.
-			ResourceShortageDialog.ica((long)Math.Ceiling(GeometryUtil.InterpolateCurve(GameSettings2.Current.ScoutTiers, this._requiredGold - Player.Current.MainCity.GoldAvailable))).ica(new Action(this.OnGoldPurchased));
+			ResourceShortageDialog.Open((long)Math.Ceiling(GeometryUtil.InterpolateCurve(GameSettings2.Current.ScoutTiers, this._requiredGold - Player.Current.MainCity.GoldAvailable))).AddCloseListener(new Action(this.OnGoldPurchased));
 		}
 	}
 
@@ -614,7 +614,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		TroopDeployDialog.ShowRouteMarkers(Player.Current.MainCity.MapLocation, context.targetCell.CenterMapLocation);
 		GuildActionRequest request = new GuildActionRequest();
 		TroopTransferRequest transfer = new TroopTransferRequest();
-		transfer.Message = context.targetCell.Continent.hff;
+		transfer.Message = context.targetCell.Continent.Id;
 		transfer.SourceCityId = context.targetCell.X;
 		transfer.TargetCityId = context.targetCell.Y;
 		transfer.Troops = context.troops;
@@ -633,7 +633,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		Troop hero = this.SplitHeroTroop(this.selectedTroops, out context.troops);
 		ServerRequest<TroopTransferRequest, ArmyBattleResponse> request = new SpecialEventNetTask().WithRequest(new TroopTransferRequest
 		{
-			Message = this.targetAttackable.Continent.hff,
+			Message = this.targetAttackable.Continent.Id,
 			SourceCityId = this.targetAttackable.X,
 			TargetCityId = this.targetAttackable.Y,
 			Troops = context.troops,
@@ -654,7 +654,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		Troop hero = this.SplitHeroTroop(this.selectedTroops, out context.troops);
 		ServerRequest<TroopTransferRequest, ArmyBattleResponse> request = new GenericRequestHandler().WithRequest(new TroopTransferRequest
 		{
-			Message = this.targetAttackable.Continent.hff,
+			Message = this.targetAttackable.Continent.Id,
 			SourceCityId = this.targetAttackable.X,
 			TargetCityId = this.targetAttackable.Y,
 			Troops = context.troops,
@@ -674,7 +674,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		// Y carries the repatriate flag: 1 sends the troops home, 0 keeps them there.
 		ServerRequest<TroopTransferRequest, ArmyBattleResponse> request = new CellDetailRequest().WithRequest(new TroopTransferRequest
 		{
-			Message = this.targetAttackable.Continent.hff,
+			Message = this.targetAttackable.Continent.Id,
 			SourceCityId = this.targetAttackable.X,
 			TargetCityId = this.targetAttackable.Y,
 			Troops = context.troopsToSend,
@@ -704,7 +704,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		GuildQueryRequest request = new GuildQueryRequest();
 		TroopTransferRequest transfer = new TroopTransferRequest();
 		transfer.TargetName = context.army.ArmyID;
-		transfer.Message = context.targetMapCell.Continent.hff;
+		transfer.Message = context.targetMapCell.Continent.Id;
 		transfer.SourceCityId = context.targetMapCell.X;
 		transfer.TargetCityId = context.targetMapCell.Y;
 		transfer.Y = (context.isAttack ? 2 : 0);
@@ -720,7 +720,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		new SyncRequest().WithRequest(new TroopTransferRequest
 		{
 			TargetName = this.targetArmy.ArmyID,
-			Message = this.targetAttackable.Continent.hff,
+			Message = this.targetAttackable.Continent.Id,
 			SourceCityId = this.targetAttackable.X,
 			TargetCityId = this.targetAttackable.Y
 		}).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.bze));
@@ -736,7 +736,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		new GuildQueryRequest2().WithRequest(new TroopTransferRequest
 		{
 			TargetName = this.targetArmy.ArmyID,
-			Message = this.targetAttackable.Continent.hff,
+			Message = this.targetAttackable.Continent.Id,
 			SourceCityId = this.targetAttackable.X,
 			TargetCityId = this.targetAttackable.Y
 		}).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.bzb));
@@ -751,7 +751,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		TroopDeployDialog.ShowRouteMarkers(context.routeStart, this.targetAttackable.CenterMapLocation);
 		ServerRequest<TroopTransferRequest, ArmyBattleResponse> request = new GetMapCellGiftProtocol().WithRequest(new TroopTransferRequest
 		{
-			Message = this.targetAttackable.Continent.hff,
+			Message = this.targetAttackable.Continent.Id,
 			SourceCityId = this.targetAttackable.X,
 			TargetCityId = this.targetAttackable.Y,
 			TargetName = this.targetArmy.ArmyID,
@@ -1098,7 +1098,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 	{
 		// The purchased gold is credited before the confirmation is retried, so the gold check at
 		// the top of ConfirmDeployment passes on the second try.
-		Player.Current.MainCity.dzo(Player.Current, 0L, 0L, this._requiredGold - Player.Current.MainCity.GoldAvailable);
+		Player.Current.MainCity.BuyResource(Player.Current, 0L, 0L, this._requiredGold - Player.Current.MainCity.GoldAvailable);
 		this.ConfirmDeployment();
 	}
 

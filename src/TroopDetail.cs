@@ -66,10 +66,6 @@ public sealed class TroopDetail : DisposableObject
         this._UpdateGuildPrestigeStars();
     }
 
-    public GameObject GetRootObject() { return Root(); }
-    public void SetWidth(int value) { MaxWidth(value); }
-    public void SetScale(float value) { Scale(value); }
-    public void LayoutScale(float value) { Scale(value); }
     public UnitData GetUnit() { return Hero(); }
     public UnitData GetGearCount() { return Hero(); }
     public void SetUnit(UnitData value) { Hero(value); }

@@ -44,7 +44,7 @@ public sealed class TroopEntryControl : UIControl
     {
         // "Owned" here means only that the building's type matches the unit's required building
         // type. It is false if either the building or the unit is null.
-        return this.mBuilding != null && this.mUnit != null && this.mBuilding.BuildingType == this.mUnit.unitTemplate.RequiredBuildingType;
+        return this.mBuilding != null && this.mUnit != null && this.mBuilding.BuildingType == this.mUnit.unitTemplate.Bonus;
     }
 
     public void AddSelectedHandler(EventHandler handler)
@@ -87,17 +87,17 @@ public sealed class TroopEntryControl : UIControl
         this.mTroopDetail.SetUnit(this.mUnit);
         if (this.mUnit != null)
         {
-            this.UIObject.GetComponent<UIPrefabLoader>().Prefab = this.mUnit.visual.Prefab;
+            this.UIObject.GetComponent<UIPrefabLoader>().Prefab = this.mUnit.visual.PrefabForCurrentVersion;
             // A unit at level 0 is always locked.
             bool isLocked = this.mUnit.level == 0;
             // An unlocked unit is still locked when its required building level is above the
             // current building's level. The label then names the level-1 data of the required
             // building type.
-            if (!isLocked && this.mUnit.unitTemplate.RequiredBuildingLevel > this.mBuilding.Level)
+            if (!isLocked && this.mUnit.unitTemplate.Reward > this.mBuilding.Level)
             {
                 isLocked = true;
-                MapObjectData requiredBuilding = FormationTable.Current.GetCell(this.mUnit.unitTemplate.RequiredBuildingType, 1L);
-                this.UIObject.GetChild<UILabel>(StringTable.Get(-474643764)).text = TextHelper.FormatLocalized(StringTable.Get(-474650758), new object[] { requiredBuilding.Name, this.mUnit.unitTemplate.RequiredBuildingLevel });
+                MapObjectData requiredBuilding = FormationTable.Current.GetCell(this.mUnit.unitTemplate.Bonus, 1L);
+                this.UIObject.GetChild<UILabel>(StringTable.Get(-474643764)).text = TextHelper.FormatLocalized(StringTable.Get(-474650758), new object[] { requiredBuilding.Name, this.mUnit.unitTemplate.Reward });
             }
             if (isLocked)
             {

@@ -155,11 +155,11 @@ public sealed class TroopItemControl : UIControl
 	{
 		if (mTroop != null)
 		{
-			mDetail.GetRootObject().SetActive(mShowDetail);
+			mDetail.Root().SetActive(mShowDetail);
 			// Detail width and scale follow the background; with a 224 wide background the scale
 			// is 1 and the width 200.
-			mDetail.SetWidth(mBackground.width - 24);
-			mDetail.SetScale(mBackground.width / 224f);
+			mDetail.MaxWidth(mBackground.width - 24);
+			mDetail.Scale(mBackground.width / 224f);
 			// The tile must be set before the hero check and prefab below, which read it back
 			// through the detail view.
 			mDetail.SetUnit(mTileProvider.GetTile(mTroop.Type, mTroop.Level));
@@ -184,14 +184,14 @@ public sealed class TroopItemControl : UIControl
 			mEmptyIcon.gameObject.SetActive(false);
 			mAmountLabel.transform.parent.gameObject.SetActive(mShowAmount);
 			mAmountLabel.text = string.Format(StringTable.Get(-474628156), mTroop.Amount);
-			mPrefabLoader.Prefab = mDetail.GetUnit().visual.prefab;
+			mPrefabLoader.Prefab = mDetail.GetUnit().visual.PrefabForCurrentVersion;
 			// Zero or negative amounts show the slot greyed out.
 			MineriaExtensions.Grayscale(UIObject, mTroop.Amount <= 0L);
 		}
 		else
 		{
 			mBackground.spriteName = mSelected ? StringTable.Get(-474636158) : StringTable.Get(-474635928);
-			mDetail.GetRootObject().SetActive(false);
+			mDetail.Root().SetActive(false);
 			mBadge.gameObject.SetActive(false);
 			mEmptyIcon.gameObject.SetActive(true);
 			mAmountLabel.transform.parent.gameObject.SetActive(false);

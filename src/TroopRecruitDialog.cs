@@ -44,7 +44,7 @@ public sealed partial class TroopRecruitDialog : ControlRowDialog {
 			troopControls[i].Troop=available[i];
 			troopControls[i].AddClickListener(new System.EventHandler(this.OnTroopClicked));
 			troopControls[i].ShowBadge = false;
-			amm.ihz(troopControls[i].UIObject, troopControls[i].UIObject, new UnityEngine.Vector3(-80f, 118f, 0f), i);
+			KeyBinding.TriggerBinding(troopControls[i].UIObject, troopControls[i].UIObject, new UnityEngine.Vector3(-80f, 118f, 0f), i);
 		}
 		this.LayoutControls(troopControls, 280, 200, 40, 240, 0, 1100);
 	}
@@ -81,7 +81,7 @@ public sealed partial class TroopRecruitDialog : ControlRowDialog {
 		context.dialog=this;
 		// A slider that is already open for the same troop type is kept, so repeated holds do not
 		// rebuild it.
-		if(this.slider==null||this.slider.cvk()!=context.button.Troop.Type) {
+		if(this.slider==null||this.slider.GetRequiredCount()!=context.button.Troop.Type) {
 			ResourceHelper.DestroyAndClear(ref this.slider);
 			UnitData unitData;
 			unitData=Player.Current.GetTile(context.button.Troop.Type, 0);
@@ -111,8 +111,8 @@ public sealed partial class TroopRecruitDialog : ControlRowDialog {
 			// Divided by the manual UI scale so the rect is in the same units as the dialog
 			// layout.
 			screenPosition=UICamera.currentCamera.WorldToScreenPoint(context.button.UIObject.transform.position)/AppEnvironment.GetManualScale();
-			this.slider=SliderDialog.cvk(new UnityEngine.Rect(screenPosition.x-context.button.GetBackground().width/2, screenPosition.y-context.button.GetBackground().height/2, (float)context.button.GetBackground().width, (float)context.button.GetBackground().height), SliderDialog.gg.SLIDER_TOP, context.button.Troop.Type, maxAmount, this.selectedTroops);
-			this.slider.cvk(new SliderDialog.gf(context.kyf));
+			this.slider=SliderDialog.Show(new UnityEngine.Rect(screenPosition.x-context.button.GetBackground().width/2, screenPosition.y-context.button.GetBackground().height/2, (float)context.button.GetBackground().width, (float)context.button.GetBackground().height), SliderDialog.SliderPosition.SLIDER_TOP, context.button.Troop.Type, maxAmount, this.selectedTroops);
+			this.slider.AddValueListener(new SliderDialog.ValueChangedHandler(context.kyf));
 			this.slider.OnDialogClosed+=new Mineria.GUI.UIDialog.OnDialogClosedHandler(context.kyf);
 		}
 	}

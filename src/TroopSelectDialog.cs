@@ -53,8 +53,8 @@ public sealed partial class TroopSelectDialog : AnchoredPopupDialog
 		// An occupied slot asks for confirmation before it is overwritten; an empty one is filled
 		// at once.
 		if (Player.Current.GetTroops (context.index) != null) {
-			ConfirmDialog2.Create (Localization.Get (StringTable.Get (-474630924)), Localization.Format (StringTable.Get (-474669261), context.index + 1))
-				.SetCallback (new ConfirmDialog2.DialogCallback (context.OnConfirmed));
+			ConfirmDialog2.CreateConfirmDialog (Localization.Get (StringTable.Get (-474630924)), Localization.Format (StringTable.Get (-474669261), context.index + 1))
+				.AddSelectionHandler (new ConfirmDialog2.DialogCallback (context.OnConfirmed));
 		} else {
 			TransferTroops (context.index, context.troops);
 		}

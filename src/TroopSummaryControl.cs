@@ -24,7 +24,7 @@ public sealed class TroopSummaryControl : ClickableControl
 		{
 			// Type 9 in default state gets the stationed/wounded selection dialog; zero-count
 			// entries are stripped first so the dialog lists only real troops.
-			if (this.GetSourceData().TypeId == 9L && this.ResolveTarget().state == CityBase.CityState.DEFAULT)
+			if (this.GetSourceData().BuildingType == 9L && this.ResolveTarget().state == CityBase.CityState.Normal)
 			{
 				if (this.ResolveTarget().TotalTroopCount > 0L || this.ResolveTarget().TotalWoundedTroop > 0L)
 				{

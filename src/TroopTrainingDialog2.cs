@@ -60,7 +60,7 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
             return;
         }
 
-        Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Update);
+        Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
     }
 
     /// <summary>
@@ -159,7 +159,7 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
             // boost.
             if ((buildingType == 7 || buildingType == 8) && _building.IsTroopBoostActive(ServerClock.GetServerNow()))
             {
-                Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Update);
+                Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
             }
         }
         else
@@ -242,12 +242,12 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
         // A zero or negative time cost means there is nothing to finish, so no confirmation
         // appears.
         var cost = _building.CalculateTroopCost(_selectedTroops);
-        if (cost.lrr <= 0)
+        if (cost.Tokens <= 0)
         {
             return;
         }
 
-        var price = ItemCatalog.Current.GetPrice(cost.lrr);
+        var price = ItemCatalog.Current.GetPrice(cost.Tokens);
         MessageDialog.CreateMessageWithLabel(Localization.Get(StringTable.igx(-474654838)),
             Localization.Get(StringTable.igx(-474654831)), StringTable.igx(-474654593), price).AddDismissListener(new System.Action(FinishImmediately));
     }
@@ -279,12 +279,12 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
 
         if (_building.BuildingType == 17)
         {
-            ConfirmDialog2.leg(Localization.Get(StringTable.igx(-474630924)), Localization.Get(StringTable.igx(-474660061))).leg(
+            ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.igx(-474630924)), Localization.Get(StringTable.igx(-474660061))).AddSelectionHandler(
                 new ConfirmDialog2.DialogCallback(OnTrapCancelConfirmed));
             return;
         }
 
-        ConfirmDialog2.leg(Localization.Get(StringTable.igx(-474630924)), Localization.Get(StringTable.igx(-474660094))).leg(
+        ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.igx(-474630924)), Localization.Get(StringTable.igx(-474660094))).AddSelectionHandler(
             new ConfirmDialog2.DialogCallback(OnTroopCancelConfirmed));
     }
 
@@ -305,10 +305,10 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
         context.cost = _building.CalculateTroopCost(_selectedTroops);
         // Any one short resource opens the shortage dialog, given the cost rounded up, and
         // training does not start.
-        if ((_city.CrystalAvailable < context.cost.lrp)
-            || (_city.MithrilAvailable < context.cost.lrq) || (_city.GoldAvailable < context.cost.lru))
+        if ((_city.CrystalAvailable < context.cost.Crystal)
+            || (_city.MithrilAvailable < context.cost.Mithril) || (_city.GoldAvailable < context.cost.Gold))
         {
-            ResourceShortageDialog.ica((long)System.Math.Ceiling(context.cost.oez(_city))).ica(new System.Action(context.dkq));
+            ResourceShortageDialog.Open((long)System.Math.Ceiling(context.cost.ComputeCostValue(_city))).AddCloseListener(new System.Action(context.dkq));
             return;
         }
 
@@ -317,11 +317,11 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
         // dialog reopens only when the call reports success.
         if (_building.BuildingType == 17)
         {
-            started &= _city.dzo(_building, _selectedTroops.ToArray());
+            started &= _city.TrainTroops(_building, _selectedTroops.ToArray());
         }
         else
         {
-            started &= _city.dzp(_building, _selectedTroops.ToArray());
+            started &= _city.QueueTroopTraining(_building, _selectedTroops.ToArray());
         }
 
         if (started)
@@ -383,42 +383,42 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
 
             var selectedCost = _building.CalculateTroopCost(_selectedTroops);
             var candidateCost = _building.CalculateTroopCost(candidates);
-            var unitCost = unit.unitTemplate.lrx(_building.TroopResourceCostRatio, _building.TroopTimeCostRatio);
+            var unitCost = unit.unitTemplate.Scale(_building.TroopResourceCostRatio, _building.TroopTimeCostRatio);
             // A resource is checked only when the template uses it and earlier limits left some
             // amount.
-            if (unit.unitTemplate.lru > 0 && amount > 0)
+            if (unit.unitTemplate.Gold > 0 && amount > 0)
             {
-                amount = System.Math.Min(amount, (_city.GoldAvailable - selectedCost.lru - candidateCost.lru) / unitCost.lru);
+                amount = System.Math.Min(amount, (_city.GoldAvailable - selectedCost.Gold - candidateCost.Gold) / unitCost.Gold);
                 if (amount == 0)
                 {
                     message = Localization.Get(StringTable.igx(-474659899));
                 }
             }
 
-            if (unit.unitTemplate.lrp > 0 && amount > 0)
+            if (unit.unitTemplate.Crystal > 0 && amount > 0)
             {
-                amount = System.Math.Min(amount, (_city.CrystalAvailable - selectedCost.lrp - candidateCost.lrp) / unitCost.lrp);
+                amount = System.Math.Min(amount, (_city.CrystalAvailable - selectedCost.Crystal - candidateCost.Crystal) / unitCost.Crystal);
                 if (amount == 0)
                 {
                     message = Localization.Get(StringTable.igx(-474659935));
                 }
             }
 
-            if (unit.unitTemplate.lrq > 0 && amount > 0)
+            if (unit.unitTemplate.Mithril > 0 && amount > 0)
             {
-                amount = System.Math.Min(amount, (_city.MithrilAvailable - selectedCost.lrq - candidateCost.lrq) / unitCost.lrq);
+                amount = System.Math.Min(amount, (_city.MithrilAvailable - selectedCost.Mithril - candidateCost.Mithril) / unitCost.Mithril);
                 if (amount == 0)
                 {
                     message = Localization.Get(StringTable.igx(-474659968));
                 }
             }
 
-            if (unit.unitTemplate.lrr > 0 && amount > 0 && _building.HasEnergyCap)
+            if (unit.unitTemplate.Tokens > 0 && amount > 0 && _building.HasEnergyCap)
             {
                 // The energy limit is worked out in float and truncated back to an integer unit
                 // count.
                 amount = (long)System.Math.Min((float)amount,
-                    (_building.Energy - _building.ScaleEnergyCost(selectedCost.lrr) - _building.ScaleEnergyCost(candidateCost.lrr)) / _building.ScaleEnergyCost(unitCost.lrr));
+                    (_building.Energy - _building.ScaleEnergyCost(selectedCost.Tokens) - _building.ScaleEnergyCost(candidateCost.Tokens)) / _building.ScaleEnergyCost(unitCost.Tokens));
                 if (amount == 0)
                 {
                     message = TextHelper.FormatLocalized(StringTable.igx(-474659741), new object[] { _building.Info.Name });
@@ -576,9 +576,9 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
         }
 
         var cost = _building.CalculateTroopCost(_selectedTroops);
-        _crystalLabel.text = cost.lrp.ToString(StringTable.igx(-474631807));
-        _mithrilLabel.text = cost.lrq.ToString(StringTable.igx(-474631807));
-        _goldLabel.text = cost.lru.ToString(StringTable.igx(-474631807));
+        _crystalLabel.text = cost.Crystal.ToString(StringTable.igx(-474631807));
+        _mithrilLabel.text = cost.Mithril.ToString(StringTable.igx(-474631807));
+        _goldLabel.text = cost.Gold.ToString(StringTable.igx(-474631807));
         var usedSpace = SH.Model.Troop.CalculateUnitSpace(_selectedTroops, _city);
         _capacityLabel.text = string.Format(Localization.Get(StringTable.igx(-474659826)), usedSpace, _building.Info.CreatedAt);
         // Fill is used space over capacity; the bar changes sprite only at exactly full. Zero
@@ -596,7 +596,7 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
             {
                 _energyPanel.SetActive(true);
                 // Energy is shown as the scaled time cost divided by the time-to-energy ratio.
-                _energyLabel.text = (_building.ScaleEnergyCost(cost.lrr) / GameSettings.TimeToEnergyRatio).ToString(StringTable.igx(-474631807));
+                _energyLabel.text = (_building.ScaleEnergyCost(cost.Tokens) / GameSettings.TimeToEnergyRatio).ToString(StringTable.igx(-474631807));
             }
             else
             {
@@ -604,12 +604,12 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
             }
 
             _timeLabel.text = TextHelper.FormatSeconds(0.0f);
-            _durationLabel.text = TextHelper.FormatSeconds(cost.lrr);
+            _durationLabel.text = TextHelper.FormatSeconds(cost.Tokens);
             _trainButton.spriteName = usedSpace > 0 ? StringTable.igx(-474624671) : StringTable.igx(-474624883);
-            _instantPriceLabel.text = cost.lrr > 0
-                ? ItemCatalog.Current.GetPrice(cost.lrr).ToString(StringTable.igx(-474631807))
+            _instantPriceLabel.text = cost.Tokens > 0
+                ? ItemCatalog.Current.GetPrice(cost.Tokens).ToString(StringTable.igx(-474631807))
                 : StringTable.igx(-474640039);
-            _instantButton.spriteName = cost.lrr > 0 ? StringTable.igx(-474631849) : StringTable.igx(-474624883);
+            _instantButton.spriteName = cost.Tokens > 0 ? StringTable.igx(-474631849) : StringTable.igx(-474624883);
             WidgetLayoutHelper.ResetAnchors(_trainButton.gameObject);
             WidgetLayoutHelper.ResetAnchors(_instantButton.gameObject);
             return;
@@ -619,7 +619,7 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
         // Progress for the unit now in training is 1 minus its remaining time over its full time,
         // the template time multiplied by the building's ratio; 30 s left of 120 s shows 0.75.
         _progressSlider.Value = 1f - (float)(_building.CurrentUnitTrainingTime.TotalSeconds /
-                                             (_city.GetTile(_building.Troops[0].Type, 0).unitTemplate.lrr *
+                                             (_city.GetTile(_building.Troops[0].Type, 0).unitTemplate.Tokens *
                                               _building.TroopTimeCostRatio));
         _progressSlider.Target = 1f;
         // The slider animates to full by the time the current unit finishes.
@@ -681,10 +681,10 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
     /// </summary>
     protected override void _DestroyDialog()
     {
-        Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Update);
-        DialogManager.fbt().nou();
+        Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
+        DialogManager.GetInstance().Flush();
         PopupDialog = null;
-        _city.dzq(_building);
+        _city.NotifyStateChanged(_building);
         if (_building != null)
         {
             _building.PropertyChanged -= OnBuildingPropertyChanged;
@@ -770,7 +770,7 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
     /// </summary>
     private void FinishImmediately()
     {
-        if (!_city.dzo(Player.Current, _building, _selectedTroops.ToArray()))
+        if (!_city.BuyInstantTraining(Player.Current, _building, _selectedTroops.ToArray()))
         {
             return;
         }
@@ -788,7 +788,7 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
             return;
         }
 
-        Player.Current.MainCity.dzt(Player.Current, _building, item.Type);
+        Player.Current.MainCity.SpeedUpTrainingWithItem(Player.Current, _building, item.Type);
     }
 
     /// <summary>
@@ -805,7 +805,7 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
         var troops = SH.Model.Troop.CopyTroops(_selectedTroops);
         for (var i = 0; i < troops.Count; i++)
         {
-            _city.nln(_building, troops[i]);
+            _city.RemoveTroopsFromTraining(_building, troops[i]);
         }
 
         ScheduleReopen();

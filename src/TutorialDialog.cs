@@ -51,7 +51,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 	public static void SetTutorialStage(int a) {
 		if (GetTutorialStage() != a) {
 			PlayerPrefs.SetInt(StringTable.igx(-474675880), a);
-			AnalyticsTracker2.ldi().ldi(a);
+			AnalyticsTracker2.GetInstance().TrackIndex(a);
 			TrackStage(a);
 		}
 	}
@@ -80,25 +80,25 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 	public static void PlaceMainCity() {
 		switch (Player.Current.Faction) {
 			case 0:
-				Player.Current.MainCity.dxp = 64;
-				Player.Current.MainCity.dxq = 64;
+				Player.Current.MainCity.PosX = 64;
+				Player.Current.MainCity.PosY = 64;
 				break;
 			case 2:
-				Player.Current.MainCity.dxp = Player.Current.Continent.ContinentWidth - 63;
-				Player.Current.MainCity.dxq = Player.Current.Continent.ContinentHeight - 63;
+				Player.Current.MainCity.PosX = Player.Current.Continent.ContinentWidth - 63;
+				Player.Current.MainCity.PosY = Player.Current.Continent.ContinentHeight - 63;
 				break;
 			case 1:
-				Player.Current.MainCity.dxp = Player.Current.Continent.ContinentWidth - 64;
-				Player.Current.MainCity.dxq = 64;
+				Player.Current.MainCity.PosX = Player.Current.Continent.ContinentWidth - 64;
+				Player.Current.MainCity.PosY = 64;
 				break;
 			case 3:
-				Player.Current.MainCity.dxp = 64;
-				Player.Current.MainCity.dxq = Player.Current.Continent.ContinentHeight - 64;
+				Player.Current.MainCity.PosX = 64;
+				Player.Current.MainCity.PosY = Player.Current.Continent.ContinentHeight - 64;
 				break;
 		}
-		// The cell ID must be rebuilt whenever dxp or dxq change, or it goes stale. RelocateCity
+		// The cell ID must be rebuilt whenever PosX or PosY change, or it goes stale. RelocateCity
 		// and StartWar follow the same rule.
-		Player.Current.MainCity.MapCellID = string.Format(StringTable.igx(-474675818), Player.Current.Continent.Id, Player.Current.MainCity.dxp, Player.Current.MainCity.dxq);
+		Player.Current.MainCity.MapCellID = string.Format(StringTable.igx(-474675818), Player.Current.Continent.Id, Player.Current.MainCity.PosX, Player.Current.MainCity.PosY);
 	}
 
 	private void RestoreStageView() {
@@ -293,7 +293,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		confirmButton.SetActive(false);
 		ResetSpeechBubble();
 		RestoreStageView();
-		UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Update);
+		UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
 		// StartTutorial is delayed a little, presumably so the dialog's layout settles before
 		// advisors are moved.
 		UpdateManager.BeginInvoke((System.Action)(OnStart), 0.01f);
@@ -611,8 +611,8 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		mapController.SetGridPosition(Player.Current.MainCity.MapLocation);
 		mapController.Refresh(false);
 		Point x = new Point();
-		x.X = (int)Player.Current.MainCity.dxp;
-		x.Y = (int)Player.Current.MainCity.dxq;
+		x.X = (int)Player.Current.MainCity.PosX;
+		x.Y = (int)Player.Current.MainCity.PosY;
 		PlaceRandomCell(Player.Current.Continent, (Vector2)x, 6, 10);
 		PlaceRandomCell(Player.Current.Continent, (Vector2)x, 7, 10);
 		PlaceRandomCell(Player.Current.Continent, (Vector2)x, 17, 1);
@@ -633,11 +633,11 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 	private void SendExpedition(TutorialStep a) {
 		var inf = LordInfo.FromUser(Player.Current);
 		inf.UserID = string.Format(StringTable.igx(-474674755), StringTable.igx(-474625213));
-		playerArmy = CreateArmy(StringTable.igx(-474674815), inf, ContinentManager.Instance.drq(Player.Current.MainCity.Continent, new Vector2(Player.Current.MainCity.dxp, Player.Current.MainCity.dxq)), new MapCell {
-			MapCellID = MapCell.CreateMapCellID(StringTable.igx(-474625213), (int)Player.Current.MainCity.dxp, (int)Player.Current.MainCity.dxq - 60),
+		playerArmy = CreateArmy(StringTable.igx(-474674815), inf, ContinentManager.Instance.drq(Player.Current.MainCity.Continent, new Vector2(Player.Current.MainCity.PosX, Player.Current.MainCity.PosY)), new MapCell {
+			MapCellID = MapCell.CreateMapCellID(StringTable.igx(-474625213), (int)Player.Current.MainCity.PosX, (int)Player.Current.MainCity.PosY - 60),
 			Type = 0,
-			X = (int)Player.Current.MainCity.dxp,
-			Y = (int)Player.Current.MainCity.dxq - 60,
+			X = (int)Player.Current.MainCity.PosX,
+			Y = (int)Player.Current.MainCity.PosY - 60,
 			Level = 1,
 			LastUpdate = ServerClock.GetServerNow()
 		}, 600, 0, 2);
@@ -660,7 +660,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		var b = territoryDialog.GetMarker().UIObject.GetChild(StringTable.igx(-474641470));
 		TweenScale.Begin(b, 0.3f, b.transform.localScale * 1.5f).SetOnFinished(() => {
 			territoryDialog.GetMarker().HideAllMarkers();
-			territoryDialog.GetMarker().nib();
+			territoryDialog.GetMarker().RefreshMarkers(true);
 			territoryDialog.GetMarker().UIObject.transform.localPosition = GetMarkerOffset(territoryDialog.GetMarker(), 1.5f);
 		});
 		ScheduleNextStep(stepIndex, 0.5f);
@@ -672,7 +672,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		var b = territoryDialog.GetMarker().UIObject.GetChild(StringTable.igx(-474641470));
 		TweenScale.Begin(b, 0.3f, b.transform.localScale * 1.2f).SetOnFinished(() => {
 			territoryDialog.GetMarker().HideAllMarkers();
-			territoryDialog.GetMarker().nib();
+			territoryDialog.GetMarker().RefreshMarkers(true);
 			territoryDialog.GetMarker().UIObject.transform.localPosition = new Vector3(0, territoryDialog.GetMarker().UIObject.transform.localScale.y, 0);
 		});
 		waiting = true;
@@ -727,8 +727,8 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		mapController.Refresh(false);
 		AudioManager.PlayMusic(StringTable.igx(-474674786));
 		var y = new Point();
-		y.X = (int)Player.Current.MainCity.dxp;
-		y.Y = (int)Player.Current.MainCity.dxq;
+		y.X = (int)Player.Current.MainCity.PosX;
+		y.Y = (int)Player.Current.MainCity.PosY;
 		playerCity = CreateCity(string.Empty, Player.Current.Faction, (int)y.X, (int)y.Y, 2);
 		PlaceRandomCell(Player.Current.Continent, (Vector2)y, 6, 10);
 		PlaceRandomCell(Player.Current.Continent, (Vector2)y, 7, 10);
@@ -826,7 +826,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 	/// The building type and tile (7 at -7,-3) must match StartConstruction and PanToBuilding.
 	/// </summary>
 	private void PlaceBuilding(TutorialStep a) {
-		Player.Current.MainCity.dzo(7, -7, -3);
+		Player.Current.MainCity.Construct(7, -7, -3);
 		buildingDialog.Host.Dialog.CloseDialog();
 		ResourceHelper.DestroyAndClear(ref buildingDialog);
 		waiting = true;
@@ -858,7 +858,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 	/// </summary>
 	private void StartConstruction(TutorialStep a) {
 		AudioManager.PlaySound(StringTable.igx(-474652078));
-		Player.Current.MainCity.dzo(Player.Current, Player.Current.MainCity.SelectedBuilding, false);
+		Player.Current.MainCity.ConfirmConstruction(Player.Current, Player.Current.MainCity.SelectedBuilding, false);
 		Building d = new Building();
 		// Ticks from the current time give a local ID that is unique enough for a single scripted
 		// building.
@@ -870,11 +870,11 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		d.X = -7;
 		d.Y = -3;
 		d.Parent = Player.Current.MainCity;
-		Player.Current.MainCity.dxs.Add(d);
+		Player.Current.MainCity.buildings.Add(d);
 		Player.Current.MainCity.OnUpdate();
-		Player.Current.MainCity.Crystal -= d.Info.jxb.lrp;
-		Player.Current.MainCity.Mithril -= d.Info.jxb.lrq;
-		Player.Current.MainCity.Gold -= d.Info.jxb.lru;
+		Player.Current.MainCity.Crystal -= d.Info.Sprite.Crystal;
+		Player.Current.MainCity.Mithril -= d.Info.Sprite.Mithril;
+		Player.Current.MainCity.Gold -= d.Info.Sprite.Gold;
 		ScheduleNextStep(stepIndex, 4);
 	}
 
@@ -883,7 +883,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 	/// instead of moving on.
 	/// </summary>
 	private void WaitForConstruction(TutorialStep a) {
-		var p = Player.Current.MainCity.nlf(7);
+		var p = Player.Current.MainCity.FindBuildingOfType(7);
 		if (p.State != 1) {
 			stepIndex--;
 		} else {
@@ -896,7 +896,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		TweenPosition.Begin(cityScene.GetCameraObject(), 0.3f, new Vector3(-7 * ScreenGeometry.tileSize, 0, -3 * ScreenGeometry.tileSize));
 		UpdateManager.BeginInvoke(() => {
 			if (!IsDisposed)
-				Player.Current.MainCity.SelectedBuilding = Player.Current.MainCity.nlf(7);
+				Player.Current.MainCity.SelectedBuilding = Player.Current.MainCity.FindBuildingOfType(7);
 		}, 0.3F);
 		waiting = true;
 		UpdateManager.BeginInvoke(() => {
@@ -947,13 +947,13 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 	private void TrainUnit(TutorialStep a) {
 		AudioManager.PlaySound(StringTable.igx(-474652078));
 		UIDialog.ClearLightDismissDialogs();
-		Building d = Player.Current.MainCity.nlf(7);
+		Building d = Player.Current.MainCity.FindBuildingOfType(7);
 		d.LastHarvest = ServerClock.GetServerNow();
 		d.Troops.Add(new Troop{Type = 2, Amount = 1});
 		UnitData d2 = Player.Current.GetTile(2, 0);
-		Player.Current.MainCity.Crystal -= d2.unitTemplate.lrp;
-		Player.Current.MainCity.Mithril -= d2.unitTemplate.lrq;
-		Player.Current.MainCity.Gold -= d2.unitTemplate.lru;
+		Player.Current.MainCity.Crystal -= d2.unitTemplate.Crystal;
+		Player.Current.MainCity.Mithril -= d2.unitTemplate.Mithril;
+		Player.Current.MainCity.Gold -= d2.unitTemplate.Gold;
 		ScheduleNextStep(stepIndex, 2.0f);
 	}
 
@@ -1001,7 +1001,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 			// The highlight is centred on the middle of the city's footprint: half its size in
 			// tiles on each axis from the grid corner.
 			var p = UnityEngine.Camera.main.WorldToScreenPoint(ScreenGeometry.GridToWorld(playerCity.MapLocation) +
-				new Vector3(playerCity.Info.cgx * 0.5f * ScreenGeometry.tileSize, 0, playerCity.Info.cgx * 0.5f * ScreenGeometry.tileSize));
+				new Vector3(playerCity.Info.Dimension * 0.5f * ScreenGeometry.tileSize, 0, playerCity.Info.Dimension * 0.5f * ScreenGeometry.tileSize));
 			p = p / AppEnvironment.GetManualScale();
 			HighlightRect(new Rect {
 				x = p.x - o.x/2 - 100,
@@ -1040,9 +1040,9 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		mapController.SetGridPosition(Player.Current.Continent.ToWorldPosition(c + new Vector2(1, 1)));
 		AudioManager.PlayMusic(StringTable.igx(-474674786));
 		Player.Current.Honor = 24;
-		Player.Current.MainCity.dxp = (long)c.x;
-		Player.Current.MainCity.dxq = (long)c.y;
-		Player.Current.MainCity.MapCellID = string.Format(StringTable.igx(-474675818), Player.Current.Continent.Id, Player.Current.MainCity.dxp, Player.Current.MainCity.dxq);
+		Player.Current.MainCity.PosX = (long)c.x;
+		Player.Current.MainCity.PosY = (long)c.y;
+		Player.Current.MainCity.MapCellID = string.Format(StringTable.igx(-474675818), Player.Current.Continent.Id, Player.Current.MainCity.PosX, Player.Current.MainCity.PosY);
 		playerCity = CreateCity(string.Empty, Player.Current.Faction, (int)c.x, (int)c.y, 2);
 		allyCityA = CreateCity(StringTable.igx(-474674473), Player.Current.Faction, (int)c.x + 1, (int)c.y - 2, 2);
 		allyCityB = CreateCity(StringTable.igx(-474674497), Player.Current.Faction, (int)c.x - 2, (int)c.y + 1, 2);
@@ -1088,7 +1088,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 			if (!IsDisposed) {
 				var o = AppEnvironment.GetManualScreenSize();
 				var p = ScreenGeometry.GridToWorld(enemyCityB.MapLocation) +
-					new Vector3(enemyCityB.Info.cgx * 0.5f * ScreenGeometry.tileSize, 0, enemyCityB.Info.cgx * 0.5f * ScreenGeometry.tileSize);
+					new Vector3(enemyCityB.Info.Dimension * 0.5f * ScreenGeometry.tileSize, 0, enemyCityB.Info.Dimension * 0.5f * ScreenGeometry.tileSize);
 				p = UnityEngine.Camera.main.WorldToScreenPoint(p) / AppEnvironment.GetManualScale();
 				HighlightRect(new Rect {
 					x = p.x - o.x/2 - 100,
@@ -1457,9 +1457,9 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		AudioManager.PlaySound(StringTable.igx(-474652078));
 		UIDialog.ClearLightDismissDialogs();
 		playerCity = CreateCity(string.Empty, Player.Current.Faction, allyCityA.X + 2, allyCityA.Y - 1, 1);
-		Player.Current.MainCity.dxp = playerCity.X;
-		Player.Current.MainCity.dxq = playerCity.Y;
-		Player.Current.MainCity.MapCellID = string.Format(StringTable.igx(-474675818), Player.Current.Continent.Id, Player.Current.MainCity.dxp, Player.Current.MainCity.dxq);
+		Player.Current.MainCity.PosX = playerCity.X;
+		Player.Current.MainCity.PosY = playerCity.Y;
+		Player.Current.MainCity.MapCellID = string.Format(StringTable.igx(-474675818), Player.Current.Continent.Id, Player.Current.MainCity.PosX, Player.Current.MainCity.PosY);
 		ScheduleNextStep(stepIndex, 3f);
 		HideHighlight();
 	}
@@ -1506,7 +1506,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		yield return new WaitForSeconds(0.5f);
 		for (var row = 0; row < types.Length; row++) {
 			for (var column = 0; column < columns.Length; column++) {
-				cityScene.GetQuestController().ild(types[row], new Point {X = columns[column], Y = -56 - row * 2}, 8);
+				cityScene.GetQuestController().SpawnEffectAt(types[row], new Point {X = columns[column], Y = -56 - row * 2}, 8);
 				yield return new WaitForSeconds(0.2f);
 			}
 		}
@@ -1612,10 +1612,6 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 					ShowText(a);
 			});
 		}
-	}
-
-	public static TutorialDialog ShowTutorial(CityScene a, MapController b, GameObject c) {
-		return Create(a, b, c);
 	}
 
 	public static TutorialDialog Create(CityScene a, MapController b, GameObject c) {

@@ -42,13 +42,13 @@ public abstract partial class TwoInputDialog : UIDialog {
 		this.primaryInput = new InputStatusIndicator( this.DialogObject.GetChild<UIInput>( "Background", "Input_Username" ) );
 		// Null defaults become empty so later string checks never see null.
 		this.primaryInput.GetInput().value = (defaultValue != null ? defaultValue : String.Empty);
-		this.primaryInput.SetState( InputStatusIndicator.IndicatorState.Ready );
+		this.primaryInput.SetState( InputStatusIndicator.IndicatorState.Correct );
 		// Each state change of the primary input runs an availability check against the server.
 		this.primaryInput.AddListener( new InputStatusIndicator.StateListener( this.CheckAvailability ) );
 		this.secondaryInput = new InputStatusIndicator( this.DialogObject.GetChild<UIInput>( "Background", "Input_Password" ) );
 		// The secondary input is checked only for emptiness.
 		this.secondaryInput.AddListener( delegate(InputStatusIndicator input) {
-			input.SetState( String.IsNullOrEmpty( input.GetInput().value ) ? InputStatusIndicator.IndicatorState.Invalid : InputStatusIndicator.IndicatorState.Ready );
+			input.SetState( String.IsNullOrEmpty( input.GetInput().value ) ? InputStatusIndicator.IndicatorState.Error : InputStatusIndicator.IndicatorState.Correct );
 		} );
 		this.DialogObject.GetChild( "Background", "Authorisation" ).GetEventListener().onClick = new UIEventListener.VoidDelegate( this.OnConfirmClicked );
 	}
@@ -60,26 +60,26 @@ public abstract partial class TwoInputDialog : UIDialog {
 		context.input = input;
 		context.dialog = this;
 		if( !String.IsNullOrEmpty( context.input.GetInput().value ) ) {
-			context.input.SetState( InputStatusIndicator.IndicatorState.Checking );
+			context.input.SetState( InputStatusIndicator.IndicatorState.Verifying );
 			// Whitespace is stripped from the field itself, so the user sees the cleaned value.
 			context.input.GetInput().value = context.input.GetInput().value.RemoveWhitespace();
 			// The filter gets the trimmed, lower-cased value, the same form sent to the server.
 			if( TextHelper.MatchesFilter( context.input.GetInput().value.Trim().ToLower() ) ) {
 				// The request uses the primary input's value even if a different input triggered
 				// the check.
-				ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask> request = new LoginRequest2().WithRequest( new AccountRequestBody { bod = this.primaryInput.GetInput().value.Trim().ToLower() } );
+				ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask> request = new LoginRequest2().WithRequest( new AccountRequestBody { Title = this.primaryInput.GetInput().value.Trim().ToLower() } );
 				// Appends the response handler to any existing failure handler instead of
 				// replacing it.
 				request.SetFailureHandler( (ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback)Delegate.Combine( request.GetFailureHandler(), new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback( context.fis ) ) );
 			}
 			else {
-				context.input.SetState( InputStatusIndicator.IndicatorState.Invalid );
+				context.input.SetState( InputStatusIndicator.IndicatorState.Error );
 				MessageDialog2.ShowNotice( Localization.Get( "FACEBOOK_ERROR_MESSAGE_5" ) );
 			}
 		}
 		else {
 			// Empty input is marked invalid without contacting the server.
-			context.input.SetState( InputStatusIndicator.IndicatorState.Invalid );
+			context.input.SetState( InputStatusIndicator.IndicatorState.Error );
 		}
 	}
 
@@ -96,7 +96,7 @@ public abstract partial class TwoInputDialog : UIDialog {
 
 		internal void fis( BuildingUpgradeCompletedTask response, ManagedSocket socket ) {
 			if( !dialog.IsDisposed ) {
-				input.SetState( Mineria.Network.BaseResponse.SUCCESS( response ) ? InputStatusIndicator.IndicatorState.Valid : InputStatusIndicator.IndicatorState.Invalid );
+				input.SetState( Mineria.Network.BaseResponse.SUCCESS( response ) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error );
 			}
 		}
 	}

@@ -39,7 +39,7 @@ public sealed partial class ItemCatalog {
                 if (linked != null) {
                     System.Collections.Generic.List<ItemEffect> effects = new System.Collections.Generic.List<ItemEffect>();
                     for (int i = 0; i < item.Attributes.Length; i++) {
-                        int effectType = item.Attributes[i].Type;
+                        int effectType = item.Attributes[i].Kind;
                         // Any existing type 14 attribute is dropped so that only the linked cost
                         // remains.
                         if (effectType == 14) {

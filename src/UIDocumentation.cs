@@ -333,15 +333,15 @@ public sealed class MainMenuDialog : UIDialog, IHostedDialog, IHostedDialogBackA
         {
             var list = new System.Collections.Generic.List<TileInfo>();
             list.AddRange( new TileInfo[] {
-				new MenuItem() { key = "docs_ob_title", text = Localization.Get( "docs_ob_title" ), sprite = "TitleListItemB", spriteSize = new Vector2( 60, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_OB01(); } },
-				new MenuItem() { key = "docs_01", text = Localization.Get( "docs_01" ), sprite = "TitleListItemBA", spriteSize = new Vector2( 54, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_01(); } },
-				new MenuItem() { key = "docs_02", text = Localization.Get( "docs_02" ), sprite = "TitleListItemB", spriteSize = new Vector2( 60, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_02(); } },
+				new MenuItem() { Key = "docs_ob_title", OptionalString = Localization.Get( "docs_ob_title" ), IconName = "TitleListItemB", Optional2DVector = new Vector2( 60, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_OB01(); } },
+				new MenuItem() { Key = "docs_01", OptionalString = Localization.Get( "docs_01" ), IconName = "TitleListItemBA", Optional2DVector = new Vector2( 54, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_01(); } },
+				new MenuItem() { Key = "docs_02", OptionalString = Localization.Get( "docs_02" ), IconName = "TitleListItemB", Optional2DVector = new Vector2( 60, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_02(); } },
 			} );
             if( GameSettings2.Current.EnableMultiAccount )
-                list.Add( new MenuItem() { key = "multiaccts_list_title", text = Localization.Get( "multiaccts_list_title" ), sprite = "TitleListItemL", spriteSize = new Vector2( 64, 62 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Multiaccounts(); } } );
-            list.Add( new MenuItem() { key = "result_list", text = Localization.Get( "result_list" ), sprite = "TitleListItemL", spriteSize = new Vector2( 64, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Results(); } } );
+                list.Add( new MenuItem() { Key = "multiaccts_list_title", OptionalString = Localization.Get( "multiaccts_list_title" ), IconName = "TitleListItemL", Optional2DVector = new Vector2( 64, 62 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Multiaccounts(); } } );
+            list.Add( new MenuItem() { Key = "result_list", OptionalString = Localization.Get( "result_list" ), IconName = "TitleListItemL", Optional2DVector = new Vector2( 64, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Results(); } } );
             if( Player.Current.IsDebugAccount )
-                list.Add( new MenuItem() { key = "TestingListTitle", text = "TestingListTitle", sprite = "TitleListItemL", spriteSize = new Vector2( 64, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Testing(); } } );
+                list.Add( new MenuItem() { Key = "TestingListTitle", OptionalString = "TestingListTitle", IconName = "TitleListItemL", Optional2DVector = new Vector2( 64, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Testing(); } } );
             
             m_TitleList.Push( null, list.ToArray() );
             // Marks the first entry as the header without opening any content; nothing is shown
@@ -352,15 +352,15 @@ public sealed class MainMenuDialog : UIDialog, IHostedDialog, IHostedDialogBackA
         {
             var list = new System.Collections.Generic.List<TileInfo>();
             list.AddRange( new TileInfo[] {
-                new MenuItem() { key = "docs_01", text = Localization.Get( "docs_01" ), sprite = "TitleListItemBA", spriteSize = new Vector2( 54, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Cooldown(); } },
-                new MenuItem() { key = "docs_02", text = Localization.Get( "docs_02" ), sprite = "TitleListItemB", spriteSize = new Vector2( 60, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_02(); } },
+                new MenuItem() { Key = "docs_01", OptionalString = Localization.Get( "docs_01" ), IconName = "TitleListItemBA", Optional2DVector = new Vector2( 54, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Cooldown(); } },
+                new MenuItem() { Key = "docs_02", OptionalString = Localization.Get( "docs_02" ), IconName = "TitleListItemB", Optional2DVector = new Vector2( 60, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_02(); } },
             } );
             if( GameSettings2.Current.EnableMultiAccount )
-                list.Add( new MenuItem() { key = "multiaccts_list_title", text = Localization.Get( "multiaccts_list_title" ), sprite = "TitleListItemL", spriteSize = new Vector2( 64, 62 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Multiaccounts(); } } );
+                list.Add( new MenuItem() { Key = "multiaccts_list_title", OptionalString = Localization.Get( "multiaccts_list_title" ), IconName = "TitleListItemL", Optional2DVector = new Vector2( 64, 62 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Multiaccounts(); } } );
             
-            list.Add( new MenuItem() { key = "result_list", text = Localization.Get( "result_list" ), sprite = "TitleListItemL", spriteSize = new Vector2( 64, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Results(); } } );
+            list.Add( new MenuItem() { Key = "result_list", OptionalString = Localization.Get( "result_list" ), IconName = "TitleListItemL", Optional2DVector = new Vector2( 64, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Results(); } } );
             if( Player.Current.IsDebugAccount )
-                list.Add( new MenuItem() { key = "TestingListTitle", text = "TestingListTitle", sprite = "TitleListItemL", spriteSize = new Vector2( 64, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Testing(); } } );
+                list.Add( new MenuItem() { Key = "TestingListTitle", OptionalString = "TestingListTitle", IconName = "TitleListItemL", Optional2DVector = new Vector2( 64, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Testing(); } } );
             
             m_TitleList.Push( null, list.ToArray() );
             SetHeader( "docs_01" );

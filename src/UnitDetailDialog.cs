@@ -141,7 +141,7 @@ public sealed partial class UnitDetailDialog : UIDialog, IHostedDialog
         for (int i = 0; i < LevelTable2.Current.Levels.Length; i++)
         {
             UnitData other = Player.Current.GetTile(i, 0);
-            if (other.unitTemplate.category == 7L || other.unitTemplate.category == 21L)
+            if (other.unitTemplate.Bonus == 7L || other.unitTemplate.Bonus == 21L)
             {
                 if (_unit.heroTemplate.DefaultAttackInfo.Power < _unit.heroTemplate.GetAttackPowerAgainst(MarchCommandFactory.ToEnemyUnitId(other.unitId))
                     || other.heroTemplate.DefaultAttackInfo.Power > other.heroTemplate.GetAttackPowerAgainst(MarchCommandFactory.ToEnemyUnitId(_unit.unitId)))

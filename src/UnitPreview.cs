@@ -42,7 +42,7 @@ public sealed class UnitPreview : DisposableObject
                     _renderCamera.orthographicSize = 0.6f;
                     break;
             }
-            _replica = ResourceHelper.LoadInstance(info.Stats.Asset);
+            _replica = ResourceHelper.LoadInstance(info.Stats.PrefabForCurrentVersion);
             _replica.transform.parent = _renderObject.transform;
             _replica.transform.localPosition -= new Vector3(0f, ScreenGeometry.tileSize, 0f);
             _replica.SetLayerRecursively(LayerMask.NameToLayer(_layer));

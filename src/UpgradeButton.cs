@@ -19,7 +19,7 @@ public sealed class UpgradeButton : ClickableControl
             MapObjectData nextLevelInfo = this.GetSourceData().NextLevelInfo;
             // Gold colour means gold, crystal, mithril and the requirement are all met. Any
             // shortfall shows orange.
-            if(nextLevelInfo.Sprite.GoldCost <= this.ResolveTarget().GoldAvailable && nextLevelInfo.Sprite.CrystalCost <= this.ResolveTarget().CrystalAvailable && nextLevelInfo.Sprite.MithrilCost <= this.ResolveTarget().MithrilAvailable && this.ResolveTarget().MeetsRequirement(nextLevelInfo.Sprite.RequirementKey, nextLevelInfo.Sprite.RequirementValue))
+            if(nextLevelInfo.Sprite.Gold <= this.ResolveTarget().GoldAvailable && nextLevelInfo.Sprite.Crystal <= this.ResolveTarget().CrystalAvailable && nextLevelInfo.Sprite.Mithril <= this.ResolveTarget().MithrilAvailable && this.ResolveTarget().CheckSelfCondition(nextLevelInfo.Sprite.Bonus, nextLevelInfo.Sprite.Reward))
             {
                 this.UIObject.GetChild<UILabel>(StringTable.Get(-474624785)).color = GameViewHelper.GetGoldColor();
             }

@@ -85,21 +85,21 @@ public sealed class UpgradeStatPanel : DisposableObject
         AddStat(Localization.Get("BonusResource") + StringTable.igx(-474651054), (float)(upgrade.experience - _currentUnit.experience) / (float)_currentUnit.experience);
       }
 
-      if (upgrade.unitTemplate.lrp > _currentUnit.unitTemplate.lrp)
+      if (upgrade.unitTemplate.Crystal > _currentUnit.unitTemplate.Crystal)
       {
-        AddStat(Localization.Get(StringTable.igx(-474650292)) + StringTable.igx(-474651054), (float)(upgrade.unitTemplate.lrp - _currentUnit.unitTemplate.lrp) / (float)_currentUnit.unitTemplate.lrp);
+        AddStat(Localization.Get(StringTable.igx(-474650292)) + StringTable.igx(-474651054), (float)(upgrade.unitTemplate.Crystal - _currentUnit.unitTemplate.Crystal) / (float)_currentUnit.unitTemplate.Crystal);
       }
-      if (upgrade.unitTemplate.lrq > _currentUnit.unitTemplate.lrq)
+      if (upgrade.unitTemplate.Mithril > _currentUnit.unitTemplate.Mithril)
       {
-        AddStat(Localization.Get(StringTable.igx(-474650322)) + StringTable.igx(-474651054), (float)(upgrade.unitTemplate.lrq - _currentUnit.unitTemplate.lrq) / (float)_currentUnit.unitTemplate.lrq);
+        AddStat(Localization.Get(StringTable.igx(-474650322)) + StringTable.igx(-474651054), (float)(upgrade.unitTemplate.Mithril - _currentUnit.unitTemplate.Mithril) / (float)_currentUnit.unitTemplate.Mithril);
       }
-      if (upgrade.unitTemplate.lru > _currentUnit.unitTemplate.lru)
+      if (upgrade.unitTemplate.Gold > _currentUnit.unitTemplate.Gold)
       {
-        AddStat(Localization.Get(StringTable.igx(-474650360)) + StringTable.igx(-474651054), (float)(upgrade.unitTemplate.lru - _currentUnit.unitTemplate.lru) / (float)_currentUnit.unitTemplate.lru);
+        AddStat(Localization.Get(StringTable.igx(-474650360)) + StringTable.igx(-474651054), (float)(upgrade.unitTemplate.Gold - _currentUnit.unitTemplate.Gold) / (float)_currentUnit.unitTemplate.Gold);
       }
-      if (upgrade.unitTemplate.lrr > _currentUnit.unitTemplate.lrr)
+      if (upgrade.unitTemplate.Tokens > _currentUnit.unitTemplate.Tokens)
       {
-        AddStat(Localization.Get(StringTable.igx(-474650583)), (float)(upgrade.unitTemplate.lrr - _currentUnit.unitTemplate.lrr) / (float)_currentUnit.unitTemplate.lrr);
+        AddStat(Localization.Get(StringTable.igx(-474650583)), (float)(upgrade.unitTemplate.Tokens - _currentUnit.unitTemplate.Tokens) / (float)_currentUnit.unitTemplate.Tokens);
       }
     }
 

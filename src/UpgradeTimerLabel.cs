@@ -77,7 +77,7 @@ public sealed class UpgradeTimerLabel : ClickableControl, IUpdatable
 		// Needs at least one of the chosen item. Otherwise the not-enough-gems error is shown.
 		if (Player.Current.CanAfford(A_0.Type, 1))
 		{
-			Player.Current.MainCity.dzo(Player.Current, GetSourceData(), A_0.Type);
+			Player.Current.MainCity.SpeedUpBuildingWithItem(Player.Current, GetSourceData(), A_0.Type);
 		}
 		else
 		{

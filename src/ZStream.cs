@@ -17,8 +17,6 @@ public sealed class ZStream
 	public byte[] OutputBuffer;
 	public int NextOutputIndex, AvailableOutput;
 	public long TotalOut;
-	public long TotalBytesIn => TotalIn;
-	public long TotalBytesOut => TotalOut;
 	public string Message;
 	internal InflateEngine Inflater;
 	internal InflateStream Deflater;

@@ -207,7 +207,7 @@ public abstract class alb<T> : DisposableObject, IBattleContext where T : ISlotI
 		Fix64 right = Fix64.Zero;
 		Fix64 bottom = Fix64.Zero;
 		Fix64 top = Fix64.Zero;
-		foreach (IArmyUnit unit in GetArmyUnits(ClientConstants.GetEnemySide(side)))
+		foreach (IArmyUnit unit in GetArmyUnits(ClientConstants._FlipUnitTag(side)))
 		{
 			if (MarchCommandFactory.IsBaseUnit(unit) && !unit.ArmyUnitInfo.IsTrap)
 			{

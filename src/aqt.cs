@@ -19,6 +19,6 @@ public static class aqt
 	/// </summary>
 	public static InputStatusIndicator.IndicatorState ToMemberFilterType(this int status)
 	{
-		return ifu(status) || ifv(status) ? InputStatusIndicator.IndicatorState.Valid : InputStatusIndicator.IndicatorState.Invalid;
+		return ifu(status) || ifv(status) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error;
 	}
 }

@@ -265,56 +265,9 @@ public sealed class ask {
         return ret;
     }
 
-    // Other names the callers use for the fields above.
-    [Singleton] public Mineria.Data.Point Location { get { return jpm; } }
-    [Singleton] public Mineria.Data.Point GatePosition { get { return jpm; } }
-    [Singleton] public string ContinentId { get { return jor; } }
-    [Singleton] public string ContinentID { get { return jor; } }
-    [Singleton] public string NameKey { get { return jow; } }
     [Singleton] public string MessageKey { get { return title; } }
-    [Singleton] public string SourceMap { get { return jpf; } }
-    [Singleton] public string ArenaContinentId { get { return jpf; } }
-    [Singleton] public string ArenaSignupContinentKey { get { return jpf; } }
     [Singleton] public int ArenaSeason { get { return jpj; } }
     [Singleton] public long ArenaEndTime { get { return jpj; } }
-    [Singleton] public int ArenaID { get { return jpj; } }
     [Singleton] public int ArenaFactionId { get { return level; } }
-    [Singleton] public string FactionSwitchGift { get { return url; } }
-    [Singleton] public int EventType { get { return jpk; } }
-    [Singleton] public int ModeIndex { get { return jpk; } }
-    [Singleton] public int FactionWarState { get { return jot; } }
-    [Singleton] public int WarRoadKingdomCountryType { get { return jot; } }
-    [Singleton] public int TempleObjectIndex { get { return jpa; } }
-    [Singleton] public int HomelandFlags { get { return flags; } }
-    [Singleton] public System.DateTime CreatedAt { get { return jos; } }
-    [Singleton] public System.DateTime OccupiedSince { get { return jos; } }
-    [Singleton] public System.DateTime TotemCreatedTime { get { return jos; } }
-    [Singleton] public System.DateTime KingdomEndTime { get { return jpi; } }
-    [Singleton] public System.DateTime EndTimeOwnerProtection { get { return jpl; } }
     [Singleton] public RegionType RegionType { get { RegionType type; return System.Enum.TryParse(region, out type) ? type : RegionType.None; } }
-
-    // Other names the callers use for the schedule of a faction (an index of scheduleTimes): the
-    // first phase lasts until a week before the scheduled time, the second is the last week.
-    public bool nzz(int index) { return IsNotScheduled(index); }
-    public bool AllowsFactionSwitch(int index) { return IsScheduledAhead(index); }
-    public bool IsPeriod(int index) { return IsScheduledAhead(index); }
-    public bool IsValidArenaFaction(int index) { return IsScheduledAhead(index); }
-    public bool IsOwnerAFriendlyGuild(int index) { return IsScheduledAhead(index); }
-    public bool IsFaction(int index) { return IsScheduledAhead(index); }
-    public bool IsInPreparation(int index) { return IsCoolingDown(index); }
-    public bool IsSignedUp(int index) { return IsCoolingDown(index); }
-    public bool IsOwnerAFriendlyGuildUnderProtection(int index) { return IsCoolingDown(index); }
-    public bool IsSwitchMask(int index) { return IsCoolingDown(index); }
-    public double InPreparationTimeLeft(int index) { return GetRemainingCooldown(index); }
-    public double GetSignupTime(int index) { return GetRemainingCooldown(index); }
-    public double GetProtectionSecondsLeft(int index) { return GetRemainingCooldown(index); }
-    public double GetSwitchTime(int index) { return GetRemainingCooldown(index); }
-    public bool IsInWar(int index) { return IsWithinCooldown(index); }
-    public bool IsActive(int index) { return IsWithinCooldown(index); }
-    public bool IsOwnerAFriendlyGuildVulnerable(int index) { return IsWithinCooldown(index); }
-    public bool IsSwitchStartMask(int index) { return IsWithinCooldown(index); }
-    public double InWarTimeLeft(int index) { return GetElapsedCooldown(index); }
-    public double GetRemainingTime(int index) { return GetElapsedCooldown(index); }
-    public double GetVulnerableSecondsLeft(int index) { return GetElapsedCooldown(index); }
-    public double GetSwitchStartTime(int index) { return GetElapsedCooldown(index); }
 }

@@ -47,61 +47,11 @@ public sealed class GameModeInfo
 	{
 	}
 
-	public int ltq
-	{
-		get { return this.Order; }
-	}
-
-	public ProgressTable lts
-	{
-		get { return this.Rules; }
-	}
-
-	public string lub
-	{
-		get { return this.Alias; }
-	}
-
-	public GiftOffer luc(int level)
-	{
-		return this.FindRuleForLevel(level);
-	}
-
-	public string[] ltt
-	{
-		get { return this.Members; }
-	}
-
 	[Singleton]
 	public ProgressTable Progress { get { return this.Rules; } }
 
 	[Singleton]
-	public string[] KingdomIds { get { return this.Members; } }
-
-	[Singleton]
-	public string[][] TeamKingdomIds { get { return this.TeamGroups; } }
-
-	[Singleton]
-	public string TitleKey { get { return this.NameKey; } }
-
-	[Singleton]
 	public string SubtitleKey { get { return this.Alias; } }
-
-	[Singleton]
-	public string Description { get { return this.DescriptionKey; } }
-
-	[Singleton]
-	public string IconPrefab { get { return this.IconName; } }
-
-	public bool lud(string first, string second)
-	{
-		return this.AreInSameTeam(first, second);
-	}
-
-	public bool luc(string first, string second)
-	{
-		return this.ContainsMemberPair(first, second);
-	}
 	
 	[Singleton]
 	public string Name
@@ -531,14 +481,6 @@ public sealed class UnitStats : ICloneable
 	}
 	
 	/// <summary>
-	/// The name the spatial grid uses for MatchesTargetKind.
-	/// </summary>
-	public bool ofh(int kind)
-	{
-		return MatchesTargetKind(kind);
-	}
-	
-	/// <summary>
 	/// Footprint size in grid cells (the Price slot).
 	/// </summary>
 	[Singleton]
@@ -549,12 +491,6 @@ public sealed class UnitStats : ICloneable
 
 	[Singleton]
 	public int GridSize { get { return this.Price; } }
-
-	[Singleton]
-	public int lum { get { return this.Price; } }
-
-	[Singleton]
-	public long lue { get { return this.Health; } }
 
 	public Fix64 GetAttackPowerAgainst(int targetType)
 	{
@@ -673,12 +609,6 @@ public sealed class ArmyResponse : BaseResponse
 	public Army[] Armies;
 	[StringKey("C")]
 	public string Message;
-
-	[Singleton]
-	public Army reinforcedTroop
-	{
-		get { return MainArmy; }
-	}
 	
 	public ArmyResponse()
 	{
@@ -1249,7 +1179,7 @@ public sealed class PvpDialog : UIDialog, IHostedDialog, IHostedDialogBackAction
 		( (MonoBehaviour)heroPanel ).GetChild<Mineria.GUI.UIPrefabLoader>( new object[]
 		{
 			"heroPanel" + "soldier_red2"
-		} ).Prefab = this.city.HeroTroopInfo.Appearance.PrefabName;
+		} ).Prefab = this.city.HeroTroopInfo.visual.PrefabForCurrentVersion;
 		base.DialogObject.GetChild( new object[]
 		{
 			"eventItemEntry" + "help_relicattribute.ckie",
@@ -1283,7 +1213,7 @@ public sealed class PvpDialog : UIDialog, IHostedDialog, IHostedDialogBackAction
 	
 	private void AddBonuses(Dictionary<int, int> target, int[] values, int threshold)
 	{
-		foreach ( CityBonus bonus in BonusCatalog.Current.Bonuses )
+		foreach ( CityBonus bonus in BonusCatalog.Current.entries )
 		{
 			if ( bonus.Threshold == threshold )
 			{

@@ -323,7 +323,7 @@ public sealed class ServerTimeLabel : DisposableObject, IUpdatable
         timeDisplay = display;
         // Fill the label at once so it isn't blank before the first update tick.
         OnUpdate();
-        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.None);
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
     }
 
     public void OnUpdate()
@@ -335,7 +335,7 @@ public sealed class ServerTimeLabel : DisposableObject, IUpdatable
     {
         // Must stay paired with the registration in the constructor, or the update manager keeps
         // calling a disposed label.
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.None);
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
     }
 }
 
@@ -407,8 +407,8 @@ public sealed partial class ErrorDialogHelper
     {
         var context = new ErrorDialogContext();
         // The dialog blocks everything under it, and its only button exits.
-        context.dialog = ConfirmDialog2.Create(GameViewHelper.GetRootObject(), title, description, BadgeControl.CreateOptions(new string[] { Localization.Get("HardStop_Exit") }, BadgeControl.BadgeKind.Button), UIDialog.BackgroundMode.BlockedAndTopLevel);
-        context.dialog.SetCallback(new ConfirmDialog2.DialogCallback(context.OnDialogResult));
+        context.dialog = ConfirmDialog2.CreateDialog(GameViewHelper.GetRootObject(), title, description, BadgeControl.CreateOptions(new string[] { Localization.Get("HardStop_Exit") }, BadgeControl.BadgeKind.Button), UIDialog.BackgroundMode.BlockedAndTopLevel);
+        context.dialog.AddSelectionHandler(new ConfirmDialog2.DialogCallback(context.OnDialogResult));
         // Quit is tied to the dialog closing, so every way of closing it ends the app.
         context.dialog.OnDialogClosed += QuitApplication;
     }

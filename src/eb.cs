@@ -87,7 +87,7 @@ public sealed class NotificationCounter : ObservableEntity
             int num = player.ReferralGiftCount;
             if (player.Gifts.JoiningReward != null)
                 num--;
-            var lInt1 = player.Gifts.GetGiftsByFlag(1);
+            var lInt1 = player.Gifts.GetReferralRewardsByType(1);
             if (lInt1 != null)
                 num -= lInt1.Length;
             return num;

@@ -52,30 +52,30 @@ public partial class TimedEventPanel : Mineria.GUI.UIControl, IUpdatable {
         MineriaExtensions.GetChild<UILabel>(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474640052), StringTable.Get(-474639961)}).text = Amount.ToString(StringTable.Get(-474631807));
         // SetAmount updates the progress slider only when milestone data exists. Null milestones
         // skip it, but an empty array still sets the target.
-        if (Schedule.TimeOffsets.Progress.Milestones != null) {
+        if (Schedule.TimeOffsets.Progress.Thresholds != null) {
             Mineria.GUI.UISmoothSlider slider = MineriaExtensions.GetChild<Mineria.GUI.UISmoothSlider>(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474639433)});
-            slider.Target = Schedule.TimeOffsets.Progress.GetProgress(Amount);
+            slider.Target = Schedule.TimeOffsets.Progress.GetProgressRatio(Amount);
             // The slider eases to the new progress over half a second, not jumping at once.
             slider.TargetTime = System.DateTime.UtcNow.AddSeconds(0.5);
             MineriaExtensions.GetChild<UILabel>(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474639433), StringTable.Get(-474635790), StringTable.Get(-474631756)}).text = Amount.ToString(StringTable.Get(-474631807));
         }
     }
     private void BuildProgressMarkers() {
-        if (Schedule.TimeOffsets.Progress.Milestones != null && Schedule.TimeOffsets.Progress.Milestones.Length > 0) {
+        if (Schedule.TimeOffsets.Progress.Thresholds != null && Schedule.TimeOffsets.Progress.Thresholds.Length > 0) {
             UnityEngine.GameObject sliderObject = MineriaExtensions.GetChild(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474639433)});
             UIWidget marker;
             // The loop covers all milestones but the last, and each marker is placed at fraction
             // i/n along the slider. A marker shows the threshold of milestone i-1, so with 4
             // milestones the markers sit at 0.25, 0.5 and 0.75 showing thresholds 0 to 2.
-            for (int i = 1; i < Schedule.TimeOffsets.Progress.Milestones.Length; i++) {
+            for (int i = 1; i < Schedule.TimeOffsets.Progress.Thresholds.Length; i++) {
                 marker = ResourceHelper.AddResourceChild(StringTable.Get(-474639462), sliderObject).GetComponent<UIWidget>();
-                MineriaExtensions.GetChild<UILabel>((UnityEngine.MonoBehaviour)marker, new object[]{StringTable.Get(-474636078)}).text = Schedule.TimeOffsets.Progress.Milestones[i - 1].Threshold.ToString(StringTable.Get(-474631807));
-                ((UIRect)marker).SetAnchor(sliderObject, 1f / Schedule.TimeOffsets.Progress.Milestones.Length * i, -18, 0.5f, -40, 1f / Schedule.TimeOffsets.Progress.Milestones.Length * i, 18, 0.5f, 40);
+                MineriaExtensions.GetChild<UILabel>((UnityEngine.MonoBehaviour)marker, new object[]{StringTable.Get(-474636078)}).text = Schedule.TimeOffsets.Progress.Thresholds[i - 1].Threshold.ToString(StringTable.Get(-474631807));
+                ((UIRect)marker).SetAnchor(sliderObject, 1f / Schedule.TimeOffsets.Progress.Thresholds.Length * i, -18, 0.5f, -40, 1f / Schedule.TimeOffsets.Progress.Thresholds.Length * i, 18, 0.5f, 40);
             }
             // The last milestone gets its own prefab, anchored flush to the right end of the
             // slider.
             marker = ResourceHelper.AddResourceChild(StringTable.Get(-474639257), sliderObject).GetComponent<UIWidget>();
-            MineriaExtensions.GetChild<UILabel>((UnityEngine.MonoBehaviour)marker, new object[]{StringTable.Get(-474636078)}).text = Schedule.TimeOffsets.Progress.Milestones[Schedule.TimeOffsets.Progress.Milestones.Length - 1].Threshold.ToString(StringTable.Get(-474631807));
+            MineriaExtensions.GetChild<UILabel>((UnityEngine.MonoBehaviour)marker, new object[]{StringTable.Get(-474636078)}).text = Schedule.TimeOffsets.Progress.Thresholds[Schedule.TimeOffsets.Progress.Thresholds.Length - 1].Threshold.ToString(StringTable.Get(-474631807));
             ((UIRect)marker).SetAnchor(sliderObject, 1f, -36, 0.5f, -40, 1f, 0, 0.5f, 40);
         } else {
             UIWidget content = MineriaExtensions.GetChild<UIWidget>(UIObject, StringTable.Get(-474636089));
@@ -86,7 +86,7 @@ public partial class TimedEventPanel : Mineria.GUI.UIControl, IUpdatable {
         }
     }
     protected void UpdateDescription() {
-        if (!string.IsNullOrEmpty(Schedule.TimeOffsets.Description)) {
+        if (!string.IsNullOrEmpty(Schedule.TimeOffsets.DescriptionKey)) {
             UILabel label;
             UnityEngine.GameObject descriptionObject = MineriaExtensions.GetChild(UIObject, StringTable.Get(-474639503));
             descriptionObject.SetActive(true);
@@ -94,7 +94,7 @@ public partial class TimedEventPanel : Mineria.GUI.UIControl, IUpdatable {
             UIWidget background;
             UnityEngine.GameObject listObject;
             ((UIWidget)label).width = (int)(listView.ViewSize.x - 150f);
-            label.text = Localization.Get(Schedule.TimeOffsets.Description);
+            label.text = Localization.Get(Schedule.TimeOffsets.DescriptionKey);
             ((UnityEngine.Component)label).transform.localPosition = new UnityEngine.Vector3((float)(((UIWidget)label).width / -2), -40f, 0f);
             background = MineriaExtensions.GetChild<UIWidget>(descriptionObject, StringTable.Get(-474631528));
             // The background is sized from the label's printed height, so the text has to be
@@ -110,9 +110,9 @@ public partial class TimedEventPanel : Mineria.GUI.UIControl, IUpdatable {
         }
     }
     private void UpdateHeader() {
-        MineriaExtensions.GetChild<UILabel>(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474622391)}).text = Localization.Get(Schedule.TimeOffsets.TitleKey);
+        MineriaExtensions.GetChild<UILabel>(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474622391)}).text = Localization.Get(Schedule.TimeOffsets.NameKey);
         MineriaExtensions.GetChild<UILabel>(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474639269), StringTable.Get(-474639961)}).text = Localization.Get(Schedule.TimeOffsets.SubtitleKey);
-        MineriaExtensions.GetChild<Mineria.GUI.UIPrefabLoader>(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474635681)}).Prefab = Schedule.TimeOffsets.IconPrefab;
+        MineriaExtensions.GetChild<Mineria.GUI.UIPrefabLoader>(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474635681)}).Prefab = Schedule.TimeOffsets.IconName;
         if (Schedule.TimeOffsets.IsGuild) {
             MineriaExtensions.GetChild(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474640052)}).transform.localPosition = new UnityEngine.Vector3(-80f, -190f, 0f);
             MineriaExtensions.GetChild(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474640052), StringTable.Get(-474639587)}).SetActive(true);
@@ -209,14 +209,14 @@ internal sealed partial class MilestoneRewardsView : Mineria.Data.DisposableObje
             MilestoneRewardsView.RewardClaimContext claim = new MilestoneRewardsView.RewardClaimContext();
             claim.Context = milestone;
             claim.Result = ReferralGiftDialog.OpenReferralGift((GiftOffer)null);
-            new ArmyListWindow().WithRequest(new AccountRequestBody(){RewardKey = milestone.Rewards[milestone.Index].Key}).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(claim.OnClaimed));
+            new ArmyListWindow().WithRequest(new AccountRequestBody(){Key = milestone.Rewards[milestone.Index].Key}).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(claim.OnClaimed));
         }
     }
     private void OpenGift(int index) {
         TextTemplate[] rewards = EventRewardSet.Current.MilestoneRewards;
         // Opening does nothing when the index is out of range or no gift with that key is held.
         if (rewards.Length > index) {
-            GiftOffer gift = Player.Current.Gifts.FindGift(rewards[index].Key, Player.Current.Id);
+            GiftOffer gift = Player.Current.Gifts.FindReferralReward(rewards[index].Key, Player.Current.Id);
             if (gift != null) {
                 ReferralGiftDialog.OpenReferralGift(gift);
             }
@@ -230,7 +230,7 @@ internal sealed partial class MilestoneRewardsView : Mineria.Data.DisposableObje
         int state = 0;
         if (Player.Current.ReferredUserCount >= reward.Amount) {
             state = 2;
-            if (Player.Current.Gifts.FindGift(reward.Key, Player.Current.Id) != null) {
+            if (Player.Current.Gifts.FindReferralReward(reward.Key, Player.Current.Id) != null) {
                 state = 1;
             }
         }
@@ -367,7 +367,7 @@ public sealed partial class TroopTrainingDialog3 : ControlRowDialog {
         slot.Dialog = this;
         // The slider is rebuilt only when none is open or it belongs to another troop type;
         // pressing the same type again keeps the current slider and its value.
-        if (slider == null || slider.GetTroopType() != slot.Button.GetTroopInfo().unitId) {
+        if (slider == null || slider.GetRequiredCount() != slot.Button.GetTroopInfo().unitId) {
             ResourceHelper.DestroyAndClear<SliderDialog>(ref slider);
             long maxCount;
             ResourceCost cost;
@@ -389,7 +389,7 @@ public sealed partial class TroopTrainingDialog3 : ControlRowDialog {
                 cost.Crystal -= slot.Button.GetTroopInfo().unitTemplate.Crystal * existingCount;
                 cost.Mithril -= slot.Button.GetTroopInfo().unitTemplate.Mithril * existingCount;
                 cost.Gold -= slot.Button.GetTroopInfo().unitTemplate.Gold * existingCount;
-                cost.Energy -= slot.Button.GetTroopInfo().unitTemplate.Energy * existingCount;
+                cost.Tokens -= slot.Button.GetTroopInfo().unitTemplate.Tokens * existingCount;
             } else if (troops.Count >= building.Info.UpdatedAt) {
                 maxCount = 0L;
             }
@@ -405,18 +405,18 @@ public sealed partial class TroopTrainingDialog3 : ControlRowDialog {
             if (slot.Button.GetTroopInfo().unitTemplate.Mithril > 0L) {
                 maxCount = System.Math.Min(maxCount, (city.MithrilAvailable - cost.Mithril) / slot.Button.GetTroopInfo().unitTemplate.Mithril);
             }
-            if (slot.Button.GetTroopInfo().unitTemplate.Energy > 0L && building.HasEnergyCap) {
+            if (slot.Button.GetTroopInfo().unitTemplate.Tokens > 0L && building.HasEnergyCap) {
                 // Energy is checked only for buildings with an energy cap, and both spent and
                 // per-unit energy go through the building's scaling. The division is done in
                 // float, so the cast back to long truncates.
-                maxCount = (long)System.Math.Min((float)maxCount, (building.Energy - building.ScaleEnergyCost(cost.Energy)) / building.ScaleEnergyCost(slot.Button.GetTroopInfo().unitTemplate.Energy));
+                maxCount = (long)System.Math.Min((float)maxCount, (building.Energy - building.ScaleEnergyCost(cost.Tokens)) / building.ScaleEnergyCost(slot.Button.GetTroopInfo().unitTemplate.Tokens));
             }
             // Any cap can go negative when space or resources are already overspent; clamping
             // keeps the slider range at zero or more.
             maxCount = System.Math.Max(0L, maxCount);
             UnityEngine.Vector3 screenPosition = UICamera.currentCamera.WorldToScreenPoint(slot.Button.UIObject.transform.position) / AppEnvironment.GetManualScale();
-            slider = SliderDialog.Open(new UnityEngine.Rect(screenPosition.x - 100f, screenPosition.y - 100f, 200f, 200f), SliderDialog.SliderPosition.SLIDER_TOP, slot.Button.GetTroopInfo().unitId, maxCount, troops);
-            slider.AddValueChangedHandler(new SliderDialog.ValueChangedHandler(slot.OnSliderUpdated));
+            slider = SliderDialog.Show(new UnityEngine.Rect(screenPosition.x - 100f, screenPosition.y - 100f, 200f, 200f), SliderDialog.SliderPosition.SLIDER_TOP, slot.Button.GetTroopInfo().unitId, maxCount, troops);
+            slider.AddValueListener(new SliderDialog.ValueChangedHandler(slot.OnSliderUpdated));
             slider.OnDialogClosed += new Mineria.GUI.UIDialog.OnDialogClosedHandler(slot.OnSliderUpdated);
         }
     }
@@ -445,9 +445,9 @@ public sealed partial class TroopTrainingDialog3 : ControlRowDialog {
                     cost.Crystal += unit.unitTemplate.Crystal * count;
                     cost.Mithril += unit.unitTemplate.Mithril * count;
                     cost.Gold += unit.unitTemplate.Gold * count;
-                    cost.Energy += unit.unitTemplate.Energy * count;
+                    cost.Tokens += unit.unitTemplate.Tokens * count;
                     // Buildings without an energy cap skip the energy test.
-                    if (building.Energy >= building.ScaleEnergyCost(cost.Energy) || !building.HasEnergyCap) {
+                    if (building.Energy >= building.ScaleEnergyCost(cost.Tokens) || !building.HasEnergyCap) {
                         if (city.CrystalAvailable >= cost.Crystal) {
                             if (city.MithrilAvailable >= cost.Mithril) {
                                 if (city.GoldAvailable >= cost.Gold) {
@@ -483,7 +483,7 @@ public sealed partial class TroopTrainingDialog3 : ControlRowDialog {
             bool added = false;
             if (!control.GetTroopInfo().IsDisabled) {
                 if (control.GetTroopInfo().level > 0) {
-                    if (control.GetTroopInfo().unitTemplate.RequiredLevel <= building.Level) {
+                    if (control.GetTroopInfo().unitTemplate.Reward <= building.Level) {
                         long count = 1L;
                         long usedSpace = SH.Model.Troop.CalculateUnitSpace(troops, city);
                         // A press held over one second adds up to 10 units at once, limited by
@@ -502,8 +502,8 @@ public sealed partial class TroopTrainingDialog3 : ControlRowDialog {
                         }
                         added = this.TryAddTroops(control.GetTroopInfo(), count);
                     } else {
-                        MapObjectData requiredBuilding = FormationTable.Current.GetCell(control.GetTroopInfo().unitTemplate.RequiredBuilding, 1L);
-                        MessageDialog2.ShowMessage(TextHelper.FormatLocalized(StringTable.Get(-474659686), new object[]{requiredBuilding.Name, control.GetTroopInfo().unitTemplate.RequiredLevel}));
+                        MapObjectData requiredBuilding = FormationTable.Current.GetCell(control.GetTroopInfo().unitTemplate.Bonus, 1L);
+                        MessageDialog2.ShowMessage(TextHelper.FormatLocalized(StringTable.Get(-474659686), new object[]{requiredBuilding.Name, control.GetTroopInfo().unitTemplate.Reward}));
                     }
                 } else {
                     MessageDialog2.ShowMessage(string.Format(Localization.Get(StringTable.Get(-474659469)), (object)control.GetTroopInfo().Name));
@@ -606,7 +606,7 @@ public sealed partial class MapCellDialog3 : AnchoredPopupDialog {
             new ChatHistoryRequest().WithRequest(new TroopTransferRequest(){Message = cell.Continent.Id, SourceCityId = cell.X, TargetCityId = cell.Y, SourceName = SH.Model.Army.GetRandomName()}).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(costContext.OnArmySent));
             Mineria.GUI.UIDialog.ClearLightDismissDialogs();
         } else {
-            ResourceShortageDialog.Open((long)System.Math.Ceiling(GeometryUtil.InterpolateCurve(GameSettings2.Current.ScoutTiers, costContext.Cost - Player.Current.MainCity.GoldAvailable))).AddConfirmedHandler(new System.Action(costContext.OnArmySent));
+            ResourceShortageDialog.Open((long)System.Math.Ceiling(GeometryUtil.InterpolateCurve(GameSettings2.Current.ScoutTiers, costContext.Cost - Player.Current.MainCity.GoldAvailable))).AddCloseListener(new System.Action(costContext.OnArmySent));
         }
     }
     public static MapCellDialog3 Open(UnityEngine.Rect bounds, SH.Model.MapCell mapCell) {
@@ -639,7 +639,7 @@ public sealed partial class MapCellDialog3 : AnchoredPopupDialog {
         /// With the cell's current data the army is sent.
         /// </summary>
         internal void OnCellInfoReceived(MapCellResponse2 response, ManagedSocket socket) {
-            Request.Close();
+            Request.CloseDialog();
             if (response != null && response.Error == null && response.Cell != null) {
                 Dialog.cell = response.Cell;
                 Dialog.SendArmy();
@@ -666,7 +666,7 @@ public sealed partial class MapCellDialog3 : AnchoredPopupDialog {
         /// The shortage dialog's confirm buys the missing gold and sends again.
         /// </summary>
         internal void OnArmySent() {
-            Player.Current.MainCity.dzo(Player.Current, 0L, 0L, Cost - Player.Current.MainCity.GoldAvailable);
+            Player.Current.MainCity.BuyResource(Player.Current, 0L, 0L, Cost - Player.Current.MainCity.GoldAvailable);
             Dialog.SendArmy();
         }
     }

@@ -185,19 +185,19 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
 
     {
       ChatTabItem tab = new ChatTabItem();
-      tab.hlx = "World_TabTag";
-      tab.hly = Localization.Get("All_Chat");
-      tab.hlz = "Tab Button - ChatInputOff";
-      tab.hma = new Vector2(72f, 70f);
+      tab.Key = "World_TabTag";
+      tab.OptionalString = Localization.Get("All_Chat");
+      tab.IconName = "Tab Button - ChatInputOff";
+      tab.Optional2DVector = new Vector2(72f, 70f);
       tab.Callback = () => SelectWorldTab();
       tabs.Add(tab);
     }
     {
       ChatTabItem tab = new ChatTabItem();
-      tab.hlx = "Guild_TabTag";
-      tab.hly = Localization.Get("Team_Title");
-      tab.hlz = "Tab Button - ChatInputOff";
-      tab.hma = new Vector2(104f, 66f);
+      tab.Key = "Guild_TabTag";
+      tab.OptionalString = Localization.Get("Team_Title");
+      tab.IconName = "Tab Button - ChatInputOff";
+      tab.Optional2DVector = new Vector2(104f, 66f);
       tab.Callback = () => SelectGuildTab();
       tabs.Add(tab);
     }
@@ -207,12 +207,12 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
     if (Player.Current.GuildInfo != null) {
       {
         ChatTabItem tab = new ChatTabItem();
-        tab.hlx = "Help_TabTag";
-        tab.hly = Localization.Get("All_Support");
-        tab.hlz = "Tab Button - ChatInputOff";
-        tab.hma = new Vector2(64f, 48f);
+        tab.Key = "Help_TabTag";
+        tab.OptionalString = Localization.Get("All_Support");
+        tab.IconName = "Tab Button - ChatInputOff";
+        tab.Optional2DVector = new Vector2(64f, 48f);
         // This is the badge count. OnGuildHelpChanged keeps it current.
-        tab.hmb = ChatMessage.GuildHelpCount;
+        tab.Optional2DLimit = ChatMessage.GuildHelpCount;
         tab.Callback = () => SelectHelpTab();
         tabs.Add(tab);
       }
@@ -277,7 +277,7 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
     TileInfo helpTab = tabBar.FindItem("Help_TabTag");
 
     if (helpTab != null) {
-      helpTab.hmb = ChatMessage.GuildHelpCount;
+      helpTab.Optional2DLimit = ChatMessage.GuildHelpCount;
       tabBar.UpdateItem(helpTab);
     }
   }
@@ -316,7 +316,7 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
               message = AddLocalMessage(text, 0, ChatMessage.WorldChat);
               new LoadGameDataExchange().WithRequest(new LookupRequest() {
                 secondText = message.Message,
-                firstText = message.lib
+                firstText = message.ID
               });
             } else {
               MessageDialog2.ShowErrorCode(ServerError.ERROR_CHAT_BANNED);
@@ -327,7 +327,7 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
             if (Player.Current.GuildInfo != null) {
               {
                 ChatMessage message = AddLocalMessage(text, 0, ChatMessage.GuildChatOrigin);
-                new ServerRequest1201().WithRequest(new LookupRequest() { secondText = message.Message, firstText = message.lib });
+                new ServerRequest1201().WithRequest(new LookupRequest() { secondText = message.Message, firstText = message.ID });
               }
             } else {
               MessageDialog2.ShowNotice(Localization.Get("Error_NotInGuild"));
@@ -344,13 +344,13 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
   }
 
   /// <summary>
-  /// The message is added to the list before any server reply arrives. The GUID in lib goes out as
+  /// The message is added to the list before any server reply arrives. The GUID in ID goes out as
   /// firstText with the request.
   /// </summary>
   ChatMessage AddLocalMessage(string text, int kind, ObservableList<ChatMessage> list) {
     ChatMessage message = new ChatMessage() {
       Kind = kind,
-      lib = Guid.NewGuid().ToString(),
+      ID = Guid.NewGuid().ToString(),
       Message = text,
       SentAt = ServerClock.GetServerNow(),
       Sender = LordInfo.FromUser(Player.Current)
@@ -506,7 +506,7 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
         // The screen point is divided by the manual scale to convert it to UI units for the popup
         // rectangle.
         Vector3 screenPosition = UICamera.current.GetComponent<Camera>().WorldToScreenPoint(item.UIObject.transform.position) / AppEnvironment.GetManualScale();
-        kp.dnv(new Rect(screenPosition.x - item.Item.width / 2, screenPosition.y - item.Item.height / 2, item.Item.width, item.Item.height), item.Data as ChatMessage, this);
+        GuildInviteDialog.Create(new Rect(screenPosition.x - item.Item.width / 2, screenPosition.y - item.Item.height / 2, item.Item.width, item.Item.height), item.Data as ChatMessage, this);
       }
     }
   }
@@ -557,7 +557,7 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
                 ChatMessage message = AddLocalMessage(TextHelper.FormatLocalized("PVP_Guild_Recruit", new object[] { Player.Current.GuildInfo.GuildName }), 6, ChatMessage.WorldChat);
                 new PlayerActionRequest2().WithRequest(new LookupRequest() {
                   secondText = message.Message,
-                  firstText = message.lib
+                  firstText = message.ID
                 }).SetFailureHandler((response, socket) => {
                   // Status 0 starts a 60-second cooldown on the guild and redraws the button.
                   // Status 2806 reports an active cooldown. Other codes are ignored.
@@ -585,7 +585,7 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
         var message = AddLocalMessage(TextHelper.FormatLocalized("Do you want to be recruited to any guild? If you wish to recruit a guild member, please type their SH Username into the chat box.", new object[] { Player.Current.Name }), 5, ChatMessage.WorldChat);
         new LookupNetTask().WithRequest(new LookupRequest() {
             secondText = message.Message,
-            firstText = message.lib
+            firstText = message.ID
           }).SetFailureHandler((response, socket) => {
             switch (response.StatusCode) {
               case 0:
@@ -655,7 +655,7 @@ public sealed class MapCellDialog4 : AnchoredPopupDialog {
     return new MapBookmark() {
       Flags = flags,
       Description = cell.NameWithRegion,
-      ContinentCode = cell.Continent.hff,
+      ContinentCode = cell.Continent.Id,
       PosX = (int) cell.Center.x,
       PosY = (int) cell.Center.y
     };
@@ -682,7 +682,7 @@ public sealed class MapCellDialog4 : AnchoredPopupDialog {
     UIDialog.ClearLightDismissDialogs();
     new LordInfoRequest2().WithRequest(new ContinentRequest { Payload = CreateBookmark(cell, flags) }).SetFailureHandler((response, socket) => {
       if (BaseResponse.SUCCESS(response) && response.Payload != null) {
-        Player.Current.Marks.Items.Add(response.Payload);
+        Player.Current.Marks.marks.Add(response.Payload);
         Player.Current.Marks.Refresh();
       }
     });
@@ -745,7 +745,7 @@ public sealed class CatalogData {
 
     if (Current != null && Current.Entries != null) {
       for (int i = 0; i < Current.Entries.Length; i++) {
-        if (Current.Entries[i].igk == id) {
+        if (Current.Entries[i].name == id) {
           result = Current.Entries[i];
           break;
         }
@@ -811,8 +811,8 @@ public sealed class TrainingCancelButton : ClickableControl {
   public TrainingCancelButton(GameObject root, BuildingDialog dialog) : base("VANGUARD_DIGHT", root, dialog) {}
 
   protected override bool CanActivate() {
-    // This is true only with source data present and not upgrading, and with cel equal to 7 or 8.
-    return GetSourceData() != null && ResolveTarget().dxz == acc.asq && !GetSourceData().IsUpgrading && (GetSourceData().cel == 7L || GetSourceData().cel == 8L);
+    // This is true only with source data present and not upgrading, and with BuildingType equal to 7 or 8.
+    return GetSourceData() != null && ResolveTarget().state == CityBase.CityState.Normal && !GetSourceData().IsUpgrading && (GetSourceData().BuildingType == 7L || GetSourceData().BuildingType == 8L);
   }
 
   protected override void OnActivated() {

@@ -38,13 +38,13 @@ public class AccountStoreTests
 		var indicator = new InputStatusIndicator(input);
 		Assert.False(icon.activeSelf);
 
-		indicator.SetState(InputStatusIndicator.IndicatorState.Validate);
+		indicator.SetState(InputStatusIndicator.IndicatorState.Verifying);
 		Assert.True(icon.activeSelf);
 		Assert.True(spinner.enabled);
 		indicator.SetState(InputStatusIndicator.IndicatorState.Error);
 		Assert.Equal("ErrorMark", sprite.spriteName);
 		Assert.False(spinner.enabled);
-		indicator.SetState(InputStatusIndicator.IndicatorState.OK);
+		indicator.SetState(InputStatusIndicator.IndicatorState.Correct);
 		Assert.Equal("symbol_confirm", sprite.spriteName);
 
 		int checks = 0;

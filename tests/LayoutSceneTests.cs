@@ -104,14 +104,14 @@ public class LayoutSceneTests : IDisposable
 	public void ALoadedViewIsShownInBattleModeAndItsSelectionFillsTheBuildingPanel()
 	{
 		// A failed reply adds nothing, so the unnamed view found for the title is the loaded one.
-		ItemRecord ignored = View(CityBase.CityState.Build);
-		ItemRecord main = View(CityBase.CityState.Build);
+		ItemRecord ignored = View(CityBase.CityState.Layout);
+		ItemRecord main = View(CityBase.CityState.Layout);
 		MethodInfo loaded = typeof(LayoutScene).GetMethod("OnViewsLoaded", Any);
 		loaded.Invoke(scene, new object[] { new ItemsResponse { Items = new[] { ignored }, Error = new ErrorMessage() }, null });
 		loaded.Invoke(scene, new object[] { new ItemsResponse { Items = new[] { main } }, null });
 		typeof(LayoutScene).GetMethod("ApplySelectedTitle", Any).Invoke(scene, null);
 
-		Assert.Equal(CityBase.CityState.Build, ignored.Reward.state);
+		Assert.Equal(CityBase.CityState.Layout, ignored.Reward.state);
 		Assert.Equal(CityBase.CityState.Battle, main.Reward.state);
 		Assert.True(root.GetChild("Bottom/Range").activeSelf);
 		Assert.Equal("主城", LabelOf("Bottom/Range/Name/Label").text);
@@ -120,7 +120,7 @@ public class LayoutSceneTests : IDisposable
 
 		// The mode button switches between layout and battle.
 		root.GetEventListener("Bottom/Layout/Mode").onClick(null);
-		Assert.Equal(CityBase.CityState.Build, main.Reward.state);
+		Assert.Equal(CityBase.CityState.Layout, main.Reward.state);
 		Assert.Equal("IconStartBattle", root.GetChild<UISprite>("Bottom/Layout/Mode").spriteName);
 		Assert.Equal("战斗启动", LabelOf("Bottom/Layout/Mode/Label").text);
 

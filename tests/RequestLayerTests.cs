@@ -60,12 +60,12 @@ public class RequestLayerTests
 			// Server clock 500 ms ahead; 40 ms out, 10 ms at the server, 40 or 60 ms back.
 			for (int i = 0; i < 4; i++)
 			{
-				tracker.RecordData(t, t.AddMilliseconds(540), t.AddMilliseconds(550), t.AddMilliseconds(i == 3 ? 110 : 90), true);
+				tracker.AddSample(t, t.AddMilliseconds(540), t.AddMilliseconds(550), t.AddMilliseconds(i == 3 ? 110 : 90), true);
 			}
 			tracker.Analyze();
 			Assert.Equal(80.0, tracker.Min);
 			Assert.Equal(100.0, tracker.Max);
-			Assert.Equal(85.0, tracker.Average);
+			Assert.Equal(85.0, tracker.AverageRoundTrip);
 			// The trimmed mean leaves out the slow sample, whose offset reads 490.
 			Assert.Equal(500.0, ServerClock.GetOffset());
 		}

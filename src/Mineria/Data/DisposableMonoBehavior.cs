@@ -9,10 +9,6 @@ namespace Mineria.Data
 	/// </summary>
 	public class DisposableMonoBehavior : MonoBehaviour, IDisposable
 	{
-		public bool IsDisposed
-		{
-			get { return _isDisposed; }
-		}
 
 		public void Dispose()
 		{

@@ -619,13 +619,6 @@ namespace Mineria.GUI {
 			}
 		}
 
-		/// <summary>
-		/// Closes the dialog, as CloseDialog does.
-		/// </summary>
-		protected void Dismiss() {
-			CloseDialog();
-		}
-
 		public event OnDialogClosedHandler OnDialogClosed {
 			add {
 				_onDialogClosedEvent.Register(value);

@@ -21,7 +21,7 @@ namespace Mineria.GUI
 
             switch(AppEnvironment.GetDeviceClass())
             {
-                case AppEnvironment.DeviceType.Mobile:
+                case AppEnvironment.DeviceType.Phone:
                     r.manualHeight=r.minimumHeight=r.maximumHeight=PhoneHeight;
                     break;
                 case AppEnvironment.DeviceType.Tablet:

@@ -341,31 +341,12 @@ namespace Mineria.Utils
 		}
 
 		/// <summary>
-		/// The two repeat rates of RegisterCallback; the other names are the callers' names for them.
+		/// The two repeat rates of RegisterCallback.
 		/// </summary>
 		public enum UpdateStage
 		{
 			Second,
 			Decisecond,
-			Update = Second,
-			Default = Second,
-			Normal = Second,
-			Standard = Second,
-			None = Second,
-			Always = Second,
-			Game = Second,
-			Time_Game = Second,
-			Window = Second,
-			Priority0 = Second,
-			NetLogic = Second,
-			BeforeUpdate = Second,
-			PreLateUpdate = Second,
-			Local = Decisecond,
-			Realtime = Decisecond,
-			High = Decisecond,
-			EveryUpdate = Decisecond,
-			TinyIntervalMode = Decisecond,
-			Effects = Decisecond
 		}
 
 		/// <summary>

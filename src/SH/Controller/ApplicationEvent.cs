@@ -125,14 +125,14 @@ namespace SH.Controller
                     bool fPrevState = UIDialog.DisableBackButton;
                     UIDialog.DisableBackButton = false;
 
-                    var dialog = ConfirmDialog2.Show(Localization.Get("App.Quit.Title"), Localization.Get("App.Quit.Message"));
+                    var dialog = ConfirmDialog2.CreateConfirmDialog(Localization.Get("App.Quit.Title"), Localization.Get("App.Quit.Message"));
                     dialog.ShowPrompt();
 
                     var handler = new ConfirmDialog2.DialogCallback(onApplicationQuit);
                     // Stored statically so the callback delegate stays referenced while the dialog
                     // is open.
                     m_dlgtAppQuitResponse = handler;
-                    dialog.SetCallback(handler);
+                    dialog.AddSelectionHandler(handler);
                     dialog.OnDialogClosed += delegate { UIDialog.DisableBackButton = fPrevState; }; // callback
                 }
             }
@@ -177,7 +177,7 @@ namespace SH.Controller
             SetIdleDetectionState(!fState);
             DialogManager.GetInstance().Flush();
 
-            AnalyticsTracker2.GetInstance().ReportLatency(ManagedSocket.LatencyStats().Min, ManagedSocket.LatencyStats().Max, ManagedSocket.LatencyStats().Average);
+            AnalyticsTracker2.GetInstance().TrackMeasurements(ManagedSocket.LatencyStats().Min, ManagedSocket.LatencyStats().Max, ManagedSocket.LatencyStats().AverageRoundTrip);
         }
         void OnApplicationQuit()
         {

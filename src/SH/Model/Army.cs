@@ -535,20 +535,20 @@ namespace SH.Model
 				UnitData _troop = Troop.GetLeadingTroop( Troops );
 
 				if( _troop != null )
-					_result = _troop.visual.Icon;
+					_result = _troop.visual.IconName;
 
 				if( Hero != null )
 				{
 					_troop = Player.Current.GetTile( Hero.Type, Hero.Level );
 					if( _troop != null )
-						_result = _troop.visual.Icon;
+						_result = _troop.visual.IconName;
 				}
 				if( !IsMarching )
 				{	// army not moving
 					if( IsCamping )
 						_result = "God_bei";
 					else if( Target != null && Target.Type == 8 )
-						_result = Target.Info.Icon;
+						_result = Target.Info.IconKey;
 				}
 				return _result;
 			}
@@ -774,7 +774,7 @@ namespace SH.Model
 				if( (ServerClock.GetServerNow() - OperationReady).TotalSeconds < GameSettings2.Current.MaxPinnedItems )
 				{
 					MapPoint _mp = CurrentMapPoint;
-					MapCell _target = ContinentManager.Instance.GetCell( _mp.mapService, (Vector2)(PointF)_mp );
+					MapCell _target = ContinentManager.Instance.drq( _mp.mapService, (Vector2)(PointF)_mp );
 					_bAttacking = _target != null && _target.Type == 8 && _target.IsOwnedByGuildMember( Lord ) == false;
 				}
 				return _bAttacking;
@@ -793,7 +793,7 @@ namespace SH.Model
 				if( !IsMarching && State == ARMY_STATE_MARCH )
 				{
 					MapPoint _mp = CurrentMapPoint;
-					MapCell _target = ContinentManager.Instance.GetCell( _mp.mapService, (Vector2)(PointF)_mp );
+					MapCell _target = ContinentManager.Instance.drq( _mp.mapService, (Vector2)(PointF)_mp );
 					_bShow = _target != null && _target.IsEnemyArmy( Lord );
 				}
 				return _bShow;

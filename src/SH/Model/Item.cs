@@ -61,7 +61,7 @@ namespace SH.Model {
 					// An Expire string that cannot be parsed counts as not expired, so such an
 					// item stays usable.
 					try {
-						DateTime exp = JsonHelper.GetInstance().ParseDate(Expire);
+						DateTime exp = JsonHelper.GetInstance().ParseDateTime(Expire);
 						isExpired = exp < ServerClock.GetServerNow();
 					} catch {
 						isExpired = false;
@@ -78,7 +78,7 @@ namespace SH.Model {
 				if (IsExpirable) {
 					// Clamped at zero: an already expired item reports 0, never a negative time.
 					try {
-						DateTime exp = JsonHelper.GetInstance().ParseDate(Expire);
+						DateTime exp = JsonHelper.GetInstance().ParseDateTime(Expire);
 						remain = (float)System.Math.Max(0.0, (exp - ServerClock.GetServerNow()).TotalSeconds);
 					} catch {
 						remain = 0;
@@ -217,7 +217,7 @@ namespace SH.Model {
 					}
 
 					if (itemUsedOrEquipede) {
-						AnalyticsTracker2.GetInstance().TrackItemUsed(itemInfo.ItemType, itemName);
+						AnalyticsTracker2.GetInstance().TrackStatus(itemInfo.ItemType, itemName);
 						MessageDialog2.ShowMessage(TextHelper.FormatLocalized("351107", new object[] { itemName }));
 					}
 				}
@@ -263,12 +263,12 @@ namespace SH.Model {
 				SummonPortraitDialog.ShowDialog(Player.Current);
 				break;
 			case ITEM_RANDOM_TELEPORT:
-				var confirmBox = ConfirmDialog2.Create(Localization.Get("351108"), Localization.Get("351050"));
+				var confirmBox = ConfirmDialog2.CreateConfirmDialog(Localization.Get("351108"), Localization.Get("351050"));
 				// The delegate is cached in a static field so the same instance is reused on every
 				// open.
 				if (_teleportCallback == null)
 					_teleportCallback = OnUseRandomTeleport;
-				confirmBox.SetCallback(_teleportCallback);
+				confirmBox.AddSelectionHandler(_teleportCallback);
 
 				break;
 			case ITEM_RELOCATION:
@@ -363,7 +363,7 @@ namespace SH.Model {
 				// Location limits apply only when attribute 8 is 0. The same attribute also keys
 				// the active-buff check below.
 				if (context.ItemInfo.GetAttributeValue(8) == 0 && context.Player.MainCity != null && context.Player.MainCity.Continent != null) {
-					if (context.Player.MainCity.Continent.IsInsideCellRect((int)context.Player.MainCity.MapX, (int)context.Player.MainCity.MapY)) {
+					if (context.Player.MainCity.Continent.IsInsideCellRect((int)context.Player.MainCity.PosX, (int)context.Player.MainCity.PosY)) {
 						if (context.Player.MainCity.Continent.Details != null && context.Player.MainCity.Continent.Details.NoShieldNearTemple) {
 							MessageDialog2.ShowErrorCode(ServerError.ERROR_NO_SHIELD_NEAR_TEMPLE);
 							return false;
@@ -373,7 +373,7 @@ namespace SH.Model {
 							return false;
 						}
 					}
-					if (context.Player.MainCity.Continent.IsInTargetRange((int)context.Player.MainCity.MapX, (int)context.Player.MainCity.MapY)) {
+					if (context.Player.MainCity.Continent.IsInTargetRange((int)context.Player.MainCity.PosX, (int)context.Player.MainCity.PosY)) {
 						MessageDialog2.ShowErrorCode(ServerError.ERROR_NO_SHIELD_NEAR_TEMPLE);
 						return false;
 					}
@@ -383,7 +383,7 @@ namespace SH.Model {
 					}
 				}
 				if (context.Player.IsBuffActive(context.ItemInfo.GetAttributeValue(8), context.Timestamp)) {
-					ConfirmDialog2.Show(Localization.Get(StringTable.Lookup(-474682946)), Localization.Get(StringTable.Lookup(-474682984))).SetCallback(new ConfirmDialog2.DialogCallback(context.OnReplaceBuffConfirmed));
+					ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Lookup(-474682946)), Localization.Get(StringTable.Lookup(-474682984))).AddSelectionHandler(new ConfirmDialog2.DialogCallback(context.OnReplaceBuffConfirmed));
 					return false;
 				}
 			}
@@ -415,7 +415,7 @@ namespace SH.Model {
 		{
 			// Command 605 carries the item type in the count field.
 			SH.Protocol.UserBatchCommand.Execute(605, new RangeConfig() { count = itemInfo.ItemType }, time);
-			DialogManager.GetInstance().RefreshAll();
+			DialogManager.GetInstance().Flush();
 		}
 
 		public static void ExecuteItemActionInBag(Player lord, Item item, ItemAction action)
@@ -448,7 +448,7 @@ namespace SH.Model {
 		{
 			// Result 0 is the confirm choice. Any other result leaves the city where it is.
 			if (result == 0)
-				Player.Current.MainCity.UseTeleportation(ITEM_RANDOM_TELEPORT);
+				Player.Current.MainCity.TeleportToCell(ITEM_RANDOM_TELEPORT);
 
 		}
 

@@ -291,7 +291,7 @@ namespace SH.Model {
 				// the medal.
 				if (!string.IsNullOrEmpty(Medal) && !string.IsNullOrEmpty(MedalExpire)) {
 					try {
-						DateTime exp = JsonHelper.GetInstance().ParseDate(MedalExpire);
+						DateTime exp = JsonHelper.GetInstance().ParseDateTime(MedalExpire);
 						result = exp > ServerClock.GetServerNow();
 					} catch {
 						result = false;
@@ -371,7 +371,7 @@ namespace SH.Model {
 			System.Collections.Generic.List<ItemInfo2> titles = null;
 			if (GuildInfo != null && GuildInfo.GuildRank == 5) {
 				titles = new System.Collections.Generic.List<ItemInfo2>();
-				DataCatalog.Current.CollectTitles(titles, continent, GuildInfo);
+				DataCatalog.Current.AddMatchingItems(titles, continent, GuildInfo);
 			}
 			return titles;
 		}

@@ -93,12 +93,6 @@ namespace SH.Model {
 		public int 		Y;
 
 		[ Singleton ]
-		public int gff { get { return X; } }
-
-		[ Singleton ]
-		public int gfg { get { return Y; } }
-
-		[ Singleton ]
 		private int				m_Level;
 		
 		[ Singleton ]

@@ -178,7 +178,7 @@ namespace SH.Scene {
 		private void UpdateModeButton() {
 			// Any state other than Build or Battle leaves the button unchanged.
 			switch (this.GetCurrentView().Reward.state) {
-				case CityBase.CityState.Build:
+				case CityBase.CityState.Layout:
 					this.GetChild<UISprite>("Bottom/Layout/Mode").spriteName = "IconStartBattle";
 					this.GetChild<UILabel>("Bottom/Layout/Mode", "Label").text = "战斗启动";
 					break;
@@ -190,11 +190,11 @@ namespace SH.Scene {
 		}
 		private void OnModeClick(GameObject sender) {
 			switch (GetCurrentView().Reward.state) {
-				case CityBase.CityState.Build:
+				case CityBase.CityState.Layout:
 					GetCurrentView().Reward.state = CityBase.CityState.Battle;
 					break;
 				case CityBase.CityState.Battle:
-					GetCurrentView().Reward.state = CityBase.CityState.Build;
+					GetCurrentView().Reward.state = CityBase.CityState.Layout;
 					break;
 			}
 			UpdateModeButton();
@@ -417,7 +417,7 @@ namespace SH.Scene {
 			private void OnUpgradeReadyModifyClick(GameObject sender) {
 				// Toggles between finished and upgrading for the next level's build time.
 				System.DateTime now = ServerClock.GetServerNow();
-				this.building.UpgradeReady = this.building.UpgradeReady > now ? now : now.AddSeconds(this.building.NextLevelInfo.Sprite.CostTime);
+				this.building.UpgradeReady = this.building.UpgradeReady > now ? now : now.AddSeconds(this.building.NextLevelInfo.Sprite.Tokens);
 				this.SetBuilding(this.building);
 			}
 		}
@@ -479,7 +479,7 @@ namespace SH.Scene {
 			protected override void _DisposeInternal() {
 				// Removes the handler before destroying cityObjects. This assumes BuildView has
 				// finished; disposing earlier leaves cityObjects null.
-				this.cityObjects.GetCity().RemoveChangedHandler(new EventHandler(this.OnGridChanged));
+				this.cityObjects.GetCity().UnregisterLayoutChanged(new EventHandler(this.OnGridChanged));
 				ResourceHelper.DestroyAndClear<GridHighlight>(ref this.gridHighlight);
 				ResourceHelper.DestroyAndClear<CityObjectsController>(ref this.cityObjects);
 				ResourceHelper.DestroyAndClear<BuildingDragController>(ref this.dragController);
@@ -504,7 +504,7 @@ namespace SH.Scene {
 				this.cameraController = new CityCameraController(cameraRoot, cameraRoot.GetChild<Camera>("RaycastCamera"), this.model.GetInstance(), view.Reward.Size / 90f);
 				this.dragController = new BuildingDragController(view.Reward, cameraRoot.GetChild<Camera>("RaycastCamera"));
 				this.cityObjects = new CityObjectsController(view.Reward, null, root, progress, null);
-				this.cityObjects.GetCity().AddChangedHandler(new EventHandler(this.OnGridChanged));
+				this.cityObjects.GetCity().RegisterLayoutChanged(new EventHandler(this.OnGridChanged));
 				this.gridHighlight = new GridHighlight(root.transform, gridMaterial);
 				this.gridHighlight.SetTileSize(ScreenGeometry.tileSize);
 				this.gridHighlight.SetMiddleAlpha(0.2f);

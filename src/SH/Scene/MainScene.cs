@@ -367,7 +367,7 @@ namespace SH.Scene
 		/// </summary>
 		private void GoIntoMap( )
 		{
-			DialogManager.GetInstance( ).HideAll( );
+			DialogManager.GetInstance( ).Flush( );
 			UIDialog.ClearAllDialogs( );
 
 			mRootScene.IsActive( false );
@@ -405,7 +405,7 @@ namespace SH.Scene
 			sPendingView = null;
 			if (IsLoadingVisible == false)
 			{
-				TutorialDialog.ShowTutorial( mRootScene, mMapScene, mainRoot );
+				TutorialDialog.Create( mRootScene, mMapScene, mainRoot );
 			}
 		}
 
@@ -599,7 +599,7 @@ namespace SH.Scene
 			}
 			else
 			{
-				TutorialDialog.ShowTutorial( mRootScene, mMapScene, this.FindChildByName( StringTable.Get( -474627968 ) ) );
+				TutorialDialog.Create( mRootScene, mMapScene, this.FindChildByName( StringTable.Get( -474627968 ) ) );
 			}
 		}
 
@@ -680,7 +680,7 @@ namespace SH.Scene
 
 		static void OnLocateHomeland( GameObject go )
 		{
-			FocusTileAt( Player.Current.MainCity.Continent, new Vector2( (float)Player.Current.MainCity.TileX, (float)Player.Current.MainCity.TileY ) );
+			FocusTileAt( Player.Current.MainCity.Continent, new Vector2( (float)Player.Current.MainCity.PosX, (float)Player.Current.MainCity.PosY ) );
 		}
 
 		void OnCityClick( GameObject go )

@@ -158,7 +158,7 @@ namespace SH.Scene
 
         private void ShowError(string a)
         {
-            ConfirmDialog2 dialog = ConfirmDialog2.Show(Localization.Get("Dialog_Error"), a);
+            ConfirmDialog2 dialog = ConfirmDialog2.CreateConfirmDialog(Localization.Get("Dialog_Error"), a);
             // Closing the error dialog always leaves the scene, since there's nothing to replay.
             dialog.OnDialogClosed += ReplayScene.OnErrorDialogClosed;
             this.MoveDialogOverLoading(dialog);
@@ -261,7 +261,7 @@ namespace SH.Scene
                 defenderPanel.GetComponent<UIPrefabLoader>().Prefab = this.report.Defender.FactionIcon;
             }
             // Side decorations are hidden when the cell lies inside its continent's bounds.
-            if (this.report.Cell.Continent.Contains(this.report.Cell.X, this.report.Cell.Y))
+            if (this.report.Cell.Continent.IsInsideCellRect(this.report.Cell.X, this.report.Cell.Y))
             {
                 attackerPanel.GetChild("BF_LeftDecoration").SetActive(false);
                 attackerPanel.GetChild("BF_RightDecoration").SetActive(false);
@@ -410,7 +410,7 @@ namespace SH.Scene
             /// </summary>
             internal void AnimateResourceChange()
             {
-                if (!this.owner.IsDisposed)
+                if (!this.owner._isDisposed)
                 {
                     this.owner.honorTracker.AddCounters(-this.attackerGoldDelta, -this.attackerMithrilDelta, -this.attackerCrystalDelta);
                 }
@@ -421,7 +421,7 @@ namespace SH.Scene
             /// </summary>
             internal void ShowBattleSummary()
             {
-                if (!this.owner.IsDisposed)
+                if (!this.owner._isDisposed)
                 {
                     RewardRequestContext context = new RewardRequestContext();
                     context.context = this;
@@ -600,7 +600,7 @@ namespace SH.Scene
                 // The request carries continent ID, X and Y in these fields to fetch the cell's
                 // city.
                 new RemoteDataRequestHandler().WithRequest(new LordInfoRequest {
-                    PlayerName = this.cell.Continent.ID,
+                    PlayerName = this.cell.Continent.Id,
                     Season = this.cell.X,
                     Count = this.cell.Y
                 }).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(this.OnCellLoaded));
@@ -708,7 +708,7 @@ namespace SH.Scene
                 {
                     message = ErrorCodes.GetErrorMessage(a.Error);
                 }
-                ConfirmDialog2 dialog = ConfirmDialog2.Show(Localization.Get("Dialog_Error"), message);
+                ConfirmDialog2 dialog = ConfirmDialog2.CreateConfirmDialog(Localization.Get("Dialog_Error"), message);
                 dialog.OnDialogClosed += ResourceScene.OnErrorDialogClosed;
                 this.MoveDialogOverLoading(dialog);
             }

@@ -72,9 +72,9 @@ namespace SH.Scene
       {
         // Unregister before showing the dialog so the expired branch runs once instead of opening
         // a dialog every frame.
-        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
-        var dlg = ConfirmDialog2.Show(Localization.Get("Error_FeatureNotAllowed_Title"), Localization.Get("Error_FeatureNotAllowed_Spy"));
-        dlg.SetResultCallback(result => GameViewHelper.RunStartupAction());
+        UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
+        var dlg = ConfirmDialog2.CreateConfirmDialog(Localization.Get("Error_FeatureNotAllowed_Title"), Localization.Get("Error_FeatureNotAllowed_Spy"));
+        dlg.AddSelectionHandler(result => GameViewHelper.RunStartupAction());
       }
     }
 
@@ -95,7 +95,7 @@ namespace SH.Scene
         _mReportTime = DateTime.UtcNow;
         // Run once before registering so the label is filled on the first visible frame.
         OnUpdate();
-        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Default);
+        UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
       }
     }
 
@@ -206,7 +206,7 @@ namespace SH.Scene
         errorMsg = ErrorCodes.GetErrorMessage(response.Error);
       }
 
-      var dlg = ConfirmDialog2.Show(Localization.Get("Error_ConnectFailed_Title"), errorMsg);
+      var dlg = ConfirmDialog2.CreateConfirmDialog(Localization.Get("Error_ConnectFailed_Title"), errorMsg);
       dlg.OnDialogClosed += OnSpyReportFailed;
       MoveDialogOverLoading(dlg);   
     }
@@ -243,7 +243,7 @@ namespace SH.Scene
 
     private void OnProfileHandler()
     {
-      var dlg = ConfirmDialog2.Show(Localization.Get("Error_ConnectFailed_Title"), Localization.Get("Error_ConnectFailed_Generic"));
+      var dlg = ConfirmDialog2.CreateConfirmDialog(Localization.Get("Error_ConnectFailed_Title"), Localization.Get("Error_ConnectFailed_Generic"));
       dlg.OnDialogClosed += OnProfileFailed;
       MoveDialogOverLoading(dlg);
     }
@@ -268,7 +268,7 @@ namespace SH.Scene
       {
         new CityBuildingsRequest().WithRequest(new LordInfoRequest() { PlayerName = _mShowingCell.Continent.Id, Season = _mShowingCell.X, Count = _mShowingCell.Y });
       }
-      UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Default);
+      UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
       ResourceHelper.DestroyAndClear(ref _mResourceDisplay);
       ResourceHelper.DestroyAndClear(ref _mCityGraphics);
       ResourceHelper.DestroyAndClear(ref _mPanoramaController);
@@ -321,7 +321,7 @@ namespace SH.Scene
       yield return null;
 
       // Show enemy city and info
-      _mResponse.Buildings.Map.state = CityBase.CityState.SPY;
+      _mResponse.Buildings.Map.state = CityBase.CityState.Spy;
       _mResponse.Buildings.Map.troopSource = _mResponse.Queue;
       _mResponse.Buildings.Map.cityStorage = new LevelLookup(_mResponse.Destination, _mResponse.Garrison);
       if (_mShowingCell.IsResource)

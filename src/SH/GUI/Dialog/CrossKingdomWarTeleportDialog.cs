@@ -27,9 +27,9 @@ namespace SH.GUI.Dialog
 				// The war road's source continent is used when it is known, otherwise the current
 				// one. This keeps the leave title supplied with two kingdom ids.
 				Continent sourceMap = null;
-				if (Player.Current.Continent.Details.SourceMap != null)
+				if (Player.Current.Continent.Details.jpf != null)
 				{
-					sourceMap = WorldMap.Current.FindContinent(Player.Current.Continent.Details.SourceMap);
+					sourceMap = WorldMap.Current.FindContinent(Player.Current.Continent.Details.jpf);
 				}
 				if (sourceMap == null)
 				{
@@ -38,7 +38,7 @@ namespace SH.GUI.Dialog
 
 				string format = "";
 				// Type 2 picks the permanent variant of the text.
-				if (sourceMap.Details.WarRoadKingdomCountryType == 2)
+				if (sourceMap.Details.jot == 2)
 				{
 					format = "Cross_Faction_Map_Leave_Than_1_Permanent";
 				}
@@ -54,7 +54,7 @@ namespace SH.GUI.Dialog
 				string format = "";
 				// The return title checks the main city's continent but shows the current
 				// continent's kingdom.
-				if (Player.Current.MainCity.Continent.Details.WarRoadKingdomCountryType == 2)
+				if (Player.Current.MainCity.Continent.Details.jot == 2)
 				{
 					format = "Cross_Faction_Map_Back_Than_1_Permanent";
 				}
@@ -83,7 +83,7 @@ namespace SH.GUI.Dialog
 			CloseDialog();
 			if (jumpToMap)
 			{
-				SH.Scene.MainScene.FocusTileAt(Player.Current.MainCity.Continent, new Vector2((float)Player.Current.MainCity.TileX, (float)Player.Current.MainCity.TileY));
+				SH.Scene.MainScene.FocusTileAt(Player.Current.MainCity.Continent, new Vector2((float)Player.Current.MainCity.PosX, (float)Player.Current.MainCity.PosY));
 			}
 		}
 

@@ -126,7 +126,7 @@ namespace SH.GUI.Dialog
 				
 				// During a war period the label is blue with the preparation time left, or red
 				// with the war time left. Outside both it keeps its last text.
-				if (mainCity.Details != null && mainCity.Details.IsPeriod(_data.Faction))
+				if (mainCity.Details != null && mainCity.Details.IsScheduledAhead(_data.Faction))
 				{
 					var newPage = _currentPage.FindButton("war");
 					
@@ -136,15 +136,15 @@ namespace SH.GUI.Dialog
 						
 						if (label != null)
 						{
-							if (mainCity.Details.IsInPreparation(_data.Faction))
+							if (mainCity.Details.IsCoolingDown(_data.Faction))
 							{
 								label.color = GameViewHelper.GetBlueColor();
-								label.text = TextHelper.FormatSeconds((float)mainCity.Details.InPreparationTimeLeft(_data.Faction));
+								label.text = TextHelper.FormatSeconds((float)mainCity.Details.GetRemainingCooldown(_data.Faction));
 							}
-							else if (mainCity.Details.IsInWar(_data.Faction))
+							else if (mainCity.Details.IsWithinCooldown(_data.Faction))
 							{
 								label.color = Color.red;
-								label.text = TextHelper.FormatSeconds((float)mainCity.Details.InWarTimeLeft(_data.Faction));
+								label.text = TextHelper.FormatSeconds((float)mainCity.Details.GetElapsedCooldown(_data.Faction));
 							}
 						}
 					}
@@ -210,7 +210,7 @@ namespace SH.GUI.Dialog
 			// timers stop costing work per frame.
 			if (!killMe)
 			{
-				UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
+				UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 			}
 		}
 		
@@ -283,38 +283,38 @@ namespace SH.GUI.Dialog
 					{
 						new MenuItem
 						{
-							Name                   = "info",
-							Label                  = Localization.Get("Info"),
-							IconSpriteName         = "guild_gift-box",
-							DefaultBackgroundScale = new Vector2(60f, 64f),
-							GroupCount             = 0,
+							Key                   = "info",
+							OptionalString                  = Localization.Get("Info"),
+							IconName         = "guild_gift-box",
+							Optional2DVector = new Vector2(60f, 64f),
+							Optional2DLimit             = 0,
 							action                 = _OnGuildRequiredClicked
 						},
 						new MenuItem
 						{
-							Name                   = "members",
-							Label                  = Localization.Get("Members"),
-							IconSpriteName         = "guild_members",
-							DefaultBackgroundScale = new Vector2(64f, 64f),
-							GroupCount             = 0,
+							Key                   = "members",
+							OptionalString                  = Localization.Get("Members"),
+							IconName         = "guild_members",
+							Optional2DVector = new Vector2(64f, 64f),
+							Optional2DLimit             = 0,
 							action                 = _OnSearchClicked
 						},
 						new MenuItem
 						{
-							Name                   = "edit_premissions",
-							Label                  = Localization.Get("Permissions"),
-							IconSpriteName         = "guild_info",
-							DefaultBackgroundScale = new Vector2(56f, 64f),
-							GroupCount             = 0,
+							Key                   = "edit_premissions",
+							OptionalString                  = Localization.Get("Permissions"),
+							IconName         = "guild_info",
+							Optional2DVector = new Vector2(56f, 64f),
+							Optional2DLimit             = 0,
 							action                 = _OnCreateClicked
 						},
 						new MenuItem
 						{
-							Name                   = "invite_player",
-							Label                  = Localization.Get("Invite"),
-							IconSpriteName         = "guild_invite-player",
-							DefaultBackgroundScale = new Vector2(64f, 48f),
-							GroupCount             = Player.Current.InviteCount,
+							Key                   = "invite_player",
+							OptionalString                  = Localization.Get("Invite"),
+							IconName         = "guild_invite-player",
+							Optional2DVector = new Vector2(64f, 48f),
+							Optional2DLimit             = Player.Current.InviteCount,
 							HighlightCount         = true,
 							action                 = _OnInviteClicked
 						}
@@ -332,11 +332,11 @@ namespace SH.GUI.Dialog
 				
 				pages.Add(new MenuItem
 				{
-					Name                   = "info",
-					Label                  = Localization.Get("Info"),
-					IconSpriteName         = "guild_info",
-					DefaultBackgroundScale = new Vector2(56f, 64f),
-					GroupCount             = 0,
+					Key                   = "info",
+					OptionalString                  = Localization.Get("Info"),
+					IconName         = "guild_info",
+					Optional2DVector = new Vector2(56f, 64f),
+					Optional2DLimit             = 0,
 					action                 = _OnInfoClicked
 				});
 
@@ -347,31 +347,31 @@ namespace SH.GUI.Dialog
 				// the per-frame callback so its countdown label keeps ticking.
 				if (continent.Details != null)
 				{
-					if (continent.Details.IsPeriod(_data.Faction) == true)
+					if (continent.Details.IsScheduledAhead(_data.Faction) == true)
 					{
 						pages.Add(new MenuItem
 						{
-							Name                   = "war",
-							Label                  = Localization.Get("Guild War"),
-							IconSpriteName         = "guildwar_page",
-							DefaultBackgroundScale = new Vector2(64f, 75f),
+							Key                   = "war",
+							OptionalString                  = Localization.Get("Guild War"),
+							IconName         = "guildwar_page",
+							Optional2DVector = new Vector2(64f, 75f),
 							GroupSpriteName        = "check-button_on",
-							GroupCount             = 0,
+							Optional2DLimit             = 0,
 							action                 = _OnWarClicked
 						});
 						
 						// 皇权争夺期,该标签需要实时刷新.
-						UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Update);
+						UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
 					}
 					else if (_data.IsArenaSignupEnabled == true)
 					{
 						var page = new MenuItem
 						{
-							Name                   = "arena_signup",
-							Label                  = Localization.Get("Arena Signup"),
-							IconSpriteName         = "guildwar_page",
-							DefaultBackgroundScale = new Vector2(64f, 75f),
-							GroupCount             = 0,
+							Key                   = "arena_signup",
+							OptionalString                  = Localization.Get("Arena Signup"),
+							IconName         = "guildwar_page",
+							Optional2DVector = new Vector2(64f, 75f),
+							Optional2DLimit             = 0,
 							action                 = _OnArenaSignupClicked
 						};
 
@@ -385,23 +385,23 @@ namespace SH.GUI.Dialog
 						pages.Add(page);
 						
 						// 皇权争夺期,该标签需要实时刷新.
-						UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Update);
+						UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
 					}
 					else if (_data.IsArenaFactionSelectionEnabled == true)
 					{
 						pages.Add(new MenuItem
 						{
-							Name                   = "arena_faction",
-							Label                  = Localization.Get("Guild War"),
-							IconSpriteName         = "guildwar_page",
-							DefaultBackgroundScale = new Vector2(64f, 75f),
+							Key                   = "arena_faction",
+							OptionalString                  = Localization.Get("Guild War"),
+							IconName         = "guildwar_page",
+							Optional2DVector = new Vector2(64f, 75f),
 							GroupSpriteName        = "check-button_on",
-							GroupCount             = 0,
+							Optional2DLimit             = 0,
 							action                 = _OnArenaFactionClicked
 						});
 						
 						// 皇权争夺期,该标签需要实时刷新.
-						UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Update);
+						UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
 					}
 				}
 				
@@ -409,32 +409,32 @@ namespace SH.GUI.Dialog
 				{
 					pages.Add(new MenuItem
 					{
-						Name                   = "transfer",
-						Label                  = Localization.Get("Capital"),
-						IconSpriteName         = "guild_capital-city",
-						DefaultBackgroundScale = new Vector2(64f, 64f),
-						GroupCount             = 0,
+						Key                   = "transfer",
+						OptionalString                  = Localization.Get("Capital"),
+						IconName         = "guild_capital-city",
+						Optional2DVector = new Vector2(64f, 64f),
+						Optional2DLimit             = 0,
 						action                 = _OnTransferClicked
 					});
 				}
 				
 				pages.Add(new MenuItem
 				{
-					Name                   = "manage_guild",
-					Label                  = Localization.Get("Dec.Station"),
-					IconSpriteName         = "guild_manage-city",
-					DefaultBackgroundScale = new Vector2(64f, 64f),
-					GroupCount             = 0,
+					Key                   = "manage_guild",
+					OptionalString                  = Localization.Get("Dec.Station"),
+					IconName         = "guild_manage-city",
+					Optional2DVector = new Vector2(64f, 64f),
+					Optional2DLimit             = 0,
 					action                 = _OnManagementClicked
 				});
 				
 				pages.Add(new MenuItem
 				{
-					Name                   = "members",
-					Label                  = Localization.Get("Members"),
-					IconSpriteName         = "guildwar_page",
-					DefaultBackgroundScale = new Vector2(64f, 76f),
-					GroupCount             = 0,
+					Key                   = "members",
+					OptionalString                  = Localization.Get("Members"),
+					IconName         = "guildwar_page",
+					Optional2DVector = new Vector2(64f, 76f),
+					Optional2DLimit             = 0,
 					action                 = _OnMemberClicked
 				});
 			
@@ -442,43 +442,43 @@ namespace SH.GUI.Dialog
 				{
 					pages.Add(new MenuItem
 					{
-						Name                   = "gift",
-						Label                  = Localization.Get("Guild Gift"),
-						IconSpriteName         = "guild_gift-box",
-						DefaultBackgroundScale = new Vector2(60f, 64f),
-						GroupCount             = Player.Current.GiftCount,
+						Key                   = "gift",
+						OptionalString                  = Localization.Get("Guild Gift"),
+						IconName         = "guild_gift-box",
+						Optional2DVector = new Vector2(60f, 64f),
+						Optional2DLimit             = Player.Current.GiftCount,
 						action                 = _OnGiftClicked
 					});
 				}
 				
 				pages.Add(new MenuItem
 				{
-					Name                   = "applicants",
-					Label                  = Localization.Get("Applicants"),
-					IconSpriteName         = "guild_invite-player",
-					DefaultBackgroundScale = new Vector2(64f, 48f),
-					GroupCount             = _data.ApplicantCount,
+					Key                   = "applicants",
+					OptionalString                  = Localization.Get("Applicants"),
+					IconName         = "guild_invite-player",
+					Optional2DVector = new Vector2(64f, 48f),
+					Optional2DLimit             = _data.ApplicantCount,
 					HighlightCount         = true,
 					action                 = _OnApplicantsClicked
 				});
 				
 				pages.Add(new MenuItem
 				{
-					Name                   = "invites",
-					Label                  = Localization.Get("Invites"),
-					IconSpriteName         = "guild_invitations",
-					DefaultBackgroundScale = new Vector2(64f, 64f),
-					GroupCount             = 0,
+					Key                   = "invites",
+					OptionalString                  = Localization.Get("Invites"),
+					IconName         = "guild_invitations",
+					Optional2DVector = new Vector2(64f, 64f),
+					Optional2DLimit             = 0,
 					action                 = _OnRankingClicked
 				});
 				
 				pages.Add(new MenuItem
 				{
-					Name                   = "records",
-					Label                  = Localization.Get("Records"),
-					IconSpriteName         = "guild_records",
-					DefaultBackgroundScale = new Vector2(66, 68),
-					GroupCount             = 0,
+					Key                   = "records",
+					OptionalString                  = Localization.Get("Records"),
+					IconName         = "guild_records",
+					Optional2DVector = new Vector2(66, 68),
+					Optional2DLimit             = 0,
 					action                 = _OnRecordsClicked
 				});
 			
@@ -499,29 +499,29 @@ namespace SH.GUI.Dialog
 					{
 						new MenuItem
 						{
-							Name                   = "info",
-							Label                  = Localization.Get("Info"),
-							IconSpriteName         = "guild_info",
-							DefaultBackgroundScale = new Vector2(56f, 64f),
-							GroupCount             = 0,
+							Key                   = "info",
+							OptionalString                  = Localization.Get("Info"),
+							IconName         = "guild_info",
+							Optional2DVector = new Vector2(56f, 64f),
+							Optional2DLimit             = 0,
 							action                 = _OnInfoClicked
 						},
 						new MenuItem
 						{
-							Name                   = "members",
-							Label                  = Localization.Get("Members"),
-							IconSpriteName         = "guildwar_page",
-							DefaultBackgroundScale = new Vector2(64f, 76f),
-							GroupCount             = 0,
+							Key                   = "members",
+							OptionalString                  = Localization.Get("Members"),
+							IconName         = "guildwar_page",
+							Optional2DVector = new Vector2(64f, 76f),
+							Optional2DLimit             = 0,
 							action                 = _OnMemberClicked
 						},
 						new MenuItem
 						{
-							Name                   = "invites",
-							Label                  = Localization.Get("Invites"),
-							IconSpriteName         = "guild_invitations",
-							DefaultBackgroundScale = new Vector2(64f, 64f),
-							GroupCount             = 0,
+							Key                   = "invites",
+							OptionalString                  = Localization.Get("Invites"),
+							IconName         = "guild_invitations",
+							Optional2DVector = new Vector2(64f, 64f),
+							Optional2DLimit             = 0,
 							action                 = _OnRankingClicked
 						}
 					}
@@ -562,7 +562,7 @@ namespace SH.GUI.Dialog
 				if (page != null)
 				{
 					// 更新通知数
-					page.GroupCount = _data.ApplicantCount;
+					page.Optional2DLimit = _data.ApplicantCount;
 					_currentPage.UpdateItem(page);
 				}
 				
@@ -573,7 +573,7 @@ namespace SH.GUI.Dialog
 				if (page != null)
 				{
 					// 更新通知数
-					page.GroupCount = _data.ApplicantCount;
+					page.Optional2DLimit = _data.ApplicantCount;
 					_currentPage.UpdateItem(page);
 				}
 			}
@@ -593,7 +593,7 @@ namespace SH.GUI.Dialog
 					
 					if (page != null)
 					{
-						page.GroupCount = Player.Current.InviteCount;
+						page.Optional2DLimit = Player.Current.InviteCount;
 						_currentPage.UpdateItem(page);
 					}
 					
@@ -601,7 +601,7 @@ namespace SH.GUI.Dialog
 					
 					if (page != null)
 					{
-						page.GroupCount = Player.Current.InviteCount;
+						page.Optional2DLimit = Player.Current.InviteCount;
 						_currentPage.UpdateItem(page);
 					}
 				}
@@ -617,7 +617,7 @@ namespace SH.GUI.Dialog
 				
 				if (page != null)
 				{
-					page.GroupCount = Player.Current.GiftCount;
+					page.Optional2DLimit = Player.Current.GiftCount;
 					_currentPage.UpdateItem(page);
 				}
 			}
@@ -680,7 +680,7 @@ namespace SH.GUI.Dialog
 		{
 			// Unregistering is done unconditionally because the dialog may have registered for
 			// updates in any of the three countdown branches.
-			UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Update);
+			UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 			
 			// 注销事件注册.
 			Player.Current.PropertyChanged -= _PlayerProfile_PropertyChanged;
@@ -867,7 +867,7 @@ namespace SH.GUI.Dialog
 			// Creating a guild requires the building found by the key pair 0 and 5. Otherwise a
 			// level-5 requirement message is shown and the selection returns to "info", so the
 			// create tab does not stay selected.
-			if (Player.Current.MainCity.HasBuilding(0L, 5L))
+			if (Player.Current.MainCity.CheckSelfCondition(0L, 5L))
 			{
 				_SetAndShowUI(new GuildCreatePanel(_changeControlGrid, this));
 			}
@@ -888,20 +888,20 @@ namespace SH.GUI.Dialog
 				{
 					new MenuItem
 					{
-						Name                   = "invites",
-						Label                  = Localization.Get("Received"),
-						IconSpriteName         = null,
-						DefaultBackgroundScale = new Vector2(60f, 64f),
-						GroupCount             = Player.Current.InviteCount,
+						Key                   = "invites",
+						OptionalString                  = Localization.Get("Received"),
+						IconName         = null,
+						Optional2DVector = new Vector2(60f, 64f),
+						Optional2DLimit             = Player.Current.InviteCount,
 						action                 = _OnReceivedInvitesClicked
 					},
 					new MenuItem
 					{
-						Name                   = "sent_applications",
-						Label                  = Localization.Get("Sent"),
-						IconSpriteName         = null,
-						DefaultBackgroundScale = new Vector2(64f, 64f),
-						GroupCount             = 0,
+						Key                   = "sent_applications",
+						OptionalString                  = Localization.Get("Sent"),
+						IconName         = null,
+						Optional2DVector = new Vector2(64f, 64f),
+						Optional2DLimit             = 0,
 						action                 = _OnSentApplicationsClicked
 					}
 				}
@@ -939,20 +939,20 @@ namespace SH.GUI.Dialog
 				{
 					new MenuItem
 					{
-						Name                   = "capital",
-						Label                  = Localization.Get("Status"),
-						IconSpriteName         = null,
-						DefaultBackgroundScale = new Vector2(64f, 64f),
-						GroupCount             = 0,
+						Key                   = "capital",
+						OptionalString                  = Localization.Get("Status"),
+						IconName         = null,
+						Optional2DVector = new Vector2(64f, 64f),
+						Optional2DLimit             = 0,
 						action                 = _OnCapitalStatusClicked
 					},
 					new MenuItem
 					{
-						Name                   = "capital",
-						Label                  = Localization.Get("War"),
-						IconSpriteName         = null,
-						DefaultBackgroundScale = new Vector2(64f, 64f),
-						GroupCount             = 0,
+						Key                   = "capital",
+						OptionalString                  = Localization.Get("War"),
+						IconName         = null,
+						Optional2DVector = new Vector2(64f, 64f),
+						Optional2DLimit             = 0,
 						action                 = _OnCapitalWarClicked
 					}
 				}
@@ -987,29 +987,29 @@ namespace SH.GUI.Dialog
 				{
 					new MenuItem
 					{
-						Name                   = "manage_members",
-						Label                  = Localization.Get("Received"),
-						IconSpriteName         = null,
-						DefaultBackgroundScale = new Vector2(60f, 64f),
-						GroupCount             = _data.ApplicantCount,
+						Key                   = "manage_members",
+						OptionalString                  = Localization.Get("Received"),
+						IconName         = null,
+						Optional2DVector = new Vector2(60f, 64f),
+						Optional2DLimit             = _data.ApplicantCount,
 						action                 = _OnReceivedApplicationsClicked
 					},
 					new MenuItem
 					{
-						Name                   = "sent_invites",
-						Label                  = Localization.Get("Sent"),
-						IconSpriteName         = null,
-						DefaultBackgroundScale = new Vector2(64f, 64f),
-						GroupCount             = 0,
+						Key                   = "sent_invites",
+						OptionalString                  = Localization.Get("Sent"),
+						IconName         = null,
+						Optional2DVector = new Vector2(64f, 64f),
+						Optional2DLimit             = 0,
 						action                 = _OnSentInvitesClicked
 					},
 					new MenuItem
 					{
-						Name                   = "search_players",
-						Label                  = Localization.Get("Search"),
-						IconSpriteName         = null,
-						DefaultBackgroundScale = new Vector2(64f, 64f),
-						GroupCount             = 0,
+						Key                   = "search_players",
+						OptionalString                  = Localization.Get("Search"),
+						IconName         = null,
+						Optional2DVector = new Vector2(64f, 64f),
+						Optional2DLimit             = 0,
 						action                 = _OnSearchPlayersClicked
 					}
 				}

@@ -57,8 +57,8 @@ namespace SH.GUI.Dialog
         {
             foreach (UIControl control in controls) {
                 ShopItemView ui_sku = control as ShopItemView;
-                if (ui_sku != null && ui_sku.GetItem() != null) {
-                    ui_sku.GetPrice().text = ui_sku.GetItem().IAPPrice;
+                if (ui_sku != null && ui_sku.GetSubscription() != null) {
+                    ui_sku.GetPriceLabel().text = ui_sku.GetSubscription().IAPPrice;
                 }
             }
         }
@@ -116,14 +116,14 @@ namespace SH.GUI.Dialog
                     ShopItemView ui_sku = new ShopItemView(_shop_package_prefab, sale_offer);
                     ui_sku.SetName(sale_offer.Name);
                     ui_sku.SetDescription(sale_offer.IconKey);
-                    ui_sku.GetPrice().text = sale_offer.IAPPrice;
+                    ui_sku.GetPriceLabel().text = sale_offer.IAPPrice;
                     if (sale_offer.GroupId == SaleType.GoldenAge) {
-                        ui_sku.GetPrice().color = GameViewHelper.GetGreenColor();
+                        ui_sku.GetPriceLabel().color = GameViewHelper.GetGreenColor();
                     }
                     if (sale_offer.IsDisabled) {
                         // A disabled offer's gray price overrides the green GoldenAge price, since
                         // it is set afterwards.
-                        ui_sku.GetPrice().color = GameViewHelper.GetGrayColor();
+                        ui_sku.GetPriceLabel().color = GameViewHelper.GetGrayColor();
                     }
                     if (sale_offer.IsCornerDecro) {
                         ui_sku.ShowCornerDecoration(true);
@@ -138,9 +138,9 @@ namespace SH.GUI.Dialog
                             break;
                     }
                     if (sale_offer.IsSubscription) {
-                        if (ui_sku.GetTime() != null) {
-                            ui_sku.GetTime().text = Localization.Format(@"_IF_THIRTY_DAYS_", new object[] { sale_offer.Sequence });
-                            ui_sku.GetTime().gameObject.SetActive(true);
+                        if (ui_sku.GetDurationLabel() != null) {
+                            ui_sku.GetDurationLabel().text = Localization.Format(@"_IF_THIRTY_DAYS_", new object[] { sale_offer.Sequence });
+                            ui_sku.GetDurationLabel().gameObject.SetActive(true);
                         }
                         if (sale_offer.GroupId == SaleType.GoldenAge) {
                             ui_sku.GetCash().gameObject.SetActive(false);
@@ -164,7 +164,7 @@ namespace SH.GUI.Dialog
                         }
                     }
                     if (sale_offer.IsTimeLimit && !sale_offer.IsExpired) {
-                        ui_sku.UpdateCountDownTimer();
+                        ui_sku.RefreshTimeLimit();
                     }
                     controls.Add(ui_sku);
                 }
@@ -216,7 +216,7 @@ namespace SH.GUI.Dialog
             }
             _CreateViewGroup();
             _host.Dialog.AdjustPanelDepth(DialogObject);
-            UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Priority0);
+            UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         }
 
         public void OnUpdate()
@@ -232,14 +232,14 @@ namespace SH.GUI.Dialog
             // is still checked.
             while (idx < controls.Count) {
                 ShopItemView ui_shop_element = controls[idx] as ShopItemView;
-                if (ui_shop_element != null && ui_shop_element.GetItem().IsTimeLimit) {
-                    if (ui_shop_element.GetItem().IsExpired) {
+                if (ui_shop_element != null && ui_shop_element.GetSubscription().IsTimeLimit) {
+                    if (ui_shop_element.GetSubscription().IsExpired) {
                         controls.RemoveAt(idx);
                         ResourceHelper.DestroyAndClear(ref ui_shop_element);
                         need_to_update = true;
                         continue;
                     } else {
-                        ui_shop_element.UpdateCountDownTimer();
+                        ui_shop_element.RefreshTimeLimit();
                     }
                 }
                 idx++;
@@ -271,7 +271,7 @@ namespace SH.GUI.Dialog
             PurchaseManager.GetInstance().RemovePurchaseHandler(OnPreCacheIAPsComplete);
             // Loading is cleared on close so the host is not left showing it.
             Host.IsLoading = false;
-            UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Priority0);
+            UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
             base._DestroyDialog();
         }
 
@@ -295,7 +295,7 @@ namespace SH.GUI.Dialog
                     for (int idx = 0; idx < response.Rewards.Length; idx++) {
                         // Each reward becomes a purchase record for the pending-transaction
                         // checker; the stored key pair holds only the last reward's value.
-                        PurchaseManager.PurchaseInfo cache_item = response.Rewards[idx].ToPurchaseInfo();
+                        PurchaseManager.PurchaseInfo cache_item = response.Rewards[idx].ToMessage();
                         PlayerPrefs.SetInt(@"com.mineria.sh.dialog.shop.paypal.keypair", response.Rewards[idx].KeyPair);
                         PendingTransactionChecker.ProcessRequest(cache_item, null);
                     }
@@ -311,10 +311,10 @@ namespace SH.GUI.Dialog
         {
             ShopItemView ui_shop_element_a = a as ShopItemView;
             ShopItemView ui_shop_element_b = b as ShopItemView;
-            if (ui_shop_element_a.GetItem().Duration != ui_shop_element_b.GetItem().Duration) {
-                return ui_shop_element_a.GetItem().Duration.CompareTo(ui_shop_element_b.GetItem().Duration);
+            if (ui_shop_element_a.GetSubscription().Duration != ui_shop_element_b.GetSubscription().Duration) {
+                return ui_shop_element_a.GetSubscription().Duration.CompareTo(ui_shop_element_b.GetSubscription().Duration);
             }
-            return ui_shop_element_a.GetItem().SortOrder.CompareTo(ui_shop_element_b.GetItem().SortOrder);
+            return ui_shop_element_a.GetSubscription().SortOrder.CompareTo(ui_shop_element_b.GetSubscription().SortOrder);
         }
 
         private void _OnPayPalSwitchClicked(GameObject game_object)
