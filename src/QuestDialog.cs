@@ -151,7 +151,7 @@ public sealed partial class QuestDialog : ControlGridDialog
 
     public static QuestDialog ShowInHost(IHostingDialog host)
     {
-        QuestDialog dialog = UIDialog.CreateDialog<QuestDialog>(host, StringTable.igx(-474656287), null);
+        QuestDialog dialog = UIDialog.CreateDialog<QuestDialog>(host, StringTable.igx(-474656287), (object)null);
         host.HostDialog(dialog);
         return dialog;
     }
@@ -168,7 +168,7 @@ public sealed partial class QuestDialog : ControlGridDialog
 
     private static IHostedDialog CreateHosted(IHostingDialog host, IHostedDialog previous)
     {
-        return UIDialog.CreateDialog<QuestDialog>(host, StringTable.igx(-474656287), null);
+        return UIDialog.CreateDialog<QuestDialog>(host, StringTable.igx(-474656287), (object)null);
     }
 
     private static void OnQuestsLoaded(BuildingUpgradeCompletedTask response, ManagedSocket socket)

@@ -11,7 +11,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs J33, J42, J43, J44 and the city commands' batch, up to the first hidden string of each.
+/// Jobs J28, J33, J42, J43, J44 and the city commands' batch, up to the first hidden string of each.
 /// The player, map and socket are put in place by their fields, as their setters and the socket's
 /// constructor read hidden strings; the socket's queue then holds what the client sends.
 /// </summary>
@@ -114,6 +114,37 @@ public class JobTests
 		finally
 		{
 			Reset();
+			UnityEngine.Object.DestroyImmediate(prefab, true);
+			UnityEngine.Object.DestroyImmediate(root);
+		}
+	}
+
+	// J28: the guild popup, opened as the first commit opens its dialogs, with the arguments in
+	// one array, gets them as its arguments: it keeps the guild and lays out its header.
+	[Fact]
+	public void GuildPopupGetsTheArgumentsOfItsArray()
+	{
+		var root = new GameObject("UI Root");
+		root.AddComponent<UIRoot>().manualHeight = 1280;
+		typeof(GameViewHelper).GetField("_rootObject", Any).SetValue(null, root);
+		GameObject prefab = (GameObject)Resources.Load("PFB_MapGuildDialog");
+		GameObject header = new GameObject("header");
+		header.transform.parent = prefab.transform;
+		new GameObject("title").AddComponent<UILabel>().transform.parent = header.transform;
+		new GameObject("bg_content").AddComponent<UIWidget>().transform.parent = prefab.transform;
+		new GameObject("arrow").AddComponent<UISprite>().transform.parent = prefab.transform;
+		var guild = new SH.Model.GuildInfo { GuildID = "g7" };
+		try
+		{
+			GuildDetailDialog popup = GuildDetailDialog.CreateGuildDialog(new Rect(100f, 200f, 50f, 50f), guild);
+
+			Assert.Same(guild, typeof(GuildDetailDialog).GetField("a_Info", Any).GetValue(popup));
+			Assert.Equal("CoAllianceDialogTitle", popup.GetMessage());
+			popup.CloseDialog();
+		}
+		finally
+		{
+			typeof(GameViewHelper).GetField("_rootObject", Any).SetValue(null, null);
 			UnityEngine.Object.DestroyImmediate(prefab, true);
 			UnityEngine.Object.DestroyImmediate(root);
 		}

@@ -505,6 +505,13 @@ namespace Mineria.GUI {
 			ret._InvokeInitializeDialog(param1, param2, param3, param4, param5, param6, param7, param8, param9, param10);
 			return ret;
 		}
+		public static T CreateDialog<T>(IHostingDialog host, string prefabName, object[] param)
+			where T : UIDialog, new() {
+			T ret = _CreateDialog<T>(host.Dialog.DialogObject, prefabName);
+			ret._host = host;
+			ret._InvokeInitializeDialog(param);
+			return ret;
+		}
 		#endregion
 
 
@@ -573,6 +580,12 @@ namespace Mineria.GUI {
 			where T : UIDialog, new() {
 			T ret = _CreateDialog<T>(parent, prefabName);
 			ret._InvokeInitializeDialog(param1, param2, param3, param4, param5, param6, param7, param8, param9, param10);
+			return ret;
+		}
+		public static T CreateDialog<T>(GameObject parent, string prefabName, object[] param)
+			where T : UIDialog, new() {
+			T ret = _CreateDialog<T>(parent, prefabName);
+			ret._InvokeInitializeDialog(param);
 			return ret;
 		}
 		#endregion
