@@ -106,6 +106,11 @@ public sealed class StartupController : DisposableObject
 			FormationTable.Current = response.Troops;
 			LevelTable2.Current = response.Map;
 			UnitLayoutData.Current = response.Stats;
+			ProfileInfo.Current = response.Buildings;
+			TerrainLookup.Current = response.Alliance;
+			Formation.Current = response.Quests;
+			ConfigTable.Current = response.Shop;
+			BonusCatalog.Current = response.Rankings;
 			if (response.Flags != null)
 			{
 				Player.Current.Bonus = response.Flags;

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Mineria.GUI;
+using Mineria.Utils;
 using SH.Controller;
 using SH.GUI.Dialog;
 using SH.Protocol;
@@ -181,6 +183,29 @@ public class JobTests
 		finally
 		{
 			PlayerPrefs.DeleteKey("com.mineria.sh.appsflyer.attribution");
+			UnityEngine.Object.DestroyImmediate(go);
+		}
+	}
+
+	// J44: the attribution SDK is configured and started with the app token, and its attribution
+	// is checked 5 seconds later.
+	[Fact]
+	public void AttributionStartSchedulesItsAttributionCheck()
+	{
+		var go = new GameObject("AdjustController");
+		List<object> actions = null;
+		try
+		{
+			var controller = go.AddComponent<AdjustController>();
+			EngineLoop.Step(0.1f);
+			object manager = typeof(UpdateManager).GetField("s_instance", Any).GetValue(null);
+			actions = ((System.Collections.IList)typeof(UpdateManager).GetField("_rgActions", Any).GetValue(manager)).Cast<object>()
+				.Where(a => ((Delegate)a.GetType().GetField("Callback").GetValue(a)).Target == (object)controller).ToList();
+			Assert.Single(actions);
+		}
+		finally
+		{
+			actions?.ForEach(UpdateManager.CancelInvoke);
 			UnityEngine.Object.DestroyImmediate(go);
 		}
 	}

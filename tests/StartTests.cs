@@ -52,6 +52,29 @@ public class StartTests
 	}
 
 	/// <summary>
+	/// The game-data reply sets the tables it carries. Of the five that only it carries, ProfileInfo
+	/// alone is kept without a storage key; the other four save under hidden keys.
+	/// </summary>
+	[Fact]
+	public void GameDataReplySetsTheProfileTable()
+	{
+		var profile = new ProfileInfo { Flags = 1 };
+		bool? loaded = null;
+		var controller = new StartupController();
+		controller.AddStateListener(value => loaded = value);
+		try
+		{
+			typeof(StartupController).GetMethod("_OnGameDataLoaded", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(controller, new object[] { new FullSyncResponse { Buildings = profile }, null });
+			Assert.True(loaded);
+			Assert.Same(profile, ProfileInfo.Current);
+		}
+		finally
+		{
+			ProfileInfo.Current = null;
+		}
+	}
+
+	/// <summary>
 	/// NavigateTo's second name: the incoming scene shows it as its loading overlay until its
 	/// FinishLoading, unless the build holds a scene of that name, which then loads instead.
 	/// </summary>

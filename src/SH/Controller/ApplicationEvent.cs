@@ -200,7 +200,7 @@ namespace SH.Controller
 
         private void onServerError(ErrorMessage msg)
         {
-            this.BeginInvoke(delegate { });
+            this.BeginInvoke(delegate { MessageDialog2.ShowErrorMessage(msg); });
         }
         private static void onAppQuitResponse(BaseResponse r)
         {
