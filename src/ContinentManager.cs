@@ -157,7 +157,8 @@ public sealed class ContinentManager : ObservableEntity
 		if (change == MapCell.MAP_CELL_CHANGE_REMOVE)
 		{
 			_cells.RemoveItem(cell);
-			if (_selectedMapCell != null && _cells[_selectedMapCell.MapCellID] == null)
+			// Only the removed cell itself is deselected: a selected land cell is never known.
+			if (_selectedMapCell != null && _selectedMapCell.MapCellID == cell.MapCellID && _cells[cell.MapCellID] == null)
 			{
 				_SetSelectedMapCell(null);
 			}
@@ -186,11 +187,12 @@ public sealed class ContinentManager : ObservableEntity
 	}
 
 	/// <summary>
-	/// Selects the known cell at a world position (none if there is no cell).
+	/// Selects the known cell at a world position; where no cell is known, a land cell there, as
+	/// IsReachable counts it (none outside every continent).
 	/// </summary>
 	public void drq(Vector2 position)
 	{
-		_SetSelectedMapCell(nke(position));
+		_SetSelectedMapCell(nke(position) ?? _CreateMarker(position, MapCell.MAP_CELL_TYPE_LAND, 1, string.Empty));
 	}
 
 	/// <summary>

@@ -339,7 +339,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 		internal GuildInfoControl2 owner;
 
 		/// <summary>
-		/// A changed text is shown at once and sent with request 926.
+		/// A changed text is sent with request 926 and shown once the reply succeeds.
 		/// </summary>
 		internal void fju( TextInputDialog input ) {
 			Guild guild = owner.guildDialog.Data;
@@ -347,8 +347,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 				BulletinSaveContext save = new BulletinSaveContext();
 				save.parent = this;
 				save.result = BlockingDialog.CreateBlockingDialog();
-				guild.Bulletin = input.GetText();
-				new SpeedUpRequest().WithRequest( new ProfileUpdateRequest { Build = guild.Id, Locale = guild.Bulletin } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( save.OnResponse ) );
+				new SpeedUpRequest().WithRequest( new ProfileUpdateRequest { Build = guild.Id, Locale = input.GetText() } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( save.OnResponse ) );
 			}
 		}
 
@@ -359,6 +358,9 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 
 			internal void OnResponse( PlayerSyncResponse response, ManagedSocket socket ) {
 				result.CloseDialog();
+				if( Mineria.Network.BaseResponse.SUCCESS( response ) ) {
+					parent.owner.guildDialog.Data.Bulletin = parent.dialog.GetText();
+				}
 			}
 		}
 	}
@@ -369,7 +371,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 		internal GuildInfoControl2 owner;
 
 		/// <summary>
-		/// A changed text is shown at once and sent with request 925.
+		/// A changed text is sent with request 925 and shown once the reply succeeds.
 		/// </summary>
 		internal void fka( TextInputDialog input ) {
 			Guild guild = owner.guildDialog.Data;
@@ -377,8 +379,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 				DescriptionSaveContext save = new DescriptionSaveContext();
 				save.parent = this;
 				save.result = BlockingDialog.CreateBlockingDialog();
-				guild.Description = input.GetText();
-				new CityInfoRequest2().WithRequest( new ProfileUpdateRequest { Build = guild.Id, Locale = guild.Description } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( save.OnResponse ) );
+				new CityInfoRequest2().WithRequest( new ProfileUpdateRequest { Build = guild.Id, Locale = input.GetText() } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( save.OnResponse ) );
 			}
 		}
 
@@ -389,6 +390,9 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 
 			internal void OnResponse( PlayerSyncResponse response, ManagedSocket socket ) {
 				result.CloseDialog();
+				if( Mineria.Network.BaseResponse.SUCCESS( response ) ) {
+					parent.owner.guildDialog.Data.Description = parent.dialog.GetText();
+				}
 			}
 		}
 	}

@@ -4,16 +4,19 @@ using SH.Model;
 using UnityEngine;
 
 /// <summary>
-/// The world map's camera: it keeps the camera over GridPosition (tile units), gives the tiles in
-/// view as ViewRect, and holds the selected tile and cell and the attack and teleport area
-/// switches. Each change raises PropertyChanged under the property's name. While enabled, a drag
-/// moves the map, a pinch or the wheel zooms and a tap selects the tile.
+/// The world map's camera: it keeps the root, with the camera under it, on GridPosition (tile
+/// units), gives the tiles in view as ViewRect, and holds the selected tile and cell and the
+/// attack and teleport area switches. Each change raises PropertyChanged under the property's
+/// name. While enabled, a drag moves the map, a pinch or the wheel zooms and a tap selects the
+/// tile.
 /// </summary>
 public sealed class MapCameraController : ObservableEntity
 {
+	private Transform mRoot;
 	private Camera mCamera;
 	private Transform mContainer;
-	private Vector3 mCameraOffset;
+	private float mZoomMin;
+	private float mZoomMax;
 	private Vector2 mGridPosition;
 	private Vector2 mSelectedGrid;
 	private MapCell mSelectedMapCell;
@@ -21,17 +24,20 @@ public sealed class MapCameraController : ObservableEntity
 	private bool mShowAttackArea;
 	private bool mShowTeleportArea;
 	private bool mIsEnabled = true;
-	private float mZoom = 0.5f;
 	private float mOnTouchZoom;
 	private Vector2 mOnTouchGridPosition;
 
 	public MapCameraController(GameObject root, Camera camera, Transform container)
 	{
+		mRoot = root.transform;
 		mCamera = camera;
 		mContainer = container;
-		// The camera keeps its height and tilt; only the ground point under the screen centre
-		// moves.
-		mCameraOffset = mCamera.transform.position - ScreenGeometry.GetScreenCenter(mCamera);
+		// The camera keeps its height and tilt under the root, which stands on the ground point
+		// under the screen centre; moving the root (the tutorial tweens it) moves the view.
+		mCamera.transform.position = mRoot.position + mCamera.transform.position - ScreenGeometry.GetScreenCenter(mCamera);
+		mZoomMin = GameSettings.MapViewMinScale;
+		mZoomMax = GameSettings.MapViewMaxScale;
+		mCamera.orthographicSize = Mathf.Clamp(GameSettings.MapViewDefaultZoom, mZoomMin, mZoomMax);
 
 		TouchGestureListener.RegisterDragHandler(TouchTargets.Everything, _HandleDrag);
 		TouchGestureListener.RegisterPinchHandler(TouchTargets.Everything, _HandlePinch);
@@ -56,7 +62,7 @@ public sealed class MapCameraController : ObservableEntity
 		}
 		set
 		{
-			mCamera.transform.position = ScreenGeometry.GridToWorld(value) + mCameraOffset * (0.5f + mZoom);
+			mRoot.position = ScreenGeometry.GridToWorld(value);
 			Rect bounds = ScreenGeometry.GetScreenBoundsRect(mCamera);
 			// Raised one by one, ViewRect first, so that a move is not taken for a change of every
 			// property (a new selection among them).
@@ -66,21 +72,21 @@ public sealed class MapCameraController : ObservableEntity
 	}
 
 	/// <summary>
-	/// 0 brings the camera to half its distance in the scene from the ground point under the screen
-	/// centre, 1 takes it to one and a half times; the scene's own distance is 0.5.
+	/// The camera's orthographic size normalised between GameSettings.MapViewMinScale (0) and
+	/// MapViewMaxScale (1).
 	/// </summary>
 	public float Zoom
 	{
 		get
 		{
-			return mZoom;
+			return (mCamera.orthographicSize - mZoomMin) / (mZoomMax - mZoomMin);
 		}
 		set
 		{
-			value = Mathf.Clamp01(value);
-			if (mZoom != value)
+			value = Mathf.Clamp(mZoomMin + (mZoomMax - mZoomMin) * value, mZoomMin, mZoomMax);
+			if (mCamera.orthographicSize != value)
 			{
-				mZoom = value;
+				mCamera.orthographicSize = value;
 				GridPosition = mGridPosition;
 				_NotifyPropertyChanged("Zoom");
 			}
@@ -110,7 +116,10 @@ public sealed class MapCameraController : ObservableEntity
 			// read; this camera keeps the same cell.
 			ContinentManager.Instance.drq(value);
 			_SetProperty(ref mSelectedGrid, value);
-			_SetProperty("SelectedMapCell", ref mSelectedMapCell, ContinentManager.Instance.SelectedMapCell);
+			// Raised on every selection, so that tapping the selected cell again reopens its
+			// action dialog.
+			mSelectedMapCell = ContinentManager.Instance.SelectedMapCell;
+			_NotifyPropertyChanged("SelectedMapCell");
 		}
 	}
 
@@ -213,7 +222,7 @@ public sealed class MapCameraController : ObservableEntity
 		{
 			if (phase == TouchGesturePhase.Start)
 			{
-				mOnTouchZoom = mZoom;
+				mOnTouchZoom = Zoom;
 			}
 			Zoom = mOnTouchZoom - (Vector3.Distance(endOne, endTwo) - Vector3.Distance(startOne, startTwo)) / Screen.width;
 		}
@@ -227,7 +236,7 @@ public sealed class MapCameraController : ObservableEntity
 	{
 		if (mIsEnabled && !GameViewHelper.HasFullScreenDialog())
 		{
-			Zoom = mZoom - (amount > 0 ? 0.05f : -0.05f);
+			Zoom = Zoom - (amount > 0 ? 0.05f : -0.05f);
 		}
 		return false;
 	}

@@ -64,9 +64,16 @@ public sealed partial class SpyOperationDialog : AnchoredPopupDialog
 			return;
 		}
 
+		/// <summary>
+		/// The reply's player is the account switched to, as in the kingdom picker.
+		/// </summary>
 		internal void euc(CityOverviewResponse response, ManagedSocket socket)
 		{
 			target.CloseDialog();
+			if (Mineria.Network.BaseResponse.SUCCESS(response))
+			{
+				SH.Scene.SplashScene.OpenWithPlayer(response.Player);
+			}
 		}
 	}
 }

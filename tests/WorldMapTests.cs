@@ -155,41 +155,102 @@ public class WorldMapTests
 	}
 
 	[Fact]
-	public void MapCameraDragsZoomsAndHandsATappedCellToTheActionDialog()
+	public void MapCameraDragMovesTheRootAndATapSelectsTheCellEveryTime()
 	{
+		FieldInfo current = typeof(WorldMap).GetField("_Current", BindingFlags.NonPublic | BindingFlags.Static);
+		object saved = current.GetValue(null);
 		Install(Kingdom("k1"));
 		MapCell city = MapCell.Create(MapCell.MAP_CELL_TYPE_CITY, 5, 5, 1, "k1");
 		city.LastUpdate = DateTime.UtcNow;
 		ContinentManager.Instance.drq(city, MapCell.MAP_CELL_CHANGE_NEW);
+		// As in the map scene, the camera stands above the view root and moves with it.
+		var root = new UnityEngine.GameObject("MapRoot");
+		var marks = new UnityEngine.GameObject("Marks");
 		var eye = new UnityEngine.GameObject("MapCamera").AddComponent<UnityEngine.Camera>();
+		eye.transform.SetParent(root.transform);
 		eye.transform.position = new UnityEngine.Vector3(0f, 10f, 0f);
 		eye.transform.rotation = UnityEngine.Quaternion.Euler(90f, 0f, 0f);
-		var map = new MapCameraController(eye.gameObject, eye, new UnityEngine.GameObject("Marks").transform) { GridPosition = new UnityEngine.Vector2(5.5f, 5.5f) };
+		MapCameraController map = null;
 		try
 		{
+			map = new MapCameraController(root, eye, marks.transform) { GridPosition = new UnityEngine.Vector2(5.5f, 5.5f) };
 			var centre = new UnityEngine.Vector3(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2, 0f);
 			var aside = centre + new UnityEngine.Vector3(100f, 40f, 0f);
-			// The ground point under the finger stays under it.
+			// The root moves so that the ground point under the finger stays under it.
 			UnityEngine.Vector2 ground = ScreenGeometry.ScreenToGridFloat(eye, centre);
 			Fire("_rgDragHandler", TouchGesturePhase.Start, centre, centre);
 			Fire("_rgDragHandler", TouchGesturePhase.Progress, centre, aside);
 			UnityEngine.Vector2 moved = ScreenGeometry.ScreenToGridFloat(eye, aside);
 			Assert.Equal((Math.Round(ground.x, 3), Math.Round(ground.y, 3)), (Math.Round(moved.x, 3), Math.Round(moved.y, 3)));
-			// Spreading two fingers zooms in.
-			Fire("_rgPinchHandler", TouchGesturePhase.Start, centre, aside, centre, aside);
-			Fire("_rgPinchHandler", TouchGesturePhase.Progress, centre, aside, centre - new UnityEngine.Vector3(200f, 0f, 0f), aside);
-			Assert.True(map.Zoom < 0.5f);
-			// A tap selects the known cell in ContinentManager, where MapController and MapActionDialog read it.
+			Assert.Equal(ScreenGeometry.GridToWorld(map.GridPosition), root.transform.position);
+			// A tap selects the known cell in ContinentManager, where MapController and MapActionDialog
+			// read it, and a second tap on it raises the selection again to reopen the dialog.
 			map.GridPosition = new UnityEngine.Vector2(5.5f, 5.5f);
+			int raised = 0;
+			map.PropertyChanged += (sender, e) => raised += e.PropertyName == "SelectedMapCell" ? 1 : 0;
+			Fire("_rgTapHandler", centre);
 			Fire("_rgTapHandler", centre);
 			Assert.Same(city, ContinentManager.Instance.SelectedMapCell);
 			Assert.Same(city, map.SelectedMapCell);
+			Assert.Equal(2, raised);
 		}
 		finally
 		{
 			ResourceHelper.DestroyAndClear(ref map);
 			ContinentManager.Release();
-			UnityEngine.Object.DestroyImmediate(eye.gameObject);
+			UnityEngine.Object.DestroyImmediate(root);
+			UnityEngine.Object.DestroyImmediate(marks);
+			current.SetValue(null, saved);
+		}
+	}
+
+	[Fact]
+	public void MapZoomStartsAtTheDefaultAndStaysBetweenTheMapViewScales()
+	{
+		var root = new UnityEngine.GameObject("MapRoot");
+		var marks = new UnityEngine.GameObject("Marks");
+		var eye = new UnityEngine.GameObject("MapCamera").AddComponent<UnityEngine.Camera>();
+		eye.orthographic = true;
+		eye.transform.SetParent(root.transform);
+		eye.transform.position = new UnityEngine.Vector3(0f, 10f, 0f);
+		eye.transform.rotation = UnityEngine.Quaternion.Euler(90f, 0f, 0f);
+		MapCameraController map = null;
+		try
+		{
+			map = new MapCameraController(root, eye, marks.transform) { GridPosition = new UnityEngine.Vector2(50f, 50f) };
+			Assert.Equal(GameSettings.MapViewDefaultZoom, eye.orthographicSize);
+			long width = map.ViewRect.Width;
+			// Spreading two fingers by more than the screen's width zooms in as far as the smallest scale.
+			var centre = new UnityEngine.Vector3(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2, 0f);
+			Fire("_rgPinchHandler", TouchGesturePhase.Start, centre, centre, centre, centre);
+			Fire("_rgPinchHandler", TouchGesturePhase.Progress, centre, centre, centre - new UnityEngine.Vector3(2f * UnityEngine.Screen.width, 0f, 0f), centre);
+			Assert.Equal((0f, GameSettings.MapViewMinScale), (map.Zoom, eye.orthographicSize));
+			Assert.True(map.ViewRect.Width < width);
+		}
+		finally
+		{
+			ResourceHelper.DestroyAndClear(ref map);
+			UnityEngine.Object.DestroyImmediate(root);
+			UnityEngine.Object.DestroyImmediate(marks);
+		}
+	}
+
+	[Fact]
+	public void SelectingATileWithNoKnownCellSelectsLandThere()
+	{
+		FieldInfo current = typeof(WorldMap).GetField("_Current", BindingFlags.NonPublic | BindingFlags.Static);
+		object saved = current.GetValue(null);
+		Install(Kingdom("k1"));
+		try
+		{
+			ContinentManager.Instance.drq(new UnityEngine.Vector2(7f, 8f));
+			MapCell land = ContinentManager.Instance.SelectedMapCell;
+			Assert.Equal((MapCell.MAP_CELL_TYPE_LAND, MapCell.CreateMapCellID("k1", 7, 8)), (land.Type, land.MapCellID));
+		}
+		finally
+		{
+			ContinentManager.Release();
+			current.SetValue(null, saved);
 		}
 	}
 
