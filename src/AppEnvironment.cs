@@ -373,7 +373,7 @@ public static partial class AppEnvironment
         // Reverses WriteSecureString: decrypt, then gunzip, then JSON-decode. The cipher key must
         // be built from the same file name and password.
         StreamReader streamReader = new StreamReader(new GzipStream(new MemoryStream(AppEnvironment.TransformBytes(AppEnvironment.CreateCipher(fileName, StringTable.Get(-474621172), false), array, 0, array.Length)), EncodingMode.Decompress));
-        text = JsonHelper.Deserialize<string>(streamReader.ReadToEnd());
+        text = JsonHelper.DeserializeGeneric<string>(streamReader.ReadToEnd());
         streamReader.Close();
       }
     }
@@ -395,7 +395,7 @@ public static partial class AppEnvironment
       GzipStream gzipStream = new GzipStream(memoryStream, EncodingMode.Compress);
       // Sync flush so the whole payload reaches the memory stream before ToArray below.
       gzipStream.SetStrategy(FlushOptions.Sync);
-      byte[] array = Encoding.UTF8.GetBytes(JsonHelper.Serialize<string>(value));
+      byte[] array = Encoding.UTF8.GetBytes(JsonHelper.SerializeGeneric<string>(value));
       gzipStream.Write(array, 0, array.Length);
       gzipStream.Flush();
       // The gzip stream must be closed before memoryStream.ToArray, or the compressed data may be
@@ -472,7 +472,7 @@ public static partial class AppEnvironment
     MemoryStream memoryStream = new MemoryStream();
     GzipStream gzipStream = new GzipStream(memoryStream, EncodingMode.Compress);
     gzipStream.SetStrategy(FlushOptions.Sync);
-    byte[] array = Encoding.UTF8.GetBytes(JsonHelper.Serialize<T>(value));
+    byte[] array = Encoding.UTF8.GetBytes(JsonHelper.SerializeGeneric<T>(value));
     gzipStream.Write(array, 0, array.Length);
     gzipStream.Flush();
     gzipStream.Close();
@@ -488,7 +488,7 @@ public static partial class AppEnvironment
     // Throws on a null array or corrupt data; callers such as LoadFromDirectory catch this and
     // return default.
     StreamReader streamReader = new StreamReader(new GzipStream(new MemoryStream(AppEnvironment.TransformBytes(AppEnvironment.CreateCipher(fileName, false), data, 0, data.Length)), EncodingMode.Decompress));
-    result = JsonHelper.Deserialize<T>(streamReader.ReadToEnd());
+    result = JsonHelper.DeserializeGeneric<T>(streamReader.ReadToEnd());
     streamReader.Close();
     return result;
   }

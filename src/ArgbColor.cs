@@ -10,12 +10,4 @@ public sealed class ArgbColor {
 	public int Green;
 	[StringKey("B")]
 	public int Blue;
-
-	/// <summary>
-	/// The channels as bytes, in field order: alpha, red, green, blue.
-	/// </summary>
-	[Singleton] public byte cpo { get { return (byte)Alpha; } }
-	[Singleton] public byte cpp { get { return (byte)Red; } }
-	[Singleton] public byte cpq { get { return (byte)Green; } }
-	[Singleton] public byte cpr { get { return (byte)Blue; } }
 }

@@ -99,13 +99,13 @@ public sealed class ArmyView : ObservableEntity, IArmyUnit, IUpdatable, System.C
         
         switch (m_armyReference.State)
         {
-            case SH.Model.Army.ArmyState.Marching:
+            case SH.Model.Army.ARMY_STATE_MARCH:
                 animAction = UnitAction.Walk;
                 break;
-            case SH.Model.Army.ArmyState.Attacking:
+            case SH.Model.Army.ARMY_STATE_ATTACKING:
                 animAction = UnitAction.Attack;
                 break;
-            case SH.Model.Army.ArmyState.Operating:
+            case SH.Model.Army.ARMY_STATE_SPY:
                 // An operating army that is not spying stays Idle here and falls through to the
                 // stationed rules.
                 if (m_armyReference.SpyState == 
@@ -135,8 +135,8 @@ public sealed class ArmyView : ObservableEntity, IArmyUnit, IUpdatable, System.C
                 animAction = UnitAction.Attack;
             }
             else if (m_armyReference.State == 
-                     SH.Model.Army.ArmyState.Stationed ||
-                     m_armyReference.State == SH.Model.Army.ArmyState.Staging)
+                     SH.Model.Army.ARMY_STATE_STATION ||
+                     m_armyReference.State == SH.Model.Army.ARMY_STATE_ATTACK)
             {
                 animAction = UnitAction.Walk;
             }
@@ -330,8 +330,8 @@ public sealed class ArmyView : ObservableEntity, IArmyUnit, IUpdatable, System.C
         get {
             // A camp is shown only for stationed or holding armies whose target is a resource.
             bool result = m_armyReference.Target != null && 
-                          (m_armyReference.State == SH.Model.Army.ArmyState.Stationed ||
-                           m_armyReference.State == SH.Model.Army.ArmyState.Holding);
+                          (m_armyReference.State == SH.Model.Army.ARMY_STATE_STATION ||
+                           m_armyReference.State == SH.Model.Army.ARMY_STATE_DISMISSED);
             if (result) {
                 result = m_armyReference.Target.IsResource;
             }

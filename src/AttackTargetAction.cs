@@ -43,7 +43,7 @@ public abstract class AttackTargetAction : MapCellControl
 			return;
 		}
 		// Player can only attack someone who is safe
-		if (GetSelectedCell().IsUnderAttack && GetSelectedCell().Type != MapObjectType.Temple)
+		if (GetSelectedCell().IsUnderAttack && GetSelectedCell().Type != MapCell.MAP_CELL_TYPE_TEMPLE)
 		{
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_ATTACK_TARGET_UNDER_ATTACK);
 			return;
@@ -55,7 +55,7 @@ public abstract class AttackTargetAction : MapCellControl
 			return;
 		}
 		// Player can only attack temples in certain areas
-		if (GetSelectedCell().Type == MapObjectType.Temple)
+		if (GetSelectedCell().Type == MapCell.MAP_CELL_TYPE_TEMPLE)
 		{
 			// Outside every kingdom, a temple is attackable only in a homeland or while the
 			// warzone fortress is open.
@@ -184,17 +184,17 @@ public abstract class AttackTargetAction : MapCellControl
 		{
 			switch (Player.Current.Report.Armies[iarmy].State)
 			{
-			case (int) ami.MarchingAttackCity:
+			case (int) Army.ARMY_STATE_ATTACK:
 				_PendingRelocate = true;
 				break;
-			case (int)ami.Marching:
+			case (int)Army.ARMY_STATE_MARCH:
 				if ( (GetSelectedCell().Continent.IsPositionInternationalWaters(Player.Current.Report.Armies[iarmy].Continent))
 					&& (nearbyRect.Contains(Player.Current.Report.Armies[iarmy].CurrentMapPoint)) )
 				{
 					armiesNearby.Add(Player.Current.Report.Armies[iarmy]);
 				}
 				break;
-			case (int) ami.Reinforcing:
+			case (int) Army.ARMY_STATE_STATION:
 				_PendingRelocate = true;
 				break;
 				

@@ -67,7 +67,7 @@ public sealed class ChatMessage : global::Mineria.Data.ObservableEntity, System.
 					{
 						// A localizable phrase takes priority over both the source text and any
 						// translation.
-						CachedText = JsonHelper.FromJson<global::Mineria.GUI.LocalizedStringPhrase>(LocalizableMessage).Localize();
+						CachedText = JsonHelper.DeserializeGeneric<global::Mineria.GUI.LocalizedStringPhrase>(LocalizableMessage).Localize();
 					}
 					catch
 					{
@@ -169,7 +169,7 @@ public sealed class ChatMessage : global::Mineria.Data.ObservableEntity, System.
 			(this.Kind == other.Kind) &&
 			(this.LocalizableMessage == other.LocalizableMessage) &&
 			(this.OriginLanguage == other.OriginLanguage) &&
-			(JsonHelper.ToJson<LabelPair[]>(Translations) == JsonHelper.ToJson<LabelPair[]>(other.Translations)) &&
+			(JsonHelper.SerializeGeneric<LabelPair[]>(Translations) == JsonHelper.SerializeGeneric<LabelPair[]>(other.Translations)) &&
 			(this.Payload == other.Payload);
 		return a;
 	}
@@ -185,7 +185,7 @@ public sealed class ChatMessage : global::Mineria.Data.ObservableEntity, System.
 			{
 				// This parses the payload on every read, so callers that use it more than once
 				// should keep the result.
-				retval = JsonHelper.FromJson<HelpStatus>(this.Payload);
+				retval = JsonHelper.DeserializeGeneric<HelpStatus>(this.Payload);
 			}
 			return retval;
 		}
@@ -203,7 +203,7 @@ public sealed class ChatMessage : global::Mineria.Data.ObservableEntity, System.
 			bool isValid = !string.IsNullOrEmpty(this.Payload) && (this.Kind == 4);
 			if (isValid)
 			{
-				retval = JsonHelper.FromJson<ChatReportInfo>(this.Payload);
+				retval = JsonHelper.DeserializeGeneric<ChatReportInfo>(this.Payload);
 			}
 			return retval;
 		}
@@ -239,7 +239,7 @@ public sealed class ChatMessage : global::Mineria.Data.ObservableEntity, System.
 			Guild result = null;
 			if (!string.IsNullOrEmpty(this.Payload))
 			{
-				result = JsonHelper.FromJson<Guild>(this.Payload);
+				result = JsonHelper.DeserializeGeneric<Guild>(this.Payload);
 			}
 			return result;
 		}

@@ -715,7 +715,7 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
 		bool handled = false;
 		// The message is handled only if it parses. Waves 0, 1 and 3 are handled; any other wave
 		// returns false.
-		report = JsonHelper.cah<BattleReport2>(message);
+		report = JsonHelper.DeserializeGeneric<BattleReport2>(message);
 		if (report != null)
 		{
 			switch (report.Wave)

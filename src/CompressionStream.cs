@@ -93,12 +93,12 @@ public sealed class CompressionStream : Stream
 
     public long GetBytesIn()
     {
-        return Engine.Codec.TotalIn;
+        return Engine.Compressor.TotalIn;
     }
 
     public long GetBytesOut()
     {
-        return Engine.Codec.TotalOut;
+        return Engine.Compressor.TotalOut;
     }
 
     /// <summary>
@@ -181,11 +181,11 @@ public sealed class CompressionStream : Stream
         {
             if (Engine.StreamState == DeflateCore.PositionMode.Writer)
             {
-                return Engine.Codec.TotalOut;
+                return Engine.Compressor.TotalOut;
             }
             if (Engine.StreamState == DeflateCore.PositionMode.Reader)
             {
-                return Engine.Codec.TotalIn;
+                return Engine.Compressor.TotalIn;
             }
             return 0;
         }

@@ -61,7 +61,7 @@ public sealed partial class CooldownButtonControl : UIControl, IUpdatable
 		if(!cooldownEnd.HasValue)
 		{
 			// With no stored value the cooldown defaults to now, meaning already expired.
-			SetCooldownEnd(JsonHelper.Deserialize<DateTime>(PlayerPrefs.GetString("name_check_cooldown", DateTime.UtcNow.ToJson())));
+			SetCooldownEnd(JsonHelper.DeserializeGeneric<DateTime>(PlayerPrefs.GetString("name_check_cooldown", DateTime.UtcNow.ToJson())));
 		}
 		return cooldownEnd.Value;
 	}

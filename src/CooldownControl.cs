@@ -50,7 +50,7 @@ public sealed class CooldownControl : Mineria.GUI.UIControl, IUpdatable {
         // current time, which leaves the cooldown already expired.
         System.Nullable<System.DateTime> cached = endTime;
         if (!cached.HasValue) {
-            SaveEndTime(JsonHelper.cah<System.DateTime>(UnityEngine.PlayerPrefs.GetString(StringTable.igx(-474624810), MineriaExtensions.ToJson(System.DateTime.UtcNow))));
+            SaveEndTime(JsonHelper.DeserializeGeneric<System.DateTime>(UnityEngine.PlayerPrefs.GetString(StringTable.igx(-474624810), MineriaExtensions.ToJson(System.DateTime.UtcNow))));
         }
         return endTime.Value;
     }

@@ -577,9 +577,4 @@ internal sealed partial class DeflateCore : System.IO.Stream {
         Reader,
         Undefined
     }
-
-    internal ZStream Codec => GetCompressor();
-    internal FlushOptions Strategy { get => PresetDictionary; set => PresetDictionary = value; }
-    internal bool WantsCompression() => IsRawMode();
-
 }

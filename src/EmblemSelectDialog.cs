@@ -84,7 +84,7 @@ public sealed class EmblemSelectDialog : UIDialog
 			component4.width = 128;
 			component4.height = 128;
 			// Each color slot is tinted straight from the layer's RGBA bytes.
-			component4.color = new Color32(SymbolTable.Current.layers[b3].cpp, SymbolTable.Current.layers[b3].cpq, SymbolTable.Current.layers[b3].cpr, SymbolTable.Current.layers[b3].cpo);
+			component4.color = new Color32((byte)SymbolTable.Current.layers[b3].Red, (byte)SymbolTable.Current.layers[b3].Green, (byte)SymbolTable.Current.layers[b3].Blue, (byte)SymbolTable.Current.layers[b3].Alpha);
 			MineriaExtensions.GetEventListener(gameObject3).onClick = delegate
 			{
 				selection.ColorIndex = index4;

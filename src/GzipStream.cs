@@ -89,22 +89,22 @@ public sealed class GzipStream : System.IO.Stream {
     }
     public long InputSize {
         get {
-            return deflateCore.Codec.TotalIn;
+            return deflateCore.Compressor.TotalIn;
         }
     }
     public long OutputSize {
         get {
-            return deflateCore.Codec.TotalOut;
+            return deflateCore.Compressor.TotalOut;
         }
     }
     public FlushOptions GetStrategy() {
-        return deflateCore.Strategy;
+        return deflateCore.PresetDictionary;
     }
     public void SetStrategy(FlushOptions strategy) {
         if (disposed) {
             throw new System.ObjectDisposedException(StringTable.Get(-474611880));
         }
-        deflateCore.Strategy = strategy;
+        deflateCore.PresetDictionary = strategy;
     }
     /// <summary>
     /// Closing the deflate core finishes the data, so the checksum is read only after closing; the
@@ -162,10 +162,10 @@ public sealed class GzipStream : System.IO.Stream {
     public override long Position {
         get {
             if (deflateCore.StreamState == DeflateCore.PositionMode.Writer) {
-                return deflateCore.Codec.TotalOut + headerLength;
+                return deflateCore.Compressor.TotalOut + headerLength;
             }
             if (deflateCore.StreamState == DeflateCore.PositionMode.Reader) {
-                return deflateCore.Codec.TotalIn + deflateCore.HeaderLength;
+                return deflateCore.Compressor.TotalIn + deflateCore.HeaderLength;
             }
             return 0L;
         }
@@ -199,7 +199,7 @@ public sealed class GzipStream : System.IO.Stream {
         // The header is written once, before the first data; a stream that is not compressing
         // cannot be written to.
         if (deflateCore.StreamState == DeflateCore.PositionMode.Undefined) {
-            if (deflateCore.WantsCompression()) {
+            if (deflateCore.IsRawMode()) {
                 headerLength = WriteHeader();
             } else {
                 throw new System.InvalidOperationException();

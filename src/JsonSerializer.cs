@@ -26,8 +26,6 @@ public static class JsonSerializer
         return System.Convert.ToBase64String(bs);
     }
 
-    public static string lpe<T>(T value, string key) => SerializeToBase64<T>(value, key);
-
     public static T DeserializeFromBase64<T>(string text, string key)
     {
         var bs = System.Convert.FromBase64String(text);

@@ -90,7 +90,7 @@ internal sealed class JsonWriter
 
 		else if (obj is DateTime)
 			WriteDateTime((DateTime)obj);
-		else if (obj is IDictionary && TypeExtensions.jsc(obj.GetType()) && obj.GetType().GetGenericArguments()[0] == typeof(string))
+		else if (obj is IDictionary && TypeExtensions.IsGeneric(obj.GetType()) && obj.GetType().GetGenericArguments()[0] == typeof(string))
 			WriteStringDictionary((IDictionary)obj);
 		else if (obj is IDictionary)
 			WriteDictionary((IDictionary)obj);

@@ -19,7 +19,7 @@ public sealed partial class MapActionMove : MapCellControl {
     /// where IsInTargetRange is false and at least one usable item of kind 28 exists.
     /// </summary>
     protected override bool _CanActivate() {
-        return GetSelectedCell() != null && GetSelectedCell().Type == SH.Model.MapCellType.MainCity && !GetSelectedCell().HasOwner && !GetSelectedCell().Continent.IsSystem && Player.Current.IsInContinent(GetSelectedCell().Continent) && !GetSelectedCell().Continent.IsInTargetRange(GetSelectedCell().X, GetSelectedCell().Y) && Player.Current.CountUsableItems(28) > 0;
+        return GetSelectedCell() != null && GetSelectedCell().Type == SH.Model.MapCell.MAP_CELL_TYPE_CITY && !GetSelectedCell().HasOwner && !GetSelectedCell().Continent.IsSystem && Player.Current.IsInContinent(GetSelectedCell().Continent) && !GetSelectedCell().Continent.IsInTargetRange(GetSelectedCell().X, GetSelectedCell().Y) && Player.Current.CountUsableItems(28) > 0;
     }
     /// <summary>
     /// Checks run in a fixed order and each failure has its own error code: under attack, then
@@ -28,7 +28,7 @@ public sealed partial class MapActionMove : MapCellControl {
     /// </summary>
     protected override void _OnActivate() {
         if (!GetSelectedCell().IsUnderAttack) {
-            if (GetSelectedCell().Type == SH.Model.MapCellType.MainCity && !GetSelectedCell().HasOwner) {
+            if (GetSelectedCell().Type == SH.Model.MapCell.MAP_CELL_TYPE_CITY && !GetSelectedCell().HasOwner) {
                 int num = Player.Current.CountUsableItems(28);
                 if (num > 0) {
                     ItemDialogContext context = new ItemDialogContext();

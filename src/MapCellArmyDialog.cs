@@ -28,7 +28,7 @@ public sealed class MapCellArmyDialog : Mineria.GUI.UIDialog
         {
             // The last argument (cell type is ObstacleCastleWithWhiteHouse) is passed the same way
             // for the own-city entry below.
-            var ctrl = new MarchTargetControl(scrollView.gameObject, armies[i], cell, cell.Type == MapCellType.ObstacleCastleWithWhiteHouse, false);
+            var ctrl = new MarchTargetControl(scrollView.gameObject, armies[i], cell, cell.Type == MapCell.MAP_CELL_TYPE_TELEPORT, false);
 
             // Armies whose distance is effectively zero have no position and are destroyed instead
             // of listed.
@@ -45,7 +45,7 @@ public sealed class MapCellArmyDialog : Mineria.GUI.UIDialog
         controls.Sort(CompareByTravelSeconds);
         if (ownCity != null)
         {
-            controls.Insert(0, new MarchTargetControl(scrollView.gameObject, ownCity, cell, cell.Type == MapCellType.ObstacleCastleWithWhiteHouse, false));
+            controls.Insert(0, new MarchTargetControl(scrollView.gameObject, ownCity, cell, cell.Type == MapCell.MAP_CELL_TYPE_TELEPORT, false));
         }
 
         Mineria.GUI.UIControl.ArrangeControlsInScrollView(scrollView, controls, 920, 280, -20);

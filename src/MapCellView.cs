@@ -1125,14 +1125,14 @@ public sealed partial class MapCellView
             {
                 // Outgoing and scouting armies get their ghost icon at the source, and returning
                 // armies at the target, with the same half-footprint offset as the cell.
-                case ArmyState.Outbound:
-                case ArmyState.Scouting:
+                case Army.ARMY_STATE_ATTACK:
+                case Army.ARMY_STATE_SPY:
                     {
                         _armyIcon = ArmyUnitView.CreateGhostView(Troop.GetLeadingTroop(_view.Army.Troops), _parent, 0.2f, color);
                         _armyIcon.transform.localPosition = ScreenGeometry.GridToWorld(_view.Army.SourceDisplayLocation) + new Vector3(_view.Info.X * 0.5f * ScreenGeometry.tileSize, 0.0f, _view.Info.X * 0.5f * ScreenGeometry.tileSize);
                         break;
                     }
-                case ArmyState.Inbound:
+                case Army.ARMY_STATE_RETURN:
                     {
                         _armyIcon = ArmyUnitView.CreateGhostView(Troop.GetLeadingTroop(_view.Army.Troops), _parent, 0.2f, color);
                         _armyIcon.transform.localPosition = ScreenGeometry.GridToWorld(_view.Army.TargetDisplayLocation) + new Vector3(_view.Info.X * 0.5f * ScreenGeometry.tileSize, 0.0f, _view.Info.X * 0.5f * ScreenGeometry.tileSize);

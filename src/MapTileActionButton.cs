@@ -22,10 +22,10 @@ public sealed class MapTileActionButton : MapCellControl
 		{
 			switch (GetSelectedCell().Type)
 			{
-			case MapEntry.EntryType.Alliance:
+			case SH.Model.MapCell.MAP_CELL_TYPE_TEMPLE:
 				result = GetSelectedCell().IsOwnedByGuildMember(Player.Current);
 				break;
-			case MapEntry.EntryType.CityState:
+			case SH.Model.MapCell.MAP_CELL_TYPE_KINGDOM:
 				result = true;
 				break;
 			default:
@@ -44,10 +44,10 @@ public sealed class MapTileActionButton : MapCellControl
 		{
 			switch (entry.Type)
 			{
-			case MapEntry.EntryType.Alliance:
+			case SH.Model.MapCell.MAP_CELL_TYPE_TEMPLE:
 				ResourceScene.OpenForGuildMember(entry);
 				break;
-			case MapEntry.EntryType.CityState:
+			case SH.Model.MapCell.MAP_CELL_TYPE_KINGDOM:
 				if(entry.Continent.IsWorldMap)
 				{
 					var cityEntry = WorldMap.Current.FindContinent(entry.CityID);

@@ -118,7 +118,7 @@ public sealed class MarchCommandFactory : IUnitLookup
 		IUnitState unit = null;
 
 		// Decode description
-		command = JsonHelper.cah<BattleReport2>(description);
+		command = JsonHelper.DeserializeGeneric<BattleReport2>(description);
 
 		if (command != null && command.Wave == 2)
 		{

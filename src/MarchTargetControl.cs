@@ -140,7 +140,7 @@ public sealed class MarchTargetControl : UIControl
                     distance = (float)GeometryUtil.PointDistance(mDestinationCell.CenterMapLocation, mSourceArmy.CurrentDisplayLocation);
                     // An army on a Camp cell less than one map unit away is treated as being at
                     // distance zero.
-                    if (mDestinationCell.Type == MapCellType.Camp && distance < 1)
+                    if (mDestinationCell.Type == MapCell.MAP_CELL_TYPE_MARK && distance < 1)
                         distance = 0;
                 }
             }
@@ -202,19 +202,19 @@ public sealed class MarchTargetControl : UIControl
             // mArmyStatusObject null.
             switch (mSourceArmy.Target.Type)
             {
-                case MapCellType.Abyssium:
+                case MapCell.MAP_CELL_TYPE_NPC_MINE:
                     mArmyStatusObject = ResourceHelper.AddResourceChild("armystatus_exploring", this.UIObject);
                     mArmyStatusObject.transform.localPosition = new Vector3(-50f, 50f, 0f);
                     break;
-                case MapCellType.GhastWood:
+                case MapCell.MAP_CELL_TYPE_NPC_BARRACK:
                     mArmyStatusObject = ResourceHelper.AddResourceChild("armystatus_pvecamping", this.UIObject);
                     mArmyStatusObject.transform.localPosition = new Vector3(-45f, 50f, 0f);
                     break;
-                case MapCellType.Dwellings:
+                case MapCell.MAP_CELL_TYPE_NPC_HUT:
                     mArmyStatusObject = ResourceHelper.AddResourceChild("armystatus_scouting", this.UIObject);
                     mArmyStatusObject.transform.localPosition = new Vector3(-40f, 50f, 0f);
                     break;
-                case MapCellType.Ruins:
+                case MapCell.MAP_CELL_TYPE_DESTROYED:
                     mArmyStatusObject = ResourceHelper.AddResourceChild("armystatus_ruins", this.UIObject);
                     mArmyStatusObject.transform.localPosition = new Vector3(-50f, 46f, 0f);
                     break;

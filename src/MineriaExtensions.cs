@@ -796,7 +796,7 @@ public static class MineriaExtensions
 
     public static string ToJson(this object obj)
     {
-        return JsonHelper.Serialize<object>(obj);
+        return JsonHelper.SerializeGeneric<object>(obj);
     }
 
     public static bool IsEven(this int value)

@@ -392,7 +392,7 @@ public sealed partial class RelocateMapAction : MapCellControl {
 	protected override bool _CanActivate() {
 		bool b = Player.Current.IsEligibleForRelocation
 			&& GetSelectedCell() != null
-			&& GetSelectedCell().Type == MapCellType.Field
+			&& GetSelectedCell().Type == MapCell.MAP_CELL_TYPE_LAND
 			&& GetSelectedCell().HasOwner == false
 			&& GetSelectedCell().IsInsideWarzone == false
 			&& GetSelectedCell().Continent.IsKingdom == true

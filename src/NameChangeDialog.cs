@@ -33,7 +33,7 @@ public sealed class NameChangeDialog : UIDialog, IUpdatable
         if (!inviteTimer.HasValue)
         {
             // With no saved value, the cooldown defaults to now, which means no cooldown.
-            SetCooldownEnd(JsonHelper.FromJson<DateTime>(PlayerPrefs.GetString(StringTable.Get(-474624810), DateTime.UtcNow.ToJson())));
+            SetCooldownEnd(JsonHelper.DeserializeGeneric<DateTime>(PlayerPrefs.GetString(StringTable.Get(-474624810), DateTime.UtcNow.ToJson())));
         }
         return _inviteTimer.Value;
     }

@@ -57,7 +57,7 @@ public sealed partial class PendingTransactionChecker : DisposableObject
 			if (response != null)
 			{
 				// Non-string responses are serialised to JSON before being sent as the token.
-				token = ((response is string) ? (response as string) : JsonHelper.cag<object>(response));
+				token = ((response is string) ? (response as string) : JsonHelper.SerializeGeneric<object>(response));
 			}
 			new GuildMemberRequest().WithRequest(new CodeRedeemRequest
 			{

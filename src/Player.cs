@@ -2391,7 +2391,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 		{
 			// The expiry is the server time plus attribute 29 seconds, serialized as JSON with its
 			// quotes trimmed.
-			expire = JsonHelper.Serialize<DateTime>(ServerClock.GetServerNow().AddSeconds((double)item.GetAttributeValue(29))).Trim(new char[]
+			expire = JsonHelper.SerializeGeneric<DateTime>(ServerClock.GetServerNow().AddSeconds((double)item.GetAttributeValue(29))).Trim(new char[]
 			{
 				'"'
 			});
@@ -2699,7 +2699,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 		bonusRefreshRetries = a;
 		// Stores the current bonuses as JSON, so a response that comes back unchanged can be
 		// detected and retried.
-		bonusSnapshot = JsonHelper.Serialize<int[]>(Current.Bonus);
+		bonusSnapshot = JsonHelper.SerializeGeneric<int[]>(Current.Bonus);
 		SendBonusUpdate();
 	}
 
@@ -2883,7 +2883,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 				Current.Bonus = a.Flags;
 				// While the server still returns the old bonuses, the request is retried every 3
 				// seconds, up to the retry count.
-				if (bonusRefreshRetries > 0 && bonusSnapshot == JsonHelper.Serialize<int[]>(a.Flags))
+				if (bonusRefreshRetries > 0 && bonusSnapshot == JsonHelper.SerializeGeneric<int[]>(a.Flags))
 				{
 					bonusRefreshRetries--;
 					UpdateManager.BeginInvoke(new Action(ResendBonusUpdate), 3f);

@@ -176,7 +176,7 @@ public sealed partial class PurchaseManager : DisposableObject, IStoreListener
         purchaseInfo.Product = args.purchasedProduct;
         try
         {
-            PaymentReceipt receipt = JsonHelper.cah<PaymentReceipt>(args.purchasedProduct.receipt);
+            PaymentReceipt receipt = JsonHelper.DeserializeGeneric<PaymentReceipt>(args.purchasedProduct.receipt);
             if (receipt != null && !string.IsNullOrEmpty(receipt.Payload))
             {
                 purchaseInfo.Receipt = (purchaseInfo.RawReceipt = receipt.Payload);

@@ -54,7 +54,7 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 		if (!_OffenseTimestamp.HasValue)
 		{
 			// With no saved value it falls back to the current time, which means no cooldown.
-			SetCooldownEnd(JsonHelper.cah<DateTime>(PlayerPrefs.GetString(StringTable.igx(-474624025), DateTime.UtcNow.ToJson())));
+			SetCooldownEnd(JsonHelper.DeserializeGeneric<DateTime>(PlayerPrefs.GetString(StringTable.igx(-474624025), DateTime.UtcNow.ToJson())));
 		}
 		return _OffenseTimestamp.Value;
 	}

@@ -84,8 +84,6 @@ public sealed class ResourceCost : CloneableObject
         return this.ComputeCostValue(foundation) + this.FixedCost + ItemCatalog.Current.GetPrice(this.Tokens);
     }
 
-    [Singleton] public long FoodCost { get { return Crystal; } }
-    [Singleton] public long LumberCost { get { return Mithril; } }
     [Singleton] public int Experience { get { return MinimumLevel; } }
 
     public ResourceCost SelectiveTrainingCost(float discount, float discountExpect) { return Scale(discount, discountExpect); }

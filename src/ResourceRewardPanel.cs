@@ -3,7 +3,7 @@ using Mineria.Data;
 using UnityEngine;
 
 /// <summary>
-/// Lists a unit's costs, one row each for gold, food, lumber, train time and space that are above
+/// Lists a unit's costs, one row each for crystal, mithril, gold, train time and space that are above
 /// zero.
 /// </summary>
 public sealed class ResourceRewardPanel : DisposableObject
@@ -49,31 +49,31 @@ public sealed class ResourceRewardPanel : DisposableObject
 	{
 		ClearEntries();
 		LordListEntry entry = null;
-		if (rewardData.unitTemplate.Gold > 0L)
+		if (rewardData.unitTemplate.Crystal > 0L)
 		{
 			entry = new LordListEntry(container.gameObject);
 			entry.SetName(Localization.Get(StringTable.Get(-474650743)) + StringTable.Get(-474651054));
-			entry.SetDescription(rewardData.unitTemplate.Gold.ToString(StringTable.Get(-474631807)));
+			entry.SetDescription(rewardData.unitTemplate.Crystal.ToString(StringTable.Get(-474631807)));
 			entry.GetIcon().spriteName = StringTable.Get(-474651160);
 			entry.GetIcon().width = 88;
 			entry.GetIcon().height = 84;
 			entries.Add(entry);
 		}
-		if (rewardData.unitTemplate.FoodCost > 0L)
+		if (rewardData.unitTemplate.Mithril > 0L)
 		{
 			entry = new LordListEntry(container.gameObject);
 			entry.SetName(Localization.Get(StringTable.Get(-474650736)) + StringTable.Get(-474651054));
-			entry.SetDescription(rewardData.unitTemplate.FoodCost.ToString(StringTable.Get(-474631807)));
+			entry.SetDescription(rewardData.unitTemplate.Mithril.ToString(StringTable.Get(-474631807)));
 			entry.GetIcon().spriteName = StringTable.Get(-474651151);
 			entry.GetIcon().width = 88;
 			entry.GetIcon().height = 84;
 			entries.Add(entry);
 		}
-		if (rewardData.unitTemplate.LumberCost > 0L)
+		if (rewardData.unitTemplate.Gold > 0L)
 		{
 			entry = new LordListEntry(container.gameObject);
 			entry.SetName(Localization.Get(StringTable.Get(-474650501)) + StringTable.Get(-474651054));
-			entry.SetDescription(rewardData.unitTemplate.LumberCost.ToString(StringTable.Get(-474631807)));
+			entry.SetDescription(rewardData.unitTemplate.Gold.ToString(StringTable.Get(-474631807)));
 			entry.GetIcon().spriteName = StringTable.Get(-474651170);
 			entry.GetIcon().width = 88;
 			entry.GetIcon().height = 84;

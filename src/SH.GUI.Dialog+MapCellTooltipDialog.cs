@@ -7,7 +7,7 @@ public sealed class MapInfoDialog : Mineria.GUI.UIDialog {
         _lightDismissLayer = dismissLayer;
         // Army cells show a prefix plus the army name. A cell typed Army but with a null Army
         // falls back to cell.Name.
-        if (cell.Type == SH.Model.MapCellType.Army && cell.Army != null) {
+        if (cell.Type == SH.Model.MapCell.MAP_CELL_TYPE_MARCH && cell.Army != null) {
             MineriaExtensions.GetChild<UILabel>(DialogObject, StringTable.igx(-474642339)).text = string.Format(StringTable.igx(-474641738), Localization.Get(StringTable.igx(-474652620)), cell.Army.Name);
         } else {
             MineriaExtensions.GetChild<UILabel>(DialogObject, StringTable.igx(-474642339)).text = cell.Name;

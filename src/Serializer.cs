@@ -319,13 +319,6 @@ public sealed class JsonHelper
         return GetInstance().DeserializeGeneric(argS);
     }
 
-    public static string Serialize<T>(T argT) => SerializeGeneric<T>(argT);
-    public static string ToJson<T>(T argT) => SerializeGeneric<T>(argT);
-    public static string cag<T>(T argT) => SerializeGeneric<T>(argT);
-    public static T Deserialize<T>(string argS) => DeserializeGeneric<T>(argS);
-    public static T FromJson<T>(string argS) => DeserializeGeneric<T>(argS);
-    public static T cah<T>(string argS) => DeserializeGeneric<T>(argS);
-
     public string SerializeObject(object argObject)
     {
         current = defaultOptions;
@@ -347,7 +340,7 @@ public sealed class JsonHelper
             return StringTable.igx(-474614242);
         }
 
-        if (TypeExtensions.jsc(argObject.GetType()))
+        if (TypeExtensions.IsGeneric(argObject.GetType()))
         {
             objectType = argObject.GetType().GetGenericTypeDefinition();
         }
@@ -394,7 +387,7 @@ public sealed class JsonHelper
 
         Type objectType = null;
 
-        if (argType != null && TypeExtensions.jsc(argType))
+        if (argType != null && TypeExtensions.IsGeneric(argType))
         {
             objectType = argType.GetGenericTypeDefinition();
         }
@@ -415,7 +408,7 @@ public sealed class JsonHelper
 
         if (reflectionObject is IDictionary)
         {
-            if (argType != null && TypeExtensions.jsc(argType) && argType.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+            if (argType != null && TypeExtensions.IsGeneric(argType) && argType.GetGenericTypeDefinition() == typeof(Dictionary<,>))
             {
                 return ConvertDictionary(reflectionObject, argType);
             }
@@ -425,12 +418,12 @@ public sealed class JsonHelper
 
         if (reflectionObject is List<object>)
         {
-            if (argType != null && TypeExtensions.jsc(argType) && argType.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+            if (argType != null && TypeExtensions.IsGeneric(argType) && argType.GetGenericTypeDefinition() == typeof(Dictionary<,>))
             {
                 return ConvertDictionary(reflectionObject, argType);
             }
 
-            if (argType != null && TypeExtensions.jsc(argType) && argType.GetGenericTypeDefinition() == typeof(List<>))
+            if (argType != null && TypeExtensions.IsGeneric(argType) && argType.GetGenericTypeDefinition() == typeof(List<>))
             {
                 return this.ConvertList(reflectionObject, argType);
             }
@@ -581,8 +574,8 @@ public sealed class JsonHelper
             memberData.GenericArguments = argType.GetGenericArguments();
         }
 
-        memberData.IsNullable = TypeExtensions.jsd(argType);
-        memberData.IsGenericType = TypeExtensions.jsc(argType);
+        memberData.IsNullable = TypeExtensions.IsValue(argType);
+        memberData.IsGenericType = TypeExtensions.IsGeneric(argType);
         memberData.IsArray = argType.IsArray;
 
         if (memberData.IsArray)
@@ -598,13 +591,13 @@ public sealed class JsonHelper
         memberData.IsByteArray = argType == typeof(byte[]);
         memberData.IsGuid = argType == typeof(Guid) || argType == typeof(Nullable<Guid>);
         memberData.UnderlyingType = this.GetUnderlyingType(argType);
-        memberData.IsEnum = TypeExtensions.jse(argType);
+        memberData.IsEnum = TypeExtensions.IsEnumeration(argType);
         memberData.IsDateTime = argType == typeof(DateTime) || argType == typeof(Nullable<DateTime>);
         memberData.IsInteger = argType == typeof(int) || argType == typeof(Nullable<int>);
         memberData.IsLong = argType == typeof(long) || argType == typeof(Nullable<long>);
         memberData.IsString = argType == typeof(string);
         memberData.IsBoolean = argType == typeof(bool) || argType == typeof(Nullable<bool>);
-        memberData.IsClass = TypeExtensions.jsf(argType);
+        memberData.IsClass = TypeExtensions.IsClassType(argType);
 
         if (memberData.IsDictionary && memberData.GenericArguments.Length > 0 && memberData.GenericArguments[0] == typeof(string))
         {
@@ -636,7 +629,7 @@ public sealed class JsonHelper
             return ParseGuid((string)argValue);
         }
 
-        if (TypeExtensions.jse(argPropertyType))
+        if (TypeExtensions.IsEnumeration(argPropertyType))
         {
             return ParseEnum(argPropertyType, (string)argValue);
         }
@@ -1107,7 +1100,7 @@ public sealed class JsonHelper
 
     private Type GetUnderlyingType(Type argType)
     {
-        if (TypeExtensions.jsc(argType) && argType.GetGenericTypeDefinition().Equals(typeof(Nullable<>)))
+        if (TypeExtensions.IsGeneric(argType) && argType.GetGenericTypeDefinition().Equals(typeof(Nullable<>)))
         {
             return argType.GetGenericArguments()[0];
         }

@@ -29,7 +29,7 @@ public sealed class ServerStatusFetcher {
 			// A response that fails to parse is dropped, leaving result null.
 			try {
 				string text=request.text;
-				this.result=JsonHelper.cah<ServerStatus>(text);
+				this.result=JsonHelper.DeserializeGeneric<ServerStatus>(text);
 			}
 			catch(System.Exception) {
 			}

@@ -34,15 +34,15 @@ public sealed class SpyMapActionDialog : MapCellControl
                     default:
                         switch (GetSelectedCell().Type)
                         {
-                            case MapCellType.City:
+                            case MapCell.MAP_CELL_TYPE_CITY:
                                 available = true;
                                 break;
-                            case MapCellType.GuildBase:
+                            case MapCell.MAP_CELL_TYPE_THRONE:
                                 // The player cannot spy on a guild base held by a member of their
                                 // own guild.
                                 available = !GetSelectedCell().IsOwnedByGuildMember(Player.Current);
                                 break;
-                            case MapCellType.Tile:
+                            case MapCell.MAP_CELL_TYPE_LAND:
                                 // A plain tile qualifies only when someone holds it.
                                 available = GetSelectedCell().HasOwner;
                                 break;
@@ -56,7 +56,7 @@ public sealed class SpyMapActionDialog : MapCellControl
         // check passed.
         if (GetSelectedCell() != null && GetSelectedCell().Army != null && available)
         {
-            available = GetSelectedCell().Army.State == ArmyState.Idle;
+            available = GetSelectedCell().Army.State == Army.ARMY_STATE_STATION;
         }
         return available;
     }

@@ -84,7 +84,7 @@ public sealed partial class SupportTicketHelper
     // The ticket includes the last 100 log lines.
     wPayload.Diagnostics = DebugLog.ReadRecent(100);
     var wFormData = new WWWForm();
-    wFormData.AddField("J", JsonSerializer.lpe<SupportTicketPayload>(wPayload, "<ENCODING_KEY>"));
+    wFormData.AddField("J", JsonSerializer.SerializeToBase64<SupportTicketPayload>(wPayload, "<ENCODING_KEY>"));
     var wConnection = new WWW(ServerSettings.BuildSupportUrl(), wFormData);
     // The blocking dialog is closed after the request finishes, whether or not it succeeded,
     // because no result is checked.

@@ -69,7 +69,7 @@ public sealed partial class TeleportButton3 : MapCellControl, IUpdatable
         // continent other than the player's, that is not the world map, not available for the map
         // type, and not open for war.
         bool result = Player.Current.IsEmperor && (GetSelectedCell() != null) && GetSelectedCell().Continent.IsKingdom && GetSelectedCell().Continent.Id != Player.Current.Continent.Id
-        && (GetSelectedCell().Type == MapType.Normal) && !GetSelectedCell().HasOwner
+        && (GetSelectedCell().Type == MapCell.MAP_CELL_TYPE_LAND) && !GetSelectedCell().HasOwner
         && !GetSelectedCell().Continent.IsWorldMap && !GetSelectedCell().Continent.IsMapTypeAvailable(GetSelectedCell().X, GetSelectedCell().Y) && !GetSelectedCell().Continent.IsCurrentlyOpenForWar;
 
         if (result && Player.Current.IsInsideArena)

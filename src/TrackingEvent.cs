@@ -48,7 +48,7 @@ public sealed class TrackingEvent
 				Timestamp = ServerClock.GetServerNow()
 			};
 			WWWForm form = new WWWForm();
-			form.AddField(StringTable.igx(-474685749), JsonSerializer.lpe<TrackingEvent>(payload, StringTable.igx(-474685760)));
+			form.AddField(StringTable.igx(-474685749), JsonSerializer.SerializeToBase64<TrackingEvent>(payload, StringTable.igx(-474685760)));
 			// Yielding the WWW keeps the coroutine alive until the post completes; the response is
 			// not read.
 			WWW request = new WWW(ServerSettings.BuildDownloadUrl(), form);

@@ -67,7 +67,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 	private bool IsDefenseMode()
 	{
-		return this.targetAttackable.Type == MapCell.eType.CellType_GuildMemberTemple && this.targetAttackable.IsOwnedByGuildMember(Player.Current);
+		return this.targetAttackable.Type == MapCell.MAP_CELL_TYPE_TEMPLE && this.targetAttackable.IsOwnedByGuildMember(Player.Current);
 	}
 
 	private void UpdateResourceWeightTexts()
@@ -76,7 +76,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		{
 			Troop[] array;
 			this.SplitHeroTroop(this.selectedTroops, out array);
-			if (this.targetAttackable.Type == MapCell.eType.CellType_GoldField)
+			if (this.targetAttackable.Type == MapCell.MAP_CELL_TYPE_GOLD)
 			{
 				// Gold fields show the gold load scaled by spawn density; every other cell shows
 				// the plain resource load.
@@ -184,7 +184,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 				StringTable.igx(-474667218),
 				StringTable.igx(-474667205)
 			});
-			if (targetAttackable.Type == MapCell.eType.CellType_GoldField)
+			if (targetAttackable.Type == MapCell.MAP_CELL_TYPE_GOLD)
 			{
 				MineriaExtensions.GetChild(loadContainer, StringTable.igx(-474627752)).SetActive(false);
 				this._resourceLoad = MineriaExtensions.GetChild<UILabel>(loadContainer, new object[]
@@ -243,7 +243,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			{
 				text = Localization.Get(StringTable.igx(-474667036));
 			}
-			else if (this.targetAttackable.Type == MapCell.eType.CellType_Temple)
+			else if (this.targetAttackable.Type == MapCell.MAP_CELL_TYPE_TEMPLE)
 			{
 				text = Localization.Get(StringTable.igx(-474631519));
 			}
@@ -474,7 +474,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		{
 			if (this.attackFromInternal)
 			{
-				if (this.targetAttackable.Type == MapCell.eType.CellType_GuildMemberTemple)
+				if (this.targetAttackable.Type == MapCell.MAP_CELL_TYPE_TEMPLE)
 				{
 					ConfirmDialog.ShowOnce(this.targetAttackable.Info.Name, TextHelper.FormatLocalized(StringTable.igx(-474666887), new object[]
 					{
@@ -490,7 +490,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			{
 				this.GatherResourceWithArmy();
 			}
-			else if (this.targetAttackable.Type == MapCell.eType.CellType_Temple)
+			else if (this.targetAttackable.Type == MapCell.MAP_CELL_TYPE_TEMPLE)
 			{
 				ConfirmDialog.ShowOnce(Localization.Get(StringTable.igx(-474630924)), Localization.Get(StringTable.igx(-474666953)), StringTable.igx(-474666990), new Action(this.AttackCellWithArmy));
 			}
@@ -515,7 +515,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			{
 				if (this.attackFromInternal)
 				{
-					if (this.targetAttackable.Type == MapCell.eType.CellType_GuildMemberTemple)
+					if (this.targetAttackable.Type == MapCell.MAP_CELL_TYPE_TEMPLE)
 					{
 						ConfirmDialog.ShowOnce(this.targetAttackable.Info.Name, TextHelper.FormatLocalized(StringTable.igx(-474666887), new object[]
 						{
@@ -531,7 +531,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 				{
 					this.GatherResourceFromCity();
 				}
-				else if (this.targetAttackable.Type == MapCell.eType.CellType_Temple)
+				else if (this.targetAttackable.Type == MapCell.MAP_CELL_TYPE_TEMPLE)
 				{
 					ConfirmDialog.ShowOnce(Localization.Get(StringTable.igx(-474630924)), Localization.Get(StringTable.igx(-474666953)), StringTable.igx(-474666990), new Action(this.AttackCellFromCity));
 				}

@@ -1140,7 +1140,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 			Lord = LordInfo.FromUser(Player.Current)
 		});
 		TextAsset text = Resources.Load(StringTable.igx(-474674344)) as TextAsset;
-		ArmyBattleResponse scene = JsonHelper.cah<ArmyBattleResponse>(text.text);
+		ArmyBattleResponse scene = JsonHelper.DeserializeGeneric<ArmyBattleResponse>(text.text);
 		scene.HeroData.OnUpdate();
 		// The army fights with the troops FillTroops put into the main city.
 		playerArmy.Troops = Player.Current.MainCity.TroopsArray;

@@ -24,10 +24,4 @@ public static class TypeExtensions
     {
         return type.IsClass;
     }
-
-    // The names the JSON code uses for the four above.
-    public static bool jsc(Type type) => IsGeneric(type);
-    public static bool jsd(Type type) => IsValue(type);
-    public static bool jse(Type type) => IsEnumeration(type);
-    public static bool jsf(Type type) => IsClassType(type);
 }

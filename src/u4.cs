@@ -27,7 +27,7 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
   protected DateTime GetRecruitCooldown() {
     // The saved value is read once per instance and then cached. When nothing is saved, the
     // default is the current UTC time, so no cooldown is in effect.
-    if (!recruitCooldown.HasValue) SetRecruitCooldown(JsonHelper.cah<DateTime>(PlayerPrefs.GetString("ChatWindow_GuildRecruitCooldown", MineriaExtensions.ToJson(DateTime.UtcNow))));
+    if (!recruitCooldown.HasValue) SetRecruitCooldown(JsonHelper.DeserializeGeneric<DateTime>(PlayerPrefs.GetString("ChatWindow_GuildRecruitCooldown", MineriaExtensions.ToJson(DateTime.UtcNow))));
     return recruitCooldown.Value;
   }
 

@@ -431,19 +431,6 @@ namespace SH.Model
 			set { _SetProperty( ref _bSelected, value ); }
 		}
 
-		/// <summary>
-		/// The State values under the names the map view uses.
-		/// </summary>
-		public static class ArmyState
-		{
-			public const int Stationed = ARMY_STATE_STATION;
-			public const int Staging = ARMY_STATE_ATTACK;
-			public const int Marching = ARMY_STATE_MARCH;
-			public const int Holding = ARMY_STATE_DISMISSED;
-			public const int Operating = ARMY_STATE_SPY;
-			public const int Attacking = ARMY_STATE_ATTACKING;
-		}
-
 		public enum SpyStatus: int
 		{
 			None = 0,

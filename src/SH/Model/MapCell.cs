@@ -32,16 +32,6 @@ namespace SH.Model {
 		public const int MAP_CELL_TYPE_THRONE = 0x016 ;
 
 		/// <summary>
-		/// The names TroopDeployDialog gives the type values; a guild member's temple is a temple.
-		/// </summary>
-		public static class eType
-		{
-			public const int CellType_GoldField = MAP_CELL_TYPE_GOLD;
-			public const int CellType_Temple = MAP_CELL_TYPE_TEMPLE;
-			public const int CellType_GuildMemberTemple = MAP_CELL_TYPE_TEMPLE;
-		}
-
-		/// <summary>
 		/// Change kinds copied through Assign; NONE is zero, so a freshly built cell starts
 		/// unchanged.
 		/// </summary>

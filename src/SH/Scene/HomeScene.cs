@@ -116,18 +116,18 @@ namespace SH.Scene {
 		/// server is not restored over it.
 		/// </summary>
 		private void OnServerStatusReceived(string text) {
-			ServerStatus status = JsonHelper.cah<ServerStatus>(text);
+			ServerStatus status = JsonHelper.DeserializeGeneric<ServerStatus>(text);
 			if (status != null && status.Ips != null && status.Ips.Length > 0) {
 				ServerSettings.SetServerUrl(status.Ips[0]);
 			}
 		}
 
 		private void OnGameConfigReceived(string text) {
-			GameSettings2.Current = JsonHelper.cah<GameSettings2>(text);
+			GameSettings2.Current = JsonHelper.DeserializeGeneric<GameSettings2>(text);
 		}
 
 		private void OnMaintenanceStatusReceived(string text) {
-			CatalogData.Current = JsonHelper.cah<CatalogData>(text);
+			CatalogData.Current = JsonHelper.DeserializeGeneric<CatalogData>(text);
 		}
 
 		protected override void _DisposeInternal() {

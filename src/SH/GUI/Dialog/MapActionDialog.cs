@@ -49,7 +49,7 @@ namespace SH.GUI.Dialog
             SelectedMapCell = ContinentManager.Instance.SelectedMapCell;
             // An inaccessible cell takes the player's army so ShowInfo can choose the info dialog
             // for it.
-            if (SelectedMapCell.Type == MapCellType.MAP_CELL_TYPE_INACCESSIBLE) {
+            if (SelectedMapCell.Type == MapCell.MAP_CELL_TYPE_BOUNDARY) {
                 SelectedMapCell.Army = player_army;
             }
         }
@@ -66,19 +66,19 @@ namespace SH.GUI.Dialog
                 } else {
                     SecondaryDialog = MapInfoDialog.Show(_selected_map_cell, _lightDismissLayer);
                 }
-            } else if (_selected_map_cell.Type == MapCellType.MAP_CELL_TYPE_TEMPLE) {
+            } else if (_selected_map_cell.Type == MapCell.MAP_CELL_TYPE_TEMPLE) {
                 if (_selected_map_cell.IsInsideTempleArea) {
                     SecondaryDialog = MapCellDialog.Show(_selected_map_cell, _lightDismissLayer);
                 } else {
                     SecondaryDialog = MapInfoDialog.Show(_selected_map_cell, _lightDismissLayer);
                 }
-            } else if (_selected_map_cell.Type == MapCellType.MAP_CELL_TYPE_INACCESSIBLE) {
+            } else if (_selected_map_cell.Type == MapCell.MAP_CELL_TYPE_BOUNDARY) {
                 if (_selected_map_cell.Army != null) {
                     SecondaryDialog = MapInfoDialog.Show(_selected_map_cell, _lightDismissLayer);
                 } else {
                     SecondaryDialog = MapCellDialog.Show(_selected_map_cell, _lightDismissLayer);
                 }
-            } else if (_selected_map_cell.Type == MapCellType.MAP_CELL_TYPE_KINGDOM) {
+            } else if (_selected_map_cell.Type == MapCell.MAP_CELL_TYPE_KINGDOM) {
                 SecondaryDialog = MapInfoDialog.Show(_selected_map_cell, _lightDismissLayer);
             } else {
                 SecondaryDialog = MapCellDialog.Show(_selected_map_cell, _lightDismissLayer);
@@ -179,7 +179,7 @@ namespace SH.GUI.Dialog
             bool any_visible = false;
             // A kingdom cell that is missing or not ready hides every action, schedules the
             // connection error and returns false.
-            if (_selected_map_cell != null && _selected_map_cell.Type == MapCellType.MAP_CELL_TYPE_KINGDOM) {
+            if (_selected_map_cell != null && _selected_map_cell.Type == MapCell.MAP_CELL_TYPE_KINGDOM) {
                 Continent kingdom = _selected_map_cell.Kingdom;
                 if (kingdom != null && kingdom.IsReady) {
                     if (kingdom.Details != null && kingdom.Details.PopMessageOnTap && !string.IsNullOrEmpty(kingdom.Details.MessageKey)) {
