@@ -47,7 +47,7 @@ public sealed class ActionButtonControl : UIControl
             bool highlighted = false;
             if (this._state != null)
             {
-                highlighted = this._state.IsHighlighted;
+                highlighted = this._state.OptionalBool;
             }
             // A highlighted button stays enabled and shows the pressed sprite while selected.
             if (highlighted)
@@ -106,7 +106,7 @@ public sealed class ActionButtonControl : UIControl
             icon.spriteName = this._state.IconName;
             icon.width = (int)this._state.Optional2DVector.x;
             icon.height = (int)this._state.Optional2DVector.y;
-            UIObject.GetChild(StringTable.Get(-474640567)).SetActive(this._state.IsHighlighted);
+            UIObject.GetChild(StringTable.Get(-474640567)).SetActive(this._state.OptionalBool);
             // Anchors are reset after the icon size changes so the layout follows.
             WidgetLayoutHelper.ResetAnchors(UIObject);
         }

@@ -128,7 +128,6 @@ public sealed class ArmyData : ObservableEntity, IAssignable, IComparable<ArmyDa
             }
         }
     }
-    [Singleton] public string TranslatedContent { get { return CustomContent; } }
     [Singleton] public string Language { get { return CustomContent; } set { CustomContent = value; } }
 #endregion properties
 

@@ -20,7 +20,7 @@ public sealed class ArmyProgressBar : DisposableObject, IUpdatable
 
         // Listens on the report so the bar reappears when a new target army arrives. The same
         // handler is removed in _DisposeInternal.
-        Player.Current.Report.lbo.PropertyChanged += Report_OnPropertyChanged;
+        Player.Current.Report.ActiveMarches.PropertyChanged += Report_OnPropertyChanged;
         UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
         // Runs once at construction so a target army that already exists shows at once, without
         // waiting for a change event.
@@ -55,7 +55,7 @@ public sealed class ArmyProgressBar : DisposableObject, IUpdatable
         // Undoes both registrations made in the constructor, so the report no longer holds this
         // object.
         UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
-        Player.Current.Report.lbo.PropertyChanged -= Report_OnPropertyChanged;
+        Player.Current.Report.ActiveMarches.PropertyChanged -= Report_OnPropertyChanged;
     }
 
     private void Report_OnPropertyChanged()

@@ -24,7 +24,7 @@ public sealed partial class ArmyReportDialog : UIDialog
         this.mOwner = a;
         // The handler is removed in _DestroyDialog; both must use the same collection or the
         // dialog stays subscribed.
-        this.mOwner.Report.lbo.CollectionChanged += new EventHandler<CollectionChangedEventArgs>(this.OnReportsChanged);
+        this.mOwner.Report.ActiveMarches.CollectionChanged += new EventHandler<CollectionChangedEventArgs>(this.OnReportsChanged);
         base._backgroundMode = Mineria.GUI.UIDialog.BackgroundMode.LightDismiss;
         base._fullScreenEffect = Mineria.GUI.UIDialog.FullScreenEffect.Disabled;
         box.ScreenSize = AppEnvironment.GetManualScreenSize();
@@ -46,7 +46,7 @@ public sealed partial class ArmyReportDialog : UIDialog
 
     protected override void _DestroyDialog()
     {
-        this.mOwner.Report.lbo.CollectionChanged -= new EventHandler<CollectionChangedEventArgs>(this.OnReportsChanged);
+        this.mOwner.Report.ActiveMarches.CollectionChanged -= new EventHandler<CollectionChangedEventArgs>(this.OnReportsChanged);
         for (int i = 0; i < this.mReports.Count; i++)
         {
             this.mReports[i].Dispose();
@@ -61,25 +61,25 @@ public sealed partial class ArmyReportDialog : UIDialog
 
     private void RefreshList()
     {
-        this.mHeader.text = string.Format(StringTable.igx(-474632796), (object)this.mOwner.Report.lbo.Count, (object)this.mOwner.MainCity.MaxMarchQueue);
+        this.mHeader.text = string.Format(StringTable.igx(-474632796), (object)this.mOwner.Report.ActiveMarches.Count, (object)this.mOwner.MainCity.MaxMarchQueue);
         // Extra rows are removed from the front, then missing rows are appended, so the count
         // always matches the army list before rows are filled.
-        while (this.mReports.Count > this.mOwner.Report.lbo.Count)
+        while (this.mReports.Count > this.mOwner.Report.ActiveMarches.Count)
         {
             ArmyListItem2 reportEntry = this.mReports[0];
             this.mReports.RemoveAt(0);
             reportEntry.Dispose();
         }
-        while (this.mReports.Count < this.mOwner.Report.lbo.Count)
+        while (this.mReports.Count < this.mOwner.Report.ActiveMarches.Count)
         {
             ArmyListItem2 reportEntry2 = new ArmyListItem2(((Component)this.mScrollViewMessageList).gameObject);
             reportEntry2.AddClickListener(new ValueCallback<ArmyListItem2>(this.ExpandItem));
             this.mReports.Add(reportEntry2);
         }
         bool flag = false;
-        for (int i = 0; i < this.mOwner.Report.lbo.Count; i++)
+        for (int i = 0; i < this.mOwner.Report.ActiveMarches.Count; i++)
         {
-            this.mReports[i].SetArmy(this.mOwner.Report.lbo[i]);
+            this.mReports[i].SetArmy(this.mOwner.Report.ActiveMarches[i]);
             this.mReports[i].UIObject.transform.localPosition = new Vector3(0f, (float)(this.mMessageListV0 - 240 * i), 0f);
             // Expansion is restored to the row holding the same ArmyID; if that army is gone the
             // expansion is cleared and its highlight hidden.

@@ -46,15 +46,15 @@ public sealed partial class ArmyUnitView : DisposableObject, IVectorProvider
             {
                 // The beam prefab is picked by grid size: 8 and 10 share one prefab, 6 has its
                 // own, and 2 and 4 share another.
-                if (source.ArmyUnitInfo.GridSize == 8 || source.ArmyUnitInfo.GridSize == 10)
+                if (source.ArmyUnitInfo.Price == 8 || source.ArmyUnitInfo.Price == 10)
                 {
                     m_upgradingBeam0 = ResourceHelper.LoadInstance(StringTable.Get(-474697071));
                 }
-                else if (source.ArmyUnitInfo.GridSize == 6)
+                else if (source.ArmyUnitInfo.Price == 6)
                 {
                     m_upgradingBeam0 = ResourceHelper.LoadInstance(StringTable.Get(-474696886));
                 }
-                else if (source.ArmyUnitInfo.GridSize == 2 || source.ArmyUnitInfo.GridSize == 4)
+                else if (source.ArmyUnitInfo.Price == 2 || source.ArmyUnitInfo.Price == 4)
                 {
                     m_upgradingBeam0 = ResourceHelper.LoadInstance(StringTable.Get(-474696913));
                 }
@@ -561,7 +561,7 @@ public sealed partial class ArmyUnitView : DisposableObject, IVectorProvider
                     int gridSize;
                     if (MarchCommandFactory.IsBaseUnit(m_unitData))
                     {
-                        gridSize = m_unitData.ArmyUnitInfo.GridSize;
+                        gridSize = m_unitData.ArmyUnitInfo.Price;
                     }
                     else
                     {
@@ -587,19 +587,19 @@ public sealed partial class ArmyUnitView : DisposableObject, IVectorProvider
 
     private void UpdateResourceImage()
     {
-        if (this.m_resourceArray != null && MarchCommandFactory.IsBaseUnit(m_unitData) && m_unitData.BuildingData != null && m_unitData.BuildingData.AccessBuilding != null)
+        if (this.m_resourceArray != null && MarchCommandFactory.IsBaseUnit(m_unitData) && m_unitData.BuildingData != null && m_unitData.BuildingData.Loot != null)
         {
             long value = -1L;
             switch (m_unitData.UnitType)
             {
             case 3:
-                value = m_unitData.BuildingData.AccessBuilding.Crystal;
+                value = m_unitData.BuildingData.Loot.Crystal;
                 break;
             case 4:
-                value = m_unitData.BuildingData.AccessBuilding.Mithril;
+                value = m_unitData.BuildingData.Loot.Mithril;
                 break;
             case 18:
-                value = m_unitData.BuildingData.AccessBuilding.Gold;
+                value = m_unitData.BuildingData.Loot.Gold;
                 break;
             }
             // The fill sprite index comes from value / capacity. Below 0.12 gives -1, below 0.45

@@ -204,11 +204,11 @@ public sealed class ArmyView : ObservableEntity, IArmyUnit, IUpdatable, System.C
             case UnitAction.Attack:
                 if (this.m_attack != null)
                 {
-                    // Attacks are throttled by wall clock against attackInterval in milliseconds.
+                    // Attacks are throttled by wall clock against Attack in milliseconds.
                     // m_lastAttackTime starts at DateTime's default, so the first check after
                     // registering always passes.
                     if ((DateTime.UtcNow - m_lastAttackTime).TotalMilliseconds >= 
-                        this.m_unitInfo.DefaultAttackInfo.attackInterval)
+                        this.m_unitInfo.DefaultAttackInfo.Attack)
                     {
                         this.m_lastAttackTime = DateTime.UtcNow;
                         this.m_attack(this, null);

@@ -54,13 +54,13 @@ public sealed partial class BagItemsDialog : ResourceBadgeDialog
         // Converts the badge's world position to screen units, then centres a 200×200 anchor on it
         // for the pop-up.
         Vector3 pos = UICamera.current.GetComponent<Camera>().WorldToScreenPoint(buff.UIObject.transform.position) / AppEnvironment.GetManualScale();
-        ShowPanel(Player.Current.FindItem(buff.GetInfo().Id), new Rect(pos.x - 100, pos.y - 100, 200, 200));
+        ShowPanel(Player.Current.FindItem(buff.GetInfo().ItemType), new Rect(pos.x - 100, pos.y - 100, 200, 200));
     }
 
     private void HandleOnSelectItem(BadgeItemControl item)
     {
         Vector3 pos = UICamera.current.GetComponent<Camera>().WorldToScreenPoint(item.UIObject.transform.position) / AppEnvironment.GetManualScale();
-        ShowPanel(Player.Current.FindItem(item.GetInfo().Id), new Rect(pos.x - 100, pos.y - 100, 200, 200));
+        ShowPanel(Player.Current.FindItem(item.GetInfo().ItemType), new Rect(pos.x - 100, pos.y - 100, 200, 200));
     }
     /// <summary>
     /// 显示道具详细
@@ -147,7 +147,7 @@ public sealed partial class BagItemsDialog : ResourceBadgeDialog
         int i;
         if (item.Info.Rarity == item1.Info.Rarity)
         {
-            i = item.Info.Id.CompareTo(item1.Info.Id);
+            i = item.Info.ItemType.CompareTo(item1.Info.ItemType);
         }
         else
         {

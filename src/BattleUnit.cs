@@ -31,12 +31,6 @@ public sealed class BattleUnit : ICloneable
     [StringKey("H")]
     public int MaxHealth;
 
-    /// <summary>
-    /// Target preference (1 non-defense, 2 single target), kept in the Health slot.
-    /// </summary>
-    [Singleton]
-    public int Preference { get { return Health; } }
-
     [StringKey("I")]
     public string DisplayName;
 
@@ -54,9 +48,6 @@ public sealed class BattleUnit : ICloneable
 
     [StringKey("V")]
     public int Tier;
-
-    [Singleton]
-    public int attackInterval { get { return Attack; } }
 
     [Singleton]
     public Fix64 Power

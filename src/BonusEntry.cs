@@ -30,10 +30,8 @@
     [StringKey("I")] public int SortOrder;
 
     /// <summary>
-    /// Points a talent level costs (I) and its icon prefab (F).
+    /// The icon prefab of a talent level (F).
     /// </summary>
-    [Singleton] public int PointCost { get { return SortOrder; } }
-
     [Singleton] public string IconPrefab { get { return Tag; } }
 
     [Singleton]

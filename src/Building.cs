@@ -613,10 +613,10 @@ public sealed partial class Building : ObservableEntity
 			// and Width 3.
 			return new Rectangle()
 			{
-				X = this.X - this.Info.Footprint.Size / 2,
-				Y = this.Y - this.Info.Footprint.Size / 2,
-				Width = this.Info.Footprint.Size,
-				Height = this.Info.Footprint.Size,
+				X = this.X - this.Info.Footprint.Price / 2,
+				Y = this.Y - this.Info.Footprint.Price / 2,
+				Width = this.Info.Footprint.Price,
+				Height = this.Info.Footprint.Price,
 			};
 		}
 	}
@@ -630,7 +630,7 @@ public sealed partial class Building : ObservableEntity
 		get
 		{
 			// The drag box is never smaller than 8, so small buildings stay easy to grab.
-			int DraggingSize = Math.Max(8, this.Info.Footprint.Size);
+			int DraggingSize = Math.Max(8, this.Info.Footprint.Price);
 			return new Rectangle()
 			{
 				X = this.X - DraggingSize / 2,
@@ -906,12 +906,12 @@ public sealed partial class Building : ObservableEntity
 
 					// A continent setting overrides the global hospital cap only when its override
 					// flag is set.
-					if (Parent != null && Parent.Continent != null && Parent.Continent.HostileParam != null)
+					if (Parent != null && Parent.Continent != null && Parent.Continent.Details != null)
 					{
-						if (Parent.Continent.HostileParam.OverrideGlobalHospitalEnergyCap)
+						if (Parent.Continent.Details.OverrideGlobalHospitalEnergyCap)
 						{
 							// Continent's instance param is overriding global settings
-							hasCap = Parent.Continent.HostileParam.EnableHospitalEnergyCap;
+							hasCap = Parent.Continent.Details.EnableHospitalEnergyCap;
 						}
 					}
 					break;
@@ -1244,7 +1244,7 @@ public sealed partial class Building : ObservableEntity
 	{
 		var next = NextLevelInfo;
 		// Negative speed-up costs become 0, and fractions round up to whole gems.
-		return (Int64)Math.Ceiling(Math.Max(0d, next.Sprite.GetUpgradeSpeedUpCost(Parent)));
+		return (Int64)Math.Ceiling(Math.Max(0d, next.Sprite.ComputeTotalValue(Parent)));
 	}
 
 	/// <summary>
@@ -1305,7 +1305,7 @@ public sealed partial class Building : ObservableEntity
 		if (State == 1L && Health < Info.Footprint.Health)
 		{
 			var airCost = CalculateRepairCost();
-			var gemCost = (Int64)Math.Ceiling(airCost.GetUpgradeSpeedUpCost(Parent));
+			var gemCost = (Int64)Math.Ceiling(airCost.ComputeTotalValue(Parent));
 
 			if (user.Gem >= gemCost)
 			{
@@ -2365,7 +2365,7 @@ public sealed partial class Building : ObservableEntity
 			if (space + unit.UnitSpace * troop.Amount <= info.CreatedAt)
 			{
 				// 클라이언트 우선 소모
-				var resource = unit.unitTemplate.SelectiveTrainingCost(GameSettings2.Current.DragThreshold, GameSettings2.Current.ShakeDecay);
+				var resource = unit.unitTemplate.Scale(GameSettings2.Current.DragThreshold, GameSettings2.Current.ShakeDecay);
 				var price_crystal = troop.Amount * resource.Crystal;
 				var price_mithril = troop.Amount * resource.Mithril;
 				var price_gold = troop.Amount * resource.Gold;
@@ -2510,7 +2510,7 @@ public sealed partial class Building : ObservableEntity
 				}, time);
 
 				var unit = Parent.GetTile(troop.Type, 0);
-				var resource = unit.unitTemplate.SelectiveTrainingCost(GameSettings2.Current.DragThreshold, GameSettings2.Current.ShakeDecay);
+				var resource = unit.unitTemplate.Scale(GameSettings2.Current.DragThreshold, GameSettings2.Current.ShakeDecay);
 
 				Parent.BeginUpdate();
 				Parent.ReleaseTroopCapacity(troop);
@@ -2828,7 +2828,7 @@ public sealed partial class Building : ObservableEntity
 		for (int i = 0; i < troops.Count; i++)
 		{
 			var unit_info = Parent.GetTile(troops[i].Type, 0);
-			var cost = unit_info.unitTemplate.SelectiveTrainingCost(TroopResourceCostRatio, TroopTimeCostRatio);
+			var cost = unit_info.unitTemplate.Scale(TroopResourceCostRatio, TroopTimeCostRatio);
 
 			total.Crystal += troops[i].Amount * cost.Crystal;
 			total.Mithril += troops[i].Amount * cost.Mithril;
@@ -2869,7 +2869,7 @@ public sealed partial class Building : ObservableEntity
 		{
 			// When the random edge point is off the city path, scan the box edges one offset at a
 			// time, up to the footprint size, and take the first point on the path.
-			for (int i = 0; i < Info.Footprint.Size; i++)
+			for (int i = 0; i < Info.Footprint.Price; i++)
 			{
 				target = new Point(box.Left, box.Bottom + i);
 				if (Parent.CheckCityPath(target) == true)

@@ -352,7 +352,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
         timeButton.GetEventListener().onClick = new UIEventListener.VoidDelegate(capture.OnRepairClicked);
         // The gem price is rounded up to a whole gem. For example, a fractional cost of 12.3 is
         // shown and stored as 13, and 12.0 stays 12.
-        capture.repairCost = (long)Math.Ceiling((double)cost.GetGemCost(this._city));
+        capture.repairCost = (long)Math.Ceiling((double)cost.ComputeTotalValue(this._city));
         gemButton.GetChild<UILabel>(StringTable.Get(-474636078)).text = capture.repairCost.ToString(StringTable.Get(-474631807));
         gemButton.GetEventListener().onClick = new UIEventListener.VoidDelegate(capture.OnGemRepairClicked);
         // A repair-all dialog has no single building. In that case the time button is hidden and
@@ -452,7 +452,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
                 // Types 1 and 11 are shown as limit rows with their own icon and an info button.
                 // Any other type shows the level-1 look of the building it unlocks, with the icon
                 // and info child hidden.
-                switch (nextLevelInfo.Levels[i].BuildingType)
+                switch (nextLevelInfo.Levels[i].Low)
                 {
                     case 1:
                         item.GetComponent<Mineria.GUI.UIPrefabLoader>().Prefab = StringTable.Get(-474654124);
@@ -468,7 +468,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
                         break;
                     default:
                         {
-                            MapObjectData unlocked = this._city.GetCell(nextLevelInfo.Levels[i].BuildingType, 1L);
+                            MapObjectData unlocked = this._city.GetCell(nextLevelInfo.Levels[i].Low, 1L);
                             item.GetComponent<Mineria.GUI.UIPrefabLoader>().Prefab = unlocked.Stats.PrefabForCurrentVersion;
                             item.GetChild<UILabel>(StringTable.Get(-474631756)).text = string.Format(StringTable.Get(-474654119), nextLevelInfo.Levels[i].High - info.Levels[i].High);
                             item.GetChild(StringTable.Get(-474654316)).SetActive(false);
@@ -1096,7 +1096,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
                 list.Add(this.SetStatRow(gameObject.GetChild(StringTable.Get(-474652740)), info.Footprint.DPS.ToString(StringTable.Get(-474652790)), (float)(nextLevelInfo.Footprint.DPS - info.Footprint.DPS), 0f, null, null));
                 list.Add(this.SetStatRow(gameObject.GetChild(StringTable.Get(-474652797)), info.Footprint.AttackType_String, 0f, 0f, null, null));
                 list.Add(this.SetStatRow(gameObject.GetChild(StringTable.Get(-474653256)), string.Format(Localization.Get(StringTable.Get(-474652783)), info.Footprint.AttackTarget_String, (info.Footprint.DefaultAttackInfo.Range / 2).ToString(StringTable.Get(-474631807))), (float)((nextLevelInfo.Footprint.DefaultAttackInfo.Range - info.Footprint.DefaultAttackInfo.Range) / 2), 0f, null, null));
-                if (info.Footprint.DefaultAttackInfo.Preference != 0)
+                if (info.Footprint.DefaultAttackInfo.Health != 0)
                 {
                     list.Add(this.SetStatRow(gameObject.GetChild(StringTable.Get(-474660798)), info.Footprint.AttackPreference_String, 0f, 0f, null, null));
                 }
@@ -1122,7 +1122,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
                 switch (this._mode)
                 {
                     case BuildingDialog2.DialogMode.Info:
-                        list.Add(this.SetStatRow(gameObject.GetChild(StringTable.Get(-474660783)), info.Sprite.Experience.ToString(StringTable.Get(-474631807)), (float)(nextLevelInfo.Sprite.Experience - info.Sprite.Experience), 0f, StringTable.Get(-474654200), StringTable.Get(-474635837)));
+                        list.Add(this.SetStatRow(gameObject.GetChild(StringTable.Get(-474660783)), info.Sprite.MinimumLevel.ToString(StringTable.Get(-474631807)), (float)(nextLevelInfo.Sprite.MinimumLevel - info.Sprite.MinimumLevel), 0f, StringTable.Get(-474654200), StringTable.Get(-474635837)));
                         break;
                 }
                 break;
@@ -1134,7 +1134,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
                     {
                         list.Add(this.SetStatRow(gameObject.GetChild(StringTable.Get(-474652797)), info.Footprint.AttackType_String, 0f, 0f, null, null));
                         list.Add(this.SetStatRow(gameObject.GetChild(StringTable.Get(-474653256)), string.Format(Localization.Get(StringTable.Get(-474652783)), info.Footprint.AttackTarget_String, (info.Footprint.DefaultAttackInfo.Range / 2).ToString(StringTable.Get(-474631807))), (float)((nextLevelInfo.Footprint.DefaultAttackInfo.Range - info.Footprint.DefaultAttackInfo.Range) / 2), 0f, null, null));
-                        if (info.Footprint.DefaultAttackInfo.Preference != 0)
+                        if (info.Footprint.DefaultAttackInfo.Health != 0)
                         {
                             list.Add(this.SetStatRow(gameObject.GetChild(StringTable.Get(-474660798)), info.Footprint.AttackPreference_String, 0f, 0f, null, null));
                         }
@@ -1143,7 +1143,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
                 switch (this._mode)
                 {
                     case BuildingDialog2.DialogMode.Info:
-                        list.Add(this.SetStatRow(gameObject.GetChild(StringTable.Get(-474660783)), info.Sprite.Experience.ToString(StringTable.Get(-474631807)), (float)(nextLevelInfo.Sprite.Experience - info.Sprite.Experience), 0f, StringTable.Get(-474651381), StringTable.Get(-474652368)));
+                        list.Add(this.SetStatRow(gameObject.GetChild(StringTable.Get(-474660783)), info.Sprite.MinimumLevel.ToString(StringTable.Get(-474631807)), (float)(nextLevelInfo.Sprite.MinimumLevel - info.Sprite.MinimumLevel), 0f, StringTable.Get(-474651381), StringTable.Get(-474652368)));
                         break;
                 }
                 break;

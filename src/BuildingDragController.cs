@@ -131,9 +131,9 @@ public sealed class BuildingDragController : DisposableObject
                             // Keeps the offset between the touch point and the building origin, so
                             // the building does not jump to the finger.
                             tempWorldPosition += mStartPosition - mWorldPosition;
-                            // CheckCityLayout may change the wanted cell. Only the returned point
+                            // GetBuildingPoint may change the wanted cell. Only the returned point
                             // is applied.
-                            Point tempPosition = bfsDirector.CheckCityLayout(bfsDirector.SelectedBuilding, Mathf.FloorToInt(tempWorldPosition.x), Mathf.FloorToInt(tempWorldPosition.y));
+                            Point tempPosition = bfsDirector.GetBuildingPoint(bfsDirector.SelectedBuilding, Mathf.FloorToInt(tempWorldPosition.x), Mathf.FloorToInt(tempWorldPosition.y));
 
                             // determine if we have moved.
                             if (!mIsMove)

@@ -138,7 +138,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
         {
             if (view == null)
             {
-                switch (info.Footprint.Size)
+                switch (info.Footprint.Price)
                 {
                     case 4:
                         view = ResourceHelper.LoadInstance(StringTable.Get(-474696448));
@@ -214,7 +214,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
     {
         if (visible && _moveHighlight == null)
         {
-            _moveHighlight = MoveHighlight.Create(_data.Info.Footprint.Size, _view.transform.parent);
+            _moveHighlight = MoveHighlight.Create(_data.Info.Footprint.Price, _view.transform.parent);
             _moveHighlight.SetIsValid(_worldState.IsPlacementValid(_data));
             _moveHighlight.SetMoving(_data.IsMoving);
 
@@ -261,7 +261,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
 
     public bool IsHiddenByDamage()
     {
-        return  _worldState.state == CityState.Enemy &&
+        return  _worldState.state == CityState.Spy &&
                 _data.IsDamaged;
     }
 
@@ -310,7 +310,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
             _viewPosition = _view.transform.localPosition;
 
             // In an enemy city the level badge is shown only when spies may see the level.
-            if (_worldState.state != CityState.Enemy || _data.IsLevelInfoAvailableToSpy)
+            if (_worldState.state != CityState.Spy || _data.IsLevelInfoAvailableToSpy)
                 _numberInfo = CreateLevelIndicator(_view.transform, _data.Info, _data.Level);
 
             // The node list is refilled for the new view, because the old nodes were destroyed
@@ -414,7 +414,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
             // leaves _foundation null.
             if (_data.State == 0 || _data.State == 2)
             {
-                switch (_data.Info.Footprint.Size)
+                switch (_data.Info.Footprint.Price)
                 {
                     case 8:
                     case 10:
@@ -460,7 +460,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
         {
             // UpdateTransform places the icon at the building's tiles. Without animation it moves
             // at once.
-            _view = CreateStatusIcon(_spatialMatrix, _data.Info.Footprint.Size);
+            _view = CreateStatusIcon(_spatialMatrix, _data.Info.Footprint.Price);
 
             UpdateTransform(false);
         }
@@ -620,9 +620,9 @@ public sealed class BuildingView : DisposableObject, IUpdatable
             // origin. A size of 4 gives 2.5 tiles on each axis. They are then pulled 5 units
             // toward the camera.
             _moveButtons.GetRoot().transform.localPosition = new Vector3(
-                x + (_data.Info.Footprint.Size + 1) * ScreenGeometry.tileSize / 2f,
+                x + (_data.Info.Footprint.Price + 1) * ScreenGeometry.tileSize / 2f,
                 0, 
-                y + (_data.Info.Footprint.Size + 1) * ScreenGeometry.tileSize / 2f);
+                y + (_data.Info.Footprint.Price + 1) * ScreenGeometry.tileSize / 2f);
             _moveButtons.GetRoot().transform.localPosition -= _moveButtons.GetRoot().transform.forward * 5;
 
             if (withAnimation)
@@ -634,9 +634,9 @@ public sealed class BuildingView : DisposableObject, IUpdatable
             prevPos = _worldLoadingBar.GetRoot().transform.localPosition;
             // The loading bar sits at (Size + 0.5) / 2 tiles, which is 2.25 tiles for size 4.
             _worldLoadingBar.GetRoot().transform.localPosition = new Vector3(
-                    x + (_data.Info.Footprint.Size + 0.5f) * ScreenGeometry.tileSize / 2f,
+                    x + (_data.Info.Footprint.Price + 0.5f) * ScreenGeometry.tileSize / 2f,
                     0, 
-                    y + (_data.Info.Footprint.Size + 0.5f) * ScreenGeometry.tileSize / 2f);
+                    y + (_data.Info.Footprint.Price + 0.5f) * ScreenGeometry.tileSize / 2f);
             _worldLoadingBar.GetRoot().transform.localPosition -= _worldLoadingBar.GetRoot().transform.forward * 5;
 
             // For type 10 below level 12, the bar is lowered by 0.35 to match the smaller model.
@@ -737,7 +737,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
     {
         if (_worldDamageBar == null)
         {
-            _worldDamageBar = new WorldLabel(_view, _data.Info.Footprint.Size);
+            _worldDamageBar = new WorldLabel(_view, _data.Info.Footprint.Price);
             ReleaseChildren(_worldDamageBar);
         }
 
@@ -786,7 +786,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
                     // may see health, and own buildings only when they are not defenses.
                     if (_data.Info.Category != 3)
                     {
-                        if (_worldState.state == CityState.Enemy)
+                        if (_worldState.state == CityState.Spy)
                         {
                             if (_data.IsHealthAvailableToSpy)
                             {
@@ -1519,7 +1519,7 @@ public sealed class BuildingView : DisposableObject, IUpdatable
         string prefab = @"Prefabs/VFX/Clan_Introduction_01";
 
         // Each footprint size has its own level-up effect. An unknown size keeps the default.
-        switch (_data.Info.Footprint.Size)
+        switch (_data.Info.Footprint.Price)
         {
             case 10:
                 prefab = @"Prefabs/VFX/Clan_Introduction_03";

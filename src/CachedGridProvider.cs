@@ -42,7 +42,7 @@ public sealed class CachedGridProvider : Mineria.Data.DisposableObject, IPathRou
 		if((GeometryUtil.IsInBounds(absoluteXPosition, absoluteYPosition, _dataScreenProvider.GetStartIndex(), _dataScreenProvider.GetEndIndex()))
 		   && !_tileDictionary.TryGetValue(absoluteYPosition * _dataScreenProvider.GetStartIndex() + absoluteXPosition, out retval))
 		{
-			retval = PooledHeapNode.GetPool().Acquire(absoluteXPosition, absoluteYPosition);
+			retval = PooledHeapNode.GetPool().Get(absoluteXPosition, absoluteYPosition);
 
 			// Cache the value
 			_tileDictionary.Add(absoluteYPosition * _dataScreenProvider.GetStartIndex() + absoluteXPosition, retval);

@@ -2764,7 +2764,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 	private bool HasRetreatingArmy()
 	{
 		bool retreating = false;
-		foreach (Army entry in (IEnumerable<Army>)Player.Current.Report.lbo)
+		foreach (Army entry in (IEnumerable<Army>)Player.Current.Report.ActiveMarches)
 		{
 			if (entry.IsRetreat(Player.Current))
 			{
@@ -2782,7 +2782,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 	/// </summary>
 	public void TeleportWithItem(MapCell mapCell, int itemId)
 	{
-		if (Player.Current.Report.lbo.Count == 0)
+		if (Player.Current.Report.ActiveMarches.Count == 0)
 		{
 			if (!HasRetreatingArmy())
 			{
@@ -2832,7 +2832,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		{
 			if (Player.Current.GuildInfo == null)
 			{
-				if (Player.Current.Report.lbo.Count == 0)
+				if (Player.Current.Report.ActiveMarches.Count == 0)
 				{
 					ContinentManager.Instance.nki(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
 					ContinentManager.Instance.nki(MapLocation, 11, 1, StringTable.igx(-474678366));
@@ -3447,12 +3447,8 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		_InvalidateQueue(ServerClock.GetServerNow());
 	}
 
-	public void ApplyBonusChange(float oldBuff, float newBuff) { ApplyHealthBuff(oldBuff, newBuff); }
-	public Point CheckCityLayout(Building building, int x, int y) { return GetBuildingPoint(building, x, y); }
 	public void OnCALLBACK_BuildingUpgradeCreate(Building building) { CancelConstruction(building); }
 	public void OnCALLBACK_BuildingUpgradeExpedite(Building building) { SpeedUpUpgrade(Player.Current, building); }
-	public void AddTownHallUpgradedHandler(EventHandler callback) { RegisterLayoutChanged(callback); }
-	public void RemoveTownHallUpgradedHandler(EventHandler callback) { UnregisterLayoutChanged(callback); }
 
 	private static void RecalculatePlayerPower()
 	{
@@ -3633,9 +3629,6 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		Upgrading = Normal,
 		State_StandBy = Normal,
 		Protected = Normal,
-		Enemy = Spy,
-		IGNORED = Spy,
-		Mayhem = Spy,
 	}
 
 	public delegate void BuildingUpgradedHandler(Building building, long oldLevel, long newLevel);

@@ -13,8 +13,6 @@ public sealed class CityData : ObservableEntity, IAssignable
 	public String Name;
 	[StringKey("B")]
 	public Int32 HeroId;
-	[Singleton]
-	public Int32 HeroClass { get { return HeroId; } }
 	[StringKey("C")]
 	public String Label;
 	[Singleton]
@@ -23,8 +21,6 @@ public sealed class CityData : ObservableEntity, IAssignable
 	private Int32 m_State;
 	[StringKey("F")]
 	public Talent[] Stations;
-	[Singleton]
-	public Talent[] Skills { get { return Stations; } }
 	[Singleton]
 	private Int32 m_BaseEnergy;
 	[Singleton]

@@ -202,7 +202,7 @@ public sealed class CityScene : DisposableObject
 
         // Hook to events.
         Player.Current.MainCity.PropertyChanged += OnPropertyChanged;
-        Player.Current.MainCity.AddTownHallUpgradedHandler(OnTownHallUpgraded);
+        Player.Current.MainCity.RegisterLayoutChanged(OnTownHallUpgraded);
         Player.Current.Report.RegisterArmyListener(OnNewMessageReceived);
 
         // Force a reevaluation of the interaction logic provided we are supposed to be visible
@@ -257,7 +257,7 @@ public sealed class CityScene : DisposableObject
     {
         // Remove events.
         Player.Current.MainCity.PropertyChanged -= OnPropertyChanged;
-        Player.Current.MainCity.RemoveTownHallUpgradedHandler(OnTownHallUpgraded);
+        Player.Current.MainCity.UnregisterLayoutChanged(OnTownHallUpgraded);
         Player.Current.Report.UnregisterArmyListener(OnNewMessageReceived);
 
         // Dispose of controls.

@@ -38,7 +38,7 @@ public sealed partial class TroopSelectionDialog : UIDialog
 		// layout call receives this merged array.
 		if (GameSettings2.Current.EnableHero && Player.Current.MainHero.IsInsideCity) {
 			List<Troop> temp = new List<Troop>();
-			temp.Add(new Troop() { Type = Player.Current.MainHero.HeroClass, Level = Player.Current.MainHero.Level, Amount = 1 });
+			temp.Add(new Troop() { Type = Player.Current.MainHero.HeroId, Level = Player.Current.MainHero.Level, Amount = 1 });
 			temp.AddRange(myTroops);
 			myTroops = temp.ToArray();
 		}
@@ -86,7 +86,7 @@ public sealed partial class TroopSelectionDialog : UIDialog
 			if (entry.Troop != null)
 			{
 				// Troops with no amount open nothing, and neither does the hero's class.
-				if (entry.Troop.Amount > 0 && entry.Troop.Type != Player.Current.MainHero.HeroClass)
+				if (entry.Troop.Amount > 0 && entry.Troop.Type != Player.Current.MainHero.HeroId)
 				{
 					// A touch on a different troop closes the open popup first, so only one popup
 					// exists at a time.

@@ -62,15 +62,6 @@ public sealed class Continent
 	[StringKey("Z")]
 	public string Note;
 
-	/// <summary>
-	/// The continent's own rules; a null value leaves the global settings in force.
-	/// </summary>
-	[Singleton]
-	public ask HostileParam { get { return Details; } }
-
-	[Singleton]
-	public ask Region { get { return Details; } }
-
 	[Singleton]
 	public ContinentMap2 MapGrid;
 
@@ -1559,15 +1550,6 @@ public sealed class Continent
 	}
 
 	[Singleton]
-	public string ID_HexFieldList
-	{
-		get
-		{
-			return Id;
-		}
-	}
-
-	[Singleton]
 	public int DisplayName
 	{
 		get
@@ -1583,11 +1565,6 @@ public sealed class Continent
 		{
 			return KingdomId;
 		}
-	}
-
-	public Vector2 GetRegionXY(Vector2 position)
-	{
-		return ToWorldPosition(position);
 	}
 
 	public bool IsMapTypeAvailable(int x, int y)

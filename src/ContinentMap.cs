@@ -709,7 +709,7 @@ public sealed partial class ContinentMap : UIControl
             if (this.continent.IsUnderGuildWar)
             {
                 ZoneMarker marker = null;
-                if ((Player.Current.CurrentGuild != null) && (Player.Current.CurrentGuild.GetCellWarState(cell.ComplexMapCellID) == 1))
+                if ((Player.Current.CurrentGuild != null) && (Player.Current.CurrentGuild.HasConquerTarget(cell.ComplexMapCellID) == 1))
                 {
                     // No marker when the player's guild both owns the cell and is contesting it.
                     if (!(cell.IsContestingGuild(Player.Current.GuildInfo) && cell.IsOwnedByGuild(Player.Current.GuildInfo)))

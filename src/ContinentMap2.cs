@@ -246,21 +246,6 @@ public sealed class ContinentMap2
 		return !IsOutsideFactionBorders(x, y);
 	}
 
-	public int GetSpecialZoneCooldown(int x, int y, int faction)
-	{
-		return GetOwnerAt(x, y, faction);
-	}
-
-	public int GetContestDuration(int x, int y, int faction)
-	{
-		return GetOwnerAt(x, y, faction);
-	}
-
-	public MapCellInfo OffsetBy(int x, int y)
-	{
-		return GetSectionAt(x, y);
-	}
-
 	public MapCellInfo GetSection(int sectionX, int sectionY)
 	{
 		MapCellInfo result;

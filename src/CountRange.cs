@@ -9,8 +9,6 @@ public sealed class CountRange : CloneableObject {
   public int Low;
   [StringKey("B")]
   public int High;
-  /// <summary>The building type a level row unlocks (Low).</summary>
-  [Singleton] public int BuildingType { get { return Low; } }
   public CountRange() {
   }
 }

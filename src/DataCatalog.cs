@@ -59,7 +59,7 @@ public sealed class DataCatalog
         bool result = false;
         if (la.MapGrid != null && p != null)
         {
-            var building = la.MapGrid.OffsetBy((int)p.X, (int)p.Y);
+            var building = la.MapGrid.GetSectionAt((int)p.X, (int)p.Y);
             if (building != null && building.IsOwnedByGuild(onwer))
             {
                 result = true;

@@ -16,8 +16,6 @@ public sealed class ProgressRecord {
 	[StringKey( "D" )] public int Slot;
 	[StringKey( "E" )] public int Tier;
 	[StringKey( "F" )] public int Flags;
-	/// <summary>The energy cap (Tier), as CityData caps energy.</summary>
-	[Singleton] public int MaxEnergy { get { return Tier; } }
 	[Singleton] public long Power { get { return Duration; } }
 	[Singleton] public float BonusRate { get { return Category; } }
 }
@@ -90,9 +88,9 @@ public sealed class CityObjectsController : Mineria.Data.DisposableObject
 			_effects.RegisterChangeHandler( _OnCitizensChanged );
 		}
 
-		// The instability overlay is built only with a material, in Mayhem state, and when spy
+		// The instability overlay is built only with a material, in Spy state, and when spy
 		// level is below 2; its grid is half the city size per side.
-		if( mat != null && city.state == CityBase.CityState.Mayhem && Player.Current.SpyLevel < 2 )
+		if( mat != null && city.state == CityBase.CityState.Spy && Player.Current.SpyLevel < 2 )
 		{
 			_instabilityMap = new RandomTileBackground( go.transform, new BitGrid( city.Size / 2, city.Size / 2 ), mat );
 		}
@@ -277,7 +275,7 @@ public sealed class CityObjectsController : Mineria.Data.DisposableObject
 						// Tiles are half-resolution: each grid cell covers two city units, hence
 						// the halved footprint and the division by 2. Example: Size 40, X 6,
 						// footprint 4 gives size 2, x = (6 + 20 - 2) / 2 = 12.
-						int size = b.Info.Footprint.Size / 2;
+						int size = b.Info.Footprint.Price / 2;
 						int x = (int)((b.X + _city.Size / 2 - size) / 2L);
 						int y = (int)((b.Y + _city.Size / 2 - size) / 2L);
 						

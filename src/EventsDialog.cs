@@ -1160,7 +1160,7 @@ public sealed class CombatEffectsManager : DisposableObject, IUpdatable
                     {
                         // The first unit starts at the middle of the building's lower footprint
                         // edge; later units start at random edge points.
-                        location = new Point {X = building.X, Y = building.Y - building.Info.Footprint.Height / 2};
+                        location = new Point {X = building.X, Y = building.Y - building.Info.Footprint.Price / 2};
                     }
                     else
                     {

@@ -26,11 +26,6 @@ public sealed class ExportableRecord {
 	public  ExportableRecord() {
 	}
 
-	[Singleton]
-	public Int32 KeyPair {
-		get { return this.FirstNumber; }
-	}
-
 	/// <summary>
 	/// Wraps this record as purchase info for store id 8: the tag becomes the product, the id
 	/// becomes the transaction, and the whole record as JSON becomes the receipt.

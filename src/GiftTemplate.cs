@@ -9,8 +9,7 @@ public sealed class GiftTemplate
 	[StringKey("H")] public string Key;
 	[StringKey("J")] public Mineria.GUI.LocalizedStringPhrase TitleText;
 	[StringKey("K")] public Mineria.GUI.LocalizedStringPhrase DescriptionText;
-	/// <summary>The lord level range (A to B) the rule applies to, and its offer.</summary>
+	/// <summary>The lord level range (A to B) the rule applies to.</summary>
 	[Singleton] public int MinLevel { get { return Priority; } }
 	[Singleton] public int MaxLevel { get { return Quantity; } }
-	[Singleton] public GiftOffer Offer { get { return Reward; } }
 }

@@ -348,21 +348,6 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 		return res;
 	}
 
-	public int GetConquercedTempleFlag(string complexId)
-	{
-		return HasConquerTarget(complexId);
-	}
-
-	public int GetCellWarState(string complexId)
-	{
-		return HasConquerTarget(complexId);
-	}
-
-	public int GetGuildOccopationState(string complexId)
-	{
-		return HasConquerTarget(complexId);
-	}
-
 	[Singleton]
 	public int ConquerTargetCount
 	{
@@ -564,11 +549,11 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 	{
 		get
 		{
-			// Signup needs arena details with ArenaEndTime not equal to -1 and a signup continent
+			// Signup needs arena details with jpj not equal to -1 and a signup continent
 			// key. An existing signup stays enabled only while its countdown is still running.
 			bool res = false;
 			Continent ga = Continent;
-			if (ga.Details != null && ga.Details.ArenaEndTime != -1 && !string.IsNullOrEmpty(ga.Details.jpf))
+			if (ga.Details != null && ga.Details.jpj != -1 && !string.IsNullOrEmpty(ga.Details.jpf))
 			{
 				if (IsArenaSignedUp)
 				{
@@ -594,7 +579,7 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 			if (!IsArenaFactionSelected)
 			{
 				Continent ga = Continent;
-				if (ga.Details != null && ga.Details.ArenaEndTime != -1 && !string.IsNullOrEmpty(ga.Details.jpf))
+				if (ga.Details != null && ga.Details.jpj != -1 && !string.IsNullOrEmpty(ga.Details.jpf))
 				{
 					if (IsArenaSignedUp && CurrentContinentID == ga.Details.jpf)
 					{
@@ -676,7 +661,7 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 						{
 							if (Player.Current.Gifts.GuildGiftState[j].Id == Gifts[i].Id)
 							{
-								state = Player.Current.Gifts.GuildGiftState[j].GiftState;
+								state = Player.Current.Gifts.GuildGiftState[j].Value;
 								break;
 							}
 						}

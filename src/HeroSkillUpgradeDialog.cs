@@ -63,14 +63,14 @@ public sealed partial class HeroSkillUpgradeDialog : AnchoredPopupDialog
         switch (this._pointType)
         {
             case 1:
-                if (this._city.PvPPoints < this._talent.NextLevelInfo.PointCost)
+                if (this._city.PvPPoints < this._talent.NextLevelInfo.SortOrder)
                 {
                     MessageDialog2.ShowErrorCode(ServerError.ERROR_HERO_NOT_ENOUGH_POINTS);
                     return;
                 }
                 break;
             case 2:
-                if (this._city.MonsterPoints < this._talent.NextLevelInfo.PointCost)
+                if (this._city.MonsterPoints < this._talent.NextLevelInfo.SortOrder)
                 {
                     MessageDialog2.ShowErrorCode(ServerError.ERROR_HERO_NOT_ENOUGH_POINTS);
                     return;
@@ -78,9 +78,9 @@ public sealed partial class HeroSkillUpgradeDialog : AnchoredPopupDialog
                 break;
         }
         // Upgrades costing more than one point ask for confirmation first.
-        if (this._talent.NextLevelInfo.PointCost > 1)
+        if (this._talent.NextLevelInfo.SortOrder > 1)
         {
-            ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474630924)), Localization.Format(StringTable.Get(-474661898), this._talent.NextLevelInfo.PointCost)).AddSelectionHandler(new ConfirmDialog2.DialogCallback(this._OnConfirm));
+            ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474630924)), Localization.Format(StringTable.Get(-474661898), this._talent.NextLevelInfo.SortOrder)).AddSelectionHandler(new ConfirmDialog2.DialogCallback(this._OnConfirm));
         }
         else
         {

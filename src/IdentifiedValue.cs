@@ -11,6 +11,4 @@ public sealed class IdentifiedValue
     /// </summary>
     [StringKey("A")]
     public int Value;
-
-    [Singleton] public int GiftState { get { return Value; } }
 }

@@ -236,23 +236,13 @@ public sealed class ItemData
 		return text;
 	}
 
-	public Int32 Id
-	{
-		get { return ItemType; }
-	}
-
-	public Int32 GetSlotCount(Int32 key)
-	{
-		return GetAttributeValue(key);
-	}
-
 	public ItemEffect FindAttribute(Int32 key)
 	{
 		ItemEffect result = null;
 		// The first matching key wins; later duplicates are ignored.
 		for (Int32 i = 0; i < Attributes.Length; i++)
 		{
-			if (Attributes[i].Key == key)
+			if (Attributes[i].Kind == key)
 			{
 				result = Attributes[i];
 				break;

@@ -40,7 +40,7 @@ public sealed class ItemSelectionDialog : ResourceBadgeDialog
         _Params = obj as DialogArguments;
 
         //- Initialize base.
-        DialogTitle(ItemEffect.GetKindName(_Params.Kind));
+        DialogTitle(ItemEffect.LookupKey(_Params.Kind));
         BadgeView.BadgeSize = new Vector2(580f, 600f);
         BadgeView.BadgeMargin = new Vector2(24f, 24f);
         IsReady = true;

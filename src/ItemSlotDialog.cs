@@ -76,7 +76,7 @@ public sealed partial class ItemSlotDialog : UIDialog
 		int column = 0;
 
 		// The slot count comes from the item's info with argument 7.
-		int count = itemTable.Info.GetSlotCount( 7 );
+		int count = itemTable.Info.GetAttributeValue( 7 );
 
 		// アイテムパネルを並べる。
 		this.m_ItemPanels = new InventorySlot[count];

@@ -48,7 +48,7 @@ public sealed class KingdomSectionControl : Mineria.GUI.UIControl
                 UIObject.GetChild(StringTable.Get(-474639587)).SetActive(true);
                 UIObject.GetChild(StringTable.Get(-474641715)).SetActive(true);
 
-                UIObject.GetChild<UILabel>(StringTable.Get(-474641701), StringTable.Get(-474624785)).text = String.Format(Localization.Get(StringTable.Get(-474641706)), _cacheInfo.CurrentSection.ownerGuild.GuildShortCode, _cacheInfo.CurrentSection.GuildRank);
+                UIObject.GetChild<UILabel>(StringTable.Get(-474641701), StringTable.Get(-474624785)).text = String.Format(Localization.Get(StringTable.Get(-474641706)), _cacheInfo.CurrentSection.ownerGuild.GuildShortCode, _cacheInfo.CurrentSection.ownerName);
                 UIObject.GetChild<UILabel>(StringTable.Get(-474641701), StringTable.Get(-474624785)).color = _cacheInfo.CurrentSection.TextColor;
 
                 UIObject.GetChild<UILabel>(StringTable.Get(-474639587), StringTable.Get(-474624785)).text = String.Format(StringTable.Get(-474641738), Localization.Get(StringTable.Get(-474641792)), _cacheInfo.CurrentSection.ownerGuild.GuildName);

@@ -48,10 +48,6 @@ public sealed class MailBox : ObservableEntity {
     }
   }
 
-  public ObservableList<ArmyData> SentMails {
-    get { return trash; }
-  }
-
   public static MailBox GetInstance() {
     var a = AppEnvironment.LoadPersistent<MailBox>("Communication");
     if (a == null) {

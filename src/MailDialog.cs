@@ -185,7 +185,7 @@ public sealed partial class MailDialog : Mineria.GUI.UIDialog, Mineria.GUI.IHost
 		this.sentFactory = new ListItemFactory12(false, false, new ValueCallback<MailListItem>(this.OnMailItemClicked));
 		this.inboxFilter = new MailDialog.MailFilter(Player.Current.Mail.inbox, 0);
 		this.systemFilter = new MailDialog.MailFilter(Player.Current.Mail.reports, 1);
-		this.sentFilter = new MailDialog.MailFilter(Player.Current.Mail.SentMails, 2);
+		this.sentFilter = new MailDialog.MailFilter(Player.Current.Mail.trash, 2);
 		this.starredFilter = new MailDialog.MailFilter(Player.Current.Mail.starred, 5);
 		this.titleLabel = base.DialogObject.GetChild<UILabel>(new object[]
 		{

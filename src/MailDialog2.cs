@@ -54,7 +54,7 @@ public sealed partial class MailDialog2 : UIDialog
 		// destroyed dialog.
 		this.mail.PropertyChanged += this.OnMailPropertyChanged;
 		// Opens in translated mode only when a translation is already cached.
-		this.showTranslation = !string.IsNullOrEmpty(this.mail.TranslatedContent);
+		this.showTranslation = !string.IsNullOrEmpty(this.mail.CustomContent);
 		
 		this.timeLabel = this.DialogObject.GetChild<UILabel>(new object[]
 		{
@@ -207,7 +207,7 @@ public sealed partial class MailDialog2 : UIDialog
 	private void OnTranslateClick(UnityEngine.GameObject gameObject)
 	{
 		this.showTranslation = !this.showTranslation;
-		if (this.showTranslation && string.IsNullOrEmpty(this.mail.TranslatedContent))
+		if (this.showTranslation && string.IsNullOrEmpty(this.mail.CustomContent))
 		{
 			if (!GameSettings2.Current.DisableTranslation)
 			{
@@ -300,7 +300,7 @@ public sealed partial class MailDialog2 : UIDialog
 			// In translated mode the title comes from TitlePreview. In original mode it is the
 			// title cut to 40 characters.
 			this.titleLabel.text = this.mail.TitlePreview;
-			this.contentLabel.text = MapBookmark.ExpandShortcuts(this.mail.TranslatedContent);
+			this.contentLabel.text = MapBookmark.ExpandShortcuts(this.mail.CustomContent);
 		}
 		else
 		{

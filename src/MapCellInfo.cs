@@ -243,7 +243,7 @@ public sealed class MapCellInfo
                 // contest duration and cached back into the field.
                 if (contestPeriodEnd < contestStartTime)
                 {
-                    contestPeriodEnd = contestStartTime.AddSeconds((double)Continent.MapGrid.GetContestDuration(sectionX, sectionY, contestingFaction));
+                    contestPeriodEnd = contestStartTime.AddSeconds((double)Continent.MapGrid.GetOwnerAt(sectionX, sectionY, contestingFaction));
                 }
                 return contestPeriodEnd;
             }
@@ -282,8 +282,6 @@ public sealed class MapCellInfo
         }
     }
 
-    [Singleton] public int RegionId { get { return OwnerFaction; } }
-    [Singleton] public string GuildRank { get { return ownerName; } }
 
     [Singleton]
     public int Layer

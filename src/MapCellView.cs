@@ -270,9 +270,9 @@ public sealed partial class MapCellView
             _gameObject.transform.localScale *= _view.Info.ViewScale;
             _gameObject.transform.localPosition *= _view.Info.ViewScale;
             // The offset shifts the object by half its footprint on both x and z. For example,
-            // Info.X = 2 moves it one tileSize along each axis, so a multi-tile object sits
+            // Info.Dimension = 2 moves it one tileSize along each axis, so a multi-tile object sits
             // centred on its cells.
-            _gameObject.transform.localPosition += ScreenGeometry.GridToWorld(_view.MapLocation) + new Vector3(_view.Info.X * 0.5f * ScreenGeometry.tileSize, 0.0f, _view.Info.X * 0.5f * ScreenGeometry.tileSize);
+            _gameObject.transform.localPosition += ScreenGeometry.GridToWorld(_view.MapLocation) + new Vector3(_view.Info.Dimension * 0.5f * ScreenGeometry.tileSize, 0.0f, _view.Info.Dimension * 0.5f * ScreenGeometry.tileSize);
 
             if (_view.IsInsideArena)
             {
@@ -452,9 +452,9 @@ public sealed partial class MapCellView
             }
 
             // The shine and spy effects are pulled 0.2 toward the camera, and the distance grows
-            // with the footprint size Info.X, so larger objects do not cover them.
-            SetObjPosition(_shine, GameViewHelper.GetCameraForward() * -0.2f * (1 + (_view.Info.X / 4)));
-            SetObjPosition(_spyObj, GameViewHelper.GetCameraForward() * -0.2f * (1 + (_view.Info.X / 4)));
+            // with the footprint size Info.Dimension, so larger objects do not cover them.
+            SetObjPosition(_shine, GameViewHelper.GetCameraForward() * -0.2f * (1 + (_view.Info.Dimension / 4)));
+            SetObjPosition(_spyObj, GameViewHelper.GetCameraForward() * -0.2f * (1 + (_view.Info.Dimension / 4)));
 
             // This branch reads _view.Lord without a null check, unlike the prefab switch above.
             if (_view.Type == CellTypeCity)
@@ -860,7 +860,7 @@ public sealed partial class MapCellView
                 }
                 // The guild war icon appears when the player's guild reports occupation state 1
                 // for this cell.
-                if (Player.Current.CurrentGuild != null && Player.Current.CurrentGuild.GetGuildOccopationState(_view.MapCellID) == 1)
+                if (Player.Current.CurrentGuild != null && Player.Current.CurrentGuild.HasConquerTarget(_view.MapCellID) == 1)
                 {
                     _occupyingMedal1 = ResourceHelper.LoadInstance("DH_GUI_icon_guildwar");
                     _occupyingMedal1.transform.parent = objTempleIcon.transform;
@@ -1129,13 +1129,13 @@ public sealed partial class MapCellView
                 case ArmyState.Scouting:
                     {
                         _armyIcon = ArmyUnitView.CreateGhostView(Troop.GetLeadingTroop(_view.Army.Troops), _parent, 0.2f, color);
-                        _armyIcon.transform.localPosition = ScreenGeometry.GridToWorld(_view.Army.SourceDisplayLocation) + new Vector3(_view.Info.X * 0.5f * ScreenGeometry.tileSize, 0.0f, _view.Info.X * 0.5f * ScreenGeometry.tileSize);
+                        _armyIcon.transform.localPosition = ScreenGeometry.GridToWorld(_view.Army.SourceDisplayLocation) + new Vector3(_view.Info.Dimension * 0.5f * ScreenGeometry.tileSize, 0.0f, _view.Info.Dimension * 0.5f * ScreenGeometry.tileSize);
                         break;
                     }
                 case ArmyState.Inbound:
                     {
                         _armyIcon = ArmyUnitView.CreateGhostView(Troop.GetLeadingTroop(_view.Army.Troops), _parent, 0.2f, color);
-                        _armyIcon.transform.localPosition = ScreenGeometry.GridToWorld(_view.Army.TargetDisplayLocation) + new Vector3(_view.Info.X * 0.5f * ScreenGeometry.tileSize, 0.0f, _view.Info.X * 0.5f * ScreenGeometry.tileSize);
+                        _armyIcon.transform.localPosition = ScreenGeometry.GridToWorld(_view.Army.TargetDisplayLocation) + new Vector3(_view.Info.Dimension * 0.5f * ScreenGeometry.tileSize, 0.0f, _view.Info.Dimension * 0.5f * ScreenGeometry.tileSize);
                         break;
                     }
             }

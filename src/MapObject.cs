@@ -22,7 +22,6 @@ public sealed class MapObject
 
     [Singleton] public int SelectionSize { get { return SelectionExtent; } }
     [Singleton] public int DecalType { get { return SelectionExtent; } }
-    [Singleton] public int X { get { return Dimension; } }
     /// <summary>
     /// Category 8 holds the three stronghold subtypes: 1 fortress, 2 citadel, 3 temple.
     /// </summary>

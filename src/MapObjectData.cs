@@ -59,17 +59,9 @@ public sealed class MapObjectData : ICloneable
 	[StringKey("R")]
 	public int Yield;
 
-	[Singleton]
-	public UnitStats Definition { get { return Footprint; } }
-
-	public UnitStats BuildingType { get { return Footprint; } }
-
 	/// <summary>
-	/// Training space (C) and queued troop types (D) of a barracks.
+	/// Queued troop types (D) of a barracks.
 	/// </summary>
-	[Singleton]
-	public long maxSpace { get { return CreatedAt; } }
-
 	[Singleton]
 	public long maxTypes { get { return UpdatedAt; } }
 

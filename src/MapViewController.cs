@@ -213,7 +213,7 @@ public sealed class MapViewController : DisposableObject, IUpdatable
             structureArmy = item.Key as Army;
             if(structureArmy != null)
             {
-                isValid = Player.Current.Report.ArmyList.Contains(structureArmy);
+                isValid = Player.Current.Report.Armies.Contains(structureArmy);
                 if(isValid)
                 {
                     item.Value.SetOffset(structureArmy.CurrentDisplayLocation);
@@ -294,7 +294,7 @@ public sealed class MapViewController : DisposableObject, IUpdatable
     /// </summary>
     private void _ToggleGlowSprite(bool a_smooth)
     {
-        foreach(Army army in (IEnumerable<Army>)Player.Current.Report.ArmyList)
+        foreach(Army army in (IEnumerable<Army>)Player.Current.Report.Armies)
         {
             if(!m_alignerList.ContainsKey(army))
             {
@@ -357,7 +357,7 @@ public sealed class MapViewController : DisposableObject, IUpdatable
 
             if(currentLand.MapGrid != null)
             {
-                regionId = currentLand.MapGrid.GetSectionAt((int)sectionPosition.x, (int)sectionPosition.y).RegionId;
+                regionId = currentLand.MapGrid.GetSectionAt((int)sectionPosition.x, (int)sectionPosition.y).OwnerFaction;
             }
         }
         else

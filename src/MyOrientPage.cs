@@ -407,7 +407,7 @@ public sealed partial class RelocateMapAction : MapCellControl {
 				UIObject.Grayscale(GetSelectedCell().IsUnderAttack
 					|| Player.Current.MainCity.IsUnderAttack
 					|| Player.Current.GuildInfo != null
-					|| Player.Current.Report.ReportHeadInfo.Count > 0
+					|| Player.Current.Report.ActiveMarches.Count > 0
 					|| !GetSelectedCell().Continent.IsReady
 				);
 			}
@@ -447,7 +447,7 @@ public sealed partial class RelocateMapAction : MapCellControl {
 			return;
 		}
 		// error on moving with an army left //
-		if (Player.Current.Report.ReportHeadInfo.Count != 0) {
+		if (Player.Current.Report.ActiveMarches.Count != 0) {
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_RELOCATION_ARMIES_OUTSIDE);
 			return;
 		}
@@ -644,9 +644,9 @@ public sealed partial class TroopTrainingDialog : ControlRowDialog {
 			ResourceHelper.DestroyAndClear(ref _slider);
 			UnitData baseTroopInfo = _proInfo.GetTile(m.Troop.Type, 0);
 			unitContext.unit = baseTroopInfo;
-			long plusTroop = _building.Info.maxSpace - SH.Model.Troop.CalculateUnitSpace(_totalTroops, _proInfo);
+			long plusTroop = _building.Info.CreatedAt - SH.Model.Troop.CalculateUnitSpace(_totalTroops, _proInfo);
 			// Units that fit in the remaining space plus units of this type already queued, since
-			// the slider value replaces the queued amount. Example: maxSpace 100, used 40,
+			// the slider value replaces the queued amount. Example: CreatedAt 100, used 40,
 			// UnitSpace 3, 5 queued gives 60 / 3 + 5 = 25.
 			long maxCnt = plusTroop / baseTroopInfo.UnitSpace + SH.Model.Troop.GetTroopCountByType(_totalTroops, m.Troop.Type);
 			/// <! 挪取兵力不应该超过扫描到兵力数 //
@@ -717,7 +717,7 @@ public sealed partial class TroopTrainingDialog : ControlRowDialog {
 		for (int i = 0; i < _troopInfor.Count; ++i) {
 			_troopInfor[i].Selected = true;
 			_troopInfor[i].ShowBadge = false;
-			PositionHelper.SetChildToParentPosition(_troopInfor[i].UIObject, _troopInfor[i].UIObject, new Vector3(-80f, 118f, 0f), i);
+			KeyBinding.TriggerBinding(_troopInfor[i].UIObject, _troopInfor[i].UIObject, new Vector3(-80f, 118f, 0f), i);
 		}
 
 		LayoutControls(_troopInfor.ToArray(), 280, 200, 40, 240, 0, 1100);
@@ -729,7 +729,7 @@ public sealed partial class TroopTrainingDialog : ControlRowDialog {
 		// checked before resources.
 		if (_totalTroops.Count < _building.Info.maxTypes || SH.Model.Troop.GetTroopCountByType(_totalTroops, baseTroopInfo.unitId) > 0) {
 			long ownedUnitSpace = SH.Model.Troop.CalculateUnitSpace(_totalTroops, _proInfo);
-			if (ownedUnitSpace + baseTroopInfo.UnitSpace * count <= _building.Info.maxSpace) {
+			if (ownedUnitSpace + baseTroopInfo.UnitSpace * count <= _building.Info.CreatedAt) {
 				ResourceCost troopCost1 = _building.CalculateTroopCost(_totalTroops);
 				ResourceCost troopCost2 = baseTroopInfo.unitTemplate.Scale(_building.TroopResourceCostRatio, _building.TroopTimeCostRatio);
 				troopCost1.Crystal += troopCost2.Crystal * count;
@@ -784,7 +784,7 @@ public sealed partial class TroopTrainingDialog : ControlRowDialog {
 			if (p.TimeElapsed > 1) {
 				num = Math.Min(10, m.Troop.Amount);
 				// 数量限制 //
-				num = Math.Min(num, (_building.Info.maxSpace - ownedUnitSpace) / baseTroopInfo.UnitSpace);
+				num = Math.Min(num, (_building.Info.CreatedAt - ownedUnitSpace) / baseTroopInfo.UnitSpace);
 				num = Math.Max(1, num);
 			}
 			// While the press is still held, the slider opens instead of a direct add.
@@ -905,7 +905,6 @@ public sealed class LootRecord {
 	public long SecondValue;
 	[StringKey("C")]
 	public SH.Model.ResourceLoot Loot;
-	[Singleton] public SH.Model.ResourceLoot AccessBuilding { get { return Loot; } }
 	[StringKey("D")]
 	public int Category;
 

@@ -1542,7 +1542,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 		{
 			bool result = false;
 			Continent continent = Continent;
-			if (continent.Details != null && continent.Details.ArenaSeason != -1 && !string.IsNullOrEmpty(continent.Details.jpf))
+			if (continent.Details != null && continent.Details.jpj != -1 && !string.IsNullOrEmpty(continent.Details.jpf))
 			{
 				if (IsArenaSignedUp)
 				{
@@ -1568,7 +1568,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 			if (!IsArenaFactionSelected)
 			{
 				Continent continent = Continent;
-				if (continent.Details != null && continent.Details.ArenaSeason != -1 && !string.IsNullOrEmpty(continent.Details.jpf) && IsArenaSignedUp && GuildInfo == null && MainCity.Continent.Id == continent.Details.jpf && ElapsedArenaTime < GameSettings2.Current.WeekLengthSeconds)
+				if (continent.Details != null && continent.Details.jpj != -1 && !string.IsNullOrEmpty(continent.Details.jpf) && IsArenaSignedUp && GuildInfo == null && MainCity.Continent.Id == continent.Details.jpf && ElapsedArenaTime < GameSettings2.Current.WeekLengthSeconds)
 				{
 					Continent continent2 = WorldMap.Current.FindContinent(continent.Details.jpf);
 					if (continent2 != null)
@@ -2878,7 +2878,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 				// The city is adjusted only when bonus 33 grows, never when it shrinks.
 				if (num < num2)
 				{
-					Current.MainCity.ApplyBonusChange(num, num2);
+					Current.MainCity.ApplyHealthBuff(num, num2);
 				}
 				Current.Bonus = a.Flags;
 				// While the server still returns the old bonuses, the request is retried every 3

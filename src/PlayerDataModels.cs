@@ -76,13 +76,6 @@ public sealed class MapCellResponse2 : Mineria.Network.BaseResponse
     public TimedMessage[] Reinforcements;
     [StringKey("I")]
     public ReportSnapshot Event;
-
-    /// <summary>
-    /// The names the spy scene reads the spied city and its owner under.
-    /// </summary>
-    [Singleton] public CityBase Map { get { return Route; } }
-    [Singleton] public Player Guild { get { return Player; } }
-    [Singleton] public ReportLoot Relics { get { return Army; } }
 }
 
 /// <summary>

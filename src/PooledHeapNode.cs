@@ -138,14 +138,6 @@ public sealed class PooledHeapNode : Mineria.Data.DisposableObject, IRankedItem,
     }
 
     /// <summary>
-    /// Takes a node for cell x, y from the pool.
-    /// </summary>
-    public PooledHeapNode Acquire (int x, int y)
-    {
-      return Get (x, y);
-    }
-
-    /// <summary>
     /// Creates an instance.
     /// </summary>
     /// <returns>The instance.</returns>

@@ -15,12 +15,6 @@ public sealed class ProgressTable
 	{
 	}
 
-	/// <summary>
-	/// The rows of the event's list and its milestone thresholds, under the event panel's names.
-	/// </summary>
-	[Singleton]
-	public ResultRecord[] Items { get { return this.Bonuses; } }
-
 	public int GetPoints(RecordEntry current)
 	{
 		return this.FindTierIndex(current);

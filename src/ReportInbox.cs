@@ -61,42 +61,10 @@ public sealed class ReportInbox : ObservableEntity
 		}
 	}
 
-	public ObservableList<Army> ArmyList
-	{
-		get
-		{
-			return armies;
-		}
-	}
-
 	/// <summary>
 	/// Own armies that are out of the city; each takes a place in the march queue.
 	/// </summary>
-	public ObservableList<Army> lbo
-	{
-		get
-		{
-			return activeMarches;
-		}
-	}
-
 	public ObservableList<Army> ActiveMarches
-	{
-		get
-		{
-			return activeMarches;
-		}
-	}
-
-	public ObservableList<Army> Marches
-	{
-		get
-		{
-			return activeMarches;
-		}
-	}
-
-	public ObservableList<Army> ReportHeadInfo
 	{
 		get
 		{

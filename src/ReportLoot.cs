@@ -7,6 +7,4 @@ public sealed class ReportLoot
     public long Amount;
     [StringKey("B")]
     public SH.Model.Item[] Items;
-
-    [Singleton] public long ShardCount { get { return Amount; } }
 }

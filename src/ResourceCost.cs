@@ -86,9 +86,4 @@ public sealed class ResourceCost : CloneableObject
 
     [Singleton] public long FoodCost { get { return Crystal; } }
     [Singleton] public long LumberCost { get { return Mithril; } }
-    [Singleton] public int Experience { get { return MinimumLevel; } }
-
-    public ResourceCost SelectiveTrainingCost(float discount, float discountExpect) { return Scale(discount, discountExpect); }
-    public double GetUpgradeSpeedUpCost(CityBase foundation) { return ComputeTotalValue(foundation); }
-    public double GetGemCost(CityBase foundation) { return ComputeTotalValue(foundation); }
 }

@@ -35,11 +35,6 @@ public sealed class ItemEffect
         Text = argText;
     }
 
-    public int Key
-    {
-        get { return Kind; }
-    }
-
     public int ObjectID
     {
         get { return Value; }
@@ -48,11 +43,6 @@ public sealed class ItemEffect
     public int Rarity
     {
         get { return Value; }
-    }
-
-    public static string GetKindName(int argEventType)
-    {
-        return LookupKey(argEventType);
     }
 
     public static string LookupKey(int argEventType)

@@ -257,7 +257,7 @@ public sealed class TroopDeployController : Mineria.Data.ObservableEntity
         foreach (IUnitState state in units.Values)
         {
             IArmyUnit unit = state as IArmyUnit;
-            if (unit != null && !unit.ArmyUnitInfo.IsTrap && MarchCommandFactory.IsBaseUnit(unit) && ((float)unit.Position.X - unit.ArmyUnitInfo.Size / 2f - margin <= point.x && point.x <= (float)unit.Position.X + unit.ArmyUnitInfo.Size / 2f + margin) && ((float)unit.Position.Y - unit.ArmyUnitInfo.Size / 2f - margin <= point.y && point.y <= (float)unit.Position.Y + unit.ArmyUnitInfo.Size / 2f + margin))
+            if (unit != null && !unit.ArmyUnitInfo.IsTrap && MarchCommandFactory.IsBaseUnit(unit) && ((float)unit.Position.X - unit.ArmyUnitInfo.Price / 2f - margin <= point.x && point.x <= (float)unit.Position.X + unit.ArmyUnitInfo.Price / 2f + margin) && ((float)unit.Position.Y - unit.ArmyUnitInfo.Price / 2f - margin <= point.y && point.y <= (float)unit.Position.Y + unit.ArmyUnitInfo.Price / 2f + margin))
             {
                 found = unit;
                 break;

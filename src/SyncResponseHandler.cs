@@ -49,7 +49,7 @@ public sealed class SyncResponseHandler : ServerRequest<SettingsRequest, ServerS
                 // that tile, if one is found.
                 if (response.Cell.Type == 0)
                 {
-                    var army = Player.Current.Report.GetArmy(response.Cell.Continent.ID_HexFieldList, response.Cell.X, response.Cell.Y, true);
+                    var army = Player.Current.Report.GetArmy(response.Cell.Continent.Id, response.Cell.X, response.Cell.Y, true);
                     if (army != null) regionName = string.Format(Localization.Get(Localization.Common_ArmyTile), army.Name);
                 }
                 switch (response.Flags)

@@ -36,7 +36,7 @@ public sealed partial class TroopListControl : Mineria.GUI.UIControl {
             troopCards.Add(card);
             // The loop index is passed with each card so that hints can tell the cards apart by
             // position.
-            HintAnchorHelper.Register(card.UIObject, card.UIObject, new UnityEngine.Vector3(-50f, 82f, 0f), i);
+            KeyBinding.TriggerBinding(card.UIObject, card.UIObject, new UnityEngine.Vector3(-50f, 82f, 0f), i);
             // The first troop becomes the initial selection; with an empty army nothing is
             // selected and GetSelectedTroop returns null.
             if (selectedTroop == null) {

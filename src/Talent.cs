@@ -69,7 +69,7 @@ public sealed class Talent : ObservableEntity
             var nextLevel = this.NextLevelInfo;
             if (nextLevel != null) {
                 result = !AllPrerequisitesMet(
-                    Player.Current.MainHero.Skills,
+                    Player.Current.MainHero.Stations,
                     nextLevel.Requirements);
             }
             return result;

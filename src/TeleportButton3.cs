@@ -76,7 +76,7 @@ public sealed partial class TeleportButton3 : MapCellControl, IUpdatable
         {
             // Inside the arena, the button is hidden when the main city's region is Winterwood or
             // Firestorm.
-            switch (Player.Current.MainCity.Continent.Region.RegionType)
+            switch (Player.Current.MainCity.Continent.Details.RegionType)
             {
                 case RegionType.Winterwood:
                 case RegionType.Firestorm:
@@ -122,7 +122,7 @@ public sealed partial class TeleportButton3 : MapCellControl, IUpdatable
                         TeleportTargetContext targetContext = new TeleportTargetContext();
                         // The target first holds the tile under the main city, so it can check
                         // whether the city's own tile is under attack.
-                        targetContext.Cell = ContinentManager.Instance.nke(city.Continent.GetRegionXY(new Vector2(city.PosX, city.PosY)));
+                        targetContext.Cell = ContinentManager.Instance.nke(city.Continent.ToWorldPosition(new Vector2(city.PosX, city.PosY)));
 
                         if (!targetContext.Cell.IsUnderAttack && !Player.Current.MainCity.IsUnderAttack)
                         {

@@ -48,7 +48,6 @@ public class TileInfo
     #endregion
 
     #region Other names of the fields
-    public bool IsHighlighted { get { return OptionalBool; } set { OptionalBool = value; } }
     public bool HighlightCount { get { return OptionalBool; } set { OptionalBool = value; } }
     public string GroupSpriteName { get { return ProgressIcon; } set { ProgressIcon = value; } }
     public string secondaryText { get { return ProgressIcon; } set { ProgressIcon = value; } }

@@ -511,7 +511,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		{
 			// A city march is only allowed while the open march count is below the city's march
 			// queue limit. Army sends skip this check.
-			if (Player.Current.Report.lbo.Count < Player.Current.MainCity.MaxMarchQueue)
+			if (Player.Current.Report.ActiveMarches.Count < Player.Current.MainCity.MaxMarchQueue)
 			{
 				if (this.attackFromInternal)
 				{

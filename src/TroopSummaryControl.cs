@@ -2,7 +2,7 @@ public sealed class TroopSummaryControl : ClickableControl
 {
 	public TroopSummaryControl(UnityEngine.GameObject gameObject, BuildingDialog dialog) : base(StringTable.Get(-474631720), gameObject, dialog)
 	{
-		if (this.ResolveTarget().state != CityBase.CityState.IGNORED)
+		if (this.ResolveTarget().state != CityBase.CityState.Spy)
 		{
 			base.UIObject.GetChild(StringTable.Get(-474631750)).SetActive(true);
 			base.UIObject.GetChild(StringTable.Get(-474631756)).SetActive(true);
@@ -12,15 +12,15 @@ public sealed class TroopSummaryControl : ClickableControl
 
 	protected override bool CanActivate()
 	{
-		return this.GetSourceData() != null && this.GetSourceData().Info.Definition.IsArmyStation;
+		return this.GetSourceData() != null && this.GetSourceData().Info.Footprint.IsArmyStation;
 	}
 
 	/// <summary>
-	/// Opens troop details for the target; ignored cities are viewable only with spy level above 5.
+	/// Opens troop details for the target; spied cities are viewable only with spy level above 5.
 	/// </summary>
 	protected override void OnActivated()
 	{
-		if (this.ResolveTarget().state != CityBase.CityState.IGNORED || Player.Current.SpyLevel > 5)
+		if (this.ResolveTarget().state != CityBase.CityState.Spy || Player.Current.SpyLevel > 5)
 		{
 			// Type 9 in default state gets the stationed/wounded selection dialog; zero-count
 			// entries are stripped first so the dialog lists only real troops.
@@ -43,19 +43,19 @@ public sealed class TroopSummaryControl : ClickableControl
 			else if (this.ResolveTarget().armies != null)
 			{
 				Mineria.GUI.UIDialog.ClearLightDismissDialogs();
-				ArmyListDialog3.Show(this.ResolveTarget().armies, this.ResolveTarget().state == CityBase.CityState.IGNORED);
+				ArmyListDialog3.Show(this.ResolveTarget().armies, this.ResolveTarget().state == CityBase.CityState.Spy);
 			}
 			else if (this.ResolveTarget().TotalTroopCount > 0L)
 			{
-				// Ignored targets show the count through the spy formatter, so the displayed
+				// Spied targets show the count through the spy formatter, so the displayed
 				// amount depends on spy level rather than the raw total.
-				if (this.ResolveTarget().state == CityBase.CityState.IGNORED)
+				if (this.ResolveTarget().state == CityBase.CityState.Spy)
 				{
-					this.controller.ShowDialog(ArmyTroopDialog.Open(string.Format(StringTable.Get(-474631778), Localization.Get(StringTable.Get(-474631622)), Player.Current.FormatSpyAmount(this.ResolveTarget().TotalTroopCount)), this.ResolveTarget().troops.ToArray(), this.ResolveTarget(), this.controller.LightDismissLayer, 0, this.ResolveTarget().army, this.ResolveTarget().state == CityBase.CityState.IGNORED));
+					this.controller.ShowDialog(ArmyTroopDialog.Open(string.Format(StringTable.Get(-474631778), Localization.Get(StringTable.Get(-474631622)), Player.Current.FormatSpyAmount(this.ResolveTarget().TotalTroopCount)), this.ResolveTarget().troops.ToArray(), this.ResolveTarget(), this.controller.LightDismissLayer, 0, this.ResolveTarget().army, this.ResolveTarget().state == CityBase.CityState.Spy));
 				}
 				else
 				{
-					this.controller.ShowDialog(ArmyTroopDialog.Open(string.Format(StringTable.Get(-474631778), Localization.Get(StringTable.Get(-474631622)), this.ResolveTarget().TotalTroopCount), this.ResolveTarget().troops.ToArray(), this.ResolveTarget(), this.controller.LightDismissLayer, 0, this.ResolveTarget().army, this.ResolveTarget().state == CityBase.CityState.IGNORED));
+					this.controller.ShowDialog(ArmyTroopDialog.Open(string.Format(StringTable.Get(-474631778), Localization.Get(StringTable.Get(-474631622)), this.ResolveTarget().TotalTroopCount), this.ResolveTarget().troops.ToArray(), this.ResolveTarget(), this.controller.LightDismissLayer, 0, this.ResolveTarget().army, this.ResolveTarget().state == CityBase.CityState.Spy));
 				}
 			}
 			else

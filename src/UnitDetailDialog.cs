@@ -143,13 +143,13 @@ public sealed partial class UnitDetailDialog : UIDialog, IHostedDialog
             UnitData other = Player.Current.GetTile(i, 0);
             if (other.unitTemplate.Bonus == 7L || other.unitTemplate.Bonus == 21L)
             {
-                if (_unit.heroTemplate.DefaultAttackInfo.Power < _unit.heroTemplate.GetAttackPowerAgainst(MarchCommandFactory.ToEnemyUnitId(other.unitId))
-                    || other.heroTemplate.DefaultAttackInfo.Power > other.heroTemplate.GetAttackPowerAgainst(MarchCommandFactory.ToEnemyUnitId(_unit.unitId)))
+                if (_unit.heroTemplate.DefaultAttackInfo.Power < _unit.heroTemplate.GetDamageForLevel(MarchCommandFactory.ToEnemyUnitId(other.unitId))
+                    || other.heroTemplate.DefaultAttackInfo.Power > other.heroTemplate.GetDamageForLevel(MarchCommandFactory.ToEnemyUnitId(_unit.unitId)))
                 {
                     _strongAgainst.Add(other.Name);
                 }
-                else if (_unit.heroTemplate.DefaultAttackInfo.Power > _unit.heroTemplate.GetAttackPowerAgainst(MarchCommandFactory.ToEnemyUnitId(other.unitId))
-                    || other.heroTemplate.DefaultAttackInfo.Power < other.heroTemplate.GetAttackPowerAgainst(MarchCommandFactory.ToEnemyUnitId(_unit.unitId)))
+                else if (_unit.heroTemplate.DefaultAttackInfo.Power > _unit.heroTemplate.GetDamageForLevel(MarchCommandFactory.ToEnemyUnitId(other.unitId))
+                    || other.heroTemplate.DefaultAttackInfo.Power < other.heroTemplate.GetDamageForLevel(MarchCommandFactory.ToEnemyUnitId(_unit.unitId)))
                 {
                     _weakAgainst.Add(other.Name);
                 }
@@ -162,13 +162,13 @@ public sealed partial class UnitDetailDialog : UIDialog, IHostedDialog
             MapObjectData mapObject = FormationTable.Current.GetCell((long) i, 1L);
             if (mapObject != null)
             {
-                if (_unit.heroTemplate.DefaultAttackInfo.Power < _unit.heroTemplate.GetAttackPowerAgainst(mapObject.Id)
-                    || mapObject.Footprint.DefaultAttackInfo.Power > mapObject.Footprint.GetAttackPowerAgainst(_unit.unitId))
+                if (_unit.heroTemplate.DefaultAttackInfo.Power < _unit.heroTemplate.GetDamageForLevel(mapObject.Id)
+                    || mapObject.Footprint.DefaultAttackInfo.Power > mapObject.Footprint.GetDamageForLevel(_unit.unitId))
                 {
                     _strongAgainst.Add(mapObject.Name);
                 }
-                else if (_unit.heroTemplate.DefaultAttackInfo.Power > _unit.heroTemplate.GetAttackPowerAgainst(mapObject.Id)
-                    || mapObject.Footprint.DefaultAttackInfo.Power < mapObject.Footprint.GetAttackPowerAgainst(_unit.unitId))
+                else if (_unit.heroTemplate.DefaultAttackInfo.Power > _unit.heroTemplate.GetDamageForLevel(mapObject.Id)
+                    || mapObject.Footprint.DefaultAttackInfo.Power < mapObject.Footprint.GetDamageForLevel(_unit.unitId))
                 {
                     _weakAgainst.Add(mapObject.Name);
                 }

@@ -28,7 +28,7 @@ public sealed class UnitPreview : DisposableObject
             _texture = new RenderTexture(width, height, 16);
             _renderCamera.targetTexture = _texture;
             _renderCamera.cullingMask = 1 << LayerMask.NameToLayer(_layer);
-            switch (info.Footprint.Size)
+            switch (info.Footprint.Price)
             {
                 // Footprint sizes 8 and 6 share one camera size. Other sizes keep the size the
                 // camera prefab already has.

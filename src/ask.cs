@@ -266,8 +266,6 @@ public sealed class ask {
     }
 
     [Singleton] public string MessageKey { get { return title; } }
-    [Singleton] public int ArenaSeason { get { return jpj; } }
-    [Singleton] public long ArenaEndTime { get { return jpj; } }
     [Singleton] public int ArenaFactionId { get { return level; } }
     [Singleton] public RegionType RegionType { get { RegionType type; return System.Enum.TryParse(region, out type) ? type : RegionType.None; } }
 }

@@ -48,9 +48,6 @@ public sealed class GameModeInfo
 	}
 
 	[Singleton]
-	public ProgressTable Progress { get { return this.Rules; } }
-
-	[Singleton]
 	public string SubtitleKey { get { return this.Alias; } }
 	
 	[Singleton]
@@ -198,7 +195,7 @@ public sealed class GameModeInfo
 			{
 				if ( this.Rules.Extras[i].MinLevel <= level && level <= this.Rules.Extras[i].MaxLevel )
 				{
-					result = this.Rules.Extras[i].Offer;
+					result = this.Rules.Extras[i].Reward;
 					break;
 				}
 			}
@@ -478,23 +475,6 @@ public sealed class UnitStats : ICloneable
 			break;
 		}
 		return result;
-	}
-	
-	/// <summary>
-	/// Footprint size in grid cells (the Price slot).
-	/// </summary>
-	[Singleton]
-	public int Size { get { return this.Price; } }
-
-	[Singleton]
-	public int Height { get { return this.Price; } }
-
-	[Singleton]
-	public int GridSize { get { return this.Price; } }
-
-	public Fix64 GetAttackPowerAgainst(int targetType)
-	{
-		return this.GetDamageForLevel( targetType );
 	}
 	
 	public Fix64 GetDamageForLevel(int targetType)
@@ -1151,12 +1131,12 @@ public sealed class PvpDialog : UIDialog, IHostedDialog, IHostedDialogBackAction
 			"COUNT" + "panel_bdlt_campaign_close.png"
 		} );
 		// Capped at 1 so stored energy above the maximum still fills the bar exactly once; a
-		// MaxEnergy of zero gives infinity or NaN before the cap, not an exception.
-		energyBar.value = Math.Min( 1f, (float)this.city.Energy / (float)this.city.LevelInfo.MaxEnergy );
+		// Tier of zero gives infinity or NaN before the cap, not an exception.
+		energyBar.value = Math.Min( 1f, (float)this.city.Energy / (float)this.city.LevelInfo.Tier );
 		( (MonoBehaviour)energyBar ).GetChild<UILabel>( new object[]
 		{
 			"expBarLabel" + "beta"
-		} ).text = string.Format( "expBarRegularFormat" + "agent.controlCaribbeantical", this.city.Energy, this.city.LevelInfo.MaxEnergy );
+		} ).text = string.Format( "expBarRegularFormat" + "agent.controlCaribbeantical", this.city.Energy, this.city.LevelInfo.Tier );
 		UIWidget heroPanel = base.DialogObject.GetChild<UIWidget>( new object[]
 		{
 			"heroPanel" + "soldier_red2",

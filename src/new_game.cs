@@ -16,7 +16,7 @@ public partial class TimedEventPanel : Mineria.GUI.UIControl, IUpdatable {
         listView.Panel = ((UnityEngine.Component)scrollView).GetComponent<UIPanel>();
         listView.ViewSize = AppEnvironment.GetManualScreenSize() - new UnityEngine.Vector2(580f, 128f);
         listView.Factory = new ListItemFactory();
-        listView.Data = Schedule.TimeOffsets.Progress.Items;
+        listView.Data = Schedule.TimeOffsets.Rules.Bonuses;
         statusLabel = MineriaExtensions.GetChild<UILabel>(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474622543), StringTable.Get(-474624785)});
         timeLabel = MineriaExtensions.GetChild<UILabel>(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474622543), StringTable.Get(-474639961)});
         MineriaExtensions.GetEventListener(MineriaExtensions.GetChild(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474633488), StringTable.Get(-474639601)})).onClick = new UIEventListener.VoidDelegate(context.OnDetailsClicked);
@@ -52,30 +52,30 @@ public partial class TimedEventPanel : Mineria.GUI.UIControl, IUpdatable {
         MineriaExtensions.GetChild<UILabel>(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474640052), StringTable.Get(-474639961)}).text = Amount.ToString(StringTable.Get(-474631807));
         // SetAmount updates the progress slider only when milestone data exists. Null milestones
         // skip it, but an empty array still sets the target.
-        if (Schedule.TimeOffsets.Progress.Thresholds != null) {
+        if (Schedule.TimeOffsets.Rules.Thresholds != null) {
             Mineria.GUI.UISmoothSlider slider = MineriaExtensions.GetChild<Mineria.GUI.UISmoothSlider>(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474639433)});
-            slider.Target = Schedule.TimeOffsets.Progress.GetProgressRatio(Amount);
+            slider.Target = Schedule.TimeOffsets.Rules.GetProgressRatio(Amount);
             // The slider eases to the new progress over half a second, not jumping at once.
             slider.TargetTime = System.DateTime.UtcNow.AddSeconds(0.5);
             MineriaExtensions.GetChild<UILabel>(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474639433), StringTable.Get(-474635790), StringTable.Get(-474631756)}).text = Amount.ToString(StringTable.Get(-474631807));
         }
     }
     private void BuildProgressMarkers() {
-        if (Schedule.TimeOffsets.Progress.Thresholds != null && Schedule.TimeOffsets.Progress.Thresholds.Length > 0) {
+        if (Schedule.TimeOffsets.Rules.Thresholds != null && Schedule.TimeOffsets.Rules.Thresholds.Length > 0) {
             UnityEngine.GameObject sliderObject = MineriaExtensions.GetChild(UIObject, new object[]{StringTable.Get(-474636089), StringTable.Get(-474624897), StringTable.Get(-474639433)});
             UIWidget marker;
             // The loop covers all milestones but the last, and each marker is placed at fraction
             // i/n along the slider. A marker shows the threshold of milestone i-1, so with 4
             // milestones the markers sit at 0.25, 0.5 and 0.75 showing thresholds 0 to 2.
-            for (int i = 1; i < Schedule.TimeOffsets.Progress.Thresholds.Length; i++) {
+            for (int i = 1; i < Schedule.TimeOffsets.Rules.Thresholds.Length; i++) {
                 marker = ResourceHelper.AddResourceChild(StringTable.Get(-474639462), sliderObject).GetComponent<UIWidget>();
-                MineriaExtensions.GetChild<UILabel>((UnityEngine.MonoBehaviour)marker, new object[]{StringTable.Get(-474636078)}).text = Schedule.TimeOffsets.Progress.Thresholds[i - 1].Threshold.ToString(StringTable.Get(-474631807));
-                ((UIRect)marker).SetAnchor(sliderObject, 1f / Schedule.TimeOffsets.Progress.Thresholds.Length * i, -18, 0.5f, -40, 1f / Schedule.TimeOffsets.Progress.Thresholds.Length * i, 18, 0.5f, 40);
+                MineriaExtensions.GetChild<UILabel>((UnityEngine.MonoBehaviour)marker, new object[]{StringTable.Get(-474636078)}).text = Schedule.TimeOffsets.Rules.Thresholds[i - 1].Threshold.ToString(StringTable.Get(-474631807));
+                ((UIRect)marker).SetAnchor(sliderObject, 1f / Schedule.TimeOffsets.Rules.Thresholds.Length * i, -18, 0.5f, -40, 1f / Schedule.TimeOffsets.Rules.Thresholds.Length * i, 18, 0.5f, 40);
             }
             // The last milestone gets its own prefab, anchored flush to the right end of the
             // slider.
             marker = ResourceHelper.AddResourceChild(StringTable.Get(-474639257), sliderObject).GetComponent<UIWidget>();
-            MineriaExtensions.GetChild<UILabel>((UnityEngine.MonoBehaviour)marker, new object[]{StringTable.Get(-474636078)}).text = Schedule.TimeOffsets.Progress.Thresholds[Schedule.TimeOffsets.Progress.Thresholds.Length - 1].Threshold.ToString(StringTable.Get(-474631807));
+            MineriaExtensions.GetChild<UILabel>((UnityEngine.MonoBehaviour)marker, new object[]{StringTable.Get(-474636078)}).text = Schedule.TimeOffsets.Rules.Thresholds[Schedule.TimeOffsets.Rules.Thresholds.Length - 1].Threshold.ToString(StringTable.Get(-474631807));
             ((UIRect)marker).SetAnchor(sliderObject, 1f, -36, 0.5f, -40, 1f, 0, 0.5f, 40);
         } else {
             UIWidget content = MineriaExtensions.GetChild<UIWidget>(UIObject, StringTable.Get(-474636089));
@@ -345,7 +345,7 @@ public sealed partial class TroopTrainingDialog3 : ControlRowDialog {
             if (troopControls[i].UIObject.activeSelf) {
                 // visibleIndex goes up only for active entries, so hidden troops leave no gaps in
                 // the staggered animation.
-                UIAnimationHelper.AnimateIn(troopControls[i].UIObject, troopControls[i].UIObject, new UnityEngine.Vector3(-80f, 118f, 0f), visibleIndex);
+                KeyBinding.TriggerBinding(troopControls[i].UIObject, troopControls[i].UIObject, new UnityEngine.Vector3(-80f, 118f, 0f), visibleIndex);
                 visibleIndex++;
             }
         }

@@ -220,7 +220,7 @@ public class WorldMapTests
 		inbox.lbv(March("e2", "p9", Army.ARMY_STATE_DISMISSED, 0, "p1"));
 		inbox.lbv();
 		Assert.Equal(3, inbox.Armies.Count);
-		Assert.Equal(2, inbox.lbo.Count);
+		Assert.Equal(2, inbox.ActiveMarches.Count);
 		Assert.Equal("a2", inbox.RecallingList[0].ArmyID);
 		Assert.Equal("e1", Assert.Single(inbox.IncomingArmies).ArmyID);
 		Assert.Equal(1, inbox.InvadingArmies.Count);

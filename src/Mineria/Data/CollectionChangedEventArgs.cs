@@ -14,13 +14,5 @@ namespace Mineria.Data
 		public IList NewItems { get; set; }
 
 		public IList OldItems { get; set; }
-
-		/// <summary>
-		/// The action values under the older name that some callers still use.
-		/// </summary>
-		public static class CollectionChangedAction
-		{
-			public const NotifyCollectionChangedAction Add = NotifyCollectionChangedAction.Add;
-		}
 	}
 }

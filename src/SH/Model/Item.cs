@@ -277,7 +277,7 @@ namespace SH.Model {
 				// high.
 				if (!Player.Current.MainCity.IsUnderAttack) {
 					if (Player.Current.GuildInfo == null) {
-						if (Player.Current.Report.Marches.Count == 0) {
+						if (Player.Current.Report.ActiveMarches.Count == 0) {
 							if (Player.Current.CountItems(ITEM_RELOCATION) > 0) {
 								if (Player.Current.MainCity.CityHall.Level <= GameSettings2.Current.MaxSelectedUnits) {
 									KingdomSelectDialog.Open();

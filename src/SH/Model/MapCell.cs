@@ -397,7 +397,7 @@ namespace SH.Model {
 			{
 				if( Type == MAP_CELL_TYPE_TEMPLE && HasOwner ) {
 					if( ContestedUntil < LastOwned ) {
-						ContestedUntil = LastOwned.AddSeconds( Continent.MapGrid.GetSpecialZoneCooldown( SectionX , SectionY , Lord.Faction ) );
+						ContestedUntil = LastOwned.AddSeconds( Continent.MapGrid.GetOwnerAt( SectionX , SectionY , Lord.Faction ) );
 					}
 					return ContestedUntil;
 				}
@@ -706,7 +706,7 @@ namespace SH.Model {
 						result = true;
 					}
 					else {
-						result = Player.Current.CurrentGuild.GetConquercedTempleFlag( MapCellID ) == 1;
+						result = Player.Current.CurrentGuild.HasConquerTarget( MapCellID ) == 1;
 					}
 				}
 				return result;
@@ -720,7 +720,7 @@ namespace SH.Model {
 			{
 				// Candidate only when the temple is not yet flagged (0), the guild has slots left,
 				// and the player holds the required permission bit.
-				return Type == MAP_CELL_TYPE_TEMPLE && Player.Current.CurrentGuild != null && Player.Current.HasGuildPermission( 8192 ) && Player.Current.CurrentGuild.AvailableConquerTargetCount > 0 && Player.Current.CurrentGuild.GetConquercedTempleFlag( MapCellID ) == 0;
+				return Type == MAP_CELL_TYPE_TEMPLE && Player.Current.CurrentGuild != null && Player.Current.HasGuildPermission( 8192 ) && Player.Current.CurrentGuild.AvailableConquerTargetCount > 0 && Player.Current.CurrentGuild.HasConquerTarget( MapCellID ) == 0;
 			}
 		}
 

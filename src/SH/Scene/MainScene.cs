@@ -296,7 +296,7 @@ namespace SH.Scene
 			// Only the first added army with a target raises a dialog, so a batch of arrivals
 			// opens one message, not many. A target owned by the player gets the attack alert. Any
 			// other target gets the spy alert.
-			if (e.Action == CollectionChangedEventArgs.CollectionChangedAction.Add && e.NewItems != null)
+			if (e.Action == NotifyCollectionChangedAction.Add && e.NewItems != null)
 			{
 				for (int i = 0; i < e.NewItems.Count; i++)
 				{

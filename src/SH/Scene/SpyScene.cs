@@ -294,14 +294,14 @@ namespace SH.Scene
       var eligibleBuildings = new List<Building>();
       // Traps are removed from the building array before any view is built from it, so no later
       // view shows them.
-      for (int i = 0; i < _mResponse.Buildings.Map.buildings.Count; i++)
+      for (int i = 0; i < _mResponse.Buildings.Route.buildings.Count; i++)
       {
-        if (!_mResponse.Buildings.Map.buildings[i].Info.BuildingType.IsTrap)
+        if (!_mResponse.Buildings.Route.buildings[i].Info.Footprint.IsTrap)
         {
-          eligibleBuildings.Add(_mResponse.Buildings.Map.buildings[i]);
+          eligibleBuildings.Add(_mResponse.Buildings.Route.buildings[i]);
         }
       }
-      _mResponse.Buildings.Map.BuildingsArray = eligibleBuildings.ToArray();
+      _mResponse.Buildings.Route.BuildingsArray = eligibleBuildings.ToArray();
       Progress = 0.3f;
       Target = 0.4f;
 
@@ -313,7 +313,7 @@ namespace SH.Scene
       // Gold divided by 90 is passed as the camera controller's last argument, for example 180
       // gives 2.
       _mPanoramaController = new CityCameraController(ViewCamera, ViewCamera.GetChild<Camera>("City Camera"), _mCityGraphics.GetInstance(), _mResponse.Gold / 90f);
-      _mTargetFinder = new BuildingDragController(_mResponse.Buildings.Map, ViewCamera.GetChild<Camera>("City Camera"));
+      _mTargetFinder = new BuildingDragController(_mResponse.Buildings.Route, ViewCamera.GetChild<Camera>("City Camera"));
 
       Progress = 0.4f;
       Target = 1.0f;
@@ -321,20 +321,20 @@ namespace SH.Scene
       yield return null;
 
       // Show enemy city and info
-      _mResponse.Buildings.Map.state = CityBase.CityState.Spy;
-      _mResponse.Buildings.Map.troopSource = _mResponse.Queue;
-      _mResponse.Buildings.Map.cityStorage = new LevelLookup(_mResponse.Destination, _mResponse.Garrison);
+      _mResponse.Buildings.Route.state = CityBase.CityState.Spy;
+      _mResponse.Buildings.Route.troopSource = _mResponse.Queue;
+      _mResponse.Buildings.Route.cityStorage = new LevelLookup(_mResponse.Destination, _mResponse.Garrison);
       if (_mShowingCell.IsResource)
       {
         // Resource cells get an army built from the map's troop array, because that is the only
         // troop source for them.
-        _mResponse.Buildings.Map.army = new Model.Army() { Troops = _mResponse.Buildings.Map.TroopsArray };
+        _mResponse.Buildings.Route.army = new Model.Army() { Troops = _mResponse.Buildings.Route.TroopsArray };
       }
       
-      _mEnemyCity = new CombatEffectsManager(_mResponse.Buildings.Map);
-      _mTrapsView = new CityObjectsController(_mResponse.Buildings.Map, null, ViewRoot, this, CityCloudOverlay);
+      _mEnemyCity = new CombatEffectsManager(_mResponse.Buildings.Route);
+      _mTrapsView = new CityObjectsController(_mResponse.Buildings.Route, null, ViewRoot, this, CityCloudOverlay);
 
-      var loot = _mResponse.Buildings.Map.GetTotalLoot();
+      var loot = _mResponse.Buildings.Route.GetTotalLoot();
       var resourcePanelObject = this.GetChild("Resource");
       _mResourceDisplay = new ResourceDisplay(resourcePanelObject);
       _mResourceDisplay.SetFirstValue(loot.Crystal);
@@ -348,22 +348,22 @@ namespace SH.Scene
         _mResourceDisplay.SetThirdValue(-1);
       // Relic shards need spy level 3 or more.
       if(Player.Current.SpyLevel > 2)
-        _mResourceDisplay.SetFourthValue(_mResponse.Buildings.Relics.ShardCount);
+        _mResourceDisplay.SetFourthValue(_mResponse.Buildings.Army.Amount);
       else
         _mResourceDisplay.SetFourthValue(-1);
 
-      if (_mResponse.Buildings.Guild != null)
+      if (_mResponse.Buildings.Player != null)
       {
         // Cells of type 8 that carry guild info replace the resource panel with the guild card and
         // shrine gauges.
-        if (_mShowingCell.Type == 8 && _mResponse.Buildings.Guild.GuildInfo != null)
+        if (_mShowingCell.Type == 8 && _mResponse.Buildings.Player.GuildInfo != null)
         {
           _mGuildInfo = new GuildInfoCard(this.GetChild("GuildInfo", "GuildCastle"));
-          _mGuildInfo.SetGuildInfo(_mResponse.Buildings.Guild.GuildInfo);
+          _mGuildInfo.SetGuildInfo(_mResponse.Buildings.Player.GuildInfo);
           resourcePanelObject.SetActive(false);
 
           var soulShrine = this.GetChild("GuildInfo", "SoulShrine");
-          var totalCap = Model.Troop.CalculateUnitCount(_mResponse.Buildings.Map.troops);
+          var totalCap = Model.Troop.CalculateUnitCount(_mResponse.Buildings.Route.troops);
           soulShrine.GetChild<UILabel>("Human", "hpLabel").text = Player.Current.FormatSpyAmount(totalCap);
           // Gauge fill is troops divided by the cell's temple cap, for example 500 of 2000 gives
           // 0.25.
@@ -371,11 +371,11 @@ namespace SH.Scene
           soulShrine.GetChild("Human", "maxCap").SetActive(false);
           soulShrine.SetActive(true);
           // The undead gauge is hidden when no skeletons are stationed.
-          if (_mResponse.Buildings.Map.TotalStationedSkeletion > 0)
+          if (_mResponse.Buildings.Route.TotalStationedSkeletion > 0)
           {
-            totalCap = (long)_mResponse.Buildings.Map.TotalStationedSkeletion;
+            totalCap = (long)_mResponse.Buildings.Route.TotalStationedSkeletion;
             soulShrine.GetChild<UILabel>("Undead", "hpLabel").text = Player.Current.FormatSpyAmount(totalCap);
-            soulShrine.GetChild<UISlider>("Undead").value = (float)totalCap / (float)_mResponse.Buildings.Map.FortressSkeletonCap;
+            soulShrine.GetChild<UISlider>("Undead").value = (float)totalCap / (float)_mResponse.Buildings.Route.FortressSkeletonCap;
             soulShrine.GetChild("Undead", "maxCap").SetActive(false);
           }
           else
@@ -385,7 +385,7 @@ namespace SH.Scene
         }
         else
         {
-          _mSoulShrine = new CityPanel(_mResponse.Buildings.Guild, this.GetChild("GuildInfo"));
+          _mSoulShrine = new CityPanel(_mResponse.Buildings.Player, this.GetChild("GuildInfo"));
         }
 
         // When guild info is shown, the resource panel is re-anchored 240 to 244 units below the

@@ -296,7 +296,7 @@ namespace SH.GUI.Dialog
                         // Each reward becomes a purchase record for the pending-transaction
                         // checker; the stored key pair holds only the last reward's value.
                         PurchaseManager.PurchaseInfo cache_item = response.Rewards[idx].ToMessage();
-                        PlayerPrefs.SetInt(@"com.mineria.sh.dialog.shop.paypal.keypair", response.Rewards[idx].KeyPair);
+                        PlayerPrefs.SetInt(@"com.mineria.sh.dialog.shop.paypal.keypair", response.Rewards[idx].FirstNumber);
                         PendingTransactionChecker.ProcessRequest(cache_item, null);
                     }
                 }
