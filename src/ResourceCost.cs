@@ -83,10 +83,4 @@ public sealed class ResourceCost : CloneableObject
     {
         return this.ComputeCostValue(foundation) + this.FixedCost + ItemCatalog.Current.GetPrice(this.Tokens);
     }
-
-    [Singleton] public int Experience { get { return MinimumLevel; } }
-
-    public ResourceCost SelectiveTrainingCost(float discount, float discountExpect) { return Scale(discount, discountExpect); }
-    public double GetUpgradeSpeedUpCost(CityBase foundation) { return ComputeTotalValue(foundation); }
-    public double GetGemCost(CityBase foundation) { return ComputeTotalValue(foundation); }
 }
