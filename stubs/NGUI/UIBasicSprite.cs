@@ -4,10 +4,6 @@ public class UIBasicSprite : UIWidget
 	public enum Type
 	{
 		Simple,
-		Sliced,
-		Tiled,
-		Filled,
-		Advanced,
 	}
 
 	public enum Flip
@@ -15,7 +11,6 @@ public class UIBasicSprite : UIWidget
 		Nothing,
 		Horizontally,
 		Vertically,
-		Both,
 	}
 
 	public Type type = Type.Simple;

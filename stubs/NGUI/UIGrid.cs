@@ -3,8 +3,8 @@ using UnityEngine;
 
 public class UIGrid : UIWidgetContainer
 {
-	public float cellWidth = 200f;
-	public float cellHeight = 200f;
+	public float cellWidth;
+	public float cellHeight;
 	/// <summary>Cells in a line before the next one starts; 0 is one endless line.</summary>
 	public int maxPerLine;
 

@@ -7,20 +7,17 @@ public class UILabel : UIWidget
 	{
 		None,
 		Shadow,
-		Outline,
-		Outline8,
 	}
 
 	public enum Overflow
 	{
 		ShrinkContent,
 		ClampContent,
-		ResizeFreely,
 		ResizeHeight,
 	}
 
 	public string text = string.Empty;
-	public int fontSize = 16;
+	public int fontSize;
 	public Effect effectStyle = Effect.None;
 	public Vector2 effectDistance = Vector2.one;
 	public Overflow overflowMethod = Overflow.ShrinkContent;

@@ -4,7 +4,8 @@ using UnityEngine;
 public class UIPanel : UIRect
 {
 	public int depth;
-	public Vector4 baseClipRegion = new Vector4(0f, 0f, 300f, 200f);
+	/// <summary>Some size before the code sets one, so a list view wired without it still has a view.</summary>
+	public Vector4 baseClipRegion = new Vector4(0f, 0f, 640f, 480f);
 	public Vector2 clipOffset;
 
 	public float width

@@ -6,18 +6,18 @@ public class UIProgressBar : UIWidgetContainer
 	public UIWidget foregroundWidget;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 
-	float mValue = 1f;
+	float mFill;
 
 	/// <summary>Kept within 0 to 1; a change runs onChange.</summary>
 	public float value
 	{
-		get { return mValue; }
+		get { return mFill; }
 		set
 		{
 			float v = value < 0f ? 0f : (value > 1f ? 1f : value);
-			if (v != mValue)
+			if (v != mFill)
 			{
-				mValue = v;
+				mFill = v;
 				EventDelegate.Execute(onChange);
 			}
 		}

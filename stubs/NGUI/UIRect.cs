@@ -20,7 +20,6 @@ public class UIRect : MonoBehaviour
 	{
 		OnEnable,
 		OnUpdate,
-		OnStart,
 	}
 
 	public AnchorPoint leftAnchor = new AnchorPoint();

@@ -6,12 +6,11 @@ public class UIRoot : MonoBehaviour
 	public enum Scaling
 	{
 		Flexible,
-		Constrained,
 		ConstrainedOnMobiles,
 	}
 
 	public Scaling scalingStyle = Scaling.Flexible;
-	public int manualHeight = 720;
-	public int minimumHeight = 320;
-	public int maximumHeight = 1536;
+	public int manualHeight;
+	public int minimumHeight;
+	public int maximumHeight;
 }

@@ -24,7 +24,7 @@ public class UITweener : MonoBehaviour
 	public float duration = 1f;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
-	float mFactor;
+	float mProgress;
 	float mDirection = 1f;
 
 	public void AddOnFinished(EventDelegate.Callback del)
@@ -47,8 +47,8 @@ public class UITweener : MonoBehaviour
 	/// <summary>Puts the value back to the end the tween starts from.</summary>
 	public void ResetToBeginning()
 	{
-		mFactor = mDirection > 0f ? 0f : 1f;
-		Sample(mFactor, false);
+		mProgress = mDirection > 0f ? 0f : 1f;
+		Sample(mProgress, false);
 	}
 
 	/// <summary>Starts the object's tween of this kind (added if missing) from the beginning.</summary>
@@ -60,7 +60,7 @@ public class UITweener : MonoBehaviour
 			tween = go.AddComponent<T>();
 		}
 		tween.duration = duration;
-		tween.mFactor = 0f;
+		tween.mProgress = 0f;
 		tween.mDirection = 1f;
 		tween.onFinished.Clear();
 		tween.enabled = true;
@@ -71,30 +71,30 @@ public class UITweener : MonoBehaviour
 	protected void Update()
 	{
 		float step = duration > 0f ? Time.deltaTime / duration : 1f;
-		mFactor += step * mDirection;
+		mProgress += step * mDirection;
 		if (style == Style.PingPong)
 		{
-			if (mFactor > 1f)
+			if (mProgress > 1f)
 			{
-				mFactor = 2f - mFactor;
+				mProgress = 2f - mProgress;
 				mDirection = -mDirection;
 			}
-			else if (mFactor < 0f)
+			else if (mProgress < 0f)
 			{
-				mFactor = -mFactor;
+				mProgress = -mProgress;
 				mDirection = -mDirection;
 			}
 		}
-		if (style == Style.Once && (mDirection > 0f ? mFactor >= 1f : mFactor <= 0f))
+		if (style == Style.Once && (mDirection > 0f ? mProgress >= 1f : mProgress <= 0f))
 		{
-			mFactor = mDirection > 0f ? 1f : 0f;
-			Sample(mFactor, true);
+			mProgress = mDirection > 0f ? 1f : 0f;
+			Sample(mProgress, true);
 			enabled = false;
 			EventDelegate.Execute(onFinished);
 		}
 		else
 		{
-			Sample(mFactor, false);
+			Sample(mProgress, false);
 		}
 	}
 

@@ -27,30 +27,5 @@ namespace UnityEngine
 		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
 		public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
 		public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-
-		public static bool operator ==(Color lhs, Color rhs)
-		{
-			return lhs.r == rhs.r && lhs.g == rhs.g && lhs.b == rhs.b && lhs.a == rhs.a;
-		}
-
-		public static bool operator !=(Color lhs, Color rhs)
-		{
-			return !(lhs == rhs);
-		}
-
-		public override bool Equals(object other)
-		{
-			return other is Color && this == (Color)other;
-		}
-
-		public override int GetHashCode()
-		{
-			return System.HashCode.Combine(r, g, b, a);
-		}
-
-		public override string ToString()
-		{
-			return "Color " + r + " " + g + " " + b + " alpha " + a;
-		}
 	}
 }

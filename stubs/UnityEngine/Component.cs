@@ -54,19 +54,9 @@ namespace UnityEngine
 			return m_gameObject.GetComponentsInChildren<T>();
 		}
 
-		public T[] GetComponentsInChildren<T>(bool includeInactive)
-		{
-			return m_gameObject.GetComponentsInChildren<T>(includeInactive);
-		}
-
 		public void SendMessage(string methodName)
 		{
 			m_gameObject.SendMessage(methodName, null);
-		}
-
-		public void SendMessage(string methodName, object value)
-		{
-			m_gameObject.SendMessage(methodName, value);
 		}
 
 		/// <summary>A copy of this component for the copy of its object (Instantiate).</summary>

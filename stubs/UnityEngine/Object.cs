@@ -47,11 +47,6 @@ namespace UnityEngine
 			return base.GetHashCode();
 		}
 
-		public override string ToString()
-		{
-			return name + " (" + GetType().FullName + ")";
-		}
-
 		public static Object Instantiate(Object original)
 		{
 			return Clone(original);

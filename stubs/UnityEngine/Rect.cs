@@ -27,10 +27,5 @@ namespace UnityEngine
 		{
 			return point.x >= x && point.y >= y && point.x < xMax && point.y < yMax;
 		}
-
-		public override string ToString()
-		{
-			return "Rect at " + x + ", " + y + " sized " + width + " by " + height;
-		}
 	}
 }

@@ -5,16 +5,7 @@ namespace UnityEngine
 {
 	public class TextAsset : Object
 	{
-		private readonly byte[] m_Bytes;
-
-		public TextAsset() : this("")
-		{
-		}
-
-		public TextAsset(string text)
-		{
-			m_Bytes = Encoding.UTF8.GetBytes(text);
-		}
+		private readonly byte[] m_Bytes = new byte[0];
 
 		public byte[] bytes { get { return m_Bytes; } }
 		public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }

@@ -7,7 +7,7 @@ namespace UnityEngine
 {
 	public class Texture2D : Texture
 	{
-		private Color[] m_Pixels;
+		private Color[] m_texels;
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
 		{
@@ -22,22 +22,22 @@ namespace UnityEngine
 		{
 			width = w;
 			height = h;
-			m_Pixels = new Color[w * h];
+			m_texels = new Color[w * h];
 		}
 
 		/// <summary>Pixels row by row from the bottom left, as the engine gives them.</summary>
 		public Color[] GetPixels()
 		{
-			return (Color[])m_Pixels.Clone();
+			return (Color[])m_texels.Clone();
 		}
 
 		public void SetPixels(Color[] colors)
 		{
-			if (colors.Length != m_Pixels.Length)
+			if (colors.Length != m_texels.Length)
 			{
-				throw new ArgumentException("Array size must be at least width*height");
+				throw new ArgumentException("SetPixels needs one colour for each pixel of the texture");
 			}
-			colors.CopyTo(m_Pixels, 0);
+			colors.CopyTo(m_texels, 0);
 		}
 
 		public void Apply()
@@ -98,7 +98,7 @@ namespace UnityEngine
 					z.WriteByte(0);
 					for (int x = 0; x < width; x++)
 					{
-						Color32 c = m_Pixels[y * width + x];
+						Color32 c = m_texels[y * width + x];
 						z.Write(new byte[] { c.r, c.g, c.b, c.a }, 0, 4);
 					}
 				}

@@ -3,9 +3,6 @@ namespace UnityEngine
 {
 	public enum TouchPhase
 	{
-		Began,
-		Moved,
-		Stationary,
 		Ended,
 		Canceled
 	}

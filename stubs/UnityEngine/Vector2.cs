@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-	public struct Vector2 : IEquatable<Vector2>
+	public struct Vector2
 	{
 		/// <summary>How far apart two vectors may be and still count as equal.</summary>
 		private const float Tolerance = 1e-5f;
@@ -22,7 +22,6 @@ namespace UnityEngine
 		public static Vector2 up { get { return new Vector2(0f, 1f); } }
 		public static Vector2 right { get { return new Vector2(1f, 0f); } }
 
-		public float sqrMagnitude { get { return x * x + y * y; } }
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
 
 		public static float Dot(Vector2 a, Vector2 b)
@@ -51,7 +50,6 @@ namespace UnityEngine
 		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
 		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-		public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
 		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
 
 		public static bool operator ==(Vector2 a, Vector2 b)
@@ -72,26 +70,6 @@ namespace UnityEngine
 		public static implicit operator Vector2(Vector3 v)
 		{
 			return new Vector2(v.x, v.y);
-		}
-
-		public bool Equals(Vector2 other)
-		{
-			return x.Equals(other.x) && y.Equals(other.y);
-		}
-
-		public override bool Equals(object other)
-		{
-			return other is Vector2 && Equals((Vector2)other);
-		}
-
-		public override int GetHashCode()
-		{
-			return HashCode.Combine(x, y);
-		}
-
-		public override string ToString()
-		{
-			return "(" + x + ", " + y + ")";
 		}
 	}
 }

@@ -7,7 +7,7 @@ namespace UnityEngine.Purchasing
 	public class ConfigurationBuilder
 	{
 		private readonly IPurchasingModule m_Module;
-		internal readonly List<ProductDefinition> m_Products = new List<ProductDefinition>();
+		internal readonly List<ProductDefinition> m_definitions = new List<ProductDefinition>();
 
 		private ConfigurationBuilder(IPurchasingModule module)
 		{
@@ -21,7 +21,7 @@ namespace UnityEngine.Purchasing
 
 		public ConfigurationBuilder AddProduct(string id, ProductType type)
 		{
-			m_Products.Add(new ProductDefinition(id, type));
+			m_definitions.Add(new ProductDefinition(id, type));
 			return this;
 		}
 

@@ -3,10 +3,6 @@ namespace UnityEngine.Purchasing
 {
 	public class PurchaseEventArgs
 	{
-		private PurchaseEventArgs()
-		{
-		}
-
 		public Product purchasedProduct { get; }
 	}
 }

@@ -8,7 +8,7 @@ namespace UnityEngine.Purchasing
 		/// <summary>Initializes at once with the configured products, which have no price.</summary>
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
-			StoreController controller = new StoreController(listener, builder.m_Products.ConvertAll(d => new Product(d)).ToArray());
+			StoreController controller = new StoreController(listener, builder.m_definitions.ConvertAll(d => new Product(d)).ToArray());
 			listener.OnInitialized(controller, controller);
 		}
 

@@ -3,7 +3,6 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode
 	{
-		Single,
-		Additive
+		Single
 	}
 }

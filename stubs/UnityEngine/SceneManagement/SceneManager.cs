@@ -13,22 +13,19 @@ namespace UnityEngine.SceneManagement
 
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
-		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+		public static void LoadScene(string sceneName)
 		{
-			if (mode == LoadSceneMode.Single)
+			foreach (GameObject go in GameObject.s_scene.ToArray())
 			{
-				foreach (GameObject go in GameObject.s_scene.ToArray())
+				if (go.transform.parent == null && !go.m_kept)
 				{
-					if (go.transform.parent == null && !go.m_kept)
-					{
-						Object.DestroyImmediate(go);
-					}
+					Object.DestroyImmediate(go);
 				}
 			}
 			GameObject root = new GameObject(sceneName);
 			root.m_placeholder = true;
 			Populate?.Invoke(sceneName, root);
-			sceneLoaded?.Invoke(new Scene(sceneName), mode);
+			sceneLoaded?.Invoke(new Scene(sceneName), LoadSceneMode.Single);
 		}
 	}
 }
