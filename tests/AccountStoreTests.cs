@@ -30,30 +30,37 @@ public class AccountStoreTests
 	public void AccountFieldShowsItsCheckState()
 	{
 		var field = new GameObject("e-mail");
-		var input = field.AddComponent<UIInput>();
-		var icon = new GameObject("Sprite");
-		icon.transform.parent = field.transform;
-		var sprite = icon.AddComponent<UISprite>();
-		var spinner = icon.AddComponent<Mineria.GUI.AutoRotate>();
-		var indicator = new InputStatusIndicator(input);
-		Assert.False(icon.activeSelf);
+		try
+		{
+			var input = field.AddComponent<UIInput>();
+			var icon = new GameObject("Sprite");
+			icon.transform.parent = field.transform;
+			var sprite = icon.AddComponent<UISprite>();
+			var spinner = icon.AddComponent<Mineria.GUI.AutoRotate>();
+			var indicator = new InputStatusIndicator(input);
+			Assert.False(icon.activeSelf);
 
-		indicator.SetState(InputStatusIndicator.IndicatorState.Verifying);
-		Assert.True(icon.activeSelf);
-		Assert.True(spinner.enabled);
-		indicator.SetState(InputStatusIndicator.IndicatorState.Error);
-		Assert.Equal("ErrorMark", sprite.spriteName);
-		Assert.False(spinner.enabled);
-		indicator.SetState(InputStatusIndicator.IndicatorState.Correct);
-		Assert.Equal("symbol_confirm", sprite.spriteName);
+			indicator.SetState(InputStatusIndicator.IndicatorState.Verifying);
+			Assert.True(icon.activeSelf);
+			Assert.True(spinner.enabled);
+			indicator.SetState(InputStatusIndicator.IndicatorState.Error);
+			Assert.Equal("ErrorMark", sprite.spriteName);
+			Assert.False(spinner.enabled);
+			indicator.SetState(InputStatusIndicator.IndicatorState.Correct);
+			Assert.Equal("symbol_confirm", sprite.spriteName);
 
-		int checks = 0;
-		indicator.AddListener(which => checks++);
-		field.GetEventListener().onSelect(field, true);
-		Assert.Equal(InputStatusIndicator.IndicatorState.Disabled, indicator.GetState());
-		Assert.Equal(0, checks);
-		field.GetEventListener().onSelect(field, false);
-		Assert.Equal(1, checks);
+			int checks = 0;
+			indicator.AddListener(which => checks++);
+			field.GetEventListener().onSelect(field, true);
+			Assert.Equal(InputStatusIndicator.IndicatorState.Disabled, indicator.GetState());
+			Assert.Equal(0, checks);
+			field.GetEventListener().onSelect(field, false);
+			Assert.Equal(1, checks);
+		}
+		finally
+		{
+			UnityEngine.Object.DestroyImmediate(field);
+		}
 	}
 
 	// J34: a quest is done at its target, and a quest already listed is not offered again.
@@ -178,21 +185,27 @@ public class AccountStoreTests
 		FieldInfo language = typeof(Mineria.GUI.LocalizationLanguage).GetField("s_language", BindingFlags.NonPublic | BindingFlags.Static);
 		object before = language.GetValue(null);
 		language.SetValue(null, "FR");
-		var first = new DateTime(2026, 3, 1);
-		var newest = new DateTime(2026, 3, 9);
-		var blog = new BlogInfo
+		try
 		{
-			entries = new[] { new RecordBundle { Name = "EN", Code = "https://news.invalid/en", Times = new[] { first, newest, first } } }
-		};
-		Assert.Equal("https://news.invalid/en", blog.Url);
-		Assert.Equal(newest, blog.LatestBlog);
-		Assert.Equal(string.Empty, new BlogInfo().Url);
-		Assert.Equal(DateTime.MinValue, new BlogInfo().LatestBlog);
+			var first = new DateTime(2026, 3, 1);
+			var newest = new DateTime(2026, 3, 9);
+			var blog = new BlogInfo
+			{
+				entries = new[] { new RecordBundle { Name = "EN", Code = "https://news.invalid/en", Times = new[] { first, newest, first } } }
+			};
+			Assert.Equal("https://news.invalid/en", blog.Url);
+			Assert.Equal(newest, blog.LatestBlog);
+			Assert.Equal(string.Empty, new BlogInfo().Url);
+			Assert.Equal(DateTime.MinValue, new BlogInfo().LatestBlog);
 
-		blog.entries = new[] { blog.entries[0], new RecordBundle { Name = "FR", Code = "https://news.invalid/fr", Times = new[] { first } } };
-		Assert.Equal("https://news.invalid/fr", blog.Url);
-		Assert.Equal(first, blog.LatestBlog);
-		language.SetValue(null, before);
+			blog.entries = new[] { blog.entries[0], new RecordBundle { Name = "FR", Code = "https://news.invalid/fr", Times = new[] { first } } };
+			Assert.Equal("https://news.invalid/fr", blog.Url);
+			Assert.Equal(first, blog.LatestBlog);
+		}
+		finally
+		{
+			language.SetValue(null, before);
+		}
 	}
 
 	// J40: the music and sound switches are kept across a restart: a start reads them from what
@@ -200,15 +213,21 @@ public class AccountStoreTests
 	[Fact]
 	public void AudioSwitchesPersist()
 	{
-		Mineria.Audio.AudioManager.EnableMusic = true;
-		PlayerPrefs.SetInt("MUSIC_PREF", 0);
-		Mineria.Audio.AudioManager.SyncAudioSetting();
-		Assert.False(Mineria.Audio.AudioManager.EnableMusic);
-		Mineria.Audio.AudioManager.EnableSound = false;
-		Assert.Equal(0, PlayerPrefs.GetInt("SOUND_PREF", 1));
-		PlayerPrefs.DeleteKey("MUSIC_PREF");
-		PlayerPrefs.DeleteKey("SOUND_PREF");
-		Mineria.Audio.AudioManager.SyncAudioSetting();
+		try
+		{
+			Mineria.Audio.AudioManager.EnableMusic = true;
+			PlayerPrefs.SetInt("MUSIC_PREF", 0);
+			Mineria.Audio.AudioManager.SyncAudioSetting();
+			Assert.False(Mineria.Audio.AudioManager.EnableMusic);
+			Mineria.Audio.AudioManager.EnableSound = false;
+			Assert.Equal(0, PlayerPrefs.GetInt("SOUND_PREF", 1));
+		}
+		finally
+		{
+			PlayerPrefs.DeleteKey("MUSIC_PREF");
+			PlayerPrefs.DeleteKey("SOUND_PREF");
+			Mineria.Audio.AudioManager.SyncAudioSetting();
+		}
 	}
 
 	// J41: a reminder rescheduled under the same id replaces the earlier one, and cancelling by
@@ -217,18 +236,24 @@ public class AccountStoreTests
 	public void LocalRemindersAreReplacedAndCancelledByGroup()
 	{
 		LocalNotifications.PendingNotifications.Clear();
-		var at = ServerClock.GetServerNow().AddHours(2);
-		LocalNotifications.Schedule("build1", "first", at);
-		LocalNotifications.Schedule("build1", "again", at.AddHours(1));
-		LocalNotifications.Schedule("build2", "other", at);
-		LocalNotifications.Schedule("army7", "march", at);
+		try
+		{
+			var at = ServerClock.GetServerNow().AddHours(2);
+			LocalNotifications.Schedule("build1", "first", at);
+			LocalNotifications.Schedule("build1", "again", at.AddHours(1));
+			LocalNotifications.Schedule("build2", "other", at);
+			LocalNotifications.Schedule("army7", "march", at);
 
-		Assert.Equal(3, LocalNotifications.PendingNotifications.Count);
-		Assert.Equal("again", LocalNotifications.PendingNotifications["build1"].message);
-		Assert.Equal(ServerClock.FromServerTime(at.AddHours(1)), LocalNotifications.PendingNotifications["build1"].fireDate);
+			Assert.Equal(3, LocalNotifications.PendingNotifications.Count);
+			Assert.Equal("again", LocalNotifications.PendingNotifications["build1"].message);
+			Assert.Equal(ServerClock.FromServerTime(at.AddHours(1)), LocalNotifications.PendingNotifications["build1"].fireDate);
 
-		LocalNotifications.CancelByPrefix("build");
-		Assert.Equal(new[] { "army7" }, new List<string>(LocalNotifications.PendingNotifications.Keys));
-		LocalNotifications.PendingNotifications.Clear();
+			LocalNotifications.CancelByPrefix("build");
+			Assert.Equal(new[] { "army7" }, new List<string>(LocalNotifications.PendingNotifications.Keys));
+		}
+		finally
+		{
+			LocalNotifications.PendingNotifications.Clear();
+		}
 	}
 }

@@ -32,22 +32,29 @@ public class CityTests
 	public void HudCardShowsNameLevelAndClampedPower()
 	{
 		var card = new GameObject("card");
-		var bar = card.AddComponent<UISlider>();
-		var name = new GameObject("NonameLabel").AddComponent<UILabel>();
-		name.transform.parent = card.transform;
-		var level = new GameObject("Text_MainResource").AddComponent<UILabel>();
-		level.transform.parent = card.transform;
+		try
+		{
+			var bar = card.AddComponent<UISlider>();
+			var name = new GameObject("NonameLabel").AddComponent<UILabel>();
+			name.transform.parent = card.transform;
+			var level = new GameObject("Text_MainResource").AddComponent<UILabel>();
+			level.transform.parent = card.transform;
 
-		CityPanel.UpdateCardView(card, "Lord", "12", 1.5f);
-		Assert.Equal("Lord", name.text);
-		Assert.Equal("12", level.text);
-		Assert.Equal(1f, bar.value);
+			CityPanel.UpdateCardView(card, "Lord", "12", 1.5f);
+			Assert.Equal("Lord", name.text);
+			Assert.Equal("12", level.text);
+			Assert.Equal(1f, bar.value);
 
-		// A null text or a negative power leaves that part as it was.
-		CityPanel.UpdateCardView(card, null, "13", -1f);
-		Assert.Equal("Lord", name.text);
-		Assert.Equal("13", level.text);
-		Assert.Equal(1f, bar.value);
+			// A null text or a negative power leaves that part as it was.
+			CityPanel.UpdateCardView(card, null, "13", -1f);
+			Assert.Equal("Lord", name.text);
+			Assert.Equal("13", level.text);
+			Assert.Equal(1f, bar.value);
+		}
+		finally
+		{
+			UnityEngine.Object.DestroyImmediate(card);
+		}
 	}
 
 	// J4: the city grid blocks a 6-cell band on every edge; the border grid adds a ring inside.

@@ -72,6 +72,8 @@ public class CoreTests
 		finally
 		{
 			AudioManager.EnableMusic = true;
+			PlayerPrefs.DeleteKey("MUSIC_PREF");
+			Object.DestroyImmediate(GameObject.Find("AudioManager"));
 			Object.DestroyImmediate(button);
 		}
 	}

@@ -41,85 +41,97 @@ public class GuiFrameworkTests
 	public void ListBindsTheRowsInViewAndRecyclesTheRest()
 	{
 		var go = new GameObject("list");
-		var view = go.AddComponent<VirtualizedListView>();
-		view.Panel = go.AddComponent<UIPanel>();
-		view.Panel.baseClipRegion = new Vector4(0, 0, 400, 600);
-		view.ScrollView = go.AddComponent<UIScrollView>();
-		view.ScrollView.movement = UIScrollView.Movement.Vertical;
-		var container = new GameObject("content");
-		container.transform.parent = go.transform;
-		view.Container = container.AddComponent<UIWidget>();
-		view.ItemHeight = 100;
-		var factory = new RowFactory();
-		view.Factory = factory;
-		var data = new ObservableList<object>();
-		for (int i = 0; i < 20; i++)
+		int rate = Application.targetFrameRate;
+		try
 		{
-			data.Add("item" + i);
+			var view = go.AddComponent<VirtualizedListView>();
+			view.Panel = go.AddComponent<UIPanel>();
+			view.Panel.baseClipRegion = new Vector4(0, 0, 400, 600);
+			view.ScrollView = go.AddComponent<UIScrollView>();
+			view.ScrollView.movement = UIScrollView.Movement.Vertical;
+			var container = new GameObject("content");
+			container.transform.parent = go.transform;
+			view.Container = container.AddComponent<UIWidget>();
+			view.ItemHeight = 100;
+			var factory = new RowFactory();
+			view.Factory = factory;
+			var data = new ObservableList<object>();
+			for (int i = 0; i < 20; i++)
+			{
+				data.Add("item" + i);
+			}
+			view.Data = data;
+			EngineLoop.Step(0.1f);
+
+			// A 600 high view at rest shows rows 0 to 3 (the last one rounded up) and the content
+			// is 20 rows high.
+			Assert.Equal(4, factory.Made.Count);
+			Assert.Equal(new object[] { "item0", "item1", "item2", "item3" }, factory.Made.ConvertAll(r => r.Data).ToArray());
+			Assert.Equal(2000, view.Container.height);
+			Assert.Equal(-250f, factory.Made[2].Item.transform.localPosition.y);
+			Assert.Equal(3, view.EndIndex);
+
+			// Scrolled by 500: rows 2 to 8 are in view; rows 0 and 1 are reused for new rows and
+			// only the missing ones are made.
+			view.Panel.clipOffset = new Vector2(0, -500);
+			EngineLoop.Step(0.1f);
+			var bound = new SortedSet<int>();
+			foreach (var row in factory.Made)
+			{
+				Assert.False(row.Disposed);
+				Assert.Equal("item" + row.Index, row.Data);
+				Assert.Equal(20, row.Total);
+				bound.Add(row.Index);
+			}
+			Assert.Equal(new[] { 2, 3, 4, 5, 6, 7, 8 }, bound);
+			Assert.Equal(7, factory.Made.Count);
+
+			// Back at the top, the rows not needed any more are disposed.
+			view.Panel.clipOffset = Vector2.zero;
+			EngineLoop.Step(0.1f);
+			Assert.Equal(3, factory.Made.FindAll(r => r.Disposed).Count);
 		}
-		view.Data = data;
-		EngineLoop.Step(0.1f);
-
-		// A 600 high view at rest shows rows 0 to 3 (the last one rounded up) and the content
-		// is 20 rows high.
-		Assert.Equal(4, factory.Made.Count);
-		Assert.Equal(new object[] { "item0", "item1", "item2", "item3" }, factory.Made.ConvertAll(r => r.Data).ToArray());
-		Assert.Equal(2000, view.Container.height);
-		Assert.Equal(-250f, factory.Made[2].Item.transform.localPosition.y);
-		Assert.Equal(3, view.EndIndex);
-
-		// Scrolled by 500: rows 2 to 8 are in view; rows 0 and 1 are reused for new rows and
-		// only the missing ones are made.
-		view.Panel.clipOffset = new Vector2(0, -500);
-		EngineLoop.Step(0.1f);
-		var bound = new SortedSet<int>();
-		foreach (var row in factory.Made)
+		finally
 		{
-			Assert.False(row.Disposed);
-			Assert.Equal("item" + row.Index, row.Data);
-			Assert.Equal(20, row.Total);
-			bound.Add(row.Index);
+			UnityEngine.Object.DestroyImmediate(go);
+			Application.targetFrameRate = rate;
 		}
-		Assert.Equal(new[] { 2, 3, 4, 5, 6, 7, 8 }, bound);
-		Assert.Equal(7, factory.Made.Count);
-
-		// Back at the top, the rows not needed any more are disposed.
-		view.Panel.clipOffset = Vector2.zero;
-		EngineLoop.Step(0.1f);
-		Assert.Equal(3, factory.Made.FindAll(r => r.Disposed).Count);
-		UnityEngine.Object.Destroy(go);
 	}
 
 	[Fact]
 	public void DialogsStackInFrontAndCloseFromTheFront()
 	{
-		// No scene runs here (an earlier engine test may have left one registered).
-		SceneManager.RegisterCurrent(null);
 		var root = new GameObject("root");
-		var closed = new List<UIDialog>();
-		var back = UIDialog.CreateDialog<ProbeDialog>(root, "Test/Probe", 7);
-		var front = UIDialog.CreateDialog<ProbeDialog>(root, "Test/Probe", 8);
-		back.OnDialogClosed += closed.Add;
-		front.OnDialogClosed += closed.Add;
+		try
+		{
+			var closed = new List<UIDialog>();
+			var back = UIDialog.CreateDialog<ProbeDialog>(root, "Test/Probe", 7);
+			var front = UIDialog.CreateDialog<ProbeDialog>(root, "Test/Probe", 8);
+			back.OnDialogClosed += closed.Add;
+			front.OnDialogClosed += closed.Add;
 
-		// Each dialog is initialized with its arguments, sits 2 in front of the last one and
-		// owns a band of ten panel depths.
-		Assert.Equal(7, back.Arg);
-		Assert.Equal(8, front.Arg);
-		Assert.Equal(back.DialogObject.transform.localPosition.z - 2, front.DialogObject.transform.localPosition.z);
-		Assert.Equal(back.DialogObject.GetComponent<UIPanel>().depth + 20, front.DialogObject.GetComponent<UIPanel>().depth);
+			// Each dialog is initialized with its arguments, sits 2 in front of the last one and
+			// owns a band of ten panel depths.
+			Assert.Equal(7, back.Arg);
+			Assert.Equal(8, front.Arg);
+			Assert.Equal(back.DialogObject.transform.localPosition.z - 2, front.DialogObject.transform.localPosition.z);
+			Assert.Equal(back.DialogObject.GetComponent<UIPanel>().depth + 20, front.DialogObject.GetComponent<UIPanel>().depth);
 
-		// Back closes the front dialog only; closing tells the listeners once.
-		Assert.True(UIDialog.HandleBackButton());
-		Assert.True(front.IsDisposed);
-		Assert.Null(front.DialogObject);
-		Assert.False(back.IsDisposed);
-		Assert.Equal(new UIDialog[] { front }, closed);
+			// Back closes the front dialog only; closing tells the listeners once.
+			Assert.True(UIDialog.HandleBackButton());
+			Assert.True(front.IsDisposed);
+			Assert.Null(front.DialogObject);
+			Assert.False(back.IsDisposed);
+			Assert.Equal(new UIDialog[] { front }, closed);
 
-		back.CloseDialog();
-		Assert.True(back.IsDisposed);
-		Assert.Equal(new UIDialog[] { front, back }, closed);
-		UnityEngine.Object.Destroy(root);
+			back.CloseDialog();
+			Assert.True(back.IsDisposed);
+			Assert.Equal(new UIDialog[] { front, back }, closed);
+		}
+		finally
+		{
+			UnityEngine.Object.DestroyImmediate(root);
+		}
 	}
 
 	[Fact]

@@ -52,6 +52,7 @@ public class JobTests
 	{
 		List<ManagedSocket.PendingRequest> sent = Connect();
 		DialogManager.Shutdown();
+		int rate = Application.targetFrameRate;
 		try
 		{
 			DateTime now = ServerClock.GetServerNow();
@@ -73,6 +74,7 @@ public class JobTests
 		{
 			DialogManager.Shutdown();
 			Reset();
+			Application.targetFrameRate = rate;
 		}
 	}
 

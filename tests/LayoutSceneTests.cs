@@ -21,6 +21,7 @@ public class LayoutSceneTests : IDisposable
 	readonly GameObject root = new GameObject("Layout");
 	readonly CityBase city = new CityBase();
 	readonly LayoutScene scene;
+	readonly int rate = Application.targetFrameRate;
 
 	public LayoutSceneTests()
 	{
@@ -57,6 +58,8 @@ public class LayoutSceneTests : IDisposable
 		UnityEngine.Object.DestroyImmediate(root);
 		typeof(Player).GetField("current", Any).SetValue(null, null);
 		typeof(FormationTable).GetField("_current", Any).SetValue(null, null);
+		Mineria.GUI.SceneManager.RegisterCurrent(null);
+		Application.targetFrameRate = rate;
 	}
 
 	static GameObject Path(GameObject parent, string path)

@@ -28,26 +28,31 @@ public class StartTests
 		currentPlayer.SetValue(null, player);
 		currentMap.SetValue(null, new WorldMap { kingdomContinents = new Continent[0] });
 		currentSettings.SetValue(null, settings);
+		int sleep = Screen.sleepTimeout;
+		int rate = Application.targetFrameRate;
+		var root = new GameObject("Home");
 		try
 		{
 			TouchGestureListener.IdleCallback = null;
-			var root = new GameObject("Home");
 			var scene = root.AddComponent<HomeScene>();
 			EngineLoop.Step(0.1f);
 
 			Assert.Same(scene, SceneManager.CurrentScene);
 			Assert.True(TouchGestureListener.ManualIdleDetection);
 			Assert.Equal(120f, TouchGestureListener.IdleThreshold);
-			Object.DestroyImmediate(root);
 		}
 		finally
 		{
+			Object.DestroyImmediate(root);
 			currentPlayer.SetValue(null, null);
 			currentMap.SetValue(null, null);
 			currentSettings.SetValue(null, null);
 			SceneManager.RegisterCurrent(null);
 			TouchGestureListener.IdleCallback = null;
 			TouchGestureListener.ManualIdleDetection = false;
+			Screen.sleepTimeout = sleep;
+			Application.targetFrameRate = rate;
+			Object.DestroyImmediate(GameObject.Find("AudioManager"));
 		}
 	}
 
@@ -61,6 +66,7 @@ public class StartTests
 		var build = new Dictionary<string, System.Type> { { "Layout", typeof(LayoutScene) }, { Constants.SCENE_NAME_DB_SPY, typeof(SpyScene) } };
 		UnityEngine.SceneManagement.SceneManager.InBuild = build.ContainsKey;
 		UnityEngine.SceneManagement.SceneManager.Populate = (name, root) => root.AddComponent(build[name]);
+		int rate = Application.targetFrameRate;
 		try
 		{
 			SceneManager.NavigateTo("Layout", "Move");
@@ -80,6 +86,7 @@ public class StartTests
 			UnityEngine.SceneManagement.SceneManager.InBuild = null;
 			UnityEngine.SceneManagement.SceneManager.Populate = null;
 			SceneManager.RegisterCurrent(null);
+			Application.targetFrameRate = rate;
 		}
 	}
 }

@@ -42,6 +42,13 @@ public class WorldMapTests
 		typeof(Player).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, player);
 	}
 
+	// Takes away the map and the player that Install and SignIn put in place.
+	private static void Reset()
+	{
+		typeof(WorldMap).GetField("_Current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(Player).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+	}
+
 	private static MapCellInfo Section(string continent, int x, int y, int owner, int homelandFlags = 0)
 	{
 		return new MapCellInfo { continentId = continent, sectionX = x, sectionY = y, ownerFaction = owner, contestingFaction = owner, homelandFlags = homelandFlags };
@@ -93,43 +100,57 @@ public class WorldMapTests
 		Continent kingdom = Kingdom("k1");
 		kingdom.GridX = 2;
 		kingdom.GridY = 1;
-		Install(kingdom);
-		Assert.Equal(20, kingdom.ContinentSectionWidth);
-		Assert.Equal((8L, 8L, 4L), (kingdom.GetTempleRect().X, kingdom.GetTempleRect().Y, kingdom.GetTempleRect().Width));
-		Assert.True(kingdom.IsInTemple(85, 85));
-		Assert.False(kingdom.IsInTemple(79, 85));
-		// Homeland corners by section: 0 top-left, 1 top-right, 2 bottom-right, 3 bottom-left.
-		Assert.Equal(new[] { 0, 1, 2, 3, -1 }, new[] { kingdom.GetZoneIndex(1, 1), kingdom.GetZoneIndex(18, 1), kingdom.GetZoneIndex(18, 18), kingdom.GetZoneIndex(1, 18), kingdom.GetZoneIndex(10, 10) });
-		Assert.True(kingdom.IsInHomelandZone(5, 5, 0));
-		Assert.True(kingdom.IsOutsideZone(5, 5, 1));
-		Assert.False(kingdom.IsOutsideZone(100, 100, 1));
-		// The temple comes first, then the citadels; any other section is an area of its own.
-		Assert.Equal(8L, kingdom.GetAreaAt(9, 9).X);
-		Assert.Equal((0L, 2L), (kingdom.GetAreaAt(0, 1).X, kingdom.GetAreaAt(0, 1).Width));
-		Assert.Equal((12L, 3L, 1L), (kingdom.GetAreaAt(12, 3).X, kingdom.GetAreaAt(12, 3).Y, kingdom.GetAreaAt(12, 3).Width));
-		// World positions put the continent at its grid place, 200 tiles a step.
-		UnityEngine.Vector2 world = kingdom.ToWorldPosition(new UnityEngine.Vector2(5, 7));
-		Assert.Equal((405f, 207f), (world.x, world.y));
-		Assert.Equal((5f, 7f), (kingdom.ToLocalPosition(world).x, kingdom.ToLocalPosition(world).y));
-		Assert.Equal((400L, 200L, 200L), (kingdom.BoundingBox.X, kingdom.BoundingBox.Y, kingdom.BoundingBox.Width));
+		try
+		{
+			Install(kingdom);
+			Assert.Equal(20, kingdom.ContinentSectionWidth);
+			Assert.Equal((8L, 8L, 4L), (kingdom.GetTempleRect().X, kingdom.GetTempleRect().Y, kingdom.GetTempleRect().Width));
+			Assert.True(kingdom.IsInTemple(85, 85));
+			Assert.False(kingdom.IsInTemple(79, 85));
+			// Homeland corners by section: 0 top-left, 1 top-right, 2 bottom-right, 3 bottom-left.
+			Assert.Equal(new[] { 0, 1, 2, 3, -1 }, new[] { kingdom.GetZoneIndex(1, 1), kingdom.GetZoneIndex(18, 1), kingdom.GetZoneIndex(18, 18), kingdom.GetZoneIndex(1, 18), kingdom.GetZoneIndex(10, 10) });
+			Assert.True(kingdom.IsInHomelandZone(5, 5, 0));
+			Assert.True(kingdom.IsOutsideZone(5, 5, 1));
+			Assert.False(kingdom.IsOutsideZone(100, 100, 1));
+			// The temple comes first, then the citadels; any other section is an area of its own.
+			Assert.Equal(8L, kingdom.GetAreaAt(9, 9).X);
+			Assert.Equal((0L, 2L), (kingdom.GetAreaAt(0, 1).X, kingdom.GetAreaAt(0, 1).Width));
+			Assert.Equal((12L, 3L, 1L), (kingdom.GetAreaAt(12, 3).X, kingdom.GetAreaAt(12, 3).Y, kingdom.GetAreaAt(12, 3).Width));
+			// World positions put the continent at its grid place, 200 tiles a step.
+			UnityEngine.Vector2 world = kingdom.ToWorldPosition(new UnityEngine.Vector2(5, 7));
+			Assert.Equal((405f, 207f), (world.x, world.y));
+			Assert.Equal((5f, 7f), (kingdom.ToLocalPosition(world).x, kingdom.ToLocalPosition(world).y));
+			Assert.Equal((400L, 200L, 200L), (kingdom.BoundingBox.X, kingdom.BoundingBox.Y, kingdom.BoundingBox.Width));
+		}
+		finally
+		{
+			Reset();
+		}
 	}
 
 	[Fact]
 	public void J15_CellInfoComesFromTheSectionUnderTheTile()
 	{
 		Continent kingdom = Kingdom("k1");
-		Install(kingdom);
-		ContinentMap2 grid = Grid("k1");
-		grid.sections[2][3] = Section("k1", 2, 3, 1);
-		kingdom.MapGrid = grid;
-		// Tile (25, 37) lies in section (2, 3) with sections 10 tiles wide.
-		MapCellInfo info = kingdom.MapGrid.GetSectionAt(25, 37);
-		Assert.Same(grid.sections[2][3], info);
-		Assert.Equal(1, info.OwnerFaction);
-		Assert.True(info.IsOwnedByFaction(1));
-		// While another faction contests the section, nobody owns it.
-		info.contestingFaction = 2;
-		Assert.Equal(-1, info.OwnerFaction);
+		try
+		{
+			Install(kingdom);
+			ContinentMap2 grid = Grid("k1");
+			grid.sections[2][3] = Section("k1", 2, 3, 1);
+			kingdom.MapGrid = grid;
+			// Tile (25, 37) lies in section (2, 3) with sections 10 tiles wide.
+			MapCellInfo info = kingdom.MapGrid.GetSectionAt(25, 37);
+			Assert.Same(grid.sections[2][3], info);
+			Assert.Equal(1, info.OwnerFaction);
+			Assert.True(info.IsOwnedByFaction(1));
+			// While another faction contests the section, nobody owns it.
+			info.contestingFaction = 2;
+			Assert.Equal(-1, info.OwnerFaction);
+		}
+		finally
+		{
+			Reset();
+		}
 	}
 
 	[Fact]
@@ -190,6 +211,8 @@ public class WorldMapTests
 			ResourceHelper.DestroyAndClear(ref map);
 			ContinentManager.Release();
 			UnityEngine.Object.DestroyImmediate(eye.gameObject);
+			UnityEngine.Object.DestroyImmediate(UnityEngine.GameObject.Find("Marks"));
+			Reset();
 		}
 	}
 
@@ -209,31 +232,38 @@ public class WorldMapTests
 	[Fact]
 	public void J18_ArmiesAreSortedIntoMarchesReturnsAndInvaders()
 	{
-		SignIn("p1");
-		var inbox = new ReportInbox();
-		Army attack = March("a1", "p1", Army.ARMY_STATE_ATTACK, 60);
-		var seen = new List<Army>();
-		inbox.RegisterArmyListener(seen.Add);
-		inbox.lbv(attack);
-		inbox.lbv(March("a2", "p1", Army.ARMY_STATE_RETURN, 20));
-		inbox.lbv(March("e1", "p9", Army.ARMY_STATE_ATTACK, 40, "p1"));
-		inbox.lbv(March("e2", "p9", Army.ARMY_STATE_DISMISSED, 0, "p1"));
-		inbox.lbv();
-		Assert.Equal(3, inbox.Armies.Count);
-		Assert.Equal(2, inbox.lbo.Count);
-		Assert.Equal("a2", inbox.RecallingList[0].ArmyID);
-		Assert.Equal("e1", Assert.Single(inbox.IncomingArmies).ArmyID);
-		Assert.Equal(1, inbox.InvadingArmies.Count);
-		Assert.True(inbox.InvadingArmies.TryGetValue("e1", out Army invader));
-		Assert.Same(attack, inbox.ArmyToAttack);
-		// A later copy of an army updates the one already listed.
-		inbox.lbv(March("a1", "p1", Army.ARMY_STATE_RETURN, 10));
-		inbox.lbv();
-		Assert.Equal(Army.ARMY_STATE_RETURN, attack.State);
-		Assert.Equal(2, inbox.RecallingList.Count);
-		Assert.Null(inbox.ArmyToAttack);
-		Assert.Equal(5, seen.Count);
-		Assert.Same(attack, seen[4]);
+		try
+		{
+			SignIn("p1");
+			var inbox = new ReportInbox();
+			Army attack = March("a1", "p1", Army.ARMY_STATE_ATTACK, 60);
+			var seen = new List<Army>();
+			inbox.RegisterArmyListener(seen.Add);
+			inbox.lbv(attack);
+			inbox.lbv(March("a2", "p1", Army.ARMY_STATE_RETURN, 20));
+			inbox.lbv(March("e1", "p9", Army.ARMY_STATE_ATTACK, 40, "p1"));
+			inbox.lbv(March("e2", "p9", Army.ARMY_STATE_DISMISSED, 0, "p1"));
+			inbox.lbv();
+			Assert.Equal(3, inbox.Armies.Count);
+			Assert.Equal(2, inbox.lbo.Count);
+			Assert.Equal("a2", inbox.RecallingList[0].ArmyID);
+			Assert.Equal("e1", Assert.Single(inbox.IncomingArmies).ArmyID);
+			Assert.Equal(1, inbox.InvadingArmies.Count);
+			Assert.True(inbox.InvadingArmies.TryGetValue("e1", out Army invader));
+			Assert.Same(attack, inbox.ArmyToAttack);
+			// A later copy of an army updates the one already listed.
+			inbox.lbv(March("a1", "p1", Army.ARMY_STATE_RETURN, 10));
+			inbox.lbv();
+			Assert.Equal(Army.ARMY_STATE_RETURN, attack.State);
+			Assert.Equal(2, inbox.RecallingList.Count);
+			Assert.Null(inbox.ArmyToAttack);
+			Assert.Equal(5, seen.Count);
+			Assert.Same(attack, seen[4]);
+		}
+		finally
+		{
+			Reset();
+		}
 	}
 
 	[Fact]
@@ -379,37 +409,51 @@ public class WorldMapTests
 		second.KingdomId = 7;
 		Continent arena = Kingdom("a1", 1);
 		arena.IsEnabled = false;
-		WorldMap map = Install(first, second, arena);
-		Assert.Same(second, map.FindContinent("k2"));
-		Assert.Null(map.FindContinent("k9"));
-		// The default is the last enabled continent in list order.
-		Assert.Same(second, map.Default);
-		Assert.Same(second, map.GetContinentByFactionId(7));
-		Assert.Equal((true, false, true), (first.IsKingdom, first.IsArena, arena.IsArena));
+		try
+		{
+			WorldMap map = Install(first, second, arena);
+			Assert.Same(second, map.FindContinent("k2"));
+			Assert.Null(map.FindContinent("k9"));
+			// The default is the last enabled continent in list order.
+			Assert.Same(second, map.Default);
+			Assert.Same(second, map.GetContinentByFactionId(7));
+			Assert.Equal((true, false, true), (first.IsKingdom, first.IsArena, arena.IsArena));
+		}
+		finally
+		{
+			Reset();
+		}
 	}
 
 	[Fact]
 	public void J25_GuildHomelandsWallsAndBorderFactionsOnTheGrid()
 	{
 		Continent kingdom = Kingdom("k1");
-		Install(kingdom);
-		ContinentMap2 grid = Grid("k1");
-		grid.sections[1][1].homelandFlags = 1;
-		grid.sections[1][2].homelandFlags = 1;
-		kingdom.MapGrid = grid;
-		// Borders are drawn where a claimed section meets one that is not, off the grid included.
-		Assert.True(grid.IsGuildHomelandAt(1, 2));
-		Assert.False(grid.IsGuildHomelandAt(2, 2));
-		Assert.False(grid.IsGuildHomelandAt(-1, 1));
-		Assert.False(grid.IsGuildHomelandAt(1, 4));
-		// Manors are looked up by tile.
-		Assert.True(grid.IsHomelandTile(15, 25));
-		Assert.False(grid.IsHomelandTile(25, 25));
-		Assert.Equal(new[] { 0, 1, 2, 3 }, new[] { grid.GetCornerFaction(0), grid.GetCornerFaction(1), grid.GetCornerFaction(2), grid.GetCornerFaction(3) });
-		// Walls are the tiles inside a faction border.
-		grid.FactionBorders = new[] { new Rectangle(0, 0, 30, 30), new Rectangle(170, 0, 30, 30) };
-		Assert.False(grid.IsOutsideFactionBorders(10, 10));
-		Assert.False(grid.IsOutsideFactionBorders(180, 5));
-		Assert.True(grid.IsOutsideFactionBorders(100, 100));
+		try
+		{
+			Install(kingdom);
+			ContinentMap2 grid = Grid("k1");
+			grid.sections[1][1].homelandFlags = 1;
+			grid.sections[1][2].homelandFlags = 1;
+			kingdom.MapGrid = grid;
+			// Borders are drawn where a claimed section meets one that is not, off the grid included.
+			Assert.True(grid.IsGuildHomelandAt(1, 2));
+			Assert.False(grid.IsGuildHomelandAt(2, 2));
+			Assert.False(grid.IsGuildHomelandAt(-1, 1));
+			Assert.False(grid.IsGuildHomelandAt(1, 4));
+			// Manors are looked up by tile.
+			Assert.True(grid.IsHomelandTile(15, 25));
+			Assert.False(grid.IsHomelandTile(25, 25));
+			Assert.Equal(new[] { 0, 1, 2, 3 }, new[] { grid.GetCornerFaction(0), grid.GetCornerFaction(1), grid.GetCornerFaction(2), grid.GetCornerFaction(3) });
+			// Walls are the tiles inside a faction border.
+			grid.FactionBorders = new[] { new Rectangle(0, 0, 30, 30), new Rectangle(170, 0, 30, 30) };
+			Assert.False(grid.IsOutsideFactionBorders(10, 10));
+			Assert.False(grid.IsOutsideFactionBorders(180, 5));
+			Assert.True(grid.IsOutsideFactionBorders(100, 100));
+		}
+		finally
+		{
+			Reset();
+		}
 	}
 }
