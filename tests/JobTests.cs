@@ -54,6 +54,7 @@ public class JobTests
 	{
 		List<ManagedSocket.PendingRequest> sent = Connect();
 		DialogManager.Shutdown();
+		int rate = Application.targetFrameRate;
 		try
 		{
 			DateTime now = ServerClock.GetServerNow();
@@ -75,6 +76,7 @@ public class JobTests
 		{
 			DialogManager.Shutdown();
 			Reset();
+			Application.targetFrameRate = rate;
 		}
 	}
 
@@ -98,6 +100,7 @@ public class JobTests
 		list.AddComponent<UIWidget>();
 		var view = list.AddComponent<VirtualizedListView>();
 		view.Panel = list.AddComponent<UIPanel>();
+		view.Panel.baseClipRegion = new Vector4(0f, 0f, 640f, 480f);
 		view.ScrollView = list.AddComponent<UIScrollView>();
 		GameObject content = new GameObject("Content");
 		content.transform.parent = list.transform;

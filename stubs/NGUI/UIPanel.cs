@@ -4,7 +4,7 @@ using UnityEngine;
 public class UIPanel : UIRect
 {
 	public int depth;
-	public Vector4 baseClipRegion = new Vector4(0f, 0f, 300f, 200f);
+	public Vector4 baseClipRegion;
 	public Vector2 clipOffset;
 
 	public float width
