@@ -235,7 +235,8 @@ public class AccountStoreTests
 	[Fact]
 	public void LocalRemindersAreReplacedAndCancelledByGroup()
 	{
-		LocalNotifications.PendingNotifications.Clear();
+		var saved = LocalNotifications.PendingNotifications;
+		LocalNotifications.PendingNotifications = new Dictionary<string, LocalNotificationData>();
 		try
 		{
 			var at = ServerClock.GetServerNow().AddHours(2);
@@ -253,7 +254,8 @@ public class AccountStoreTests
 		}
 		finally
 		{
-			LocalNotifications.PendingNotifications.Clear();
+			LocalNotifications.CancelByPrefix("");
+			LocalNotifications.PendingNotifications = saved;
 		}
 	}
 }

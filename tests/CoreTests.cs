@@ -56,6 +56,7 @@ public class CoreTests
 		indicator.AddComponent<UISprite>();
 		object dialog = RuntimeHelpers.GetUninitializedObject(typeof(AudioSettingsDialog));
 		MethodInfo toggle = typeof(AudioSettingsDialog).GetMethod("EnableMusicCallback", BindingFlags.NonPublic | BindingFlags.Instance);
+		bool enabled = AudioManager.EnableMusic;
 		try
 		{
 			AudioManager.EnableMusic = true;
@@ -71,7 +72,7 @@ public class CoreTests
 		}
 		finally
 		{
-			AudioManager.EnableMusic = true;
+			AudioManager.EnableMusic = enabled;
 			PlayerPrefs.DeleteKey("MUSIC_PREF");
 			Object.DestroyImmediate(GameObject.Find("AudioManager"));
 			Object.DestroyImmediate(button);

@@ -228,6 +228,7 @@ public class JobTests
 	{
 		var go = new GameObject("AdjustController");
 		List<object> actions = null;
+		int rate = Application.targetFrameRate;
 		try
 		{
 			var controller = go.AddComponent<AdjustController>();
@@ -241,6 +242,7 @@ public class JobTests
 		{
 			actions?.ForEach(UpdateManager.CancelInvoke);
 			UnityEngine.Object.DestroyImmediate(go);
+			Application.targetFrameRate = rate;
 		}
 	}
 }

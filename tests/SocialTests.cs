@@ -154,18 +154,25 @@ public class SocialTests
 		FieldInfo current = typeof(Player).GetField("current", BindingFlags.NonPublic | BindingFlags.Static);
 		var player = (Player)RuntimeHelpers.GetUninitializedObject(typeof(Player));
 		player.Id = "u1";
+		object saved = current.GetValue(null);
 		current.SetValue(null, player);
 		var login = new DateTime(2026, 1, 1);
 		var member = new GuildMember { continentId = "u1" };
 		typeof(GuildMember).GetField("_lastLogin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(member, login);
 		var guild = new Guild { Id = "g1" };
 		guild.MembersArray = new[] { member };
-		guild.Gifts = new[] {
-			new GiftOffer { Id = "other", Tags = new[] { "u2" }, CreatedAt = login },
-			new GiftOffer { Id = "mine", Tags = new[] { "u2", "u1" }, CreatedAt = login },
-			new GiftOffer { Id = "old", CreatedAt = login.AddHours(-1) },
-			new GiftOffer { Id = "all", CreatedAt = login.AddHours(1) } };
-		current.SetValue(null, null);
+		try
+		{
+			guild.Gifts = new[] {
+				new GiftOffer { Id = "other", Tags = new[] { "u2" }, CreatedAt = login },
+				new GiftOffer { Id = "mine", Tags = new[] { "u2", "u1" }, CreatedAt = login },
+				new GiftOffer { Id = "old", CreatedAt = login.AddHours(-1) },
+				new GiftOffer { Id = "all", CreatedAt = login.AddHours(1) } };
+		}
+		finally
+		{
+			current.SetValue(null, saved);
+		}
 		Assert.Equal(new[] { "mine", "all" }, Array.ConvertAll(guild.Gifts, g => g.Id));
 	}
 

@@ -257,12 +257,16 @@ public class WorldMapTests
 	[Fact]
 	public void SelectingATileWithNoKnownCellSelectsLandThere()
 	{
-		Install(Kingdom("k1"));
+		Continent kingdom = Kingdom("k1");
+		Install(kingdom);
 		try
 		{
 			ContinentManager.Instance.drq(new UnityEngine.Vector2(7f, 8f));
 			MapCell land = ContinentManager.Instance.SelectedMapCell;
 			Assert.Equal((MapCell.MAP_CELL_TYPE_LAND, MapCell.CreateMapCellID("k1", 7, 8)), (land.Type, land.MapCellID));
+			// The cell's own id leads back to its kingdom and its place on the map.
+			Assert.Same(kingdom, land.Continent);
+			Assert.Equal(new UnityEngine.Vector2(7f, 8f), land.MapLocation);
 		}
 		finally
 		{

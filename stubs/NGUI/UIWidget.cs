@@ -5,15 +5,9 @@ public class UIWidget : UIRect
 {
 	public enum Pivot
 	{
-		TopLeft,
-		Top,
-		TopRight,
 		Left,
 		Center,
 		Right,
-		BottomLeft,
-		Bottom,
-		BottomRight,
 	}
 
 	public enum AspectRatioSource
@@ -44,13 +38,9 @@ public class UIWidget : UIRect
 		set { color.a = value; }
 	}
 
-	/// <summary>Where the pivot lies in the rectangle: (0,0) bottom left to (1,1) top right.</summary>
+	/// <summary>Where the pivot lies in the rectangle, halfway up: x is 0 at the left, 1 at the right.</summary>
 	public Vector2 pivotOffset
 	{
-		get
-		{
-			int i = (int)pivot;
-			return new Vector2(i % 3 * 0.5f, 1f - i / 3 * 0.5f);
-		}
+		get { return new Vector2((int)pivot * 0.5f, 0.5f); }
 	}
 }

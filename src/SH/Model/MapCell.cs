@@ -751,10 +751,10 @@ namespace SH.Model {
 		}
 		
 		/// <summary>
-		/// Id format is "continent:x|y", for example "c1:10|20".
+		/// Id format is "continent-x|y", for example "c1-10|20".
 		/// </summary>
 		public static string CreateMapCellID( string continentID , int x , int y ) {
-			return String.Format( "{2}:{0}|{1}", x , y , continentID );
+			return String.Format( "{2}-{0}|{1}", x , y , continentID );
 		}
 		
 		public static MapPoint MapPointFromMapCellID( string mapCellID )
