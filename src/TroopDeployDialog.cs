@@ -566,6 +566,25 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		ContinentManager.Instance.drr(B, 11, 2, StringTable.igx(-474664022));
 	}
 
+	/// <summary>
+	/// A march reply, as in OnReinforceResponse: the route markers go; only on success is the army
+	/// shown and reported and do the gold and the sent troops, if any, leave the city.
+	/// </summary>
+	private static void ApplyMarchResponse(ArmyBattleResponse response, Vector2 routeStart, MapCell target, int gold, Troop[] troops, CityBase source)
+	{
+		TroopDeployDialog.HideRouteMarkers(routeStart, target.CenterMapLocation);
+		if (response.Error == null)
+		{
+			ContinentManager.Instance.drr(response.ArmyData);
+			Player.Current.Report.lbv(response.ArmyData);
+			Player.Current.MainCity.Gold -= gold;
+			for (int i = 0; troops != null && i < troops.Length; i++)
+			{
+				Troop.RemoveTroop(source.troops, troops[i], true);
+			}
+		}
+	}
+
 	private bool IsHero(Troop troop)
 	{
 		return Player.Current.GetTile(troop.Type, troop.Level).IsHero;
@@ -1161,13 +1180,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 		internal void byo(ArmyBattleResponse response, ManagedSocket socket)
 		{
-			TroopDeployDialog.HideRouteMarkers(this.routeStart, this.targetMapCell.CenterMapLocation);
-			if (response.Error == null)
-			{
-				ContinentManager.Instance.drr(response.ArmyData);
-				Player.Current.Report.lbv(response.ArmyData);
-				Player.Current.MainCity.Gold -= this.goldCost;
-			}
+			TroopDeployDialog.ApplyMarchResponse(response, this.routeStart, this.targetMapCell, this.goldCost, null, null);
 		}
 	}
 
@@ -1212,18 +1225,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 		internal void byy(ArmyBattleResponse response, ManagedSocket socket)
 		{
-			TroopDeployDialog.HideRouteMarkers(Player.Current.MainCity.MapLocation, this.targetCell.CenterMapLocation);
-			// As in OnReinforceResponse: gold and the sent troops leave the city only on success.
-			if (response.Error == null)
-			{
-				ContinentManager.Instance.drr(response.ArmyData);
-				Player.Current.Report.lbv(response.ArmyData);
-				Player.Current.MainCity.Gold -= this.goldCost;
-				for (int i = 0; i < this.troops.Length; i++)
-				{
-					Troop.RemoveTroop(this.garrison.troops, this.troops[i], true);
-				}
-			}
+			TroopDeployDialog.ApplyMarchResponse(response, Player.Current.MainCity.MapLocation, this.targetCell, this.goldCost, this.troops, this.garrison);
 		}
 	}
 
@@ -1235,13 +1237,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 		internal void bzb(ArmyBattleResponse response, ManagedSocket socket)
 		{
-			TroopDeployDialog.HideRouteMarkers(this.routeStart, this.owner.targetAttackable.CenterMapLocation);
-			if (response.Error == null)
-			{
-				ContinentManager.Instance.drr(response.ArmyData);
-				Player.Current.Report.lbv(response.ArmyData);
-				Player.Current.MainCity.Gold -= this.owner._requiredGold;
-			}
+			TroopDeployDialog.ApplyMarchResponse(response, this.routeStart, this.owner.targetAttackable, this.owner._requiredGold, null, null);
 		}
 	}
 
@@ -1253,13 +1249,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 		internal void bze(ArmyBattleResponse response, ManagedSocket socket)
 		{
-			TroopDeployDialog.HideRouteMarkers(this.routeStart, this.owner.targetAttackable.CenterMapLocation);
-			if (response.Error == null)
-			{
-				ContinentManager.Instance.drr(response.ArmyData);
-				Player.Current.Report.lbv(response.ArmyData);
-				Player.Current.MainCity.Gold -= this.owner._requiredGold;
-			}
+			TroopDeployDialog.ApplyMarchResponse(response, this.routeStart, this.owner.targetAttackable, this.owner._requiredGold, null, null);
 		}
 	}
 
@@ -1271,18 +1261,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 		internal void bzh(ArmyBattleResponse response, ManagedSocket socket)
 		{
-			TroopDeployDialog.HideRouteMarkers(Player.Current.MainCity.MapLocation, this.owner.targetAttackable.CenterMapLocation);
-			// As in OnReinforceResponse: gold and the sent troops leave the city only on success.
-			if (response.Error == null)
-			{
-				ContinentManager.Instance.drr(response.ArmyData);
-				Player.Current.Report.lbv(response.ArmyData);
-				Player.Current.MainCity.Gold -= this.owner._requiredGold;
-				for (int i = 0; i < this.troops.Length; i++)
-				{
-					Troop.RemoveTroop(this.owner.targetFriendly.troops, this.troops[i], true);
-				}
-			}
+			TroopDeployDialog.ApplyMarchResponse(response, Player.Current.MainCity.MapLocation, this.owner.targetAttackable, this.owner._requiredGold, this.troops, this.owner.targetFriendly);
 		}
 	}
 
@@ -1294,18 +1273,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 		internal void bzk(ArmyBattleResponse response, ManagedSocket socket)
 		{
-			TroopDeployDialog.HideRouteMarkers(Player.Current.MainCity.MapLocation, this.owner.targetAttackable.CenterMapLocation);
-			// As in OnReinforceResponse: gold and the sent troops leave the city only on success.
-			if (response.Error == null)
-			{
-				ContinentManager.Instance.drr(response.ArmyData);
-				Player.Current.Report.lbv(response.ArmyData);
-				Player.Current.MainCity.Gold -= this.owner._requiredGold;
-				for (int i = 0; i < this.troops.Length; i++)
-				{
-					Troop.RemoveTroop(this.owner.targetFriendly.troops, this.troops[i], true);
-				}
-			}
+			TroopDeployDialog.ApplyMarchResponse(response, Player.Current.MainCity.MapLocation, this.owner.targetAttackable, this.owner._requiredGold, this.troops, this.owner.targetFriendly);
 		}
 	}
 
@@ -1317,13 +1285,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 		internal void bzn(ArmyBattleResponse response, ManagedSocket socket)
 		{
-			TroopDeployDialog.HideRouteMarkers(this.routeStart, this.owner.targetAttackable.CenterMapLocation);
-			if (response.Error == null)
-			{
-				ContinentManager.Instance.drr(response.ArmyData);
-				Player.Current.Report.lbv(response.ArmyData);
-				Player.Current.MainCity.Gold -= this.owner._requiredGold;
-			}
+			TroopDeployDialog.ApplyMarchResponse(response, this.routeStart, this.owner.targetAttackable, this.owner._requiredGold, null, null);
 		}
 	}
 }
