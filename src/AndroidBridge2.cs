@@ -79,8 +79,10 @@ public sealed class AndroidBridge2 {
                             foreach (System.Collections.Generic.KeyValuePair<string, object> nestedEntry in nested) {
                                 nestedArgs[0] = new UnityEngine.AndroidJavaObject(StringTable.igx(-474613811), new object[]{nestedEntry.Key});
                                 nestedArgs[1] = null;
-                                // Nested values are not null-checked, so a null nested value
-                                // throws before anything is put.
+                                // A null nested value is skipped before its type is read.
+                                if (nestedEntry.Value == null) {
+                                    continue;
+                                }
                                 if (nestedEntry.Value.GetType().ToString() == StringTable.igx(-474613885)) {
                                     nestedArgs[1] = new UnityEngine.AndroidJavaObject(StringTable.igx(-474613811), new object[]{nestedEntry.Value});
                                 } else if (nestedEntry.Key == StringTable.igx(-474613636) && nestedEntry.Value.GetType().ToString() == StringTable.igx(-474613682)) {
@@ -127,8 +129,10 @@ public sealed class AndroidBridge2 {
             foreach (System.Collections.Generic.KeyValuePair<string, object> entry in values) {
                 putArgs[0] = new UnityEngine.AndroidJavaObject(StringTable.igx(-474613811), new object[]{entry.Key});
                 putArgs[1] = null;
-                // The value's type is read before any null check, so a null value throws
-                // NullReferenceException here.
+                // A null value is skipped before its type is read.
+                if (entry.Value == null) {
+                    continue;
+                }
                 if (entry.Value.GetType().ToString() == StringTable.igx(-474613885)) {
                     if (entry.Value != null && entry.Value.Equals(StringTable.igx(-474613804)) || entry.Value.Equals(StringTable.igx(-474613854))) {
                         string flag = entry.Value.Equals(StringTable.igx(-474613804)) ? StringTable.igx(-474614269) : StringTable.igx(-474614217);
