@@ -190,6 +190,7 @@ public static partial class AppEnvironment
       result = StringTable.Get(-474621313);
       break;
     case SystemLanguage.Chinese:
+    case SystemLanguage.ChineseSimplified:
       result = StringTable.Get(-474621501);
       break;
     case SystemLanguage.Czech:
