@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using Mineria.Data;
 using UnityEngine;
@@ -159,16 +160,16 @@ public static class GeometryUtil {
 
     /// <summary>
     /// Expects the form "(x,y,z)"; any other shape returns Vector3.zero, but a bad number inside
-    /// throws from float.Parse, which also follows the current culture.
+    /// throws from float.Parse, which reads numbers in the invariant culture.
     /// </summary>
     public static Vector3 ParseVector3(string aOrigin) {
         var result = Vector3.zero;
         if (!string.IsNullOrEmpty(aOrigin) && aOrigin.StartsWith("(") && aOrigin.EndsWith(")")) {
             string[] originArray = aOrigin.Substring(1, aOrigin.Length - 2).Split(',');
             if (null != originArray && originArray.Length == 3) {
-                result.x = float.Parse(originArray[0]);
-                result.y = float.Parse(originArray[1]);
-                result.z = float.Parse(originArray[2]);
+                result.x = float.Parse(originArray[0], CultureInfo.InvariantCulture);
+                result.y = float.Parse(originArray[1], CultureInfo.InvariantCulture);
+                result.z = float.Parse(originArray[2], CultureInfo.InvariantCulture);
             }
         }
         return result;
