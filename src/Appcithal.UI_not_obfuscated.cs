@@ -135,6 +135,9 @@ public sealed class ItemSlotView {
         if (null != this.valueLabel) {
             this.valueLabel.text = string.Empty;
         }
+        if (null != this.countLabel) {
+            this.countLabel.text = string.Empty;
+        }
 
         this.item = value;
 
