@@ -267,7 +267,7 @@ public sealed class ArmyView : ObservableEntity, IArmyUnit, IUpdatable, System.C
                 result = OwnerKind.Own;
             } else if (m_armyReference.IsOwnedByGuildMember(Player.Current)) {
                 result = OwnerKind.Ally;
-            } else if (m_armyReference.Lord.Faction != Player.Current.Faction) {
+            } else if (m_armyReference.Lord != null && m_armyReference.Lord.Faction != Player.Current.Faction) {
                 result = OwnerKind.Enemy;
             }
             return result;
