@@ -38,9 +38,9 @@ public sealed partial class ArrowPointer : UIControl
         switch(side)
         {
             case PointerSide.Undefine:
-                // With no side given, the arrow keeps its current facing: below 180 degrees it
+                // With no side given, the arrow keeps its current facing: at or above 180 degrees it
                 // goes to the right-forward corner, otherwise to the left-forward corner.
-                if(UIObject.transform.localRotation.eulerAngles.z < 180.0f)
+                if(UIObject.transform.localRotation.eulerAngles.z >= 180.0f)
                 {
                     // Tweens over 0.4 seconds rather than jumping into place.
                     TweenPosition.Begin(UIObject, 0.4f, new Vector3(rect.x + rect.width - 16.0f, rect.y + rect.height - 16.0f, 0.0f));

@@ -501,9 +501,9 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		switch (pointerCorner) {
 			case CornerSide.Auto:
 				// In Auto mode the pointer keeps whichever side it already leans toward: a
-				// rotation under 180 degrees goes top-right, otherwise top-left. This avoids a
+				// rotation at or above 180 degrees goes top-right, otherwise top-left. This avoids a
 				// jump across the frame.
-				if (pointer.transform.localRotation.eulerAngles.z < 180) {
+				if (pointer.transform.localRotation.eulerAngles.z >= 180) {
 					TweenPosition.Begin(pointer, 0.4f, new Vector3(a.x + a.width - 16, a.y + a.height - 16, 0));
 					TweenRotation.Begin(pointer, 0.4f, Quaternion.Euler(0, 0, -45));
 				} else {
