@@ -53,6 +53,7 @@ public sealed class AsyncPathSearch : DisposableObject, IMarchRequest, IAsyncRes
 		if (!_IsCompleted) {
 			if (_OpenList.Count > 0) {
 				var node = _OpenList.Delete();
+				node.Combine(Duration.Closed);
 				if (_Target.Contains(new Point { X = node.GetX(), Y = node.GetPriority() })) {
 					_IsCompleted = true;
 					_Path = _BuildPath(node);

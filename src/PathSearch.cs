@@ -109,6 +109,7 @@ public sealed class PathSearch : DisposableObject, IMarchRequest, IAsyncResult
             if(openList.Count > 0)
             {
                 var node = openList.Delete();
+                node.Combine(Duration.Closed);
 
                 // GetPriority is used as the node's Y coordinate throughout this class.
                 var position = new Point() { X = node.GetX(), Y = node.GetPriority() };
