@@ -167,7 +167,7 @@ public sealed partial class BuildingDialog2 : Mineria.GUI.UIDialog
     {
         // Events that arrive after disposal are ignored. Only the listed property names cause the
         // stats to be refreshed.
-        if (!base._isDisposed && new Mineria.Data.PropertyNameCollection(e).Contains(new object[]
+        if (!base._isDisposed && this._building != null && new Mineria.Data.PropertyNameCollection(e).Contains(new object[]
 		{
 			StringTable.Get(-474654664)
 		}))
