@@ -99,8 +99,8 @@ public sealed class BuildingDragController : DisposableObject
         if (IsEnabled())
         {
             // Dragging is only handled in normal state or layout mode. In other states all phases
-            // are ignored, Stop included.
-            if (bfsDirector.state == CityBase.CityState.Normal || bfsDirector.IsLayoutMode)
+            // are ignored, except Stop for a drag already in progress.
+            if (bfsDirector.state == CityBase.CityState.Normal || bfsDirector.IsLayoutMode || (phase == TouchGesturePhase.Stop && mIsDragging))
             {
                 switch (phase)
                 {
