@@ -167,6 +167,8 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 			{
 				// left
 				grid[y + 6, x + 6] = true;
+				// right
+				grid[grid.GetStartIndex() - y - 1 - 6, grid.GetEndIndex() - x - 1 - 6] = true;
 			}
 			for (int z = 0; z < grid.GetStartIndex(); z++)
 			{

@@ -73,6 +73,16 @@ public class CityTests
 		Assert.False(grid[10, 20] || grid[20, 20]);
 	}
 
+	// J4: the defense ring is marked on the right side as on the left.
+	[Fact]
+	public void DefenseRingCoversTheRightSide()
+	{
+		var grid = new BitGrid(40, 40);
+		CityBase.DefenseLayout(grid);
+		Assert.True(grid[30, 20] && grid[33, 20]);
+		Assert.False(grid[29, 20]);
+	}
+
 	// J5: a building's level data comes from the city's table; a missing building fails a requirement.
 	[Fact]
 	public void BuildRequirementsAndLevelTableLookups()
