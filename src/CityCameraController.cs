@@ -405,7 +405,7 @@ public sealed class CityCameraController : ObservableEntity, IZoomable, INotifyP
         // initiatize variables;
         onTouchCamPosition = cam.transform.localPosition;
         onTouchZoom = cam.orthographicSize;
-        controlState = GestureMode.Pinch;
+        controlState = GestureMode.Undecided;
         onStartDragOnePosition = startOne;
         onStartDragTwoPosition = startTwo;
 
@@ -459,7 +459,7 @@ public sealed class CityCameraController : ObservableEntity, IZoomable, INotifyP
     private void _HandlePinchTouchPhaseStop(Vector3 lastOne, Vector3 lastTwo)
     {
         // If still in drag mode, allow it to drift to stop.
-        if (controlState != GestureMode.Pinch)
+        if (controlState == GestureMode.Drag)
         {
             _HandleTouchPhaseStop((lastOne + lastTwo) / 2);
         }
