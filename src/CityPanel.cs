@@ -394,10 +394,9 @@ public sealed partial class CityPanel : DisposableObject, IUpdatable
 				m_FirstBuyerOfferAnimation.gameObject.SetActive( shouldAnimate );
 			}
 
-			if ( ( m_PromotionButtonSprite != null ) && ( m_GiftAnimation != null ) )
+			if ( ( m_PromotionButtonSprite != null ) && ( m_GiftAnimation != null ) && ( ShopOffers.Current != null ) )
 			{
-				// ShopOffers.Current is dereferenced without the null check used for the
-				// first-buyer button above.
+				// ShopOffers.Current is checked for null as for the first-buyer button above.
 				bool isNewSaleAvailable = ShopOffers.Current.IsNewSaleAvailable;
 				bool isNewGiftAvailable = ShopOffers.Current.IsNewGiftAvailable;
 				bool isNewFirstBuyerOfferAvailable = ShopOffers.Current.IsNewFirstBuyerOfferAvailable;
@@ -765,7 +764,10 @@ public sealed partial class CityPanel : DisposableObject, IUpdatable
 	{
 		m_GuilName.text = m_Player.Name;
 		m_Level.text = m_Player.Level.ToString();
-		m_Portrait.Prefab = m_Player.PortraitPrefab;
+		if ( m_Portrait != null )
+		{
+			m_Portrait.Prefab = m_Player.PortraitPrefab;
+		}
 
 		if ( m_LevelProgress != null )
 		{
