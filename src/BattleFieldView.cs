@@ -59,7 +59,7 @@ public sealed partial class BattleFieldView : DisposableObject, IUpdatable, IUni
 		m_Grid.SetMiddleAlpha(0.2f);
 		// Moves the grid slightly toward the camera and half a tile back on x and z so it lines up
 		// with tile centers.
-		m_Grid.GetHighlightObject().transform.localPosition += GameViewHelper.GetCameraForward() * 5f - new Vector3(ScreenGeometry.tileSize / 2f, 0f, ScreenGeometry.tileSize / 2f);
+		m_Grid.GetHighlightObject().transform.localPosition += -GameViewHelper.GetCameraForward() * 5f - new Vector3(ScreenGeometry.tileSize / 2f, 0f, ScreenGeometry.tileSize / 2f);
 		m_Grid.SetActive(true);
 
 		// The lock is lifted just long enough to switch to high FPS, then set again so other code

@@ -66,7 +66,7 @@ public sealed class CityScene : DisposableObject
         mWhiteList.SetMiddleAlpha(0.2f);
         // Moves the highlight 5 units toward the camera so it draws above the ground. It also
         // shifts it back half a tile on x and z to line up with tile edges.
-        mWhiteList.GetHighlightObject().transform.localPosition += GameViewHelper.GetCameraForward() * 5f - new Vector3(ScreenGeometry.tileSize / 2f, 0f, ScreenGeometry.tileSize / 2f);
+        mWhiteList.GetHighlightObject().transform.localPosition += -GameViewHelper.GetCameraForward() * 5f - new Vector3(ScreenGeometry.tileSize / 2f, 0f, ScreenGeometry.tileSize / 2f);
         GameViewHelper.SetCamera(sceneRootObject.GetChild<Camera>(StringTable.Get(-474627877)));
 
         // Create the remaining scene objects.

@@ -509,10 +509,10 @@ namespace SH.Scene {
 				this.gridHighlight.SetTileSize(ScreenGeometry.tileSize);
 				this.gridHighlight.SetMiddleAlpha(0.2f);
 				this.gridHighlight.SetActive(true);
-				// Moves the grid 5 units along the camera's forward axis so it draws in front of
+				// Moves the grid 5 units toward the camera so it draws in front of
 				// the terrain, and shifts it by half a tile so cell borders line up with tile
 				// edges.
-				this.gridHighlight.GetHighlightObject().transform.localPosition += Camera.main.transform.forward * 5f - new Vector3(ScreenGeometry.tileSize / 2f, 0f, ScreenGeometry.tileSize / 2f);
+				this.gridHighlight.GetHighlightObject().transform.localPosition += -Camera.main.transform.forward * 5f - new Vector3(ScreenGeometry.tileSize / 2f, 0f, ScreenGeometry.tileSize / 2f);
 				this.gridHighlight.SetGridData(this.cityObjects.GetCity().GridWithBorder);
 			}
 
