@@ -529,7 +529,7 @@ public sealed class ClientConstants : ObservableEntity, IUnitState, IArmyUnit, I
 							foreach (IUnitState unit in attackersOnField.Values)
 							{
 								ClientConstants logicUnit = unit as ClientConstants;
-								if (logicUnit != null)
+								if (logicUnit != null && logicUnit != this)
 								{
 									logicUnit._SetProperty("AliveUnitAmount", ref logicUnit._aliveUnitAmount, 0);
 									logicUnit._SetProperty("Health", ref logicUnit._health, Fix64.Zero);
