@@ -169,7 +169,7 @@ public sealed partial class ContinentMap : UIControl
 
     public int GetSectionRows()
     {
-        return (int)GetContinent().ContinentSectionWidth;
+        return (int)GetContinent().ContinentSectionHeight;
     }
 
     public float GetMapWidthPixels()
