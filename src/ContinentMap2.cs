@@ -147,19 +147,24 @@ public sealed class ContinentMap2
 		switch (corner)
 		{
 		case 0:
-			result = GetSection(0, 0).ownerFaction;
+			result = OwnerFactionOf(GetSection(0, 0));
 			break;
 		case 1:
-			result = GetSection(sections.Length - 1, 0).ownerFaction;
+			result = OwnerFactionOf(GetSection(sections.Length - 1, 0));
 			break;
 		case 3:
-			result = GetSection(0, sections[0].Length - 1).ownerFaction;
+			result = OwnerFactionOf(GetSection(0, sections[0].Length - 1));
 			break;
 		case 2:
-			result = GetSection(sections.Length - 1, sections[0].Length - 1).ownerFaction;
+			result = OwnerFactionOf(GetSection(sections.Length - 1, sections[0].Length - 1));
 			break;
 		}
 		return result;
+	}
+
+	private static int OwnerFactionOf(MapCellInfo cell)
+	{
+		return cell != null ? cell.ownerFaction : -1;
 	}
 
 	public bool IsOutsideFactionBorders(int x, int y)
