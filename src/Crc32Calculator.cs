@@ -152,13 +152,13 @@ public sealed class Crc32Calculator
 	}
 	static private byte ReverseByte(byte value)
 	{
-		// Multiplying by 0x20202 places three copies of the byte side by side. The mask and the
-		// final multiply by 0x01010101 gather the bits in reverse order into the top byte.
-		uint spread = unchecked((uint)(value * 0x00020202));
-		uint mask = 0x01044010;
-		uint low = spread & mask;
-		uint high = (spread << 2) & (mask << 1);
-		return unchecked((byte)((0x01010101u * (low + high)) >> 24));
+		// Multiplying by 0x0802 and 0x8020 spreads copies of the byte apart. The masks and the
+		// final multiply by 0x10101 gather the bits in reverse order into bits 16 to 23.
+		uint spread = value;
+		uint mask = 0x22110;
+		uint low = unchecked(spread * 0x0802u) & mask;
+		uint high = unchecked(spread * 0x8020u) & (mask << 2);
+		return unchecked((byte)((0x10101u * (low + high)) >> 16));
 	}
 	private void BuildTable()
 	{

@@ -93,4 +93,14 @@ public class HashTests
 		whole.AppendBuffer(data, 0, data.Length);
 		Assert.Equal(whole.GetHashValue(), head.GetHashValue());
 	}
+
+	[Fact]
+	public void Crc32InReversedModeIsTheMsbFirstCrc()
+	{
+		// Reversed mode runs the same polynomial high bit first, as CRC-32/BZIP2 does.
+		var crc = new Crc32Calculator(true);
+		byte[] data = Encoding.ASCII.GetBytes("123456789");
+		crc.AppendBuffer(data, 0, data.Length);
+		Assert.Equal(unchecked((int)0xFC891918), crc.GetHashValue());
+	}
 }
