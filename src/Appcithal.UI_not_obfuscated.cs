@@ -427,13 +427,14 @@ public sealed class EventStatCache {
             // Label replaces an earlier one.
             lock(this) {
                 if(null == savedStats) {
-                    savedStats = new Dictionary<string, RecordEntry>();
+                    var loaded = new Dictionary<string, RecordEntry>();
                     var g = AppEnvironment.LoadPersistent<RecordEntry[]>("ConquestBreachG");
                     if (g != null) {
                         for (int i = 0; i < g.Length; ++i) {
-                            savedStats[g[i].Label] = g[i];
+                            loaded[g[i].Label] = g[i];
                         }
                     }
+                    System.Threading.Volatile.Write(ref savedStats, loaded);
                 }
             }
         }

@@ -19,11 +19,12 @@ public sealed class DataCatalog
             {
                 if (this._lookup == null)
                 {
-                    this._lookup = new Dictionary<string, ItemInfo2>();
+                    var lookup = new Dictionary<string, ItemInfo2>();
                     for (int i = 0; i < this.Items.Length; ++i)
                     {
-                        this._lookup.Add(this.Items[i].key, this.Items[i]);
+                        lookup.Add(this.Items[i].key, this.Items[i]);
                     }
+                    System.Threading.Volatile.Write(ref this._lookup, lookup);
                 }
             }
         }

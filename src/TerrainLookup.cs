@@ -30,17 +30,18 @@ public sealed class TerrainLookup
             {
                 if (this.terrainsByType == null)
                 {
-                    this.terrainsByType = new Dictionary<byte, MapObject>();
+                    var terrainsByType = new Dictionary<byte, MapObject>();
                     for (int i = 0; i < this.Terrains.Length; i++)
                     {
                         for (int j = 0; j < this.Terrains[i].Length; j++)
                         {
                             if (this.Terrains[i][j].IsTerrain)
                             {
-                                this.terrainsByType.Add(this.Terrains[i][j].TerrainType, this.Terrains[i][j]);
+                                terrainsByType.Add(this.Terrains[i][j].TerrainType, this.Terrains[i][j]);
                             }
                         }
                     }
+                    System.Threading.Volatile.Write(ref this.terrainsByType, terrainsByType);
                 }
             }
         }

@@ -36,19 +36,20 @@ public sealed class TextTable
     public ArmyTag FindEntry(string kind)
     {
         {
-            // Double-checked lock that builds the index once. A duplicate Code makes
-            // Dictionary.Add throw, and the index is then left only partly built.
+            // Double-checked lock that builds the index once and publishes it only when filled. A
+            // duplicate Code makes Dictionary.Add throw, and the index is then left unset.
             if (_easyAccess == null)
             {
                 lock (this)
                 {
                     if (_easyAccess == null)
                     {
-                        _easyAccess = new Dictionary<string, ArmyTag>();
+                        var easyAccess = new Dictionary<string, ArmyTag>();
                         for (int i = 0; i < Entries.Length; ++i)
                         {
-                            _easyAccess.Add(Entries[i].Code, Entries[i]);
+                            easyAccess.Add(Entries[i].Code, Entries[i]);
                         }
+                        System.Threading.Volatile.Write(ref _easyAccess, easyAccess);
                     }
                 }
             }

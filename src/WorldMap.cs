@@ -389,13 +389,14 @@ public sealed class WorldMap
 			{
 				if (refMap == null)
 				{
-					refMap = new Dictionary<string, Continent>();
+					var continentsAt = new Dictionary<string, Continent>();
 					for (int i = 0; i < Continents.Length; ++i)
 					{
 						// Keyed by "gridX,gridY". Two continents sharing a grid cell make Add
 						// throw.
-						refMap.Add(string.Format("{0},{1}", Continents[i].GridX, Continents[i].GridY), Continents[i]);
+						continentsAt.Add(string.Format("{0},{1}", Continents[i].GridX, Continents[i].GridY), Continents[i]);
 					}
+					System.Threading.Volatile.Write(ref refMap, continentsAt);
 				}
 			}
 		}
