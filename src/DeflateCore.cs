@@ -365,7 +365,7 @@ internal sealed partial class DeflateCore : System.IO.Stream {
             Comment = ReadZeroTerminatedString();
         }
         if ((header[3] & 2) == 2) {
-            Read(OneByteBuffer, 0, 1);
+            InnerStream.Read(header, 0, 2);
         }
         return totalRead;
     }
