@@ -73,10 +73,13 @@ public sealed partial class DialogHost : UIDialog
 
         _confirmAnswerInput = new InputStatusIndicator(
             DialogObject.GetChild<UIInput>("OCID_INPUT_2"));
-        // The confirmation box starts hidden and only shows a state once the primary input
+        // The confirmation box starts hidden and only shows a state once either input
         // changes.
         _confirmAnswerInput.SetState(InputStatusIndicator.IndicatorState.Disabled);
         _confirmAnswerInput.AddListener((j) => UpdateLabelForInput());
+        // Re-run the match check when the player types in the confirmation box.
+        _confirmAnswerInput.GetInput().onChange.Add(
+            new EventDelegate(() => OnPrimaryInputChanged()));
 
         DialogObject.GetEventListener("OCID_BUTTON_SUBMIT").onClick =
             OnSubmitInputAttempt;
