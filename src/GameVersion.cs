@@ -52,6 +52,9 @@ public sealed class GameVersion : System.IComparable {
 	public int CompareTo(object other){
 		GameVersion version;
 		version=other as GameVersion;
+		if((object)version==null) {
+			return 1;
+		}
 		int count;
 		count=System.Math.Max(this.parts.Length, version.parts.Length);
 		int difference;
@@ -77,10 +80,10 @@ public sealed class GameVersion : System.IComparable {
 		return a.CompareTo(b)<0;
 	}
 	public static bool operator ==(GameVersion a, GameVersion b){
-		return a.CompareTo(b)==0;
+		return (object)a==null ? (object)b==null : a.CompareTo(b)==0;
 	}
 	public static bool operator !=(GameVersion a, GameVersion b){
-		return !(a.CompareTo(b)==0);
+		return !((object)a==null ? (object)b==null : a.CompareTo(b)==0);
 	}
 	public override bool Equals(object other){
 		return this.CompareTo(other)==0;
