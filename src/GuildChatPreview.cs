@@ -91,7 +91,7 @@ public sealed class GuildChatPreview : DisposableObject
 				MineriaExtensions.GetChild<UILabel>(previewButton, new object[]
 				{
 					"Label"
-				}).text = string.Format("GuildChatFormat", ChatMessage.GuildChat[0].Sender.NameWithShortCode, ChatMessage.GuildChat[0].Message);
+				}).text = string.Format(Localization.Get("GuildChatFormat"), ChatMessage.GuildChat[0].Sender.NameWithShortCode, ChatMessage.GuildChat[0].Message);
 				UISprite child = MineriaExtensions.GetChild<UISprite>(previewButton, new object[]
 				{
 					"MueseumBg/SheParing"
@@ -119,7 +119,7 @@ public sealed class GuildChatPreview : DisposableObject
 				MineriaExtensions.GetChild<UILabel>(previewButton, new object[]
 				{
 					"Label"
-				}).text = string.Format("PrettyText", Localization.Get("Guild"), Localization.Get("GuildChatEmpty"));
+				}).text = string.Format(Localization.Get("PrettyText"), Localization.Get("Guild"), Localization.Get("GuildChatEmpty"));
 			}
 		}
 		else
@@ -127,7 +127,7 @@ public sealed class GuildChatPreview : DisposableObject
 			MineriaExtensions.GetChild<UILabel>(previewButton, new object[]
 			{
 				"Label"
-			}).text = string.Format("PrettyText", Localization.Get("Guild"), Localization.Get("GuildChatDisablesText"));
+			}).text = string.Format(Localization.Get("PrettyText"), Localization.Get("Guild"), Localization.Get("GuildChatDisablesText"));
 		}
 	}
 
