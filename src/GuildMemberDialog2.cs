@@ -62,7 +62,7 @@ public sealed class GuildMemberDialog2 : AnchoredPopupDialog
 			new ButtonSpec{ObjectPath = "Button - Dialog - Flyout Alert Button Round Set - Right", OnPressed = _CheckForShortCodeClicked, OnFound = _PromoteButtonClicked},
 			new ButtonSpec{ObjectPath = "Button - Dialog - Flyout Alert Button - Full", OnPressed = _PublicProfileButtonClicked}
 		});
-		SetMessage(Localization.Get ("ErrorTitle"));
+		SetMessage(_Player.Name);
 		LayoutPopup(mainButtonRect, buttons, 16, 12, 20, 6, ArrowSide.Double);
 	}
 
@@ -86,7 +86,7 @@ public sealed class GuildMemberDialog2 : AnchoredPopupDialog
 		if(BaseResponse.SUCCESS(response))
 		{
 			if(BaseResponse.SUCCESS(response))
-				MessageDialog2.ShowMessage(string.Format(Localization.Get("YouHaveKicked"), _Player.Name));
+				MessageDialog2.ShowMessage(string.Format(Localization.Get("YouHavePromoted"), _Player.Name));
 		}
 	}
 
