@@ -164,8 +164,11 @@ public sealed class GuildMemberListControl : UIControl
 
                 // Marks the last row so far with rank 1 as the group's end. With no rank 5 or 4
                 // members this marks nothing from those ranks; if the list is still empty,
-                // indexing it throws.
-                data[data.Count - 1].rank = 1;
+                // nothing is marked.
+                if (data.Count > 0)
+                {
+                    data[data.Count - 1].rank = 1;
+                }
 
                 if (leaderList.ContainsKey(3))
                 {
