@@ -192,11 +192,11 @@ public sealed partial class GuildRosterPanel : UIControl {
 	/// Failed responses are ignored, so the loading icon stays visible.
 	/// </summary>
 	private void _OnStatsResponse(PlayerSyncResponse response, ManagedSocket socket) {
-		if (BaseResponse.SUCCESS(response)) _OnSuccess(response.TroopGroups);
+		if (BaseResponse.SUCCESS(response)) _OnSuccess(response.TroopGroups ?? new Guild[0]);
 	}
 
 	private void _OnPowerResponse(PlayerSyncResponse response, ManagedSocket socket) {
-		if (BaseResponse.SUCCESS(response)) _OnSuccess(response.TroopGroups);
+		if (BaseResponse.SUCCESS(response)) _OnSuccess(response.TroopGroups ?? new Guild[0]);
 	}
 
 } // class

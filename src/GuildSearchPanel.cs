@@ -180,9 +180,9 @@ public sealed class GuildSearchPanel : Mineria.GUI.UIControl
     {
 		if (guildListResponse != null && guildListResponse.Error == null)
 		{
-			// These handlers skip the disposed check, and a null TroopGroups would throw inside
-			// _HandleResponse.
-			_HandleResponse(guildListResponse.TroopGroups);
+			// These handlers skip the disposed check, and a null TroopGroups is passed on as an
+			// empty result.
+			_HandleResponse(guildListResponse.TroopGroups ?? new Guild[0]);
 		}
     }
 
@@ -190,7 +190,7 @@ public sealed class GuildSearchPanel : Mineria.GUI.UIControl
     {
 		if (guildListResponse != null && guildListResponse.Error == null)
 		{
-			_HandleResponse(guildListResponse.TroopGroups);
+			_HandleResponse(guildListResponse.TroopGroups ?? new Guild[0]);
 		}
     }
 }
