@@ -122,7 +122,7 @@ public sealed partial class InputStatusIndicator : DisposableObject
 				// show as text.
 				case LabelDisplayMode.Highlight:
 					this.nameInputBox.label.supportEncoding = true;
-					this.nameInputBox.label.text = "[" + nameInputBox.value + "][C]";
+					this.nameInputBox.label.text = "[" + ColorUtility.ToHtmlStringRGB (Color.red) + "]" + nameInputBox.value + "[-]";
 					break;
 				default:
 					break;
