@@ -162,6 +162,7 @@ public class ItemSlotControl : PrefabLabelControl, IUpdatable
 				buttonLabel.transform.localPosition = new Vector3(30f, 0f, 0f);
 				this.UIObject.GetChild(Local.Button, Local.Image).SetActive(true);
 			}
+			this.UIObject.GetChild(Local.Description).SetActive(true);
 			ItemEffect descriptionEffect = GetInfo().FindAttribute(12);
 			if (descriptionEffect != null)
 			{
@@ -187,6 +188,7 @@ public class ItemSlotControl : PrefabLabelControl, IUpdatable
 					this.UIObject.GetChild(Local.Description).SetActive(false);
 				}
 			}
+			this.UIObject.GetChild(Local.TimerPanel).SetActive(true);
 			ItemEffect timerEffect = GetInfo().FindAttribute(10);
 			if (timerEffect != null && timerEffect.Value > 0)
 			{
