@@ -82,8 +82,8 @@ internal static class JsonFormatter
 					if (quote.HasValue) {
                         b.Append(ch);
                     }else {
-                        // A colon outside a string is written out as a single space.
-                        b.Append(" ");
+                        // A colon outside a string is written out followed by a single space.
+                        b.Append(": ");
                     }
 					break;
 				default:

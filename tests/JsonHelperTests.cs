@@ -18,6 +18,6 @@ public class JsonHelperTests
 	{
 		string pretty = JsonHelper.GetInstance().ToIdentifier("{\"a\":[1,2],\"b\":\"x, {y}: \\\"z\\\"\"}");
 		string nl = Environment.NewLine;
-		Assert.Equal("{" + nl + "  \"a\" [" + nl + "    1," + nl + "    2" + nl + "  ]," + nl + "  \"b\" \"x, {y}: \\\"z\\\"\"" + nl + "}", pretty);
+		Assert.Equal("{" + nl + "  \"a\": [" + nl + "    1," + nl + "    2" + nl + "  ]," + nl + "  \"b\": \"x, {y}: \\\"z\\\"\"" + nl + "}", pretty);
 	}
 }
