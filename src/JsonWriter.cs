@@ -197,7 +197,6 @@ internal sealed class JsonWriter
 			_output.Append(StringTable.igx(-474698332));
 			WriteStringDictionary(map);
 		}
-		_currentDepth--;
 		_output.Append('}');
 		_currentDepth--;
 	}
@@ -255,6 +254,8 @@ internal sealed class JsonWriter
 
 		foreach (DictionaryEntry entry in dic)
 		{
+			if ((entry.Value == null || entry.Value is DBNull) && _params.canUpgrade == false)
+				continue;
 			if (pendingSeparator) _output.Append(',');
 
 			WritePair((string)entry.Key, entry.Value);
@@ -282,7 +283,10 @@ internal sealed class JsonWriter
 			_output.Append('{');
 			WritePair(StringTable.igx(-474698443), entry.Key);
 			_output.Append(',');
-			WritePair(StringTable.igx(-474612996), entry.Value);
+			// The value member is written even when null, since the reader looks up both members.
+			WriteStringFast(StringTable.igx(-474612996));
+			_output.Append(':');
+			WriteValue(entry.Value);
 			_output.Append('}');
 
 			pendingSeparator = true;
