@@ -45,6 +45,7 @@ public sealed class KingdomSectionControl : Mineria.GUI.UIControl
             if (_cacheInfo.CurrentSection != null && _cacheInfo.CurrentSection.ownerGuild != null)
             {
                 //- Show the other items.
+                UIObject.GetChild(StringTable.Get(-474641701)).SetActive(true);
                 UIObject.GetChild(StringTable.Get(-474639587)).SetActive(true);
                 UIObject.GetChild(StringTable.Get(-474641715)).SetActive(true);
 
