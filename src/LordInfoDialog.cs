@@ -128,6 +128,7 @@ public sealed partial class LordInfoPanel : UIControl
 			guildRank.text = Localization.Get(StringTable.igx(-474648539));
 			guildRank.color = new Color(GameViewHelper.GetLightGrayColor().r, GameViewHelper.GetLightGrayColor().g, GameViewHelper.GetLightGrayColor().b, 0.6f);
 			guildRank.transform.localPosition = new Vector3(228, 0, 0);
+			namepowerRibbon.GetChild(StringTable.igx(-474639587)).GetEventListener().onClick = null;
 		}
 	}
 
