@@ -76,7 +76,7 @@ public sealed class LevelTable
             {
                 result = this.Entries[classLevel][subLevel - 1];
             }
-            else
+            else if (this.Entries[classLevel] != null)
             {
                 result = this.Entries[classLevel][0];
             }
@@ -98,7 +98,7 @@ public sealed class LevelTable
     public int SumEntryValues(int classLevel, int subLevel)
     {
         int result = 0;
-        if (0 <= classLevel && classLevel < this.Entries.Length)
+        if (0 <= classLevel && classLevel < this.Entries.Length && this.Entries[classLevel] != null)
         {
             // Sums the first subLevel entries, or all of them if there are fewer; a subLevel of
             // zero or below gives 0.

@@ -262,4 +262,14 @@ public class CityTests
 			new IntPair { FirstValue = 0, SecondValue = 1 }, new IntPair { FirstValue = 1, SecondValue = 1 } }));
 		Assert.False(Talent.PrerequisiteMet(talents, new IntPair { FirstValue = 5, SecondValue = 0 }));
 	}
+
+	// A talent with no entries row reads as no entry, no count and no sum.
+	[Fact]
+	public void LevelTableRowWithoutEntries()
+	{
+		var table = new LevelTable { Entries = new BonusEntry[][] { null } };
+		Assert.Null(table.GetEntry(0, 1));
+		Assert.Equal(0, table.GetEntryCount(0));
+		Assert.Equal(0, table.SumEntryValues(0, 1));
+	}
 }
