@@ -289,6 +289,7 @@ public sealed partial class ManagedSocket : Mineria.Data.DisposableObject {
         if (target == _webSocket) {
             DebugLog.Append(StringTable.igx(-474623168), new object[] { Tag(), data.Code, data.Reason, data.WasClean });
             ClearAllMessages();
+            OnDisconnect();
         }
     }
 
