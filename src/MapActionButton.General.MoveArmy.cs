@@ -81,7 +81,7 @@ public sealed class SpeedUpItemAction : MapCellControl
 	{
 		dialog.ShowInfo();
 		// The army may have arrived while the picker was open, so its state is checked again.
-		if (GetSelectedCell().Army.IsMarching && GetSelectedCell().Army.IsReadyForSpeedUp)
+		if (GetSelectedCell().Army != null && GetSelectedCell().Army.IsMarching && GetSelectedCell().Army.IsReadyForSpeedUp)
 		{
 			if (Player.Current.CanAfford(selectedItem.Type, 1))
 			{
