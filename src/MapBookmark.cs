@@ -138,9 +138,9 @@ public sealed partial class MapBookmark : Mineria.Data.ObservableEntity
 	/// <param name="message">Message to be parsed</param>
 	public static string[] ExtractMatches(string message)
 	{
-		// Each match is a run of digits followed by at least one comma and one more digit. The
+		// Each match is a single run of digits. The
 		// number of matches chooses the branch in ParseEntry.
-		Regex wSearch = new Regex("[0-9]+(,[0-9])+");
+		Regex wSearch = new Regex("[0-9]+");
 		MatchCollection pMatchess = wSearch.Matches(message);
 		string[] wStringArray = new string[pMatchess.Count];
 		for (int i = 0; i < wStringArray.Length; i++)

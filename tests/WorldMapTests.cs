@@ -165,6 +165,24 @@ public class WorldMapTests
 		Assert.False(marks.marks[0].IsRead);
 	}
 
+	[Fact]
+	public void BookmarkLinkWithKingdomAndCoordinatesIsParsed()
+	{
+		Continent kingdom = Kingdom("k1");
+		kingdom.KingdomId = 7;
+		try
+		{
+			Install(kingdom);
+			MapBookmark mark = MapBookmark.ParseEntry("7,15,20", null);
+			Assert.NotNull(mark);
+			Assert.Equal(("k1", 15, 20), (mark.ContinentCode, mark.PosX, mark.PosY));
+		}
+		finally
+		{
+			Reset();
+		}
+	}
+
 	// Fires a gesture at the handlers registered with the listener, as its frame update does.
 	private static void Fire(string handlers, params object[] args)
 	{
