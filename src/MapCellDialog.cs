@@ -164,7 +164,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
                     amount += this.cell.Army.Gem;
                     break;
             }
-            float capacity = this.cell.Resource.Capacity / GameSettings2.Current.ZoomDefault;
+            float capacity = (this.cell.Resource != null) ? (this.cell.Resource.Capacity / GameSettings2.Current.ZoomDefault) : 0f;
             if (this.cell.Army.IsOwnedBy(Player.Current))
             {
                 if (this.cell.Type == 17)
@@ -608,7 +608,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         {
             box.GetChild<UILabel>(new object[] { "info4", "label_guild" }).text = Player.GetFactionName(capture.faction);
         }
-        if (this.cell.Continent.IsUnderGuildWar && this.cell.Continent.Details.IsElementResourceMode)
+        if (this.cell.Continent.IsUnderGuildWar && this.cell.Continent.Details.IsElementResourceMode && (this.cell.Section != null))
         {
             box.GetChild<UILocalize>(new object[] { "info4", "txt_Name" }).key = "Title_TempleOwner";
             box.GetChild<UISprite>(new object[] { "info4" }).spriteName = Player.GetFactionSymbol(this.cell.Section.contestingFaction);
@@ -694,7 +694,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         }
         box.GetChild<UISprite>(new object[] { "info4" }).spriteName = capture.lord.FactionSymbol;
         box.GetChild<UILabel>(new object[] { "info4", "label_guild" }).text = capture.lord.FactionName;
-        if (this.cell.Continent.IsUnderGuildWar && this.cell.Continent.Details.IsElementResourceMode)
+        if (this.cell.Continent.IsUnderGuildWar && this.cell.Continent.Details.IsElementResourceMode && (this.cell.Section != null))
         {
             box.GetChild<UILocalize>(new object[] { "info4", "txt_Name" }).key = "Title_TempleOwner";
             box.GetChild<UISprite>(new object[] { "info4" }).spriteName = Player.GetFactionSymbol(this.cell.Section.contestingFaction);
