@@ -456,8 +456,8 @@ public sealed partial class MapCellView
             SetObjPosition(_shine, GameViewHelper.GetCameraForward() * -0.2f * (1 + (_view.Info.Dimension / 4)));
             SetObjPosition(_spyObj, GameViewHelper.GetCameraForward() * -0.2f * (1 + (_view.Info.Dimension / 4)));
 
-            // This branch reads _view.Lord without a null check, unlike the prefab switch above.
-            if (_view.Type == CellTypeCity)
+            // This branch reads _view.Lord, so like the prefab switch above it runs only when a lord is set.
+            if (_view.Type == CellTypeCity && _view.Lord != null)
             {
                 // The medal label is positioned while still under _parent, then reparented to the
                 // cell object and nudged toward the camera and up.
@@ -853,7 +853,7 @@ public sealed partial class MapCellView
             if (_view.Continent.IsUnderGuildWar)
             {
                 MarkerPrefabHost _myFlag2 = null;
-                if (_view.Lord != null)
+                if (_view.Lord != null && _view.Lord.GuildInfo != null)
                 {
                     _myFlag2 = new MarkerPrefabHost(objTempleIcon.transform);
                     _myFlag2.SetStyle(Emblem.FromPacked(_view.Lord.GuildInfo.CoA));
@@ -1069,6 +1069,7 @@ public sealed partial class MapCellView
     {
         // The trail tracks ContinentManager so it can follow changes to the view rect. The handler
         // is removed on dispose.
+        ContinentManager.Instance.PropertyChanged -= ViewDataChanged;
         ContinentManager.Instance.PropertyChanged += ViewDataChanged;
         _array = _gameObject.GetComponent<MarchDirection>();
         if (_array != null && _view.Army != null)
