@@ -113,7 +113,7 @@ public sealed partial class DialogHost : UIDialog
     {
         // An empty or null value counts as 0; the count is measured against the primary box's
         // characterLimit, e.g. "abc" with limit 12 gives 3 and 12.
-        _charLimitLabel.text = string.Format("AlphaNameInput_Label_Format",
+        _charLimitLabel.text = string.Format(Localization.Get("AlphaNameInput_Label_Format"),
             string.IsNullOrEmpty(_shortAnswerInput.GetInput().value) ? 0 : _shortAnswerInput.GetInput().value.Length, _shortAnswerInput.GetInput().characterLimit);
     }
 

@@ -130,7 +130,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
             }
             else
             {
-                this.harvestLabel.text = string.Format("Text_HarvestAvi", amount);
+                this.harvestLabel.text = string.Format(Localization.Get("Text_HarvestAvi"), amount);
                 this.harvestSlider.value = ((float) amount) / ((float) Math.Max(1L, this.cell.Resource.HarvestCapacity));
             }
             float secondsLeft = 0f;
@@ -142,7 +142,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         }
         if (this.amountLabel != null)
         {
-            this.amountLabel.text = string.Format("Text_HarvestAvi", (this.cell.Resource != null) ? (this.cell.Resource.Inventory - amount) : 0L);
+            this.amountLabel.text = string.Format(Localization.Get("Text_HarvestAvi"), (this.cell.Resource != null) ? (this.cell.Resource.Inventory - amount) : 0L);
         }
         if ((this.loadLabel != null) && (this.loadSlider != null) && (this.cell.Army != null))
         {
@@ -182,7 +182,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
             }
             capacity = Math.Max(1f, capacity);
             this.loadSlider.value = amount / capacity;
-            this.loadLabel.text = this.cell.Army.IsOwnedBy(Player.Current) ? string.Format("Text_HarvestAvi", amount) : string.Empty;
+            this.loadLabel.text = this.cell.Army.IsOwnedBy(Player.Current) ? string.Format(Localization.Get("Text_HarvestAvi"), amount) : string.Empty;
         }
     }
 
@@ -329,7 +329,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         if ((continent.CurrentSection != null) && (continent.CurrentSection.OwnerFaction != -1) && (continent.CurrentSection.OwnerFaction == continent.CurrentSection.ownerFaction) && (continent.CurrentSection.ownerGuild != null) && !string.IsNullOrEmpty(continent.CurrentSection.ownerName))
         {
             box.GetChild(new object[] { "guild_tag" }).SetActive(false);
-            box.GetChild<UILabel>(new object[] { "owner_title", "occupant_name", "label_name" }).text = string.Format("ValueXSSSS", continent.CurrentSection.ownerGuild.GuildShortCode, continent.CurrentSection.ownerName);
+            box.GetChild<UILabel>(new object[] { "owner_title", "occupant_name", "label_name" }).text = string.Format(Localization.Get("ValueXSSSS"), continent.CurrentSection.ownerGuild.GuildShortCode, continent.CurrentSection.ownerName);
             box.GetChild<UISprite>(new object[] { "icon_faction" }).spriteName = Player.GetFactionSymbol(continent.CurrentSection.OwnerFaction);
             box.GetChild<UILabel>(new object[] { "icon_faction", "label_guild" }).text = Player.GetFactionName(continent.CurrentSection.OwnerFaction);
             UILabel guildLabel = box.GetChild<UILabel>(new object[] { "coa", "label_guild" });
@@ -570,9 +570,9 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
     private UIWidget CreateLootBox()
     {
         GameObject box = ResourceHelper.AddResourceChild("NGUI/UIBoxLoot", this.panel.gameObject);
-        box.GetChild<UILabel>(new object[] { "amount_2", "label" }).text = string.Format("Text_HarvestAvi", (this.cell.Loot != null) ? this.cell.Loot.Crystal : 0L);
-        box.GetChild<UILabel>(new object[] { "amount_3", "label" }).text = string.Format("Text_HarvestAvi", (this.cell.Loot != null) ? this.cell.Loot.Mithril : 0L);
-        box.GetChild<UILabel>(new object[] { "amount_1", "label" }).text = string.Format("Text_HarvestAvi", (this.cell.Loot != null) ? this.cell.Loot.Gold : 0L);
+        box.GetChild<UILabel>(new object[] { "amount_2", "label" }).text = string.Format(Localization.Get("Text_HarvestAvi"), (this.cell.Loot != null) ? this.cell.Loot.Crystal : 0L);
+        box.GetChild<UILabel>(new object[] { "amount_3", "label" }).text = string.Format(Localization.Get("Text_HarvestAvi"), (this.cell.Loot != null) ? this.cell.Loot.Mithril : 0L);
+        box.GetChild<UILabel>(new object[] { "amount_1", "label" }).text = string.Format(Localization.Get("Text_HarvestAvi"), (this.cell.Loot != null) ? this.cell.Loot.Gold : 0L);
         return box.GetComponent<UIWidget>();
     }
 
@@ -584,10 +584,10 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         box.GetChild<UILabel>(new object[] { "info2", "label_guild" }).text = this.cell.Coords;
         capture.faction = this.cell.OwnerFaction;
         box.GetChild<UISprite>(new object[] { "info3" }).spriteName = Player.GetFactionBanner(capture.faction);
-        box.GetChild<UILabel>(new object[] { "info3", "label_guild" }).text = string.Format("ValueX", this.cell.Zone);
+        box.GetChild<UILabel>(new object[] { "info3", "label_guild" }).text = string.Format(Localization.Get("ValueX"), this.cell.Zone);
         if (this.cell.Continent.IsUnderGuildWar && (this.cell.Section != null))
         {
-            box.GetChild<UILabel>(new object[] { "info3", "label_guild" }).text += string.Format("valueX", Localization.Format("ValueX_LayerofSector", new object[] { this.cell.Section.Layer - 1 }));
+            box.GetChild<UILabel>(new object[] { "info3", "label_guild" }).text += string.Format(Localization.Get("valueX"), Localization.Format("ValueX_LayerofSector", new object[] { this.cell.Section.Layer - 1 }));
         }
         box.GetChild<UISprite>(new object[] { "info4" }).spriteName = Player.GetFactionSymbol(capture.faction);
         if (this.cell.Continent.IsUnderGuildWar)
@@ -602,7 +602,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         }
         if (this.cell.IsInsideHomeland && (capture.faction == Player.Current.Faction))
         {
-            box.GetChild<UILabel>(new object[] { "info4", "label_guild" }).text = string.Format("txt_PlayerNameFactionR", Player.GetFactionName(capture.faction), Localization.Get("Text_FactionHomeland"));
+            box.GetChild<UILabel>(new object[] { "info4", "label_guild" }).text = string.Format(Localization.Get("txt_PlayerNameFactionR"), Player.GetFactionName(capture.faction), Localization.Get("Text_FactionHomeland"));
         }
         else
         {
@@ -648,10 +648,10 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         this.FillLordTile(box, this.cell.Lord);
         int faction = this.cell.OwnerFaction;
         box.GetChild<UISprite>(new object[] { "info3" }).spriteName = Player.GetFactionBanner(faction);
-        box.GetChild<UILabel>(new object[] { "info3", "label_guild" }).text = string.Format("ValueX", this.cell.Zone);
+        box.GetChild<UILabel>(new object[] { "info3", "label_guild" }).text = string.Format(Localization.Get("ValueX"), this.cell.Zone);
         if (this.cell.Continent.IsUnderGuildWar && (this.cell.Section != null))
         {
-            box.GetChild<UILabel>(new object[] { "info3", "label_guild" }).text += string.Format("valueX", Localization.Format("ValueX_LayerofSector", new object[] { this.cell.Section.Layer - 1 }));
+            box.GetChild<UILabel>(new object[] { "info3", "label_guild" }).text += string.Format(Localization.Get("valueX"), Localization.Format("ValueX_LayerofSector", new object[] { this.cell.Section.Layer - 1 }));
         }
         return box.GetComponent<UIWidget>();
     }

@@ -161,14 +161,14 @@ public sealed class MarchTargetControl : UIControl
         if (mSourceKingdom != null)
         {
             this.UIObject.GetChild<UILabel>("Label_Name").text = mSourceKingdom.DisplayName;
-            this.UIObject.GetChild<UILabel>("Label_TroopCount").text = String.Format("UNITS_UNITS_N", mSourceKingdom.TotalTroopCount);
+            this.UIObject.GetChild<UILabel>("Label_TroopCount").text = String.Format(Localization.Get("UNITS_UNITS_N"), mSourceKingdom.TotalTroopCount);
         } 
         else
         {
             // This branch assumes mSourceArmy is non-null, so a control with neither source set
             // fails here.
             this.UIObject.GetChild<UILabel>("Label_Name").text = mSourceArmy.Name;
-            this.UIObject.GetChild<UILabel>("Label_TroopCount").text = String.Format("UNITS_UNITS_N", mSourceArmy.TotalUnitCount);
+            this.UIObject.GetChild<UILabel>("Label_TroopCount").text = String.Format(Localization.Get("UNITS_UNITS_N"), mSourceArmy.TotalUnitCount);
             this.UIObject.GetComponent<UIPrefabLoader>().Prefab = mSourceArmy.ArmyIcon;
 
             UISprite backgroundSprite = this.UIObject.GetComponent<UISprite>();

@@ -272,8 +272,8 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 				(this.resultLabel as UnityEngine.Component).gameObject.SetActive(false);
 				this.statsRoot.SetActive(false);
 				(this.alertLabel as UnityEngine.Component).gameObject.SetActive(true);
-				// The key is used as the format string itself, not looked up through Localization.
-				this.alertLabel.text=string.Format("SL_CHAT_NOTIFICATION_UNDER_ATTACK_AT_COORDS_FORMAT", message.Sender.Cell.Coords);
+				// The key is looked up through Localization and used as the format string.
+				this.alertLabel.text=string.Format(Localization.Get("SL_CHAT_NOTIFICATION_UNDER_ATTACK_AT_COORDS_FORMAT"), message.Sender.Cell.Coords);
 				// The row shows the attacker's layout or the defender's layout depending on this
 				// check against the current player.
 				if(message.Sender.IsPlayerDefender(Player.Current)) {
