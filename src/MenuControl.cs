@@ -59,7 +59,7 @@ public sealed class MenuControl : Mineria.GUI.UIControl {
     public float Rotation() {
         // The angle is stored negated, so Rotation returns the value given to SetRotation,
         // measured clockwise.
-        return -UIObject.transform.localRotation.eulerAngles.z;
+        return Mathf.Repeat(-UIObject.transform.localRotation.eulerAngles.z, 360f);
     }
 
     public void SetRotation(float angle) {

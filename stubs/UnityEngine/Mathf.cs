@@ -38,6 +38,12 @@ namespace UnityEngine
 			return value < 0f ? 0f : (value > 1f ? 1f : value);
 		}
 
+		/// <summary>Wraps t into 0 (inclusive) to length (exclusive).</summary>
+		public static float Repeat(float t, float length)
+		{
+			return Clamp(t - Floor(t / length) * length, 0f, length);
+		}
+
 		public static float Lerp(float a, float b, float t)
 		{
 			return a + (b - a) * Clamp01(t);
