@@ -496,7 +496,7 @@ public sealed partial class MenuModel : Mineria.Data.ObservableEntity
                 _screenPosition,
                 UICamera.mainCamera.WorldToScreenPoint(menu.UIObject.transform.position));
 
-            if (lMenuIconDistance < 80.0f * uiScale)
+            if (isExpanded && lMenuIconDistance < 80.0f * uiScale)
             {
                 Mineria.Audio.AudioManager.PlaySound(StringTable.GetString(-474652078));
                 itemSelectedEvent.Invoke(menu.Category());
