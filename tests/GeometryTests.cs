@@ -20,6 +20,15 @@ public class GeometryTests
 	}
 
 	[Fact]
+	public void RectangleContainsItselfAndInnerRectanglesOnly()
+	{
+		var box = new Rectangle(0, 0, 10, 10);
+		Assert.True(box.Contains(new Rectangle(0, 0, 10, 10)));
+		Assert.True(box.Contains(new Rectangle(2, 3, 4, 5)));
+		Assert.False(box.Contains(new Rectangle(5, 5, 6, 2)));
+	}
+
+	[Fact]
 	public void PointInConcavePolygon()
 	{
 		// An L shape: the notch at the top right is outside.

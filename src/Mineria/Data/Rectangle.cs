@@ -144,13 +144,11 @@ namespace Mineria.Data
         // Return true if the rc contains the rc
         public bool Contains(Rectangle rc)
         {
-            // The far corners (xMax, yMax) lie on the exclusive right and bottom edges, so this
-            // returns false even when rc equals this rectangle, and it is always false for a
-            // rectangle with positive size.
+            // The near corner must be inside; the far edges (xMax, yMax) may lie on this
+            // rectangle's right and bottom edges, so a rectangle contains itself.
             return Contains(new Point { X = rc.xMin, Y = rc.yMin }) &&
-                    Contains(new Point { X = rc.xMin, Y = rc.yMax }) &&
-                        Contains(new Point { X = rc.xMax, Y = rc.yMin }) &&
-                            Contains(new Point { X = rc.xMax, Y = rc.yMax });
+                    rc.xMax <= xMax &&
+                        rc.yMax <= yMax;
         }
 
         // Return the intersected point between rc and s
