@@ -149,4 +149,31 @@ public class GuiFrameworkTests
 		// A format without texts of its own gives the plain time span.
 		Assert.Equal("00:00:45", TextHelper.FormatSecondsAs(45, TextHelper.DurationFormat.Long));
 	}
+
+	[Fact]
+	public void PooledObjectKeepsItsPrefabPlaceUnderItsParent()
+	{
+		GameObject prefab = (GameObject)Resources.Load("Test/PooledShot");
+		prefab.transform.localPosition = new Vector3(5f, 0f, 0f);
+		var parent = new GameObject("parent");
+		parent.transform.localPosition = new Vector3(100f, 0f, 0f);
+		parent.transform.localScale = new Vector3(2f, 2f, 2f);
+		var pool = new GameObjectPool(4);
+		try
+		{
+			GameObject shot = pool.Get("Test/PooledShot", parent.transform);
+
+			// Under its new parent the object sits where the prefab puts it, at the prefab's size.
+			Assert.Same(parent.transform, shot.transform.parent);
+			Assert.Equal(new Vector3(5f, 0f, 0f), shot.transform.localPosition);
+			Assert.Equal(Vector3.one, shot.transform.localScale);
+		}
+		finally
+		{
+			pool.Dispose();
+			UnityEngine.Object.DestroyImmediate(prefab, true);
+			UnityEngine.Object.DestroyImmediate(parent);
+		}
+	}
+
 }

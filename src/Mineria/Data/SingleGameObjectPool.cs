@@ -36,7 +36,7 @@ namespace Mineria.Data
         {
             if (rgParam != null && rgParam.Length > 0)
             {
-                obj.transform.parent = (Transform)rgParam[0];
+                obj.transform.SetParent((Transform)rgParam[0], false);
             }
 
             obj.SetActive(true);
