@@ -176,4 +176,27 @@ public class GuiFrameworkTests
 		}
 	}
 
+	[Fact]
+	public void TileAssignedAfterTheFirstUpdateIsDrawn()
+	{
+		var parent = new GameObject("map");
+		var material = new Material((Shader)null) { mainTexture = new Texture2D(64, 64) };
+		var map = new TileMap(parent.transform, material, 4, 4, 2, 1, 128f, 128f);
+		try
+		{
+			map.Tiles[0, 0] = new Tile();
+			map.UpdateTileMap();
+			// The second cell gets its tile only later, as the guild overlay's cells do.
+			map.Tiles[1, 0] = new Tile();
+			map.UpdateTileMap();
+
+			int[] triangles = map.TileObject.GetComponent<MeshFilter>().mesh.triangles;
+			Assert.Equal(new[] { 0, 2, 1, 2, 3, 1, 4, 6, 5, 6, 7, 5 }, triangles);
+		}
+		finally
+		{
+			map.Dispose();
+			UnityEngine.Object.DestroyImmediate(parent);
+		}
+	}
 }

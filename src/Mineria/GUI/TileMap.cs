@@ -109,6 +109,14 @@ namespace Mineria.GUI
 				_rgTriangle = new int[_mapWidth * _mapHeight * 6];
 				_rgUV = new Vector2[_mapWidth * _mapHeight * 4];
 				_rgColor = new Color[_mapWidth * _mapHeight * 4];
+				for(int i = 0; i < _mapWidth * _mapHeight; ++i) {
+					_rgTriangle[i*6] = i*4 + 0;
+					_rgTriangle[i*6+1] = i*4 + 2;
+					_rgTriangle[i*6+2] = i*4 + 1;
+					_rgTriangle[i*6+3] = i*4 + 2;
+					_rgTriangle[i*6+4] = i*4 + 3;
+					_rgTriangle[i*6+5] = i*4 + 1;
+				}
 			}
 			
 			int x, y, tX, tY;
@@ -118,8 +126,8 @@ namespace Mineria.GUI
 			float UVYOffset = 1.0f / _matTile.mainTexture.height;
 			for(x = 0; x < _mapWidth; ++x) {
 				for(y = 0; y < _mapHeight; ++y) {
-					// Only dirty cells are rebuilt; a cell still null on the first update keeps
-					// zeroed vertices and stays degenerate.
+					// Only dirty cells are rebuilt; a cell still null keeps zeroed vertices and
+					// stays degenerate until it is assigned.
 					if(_mapTiles[x,y] != null && _mapTiles[x,y].IsDirty) {
 						// Offset of the Tile
 						Vector3 VOffset = new Vector3(_mapTiles[x,y].Offset.x, 0f, _mapTiles[x,y].Offset.y);
