@@ -79,7 +79,7 @@ namespace Mineria.GUI
 				} else if(Time.time - _CountdownStartTime < _CountdownPeriod) {
 					Value = Mathf.Lerp(_CountdownStartValue, _CountdownStopValue, (Time.time - _CountdownStartTime) / _CountdownPeriod);
 				} else {
-					Value = 1;
+					Value = _CountdownStopValue;
 				}
 			}
 		}
