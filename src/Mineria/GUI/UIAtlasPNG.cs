@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 using UnityEngine;
 
@@ -18,9 +19,11 @@ namespace Mineria.GUI
             if(spriteMaterial.mainTexture == null) {
                 // Resource paths are relative to the resources folder and have no extension, so
                 // both are stripped.
-                string path = pngPath.Replace("assets/resources/", string.Empty).Replace(".png", string.Empty);
+                string path = Regex.Replace(pngPath, "assets/resources/", string.Empty, RegexOptions.IgnoreCase);
+                path = Regex.Replace(path, "\\.png", string.Empty, RegexOptions.IgnoreCase);
                 if(!string.IsNullOrEmpty(path)) {
                     TextAsset byteData = Resources.Load(path, typeof(TextAsset)) as TextAsset;
+                    if(byteData == null) return;
                     // The initial size is a placeholder; LoadImage resizes the texture to the
                     // image.
                     Texture2D atlasTexture = new Texture2D(4, 4);
