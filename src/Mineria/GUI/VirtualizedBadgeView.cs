@@ -111,6 +111,8 @@ namespace Mineria.GUI {
 					if (_factory != null) {
 						_ReleaseItem(_mapItems.Values);
 						_mapItems.Clear();
+						_ReleaseItem(_rgAvailable);
+						_rgAvailable.Clear();
 					}
 					_factory = value;
 					if (_factory != null) {
