@@ -99,14 +99,14 @@ namespace Mineria.HumanInput
 		{
 			get
 			{
-				// Equals with null goes through UnityEngine.Object equality, so a destroyed
+				// Comparing with == null goes through UnityEngine.Object equality, so a destroyed
 				// component also counts as missing and gets recreated.
-				if (Equals(s_instance, null))
+				if (s_instance == null)
 				{
 					lock(s_lock)
 					{
 						// Prevents race condition on instance
-						if (Equals(s_instance, null))
+						if (s_instance == null)
 						{
 							s_instance = ResourceHelper.FindOrCreateSingleton<TouchGestureListener>();
 						}
