@@ -37,7 +37,7 @@ public sealed class NotificationToggle :UIControl {
         // Flips only the chosen option, so other options keep their state.
         Player.Current.SetNotificationFlag(option, !Player.Current.HasNotificationFlag(option));
         OnToggle(sender, Player.Current.HasNotificationFlag(option));
-        PushNotificationService.SetPushDisabled(true);
+        PushNotificationService.SetPushDisabled(!Player.Current.HasNotificationFlag(option));
         GuildRankRequest request = new GuildRankRequest();
         AccountRequestBody notificationSetting = new AccountRequestBody();
         notificationSetting.SetNotificationSetting(Player.Current.NotificationSetting);
