@@ -37,7 +37,7 @@ public sealed class PersistentNotificationDialog : UIDialog, SH.GUI.IPersistentN
             // The tween callback can fire after disposal, so the object is checked first.
             if (!IsDisposed && DialogObject)
             {
-                TweenAlpha.Begin(DialogObject, 0.5f, 0f);
+                TweenAlpha.Begin(DialogObject, 0.5f, 1f);
             }
         };
 
