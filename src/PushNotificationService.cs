@@ -223,7 +223,10 @@ public sealed class PushNotificationService : DisposableObject, IUpdatable
     protected override void _DisposeInternal()
     {
         UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
-        _warInfo.PropertyChanged -= OnWarPropertyChanged;
+        if (_warInfo != null)
+        {
+            _warInfo.PropertyChanged -= OnWarPropertyChanged;
+        }
     }
     
     /// <summary>
