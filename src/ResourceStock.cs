@@ -342,7 +342,7 @@ public sealed class ResourceStock : DisposableObject
 				});
 			}
 		}
-		foreach (CountRange entry in this.inventoryItems)
+		foreach (CountRange entry in this.inventoryItems ?? new CountRange[0])
 		{
 			if (!this.MatchesAttribute(entry.Low, lowerBound, upperBound))
 			{
