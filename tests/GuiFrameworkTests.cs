@@ -135,6 +135,35 @@ public class GuiFrameworkTests
 	}
 
 	[Fact]
+	public void LoadingBarKeepsItsFillWhenTheTargetMovesOn()
+	{
+		var go = new GameObject("bar");
+		try
+		{
+			go.AddComponent<UIWidget>().width = 100;
+			var clip = new GameObject("clip");
+			clip.transform.parent = go.transform;
+			var panel = clip.AddComponent<UIPanel>();
+			var bar = go.AddComponent<SH.GUI.Control.LoadingBar>();
+			bar.Speed = 1f;
+			bar.Progress = 0f;
+			bar.Target = 0.5f;
+			EngineLoop.Step(0.25f);
+			EngineLoop.Step(0.25f);
+			float shown = panel.baseClipRegion.z;
+			Assert.True(shown > 1f);
+
+			// A new target goes on from where the bar is, not from the old start value.
+			bar.Target = 1f;
+			Assert.Equal(shown, panel.baseClipRegion.z);
+		}
+		finally
+		{
+			UnityEngine.Object.DestroyImmediate(go);
+		}
+	}
+
+	[Fact]
 	public void DurationsPickTheTextOfTheirLargestUnit()
 	{
 		// The stand-in has no dictionary, so each text is its key.

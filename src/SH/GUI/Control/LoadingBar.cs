@@ -68,11 +68,13 @@ namespace SH.GUI.Control
 			}
 			float newProgress = _progress;
 			if (this._target > this._progress) {
-				// Progress only moves up toward Target at Speed per second from the last change,
+				// Progress only moves up toward Target at Speed per second from the last update,
 				// and never past it.
 				newProgress = Mathf.Max(_progress,
 				                         Mathf.Min(this._target,
 				                                   _progress + Speed * (Time.time - _lastProgressUpdate)));
+				_progress = newProgress;
+				_lastProgressUpdate = Time.time;
 			}
 			newProgress = Mathf.Max(0,Mathf.Min(1.0f,newProgress));
 			// The clip width is twice the pixel width scaled by progress, rounded up and at least
