@@ -4,5 +4,7 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		public Mesh mesh { get; set; }
+		/// <summary>The stand-in keeps one mesh, which both names give.</summary>
+		public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
 	}
 }

@@ -282,6 +282,7 @@ namespace SH.GUI.Control
 					#region Assign meshes & matching new mesh with material
 					// The filter and renderer are looked up or added once. After that only the
 					// mesh is replaced on each rebuild.
+					Mesh oldMesh = _meshArrow != null ? _meshArrow.sharedMesh : null;
 					if (_meshArrow == null)
 					{
 						_meshArrow = GetComponent<MeshFilter>();
@@ -306,6 +307,9 @@ namespace SH.GUI.Control
 						colors32 = colors
 					};
 					_meshArrow.mesh.RecalculateNormals();
+					if (oldMesh != null) {
+						Destroy(oldMesh);
+					}
 					#endregion
 				}
 			}
