@@ -55,11 +55,15 @@ namespace SH.GUI.Dialog
 			}
 			
 			// Backing out repeats while the visible dialog is still of this type. If its OnBack
-			// refuses, _hosted never changes and the loop does not end.
+			// refuses, _hosted never changes and the loop stops.
 			while (_hosted != null)
 			{
 				if (_hosted.GetType().Equals(type)) {
+					var current = _hosted;
 					_OnBackClicked();
+					if (_hosted == current) {
+						break;
+					}
 				}
 				else {
 					break;
