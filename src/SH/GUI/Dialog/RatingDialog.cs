@@ -90,11 +90,9 @@ namespace SH.GUI.Dialog
 
         private void _OnLaterButtonClicked(GameObject game_object)
         {
-            PlayerPrefs.SetInt(RATING_DIALOG_PENDING_REWARD, 1);
+            PlayerPrefs.SetInt(RATING_DIALOG_REMIND_ME_LATER, 1);
             PlayerPrefs.Save();
-            Player.Current.UserFlag |= (int)UserFlag.HaveRated;
             CloseDialog();
-            Application.OpenURL(Localization.Get(@"ShopRateLink"));
         }
     }
 }
