@@ -43,10 +43,10 @@ namespace SH.GUI.Dialog
             SetMessage(Localization.Get(@"UI_Canceled"));
             _ratingButton0.GetChild<UILocalize>(@"button-text").key = @"UI_Lbutletr@Buttonlet@ToBeh2BetterButtonlet@Later";
             _ratingButton0.GetChild<UILocalize>(@"button-text").SendMessage(@"OnLocalize");
-            _ratingButton0.GetEventListener().onClick = _OnLdeButton_0_Clicked;
+            _ratingButton0.GetEventListener().onClick = _OnLadeButton_2_Clicked;
             _ratingButton1.GetChild<UILocalize>(@"button-text").key = @"UI_ShopScreenRate";
             _ratingButton1.GetChild<UILocalize>(@"button-text").SendMessage(@"OnLocalize");
-            _ratingButton1.GetEventListener().onClick = _OnLadeButton_2_Clicked;
+            _ratingButton1.GetEventListener().onClick = _OnLdeButton_0_Clicked;
         }
 
         private void _OnRatingButton_1_Clicked(GameObject game_object)
