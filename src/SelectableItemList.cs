@@ -32,6 +32,7 @@ public sealed class SelectableItemList : DisposableObject
         container.GetChild(StringTable.igx(-474624496)).SetActive(false);
         if (guilds != null && guilds.Length > 0)
         {
+            container.gameObject.SetActive(true);
             // Starts at 20 pixels, then each row adds its own height.
             container.height = 20;
             for (int i = 0; i < guilds.Length; i++)

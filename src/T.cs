@@ -227,6 +227,7 @@ public sealed class ItemListPanel : Mineria.Data.DisposableObject {
         ClearItems();
         container.GetChild(StringTable.Get(-474624496)).SetActive(false);
         if (players != null && players.Length > 0) {
+            ((UnityEngine.Component)container).gameObject.SetActive(true);
             // The height starts at 20 units of padding and grows by one row height per player.
             container.height = 20;
             for (int i = 0; i < players.Length; i++) {
