@@ -67,6 +67,7 @@ public sealed class SliderDialog : Mineria.GUI.UIDialog {
 		slider.onChange.Add(new EventDelegate(OnSliderValueChange));
 		sliderValue = slider.GetChild<UILabel>(StringTable.igx(-474624785));
 		sliderDown = slider.GetChild<UISprite>(StringTable.igx(-474655619));
+		_UpdateSliderValue();
 
 		Vector2 uiScrennSize = AppEnvironment.GetManualScreenSize();
 
