@@ -89,7 +89,7 @@ public sealed class SymbolTable
 				}
 				// Troop keys are kept as they are; any other key without a loadable resource falls
 				// back to the fortress building.
-				if ((!symbols[i].StartsWith("Troop_", System.StringComparison.OrdinalIgnoreCase)) && !ResourceHelper.IsResourceAvailable(symbols[i]))
+				if (symbols[i] != null && (!symbols[i].StartsWith("Troop_", System.StringComparison.OrdinalIgnoreCase)) && !ResourceHelper.IsResourceAvailable(symbols[i]))
 				{
 					symbols[i] = "BUILDING_Fortress";
 				}
@@ -100,7 +100,7 @@ public sealed class SymbolTable
 		{
 			for (int i = 0; i < variants.Length; i++)
 			{
-				if ((!variants[i].StartsWith("Troop_", System.StringComparison.OrdinalIgnoreCase)) && !ResourceHelper.IsResourceAvailable(variants[i]))
+				if (variants[i] != null && (!variants[i].StartsWith("Troop_", System.StringComparison.OrdinalIgnoreCase)) && !ResourceHelper.IsResourceAvailable(variants[i]))
 				{
 					variants[i] = "ACHIEVEMENT_RepairedDefenses";
 				}
