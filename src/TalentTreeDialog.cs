@@ -285,12 +285,11 @@ public sealed partial class TalentTreeDialog : UIDialog, IHostedDialog, IHostedD
 	{
 		// Spreads the grayed state along each direction only across a contiguous run of the
 		// matching lock state: -1 upward, -2 downward, -3 left and -4 right. The first other cell
-		// stops the run. Vertical steps assume the other rows are non-null and have at least as
-		// many entries.
+		// stops the run, as does a row that is null or too short to hold that column.
 		int i = groupOrigin -1;
 		for (; i >= 0; i--)
 		{
-			if (_gatesBadges[i][gateOrigin] !=null && _gatesBadges[i][gateOrigin].GetLockState() == -1)
+			if (_gatesBadges[i] != null && gateOrigin < _gatesBadges[i].Length && _gatesBadges[i][gateOrigin] !=null && _gatesBadges[i][gateOrigin].GetLockState() == -1)
 			{
 				_gatesBadges[i][gateOrigin].SetGrayed(_gatesBadges[groupOrigin][gateOrigin].IsGrayed());
 			}
@@ -303,7 +302,7 @@ public sealed partial class TalentTreeDialog : UIDialog, IHostedDialog, IHostedD
 		i= groupOrigin +1;
 		for (; i < _gatesBadges.Length ;i++)
 		{
-			if (_gatesBadges[i][gateOrigin] !=null && _gatesBadges[i][gateOrigin].GetLockState() == -2)
+			if (_gatesBadges[i] != null && gateOrigin < _gatesBadges[i].Length && _gatesBadges[i][gateOrigin] !=null && _gatesBadges[i][gateOrigin].GetLockState() == -2)
 			{
 				_gatesBadges[i][gateOrigin].SetGrayed(_gatesBadges[groupOrigin][gateOrigin].IsGrayed());
 			}
