@@ -43,10 +43,10 @@ public sealed class TerrainMap {
 			var seed1 = RowCount / 32;
 			var seed2 = ColumnCount / 32;
 			// With a 128 by 64 map, seed1 = 4, seed2 = 2 and there are 8 blocks. Seed 6 selects
-			// block row 1, column 2.
+			// block row 3, column 0.
 			var seed = (chunk.X * seed1 + chunk.Y + chunk.Parent.Seed) % (seed1 * seed2);
-			var seed_1 = seed / seed1;
-			var seed_2 = seed % seed1;
+			var seed_1 = seed / seed2;
+			var seed_2 = seed % seed2;
 			for (int m = 0; m < 32; m++)
 			{
 				for (int n = 0; n < 32; n++)

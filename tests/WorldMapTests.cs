@@ -533,4 +533,19 @@ public class WorldMapTests
 			Reset();
 		}
 	}
+
+	[Fact]
+	public void StaticTerrainOfAMapTallerThanWideStaysInsideTheLayout()
+	{
+		// 128 rows of 64 columns: 4 x 2 blocks of 32; chunk (0, 2) of kingdom 0 takes block 2.
+		var rows = new byte[128][];
+		for (int i = 0; i < rows.Length; i++)
+		{
+			rows[i] = new byte[64];
+		}
+		var terrain = new TerrainMap { RowCount = 128, ColumnCount = 64, Cells = rows };
+		var chunk = new MapSector { X = 0, Y = 2 };
+		typeof(MapSector).GetField("_region", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(chunk, Kingdom("k1"));
+		Assert.Empty(terrain.CreateMapCells(chunk));
+	}
 }
