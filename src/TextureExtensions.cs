@@ -113,6 +113,7 @@ public static class TextureExtensions
 
       for (x = 0; x < width; x++)
       {
+        targetPixels[x].a = sourcePixels[yp + x].a;
         sourcePixels[yp + x] = targetPixels[x];
       }
 
@@ -166,6 +167,7 @@ public static class TextureExtensions
 
       for (y = 0; y < height; y++)
       {
+        targetPixels[y].a = sourcePixels[y * width + x].a;
         sourcePixels[y * width + x] = targetPixels[y];
       }
     }
