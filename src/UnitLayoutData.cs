@@ -138,10 +138,9 @@ public sealed class UnitLayoutData
             {
                 unit = Formations[element][level - 1];
             }
-            else
+            else if (Formations[element] != null && Formations[element].Length > 0)
             {
-                // A level past the end falls back to level 1. If the row itself is null, this line
-                // throws.
+                // A level past the end falls back to level 1. A null or empty row gives no unit.
                 unit = Formations[element][0]; //default
             }
         }

@@ -251,6 +251,17 @@ public class CityTests
 		Assert.Null(layout.GetUnit(1, 1));
 	}
 
+	// A null or empty formation row gives no unit, so the element reads as unavailable.
+	[Fact]
+	public void UnitLayoutRowWithoutLevelsHasNoUnit()
+	{
+		var layout = new UnitLayoutData { Formations = new[] { null, new Technology[0] } };
+		Assert.Null(layout.GetUnit(0, 1));
+		Assert.Null(layout.GetUnit(1, 1));
+		Assert.False(layout.IsAvailable(0));
+		Assert.False(layout.IsAvailable(1));
+	}
+
 	// J12: a hero talent needs every prerequisite talent at its level; checking stops at the first miss.
 	[Fact]
 	public void TalentPrerequisites()
