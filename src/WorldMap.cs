@@ -282,8 +282,8 @@ public sealed class WorldMap
 						{
 							xMin = Math.Min(xMin, (long)(mapCell.X * mapWidth));
 							yMin = Math.Min(yMin, (long)(mapCell.Y * mapHeight));
-							xMax = Math.Max(xMax, xMin + mapWidth);
-							yMax = Math.Max(yMax, yMin + mapHeight);
+							xMax = Math.Max(xMax, (long)(mapCell.X * mapWidth) + mapWidth);
+							yMax = Math.Max(yMax, (long)(mapCell.Y * mapHeight) + mapHeight);
 						}
 
 						for (int i = 0; i < Continents.Length; ++i)
