@@ -146,9 +146,10 @@ public sealed class ZoneMarker : UIControl
         UIObject.GetChild<UILabel>("CityText", "name").color = GameViewHelper.GetPaleYellowColor();
       }
 
-    // Takes the current scale as the new base. This captures any _z_scale already applied, so
-    // later SetScale calls multiply it.
-    _origScale = UIObject.transform.localScale;
+    // Takes the current scale as the new base, with any _z_scale already applied divided out, so
+    // later SetScale calls do not multiply it twice.
+    if (_z_scale != 0f)
+      _origScale = UIObject.transform.localScale / _z_scale;
     SetZoneIndex(2);
   }
 }
