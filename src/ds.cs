@@ -203,7 +203,7 @@ public sealed class DonationDialog : AnchoredPopupDialog
 
     private void UpdateDonation()
     {
-        SetMessage(string.Format("Donate_Cooldown", donationCap, GameSettings2.Current.MaxNotifications));
+        SetMessage(Localization.Format("Donate_Cooldown", new object[] { donationCap, GameSettings2.Current.MaxNotifications }));
         guildDonation.CurrentDonation(GetMessage());
     }
 
