@@ -302,9 +302,9 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
 
   void SendChatMessage() {
     if (!string.IsNullOrEmpty(chatInput.value)) {
-      // Every ASCII space and ideographic space (U+3000) is removed, not only those at the ends.
+      // Leading and trailing whitespace, including ideographic spaces (U+3000), is removed.
       // Input made only of spaces sends nothing and stays in the box.
-      string text = chatInput.value.Replace(" ", string.Empty).Replace("\u3000", string.Empty).Trim();
+      string text = chatInput.value.Trim();
 
       if (!string.IsNullOrEmpty(text)) {
         switch (chatMode) {
