@@ -344,8 +344,7 @@ public sealed class MainMenuDialog : UIDialog, IHostedDialog, IHostedDialogBackA
                 list.Add( new MenuItem() { Key = "TestingListTitle", OptionalString = "TestingListTitle", IconName = "TitleListItemL", Optional2DVector = new Vector2( 64, 64 ), alignText = TileInfo.Alignment.Center, OnSelect = delegate(){ OnList_Testing(); } } );
             
             m_TitleList.Push( null, list.ToArray() );
-            // Marks the first entry as the header without opening any content; nothing is shown
-            // until the user picks an entry.
+            // Opens the first entry as the header, which shows its page at once.
             SetHeader( "docs_ob_title" );
         }
         else
