@@ -28,7 +28,7 @@ public sealed class LeaderboardPanel : Mineria.GUI.UIControl, IUpdatable {
 		this.tableCells=base.UIObject.GetChild<UIWidget>("COMPONENT_TABLE_CELLS");
 		// The table fills the screen width minus a 580-unit margin.
 		this.tableCells.width=(int)(screenSize.x-580f);
-		(this.tableCells as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(-2.5f, (screenSize.y-128f)/2f, 0f);
+		this.tableCells.transform.localPosition=new UnityEngine.Vector3(-2.5f, (screenSize.y-128f)/2f, 0f);
 		this.scrollView=base.UIObject.GetChild<UIScrollView>("COMPONENT_TABLE_SCROLL_VIEW");
 		// Leaderboard events get four tabs, including an alliance tab; others get three.
 		// OnTabSelected's switch indexes must match these arrays.
@@ -70,20 +70,20 @@ public sealed class LeaderboardPanel : Mineria.GUI.UIControl, IUpdatable {
 			switch (tab.GetIndex()) {
 			case 0:
 				if(this.timedEvent.TimeOffsets.IsKingdom) {
-					this.content=new KingdomPairItem((this.tableCells as UnityEngine.Component).gameObject, this.tabBar, this.scrollView, this.timedEvent, this.selectedId);
+					this.content=new KingdomPairItem(this.tableCells.gameObject, this.tabBar, this.scrollView, this.timedEvent, this.selectedId);
 				}
  else {
-					this.content=new akv((this.tableCells as UnityEngine.Component).gameObject, this.tabBar, this.scrollView, this.timedEvent, this.selectedId);
+					this.content=new akv(this.tableCells.gameObject, this.tabBar, this.scrollView, this.timedEvent, this.selectedId);
 				}
 				break;
 			case 1:
-				this.content=new alm((this.tableCells as UnityEngine.Component).gameObject, this.scrollView, this.timedEvent);
+				this.content=new alm(this.tableCells.gameObject, this.scrollView, this.timedEvent);
 				break;
 			case 2:
-				this.content=new up((this.tableCells as UnityEngine.Component).gameObject, this.scrollView, this.timedEvent);
+				this.content=new up(this.tableCells.gameObject, this.scrollView, this.timedEvent);
 				break;
 			case 3:
-				this.content=new ReinforcementPanel((this.tableCells as UnityEngine.Component).gameObject, this.scrollView, this.timedEvent);
+				this.content=new ReinforcementPanel(this.tableCells.gameObject, this.scrollView, this.timedEvent);
 				break;
 			}
 			// Four equal header columns of one quarter width each.
@@ -93,17 +93,17 @@ public sealed class LeaderboardPanel : Mineria.GUI.UIControl, IUpdatable {
 			switch (tab.GetIndex()) {
 			case 0:
 				if(this.timedEvent.TimeOffsets.IsKingdom) {
-					this.content=new KingdomPairItem((this.tableCells as UnityEngine.Component).gameObject, this.tabBar, this.scrollView, this.timedEvent, this.selectedId);
+					this.content=new KingdomPairItem(this.tableCells.gameObject, this.tabBar, this.scrollView, this.timedEvent, this.selectedId);
 				}
  else {
-					this.content=new akv((this.tableCells as UnityEngine.Component).gameObject, this.tabBar, this.scrollView, this.timedEvent, this.selectedId);
+					this.content=new akv(this.tableCells.gameObject, this.tabBar, this.scrollView, this.timedEvent, this.selectedId);
 				}
 				break;
 			case 1:
-				this.content=new up((this.tableCells as UnityEngine.Component).gameObject, this.scrollView, this.timedEvent);
+				this.content=new up(this.tableCells.gameObject, this.scrollView, this.timedEvent);
 				break;
 			case 2:
-				this.content=new ReinforcementPanel((this.tableCells as UnityEngine.Component).gameObject, this.scrollView, this.timedEvent);
+				this.content=new ReinforcementPanel(this.tableCells.gameObject, this.scrollView, this.timedEvent);
 				break;
 			}
 			// Three equal columns, one third each.
@@ -128,7 +128,7 @@ public sealed class LeaderboardPanel : Mineria.GUI.UIControl, IUpdatable {
 			// A box 44 units wide, centred on that fraction.
 			widget.leftAnchor.Set(columnFraction, -22f);
 			widget.rightAnchor.Set(columnFraction, 22f);
-			WidgetLayoutHelper.ResetAnchors((this.tableCells as UnityEngine.Component).gameObject);
+			WidgetLayoutHelper.ResetAnchors(this.tableCells.gameObject);
 		}
 	}
 	/// <summary>

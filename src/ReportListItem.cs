@@ -167,8 +167,8 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 			base.UIObject.GetChild("COMPONENT_TABLE_CELLS").SetActive(true);
 			base.UIObject.GetChild("TABLE_RADIAL_PROGRESS_BAR").SetActive(false);
 			base.UIObject.GetChild("TABLE_PROMO").SetActive(false);
-			(this.unreadMarker as UnityEngine.Component).gameObject.SetActive(!message.IsRead);
-			(this.starSprite as UnityEngine.Component).gameObject.SetActive(true);
+			this.unreadMarker.gameObject.SetActive(!message.IsRead);
+			this.starSprite.gameObject.SetActive(true);
 			UISprite star;
 			star=this.starSprite;
 			string spriteName;
@@ -179,7 +179,7 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 				spriteName="STAR_UNSELECTED";
 			}
 			star.spriteName=spriteName;
-			(this.alertLabel as UnityEngine.Component).gameObject.SetActive(false);
+			this.alertLabel.gameObject.SetActive(false);
 			if(message.Sender!=null) {
 				// Elapsed time since the report, measured against the server clock.
 				this.timeLabel.text=string.Format(Localization.Get("SL_ASSET_WORDS_AGO_FORMAT_PARAM"), TextHelper.FormatDuration(ServerClock.GetServerNow()-message.Sender.BattleTime));
@@ -208,21 +208,21 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 						tileName=message.Sender.Cell.NameWithRegion;
 					}
 					label.text=string.Format(format, nameWithShortCode, tileName);
-					(this.subtitleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(64f, 0f, 0f);
+					this.subtitleLabel.transform.localPosition=new UnityEngine.Vector3(64f, 0f, 0f);
 					(this.subtitleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(true);
 					(this.subtitleLabel as UnityEngine.MonoBehaviour).GetChild<UISprite>("PROFILE_FACTION_SYMBOL").spriteName=message.Sender.Defender.FactionSymbol;
 				}
  else {
 					this.subtitleLabel.text=message.Sender.Cell.NameWithRegion;
-					(this.subtitleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(8f, 0f, 0f);
+					this.subtitleLabel.transform.localPosition=new UnityEngine.Vector3(8f, 0f, 0f);
 					(this.subtitleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(false);
 				}
 				this.subtitleLabel.text=string.Format("[504E18]{0}", this.subtitleLabel.text);
 				this.titleLabel.text=string.Format(Localization.Get("SL_UI_AT_COORDS_FORMAT"), message.Sender.DefenderName);
-				(this.titleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(8f, 52f, 0f);
+				this.titleLabel.transform.localPosition=new UnityEngine.Vector3(8f, 52f, 0f);
 				(this.titleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(false);
 				this.resultLabel.text=message.Sender.CurrentUserReportResultString;
-				(this.resultLabel as UnityEngine.Component).gameObject.SetActive(true);
+				this.resultLabel.gameObject.SetActive(true);
 				this.ShowStats(message.Sender.AttackerGold, message.Sender.DefenderGold, message.Sender.LootGold, SH.Model.Troop.CalculateUnitCount(message.Sender.AttackerSentTroops), SH.Model.Troop.CalculateUnitCount(message.Sender.DefenderRemainingTroops), message.IsRevivable);
 				if(message.Sender.AttackerPoints>0L) {
 					this.pointsRoot.SetActive(true);
@@ -235,7 +235,7 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 				break;
 			case 2:
 				this.titleLabel.text=string.Format("[504E18]{0}", message.Sender.DefenderLord.NameWithShortCode);
-				(this.titleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(64f, 52f, 0f);
+				this.titleLabel.transform.localPosition=new UnityEngine.Vector3(64f, 52f, 0f);
 				(this.titleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(true);
 				(this.titleLabel as UnityEngine.MonoBehaviour).GetChild<UISprite>("PROFILE_FACTION_SYMBOL").spriteName=message.Sender.DefenderLord.FactionSymbol;
 				UILabel attackedLabel;
@@ -250,10 +250,10 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 					nameWithRegion=message.Sender.Cell.NameWithRegion;
 				}
 				attackedLabel.text=string.Format(attackedFormat, nameWithRegion);
-				(this.subtitleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(8f, 0f, 0f);
+				this.subtitleLabel.transform.localPosition=new UnityEngine.Vector3(8f, 0f, 0f);
 				(this.subtitleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(false);
 				this.resultLabel.text=message.Sender.CurrentUserReportResultString;
-				(this.resultLabel as UnityEngine.Component).gameObject.SetActive(true);
+				this.resultLabel.gameObject.SetActive(true);
 				// The defender's view negates the three stats, so an attacker's gains show as the
 				// defender's losses.
 				this.ShowStats(message.Sender.AttackerGold*-1L, message.Sender.DefenderGold*-1L, message.Sender.LootGold*-1L, SH.Model.Troop.CalculateUnitCount(message.Sender.DefenderSentTroops), SH.Model.Troop.CalculateUnitCount(message.Sender.AttackerRemainingTroops), message.IsRevivable);
@@ -269,9 +269,9 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 				break;
 			case 3:
 				this.pointsRoot.SetActive(false);
-				(this.resultLabel as UnityEngine.Component).gameObject.SetActive(false);
+				this.resultLabel.gameObject.SetActive(false);
 				this.statsRoot.SetActive(false);
-				(this.alertLabel as UnityEngine.Component).gameObject.SetActive(true);
+				this.alertLabel.gameObject.SetActive(true);
 				// The key is looked up through Localization and used as the format string.
 				this.alertLabel.text=string.Format(Localization.Get("SL_CHAT_NOTIFICATION_UNDER_ATTACK_AT_COORDS_FORMAT"), message.Sender.Cell.Coords);
 				// The row shows the attacker's layout or the defender's layout depending on this
@@ -292,23 +292,23 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 							tileName=message.Sender.Cell.NameWithRegion;
 						}
 						enemyLabel.text=string.Format(enemyFormat, defenderName, tileName);
-						(this.subtitleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(64f, 0f, 0f);
+						this.subtitleLabel.transform.localPosition=new UnityEngine.Vector3(64f, 0f, 0f);
 						(this.subtitleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(true);
 						(this.subtitleLabel as UnityEngine.MonoBehaviour).GetChild<UISprite>("PROFILE_FACTION_SYMBOL").spriteName=message.Sender.Defender.FactionSymbol;
 					}
  else {
 						this.subtitleLabel.text=message.Sender.Cell.NameWithRegion;
-						(this.subtitleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(8f, 0f, 0f);
+						this.subtitleLabel.transform.localPosition=new UnityEngine.Vector3(8f, 0f, 0f);
 						(this.subtitleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(false);
 					}
 					this.subtitleLabel.text=string.Format("[504E18]{0}", this.subtitleLabel.text);
 					this.titleLabel.text=string.Format(Localization.Get("SL_UI_AT_COORDS_FORMAT"), message.Sender.DefenderName);
-					(this.titleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(8f, 52f, 0f);
+					this.titleLabel.transform.localPosition=new UnityEngine.Vector3(8f, 52f, 0f);
 					(this.titleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(false);
 				}
  else {
 					this.titleLabel.text=string.Format("[504E18]{0}", message.Sender.DefenderLord.NameWithShortCode);
-					(this.titleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(64f, 52f, 0f);
+					this.titleLabel.transform.localPosition=new UnityEngine.Vector3(64f, 52f, 0f);
 					(this.titleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(true);
 					(this.titleLabel as UnityEngine.MonoBehaviour).GetChild<UISprite>("PROFILE_FACTION_SYMBOL").spriteName=message.Sender.DefenderLord.FactionSymbol;
 					UILabel attackingLabel;
@@ -323,7 +323,7 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 						attackedTileName=message.Sender.Cell.NameWithRegion;
 					}
 					attackingLabel.text=string.Format(attackingFormat, attackedTileName);
-					(this.subtitleLabel as UnityEngine.Component).transform.localPosition=new UnityEngine.Vector3(8f, 0f, 0f);
+					this.subtitleLabel.transform.localPosition=new UnityEngine.Vector3(8f, 0f, 0f);
 					(this.subtitleLabel as UnityEngine.MonoBehaviour).GetChild("PROFILE_FACTION_SYMBOL").SetActive(false);
 				}
 				break;

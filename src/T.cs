@@ -15,18 +15,18 @@ public sealed partial class TroopListControl : Mineria.GUI.UIControl {
         UIWidget widget;
         TroopCardControl card;
         UIScrollView scrollView = _gameObject.GetChild<UIScrollView>(StringTable.Get(-474640368));
-        selectionFrame = ((UnityEngine.Component)scrollView).gameObject.FindChildByName(StringTable.Get(-474633952));
+        selectionFrame = scrollView.gameObject.FindChildByName(StringTable.Get(-474633952));
         itemSize = size;
         // The frame is 8 units wider and taller than a card so it shows around the selected card;
         // with size 100 it is 108 by 108.
         selectionFrame.SetWidgetSize(itemSize + 8, itemSize + 8);
-        ((UnityEngine.Component)scrollView).gameObject.GetChild(StringTable.Get(-474640153)).SetWidgetSize(itemSize, itemSize);
+        scrollView.gameObject.GetChild(StringTable.Get(-474640153)).SetWidgetSize(itemSize, itemSize);
         troopCards = new System.Collections.Generic.List<TroopCardControl>();
         for (int i = 0; i < army.Troops.Length; i++) {
             TroopListControl.TroopSlot slot = new TroopListControl.TroopSlot();
             slot.owner = this;
             slot.troop = army.Troops[i];
-            card = new TroopCardControl(slot.troop, ((UnityEngine.Component)scrollView).gameObject, tiles);
+            card = new TroopCardControl(slot.troop, scrollView.gameObject, tiles);
             card.UIObject.GetComponent<UIDragScrollView>().scrollView = scrollView;
             // Each slot carries its own troop and owner so the click handler knows which card was
             // pressed without searching the list.
@@ -67,7 +67,7 @@ public sealed partial class TroopListControl : Mineria.GUI.UIControl {
             ((UIRect)widget).bottomAnchor.Set(1f, 0f);
             ((UIRect)widget).topAnchor.Set(1f, 140f);
             // Anchor changes take effect only after the anchors are reset.
-            WidgetLayoutHelper.ResetAnchors(((UnityEngine.Component)widget).gameObject);
+            WidgetLayoutHelper.ResetAnchors(widget.gameObject);
         }
         placeholders = new System.Collections.Generic.List<UnityEngine.GameObject>();
         int index;
@@ -81,7 +81,7 @@ public sealed partial class TroopListControl : Mineria.GUI.UIControl {
             // Placeholders fill only the slots the troops leave empty; when the troops already
             // fill the width the loop does not run.
             for (; index < visibleCount; index++) {
-                placeholder = ResourceHelper.AddResourceChild(StringTable.Get(-474640139), ((UnityEngine.Component)scrollView).gameObject);
+                placeholder = ResourceHelper.AddResourceChild(StringTable.Get(-474640139), scrollView.gameObject);
                 placeholder.SetWidgetSize(itemSize, itemSize);
                 placeholders.Add(placeholder);
             }
@@ -111,7 +111,7 @@ public sealed partial class TroopListControl : Mineria.GUI.UIControl {
         ((UIRect)widget).rightAnchor.Set(1f, 0f);
         ((UIRect)widget).bottomAnchor.Set(0f, 8f);
         ((UIRect)widget).topAnchor.Set(0f, (float)(itemSize + 36));
-        WidgetLayoutHelper.ResetAnchors(((UnityEngine.Component)widget).gameObject);
+        WidgetLayoutHelper.ResetAnchors(widget.gameObject);
     }
     private int GetItemSpacing() {
         // Cards are spaced 12 units apart on top of their size, so size 100 gives a step of 112.
@@ -227,24 +227,24 @@ public sealed class ItemListPanel : Mineria.Data.DisposableObject {
         ClearItems();
         container.GetChild(StringTable.Get(-474624496)).SetActive(false);
         if (players != null && players.Length > 0) {
-            ((UnityEngine.Component)container).gameObject.SetActive(true);
+            container.gameObject.SetActive(true);
             // The height starts at 20 units of padding and grows by one row height per player.
             container.height = 20;
             for (int i = 0; i < players.Length; i++) {
                 // Each player carries the panel's placeholder text so its row can show it.
                 players[i].placeholderLabel = placeholderText;
-                LordListItem3 item = new LordListItem3(((UnityEngine.Component)container).gameObject, new ValueCallback<LordListItem3>(this.OnItemSelected));
+                LordListItem3 item = new LordListItem3(container.gameObject, new ValueCallback<LordListItem3>(this.OnItemSelected));
                 item.Index = i;
                 item.Total = players.Length;
                 item.Data = players[i];
                 item.Item.width = container.width - 70;
-                ((UnityEngine.Component)item.Item).transform.localPosition = new UnityEngine.Vector3(-5f, (((item.Item.height * i) + (item.Item.height / 2f)) * -1f), 0f);
+                item.Item.transform.localPosition = new UnityEngine.Vector3(-5f, (((item.Item.height * i) + (item.Item.height / 2f)) * -1f), 0f);
                 items.Add(item);
                 container.height += item.Item.height;
             }
-            WidgetLayoutHelper.ResetAnchors(((UnityEngine.Component)container).gameObject);
+            WidgetLayoutHelper.ResetAnchors(container.gameObject);
         } else {
-            ((UnityEngine.Component)container).gameObject.SetActive(false);
+            container.gameObject.SetActive(false);
         }
     }
     /// <summary>
@@ -252,7 +252,7 @@ public sealed class ItemListPanel : Mineria.Data.DisposableObject {
     /// unchanged.
     /// </summary>
     public void DeselectOthers(object selected) {
-        if (((UnityEngine.Component)container).gameObject.activeSelf) {
+        if (container.gameObject.activeSelf) {
             for (int i = 0; i < items.Count; i++) {
                 if ((object)items[i] != selected) {
                     (items[i].Data as Player).IsSelected = false;

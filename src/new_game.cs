@@ -13,7 +13,7 @@ public partial class TimedEventPanel : Mineria.GUI.UIControl, IUpdatable {
         Amount = amount;
         listView = MineriaExtensions.GetChild<Mineria.GUI.VirtualizedListView2>(UIObject, new object[]{StringTable.Get(-474639513), StringTable.Get(-474639868)});
         listView.ScrollView = scrollView;
-        listView.Panel = ((UnityEngine.Component)scrollView).GetComponent<UIPanel>();
+        listView.Panel = scrollView.GetComponent<UIPanel>();
         listView.ViewSize = AppEnvironment.GetManualScreenSize() - new UnityEngine.Vector2(580f, 128f);
         listView.Factory = new ListItemFactory();
         listView.Data = Schedule.TimeOffsets.Rules.Bonuses;
@@ -95,7 +95,7 @@ public partial class TimedEventPanel : Mineria.GUI.UIControl, IUpdatable {
             UnityEngine.GameObject listObject;
             ((UIWidget)label).width = (int)(listView.ViewSize.x - 150f);
             label.text = Localization.Get(Schedule.TimeOffsets.DescriptionKey);
-            ((UnityEngine.Component)label).transform.localPosition = new UnityEngine.Vector3((float)(((UIWidget)label).width / -2), -40f, 0f);
+            label.transform.localPosition = new UnityEngine.Vector3((float)(((UIWidget)label).width / -2), -40f, 0f);
             background = MineriaExtensions.GetChild<UIWidget>(descriptionObject, StringTable.Get(-474631528));
             // The background is sized from the label's printed height, so the text has to be
             // assigned first.
