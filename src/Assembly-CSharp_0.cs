@@ -54,7 +54,7 @@ public sealed partial class DialogFactory2 : Mineria.GUI.UIDialog
 		_backgroundMode = Mineria.GUI.UIDialog.BackgroundMode.LightDismiss;
 		_fullScreenEffect = Mineria.GUI.UIDialog.FullScreenEffect.Disabled;
 		_lightDismissLayer = lightDismissLayer;
-		this.GetEventListner(StringTable.igx(-474666712)).onClick = new UIEventListener.VoidDelegate(context.dkv);
+		this.GetEventListner(StringTable.igx(-474666712)).onClick = new UIEventListener.VoidDelegate(context.OnTravelButtonClick);
 		UILabel coordLabel;
 		coordLabel = MineriaExtensions.GetChild<UILabel>(this.DialogObject, new object[]
 		{
@@ -76,7 +76,7 @@ public sealed partial class DialogFactory2 : Mineria.GUI.UIDialog
 			coordLabel.color = Color.red;
 			MineriaExtensions.Grayscale(MineriaExtensions.GetChild(this.DialogObject, StringTable.igx(-474666712)), true);
 		}
-		this.GetEventListner(StringTable.igx(-474657788)).onClick = new UIEventListener.VoidDelegate(context.dkw);
+		this.GetEventListner(StringTable.igx(-474657788)).onClick = new UIEventListener.VoidDelegate(context.OnItemButtonClick);
 		int remainingCount;
 		// A count of zero only turns the label red; the button stays clickable.
 		remainingCount = Player.Current.CountItems(45);
@@ -118,7 +118,7 @@ public sealed partial class DialogFactory2 : Mineria.GUI.UIDialog
 		/// <summary>
 		/// The travel button: spying by a march, in a popup anchored on the button.
 		/// </summary>
-		internal void dkv(GameObject button)
+		internal void OnTravelButtonClick(GameObject button)
 		{
 			MapCellDialog3.Open(GetButtonRect(button), Tile);
 		}
@@ -126,7 +126,7 @@ public sealed partial class DialogFactory2 : Mineria.GUI.UIDialog
 		/// <summary>
 		/// The item button: spying with the item (or its gem price).
 		/// </summary>
-		internal void dkw(GameObject button)
+		internal void OnItemButtonClick(GameObject button)
 		{
 			CellOccupyDialog.Open(GetButtonRect(button), Tile);
 		}
@@ -522,9 +522,9 @@ public sealed class RegisterRequest : ServerRequest<PlayerActionRequest, CityOve
 	}
 }
 
-public sealed class kg : ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>
+public sealed class ReplaceQuestRequest : ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>
 {
-	public kg() : base(147, StringTable.igx(-474691305))
+	public ReplaceQuestRequest() : base(147, StringTable.igx(-474691305))
 	{
 	}
 }

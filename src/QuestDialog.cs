@@ -133,7 +133,7 @@ public sealed partial class QuestDialog : ControlGridDialog
     {
         if (Player.Current.Quests.CanReplaceQuest)
         {
-            kg requestHandler = new kg();
+            ReplaceQuestRequest requestHandler = new ReplaceQuestRequest();
             AccountRequestBody body = new AccountRequestBody();
             body.bos(index);
             ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask> request = requestHandler.WithRequest(body);
