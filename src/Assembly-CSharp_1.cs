@@ -170,7 +170,7 @@ public sealed class ParallelDeflateStream : Stream
 		this._bufferSize = value;
 	}
 
-	public int GetCompressedSize()
+	public int GetCrc32()
 	{
 		return this._Crc32;
 	}
