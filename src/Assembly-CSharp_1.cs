@@ -725,7 +725,7 @@ public sealed partial class LatencyTracker : Mineria.Data.DisposableObject
 		double bound = 0.0;
 		for (int i = 0; i < this._samples.Length; i++)
 		{
-			double value = this._samples[this._samples.FirstIndex + i].dnm();
+			double value = this._samples[this._samples.FirstIndex + i].GetRoundTrip();
 			if (i == 0 || (max ? value > bound : value < bound))
 			{
 				bound = value;
@@ -768,9 +768,9 @@ public sealed partial class LatencyTracker : Mineria.Data.DisposableObject
 				double lossSum = 0.0;
 				for (int i = 0; i < this._samples.Length; i++)
 				{
-					roundTripSum += this._samples[this._samples.FirstIndex + i].dnm();
-					jitterSum += this._samples[this._samples.FirstIndex + i].dnn();
-					lossSum += this._samples[this._samples.FirstIndex + i].dno();
+					roundTripSum += this._samples[this._samples.FirstIndex + i].GetRoundTrip();
+					jitterSum += this._samples[this._samples.FirstIndex + i].GetJitter();
+					lossSum += this._samples[this._samples.FirstIndex + i].GetServerHoldTime();
 				}
 				// Averages cover the whole window, not just the new samples. They are recomputed
 				// only when something was dequeued this pass.
@@ -794,7 +794,7 @@ public sealed partial class LatencyTracker : Mineria.Data.DisposableObject
 				int i;
 				for (i = 0; i < this._reliableSamples.Length; i++)
 				{
-					offsets[i] = this._reliableSamples[this._reliableSamples.FirstIndex + i].dnp();
+					offsets[i] = this._reliableSamples[this._reliableSamples.FirstIndex + i].GetClockOffset();
 				}
 				Array.Sort<double>(offsets);
 				double offsetSum = 0.0;
@@ -848,16 +848,16 @@ public sealed partial class LatencyTracker : Mineria.Data.DisposableObject
 		/// Round trip on the network in milliseconds: the whole wait less the time the server held
 		/// the message.
 		/// </summary>
-		public double dnm()
+		public double GetRoundTrip()
 		{
-			return (this.ReplyAt - this.SentAt).TotalMilliseconds - this.dno();
+			return (this.ReplyAt - this.SentAt).TotalMilliseconds - this.GetServerHoldTime();
 		}
 
 		/// <summary>
 		/// Jitter: how far the way out and the way back differ, once the known clock offset is
 		/// taken out.
 		/// </summary>
-		public double dnn()
+		public double GetJitter()
 		{
 			return Math.Abs((this.ReceivedAt - this.SentAt).TotalMilliseconds - (this.ReplyAt - this.AckAt).TotalMilliseconds - 2.0 * ServerClock.GetOffset());
 		}
@@ -865,7 +865,7 @@ public sealed partial class LatencyTracker : Mineria.Data.DisposableObject
 		/// <summary>
 		/// Time lost at the server, from arrival to departure, in milliseconds.
 		/// </summary>
-		public double dno()
+		public double GetServerHoldTime()
 		{
 			return (this.AckAt - this.ReceivedAt).TotalMilliseconds;
 		}
@@ -874,7 +874,7 @@ public sealed partial class LatencyTracker : Mineria.Data.DisposableObject
 		/// Server clock minus client clock in milliseconds, assuming the way out and back take
 		/// equally long.
 		/// </summary>
-		public double dnp()
+		public double GetClockOffset()
 		{
 			return ((this.ReceivedAt - this.SentAt).TotalMilliseconds + (this.AckAt - this.ReplyAt).TotalMilliseconds) / 2.0;
 		}
