@@ -1081,7 +1081,7 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 					list.Add(new AnchoredPopupDialog.ButtonSpec
 					{
 						ObjectPath = StringTable.igx(-474642906),
-						OnPressed = new Action(firstHolder.doe)
+						OnPressed = new Action(firstHolder.ShowOnMap)
 					});
 				}
 				else
@@ -1093,8 +1093,8 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 						list.Add(new AnchoredPopupDialog.ButtonSpec
 						{
 							ObjectPath = StringTable.igx(-474659152),
-							OnPressed = new Action(holder.dog),
-							OnFound = new ValueCallback<UnityEngine.GameObject>(holder.dog)
+							OnPressed = new Action(holder.ShowOnMap),
+							OnFound = new ValueCallback<UnityEngine.GameObject>(holder.SetButtonLabel)
 						});
 					}
 				}
@@ -1116,7 +1116,7 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 						{
 							ObjectPath = StringTable.igx(-474659179),
 							OnPressed = new Action(this.ApplyToGuild),
-							OnFound = new ValueCallback<UnityEngine.GameObject>(guildHolder.doi)
+							OnFound = new ValueCallback<UnityEngine.GameObject>(guildHolder.UpdateApplyButton)
 						});
 					}
 					else if (guildHolder.guild.JoinType == 1)
@@ -1125,7 +1125,7 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 						{
 							ObjectPath = StringTable.igx(-474658997),
 							OnPressed = new Action(this.JoinGuild),
-							OnFound = new ValueCallback<UnityEngine.GameObject>(guildHolder.doj)
+							OnFound = new ValueCallback<UnityEngine.GameObject>(guildHolder.UpdateJoinButton)
 						});
 					}
 				}
@@ -1165,8 +1165,8 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 				list.Add(new AnchoredPopupDialog.ButtonSpec
 				{
 					ObjectPath = StringTable.igx(-474659152),
-					OnPressed = new Action(applicantHolder.dol),
-					OnFound = new ValueCallback<UnityEngine.GameObject>(applicantHolder.dol)
+					OnPressed = new Action(applicantHolder.ShowOnMap),
+					OnFound = new ValueCallback<UnityEngine.GameObject>(applicantHolder.SetButtonLabel)
 				});
 			}
 			string ignoreButtonPath;
@@ -1254,7 +1254,7 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 		/// <summary>
 		/// Shows the bookmarked spot on the map.
 		/// </summary>
-		internal void doe()
+		internal void ShowOnMap()
 		{
 			SH.Scene.MainScene.ToggleTileAt(WorldMap.Current.FindContinent(message.ContinentCode), new Vector2(message.PosX, message.PosY));
 		}
@@ -1271,7 +1271,7 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 		/// <summary>
 		/// Shows the bookmarked spot on the map.
 		/// </summary>
-		internal void dog()
+		internal void ShowOnMap()
 		{
 			SH.Scene.MainScene.ToggleTileAt(WorldMap.Current.FindContinent(message.ContinentCode), new Vector2(message.PosX, message.PosY));
 		}
@@ -1279,7 +1279,7 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 		/// <summary>
 		/// Labels the button with the bookmark's description.
 		/// </summary>
-		internal void dog(GameObject button)
+		internal void SetButtonLabel(GameObject button)
 		{
 			button.GetComponentInChildren<UILabel>().text = message.Description;
 		}
@@ -1297,7 +1297,7 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 		/// The apply button is greyed unless Guild.RequestJoinGuild would send the request: no guild yet, the
 		/// same faction and enough level.
 		/// </summary>
-		internal void doi(GameObject button)
+		internal void UpdateApplyButton(GameObject button)
 		{
 			MineriaExtensions.Grayscale(button, Player.Current.GuildInfo != null || guild.Faction != Player.Current.Faction || Player.Current.Level < guild.PowerLvRequired);
 		}
@@ -1306,7 +1306,7 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 		/// The join button is greyed unless Guild.RequestJoinGuildThen would send the request: no guild yet, the
 		/// same faction and enough level.
 		/// </summary>
-		internal void doj(GameObject button)
+		internal void UpdateJoinButton(GameObject button)
 		{
 			MineriaExtensions.Grayscale(button, Player.Current.GuildInfo != null || guild.Faction != Player.Current.Faction || Player.Current.Level < guild.PowerLvRequired);
 		}
@@ -1323,7 +1323,7 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 		/// <summary>
 		/// Shows the bookmarked spot on the map.
 		/// </summary>
-		internal void dol()
+		internal void ShowOnMap()
 		{
 			SH.Scene.MainScene.ToggleTileAt(WorldMap.Current.FindContinent(applicant.ContinentCode), new Vector2(applicant.PosX, applicant.PosY));
 		}
@@ -1331,7 +1331,7 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 		/// <summary>
 		/// Labels the button with the bookmark's description.
 		/// </summary>
-		internal void dol(GameObject button)
+		internal void SetButtonLabel(GameObject button)
 		{
 			button.GetComponentInChildren<UILabel>().text = applicant.Description;
 		}
