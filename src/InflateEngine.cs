@@ -1,17 +1,17 @@
 /// <summary>
 /// The compressing engine behind ZStream: LZ77 matching over a 32 KiB window, each block coded
 /// with the fixed Huffman codes or stored when that is shorter, with the zlib header and Adler-32
-/// trailer when they are wanted. jle holds the coded bytes not yet copied out, from jlf on, jlg
-/// of them.
+/// trailer when they are wanted. pending holds the coded bytes not yet copied out, from
+/// pendingOffset on, pendingCount of them.
 /// </summary>
 internal sealed class InflateEngine
 {
 	private const int WSize = 32768, WMask = WSize - 1, HashSize = 1 << 15, MinMatch = 3, MaxMatch = 258;
 	private const int MinLookahead = MaxMatch + MinMatch + 1, MaxDistance = WSize - MinLookahead, MaxTokens = 16384;
 
-	internal byte[] jle = new byte[1 << 17];
-	internal int jlf;
-	internal int jlg;
+	internal byte[] pending = new byte[1 << 17];
+	internal int pendingOffset;
+	internal int pendingCount;
 
 	private ZStream codec;
 	private bool wantHeader = true;
@@ -36,27 +36,27 @@ internal sealed class InflateEngine
 	private long fixedBits;
 	private bool flushed = true;
 
-	internal void jne(bool header)
+	internal void SetWantHeader(bool header)
 	{
 		wantHeader = header;
 	}
 
-	internal bool nzt()
+	internal bool WantsHeader()
 	{
 		return wantHeader;
 	}
 
-	internal int jnd(ZStream z, CompressionStrength strength, int bits, FlushOptions options)
+	internal int Init(ZStream z, CompressionStrength strength, int bits, FlushOptions options)
 	{
 		codec = z;
 		z.Message = null;
 		level = (int)strength;
 		strategy = options;
-		jnl();
+		Reset();
 		return 0;
 	}
 
-	internal int jnd(CompressionStrength strength, FlushOptions options)
+	internal int SetParams(CompressionStrength strength, FlushOptions options)
 	{
 		level = (int)strength;
 		strategy = options;
@@ -66,11 +66,11 @@ internal sealed class InflateEngine
 	/// <summary>
 	/// Starts over: counters, window, pending bytes and checksum.
 	/// </summary>
-	internal void jnl()
+	internal void Reset()
 	{
 		codec.TotalIn = codec.TotalOut = 0;
 		codec.Message = null;
-		jlf = jlg = 0;
+		pendingOffset = pendingCount = 0;
 		status = 0;
 		strstart = lookahead = blockStart = 0;
 		tokenCount = 0;
@@ -87,7 +87,7 @@ internal sealed class InflateEngine
 	/// Only before the first deflate call: the last window's worth of the dictionary becomes the
 	/// history that matches may refer to, and its Adler-32 goes into the zlib header.
 	/// </summary>
-	internal int jnd(byte[] dictionary)
+	internal int SetDictionary(byte[] dictionary)
 	{
 		if (status != 0)
 			return -2;
@@ -105,7 +105,7 @@ internal sealed class InflateEngine
 	/// Returns 0 while work or output is left, 1 once a Finish call has written everything, -2 for
 	/// missing buffers and -5 when there is no output room.
 	/// </summary>
-	internal int nzw(CompressionDictionary flush)
+	internal int Deflate(CompressionDictionary flush)
 	{
 		if (codec.OutputBuffer == null || (codec.InputBuffer == null && codec.AvailableInput != 0))
 		{
@@ -133,7 +133,7 @@ internal sealed class InflateEngine
 			}
 		}
 		codec.CopyOutput();
-		if (jlg != 0)
+		if (pendingCount != 0)
 			return 0;
 		if (status == 2)
 			return 1;
@@ -168,14 +168,14 @@ internal sealed class InflateEngine
 			flushed = false;
 			if (tokenCount == MaxTokens)
 				EndBlock(false);
-			if (jlg != 0)
+			if (pendingCount != 0)
 			{
 				codec.CopyOutput();
 				if (codec.AvailableOutput == 0)
 					return 0;
 			}
 		}
-		if (jlg != 0)
+		if (pendingCount != 0)
 		{
 			codec.CopyOutput();
 			if (codec.AvailableOutput == 0)
@@ -205,7 +205,7 @@ internal sealed class InflateEngine
 			flushed = true;
 		}
 		codec.CopyOutput();
-		return status == 2 && jlg == 0 ? 1 : 0;
+		return status == 2 && pendingCount == 0 ? 1 : 0;
 	}
 
 	/// <summary>
@@ -321,8 +321,8 @@ internal sealed class InflateEngine
 			Put(raw >> 8);
 			Put(~raw & 0xff);
 			Put((~raw >> 8) & 0xff);
-			System.Array.Copy(window, blockStart, jle, jlf + jlg, raw);
-			jlg += raw;
+			System.Array.Copy(window, blockStart, pending, pendingOffset + pendingCount, raw);
+			pendingCount += raw;
 		}
 		else
 		{
@@ -391,6 +391,6 @@ internal sealed class InflateEngine
 
 	private void Put(int value)
 	{
-		jle[jlf + jlg++] = (byte)value;
+		pending[pendingOffset + pendingCount++] = (byte)value;
 	}
 }

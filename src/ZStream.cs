@@ -149,15 +149,15 @@ public sealed class ZStream
 		if (Deflater != null)
 			throw new GameException2("InflateInit2 should be called on new object");
 		this.Inflater = new InflateEngine();
-		this.Inflater.jne(nowrap);
-		return this.Inflater.jnd(this, Flush, Level, Dictionary);
+		this.Inflater.SetWantHeader(nowrap);
+		return this.Inflater.Init(this, Flush, Level, Dictionary);
 	}
 	
 	public int InflateBuffer(CompressionDictionary dictionary)
 	{
 		if (this.Inflater == null)
 			throw new GameException2("Inflate() called on null object");
-		return this.Inflater.nzw(dictionary);
+		return this.Inflater.Deflate(dictionary);
 	}
 
 	public int EndInflate()
@@ -173,14 +173,14 @@ public sealed class ZStream
 	{
 		if (this.Inflater == null)
 			throw new GameException2("InflateSync() called on null object");
-		this.Inflater.jnl();
+		this.Inflater.Reset();
 	}
 
 	public int StartInflate(CompressionStrength flush, FlushOptions options)
 	{
 		if (this.Inflater == null)
 			throw new GameException2("Inflate() called on null object");
-		return this.Inflater.jnd(flush, options);
+		return this.Inflater.SetParams(flush, options);
 	}
 
 	public int ProcessBuffer(byte[] dictionary)
@@ -189,15 +189,15 @@ public sealed class ZStream
 		if (this.Deflater != null)
 			return this.Deflater.SetDictionary(dictionary);
 		if (this.Inflater != null)
-			return this.Inflater.jnd(dictionary);
+			return this.Inflater.SetDictionary(dictionary);
 		throw new GameException2("InflateSetDictionary() called on null object");
 	}
 
 	internal void CopyOutput()
 	{
 		// This copies pending bytes, capped at the free output space. For example, 300 pending and
-		// 100 free copies 100, leaves 200 pending and advances jlf by 100.
-		int len = this.Inflater.jlg;
+		// 100 free copies 100, leaves 200 pending and advances pendingOffset by 100.
+		int len = this.Inflater.pendingCount;
 
 		if (len > this.AvailableOutput)
 			len = this.AvailableOutput;
@@ -206,26 +206,26 @@ public sealed class ZStream
 
 		// The bounds are checked before Array.Copy so that an overrun throws GameException2 with
 		// the sizes in the message.
-		if (this.Inflater.jle.Length <= this.Inflater.jlf ||
+		if (this.Inflater.pending.Length <= this.Inflater.pendingOffset ||
 			this.OutputBuffer.Length <= this.NextOutputIndex	||
-			this.Inflater.jle.Length < (this.Inflater.jlf + len) ||
+			this.Inflater.pending.Length < (this.Inflater.pendingOffset + len) ||
 			this.OutputBuffer.Length < this.NextOutputIndex + len)
 		{
 			throw new GameException2(String.Format("Invalid size: " +
-		                                          "pending_size={0}, data_to_copy_size={1}", this.Inflater.jle.Length, this.Inflater.jlg));
+		                                          "pending_size={0}, data_to_copy_size={1}", this.Inflater.pending.Length, this.Inflater.pendingCount));
 		}
 
-		Array.Copy(this.Inflater.jle, this.Inflater.jlf, this.OutputBuffer, this.NextOutputIndex, len);
+		Array.Copy(this.Inflater.pending, this.Inflater.pendingOffset, this.OutputBuffer, this.NextOutputIndex, len);
 			
 		this.NextOutputIndex += len;
-		this.Inflater.jlf += len;
+		this.Inflater.pendingOffset += len;
 		this.TotalOut += len;
 		this.AvailableOutput -= len;
-		this.Inflater.jlg -= len;
-		if (this.Inflater.jlg == 0)
+		this.Inflater.pendingCount -= len;
+		if (this.Inflater.pendingCount == 0)
 		{
 			// Once the pending bytes are drained, the offset rewinds so the next fill starts at 0.
-			this.Inflater.jlf = 0;
+			this.Inflater.pendingOffset = 0;
 		}
 	}
 
@@ -241,7 +241,7 @@ public sealed class ZStream
 		
 		this.AvailableInput -= len;
 
-		if (this.Inflater.nzt())
+		if (this.Inflater.WantsHeader())
 		{
 			// The Adler-32 checksum is taken before NextInputIndex advances, so it covers exactly
 			// the bytes copied.
