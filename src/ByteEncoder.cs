@@ -15,7 +15,7 @@ public sealed class ByteEncoder
 	/// <summary>
 	/// The codec.
 	/// </summary>
-	private static readonly IStreamCodec hcj = new HexCodec ();
+	private static readonly IStreamCodec _hexCodec = new HexCodec ();
 
     /// <summary>
     /// Encodes the data into a hex string representation.
@@ -66,7 +66,7 @@ public sealed class ByteEncoder
         // example, 16 bytes become 32.
         MemoryStream outStream = new MemoryStream (length * 2);
 
-        hcj.Write(data, offset, length, outStream);
+        _hexCodec.Write(data, offset, length, outStream);
 
         return outStream.ToArray();
     }
@@ -79,7 +79,7 @@ public sealed class ByteEncoder
     /// <param name="outStream">Out stream.</param>
     public static int WriteHex(byte[] data, Stream outStream)
     {
-        return hcj.Write(data, 0, data.Length, outStream);
+        return _hexCodec.Write(data, 0, data.Length, outStream);
     }
 
     /// <summary>
@@ -92,7 +92,7 @@ public sealed class ByteEncoder
     /// <param name="outStream">Out stream.</param>
     public static int WriteHexRange(byte[] data, int offset, int length, Stream outStream)
     {
-        return hcj.Write(data, offset, length, outStream);
+        return _hexCodec.Write(data, offset, length, outStream);
     }
 
     /// <summary>
@@ -108,7 +108,7 @@ public sealed class ByteEncoder
         // characters reserve 4 bytes.
         MemoryStream lOStream = new MemoryStream ((data.Length + 1) / 2);
 
-        hcj.Read(data, 0, data.Length, lOStream);
+        _hexCodec.Read(data, 0, data.Length, lOStream);
 
         return lOStream.ToArray();
     }
@@ -124,13 +124,13 @@ public sealed class ByteEncoder
         // This passes the string through the codec's Write path, not Read.
         MemoryStream lOStream = new MemoryStream ((data.Length + 1) / 2);
 
-        hcj.Write(data, lOStream);
+        _hexCodec.Write(data, lOStream);
 
         return lOStream.ToArray();
     }
 
     public static int WriteHexString(string data, Stream outStream)
     {
-        return hcj.Write(data, outStream);
+        return _hexCodec.Write(data, outStream);
     }
 }
