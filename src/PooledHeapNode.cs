@@ -17,7 +17,7 @@ public sealed class PooledHeapNode : Mineria.Data.DisposableObject, IRankedItem,
   /// One pool is shared by all nodes, with capacity 300. Nodes taken from it must be returned
   /// through it.
   /// </summary>
-  static PooledHeapNodePool hah = new PooledHeapNodePool(300);
+  static PooledHeapNodePool m_Pool = new PooledHeapNodePool(300);
 
   /// <summary>
   /// Gets the x.
@@ -122,7 +122,7 @@ public sealed class PooledHeapNode : Mineria.Data.DisposableObject, IRankedItem,
 
   public static PooledHeapNodePool GetPool()
   {
-    return PooledHeapNode.hah;
+    return PooledHeapNode.m_Pool;
   }
 
   /// <summary>
