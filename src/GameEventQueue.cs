@@ -232,7 +232,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// </summary>
     public int NextRandom()
     {
-        int value = random.fhv();
+        int value = random.Next();
         return value;
     }
 
@@ -421,7 +421,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
         units = new Dictionary<int,Dictionary<int,IUnitState>>();
         // The generator is reseeded with the tick value so that a run started with the same ticks
         // yields the same random sequence.
-        random.fhv(this.ticks);
+        random.SetSeed(this.ticks);
 
         if (combatTasks != null)
         {

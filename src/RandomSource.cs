@@ -7,13 +7,13 @@ public sealed class RandomSource
 
 	public RandomSource()
 	{
-		fhv(0);
+		SetSeed(0);
 	}
 
 	/// <summary>
 	/// Restarts the sequence from the seed.
 	/// </summary>
-	public void fhv(int seed)
+	public void SetSeed(int seed)
 	{
 		state.StateA = (uint)seed ^ 0x6C078965u;
 		state.StateB = state.StateA * 1812433253u + 1u;
@@ -24,7 +24,7 @@ public sealed class RandomSource
 	/// <summary>
 	/// Returns the next value, never negative.
 	/// </summary>
-	public int fhv()
+	public int Next()
 	{
 		uint t = state.StateA ^ (state.StateA << 11);
 		state.StateA = state.StateB;
