@@ -838,7 +838,7 @@ public static class MineriaExtensions
     /// <summary>
     /// The time the given number of seconds later.
     /// </summary>
-    public static System.DateTime ncy(this System.DateTime time, double seconds)
+    public static System.DateTime SecondsLater(this System.DateTime time, double seconds)
     {
         return time.AddSeconds(seconds);
     }

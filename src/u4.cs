@@ -589,7 +589,7 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
           }).SetFailureHandler((response, socket) => {
             switch (response.StatusCode) {
               case 0:
-                SetRecruitCooldown(ServerClock.GetServerNow().ncy(60));
+                SetRecruitCooldown(ServerClock.GetServerNow().SecondsLater(60));
                 UpdateRecruitButton();
                 break;
               case 2806:
