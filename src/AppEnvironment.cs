@@ -659,7 +659,7 @@ public static partial class AppEnvironment
   /// Logs the name of the screen about to be shown (FriendGiftList passes a dialog's name); what
   /// else it did with the name is not known.
   /// </summary>
-  public static void fmq(string screenName)
+  public static void LogScreenName(string screenName)
   {
     Debug.Log(screenName);
   }

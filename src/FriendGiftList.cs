@@ -62,7 +62,7 @@ public sealed class FriendGiftList : UIControl {
       new AsnRequest().WithRequest(d).SetFailureHandler(delegate(BuildingUpgradeCompletedTask e, ManagedSocket f) {
         if (Mineria.Network.BaseResponse.SUCCESS(e) && !c.IsDisposed) {
           c.SetSelection(e.Research);
-          AppEnvironment.fmq("DIALOG_POINT_INFO_ENTITY");
+          AppEnvironment.LogScreenName("DIALOG_POINT_INFO_ENTITY");
         }
       });
     }
