@@ -753,7 +753,7 @@ public sealed partial class WebViewDialog : UIDialog
         state.webView.SetBackgroundColor(new Color(1f, 1f, 1f, 0f));
         // Loading is deferred to a later update so that it runs after the dialog setup has
         // finished.
-        UpdateManager.BeginInvoke(new Action(state.frw));
+        UpdateManager.BeginInvoke(new Action(state.LoadPage));
     }
     public static WebViewDialog Create(string title, string htmlUrl)
     {
@@ -781,7 +781,7 @@ public sealed partial class WebViewDialog : UIDialog
         /// <summary>
         /// Loads the page into the web view.
         /// </summary>
-        internal void frw()
+        internal void LoadPage()
         {
             webView.url = content;
             webView.Load();
