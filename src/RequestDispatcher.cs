@@ -10,7 +10,7 @@ public sealed partial class RequestDispatcher
         // arrives; nothing is attached for failure.
         ActionHolder holder = new ActionHolder();
         holder.Callback = action;
-        new ManagedSocket.PingRequest().WithRequest(new BaseRequest()).SetSuccessHandler(new ServerRequest<BaseRequest, BaseResponse>.ResponseCallback(holder.jfc));
+        new ManagedSocket.PingRequest().WithRequest(new BaseRequest()).SetSuccessHandler(new ServerRequest<BaseRequest, BaseResponse>.ResponseCallback(holder.OnPingReply));
     }
 
     private sealed partial class ActionHolder
@@ -18,7 +18,7 @@ public sealed partial class RequestDispatcher
         // Fields
         internal Action Callback;
 
-        internal void jfc(BaseResponse response, ManagedSocket socket)
+        internal void OnPingReply(BaseResponse response, ManagedSocket socket)
         {
             Callback();
         }
