@@ -314,11 +314,11 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
         _UpdateGuildWarControls();
     }
 
-    public ContinentMap GetMarker() => _continentMap;
+    public ContinentMap GetContinentMap() => _continentMap;
 
-    public bool IsMarkerVisible() => _continentMap.AreGuildWarTilesShown();
+    public bool AreGuildWarTilesShown() => _continentMap.AreGuildWarTilesShown();
 
-    public void SetMarkerVisible(bool value) {
+    public void SetGuildWarTilesShown(bool value) {
         if (_continentMap.AreGuildWarTilesShown() == value) return;
 
         _continentMap.SetGuildWarTilesShown(value);
@@ -356,7 +356,7 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
         // Only continents in element resource mode use these controls.
         if (_continentMap.GetContinent() == null || _continentMap.GetContinent().Details == null || !_continentMap.GetContinent().Details.IsElementResourceMode) return;
 
-        if (IsMarkerVisible()) {
+        if (AreGuildWarTilesShown()) {
             DialogObject.GetChild(StringTable.igx(-474661244)).SetActive(true);
             DialogObject.GetChild(StringTable.igx(-474661226), StringTable.igx(-474647002)).SetActive(true);
             DialogObject.GetChild(StringTable.igx(-474661226), StringTable.igx(-474661021)).SetActive(false);
@@ -414,12 +414,12 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
         }
         r.color = s;
 
-        DialogObject.GetEventListener(StringTable.igx(-474655074)).onClick = context.dcp;
-        DialogObject.GetEventListener(StringTable.igx(-474661119)).onClick = context.dcq;
-        DialogObject.GetChild(StringTable.igx(-474661209), StringTable.igx(-474636089)).GetEventListener().onClick = context.dcr;
-        DialogObject.GetChild(StringTable.igx(-474663308), StringTable.igx(-474656654), StringTable.igx(-474636089)).GetEventListener().onClick = context.dcs;
-        DialogObject.GetChild(StringTable.igx(-474642339), StringTable.igx(-474664281)).GetEventListener().onClick = context.dct;
-        DialogObject.GetChild(StringTable.igx(-474661226)).GetEventListener().onClick = context.dcu;
+        DialogObject.GetEventListener(StringTable.igx(-474655074)).onClick = context.OnCloseClicked;
+        DialogObject.GetEventListener(StringTable.igx(-474661119)).onClick = context.OnOverviewClicked;
+        DialogObject.GetChild(StringTable.igx(-474661209), StringTable.igx(-474636089)).GetEventListener().onClick = context.OnFlagOwnersClicked;
+        DialogObject.GetChild(StringTable.igx(-474663308), StringTable.igx(-474656654), StringTable.igx(-474636089)).GetEventListener().onClick = context.OnZoomClicked;
+        DialogObject.GetChild(StringTable.igx(-474642339), StringTable.igx(-474664281)).GetEventListener().onClick = context.OnTitleClicked;
+        DialogObject.GetChild(StringTable.igx(-474661226)).GetEventListener().onClick = context.OnElementModeClicked;
 
         // Fit zoom makes the map's height equal the screen height; max zoom is fit × (columns +
         // rows) / 4, and min zoom is half of fit.
@@ -459,7 +459,7 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
         // still pans and zooms under controls.
         TouchGestureListener.ListenToEventsFromUI(new TouchGestureListener.DragHandler(_OnDrag), true);
         TouchGestureListener.ListenToEventsFromUI(new TouchGestureListener.PinchHandler(_OnPinch), true);
-        UpdateManager.BeginInvoke(context.dcp);
+        UpdateManager.BeginInvoke(context.RefreshMarkersAfterLayout);
 
         // Captions inits
 
@@ -559,7 +559,7 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
         /// <summary>
         /// The close button: the dialog closes, then whoever opened it hears of it.
         /// </summary>
-        internal void dcp(GameObject go)
+        internal void OnCloseClicked(GameObject go)
         {
             owner.CloseDialog();
             if (onClose != null)
@@ -571,7 +571,7 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
         /// <summary>
         /// Once the first layout has settled, the markers are placed for it.
         /// </summary>
-        internal void dcp()
+        internal void RefreshMarkersAfterLayout()
         {
             if (!owner.IsDisposed)
             {
@@ -583,7 +583,7 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
         /// The overview button: from Normal the map zooms out to the overview, from any other
         /// state back to fit zoom.
         /// </summary>
-        internal void dcq(GameObject go)
+        internal void OnOverviewClicked(GameObject go)
         {
             UpdateManager.BeginCoroutine(owner._AnimateZoom(owner._GetState() == DialogState.Normal ? owner._continentMap.GetMinScale() : owner._fitZoom));
         }
@@ -591,7 +591,7 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
         /// <summary>
         /// The flag owners' panel tells how long until the flag times, as the flag itself does.
         /// </summary>
-        internal void dcr(GameObject go)
+        internal void OnFlagOwnersClicked(GameObject go)
         {
             owner._OnFlagClicked(go);
         }
@@ -599,7 +599,7 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
         /// <summary>
         /// The zoom button: zooms in to the most detail, or from there back to fit zoom.
         /// </summary>
-        internal void dcs(GameObject go)
+        internal void OnZoomClicked(GameObject go)
         {
             UpdateManager.BeginCoroutine(owner._AnimateZoom(owner._GetState() == DialogState.ZoomedIn ? owner._fitZoom : owner._continentMap.GetMaxScale()));
         }
@@ -607,7 +607,7 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
         /// <summary>
         /// The title brings back the whole territory: fit zoom, centred.
         /// </summary>
-        internal void dct(GameObject go)
+        internal void OnTitleClicked(GameObject go)
         {
             UpdateManager.BeginCoroutine(owner._AnimateZoom(owner._fitZoom));
         }
@@ -615,9 +615,9 @@ public sealed partial class TerritoryDialog : UIDialog, IUpdatable
         /// <summary>
         /// The element mode button shows or hides the guild war tiles.
         /// </summary>
-        internal void dcu(GameObject go)
+        internal void OnElementModeClicked(GameObject go)
         {
-            owner.SetMarkerVisible(!owner.IsMarkerVisible());
+            owner.SetGuildWarTilesShown(!owner.AreGuildWarTilesShown());
         }
     }
     #endregion Nested Types

@@ -645,7 +645,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 	}
 
 	private void HighlightMarker(TutorialStep a) {
-		Vector3 p = territoryDialog.GetMarker().UIObject.transform.localPosition;
+		Vector3 p = territoryDialog.GetContinentMap().UIObject.transform.localPosition;
 		HighlightRect(new Rect {
 			x = p.x - 100,
 			y = p.y - 100,
@@ -655,25 +655,25 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 	}
 
 	private void ZoomMarker(TutorialStep a) {
-		territoryDialog.GetMarker().HideAllMarkers();
-		TweenPosition.Begin(territoryDialog.GetMarker().UIObject, 0.3f, GetMarkerOffset(territoryDialog.GetMarker(), 1.5f));
-		var b = territoryDialog.GetMarker().UIObject.GetChild(StringTable.igx(-474641470));
+		territoryDialog.GetContinentMap().HideAllMarkers();
+		TweenPosition.Begin(territoryDialog.GetContinentMap().UIObject, 0.3f, GetMarkerOffset(territoryDialog.GetContinentMap(), 1.5f));
+		var b = territoryDialog.GetContinentMap().UIObject.GetChild(StringTable.igx(-474641470));
 		TweenScale.Begin(b, 0.3f, b.transform.localScale * 1.5f).SetOnFinished(() => {
-			territoryDialog.GetMarker().HideAllMarkers();
-			territoryDialog.GetMarker().RefreshMarkers(true);
-			territoryDialog.GetMarker().UIObject.transform.localPosition = GetMarkerOffset(territoryDialog.GetMarker(), 1.5f);
+			territoryDialog.GetContinentMap().HideAllMarkers();
+			territoryDialog.GetContinentMap().RefreshMarkers(true);
+			territoryDialog.GetContinentMap().UIObject.transform.localPosition = GetMarkerOffset(territoryDialog.GetContinentMap(), 1.5f);
 		});
 		ScheduleNextStep(stepIndex, 0.5f);
 	}
 
 	private void CenterMarker(TutorialStep a) {
-		territoryDialog.GetMarker().HideAllMarkers();
-		TweenPosition.Begin(territoryDialog.GetMarker().UIObject, 0.3f, new Vector3(0, territoryDialog.GetMarker().UIObject.transform.localScale.y, 0));
-		var b = territoryDialog.GetMarker().UIObject.GetChild(StringTable.igx(-474641470));
+		territoryDialog.GetContinentMap().HideAllMarkers();
+		TweenPosition.Begin(territoryDialog.GetContinentMap().UIObject, 0.3f, new Vector3(0, territoryDialog.GetContinentMap().UIObject.transform.localScale.y, 0));
+		var b = territoryDialog.GetContinentMap().UIObject.GetChild(StringTable.igx(-474641470));
 		TweenScale.Begin(b, 0.3f, b.transform.localScale * 1.2f).SetOnFinished(() => {
-			territoryDialog.GetMarker().HideAllMarkers();
-			territoryDialog.GetMarker().RefreshMarkers(true);
-			territoryDialog.GetMarker().UIObject.transform.localPosition = new Vector3(0, territoryDialog.GetMarker().UIObject.transform.localScale.y, 0);
+			territoryDialog.GetContinentMap().HideAllMarkers();
+			territoryDialog.GetContinentMap().RefreshMarkers(true);
+			territoryDialog.GetContinentMap().UIObject.transform.localPosition = new Vector3(0, territoryDialog.GetContinentMap().UIObject.transform.localScale.y, 0);
 		});
 		waiting = true;
 		UpdateManager.BeginInvoke(() => {
