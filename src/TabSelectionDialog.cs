@@ -60,9 +60,9 @@ public sealed partial class TabSelectionDialog : UIDialog
 			click.tabIndex = i;
 			// Tabs for which IsNotScheduled is false are greyed but still get a click handler.
 			tabs[i].Grayscale(!context.info.Details.IsNotScheduled(i));
-			tabs[i].GetEventListener().onClick += click.esh;
+			tabs[i].GetEventListener().onClick += click.OnTabClicked;
 		}
-		DialogObject.GetEventListener(StringTable.igx(-474633755)).onClick = context.ery;
+		DialogObject.GetEventListener(StringTable.igx(-474633755)).onClick = context.OnConfirmClicked;
 	}
 
 	private void RequestStatus()
@@ -75,7 +75,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 		new StatusQueryHandler().WithRequest(new PlayerActionRequest
 		{
 			Count = GetSelectedTab()
-		}).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.esk));
+		}).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
 	}
 
 	private void RequestGuildData()
@@ -88,7 +88,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 		// Needs the player to be in a guild; GuildInfo is read with no check.
 		request.Build = Player.Current.GuildInfo.GuildID;
 		request.WriteVersion(GetSelectedTab());
-		handler.WithRequest(request).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.ese));
+		handler.WithRequest(request).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
 	}
 
 	private void RequestTabDetails()
@@ -99,7 +99,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 		new ArmyRequestHandler().WithRequest(new PlayerActionRequest
 		{
 			Count = GetSelectedTab()
-		}).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.eru));
+		}).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
 	}
 
 	private void RequestGuildDetails()
@@ -111,7 +111,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 		ProfileUpdateRequest request = new ProfileUpdateRequest();
 		request.Build = Player.Current.GuildInfo.GuildID;
 		request.WriteVersion(GetSelectedTab());
-		handler.WithRequest(request).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.err));
+		handler.WithRequest(request).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
 	}
 
 	public static TabSelectionDialog Open(Continent continent, int tabIndex)
@@ -125,7 +125,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 
 		internal TabSelectionDialog owner;
 
-		internal void err(PlayerSyncResponse response, ManagedSocket socket)
+		internal void OnResponse(PlayerSyncResponse response, ManagedSocket socket)
 		{
 			// A successful choice closes the selection; a failed one leaves it open to retry.
 			token.CloseDialog();
@@ -142,7 +142,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 
 		internal TabSelectionDialog owner;
 
-		internal void eru(CityOverviewResponse response, ManagedSocket socket)
+		internal void OnResponse(CityOverviewResponse response, ManagedSocket socket)
 		{
 			// A successful choice closes the selection; a failed one leaves it open to retry.
 			token.CloseDialog();
@@ -165,7 +165,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 		/// Confirms the selected tab with the request of the panel state the dialog was opened for:
 		/// 0 clan switch, 1 player switch, 4 player and 5 clan faction selection.
 		/// </summary>
-		internal void ery(GameObject go)
+		internal void OnConfirmClicked(GameObject go)
 		{
 			if (owner.GetSelectedTab() < 0)
 			{
@@ -195,7 +195,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 
 		internal TabSelectionDialog owner;
 
-		internal void ese(PlayerSyncResponse response, ManagedSocket socket)
+		internal void OnResponse(PlayerSyncResponse response, ManagedSocket socket)
 		{
 			// A successful choice closes the selection; a failed one leaves it open to retry.
 			token.CloseDialog();
@@ -212,7 +212,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 
 		internal InitContext context;
 
-		internal void esh(GameObject go)
+		internal void OnTabClicked(GameObject go)
 		{
 			if (context.info.Details.IsNotScheduled(tabIndex))
 			{
@@ -227,7 +227,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 
 		internal TabSelectionDialog owner;
 
-		internal void esk(CityOverviewResponse response, ManagedSocket socket)
+		internal void OnResponse(CityOverviewResponse response, ManagedSocket socket)
 		{
 			// A successful choice closes the selection; a failed one leaves it open to retry.
 			token.CloseDialog();
