@@ -179,7 +179,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 			// limit.
 			context.dialog.SetCharacterLimit( 2000 );
 			context.dialog.SetText( this.guildDialog.Data.Bulletin );
-			context.dialog.AddChangedListener( new ValueCallback<TextInputDialog>( context.fju ) );
+			context.dialog.AddChangedListener( new ValueCallback<TextInputDialog>( context.OnBulletinChanged ) );
 		}
 		else {
 			// Players without edit rights get a read-only view.
@@ -194,7 +194,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 			DescriptionEditContext context = new DescriptionEditContext();
 			context.owner = this;
 			context.dialog = UIDialog.CreateDialog<TextInputDialog>( GameViewHelper.GetRootObject(), "P_Guild_Input", (object)Localization.Get( "Guild_EditDescription" ), (object)this.guildDialog.Data.Description );
-			context.dialog.AddChangedListener( new ValueCallback<TextInputDialog>( context.fka ) );
+			context.dialog.AddChangedListener( new ValueCallback<TextInputDialog>( context.OnDescriptionChanged ) );
 		}
 		else {
 			MessageDialog3.Create( Localization.Get( "Guild_EditDescription" ), this.guildDialog.Data.Description );
@@ -282,7 +282,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 			// The new value is applied before the request is sent, so the labels update right
 			// away.
 			this.guildDialog.Data.PowerLvRequired = choice.GetSelectedIndex();
-			new RankingRequest().WithRequest( new ProfileUpdateRequest { Build = this.guildDialog.Data.Id, PageSize = this.guildDialog.Data.PowerLvRequired } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( context.fkg ) );
+			new RankingRequest().WithRequest( new ProfileUpdateRequest { Build = this.guildDialog.Data.Id, PageSize = this.guildDialog.Data.PowerLvRequired } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( context.OnResponse ) );
 		}
 	}
 
@@ -298,7 +298,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 			// The join type is updated locally before the request; the old value is kept for
 			// undoing it.
 			this.guildDialog.Data.JoinType = choice.GetSelectedIndex();
-			new GetArmiesRequest().WithRequest( new ProfileUpdateRequest { Build = this.guildDialog.Data.Id, Page = choice.GetSelectedIndex() } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( context.fkj ) );
+			new GetArmiesRequest().WithRequest( new ProfileUpdateRequest { Build = this.guildDialog.Data.Id, Page = choice.GetSelectedIndex() } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( context.OnResponse ) );
 		}
 	}
 
@@ -341,23 +341,23 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 		/// <summary>
 		/// A changed text is sent with request 926 and shown once the reply succeeds.
 		/// </summary>
-		internal void fju( TextInputDialog input ) {
+		internal void OnBulletinChanged( TextInputDialog input ) {
 			Guild guild = owner.guildDialog.Data;
 			if( input.GetText() != guild.Bulletin ) {
 				BulletinSaveContext save = new BulletinSaveContext();
 				save.parent = this;
-				save.result = BlockingDialog.CreateBlockingDialog();
+				save.blockingDialog = BlockingDialog.CreateBlockingDialog();
 				new SpeedUpRequest().WithRequest( new ProfileUpdateRequest { Build = guild.Id, Locale = input.GetText() } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( save.OnResponse ) );
 			}
 		}
 
 		private sealed class BulletinSaveContext {
-			internal BlockingDialog result;
+			internal BlockingDialog blockingDialog;
 
 			internal BulletinEditContext parent;
 
 			internal void OnResponse( PlayerSyncResponse response, ManagedSocket socket ) {
-				result.CloseDialog();
+				blockingDialog.CloseDialog();
 				if( Mineria.Network.BaseResponse.SUCCESS( response ) ) {
 					parent.owner.guildDialog.Data.Bulletin = parent.dialog.GetText();
 				}
@@ -373,23 +373,23 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 		/// <summary>
 		/// A changed text is sent with request 925 and shown once the reply succeeds.
 		/// </summary>
-		internal void fka( TextInputDialog input ) {
+		internal void OnDescriptionChanged( TextInputDialog input ) {
 			Guild guild = owner.guildDialog.Data;
 			if( input.GetText() != guild.Description ) {
 				DescriptionSaveContext save = new DescriptionSaveContext();
 				save.parent = this;
-				save.result = BlockingDialog.CreateBlockingDialog();
+				save.blockingDialog = BlockingDialog.CreateBlockingDialog();
 				new CityInfoRequest2().WithRequest( new ProfileUpdateRequest { Build = guild.Id, Locale = input.GetText() } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( save.OnResponse ) );
 			}
 		}
 
 		private sealed class DescriptionSaveContext {
-			internal BlockingDialog result;
+			internal BlockingDialog blockingDialog;
 
 			internal DescriptionEditContext parent;
 
 			internal void OnResponse( PlayerSyncResponse response, ManagedSocket socket ) {
-				result.CloseDialog();
+				blockingDialog.CloseDialog();
 				if( Mineria.Network.BaseResponse.SUCCESS( response ) ) {
 					parent.owner.guildDialog.Data.Description = parent.dialog.GetText();
 				}
@@ -405,7 +405,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 		/// <summary>
 		/// A refused change puts the old level back.
 		/// </summary>
-		internal void fkg( PlayerSyncResponse response, ManagedSocket socket ) {
+		internal void OnResponse( PlayerSyncResponse response, ManagedSocket socket ) {
 			if( !Mineria.Network.BaseResponse.SUCCESS( response ) ) {
 				owner.guildDialog.Data.PowerLvRequired = previousLevel;
 			}
@@ -417,7 +417,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 
 		internal GuildInfoControl2 owner;
 
-		internal void fkj( PlayerSyncResponse response, ManagedSocket socket ) {
+		internal void OnResponse( PlayerSyncResponse response, ManagedSocket socket ) {
 			if( !Mineria.Network.BaseResponse.SUCCESS( response ) ) {
 				owner.guildDialog.Data.JoinType = previousJoinType;
 			}
