@@ -60,14 +60,14 @@ public sealed partial class GuildCreatePanel : UIControl
                                 {
                                     GuildCreatePanel.CreateGuildContext context = new GuildCreatePanel.CreateGuildContext();
                                     context.owner = this;
-                                    context.gameId = BlockingDialog.CreateBlockingDialog();
+                                    context.blockingDialog = BlockingDialog.CreateBlockingDialog();
                                     new cr().WithRequest(new ProfileUpdateRequest
                                     {
                                         Token = this.nameIndicator.GetInput().value,
                                         DeviceId = this.codeIndicator.GetInput().value,
                                         Version = this.emblemView.GetEmblem().ToPacked(),
                                         Locale = this.selectedLanguage
-                                    }).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.lgz));
+                                    }).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
                                 }
                                 else
                                 {
@@ -132,7 +132,7 @@ public sealed partial class GuildCreatePanel : UIControl
             new TroopListPanel().WithRequest(new ProfileUpdateRequest
             {
                 Token = context.input.GetInput().value
-            }).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.lgt));
+            }).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
         }
         else
         {
@@ -151,7 +151,7 @@ public sealed partial class GuildCreatePanel : UIControl
             new KingdomInfoRequest().WithRequest(new ProfileUpdateRequest
             {
                 DeviceId = context.input.GetInput().value
-            }).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.lgw));
+            }).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
         }
         else
         {
@@ -206,7 +206,7 @@ public sealed partial class GuildCreatePanel : UIControl
         /// <summary>
         /// The server answers success while the name is still free.
         /// </summary>
-        internal void lgt(PlayerSyncResponse response, ManagedSocket socket)
+        internal void OnResponse(PlayerSyncResponse response, ManagedSocket socket)
         {
             input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error);
         }
@@ -223,14 +223,14 @@ public sealed partial class GuildCreatePanel : UIControl
         /// <summary>
         /// The server answers success while the short code is still free.
         /// </summary>
-        internal void lgw(PlayerSyncResponse response, ManagedSocket socket)
+        internal void OnResponse(PlayerSyncResponse response, ManagedSocket socket)
         {
             input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error);
         }
     }
     private sealed partial class CreateGuildContext
     {
-        internal BlockingDialog gameId;
+        internal BlockingDialog blockingDialog;
         internal GuildCreatePanel owner;
         public CreateGuildContext()
         {
@@ -240,9 +240,9 @@ public sealed partial class GuildCreatePanel : UIControl
         /// <summary>
         /// The created guild becomes the player's, and the guild dialog reopens on it.
         /// </summary>
-        internal void lgz(PlayerSyncResponse response, ManagedSocket socket)
+        internal void OnResponse(PlayerSyncResponse response, ManagedSocket socket)
         {
-            gameId.CloseDialog();
+            blockingDialog.CloseDialog();
             if (Mineria.Network.BaseResponse.SUCCESS(response))
             {
                 Player.Current.CurrentGuild = response.Troops;
