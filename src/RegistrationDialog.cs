@@ -10,17 +10,17 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 {
 	private MainMenuDialog dialog;
 	private InputStatusIndicator nameInput;
-	private InputStatusIndicator txtNewUser;
-	private InputStatusIndicator txtConfirmUser;
-	private InputStatusIndicator txtConfirmPass;
-	private UISprite sprDevID;
-	private UILabel lblDevID;
-	private Collider sprDevIDCollider;
+	private InputStatusIndicator emailInput;
+	private InputStatusIndicator passwordInput;
+	private InputStatusIndicator confirmPasswordInput;
+	private UISprite sendButtonSprite;
+	private UILabel sendButtonLabel;
+	private Collider sendButtonCollider;
 	/// <summary>
 	/// Cached end of the send cooldown. It is loaded lazily from PlayerPrefs, so the cooldown
 	/// survives a restart.
 	/// </summary>
-	private DateTime? _OffenseTimestamp;
+	private DateTime? cachedCooldownEnd;
 	public RegistrationDialog(GameObject gameObject, UIDialog dialog) : base(StringTable.igx(-474624367), gameObject)
 	{
 		this.dialog = dialog as MainMenuDialog;
@@ -35,32 +35,32 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 			nameInput.GetInput().value = Player.Current.referralCode;
 			nameInput.SetState(InputStatusIndicator.IndicatorState.Correct);
 		}
-		sprDevIDCollider = widget.GetChild<Collider>(StringTable.igx(-474624138), StringTable.igx(-474624505));
-		sprDevID = widget.GetChild<UISprite>(StringTable.igx(-474624138), StringTable.igx(-474624505));
-		lblDevID = widget.GetChild<UILabel>(StringTable.igx(-474624138), StringTable.igx(-474624505), StringTable.igx(-474624785));
+		sendButtonCollider = widget.GetChild<Collider>(StringTable.igx(-474624138), StringTable.igx(-474624505));
+		sendButtonSprite = widget.GetChild<UISprite>(StringTable.igx(-474624138), StringTable.igx(-474624505));
+		sendButtonLabel = widget.GetChild<UILabel>(StringTable.igx(-474624138), StringTable.igx(-474624505), StringTable.igx(-474624785));
 		widget.GetChild(StringTable.igx(-474624138), StringTable.igx(-474624505)).GetEventListener().onClick = OnSendClicked;
-		txtNewUser = new InputStatusIndicator(widget.GetChild<UIInput>(StringTable.igx(-474624162)));
-		txtNewUser.AddListener(OnEmailChanged);
-		txtConfirmUser = new InputStatusIndicator(widget.GetChild<UIInput>(StringTable.igx(-474624211)));
-		txtConfirmUser.AddListener(OnPasswordChanged);
-		txtConfirmPass = new InputStatusIndicator(widget.GetChild<UIInput>(StringTable.igx(-474624204)));
-		txtConfirmPass.AddListener(OnConfirmPasswordChanged);
+		emailInput = new InputStatusIndicator(widget.GetChild<UIInput>(StringTable.igx(-474624162)));
+		emailInput.AddListener(OnEmailChanged);
+		passwordInput = new InputStatusIndicator(widget.GetChild<UIInput>(StringTable.igx(-474624211)));
+		passwordInput.AddListener(OnPasswordChanged);
+		confirmPasswordInput = new InputStatusIndicator(widget.GetChild<UIInput>(StringTable.igx(-474624204)));
+		confirmPasswordInput.AddListener(OnConfirmPasswordChanged);
 		widget.GetChild(StringTable.igx(-474624228), StringTable.igx(-474624505)).GetEventListener().onClick = OnRegisterClicked;
 		// Sets the send button and its label at once, from the saved cooldown.
 		OnUpdate();
 	}
 	protected DateTime GetCooldownEnd()
 	{
-		if (!_OffenseTimestamp.HasValue)
+		if (!cachedCooldownEnd.HasValue)
 		{
 			// With no saved value it falls back to the current time, which means no cooldown.
 			SetCooldownEnd(JsonHelper.DeserializeGeneric<DateTime>(PlayerPrefs.GetString(StringTable.igx(-474624025), DateTime.UtcNow.ToJson())));
 		}
-		return _OffenseTimestamp.Value;
+		return cachedCooldownEnd.Value;
 	}
 	protected void SetCooldownEnd(DateTime time)
 	{
-		_OffenseTimestamp = time;
+		cachedCooldownEnd = time;
 		// Saving happens before the refresh, so the stored value and the display always agree.
 		PlayerPrefs.SetString(StringTable.igx(-474624025), time.ToJson());
 		OnUpdate();
@@ -75,48 +75,48 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 	{
 		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 		ResourceHelper.DestroyAndClear(ref nameInput);
-		ResourceHelper.DestroyAndClear(ref txtNewUser);
-		ResourceHelper.DestroyAndClear(ref txtConfirmUser);
-		ResourceHelper.DestroyAndClear(ref txtConfirmPass);
+		ResourceHelper.DestroyAndClear(ref emailInput);
+		ResourceHelper.DestroyAndClear(ref passwordInput);
+		ResourceHelper.DestroyAndClear(ref confirmPasswordInput);
 		base._DisposeInternal();
 	}
 	private void ValidatePasswords()
 	{
-		if (!string.IsNullOrEmpty(txtConfirmUser.GetInput().value))
+		if (!string.IsNullOrEmpty(passwordInput.GetInput().value))
 		{
-			txtConfirmUser.SetState(InputStatusIndicator.IndicatorState.Verifying);
+			passwordInput.SetState(InputStatusIndicator.IndicatorState.Verifying);
 			// The first field must hold at least 6 characters. The second field must equal the
 			// first.
-			if (!string.IsNullOrEmpty(txtConfirmUser.GetInput().value) && txtConfirmUser.GetInput().value.Length >= 6)
+			if (!string.IsNullOrEmpty(passwordInput.GetInput().value) && passwordInput.GetInput().value.Length >= 6)
 			{
-				txtConfirmUser.SetState(InputStatusIndicator.IndicatorState.Correct);
+				passwordInput.SetState(InputStatusIndicator.IndicatorState.Correct);
 			}
 			else
 			{
-				txtConfirmUser.SetState(InputStatusIndicator.IndicatorState.Error);
+				passwordInput.SetState(InputStatusIndicator.IndicatorState.Error);
 				MessageDialog2.ShowNotice(Localization.Get(StringTable.igx(-474624035)));
 			}
 		}
 		else
 		{
-			txtConfirmUser.SetState(InputStatusIndicator.IndicatorState.Error);
+			passwordInput.SetState(InputStatusIndicator.IndicatorState.Error);
 		}
-		if (!string.IsNullOrEmpty(txtConfirmPass.GetInput().value))
+		if (!string.IsNullOrEmpty(confirmPasswordInput.GetInput().value))
 		{
-			txtConfirmPass.SetState(InputStatusIndicator.IndicatorState.Verifying);
-			if (!string.IsNullOrEmpty(txtConfirmPass.GetInput().value) && txtConfirmPass.GetInput().value == txtConfirmUser.GetInput().value)
+			confirmPasswordInput.SetState(InputStatusIndicator.IndicatorState.Verifying);
+			if (!string.IsNullOrEmpty(confirmPasswordInput.GetInput().value) && confirmPasswordInput.GetInput().value == passwordInput.GetInput().value)
 			{
-				txtConfirmPass.SetState(InputStatusIndicator.IndicatorState.Correct);
+				confirmPasswordInput.SetState(InputStatusIndicator.IndicatorState.Correct);
 			}
 			else
 			{
-				txtConfirmPass.SetState(InputStatusIndicator.IndicatorState.Error);
+				confirmPasswordInput.SetState(InputStatusIndicator.IndicatorState.Error);
 				MessageDialog2.ShowNotice(Localization.Get(StringTable.igx(-474624079)));
 			}
 		}
 		else
 		{
-			txtConfirmPass.SetState(InputStatusIndicator.IndicatorState.Error);
+			confirmPasswordInput.SetState(InputStatusIndicator.IndicatorState.Error);
 		}
 	}
 	public void OnUpdate()
@@ -128,30 +128,30 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 			if (GetCooldownEnd() > DateTime.UtcNow)
 			{
 				DisableSendButton();
-				lblDevID.text = TextHelper.FormatDuration(GetCooldownEnd() - DateTime.UtcNow);
+				sendButtonLabel.text = TextHelper.FormatDuration(GetCooldownEnd() - DateTime.UtcNow);
 			}
 			else
 			{
 				EnableSendButton();
-				lblDevID.text = Localization.Get(StringTable.igx(-474632082));
+				sendButtonLabel.text = Localization.Get(StringTable.igx(-474632082));
 				UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
 			}
 		}
 	}
 	private void EnableSendButton()
 	{
-		sprDevID.spriteName = StringTable.igx(-474624671);
-		if (!sprDevIDCollider.enabled)
+		sendButtonSprite.spriteName = StringTable.igx(-474624671);
+		if (!sendButtonCollider.enabled)
 		{
-			sprDevIDCollider.enabled = true;
+			sendButtonCollider.enabled = true;
 		}
 	}
 	private void DisableSendButton()
 	{
-		sprDevID.spriteName = StringTable.igx(-474624883);
-		if (sprDevIDCollider.enabled)
+		sendButtonSprite.spriteName = StringTable.igx(-474624883);
+		if (sendButtonCollider.enabled)
 		{
-			sprDevIDCollider.enabled = false;
+			sendButtonCollider.enabled = false;
 		}
 	}
 	private void OnNameChanged(InputStatusIndicator input)
@@ -167,11 +167,11 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 			context.Input.GetInput().value = MineriaExtensions.RemoveWhitespace(context.Input.GetInput().value);
 			if (TextHelper.MatchesFilter(context.Input.GetInput().value.Trim().ToLower()))
 			{
-				var GetDataAPI = new LoginRequest2().WithRequest(new AccountRequestBody()
+				var request = new LoginRequest2().WithRequest(new AccountRequestBody()
 				{
 					Title = nameInput.GetInput().value.Trim().ToLower()
 				});
-				GetDataAPI.SetFailureHandler(GetDataAPI.GetFailureHandler() + new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(context.gje));
+				request.SetFailureHandler(request.GetFailureHandler() + new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(context.OnResponse));
 			}
 			else
 			{
@@ -191,11 +191,11 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 		{
 			if (!string.IsNullOrEmpty(nameInput.GetInput().value) && TextHelper.MatchesFilter(nameInput.GetInput().value.Trim().ToLower()))
 			{
-				var GetDataAPI = new RegisterRequest().WithRequest(new PlayerActionRequest()
+				var request = new RegisterRequest().WithRequest(new PlayerActionRequest()
 				{
 					Title = nameInput.GetInput().value.Trim().ToLower()
 				});
-				GetDataAPI.SetFailureHandler(GetDataAPI.GetFailureHandler() + new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(OnSendResponse));
+				request.SetFailureHandler(request.GetFailureHandler() + new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(OnSendResponse));
 				// The 120000 ms (2-minute) cooldown starts as soon as the request is sent.
 				// OnSendResponse clears it if the server reports a failure.
 				SetCooldownEnd(DateTime.UtcNow.AddMilliseconds(120000));
@@ -223,7 +223,7 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 			new CheckNameRequest().WithRequest(new PlayerActionRequest()
 			{
 				Region = context.Input.GetInput().value
-			}).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.gjh));
+			}).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
 		}
 		else
 		{
@@ -246,21 +246,21 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 		{
 			if (!string.IsNullOrEmpty(nameInput.GetInput().value) && nameInput.GetState() == InputStatusIndicator.IndicatorState.Correct)
 			{
-				if (!string.IsNullOrEmpty(txtNewUser.GetInput().value) && txtNewUser.GetState() == InputStatusIndicator.IndicatorState.Correct)
+				if (!string.IsNullOrEmpty(emailInput.GetInput().value) && emailInput.GetState() == InputStatusIndicator.IndicatorState.Correct)
 				{
-					if (!string.IsNullOrEmpty(txtConfirmUser.GetInput().value) && txtConfirmUser.GetState() == InputStatusIndicator.IndicatorState.Correct)
+					if (!string.IsNullOrEmpty(passwordInput.GetInput().value) && passwordInput.GetState() == InputStatusIndicator.IndicatorState.Correct)
 					{
-						if (!string.IsNullOrEmpty(txtConfirmPass.GetInput().value) && txtConfirmPass.GetState() == InputStatusIndicator.IndicatorState.Correct)
+						if (!string.IsNullOrEmpty(confirmPasswordInput.GetInput().value) && confirmPasswordInput.GetState() == InputStatusIndicator.IndicatorState.Correct)
 						{
 							RegisterContext context = new RegisterContext();
 							context.Owner = this;
-							context.Session = BlockingDialog.CreateBlockingDialog();
-							var GetDataAPI = new ProfileQueryRequest().WithRequest(new PlayerActionRequest()
+							context.Blocker = BlockingDialog.CreateBlockingDialog();
+							var request = new ProfileQueryRequest().WithRequest(new PlayerActionRequest()
 							{
-								Region = txtNewUser.GetInput().value,
-								Locale = txtConfirmUser.GetInput().value
+								Region = emailInput.GetInput().value,
+								Locale = passwordInput.GetInput().value
 							});
-							GetDataAPI.SetFailureHandler(GetDataAPI.GetFailureHandler() + new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.gjk));
+							request.SetFailureHandler(request.GetFailureHandler() + new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
 						}
 						else
 						{
@@ -302,7 +302,7 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 		internal InputStatusIndicator Input;
 		internal RegistrationDialog Owner;
 
-		internal void gje(BuildingUpgradeCompletedTask response, ManagedSocket socket)
+		internal void OnResponse(BuildingUpgradeCompletedTask response, ManagedSocket socket)
 		{
 			if (!Owner._isDisposed)
 			{
@@ -315,7 +315,7 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 		internal InputStatusIndicator Input;
 		internal RegistrationDialog Owner;
 
-		internal void gjh(CityOverviewResponse response, ManagedSocket socket)
+		internal void OnResponse(CityOverviewResponse response, ManagedSocket socket)
 		{
 			if (!Owner._isDisposed)
 			{
@@ -325,18 +325,18 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 	}
 	private sealed partial class RegisterContext
 	{
-		internal BlockingDialog Session;
+		internal BlockingDialog Blocker;
 		internal RegistrationDialog Owner;
 
 		/// <summary>
 		/// A success stores the account, which blocks sending and registering again.
 		/// </summary>
-		internal void gjk(CityOverviewResponse response, ManagedSocket socket)
+		internal void OnResponse(CityOverviewResponse response, ManagedSocket socket)
 		{
-			Session.CloseDialog();
+			Blocker.CloseDialog();
 			if (BaseResponse.SUCCESS(response))
 			{
-				Player.Current.secondaryId = Owner.txtNewUser.GetInput().value;
+				Player.Current.secondaryId = Owner.emailInput.GetInput().value;
 			}
 		}
 	}
