@@ -41,7 +41,7 @@ public sealed partial class BattleReportDialog : AnchoredPopupDialog
 		if (!string.IsNullOrEmpty(resource))
 		{
 			button = ResourceHelper.AddResourceChild(resource, parent);
-			button.GetEventListener().onClick = capture.gjy;
+			button.GetEventListener().onClick = capture.OnButtonClicked;
 			if (capture.action == ReportAction.Replay)
 			{
 				// Replay and Share buttons stay clickable but use the disabled sprite when the
@@ -96,7 +96,7 @@ public sealed partial class BattleReportDialog : AnchoredPopupDialog
 				{
 					if (Player.Current.GuildInfo != null)
 					{
-						ConfirmDialog2.CreateAlternateDialog(Localization.Get(StringTable.igx(-474656127)), Localization.Get(StringTable.igx(-474656108))).AddSelectionHandler(new ConfirmDialog2.DialogCallback(capture.gkc));
+						ConfirmDialog2.CreateAlternateDialog(Localization.Get(StringTable.igx(-474656127)), Localization.Get(StringTable.igx(-474656108))).AddSelectionHandler(new ConfirmDialog2.DialogCallback(capture.OnShareConfirmed));
 					}
 					else
 					{
@@ -198,7 +198,7 @@ public sealed partial class BattleReportDialog : AnchoredPopupDialog
 		internal ReportAction action;
 		internal BattleReportDialog owner;
 
-		internal void gjy(GameObject go)
+		internal void OnButtonClicked(GameObject go)
 		{
 			owner.HandleAction(report, action);
 		}
@@ -212,7 +212,7 @@ public sealed partial class BattleReportDialog : AnchoredPopupDialog
 		/// On confirm the report goes to the guild chat by its id (1203, the chat range's unused
 		/// LookupRequest request).
 		/// </summary>
-		internal void gkc(int buttonIndex)
+		internal void OnShareConfirmed(int buttonIndex)
 		{
 			if (buttonIndex == 0)
 			{
