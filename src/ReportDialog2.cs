@@ -18,7 +18,7 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
     private UILabel _description;
 
     
-    private ReportTab _reportMonitor;
+    private ReportTab _resourceMonitor;
     
     private ReportTab _attackMonitor;
     
@@ -174,7 +174,7 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
         // An out-of-range stored index matches no case, so no tab is shown.
         _tab = PlayerPrefs.GetInt("Report.Tab", 0);
 
-        _reportMonitor = new ReportTab(Player.Current.Report.lbi, 0);
+        _resourceMonitor = new ReportTab(Player.Current.Report.lbi, 0);
         _attackMonitor = new ReportTab(Player.Current.Report.lbj, 1);
         _defenseMonitor = new ReportTab(Player.Current.Report.lbk, 2);
         _spyMonitor = new ReportTab(Player.Current.Report.lbl, 3);
@@ -217,19 +217,19 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
             switch (_tab)
             {
                 case 0:
-                    _reportMonitor.clv();
+                    _resourceMonitor.LoadNextPage();
                     break;
                 case 1:
-                    _attackMonitor.clv();
+                    _attackMonitor.LoadNextPage();
                     break;
                 case 2:
-                    _defenseMonitor.clv();
+                    _defenseMonitor.LoadNextPage();
                     break;
                 case 3:
-                    _spyMonitor.clv();
+                    _spyMonitor.LoadNextPage();
                     break;
                 case 4:
-                    _starredMonitor.clv();
+                    _starredMonitor.LoadNextPage();
                     break;
             }
         }
@@ -251,7 +251,7 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
         Player.Current.Report.PropertyChanged -= this._OnReportChange;
         Player.Current.Report.lbw();
 
-        ResourceHelper.DestroyAndClear(ref _reportMonitor);
+        ResourceHelper.DestroyAndClear(ref _resourceMonitor);
         ResourceHelper.DestroyAndClear(ref _attackMonitor);
         ResourceHelper.DestroyAndClear(ref _defenseMonitor);
         ResourceHelper.DestroyAndClear(ref _spyMonitor);
@@ -277,7 +277,7 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
         switch (tab)
         {
             case 0:
-                _ShowTab(0, "Tab.0.Button", Localization.Get("Report_Mining"), _reportMonitor);
+                _ShowTab(0, "Tab.0.Button", Localization.Get("Report_Mining"), _resourceMonitor);
                 break;
             case 2:
                 _ShowTab(2, "Tab.2.Button", Localization.Get("Report_Defense"), _defenseMonitor);
@@ -370,16 +370,16 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
             _tab = tab;
             
             _listView.Reset();
-            for (Int32 i = 0; i < monitor.clu().Count; i++)
+            for (Int32 i = 0; i < monitor.GetReports().Count; i++)
             {
-                monitor.clu()[i].IsSelected = false;
+                monitor.GetReports()[i].IsSelected = false;
             }
         }
-        monitor.clv();
+        monitor.LoadNextPage();
         
         _listView.Factory = _factory;
 
-        _listView.Data = monitor.clu();
+        _listView.Data = monitor.GetReports();
     }
     #endregion //Class Methods
 
@@ -443,7 +443,7 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
     {
         private Byte _category;
         private Int32 _page;
-        private Int32 _loaded;
+        private Int32 _loadState;
         private ObservableList<MailMessage> _reports;
 
         /// <summary>
@@ -455,11 +455,11 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
             _reports = reports;
             _page = 0;
             _category = category;
-            _loaded = 0;
-            _reports.PropertyChanged += new PropertyChangedEventHandler(clu);
+            _loadState = 0;
+            _reports.PropertyChanged += new PropertyChangedEventHandler(OnReportsChanged);
         }
 
-        public ObservableList<MailMessage> clu()
+        public ObservableList<MailMessage> GetReports()
         {
             return _reports;
         }
@@ -467,24 +467,24 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
         /// <summary>
         /// Asks for the tab's next page unless one is on its way or the last page came back empty.
         /// </summary>
-        public void clv()
+        public void LoadNextPage()
         {
-            if (_loaded == 0)
+            if (_loadState == 0)
             {
-                _loaded = 1;
+                _loadState = 1;
                 new ResearchListPanel().WithRequest(new ClientInfoRequest { Kind = _category, Level = _page })
-                    .SetFailureHandler(new ServerRequest<ClientInfoRequest, GuildEntriesResponse>.ResponseCallback(cly));
+                    .SetFailureHandler(new ServerRequest<ClientInfoRequest, GuildEntriesResponse>.ResponseCallback(OnPageResponse));
             }
         }
 
-        private void cly(GuildEntriesResponse response, ManagedSocket socket)
+        private void OnPageResponse(GuildEntriesResponse response, ManagedSocket socket)
         {
-            _loaded = 0;
+            _loadState = 0;
             if (!IsDisposed && Mineria.Network.BaseResponse.SUCCESS(response))
             {
                 if (response.Entries == null || response.Entries.Length == 0)
                 {
-                    _loaded = 2;
+                    _loadState = 2;
                     return;
                 }
                 _page++;
@@ -499,12 +499,12 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
         /// An emptied list (the inbox drops its pages when the dialog closes) loads from the first
         /// page again.
         /// </summary>
-        private void clu(Object sender, PropertyChangedEventArgs e)
+        private void OnReportsChanged(Object sender, PropertyChangedEventArgs e)
         {
             if (_reports.Count == 0)
             {
                 _page = 0;
-                _loaded = 0;
+                _loadState = 0;
             }
         }
 
@@ -512,7 +512,7 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
         {
             if (_reports != null)
             {
-                _reports.PropertyChanged -= new PropertyChangedEventHandler(clu);
+                _reports.PropertyChanged -= new PropertyChangedEventHandler(OnReportsChanged);
                 ResourceHelper.DestroyAndClear(ref _reports);
             }
         }
