@@ -14,7 +14,7 @@ public sealed partial class RelocationDialog : Mineria.GUI.UIDialog, Mineria.GUI
     /// <summary>
     /// MinValue means no countdown, so the first update hides the counter and unregisters itself.
     /// </summary>
-    private DateTime _relocateCounterStart = DateTime.MinValue;
+    private DateTime _relocateCounterEnd = DateTime.MinValue;
 
     #region Static Fields
 
@@ -22,8 +22,8 @@ public sealed partial class RelocationDialog : Mineria.GUI.UIDialog, Mineria.GUI
     /// Cached once and shared by every instance, so that back actions and pop-out clicks reuse a
     /// single delegate.
     /// </summary>
-    private static Mineria.GUI.SimpleGoBackAction.CreateHostedDialogHandler _sShowCom;
-    private static UIEventListener.VoidDelegate _sActiveAlliance;
+    private static Mineria.GUI.SimpleGoBackAction.CreateHostedDialogHandler _sCreateHandler;
+    private static UIEventListener.VoidDelegate _sPopOutHandler;
 
     #endregion //Static Fields
 
@@ -66,11 +66,11 @@ public sealed partial class RelocationDialog : Mineria.GUI.UIDialog, Mineria.GUI
         get
         {
             // Built lazily, so the same handler is created only once across all instances.
-            if (_sShowCom == null)
+            if (_sCreateHandler == null)
             {
-                _sShowCom = new Mineria.GUI.SimpleGoBackAction.CreateHostedDialogHandler(_Show);
+                _sCreateHandler = new Mineria.GUI.SimpleGoBackAction.CreateHostedDialogHandler(_Show);
             }
-            return new Mineria.GUI.SimpleGoBackAction(_sShowCom, GetType());
+            return new Mineria.GUI.SimpleGoBackAction(_sCreateHandler, GetType());
         }
     }
 
@@ -83,7 +83,7 @@ public sealed partial class RelocationDialog : Mineria.GUI.UIDialog, Mineria.GUI
     /// </summary>
     public void OnUpdate()
     {
-        StartRelocateCounter();
+        UpdateRelocateCounter();
     }
 
     private void _InitializeDialog()
@@ -125,38 +125,38 @@ public sealed partial class RelocationDialog : Mineria.GUI.UIDialog, Mineria.GUI
                 break;
         }
 
-        DialogObject.GetEventListener("Realm_Klingon").onClick = new UIEventListener.VoidDelegate(ShowRelocateMapView);
-        DialogObject.GetEventListener("Realm_Romulan").onClick = new UIEventListener.VoidDelegate(ShowRelocateMapView);
-        DialogObject.GetEventListener("Realm_Coalition").onClick = new UIEventListener.VoidDelegate(ShowRelocateMapView);
-        DialogObject.GetEventListener("Realm_Federation").onClick = new UIEventListener.VoidDelegate(ShowRelocateMapView);
+        DialogObject.GetEventListener("Realm_Klingon").onClick = new UIEventListener.VoidDelegate(OnRealmClicked);
+        DialogObject.GetEventListener("Realm_Romulan").onClick = new UIEventListener.VoidDelegate(OnRealmClicked);
+        DialogObject.GetEventListener("Realm_Coalition").onClick = new UIEventListener.VoidDelegate(OnRealmClicked);
+        DialogObject.GetEventListener("Realm_Federation").onClick = new UIEventListener.VoidDelegate(OnRealmClicked);
 
         UIEventListener popOut = DialogObject.GetEventListener("PopOut");
-        if (_sActiveAlliance == null)
+        if (_sPopOutHandler == null)
         {
-            _sActiveAlliance = new UIEventListener.VoidDelegate(_ShowPopOutInfo);
+            _sPopOutHandler = new UIEventListener.VoidDelegate(_ShowPopOutInfo);
         }
-        popOut.onClick = _sActiveAlliance;
+        popOut.onClick = _sPopOutHandler;
 
         // The closure carries the label and owner, so the failure callback can reach them after
         // the request returns.
         ServerRequest<LordInfoRequest, MapCellResponse2> request = new BattleStartRequest().WithRequest(new LordInfoRequest());
-        request.SetFailureHandler(request.GetFailureHandler() + new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(closure.ckz));
+        request.SetFailureHandler(request.GetFailureHandler() + new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(closure.OnResponse));
     }
 
     /// <summary>
-    /// Shows the time left until _relocateCounterStart while it lies in the future on the server
+    /// Shows the time left until _relocateCounterEnd while it lies in the future on the server
     /// clock. Once it passes, the counter is hidden and per-frame updates stop.
     /// </summary>
-    private void StartRelocateCounter()
+    private void UpdateRelocateCounter()
     {
         if (!IsDisposed)
         {
             // A disposed dialog skips the label entirely, because its widgets may already be
             // destroyed.
-            if (ServerClock.GetServerNow() < _relocateCounterStart)
+            if (ServerClock.GetServerNow() < _relocateCounterEnd)
             {
                 _relocateCounter.gameObject.SetActive(true);
-                _relocateCounter.text = Localization.Format(StringTable.igx(-474664584), new object[] { TextHelper.FormatDurationAs(_relocateCounterStart - ServerClock.GetServerNow(), TextHelper.DurationFormat.Short) });
+                _relocateCounter.text = Localization.Format(StringTable.igx(-474664584), new object[] { TextHelper.FormatDurationAs(_relocateCounterEnd - ServerClock.GetServerNow(), TextHelper.DurationFormat.Short) });
             }
             else
             {
@@ -170,7 +170,7 @@ public sealed partial class RelocationDialog : Mineria.GUI.UIDialog, Mineria.GUI
     /// All four realm buttons share this handler; the message depends only on relocation
     /// eligibility, not on which realm was clicked.
     /// </summary>
-    private void ShowRelocateMapView(GameObject go)
+    private void OnRealmClicked(GameObject go)
     {
         if (Player.Current.IsEligibleForRelocation)
         {
@@ -241,12 +241,12 @@ public sealed partial class RelocationDialog : Mineria.GUI.UIDialog, Mineria.GUI
         /// Runs on success and failure alike; a successful reply that finds the dialog open shows
         /// the player's realm count and starts the relocation countdown.
         /// </summary>
-        internal void ckz(MapCellResponse2 response, ManagedSocket socket)
+        internal void OnResponse(MapCellResponse2 response, ManagedSocket socket)
         {
             if (Mineria.Network.BaseResponse.SUCCESS(response) && !owner.IsDisposed)
             {
                 label.text = response.Event.Counts[Player.Current.Faction].ToString("N0");
-                owner._relocateCounterStart = response.Event.Timestamp;
+                owner._relocateCounterEnd = response.Event.Timestamp;
                 UpdateManager.RegisterCallback(owner, UpdateManager.UpdateStage.Second);
             }
         }
