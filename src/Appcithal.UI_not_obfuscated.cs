@@ -316,7 +316,7 @@ public sealed class LordMembersDialog : Mineria.GUI.UIDialog {
         widget.transform.localPosition = new Vector3(4, (AppEnvironment.GetManualScreenSize().y - 208) / 2 - 348, 0);
 
         var body = new AccountRequestBody();
-        body.bou(0);
+        body.SetPageNumber(0);
         body.Region = currentLord.Continent.Id;
         // The reply handler is set through SetFailureHandler yet checks SUCCESS itself, so it runs
         // on both outcomes and hides the empty hint either way.

@@ -135,7 +135,7 @@ public sealed partial class DialogHost : UIDialog
         else
         {
             AccountRequestBody body = new AccountRequestBody();
-            body.bor(value.Trim());
+            body.SetPlayerName(value.Trim());
             new FlagRequestHandler().WithRequest(body);
             CloseDialog();
         }

@@ -58,7 +58,7 @@ public sealed class FriendGiftList : UIControl {
       // The gift dialog opens empty and shows the gift the server answers with.
       var c = ReferralGiftDialog.OpenReferralGift((GiftOffer)null);
       var d = new AccountRequestBody();
-      d.bop(b.Id);
+      d.SetOfferId(b.Id);
       new AsnRequest().WithRequest(d).SetFailureHandler(delegate(BuildingUpgradeCompletedTask e, ManagedSocket f) {
         if (Mineria.Network.BaseResponse.SUCCESS(e) && !c.IsDisposed) {
           c.SetSelection(e.Research);

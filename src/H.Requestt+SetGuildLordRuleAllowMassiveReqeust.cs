@@ -12,22 +12,22 @@ public sealed class AccountRequestBody : PlayerActionRequest {
     [Singleton] public string TargetId { get { return Session; } set { Session = value; } }
     [Singleton] public int Faction { get { return Count; } set { Count = value; } }
 
-    public void bou(int value) { Page = value; }
+    public void SetPageNumber(int value) { Page = value; }
 
     public void SetId(string value) { Session = value; }
 
-    public void bop(string value) { Session = value; }
+    public void SetOfferId(string value) { Session = value; }
 
     public void SetContinentId(string value) { Region = value; }
 
     [Singleton] public System.DateTime LastBlogID { get { return Timestamp; } set { Timestamp = value; } }
     [Singleton] public string EnteredLoginID { get { return Session; } set { Session = value; } }
 
-    public void bor(string value) { Name = value; }
+    public void SetPlayerName(string value) { Name = value; }
 
-    public void bos(string value) { Title = value; }
+    public void SetNote(string value) { Title = value; }
 
-    public void bos(int value) { Count = value; }
+    public void SetQuestIndex(int value) { Count = value; }
 
     public void SetGiftId(string value) { Session = value; }
 

@@ -68,8 +68,8 @@ public sealed partial class PlayerNameDialog : UIDialog
                 saveContext.context = BlockingDialog.CreateBlockingDialog();
                 FlagRequestHandler request = new FlagRequestHandler();
                 AccountRequestBody body = new AccountRequestBody();
-                body.bor(this.nameInput.value);
-                body.bos(this.noteInput.value);
+                body.SetPlayerName(this.nameInput.value);
+                body.SetNote(this.noteInput.value);
                 request.WithRequest(body).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(saveContext.lhm));
             }
             else

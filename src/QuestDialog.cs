@@ -120,7 +120,7 @@ public sealed partial class QuestDialog : ControlGridDialog
     {
         RequestAlpha146 requestHandler = new RequestAlpha146();
         AccountRequestBody body = new AccountRequestBody();
-        body.bos(index);
+        body.SetQuestIndex(index);
         ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask> request = requestHandler.WithRequest(body);
         if (QuestDialog.completeQuestCallback == null)
         {
@@ -135,7 +135,7 @@ public sealed partial class QuestDialog : ControlGridDialog
         {
             ReplaceQuestRequest requestHandler = new ReplaceQuestRequest();
             AccountRequestBody body = new AccountRequestBody();
-            body.bos(index);
+            body.SetQuestIndex(index);
             ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask> request = requestHandler.WithRequest(body);
             if (QuestDialog.replaceQuestCallback == null)
             {
