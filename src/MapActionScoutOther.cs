@@ -32,10 +32,10 @@ public sealed partial class MapActionScoutOther : MapCellControl
 				{
 					SubscribeState tSubscribe	= new SubscribeState();
 					tSubscribe.State			= tState;
-					tSubscribe.Clock			= BlockingDialog.CreateBlockingDialog();
+					tSubscribe.Blocker			= BlockingDialog.CreateBlockingDialog();
 					// tSubscribe carries the blocking dialog and the city to the request callback
-					// cdp.
-					new AllianceRequest().WithRequest(new LordInfoRequest() { PlayerName = tState.City.Id }).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(tSubscribe.cdp));
+					// OnSubscribeResponse.
+					new AllianceRequest().WithRequest(new LordInfoRequest() { PlayerName = tState.City.Id }).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(tSubscribe.OnSubscribeResponse));
 				}
 				else
 					TerritoryDialog.ShowFor(tState.City, null);
@@ -45,15 +45,15 @@ public sealed partial class MapActionScoutOther : MapCellControl
 
 	private sealed partial class SubscribeState
 	{
-		internal BlockingDialog Clock;
+		internal BlockingDialog Blocker;
 		internal CityState State;
 
 		/// <summary>
 		/// Keeps the loaded grid, subscribes to the continent's updates and opens its territory.
 		/// </summary>
-		internal void cdp(MapCellResponse2 response, ManagedSocket socket)
+		internal void OnSubscribeResponse(MapCellResponse2 response, ManagedSocket socket)
 		{
-			Clock.CloseDialog();
+			Blocker.CloseDialog();
 			if (Mineria.Network.BaseResponse.SUCCESS(response))
 			{
 				if (State.City.MapGrid == null)
