@@ -286,13 +286,13 @@ internal sealed class InflateEngine
 			return;
 		}
 		int l = LengthCode(length), d = DistanceCode(distance);
-		fixedBits += (l < 280 - 257 ? 7 : 8) + tq.LengthExtra[l] + 5 + tq.DistanceExtra[d];
+		fixedBits += (l < 280 - 257 ? 7 : 8) + HuffmanTreeBuilder.LengthExtra[l] + 5 + HuffmanTreeBuilder.DistanceExtra[d];
 	}
 
 	private static int LengthCode(int length)
 	{
 		int code = 28;
-		while (tq.LengthBase[code] > length)
+		while (HuffmanTreeBuilder.LengthBase[code] > length)
 			code--;
 		return code;
 	}
@@ -300,7 +300,7 @@ internal sealed class InflateEngine
 	private static int DistanceCode(int distance)
 	{
 		int code = 29;
-		while (tq.DistanceBase[code] > distance)
+		while (HuffmanTreeBuilder.DistanceBase[code] > distance)
 			code--;
 		return code;
 	}
@@ -337,9 +337,9 @@ internal sealed class InflateEngine
 				}
 				int l = LengthCode(length), d = DistanceCode(distance);
 				PutSymbol(257 + l);
-				PutBits(length - tq.LengthBase[l], tq.LengthExtra[l]);
+				PutBits(length - HuffmanTreeBuilder.LengthBase[l], HuffmanTreeBuilder.LengthExtra[l]);
 				PutReversed(d, 5);
-				PutBits(distance - tq.DistanceBase[d], tq.DistanceExtra[d]);
+				PutBits(distance - HuffmanTreeBuilder.DistanceBase[d], HuffmanTreeBuilder.DistanceExtra[d]);
 			}
 			PutSymbol(256);
 		}

@@ -117,7 +117,7 @@ sealed partial class Inflater
                                 int[][] bn = new int[1][];
                                 int[][] bo = new int[1][];
 
-                                tq.fbl(bl, bm, bn, bo, stream);
+                                HuffmanTreeBuilder.GetFixedTrees(bl, bm, bn, bo, stream);
                                 codeDecoder.goa(bl[0], bm[0], bn[0], 0, bo[0], 0);
 
                                 // Fixed-code block: only the 3 header bits are taken here before
@@ -364,7 +364,7 @@ sealed partial class Inflater
                     }
 
                     lengthBits[0] = 7;
-                    t = treeBuilder.fbl(codeLengths, lengthBits, tableBase, huffmanTable, stream);
+                    t = treeBuilder.BuildBitLengthTree(codeLengths, lengthBits, tableBase, huffmanTable, stream);
                     // On -3 the lengths are dropped and the state turns Bad; other nonzero results
                     // keep the mode, so the next call builds the table again.
                     if (t != 0)
@@ -510,7 +510,7 @@ sealed partial class Inflater
                         t = blockHeader;
                         // Literal/length and distance counts, e.g. header fields 0 and 0 give 257
                         // and 1.
-                        t = treeBuilder.fbl(257 + (t & 0x1f), 1 + ((t >> 5) & 0x1f), codeLengths, bl, bm, bn, bo, huffmanTable, stream);
+                        t = treeBuilder.BuildDynamicTrees(257 + (t & 0x1f), 1 + ((t >> 5) & 0x1f), codeLengths, bl, bm, bn, bo, huffmanTable, stream);
 
                         if (t != 0)
                         {
@@ -736,7 +736,7 @@ sealed partial class Inflater
     internal int windowSize;        // size of window
     internal int readIndex;
     internal int writeIndex;
-    internal tq treeBuilder = new tq();
+    internal HuffmanTreeBuilder treeBuilder = new HuffmanTreeBuilder();
     internal object checker;
     internal uint checksum = 0;
 }

@@ -43,7 +43,7 @@ internal sealed class acj
 			if (mode == Length || mode == Distance)
 			{
 				int bits;
-				int symbol = tq.Decode(mode == Length ? literals : distances, mode == Length ? literalOffset : distanceOffset, q, p, out bits);
+				int symbol = HuffmanTreeBuilder.Decode(mode == Length ? literals : distances, mode == Length ? literalOffset : distanceOffset, q, p, out bits);
 				if (symbol == -1)
 				{
 					if (n == 0)
@@ -67,8 +67,8 @@ internal sealed class acj
 						z.Message = "invalid distance code";
 						continue;
 					}
-					distance = tq.DistanceBase[symbol];
-					extra = tq.DistanceExtra[symbol];
+					distance = HuffmanTreeBuilder.DistanceBase[symbol];
+					extra = HuffmanTreeBuilder.DistanceExtra[symbol];
 					mode = DistanceExtra;
 				}
 				else if (symbol >= 0 && symbol < 256)
@@ -82,8 +82,8 @@ internal sealed class acj
 				}
 				else if (symbol > 256 && symbol < 286)
 				{
-					value = tq.LengthBase[symbol - 257];
-					extra = tq.LengthExtra[symbol - 257];
+					value = HuffmanTreeBuilder.LengthBase[symbol - 257];
+					extra = HuffmanTreeBuilder.LengthExtra[symbol - 257];
 					mode = LengthExtra;
 				}
 				else

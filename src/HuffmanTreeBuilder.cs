@@ -3,7 +3,7 @@
 /// per entry (unused, bits, symbol) indexed by the low bits of the input; literal/length and
 /// distance tables are 16 counts per code length followed by the symbols in code order.
 /// </summary>
-internal sealed class tq
+internal sealed class HuffmanTreeBuilder
 {
 	internal static readonly int[] LengthBase = { 3, 4, 5, 6, 7, 8, 9, 10, 11, 13, 15, 17, 19, 23, 27, 31, 35, 43, 51, 59, 67, 83, 99, 115, 131, 163, 195, 227, 258 };
 	internal static readonly int[] LengthExtra = { 0, 0, 0, 0, 0, 0, 0, 0, 1, 1, 1, 1, 2, 2, 2, 2, 3, 3, 3, 3, 4, 4, 4, 4, 5, 5, 5, 5, 0 };
@@ -68,7 +68,7 @@ internal sealed class tq
 		return -2;
 	}
 
-	internal static int fbl(int[] bl, int[] bd, int[][] tl, int[][] td, ZStream z)
+	internal static int GetFixedTrees(int[] bl, int[] bd, int[][] tl, int[][] td, ZStream z)
 	{
 		if (fixedLiterals == null)
 		{
@@ -92,7 +92,7 @@ internal sealed class tq
 	/// <summary>
 	/// The code-length code: a complete code is required, and bb is set to its longest length.
 	/// </summary>
-	internal int fbl(int[] c, int[] bb, int[] tb, int[] hp, ZStream z)
+	internal int BuildBitLengthTree(int[] c, int[] bb, int[] tb, int[] hp, ZStream z)
 	{
 		int[] t = new int[35];
 		int left = Build(c, 0, 19, t, 0);
@@ -131,7 +131,7 @@ internal sealed class tq
 	/// The literal/length and distance codes of a dynamic block. An incomplete code is allowed
 	/// only when it has a single code of length 1 or none at all.
 	/// </summary>
-	internal int fbl(int nl, int nd, int[] c, int[] bl, int[] bd, int[] tl, int[] td, int[] hp, ZStream z)
+	internal int BuildDynamicTrees(int nl, int nd, int[] c, int[] bl, int[] bd, int[] tl, int[] td, int[] hp, ZStream z)
 	{
 		int left = Build(c, 0, nl, hp, 0);
 		if (left < 0 || (left > 0 && nl != hp[0] + hp[1]) || c[256] == 0)
