@@ -118,7 +118,7 @@ sealed partial class Inflater
                                 int[][] bo = new int[1][];
 
                                 HuffmanTreeBuilder.GetFixedTrees(bl, bm, bn, bo, stream);
-                                codeDecoder.goa(bl[0], bm[0], bn[0], 0, bo[0], 0);
+                                codeDecoder.StartBlock(bl[0], bm[0], bn[0], 0, bo[0], 0);
 
                                 // Fixed-code block: only the 3 header bits are taken here before
                                 // decoding.
@@ -529,14 +529,14 @@ sealed partial class Inflater
                             writeIndex = k;
                             return Flush(r);
                         }
-                        codeDecoder.goa(bl[0], bm[0], huffmanTable, bn[0], huffmanTable, bo[0]);
+                        codeDecoder.StartBlock(bl[0], bm[0], huffmanTable, bn[0], huffmanTable, bo[0]);
                     }
                     mode = InflateState.Codes;
 
                     goto case InflateState.Codes;
 
                 case InflateState.Codes:
-                    // goa works through this object's fields, so the locals are stored before the
+                    // Decode works through this object's fields, so the locals are stored before the
                     // call and reloaded after; any result other than 1 ends this call.
                     bitBuffer = q;
                     bitCount = p;
@@ -544,7 +544,7 @@ sealed partial class Inflater
                     stream.TotalIn += z - stream.NextInputIndex;
                     stream.NextInputIndex = z;
                     writeIndex = k;
-                    r = codeDecoder.goa(this, r);
+                    r = codeDecoder.Decode(this, r);
 
                     if (r != 1)
                     {
@@ -722,7 +722,7 @@ sealed partial class Inflater
     internal int storedLength = 0;      // mode dependent information
     internal int blockHeader;
     internal int tableIndex;
-    internal acj codeDecoder = new acj(); // current inflate_codes state
+    internal InflateCodeDecoder codeDecoder = new InflateCodeDecoder(); // current inflate_codes state
 
     internal int lastBlock;       // true if this block is the last block
 

@@ -3,7 +3,7 @@
 /// window. It keeps its place between calls, so a call that runs out of input or window space
 /// resumes where it stopped.
 /// </summary>
-internal sealed class acj
+internal sealed class InflateCodeDecoder
 {
 	private const int Length = 0, LengthExtra = 1, Distance = 2, DistanceExtra = 3, Copy = 4, Literal = 5, End = 6, Bad = 7;
 
@@ -16,7 +16,7 @@ internal sealed class acj
 	private int extra;
 	private int distance;
 
-	internal void goa(int bl, int bd, int[] tl, int tlIndex, int[] td, int tdIndex)
+	internal void StartBlock(int bl, int bd, int[] tl, int tlIndex, int[] td, int tdIndex)
 	{
 		mode = Length;
 		literals = tl;
@@ -29,7 +29,7 @@ internal sealed class acj
 	/// Returns 1 at the end of the block, after giving whole unused bytes back to the input;
 	/// otherwise the Inflater's flush result.
 	/// </summary>
-	internal int goa(Inflater s, int r)
+	internal int Decode(Inflater s, int r)
 	{
 		ZStream z = s.stream;
 		int q = s.bitBuffer;
