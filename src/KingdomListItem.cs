@@ -5,12 +5,12 @@ using UnityEngine;
 /// Row of a timed event's kingdom list (KingdomItemFactory); a prize row shows its tags, any
 /// other row stays blank.
 /// </summary>
-public sealed class acm : VirtualizedListItem2Base
+public sealed class KingdomListItem : VirtualizedListItem2Base
 {
 	private UILabel _label;
 
-	// The prefab's name is not in the sources; it is named after the class.
-	public acm(GameObject parent) : base("acm", parent)
+	// The prefab's name is not in the sources; it is named after the class's old name, acm.
+	public KingdomListItem(GameObject parent) : base("acm", parent)
 	{
 		_label = UIObject.GetChild<UILabel>("Label");
 	}
