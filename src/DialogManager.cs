@@ -18,7 +18,7 @@ public sealed class DialogManager
 
 	private static DialogManager s_instance;
 
-	private List<akt.Command> _rgPending = new List<akt.Command>();
+	private List<CommandBatchRequest.Command> _rgPending = new List<CommandBatchRequest.Command>();
 	private List<Type> _rgPendingTypes = new List<Type>();
 	private List<LifecycleHandler> _rgLifecycle = new List<LifecycleHandler>();
 	private object _flushToken;
@@ -57,7 +57,7 @@ public sealed class DialogManager
 	/// </summary>
 	public void Execute(int type, object data, Type requestType, DateTime time)
 	{
-		_rgPending.Add(new akt.Command { Type = type, Data = data, Time = time });
+		_rgPending.Add(new CommandBatchRequest.Command { Type = type, Data = data, Time = time });
 		_rgPendingTypes.Add(requestType);
 		if (_flushToken == null)
 		{
@@ -84,11 +84,11 @@ public sealed class DialogManager
 		_rgPendingTypes.Clear();
 	}
 
-	private void _Send(Type requestType, akt.Command[] commands)
+	private void _Send(Type requestType, CommandBatchRequest.Command[] commands)
 	{
 		TypedRequest request = (TypedRequest)Activator.CreateInstance(requestType);
 		request.SetFailureHandler(_OnBatchResponse);
-		request.WithRequest(new akt { Commands = commands });
+		request.WithRequest(new CommandBatchRequest { Commands = commands });
 	}
 
 	private void _OnBatchResponse(BaseResponse response, ManagedSocket client)

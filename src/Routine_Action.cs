@@ -49,7 +49,7 @@ public sealed class BuildingRequest : ServerRequest<AccountRequestBody, Building
 /// <summary>
 /// Request with a given command and message that returns a base response.
 /// </summary>
-public class TypedRequest : ServerRequest<akt, Mineria.Network.BaseResponse>
+public class TypedRequest : ServerRequest<CommandBatchRequest, Mineria.Network.BaseResponse>
 {
     /// <summary>
     /// Initializes a new instance of the <see cref="TypedRequest"/> class.

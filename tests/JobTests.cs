@@ -68,7 +68,7 @@ public class JobTests
 
 			IItemHandler batch = Assert.Single(sent).Handler();
 			Assert.Equal(100, batch.ActionCode);
-			akt.Command[] commands = ((akt)batch.RequestData).Commands;
+			CommandBatchRequest.Command[] commands = ((CommandBatchRequest)batch.RequestData).Commands;
 			Assert.Equal(new[] { 201, 225 }, Array.ConvertAll(commands, c => c.Type));
 			Assert.Equal(new object[] { "build", "repair" }, Array.ConvertAll(commands, c => c.Data));
 		}

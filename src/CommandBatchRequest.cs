@@ -4,7 +4,7 @@ using Mineria.Network;
 /// <summary>
 /// Body of the city command batch (request 100): the queued commands in the order they ran.
 /// </summary>
-public sealed class akt : BaseRequest
+public sealed class CommandBatchRequest : BaseRequest
 {
 	[StringKey("A")]
 	public Command[] Commands;
