@@ -501,7 +501,7 @@ public sealed class ItemInstance : Mineria.Data.ObservableEntity
 	}
 }
 
-public sealed class BattleEngine : alb<ThrottledDelay>
+public sealed class BattleEngine : BattleField<ThrottledDelay>
 {
 	public BattleEngine(int id, int level, int floor, IPlayerResources type, IItemLookup itemLookup, ITileProvider tileProvider, IGridMap sizeTextureRes, ITileProvider fogOpenedUV, IGridMap fogTextureRes, int cols, int rows, float posOffsetY, int[] unitOffset, int fogCurveRes) : base(id, level, floor, type, itemLookup, tileProvider, sizeTextureRes, fogOpenedUV, fogTextureRes, cols, rows, posOffsetY, unitOffset, fogCurveRes)
 	{

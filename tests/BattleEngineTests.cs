@@ -4,7 +4,7 @@ using Mineria.Data;
 using Xunit;
 
 /// <summary>
-/// Battle job J19 on the battle field (alb): the deploy zone and paths.
+/// Battle job J19 on the battle field (BattleField): the deploy zone and paths.
 /// Units themselves need hidden strings (their property names), so none is put on the field.
 /// </summary>
 public class BattleEngineTests

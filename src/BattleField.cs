@@ -7,7 +7,7 @@ using Mineria.Data;
 /// are laid out as the city's own (CityBase.RebuildGrids): the walking grid holds the buildings'
 /// footprints, the deploy grid their footprints with a border and the defense ring.
 /// </summary>
-public abstract class alb<T> : DisposableObject, IBattleContext where T : ISlotIndexed, new()
+public abstract class BattleField<T> : DisposableObject, IBattleContext where T : ISlotIndexed, new()
 {
 	private IUnitCollection mEngine;
 	private IUnitLookup mLookup;
@@ -31,7 +31,7 @@ public abstract class alb<T> : DisposableObject, IBattleContext where T : ISlotI
 	/// in milliseconds, commandDelay the ticks before a sent command runs, sideCapacity the deploy
 	/// capacity of side 1, 2, ... in this order.
 	/// </summary>
-	protected alb(int width, int height, int maxUnits, IPlayerResources armyLoad, IItemLookup items, ITileProvider attackerUnits, IGridMap attackerObjects, ITileProvider defenderUnits, IGridMap defenderObjects, int interval, int commandDelay, float honorRatio, int[] sideCapacity, int areaMargin)
+	protected BattleField(int width, int height, int maxUnits, IPlayerResources armyLoad, IItemLookup items, ITileProvider attackerUnits, IGridMap attackerObjects, ITileProvider defenderUnits, IGridMap defenderObjects, int interval, int commandDelay, float honorRatio, int[] sideCapacity, int areaMargin)
 	{
 		mMaxUnits = maxUnits;
 		mArmyLoad = armyLoad;
