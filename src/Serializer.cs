@@ -356,7 +356,7 @@ public sealed class JsonHelper
     {
         current = defaultOptions;
         TypeReflectionCache.Instance.IncludeReadOnlyProperties = current.canTrade;
-        return new alh(argS, current.canRecall).idw();
+        return new JsonParser(argS, current.canRecall).Parse();
     }
 
     public T DeserializeTyped<T>(string argS)
@@ -389,7 +389,7 @@ public sealed class JsonHelper
 
         useTypeAliases = current.canBuild;
 
-        object reflectionObject = new alh(argS, defaultOptions.canRecall).idw();
+        object reflectionObject = new JsonParser(argS, defaultOptions.canRecall).Parse();
 
         if (reflectionObject == null)
         {
@@ -440,7 +440,7 @@ public sealed class JsonHelper
         current.ApplyLock();
         TypeReflectionCache.Instance.IncludeReadOnlyProperties = current.canTrade;
 
-        Dictionary<string, object> dictionary = new alh(argJson, defaultOptions.canRecall).idw() as Dictionary<string, object>;
+        Dictionary<string, object> dictionary = new JsonParser(argJson, defaultOptions.canRecall).Parse() as Dictionary<string, object>;
 
         if (dictionary == null)
         {

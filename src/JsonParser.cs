@@ -8,13 +8,13 @@ using System.Text;
 /// List&lt;object&gt;, whole numbers long, other numbers double, then string, bool and null. With
 /// ignoreCase the object keys are looked up without regard to case.
 /// </summary>
-public sealed class alh
+public sealed class JsonParser
 {
 	private readonly string text;
 	private readonly bool ignoreCase;
 	private int position;
 
-	public alh(string text, bool ignoreCase)
+	public JsonParser(string text, bool ignoreCase)
 	{
 		this.text = text;
 		this.ignoreCase = ignoreCase;
@@ -23,7 +23,7 @@ public sealed class alh
 	/// <summary>
 	/// Parses the whole text as one value; anything but white space after it is an error.
 	/// </summary>
-	public object idw()
+	public object Parse()
 	{
 		object value = ReadValue();
 		SkipWhiteSpace();
