@@ -6,5 +6,5 @@ public sealed class ItemListRequest : BaseRequest
     /// Serialized under the key "A", so renaming Items does not alter the payload.
     /// </summary>
     [StringKey("A")]
-    public alk[] Items;
+    public ItemListEntry[] Items;
 }
