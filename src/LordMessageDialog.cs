@@ -134,8 +134,8 @@ public sealed class LordMessageDialog : UIDialog {
       var b = new ClaimRewardRequest();
       b.WithRequest(new AccountRequestBody(){Name=a.GetInput().value}).SetFailureHandler((c, d) => {
         // Update button status
-        a.SetState(c.StatusCode.ToMemberFilterType());
-        if (aqt.ifu(c.StatusCode) || aqt.ifv(c.StatusCode)) {
+        a.SetState(c.StatusCode.ToIndicatorState());
+        if (LordLookupStatus.IsSuccess(c.StatusCode) || LordLookupStatus.IsNameTaken(c.StatusCode)) {
           recipient = c.Lord;
         }
       });
