@@ -42,7 +42,7 @@ public sealed class Continent
 	public MapCellInfo CurrentSection;
 
 	[StringKey("R")]
-	public ask Details;
+	public ContinentDetails Details;
 
 	[StringKey("S")]
 	public int Kind;
@@ -1012,7 +1012,7 @@ public sealed class Continent
 		worldMap.GridY = 70;
 		worldMap.Kind = -1;
 		worldMap.CurrentSection = MapCellInfo.CreateMapCell(worldMap.Id, 0, 0);
-		worldMap.Details = new ask();
+		worldMap.Details = new ContinentDetails();
 		worldMap.Details.jor = worldMap.Id;
 		worldMap.Details.jos = DateTime.UtcNow;
 		worldMap.Details.jow = StringTable.igx(-474649585);
@@ -1028,7 +1028,7 @@ public sealed class Continent
 		tutorialContinent.GridY = 68;
 		tutorialContinent.Kind = -1;
 		tutorialContinent.CurrentSection = MapCellInfo.CreateMapCell(tutorialContinent.Id, 0, 0);
-		tutorialContinent.Details = new ask();
+		tutorialContinent.Details = new ContinentDetails();
 		tutorialContinent.Details.jor = tutorialContinent.Id;
 		tutorialContinent.Details.jos = DateTime.UtcNow;
 		tutorialContinent.Details.jow = StringTable.igx(-474685193);

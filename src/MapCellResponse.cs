@@ -17,7 +17,7 @@ public sealed class MapCellResponse : BaseResponse
     [StringKey("D")]
     public MapCellInfo Army;
     [StringKey("E")]
-    public ask Resources;
+    public ContinentDetails Resources;
     /// <summary>
     /// Bounds may contain more than one rectangle for a single cell.
     /// </summary>

@@ -143,5 +143,5 @@ public sealed class FullSyncResponse : Mineria.Network.BaseResponse
     [StringKey("AC")]
     public ItemGrid Notice;
     [StringKey("ZZ")]
-    public ask Reconnect;
+    public ContinentDetails Reconnect;
 }

@@ -1,5 +1,5 @@
 /// <summary>
-/// The region a continent's details name (ask.region); None for any other name.
+/// The region a continent's details name (ContinentDetails.region); None for any other name.
 /// </summary>
 public enum RegionType
 {

@@ -458,7 +458,7 @@ public class WorldMapTests
 	{
 		DateTime now = ServerClock.GetServerNow();
 		Continent closed = Kingdom("k2");
-		closed.Details = new ask { jot = -1 };
+		closed.Details = new ContinentDetails { jot = -1 };
 		// A kingdom that is not ready takes only its own cities.
 		Assert.True(closed.IsAvailableTo("k2"));
 		Assert.False(closed.IsAvailableTo("k1"));
@@ -466,9 +466,9 @@ public class WorldMapTests
 		Assert.True(closed.IsAvailableTo("k1"));
 		// A realm at war is open to the kingdom linked to it, both ways, only inside the war window.
 		Continent realm = Kingdom("r1", 2);
-		realm.Details = new ask { jot = 2, jpi = now.AddHours(-1), jpl = now.AddHours(1), jpo = new[] { "p7" } };
+		realm.Details = new ContinentDetails { jot = 2, jpi = now.AddHours(-1), jpl = now.AddHours(1), jpo = new[] { "p7" } };
 		Continent linked = Kingdom("k1");
-		linked.Details = new ask { jot = 0, jpf = "r1" };
+		linked.Details = new ContinentDetails { jot = 0, jpf = "r1" };
 		Assert.True(realm.IsInRealmWarWith(linked));
 		Assert.True(linked.IsInRealmWarWith(realm));
 		Assert.False(realm.IsInRealmWarWith(closed));

@@ -2,7 +2,7 @@
 /// A continent's details from the server (Continent.Details): war state and times, throne, naming,
 /// the flags of its special rules and a schedule for each faction.
 /// </summary>
-public sealed class ask {
+public sealed class ContinentDetails {
     [StringKey("M")] public int jpa = 4;
     [StringKey("N")]
     public int jpb = 1;
