@@ -142,7 +142,7 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog, Mineria.GUI.
       // The fourth entry is added only inside an arena on a continent whose Details is set and whose
       // jpk is Esoteric; the Details null check must stay first.
       if (Player.Current.IsInsideArena && Player.Current.CurrentContinent.Details != null
-         && Player.Current.CurrentContinent.Details.jpk == aty.Esoteric)
+         && Player.Current.CurrentContinent.Details.jpk == ArenaMode.Esoteric)
       {
          // The context captures the continent name at build time, so the entry keeps that name
          // even if the current continent changes later.

@@ -1,7 +1,7 @@
 /// <summary>
 /// The arena modes of a continent (its details' jpk).
 /// </summary>
-public static class aty
+public static class ArenaMode
 {
 	/// <summary>
 	/// The arena counts points, shown with the esoteric icon.
