@@ -61,7 +61,7 @@ public sealed partial class MapBookmark : Mineria.Data.ObservableEntity
 			// listeners.
 			if (this.IsRead != value && value == true) {
 				this.Flags |= 128;
-				new ben().WithRequest((new ContinentRequest { Payload = this }));
+				new BookmarkUpdateRequest().WithRequest((new ContinentRequest { Payload = this }));
 				this._NotifyPropertyChanged("IsRead");
 			}
 		} }
