@@ -61,7 +61,7 @@ public sealed partial class GuildCreatePanel : UIControl
                                     GuildCreatePanel.CreateGuildContext context = new GuildCreatePanel.CreateGuildContext();
                                     context.owner = this;
                                     context.blockingDialog = BlockingDialog.CreateBlockingDialog();
-                                    new cr().WithRequest(new ProfileUpdateRequest
+                                    new GuildCreateRequest().WithRequest(new ProfileUpdateRequest
                                     {
                                         Token = this.nameIndicator.GetInput().value,
                                         DeviceId = this.codeIndicator.GetInput().value,

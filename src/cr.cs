@@ -1,7 +1,0 @@
-public sealed class cr : ServerRequest<ProfileUpdateRequest, PlayerSyncResponse> {
-    /// <summary>
-    /// Sends ProfileUpdateRequest and expects PlayerSyncResponse, with 937 passed to the base
-    /// constructor.
-    /// </summary>
-    public cr() : base(937, StringTable.igx(-474686190)) {}
-}
