@@ -23,7 +23,7 @@ public sealed partial class MenuModel : Mineria.Data.ObservableEntity
         MAIL = 11,
     }
 
-    public delegate void alq(MenuCategory _index);
+    public delegate void ItemSelectedHandler(MenuCategory _index);
 
     private bool isDragging;
 
@@ -119,22 +119,22 @@ public sealed partial class MenuModel : Mineria.Data.ObservableEntity
         }
     }
 
-    public void ifl(MenuModel.alq _listener)
+    public void AddItemSelectedListener(MenuModel.ItemSelectedHandler _listener)
     {
         itemSelectedEvent.Register(_listener);
     }
 
-    public void ifm(MenuModel.alq _listener)
+    public void RemoveItemSelectedListener(MenuModel.ItemSelectedHandler _listener)
     {
         itemSelectedEvent.Unregister(_listener);
     }
 
-    public void ifl(System.EventHandler _listener)
+    public void AddLongPressListener(System.EventHandler _listener)
     {
         longPressEvent.Register(_listener);
     }
 
-    public void ifm(System.EventHandler _listener)
+    public void RemoveLongPressListener(System.EventHandler _listener)
     {
         longPressEvent.Unregister(_listener);
     }
@@ -207,7 +207,7 @@ public sealed partial class MenuModel : Mineria.Data.ObservableEntity
     /// <summary>
     /// Updates the dial without going through _SetProperty, unlike the Zoom setter.
     /// </summary>
-    public void ifl(float _zoom)
+    public void SetZoomSilently(float _zoom)
     {
         if (zoom != _zoom)
         {

@@ -19,10 +19,10 @@ public sealed class ZoomSync : DisposableObject
 		zoomable = target;
 		zoomable.PropertyChanged += OnZoomablePropertyChanged;
 		menu.PropertyChanged += OnMenuPropertyChanged;
-		menu.ifl(new EventHandler(OnMenuChanged));
-		menu.ifl(new MenuModel.alq(OnCategorySelected));
+		menu.AddLongPressListener(new EventHandler(OnMenuChanged));
+		menu.AddItemSelectedListener(new MenuModel.ItemSelectedHandler(OnCategorySelected));
 		// The menu starts from the view's current zoom.
-		menu.ifl(zoomable.Zoom);
+		menu.SetZoomSilently(zoomable.Zoom);
 	}
 
 	private void OnMenuChanged(object sender, EventArgs e)
@@ -37,8 +37,8 @@ public sealed class ZoomSync : DisposableObject
 		if (menu != null)
 		{
 			menu.PropertyChanged -= OnMenuPropertyChanged;
-			menu.ifm(new MenuModel.alq(OnCategorySelected));
-			menu.ifm(new EventHandler(OnMenuChanged));
+			menu.RemoveItemSelectedListener(new MenuModel.ItemSelectedHandler(OnCategorySelected));
+			menu.RemoveLongPressListener(new EventHandler(OnMenuChanged));
 			menu = null;
 		}
 		if (zoomable != null)
@@ -59,7 +59,7 @@ public sealed class ZoomSync : DisposableObject
 		{
 			// Both handlers react to the same property name; each copies the value to the other
 			// side.
-			menu.ifl(zoomable.Zoom);
+			menu.SetZoomSilently(zoomable.Zoom);
 		}
 	}
 
