@@ -348,15 +348,15 @@ public sealed class LordMembersDialog : Mineria.GUI.UIDialog {
         // Only a camp without a lord can be removed; any other shows a notice instead.
         if (null == c.lordInfo) {
             ConfirmDialog2.CreateAlternateDialog(Localization.Get("common_CancelConfirm"), Localization.Format("dialog_13252", c.Name, currentLord.NameWithShortCode)).leg((action, window) => {
-                BlockingDialog.keh().kem(Localization.Get("dialog_13254"), Localization.Get("dialog_13255")).kek((btn, sr) => {
+                BlockingDialog.CreateQuestion().SetTexts(Localization.Get("dialog_13254"), Localization.Get("dialog_13255")).SetHandler((btn, sr) => {
                     if (sr.success()) {
                         bh.INSTANCE.kwb(c.key, currentLord.Continent);
                         window.CloseDialog();
                     }
                     else {
-                        hl.kei(sr.error(), 0L, true);
+                        hl.ShowErrorIfAny(sr.error(), 0L, true);
                     }
-                }).kel();
+                }).Show();
             });
         }
         else {

@@ -549,7 +549,7 @@ public sealed partial class MessageDialog2 : Mineria.GUI.UIDialog
     /// Shows the error, if there is one. What the two further arguments meant is not known; they
     /// are not used.
     /// </summary>
-    public static void kei(Mineria.Network.ErrorMessage error, long unused, bool unused2)
+    public static void ShowErrorIfAny(Mineria.Network.ErrorMessage error, long unused, bool unused2)
     {
         if (error != null)
         {
@@ -782,13 +782,13 @@ public sealed class BlockingDialog : Mineria.GUI.UIDialog
         return Mineria.GUI.UIDialog.CreateDialog<BlockingDialog>(GameViewHelper.GetRootObject(), StringTable.Get(-474668993));
     }
 
-    public static BlockingDialog.Question keh()
+    public static BlockingDialog.Question CreateQuestion()
     {
         return new BlockingDialog.Question();
     }
 
     /// <summary>
-    /// A yes/no question built in steps: kem sets its texts, kek its handler, kel shows it. The
+    /// A yes/no question built in steps: SetTexts sets its texts, SetHandler its handler, Show shows it. The
     /// handler gets the chosen button and this question; success() is true for the first button.
     /// </summary>
     public sealed class Question
@@ -798,20 +798,20 @@ public sealed class BlockingDialog : Mineria.GUI.UIDialog
         private System.Action<int, BlockingDialog.Question> handler;
         private int chosen = -1;
 
-        public BlockingDialog.Question kem(string title, string message)
+        public BlockingDialog.Question SetTexts(string title, string message)
         {
             this.title = title;
             this.message = message;
             return this;
         }
 
-        public BlockingDialog.Question kek(System.Action<int, BlockingDialog.Question> handler)
+        public BlockingDialog.Question SetHandler(System.Action<int, BlockingDialog.Question> handler)
         {
             this.handler = handler;
             return this;
         }
 
-        public void kel()
+        public void Show()
         {
             ConfirmDialog2.CreateConfirmDialog(this.title, this.message).AddSelectionHandler(delegate (int buttonIndex)
             {
