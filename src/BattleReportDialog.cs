@@ -140,7 +140,7 @@ public sealed partial class BattleReportDialog : AnchoredPopupDialog
 	}
 	private void DeleteReport(MailMessage report)
 	{
-		Player.Current.Report.lbv(report);
+		Player.Current.Report.RemoveReport(report);
 		CloseDialog();
 	}
 	protected void _InitializeDialog(Rect anchor, MailMessage report, string pendingView)

@@ -1214,7 +1214,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 	public bool IsUnderAttackOrInvasion
 	{
-		get { return IsUnderAttack || (Player.Current != null && Player.Current.Report.lbu(this)); }
+		get { return IsUnderAttack || (Player.Current != null && Player.Current.Report.IsCityUnderAttack(this)); }
 	}
 	[Singleton]
 	public DateTime LastSpy
@@ -2809,7 +2809,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 							ContinentManager.Instance.drq(mapCell.Continent.ToWorldPosition(
 								new Vector2((float)response.Cell.X, (float)response.Cell.Y)));
 							Player.Current.BuyAndConsume(itemId, 1);
-							Player.Current.Report.lbv();
+							Player.Current.Report.RefreshArmyLists();
 						}
 					}));
 			}
@@ -2876,7 +2876,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 								ContinentManager.Instance.drq(mapCell.Continent.ToWorldPosition(
 									new Vector2((float)response.Cell.X, (float)response.Cell.Y)));
 								Player.Current.ConsumeItem(itemId, 1);
-								Player.Current.Report.lbv();
+								Player.Current.Report.RefreshArmyLists();
 								Player.Current.CheckCrossKingdomTeleport();
 							}
 						}));
@@ -2923,7 +2923,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 						ContinentManager.Instance.drq(mapCell.Continent.ToWorldPosition(
 							new Vector2((float)response.Cell.X, (float)response.Cell.Y)));
 						Player.Current.BuyAndConsume(itemId, 1);
-						Player.Current.Report.lbv();
+						Player.Current.Report.RefreshArmyLists();
 					}
 				}));
 		}
@@ -2983,7 +2983,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 						ContinentManager.Instance.drq(mapCell.Continent.ToWorldPosition(
 							new Vector2((float)response.Cell.X, (float)response.Cell.Y)));
 						Player.Current.BuyAndConsume(itemId, 1);
-						Player.Current.Report.lbv();
+						Player.Current.Report.RefreshArmyLists();
 					}
 				}));
 		}
@@ -3548,7 +3548,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 					new Vector2((float)result.response.Cell.X, (float)result.response.Cell.Y));
 				ContinentManager.Instance.drq(result.response.Cell, 1);
 				Player.Current.BuyAndConsume(itemId, 1);
-				Player.Current.Report.lbv();
+				Player.Current.Report.RefreshArmyLists();
 				UpdateManager.BeginInvoke(new Action(result.ebx), 0.5f);
 			}
 		}
@@ -3590,7 +3590,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 				city.MapCellID = response.Cell.MapCellID;
 				ContinentManager.Instance.drq(response.Cell, 1);
 				Player.Current.BuyAndConsume(itemId, 1);
-				Player.Current.Report.lbv();
+				Player.Current.Report.RefreshArmyLists();
 			}
 		}
 

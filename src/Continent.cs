@@ -756,7 +756,7 @@ public sealed class Continent
 		{
 			notificationSubscribed = subscribed;
 			MarchingArmies.Clear();
-			Player.Current.Report.lbv();
+			Player.Current.Report.RefreshArmyLists();
 			new ReportRequest().WithRequest(new SettingsRequest
 			{
 				Value = Id,

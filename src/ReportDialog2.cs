@@ -174,11 +174,11 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
         // An out-of-range stored index matches no case, so no tab is shown.
         _tab = PlayerPrefs.GetInt("Report.Tab", 0);
 
-        _resourceMonitor = new ReportTab(Player.Current.Report.lbi, 0);
-        _attackMonitor = new ReportTab(Player.Current.Report.lbj, 1);
-        _defenseMonitor = new ReportTab(Player.Current.Report.lbk, 2);
-        _spyMonitor = new ReportTab(Player.Current.Report.lbl, 3);
-        _starredMonitor = new ReportTab(Player.Current.Report.lbm, 6);
+        _resourceMonitor = new ReportTab(Player.Current.Report.AllReports, 0);
+        _attackMonitor = new ReportTab(Player.Current.Report.AttackReports, 1);
+        _defenseMonitor = new ReportTab(Player.Current.Report.DefenseReports, 2);
+        _spyMonitor = new ReportTab(Player.Current.Report.SpyReports, 3);
+        _starredMonitor = new ReportTab(Player.Current.Report.StarredReports, 6);
 
         // Tab indices map to buttons as 0 resource, 1 attack, 2 defense, 3 spy, 4 starred. These
         // must stay in step with _ShowTab, _CheckReload and _OnClick.
@@ -249,7 +249,7 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
             _listView.OnEndIndexChanged -= this._CheckReload;
         }
         Player.Current.Report.PropertyChanged -= this._OnReportChange;
-        Player.Current.Report.lbw();
+        Player.Current.Report.ClearLoadedReports();
 
         ResourceHelper.DestroyAndClear(ref _resourceMonitor);
         ResourceHelper.DestroyAndClear(ref _attackMonitor);

@@ -4,9 +4,10 @@ using Mineria.Data;
 using SH.Model;
 
 /// <summary>
-/// The player's armies and battle reports. Armies come in one at a time through lbv(Army); lbv()
-/// then rebuilds the lists drawn from them. Reports sit in one list for all and one for each
-/// category (1 attack, 2 defense, 3 spy, by MailMessage.Kind), and starred ones also in lbm.
+/// The player's armies and battle reports. Armies come in one at a time through
+/// AddOrUpdateArmy(Army); RefreshArmyLists() then rebuilds the lists drawn from them. Reports sit
+/// in one list for all and one for each category (1 attack, 2 defense, 3 spy, by
+/// MailMessage.Kind), and starred ones also in StarredReports.
 /// </summary>
 public sealed class ReportInbox : ObservableEntity
 {
@@ -173,7 +174,7 @@ public sealed class ReportInbox : ObservableEntity
 		}
 	}
 
-	public ObservableList<MailMessage> lbi
+	public ObservableList<MailMessage> AllReports
 	{
 		get
 		{
@@ -181,7 +182,7 @@ public sealed class ReportInbox : ObservableEntity
 		}
 	}
 
-	public ObservableList<MailMessage> lbj
+	public ObservableList<MailMessage> AttackReports
 	{
 		get
 		{
@@ -189,7 +190,7 @@ public sealed class ReportInbox : ObservableEntity
 		}
 	}
 
-	public ObservableList<MailMessage> lbk
+	public ObservableList<MailMessage> DefenseReports
 	{
 		get
 		{
@@ -197,7 +198,7 @@ public sealed class ReportInbox : ObservableEntity
 		}
 	}
 
-	public ObservableList<MailMessage> lbl
+	public ObservableList<MailMessage> SpyReports
 	{
 		get
 		{
@@ -205,7 +206,7 @@ public sealed class ReportInbox : ObservableEntity
 		}
 	}
 
-	public ObservableList<MailMessage> lbm
+	public ObservableList<MailMessage> StarredReports
 	{
 		get
 		{
@@ -293,7 +294,7 @@ public sealed class ReportInbox : ObservableEntity
 	/// <summary>
 	/// Adds the army, or updates the one with the same id, and tells the army listeners.
 	/// </summary>
-	public void lbv(Army army)
+	public void AddOrUpdateArmy(Army army)
 	{
 		Army known = GetArmy(army.ArmyID);
 		if (known != null)
@@ -313,14 +314,14 @@ public sealed class ReportInbox : ObservableEntity
 
 	public void AddArmy(Army army)
 	{
-		lbv(army);
-		lbv();
+		AddOrUpdateArmy(army);
+		RefreshArmyLists();
 	}
 
 	public void AddOrSwap(Army army)
 	{
-		lbv(army);
-		lbv();
+		AddOrUpdateArmy(army);
+		RefreshArmyLists();
 	}
 
 	public void MarchingArmyTroopsBack(Army army)
@@ -332,7 +333,7 @@ public sealed class ReportInbox : ObservableEntity
 	/// Rebuilds the lists drawn from the armies: dismissed armies leave, the rest are sorted into
 	/// own marches, armies on their way, returning armies and armies of others heading here.
 	/// </summary>
-	public void lbv()
+	public void RefreshArmyLists()
 	{
 		Player player = Player.Current;
 		List<Army> own = new List<Army>();
@@ -410,7 +411,7 @@ public sealed class ReportInbox : ObservableEntity
 	/// <summary>
 	/// True while an army of others attacks the city's tile.
 	/// </summary>
-	public bool lbu(CityBase city)
+	public bool IsCityUnderAttack(CityBase city)
 	{
 		foreach (Army army in invadingArmies.Values)
 		{
@@ -442,7 +443,7 @@ public sealed class ReportInbox : ObservableEntity
 	/// <summary>
 	/// Deletes the report from every list.
 	/// </summary>
-	public void lbv(MailMessage report)
+	public void RemoveReport(MailMessage report)
 	{
 		for (int i = 0; i < reports.Length; i++)
 		{
@@ -454,7 +455,7 @@ public sealed class ReportInbox : ObservableEntity
 	/// <summary>
 	/// Drops the loaded reports when the report dialog closes; starred ones stay.
 	/// </summary>
-	public void lbw()
+	public void ClearLoadedReports()
 	{
 		for (int i = 0; i < 4; i++)
 		{

@@ -27,10 +27,10 @@ public sealed class ReportRequest : ServerRequest<SettingsRequest, ArmyResponse>
 				{
 					// Each army is passed to the report and to the continent manager; the report
 					// call with no argument runs once after the loop.
-					Player.Current.Report.lbv(a.Armies[i]);
+					Player.Current.Report.AddOrUpdateArmy(a.Armies[i]);
 					ContinentManager.Instance.drr(a.Armies[i]);
 				}
-				Player.Current.Report.lbv();
+				Player.Current.Report.RefreshArmyLists();
 			}
 			if (a.MainArmy != null)
 			{

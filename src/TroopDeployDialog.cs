@@ -576,7 +576,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		if (response.Error == null)
 		{
 			ContinentManager.Instance.drr(response.ArmyData);
-			Player.Current.Report.lbv(response.ArmyData);
+			Player.Current.Report.AddOrUpdateArmy(response.ArmyData);
 			Player.Current.MainCity.Gold -= gold;
 			for (int i = 0; troops != null && i < troops.Length; i++)
 			{
@@ -1197,7 +1197,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			{
 				MessageDialog2.ShowMessage(Localization.Get(StringTable.igx(-474629357)));
 				ContinentManager.Instance.drr(response.ArmyData);
-				Player.Current.Report.lbv(response.ArmyData);
+				Player.Current.Report.AddOrUpdateArmy(response.ArmyData);
 				// Gold is deducted and the sent troops are removed from the city only on success.
 				// On an error only the route markers are cleared.
 				Player.Current.MainCity.Gold -= this.owner._requiredGold;

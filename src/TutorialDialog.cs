@@ -343,7 +343,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 			a.State = 3;
 			RemoveArmy(a.Name);
 			if (a.IsOwnedBy(Player.Current))
-				Player.Current.Report.lbv(a);
+				Player.Current.Report.AddOrUpdateArmy(a);
 		}
 	}
 
@@ -986,7 +986,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		// belongs to the player. The quest controller is then notified with the player's city.
 		UpdateManager.BeginInvoke(() => {
 			if (!playerArmy.IsOwnedBy(Player.Current)) {
-				Player.Current.Report.lbv(new Army {
+				Player.Current.Report.AddOrUpdateArmy(new Army {
 					ArmyID = playerArmy.ArmyID,
 					State = 3,
 					LastUpdate = ServerClock.GetServerNow(),
@@ -1109,7 +1109,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		AudioManager.PlaySound(StringTable.igx(-474652078));
 		UIDialog.ClearLightDismissDialogs();
 		MoveArmy(playerArmy, 5);
-		Player.Current.Report.lbv(playerArmy);
+		Player.Current.Report.AddOrUpdateArmy(playerArmy);
 		UpdateManager.BeginInvoke(() => {
 			if (!IsDisposed && playerArmy.State != 3) {
 				playerArmy.State = 6;
@@ -1133,7 +1133,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 	/// before the dialog closes, so the next open resumes at StartWar.
 	/// </summary>
 	private void StartBattle() {
-		Player.Current.Report.lbv(new Army {
+		Player.Current.Report.AddOrUpdateArmy(new Army {
 			ArmyID = playerArmy.ArmyID,
 			State = 3,
 			LastUpdate = ServerClock.GetServerNow(),
@@ -1198,7 +1198,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		UIDialog.ClearLightDismissDialogs();
 		ShowMenu(false);
 		playerArmy = SendAttackArmy(StringTable.igx(-474675901), playerCity.Lord, playerCity, enemyCityB, 120.0f, 0);
-		Player.Current.Report.lbv(playerArmy);
+		Player.Current.Report.AddOrUpdateArmy(playerArmy);
 		mapController.ShowArmy(playerArmy);
 		MapActionDialog.Show(playerArmy);
 		// The boost cost is taken from the tier that matches the city hall level.

@@ -658,7 +658,7 @@ public sealed partial class MapCellDialog3 : AnchoredPopupDialog {
             TroopDeployDialog.HideRouteMarkers(Player.Current.MainCity.MapLocation, Dialog.cell.CenterMapLocation);
             if (response.Error == null) {
                 ContinentManager.Instance.drr(response.ArmyData);
-                Player.Current.Report.lbv(response.ArmyData);
+                Player.Current.Report.AddOrUpdateArmy(response.ArmyData);
                 Player.Current.MainCity.Gold -= Cost;
             }
         }

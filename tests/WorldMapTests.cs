@@ -316,11 +316,11 @@ public class WorldMapTests
 			Army attack = March("a1", "p1", Army.ARMY_STATE_ATTACK, 60);
 			var seen = new List<Army>();
 			inbox.RegisterArmyListener(seen.Add);
-			inbox.lbv(attack);
-			inbox.lbv(March("a2", "p1", Army.ARMY_STATE_RETURN, 20));
-			inbox.lbv(March("e1", "p9", Army.ARMY_STATE_ATTACK, 40, "p1"));
-			inbox.lbv(March("e2", "p9", Army.ARMY_STATE_DISMISSED, 0, "p1"));
-			inbox.lbv();
+			inbox.AddOrUpdateArmy(attack);
+			inbox.AddOrUpdateArmy(March("a2", "p1", Army.ARMY_STATE_RETURN, 20));
+			inbox.AddOrUpdateArmy(March("e1", "p9", Army.ARMY_STATE_ATTACK, 40, "p1"));
+			inbox.AddOrUpdateArmy(March("e2", "p9", Army.ARMY_STATE_DISMISSED, 0, "p1"));
+			inbox.RefreshArmyLists();
 			Assert.Equal(3, inbox.Armies.Count);
 			Assert.Equal(2, inbox.ActiveMarches.Count);
 			Assert.Equal("a2", inbox.RecallingList[0].ArmyID);
@@ -329,8 +329,8 @@ public class WorldMapTests
 			Assert.True(inbox.InvadingArmies.TryGetValue("e1", out Army invader));
 			Assert.Same(attack, inbox.ArmyToAttack);
 			// A later copy of an army updates the one already listed.
-			inbox.lbv(March("a1", "p1", Army.ARMY_STATE_RETURN, 10));
-			inbox.lbv();
+			inbox.AddOrUpdateArmy(March("a1", "p1", Army.ARMY_STATE_RETURN, 10));
+			inbox.RefreshArmyLists();
 			Assert.Equal(Army.ARMY_STATE_RETURN, attack.State);
 			Assert.Equal(2, inbox.RecallingList.Count);
 			Assert.Null(inbox.ArmyToAttack);
@@ -386,8 +386,8 @@ public class WorldMapTests
 		var spy = new MailMessage { Id = "r2", Kind = 3, Flags = 8 };
 		inbox.Add(attack);
 		inbox.Add(spy);
-		Assert.Equal(new[] { 2, 1, 0, 1, 1 }, new[] { inbox.lbi.Count, inbox.lbj.Count, inbox.lbk.Count, inbox.lbl.Count, inbox.lbm.Count });
-		Assert.Same(spy, inbox.lbi[0]);
+		Assert.Equal(new[] { 2, 1, 0, 1, 1 }, new[] { inbox.AllReports.Count, inbox.AttackReports.Count, inbox.DefenseReports.Count, inbox.SpyReports.Count, inbox.StarredReports.Count });
+		Assert.Same(spy, inbox.AllReports[0]);
 		inbox.AttackUnreadCount = 4;
 		inbox.SpyUnreadCount = 1;
 		Assert.Equal(5, inbox.ReportUnreadCount);
@@ -395,8 +395,8 @@ public class WorldMapTests
 		inbox.MarkAsRead(attack);
 		Assert.Equal((1, 3), (attack.Flags, inbox.AttackUnreadCount));
 		// Deleting a report takes it out of every list.
-		inbox.lbv(spy);
-		Assert.Equal((1, 0, 0), (inbox.lbi.Count, inbox.lbl.Count, inbox.lbm.Count));
+		inbox.RemoveReport(spy);
+		Assert.Equal((1, 0, 0), (inbox.AllReports.Count, inbox.SpyReports.Count, inbox.StarredReports.Count));
 	}
 
 	[Fact]
