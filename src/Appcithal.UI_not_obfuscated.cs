@@ -347,7 +347,7 @@ public sealed class LordMembersDialog : Mineria.GUI.UIDialog {
         var c = desc.Data as ItemInfo2;
         // Only a camp without a lord can be removed; any other shows a notice instead.
         if (null == c.lordInfo) {
-            ConfirmDialog2.CreateAlternateDialog(Localization.Get("common_CancelConfirm"), Localization.Format("dialog_13252", c.Name, currentLord.NameWithShortCode)).leg((action, window) => {
+            ConfirmDialog2.CreateAlternateDialog(Localization.Get("common_CancelConfirm"), Localization.Format("dialog_13252", c.Name, currentLord.NameWithShortCode)).AddConfirmHandler((action, window) => {
                 BlockingDialog.CreateQuestion().SetTexts(Localization.Get("dialog_13254"), Localization.Get("dialog_13255")).SetHandler((btn, sr) => {
                     if (sr.success()) {
                         bh.INSTANCE.kwb(c.key, currentLord.Continent);

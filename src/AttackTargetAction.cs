@@ -221,7 +221,7 @@ public abstract class AttackTargetAction : MapCellControl
 				// dialog, quoting the session lifetime.
 				if (Player.Current.IsBuffActive(0, ServerClock.GetServerNow()) && GetSelectedCell().HasOwner)
 				{
-					ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.igx(-474630924)), string.Format(Localization.Get(StringTable.igx(-474630958)), TextHelper.FormatDurationAs(TimeSpan.FromSeconds(GameSettings2.Current.SessionLifetimeSeconds), TextHelper.DurationFormat.Medium))).leg(() =>
+					ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.igx(-474630924)), string.Format(Localization.Get(StringTable.igx(-474630958)), TextHelper.FormatDurationAs(TimeSpan.FromSeconds(GameSettings2.Current.SessionLifetimeSeconds), TextHelper.DurationFormat.Medium))).AddConfirmHandler(() =>
 					{
 						_StartAttackSecondDialog(armiesNearby, chosenTargetCity);
 					});

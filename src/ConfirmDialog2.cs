@@ -86,7 +86,7 @@ public sealed partial class ConfirmDialog2 : Mineria.GUI.UIDialog
             // Each button gets its own handler object holding its creation index.
             handler.ButtonIndex = i;
             buttons[i] = BadgeControl.Create(options[i], buttonRoot);
-            MineriaExtensions.GetEventListener(buttons[i].UIObject).onClick = new UIEventListener.VoidDelegate(handler.lel);
+            MineriaExtensions.GetEventListener(buttons[i].UIObject).onClick = new UIEventListener.VoidDelegate(handler.OnButtonClicked);
             offset += buttons[i].GetWidth();
         }
         // For widths 100 and 80 the row is 180 + 10 = 190 wide. The first centre is -95 + 50 = -45
@@ -189,7 +189,7 @@ public sealed partial class ConfirmDialog2 : Mineria.GUI.UIDialog
     /// <summary>
     /// An action run when the first button (the confirmation) is chosen.
     /// </summary>
-    public void leg(System.Action onConfirmed) {
+    public void AddConfirmHandler(System.Action onConfirmed) {
         AddSelectionHandler(delegate (int buttonIndex) { if (buttonIndex == 0) { onConfirmed(); } });
     }
 
@@ -197,7 +197,7 @@ public sealed partial class ConfirmDialog2 : Mineria.GUI.UIDialog
     /// A handler that also gets this dialog, run when the first button (the confirmation) is
     /// chosen.
     /// </summary>
-    public void leg(ConfirmDialog2.DialogWindowCallback handler) {
+    public void AddConfirmHandler(ConfirmDialog2.DialogWindowCallback handler) {
         AddSelectionHandler(delegate (int buttonIndex) { if (buttonIndex == 0) { handler(buttonIndex, this); } });
     }
 
@@ -221,7 +221,7 @@ public sealed partial class ConfirmDialog2 : Mineria.GUI.UIDialog
         /// <summary>
         /// Closes the dialog and reports which button was pressed.
         /// </summary>
-        internal void lel(UnityEngine.GameObject go)
+        internal void OnButtonClicked(UnityEngine.GameObject go)
         {
             Owner.CloseDialog();
             Owner.selectionEvent.Invoke(ButtonIndex);
