@@ -70,7 +70,7 @@ public sealed partial class PlayerNameDialog : UIDialog
                 AccountRequestBody body = new AccountRequestBody();
                 body.SetPlayerName(this.nameInput.value);
                 body.SetNote(this.noteInput.value);
-                request.WithRequest(body).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(saveContext.lhm));
+                request.WithRequest(body).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(saveContext.OnResponse));
             }
             else
             {
@@ -135,7 +135,7 @@ public sealed partial class PlayerNameDialog : UIDialog
         {
         }
 
-        internal void lhm(BuildingUpgradeCompletedTask response, ManagedSocket socket)
+        internal void OnResponse(BuildingUpgradeCompletedTask response, ManagedSocket socket)
         {
             this.context.CloseDialog();
             if (Mineria.Network.BaseResponse.SUCCESS(response))
