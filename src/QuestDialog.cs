@@ -93,8 +93,8 @@ public sealed partial class QuestDialog : ControlGridDialog
                     slot.questIndex = j;
                     slot.questView = new QuestEntryView(this.itemTemplate);
                     slot.questView.SetQuest(Player.Current.Quests.Quests[j]);
-                    slot.questView.UIObject.GetEventListener().onClick = new UIEventListener.VoidDelegate(slot.lhz);
-                    slot.questView.GetCompletedObject().GetEventListener().onClick = new UIEventListener.VoidDelegate(slot.lia);
+                    slot.questView.UIObject.GetEventListener().onClick = new UIEventListener.VoidDelegate(slot.OnQuestClicked);
+                    slot.questView.GetCompletedObject().GetEventListener().onClick = new UIEventListener.VoidDelegate(slot.OnCompletedClicked);
                     this.controls.Add(slot.questView);
                 }
                 if (Player.Current.Quests.Quests.Length == 0)
@@ -208,7 +208,7 @@ public sealed partial class QuestDialog : ControlGridDialog
         /// <summary>
         /// Opens the quest's action popup over the entry: submit a completed quest, or change it.
         /// </summary>
-        internal void lhz(GameObject go)
+        internal void OnQuestClicked(GameObject go)
         {
             Vector3 pt = UICamera.current.GetComponent<Camera>().WorldToScreenPoint(this.questView.UIObject.transform.position) / AppEnvironment.GetManualScale();
             QuestActionDialog popup = QuestActionDialog.Create(new Rect(pt.x - 88f, pt.y - 86f, 176f, 172f), this.questIndex);
@@ -216,7 +216,7 @@ public sealed partial class QuestDialog : ControlGridDialog
             popup.OnDecline = this.owner.ReplaceQuest;
         }
 
-        internal void lia(GameObject go)
+        internal void OnCompletedClicked(GameObject go)
         {
             this.owner.CompleteQuest(this.questIndex);
         }
