@@ -75,7 +75,7 @@ public sealed partial class KingdomSelectDialog : UIDialog {
 			RegionClickContext context = new RegionClickContext();
 			context.owner = this;
 			context.index = i;
-			mRegions[i].GetEventListener().onClick += new UIEventListener.VoidDelegate(context.jzo);
+			mRegions[i].GetEventListener().onClick += new UIEventListener.VoidDelegate(context.OnRegionClicked);
 		}
 
 		DialogObject.GetEventListener(StringTable.igx(-474670244)).onClick = _OnKingdomClick;
@@ -94,14 +94,14 @@ public sealed partial class KingdomSelectDialog : UIDialog {
 	private void _SendMoveRequest() {
 		MoveRequestContext context = new MoveRequestContext();
 		context.owner = this;
-		context.march = BlockingDialog.CreateBlockingDialog();
+		context.blockingDialog = BlockingDialog.CreateBlockingDialog();
 
 		TroopRecordDefinition request = new TroopRecordDefinition();
 		PlayerActionRequest action = new PlayerActionRequest();
 		action.Token = GetKingdom().Id;
 		action.Count = GetSelectedIndex();
 		action.SetPageAlt(93);
-		request.WithRequest(action).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.jzl));
+		request.WithRequest(action).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnMoveResponse));
 	}
 
 
@@ -130,7 +130,7 @@ public sealed partial class KingdomSelectDialog : UIDialog {
 		}
 
 		context.picker = ChoiceDialog.Show(Localization.Get(StringTable.igx(-474649585)), names, 800, 128, context.selectedIndex);
-		context.picker.OnDialogClosed += new UIDialog.OnDialogClosedHandler(context.jzt);
+		context.picker.OnDialogClosed += new UIDialog.OnDialogClosedHandler(context.OnPickerClosed);
 	}
 
 
@@ -160,11 +160,11 @@ public sealed partial class KingdomSelectDialog : UIDialog {
 
 
 	private sealed partial class MoveRequestContext {
-		internal BlockingDialog march;
+		internal BlockingDialog blockingDialog;
 		internal KingdomSelectDialog owner;
 
-		internal void jzl(CityOverviewResponse response, ManagedSocket socket) {
-			march.CloseDialog();
+		internal void OnMoveResponse(CityOverviewResponse response, ManagedSocket socket) {
+			blockingDialog.CloseDialog();
 			if (Mineria.Network.BaseResponse.SUCCESS(response)) {
 				owner.CloseDialog();
 			}
@@ -178,7 +178,7 @@ public sealed partial class KingdomSelectDialog : UIDialog {
 		/// <summary>
 		/// Selects the region when the kingdom has it open.
 		/// </summary>
-		internal void jzo(GameObject go) {
+		internal void OnRegionClicked(GameObject go) {
 			if (owner.GetKingdom().Details.IsNotScheduled(index)) {
 				owner.SetSelectedIndex(index);
 			}
@@ -191,7 +191,7 @@ public sealed partial class KingdomSelectDialog : UIDialog {
 		internal List<Continent> kingdoms;
 		internal KingdomSelectDialog owner;
 
-		internal void jzt(UIDialog dialog) {
+		internal void OnPickerClosed(UIDialog dialog) {
 			int index = picker.GetSelectedIndex();
 			if (index >= 0 && index < kingdoms.Count) {
 				owner.SetKingdom(kingdoms[index]);
