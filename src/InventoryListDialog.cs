@@ -39,7 +39,7 @@ public sealed partial class InventoryListDialog : UIDialog {
 
 		DialogObject.GetChild<UISlider>(StringTable.igx(-474633488), StringTable.igx(-474639433)).value = table.GetProgressRatio(value);
 		DialogObject.GetChild<UILabel>(StringTable.igx(-474633488), StringTable.igx(-474622391)).text = context.source.TimeOffsets.Name;
-		DialogObject.GetEventListener(StringTable.igx(-474624505)).onClick = new UIEventListener.VoidDelegate(context.jzb);
+		DialogObject.GetEventListener(StringTable.igx(-474624505)).onClick = new UIEventListener.VoidDelegate(context.OnCloseClicked);
 
 		// A tier index outside the threshold table, or no table at all, leaves the list empty and
 		// skips the deferred call.
@@ -50,7 +50,7 @@ public sealed partial class InventoryListDialog : UIDialog {
 			// source order.
 			items.Sort(CompareItems);
 			// Deferred to a later update rather than run inline during setup.
-			UpdateManager.BeginInvoke(new System.Action(context.jzb));
+			UpdateManager.BeginInvoke(new System.Action(context.SlideIn));
 		}
 	}
 
@@ -80,11 +80,11 @@ public sealed partial class InventoryListDialog : UIDialog {
 		internal UISprite background;
 		internal InventoryListDialog owner;
 
-		internal void jzb() {
+		internal void SlideIn() {
 			TweenPosition.Begin(owner.DialogObject, 0.3f, new Vector3(screenSize.x / 2f - background.width / 2, 0f, owner.DialogObject.transform.localPosition.z));
 		}
 
-		internal void jzb(GameObject go) {
+		internal void OnCloseClicked(GameObject go) {
 			owner.CloseDialog();
 		}
 	}
