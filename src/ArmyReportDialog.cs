@@ -39,9 +39,9 @@ public sealed partial class ArmyReportDialog : UIDialog
         this.mMessageListV0 = (int)(box.ScreenSize.y - 350.0) / 2 - 80;
         this.mReports = new List<ArmyListItem2>();
         this.RefreshList();
-        MineriaExtensions.GetEventListener(this.DialogObject, StringTable.igx(-474648815)).onClick = new UIEventListener.VoidDelegate(box.jha);
+        MineriaExtensions.GetEventListener(this.DialogObject, StringTable.igx(-474648815)).onClick = new UIEventListener.VoidDelegate(box.OnToggleClicked);
         // Runs the same handler as the click listener once more on a later update.
-        UpdateManager.BeginInvoke(new Action(box.jha));
+        UpdateManager.BeginInvoke(new Action(box.ToggleSlide));
     }
 
     protected override void _DestroyDialog()
@@ -119,15 +119,15 @@ public sealed partial class ArmyReportDialog : UIDialog
         internal UISprite HeaderSprite;
         internal ArmyReportDialog Dialog;
 
-        internal void jha(GameObject go)
+        internal void OnToggleClicked(GameObject go)
         {
-            jha();
+            ToggleSlide();
         }
 
         /// <summary>
         /// Slides the panel in from the left screen edge, or back out when it is in.
         /// </summary>
-        internal void jha()
+        internal void ToggleSlide()
         {
             if (Dialog.IsDisposed)
             {
