@@ -861,7 +861,7 @@ public sealed class CombatEffectsManager : DisposableObject, IUpdatable
     /// <summary>
     /// A unit of the given type comes home from the map cell: it enters at the first gate point.
     /// </summary>
-    public void ild(int type, MapCell from)
+    public void SpawnReturningUnit(int type, MapCell from)
     {
         SpawnEffectAt(type, _outside[0], 8);
     }

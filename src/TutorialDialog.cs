@@ -993,7 +993,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 					Lord = LordInfo.FromUser(Player.Current)
 				});
 			}
-			cityScene.GetQuestController().ild((int)TroopType.hun, playerCity);
+			cityScene.GetQuestController().SpawnReturningUnit((int)TroopType.hun, playerCity);
 		}, 1.0F);
 		waiting = true;
 		UpdateManager.BeginInvoke(() => {
