@@ -67,7 +67,7 @@ sealed partial class ItemDetailControl : UIControl
             context.source = ReferralGiftDialog.OpenReferralGift((GiftOffer)null);
             new ArmyListWindow().WithRequest(new AccountRequestBody(){
                 Region = _template.Key
-            }).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(context.iby));
+            }).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(context.OnGiftResponse));
         }
 	}
 
@@ -79,7 +79,7 @@ sealed partial class ItemDetailControl : UIControl
         /// <summary>
         /// The gift dialog opens empty and shows the gift the server answers with.
         /// </summary>
-        internal void iby(BuildingUpgradeCompletedTask response, ManagedSocket socket)
+        internal void OnGiftResponse(BuildingUpgradeCompletedTask response, ManagedSocket socket)
         {
             if (Mineria.Network.BaseResponse.SUCCESS(response) && !source.IsDisposed)
             {
