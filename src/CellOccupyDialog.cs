@@ -30,7 +30,7 @@ public sealed partial class CellOccupyDialog : AnchoredPopupDialog
 
         UIWidget[] widgets = AnchoredPopupDialog.CreateButtons(
             DialogObject, 
-            new ButtonSpec[] { new ButtonSpec() { ObjectPath = (_itemCount == 0) ? amc.igx(-474657840) : amc.igx(-474657865), OnPressed = new System.Action(context.ici) } }
+            new ButtonSpec[] { new ButtonSpec() { ObjectPath = (_itemCount == 0) ? amc.igx(-474657840) : amc.igx(-474657865), OnPressed = new System.Action(context.OnClaimPressed) } }
         );
 
         // Without the item, the button shows its gem price instead.
@@ -42,7 +42,7 @@ public sealed partial class CellOccupyDialog : AnchoredPopupDialog
         SetMessage(Localization.Get(amc.igx(-474666567)));
         context.bounds = LayoutPopup(rect, widgets, 18, 12, 20, 6, ArrowSide.Top);
 
-        UpdateManager.BeginInvoke(new System.Action(context.icj));
+        UpdateManager.BeginInvoke(new System.Action(context.ShowItemHint));
     }
 
     private void OnBtnClaim() {
@@ -94,7 +94,7 @@ public sealed partial class CellOccupyDialog : AnchoredPopupDialog
         internal Rect bounds;
         internal CellOccupyDialog owner;
 
-        internal void ici()
+        internal void OnClaimPressed()
         {
             owner.OnBtnClaim();
         }
@@ -102,7 +102,7 @@ public sealed partial class CellOccupyDialog : AnchoredPopupDialog
         /// <summary>
         /// Shows the claim item's info beside the laid-out popup.
         /// </summary>
-        internal void icj()
+        internal void ShowItemHint()
         {
             if (!owner.IsDisposed)
             {
