@@ -40,7 +40,7 @@ public sealed partial class NoticeDialog : UIDialog, IPersistentNotificationDial
 		Vector3 startPosition = new Vector3(0f, activeContext.screenSize.y / 4f, activeContext.originalPosition.z);
 		dialogTransform.localPosition = startPosition;
 		TweenPosition positionTween = TweenPosition.Begin(this.DialogObject, 0.15f, new Vector3(0f, activeContext.screenSize.y / 8f * 3.1f, activeContext.originalPosition.z));
-		positionTween.AddOnFinished(new EventDelegate.Callback(activeContext.esx));
+		positionTween.AddOnFinished(new EventDelegate.Callback(activeContext.OnSlideInFinished));
 
 		TweenAlpha alphaTween = TweenAlpha.Begin(this.DialogObject, 0.15f, 1f);
 		alphaTween.from = 0f;
@@ -111,7 +111,7 @@ public sealed partial class NoticeDialog : UIDialog, IPersistentNotificationDial
 		/// <summary>
 		/// Settles the notice at the tween's end point once the slide is over.
 		/// </summary>
-		internal void esx()
+		internal void OnSlideInFinished()
 		{
 			if (!owner.IsDisposed && owner.DialogObject)
 			{
