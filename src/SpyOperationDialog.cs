@@ -46,18 +46,18 @@ public sealed partial class SpyOperationDialog : AnchoredPopupDialog
 		if (result == 0)
 		{
 			SpyOperationDialog.ActionContext context = new SpyOperationDialog.ActionContext();
-			context.target = BlockingDialog.CreateBlockingDialog();
+			context.blockingDialog = BlockingDialog.CreateBlockingDialog();
 			ServerRequest<PlayerActionRequest, CityOverviewResponse> request = new ApiClient().WithRequest(new PlayerActionRequest { Session = this.player.Id, Key = AppEnvironment.GetDeviceId(), Filter = DeviceInfo.Collect() });
 			// Combines with the existing failure handler instead of replacing it, so both run on
 			// failure.
-			request.SetFailureHandler((ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback)Delegate.Combine(request.GetFailureHandler(), new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.euc)));
+			request.SetFailureHandler((ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback)Delegate.Combine(request.GetFailureHandler(), new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse)));
 		}
 		return;
 	}
 
 	private sealed partial class ActionContext
 	{
-		internal BlockingDialog target;
+		internal BlockingDialog blockingDialog;
 
 		public ActionContext()
 		{
@@ -67,9 +67,9 @@ public sealed partial class SpyOperationDialog : AnchoredPopupDialog
 		/// <summary>
 		/// The reply's player is the account switched to, as in the kingdom picker.
 		/// </summary>
-		internal void euc(CityOverviewResponse response, ManagedSocket socket)
+		internal void OnResponse(CityOverviewResponse response, ManagedSocket socket)
 		{
-			target.CloseDialog();
+			blockingDialog.CloseDialog();
 			if (Mineria.Network.BaseResponse.SUCCESS(response))
 			{
 				SH.Scene.SplashScene.OpenWithPlayer(response.Player);
