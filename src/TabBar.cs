@@ -29,7 +29,7 @@ public sealed partial class TabBar : DisposableObject {
 				context.owner = this;
 				context.tab = new IndexedControl( this._Owner, i );
 				context.tab.UIObject.GetChild<UILabel>( "Description" ).text = labels[i];
-				context.tab.UIObject.GetEventListener().onClick = new UIEventListener.VoidDelegate( context.fik );
+				context.tab.UIObject.GetEventListener().onClick = new UIEventListener.VoidDelegate( context.OnTabClicked );
 				UISprite sprite = context.tab.UIObject.GetComponent<UISprite>();
 				if( sprite != null ) {
 					sprite.leftAnchor.target = this._Owner.transform;
@@ -183,7 +183,7 @@ public sealed partial class TabBar : DisposableObject {
 
 		internal TabBar owner;
 
-		internal void fik( GameObject sender ) {
+		internal void OnTabClicked( GameObject sender ) {
 			this.owner.SelectTab( this.tab );
 		}
 	}
