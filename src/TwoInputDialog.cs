@@ -70,7 +70,7 @@ public abstract partial class TwoInputDialog : UIDialog {
 				ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask> request = new LoginRequest2().WithRequest( new AccountRequestBody { Title = this.primaryInput.GetInput().value.Trim().ToLower() } );
 				// Appends the response handler to any existing failure handler instead of
 				// replacing it.
-				request.SetFailureHandler( (ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback)Delegate.Combine( request.GetFailureHandler(), new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback( context.fis ) ) );
+				request.SetFailureHandler( (ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback)Delegate.Combine( request.GetFailureHandler(), new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback( context.OnAvailabilityResponse ) ) );
 			}
 			else {
 				context.input.SetState( InputStatusIndicator.IndicatorState.Error );
@@ -94,7 +94,7 @@ public abstract partial class TwoInputDialog : UIDialog {
 
 		internal TwoInputDialog dialog;
 
-		internal void fis( BuildingUpgradeCompletedTask response, ManagedSocket socket ) {
+		internal void OnAvailabilityResponse( BuildingUpgradeCompletedTask response, ManagedSocket socket ) {
 			if( !dialog.IsDisposed ) {
 				input.SetState( Mineria.Network.BaseResponse.SUCCESS( response ) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error );
 			}
