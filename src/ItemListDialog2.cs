@@ -73,7 +73,7 @@ public abstract partial class ItemListDialog2 : UIDialog
 
 		OnInitializeList();
 		// Deferred through UpdateManager so it runs after this setup completes.
-		UpdateManager.BeginInvoke(new Action(layout.dxc));
+		UpdateManager.BeginInvoke(new Action(layout.SlideIn));
 		SetSelection(offer);
 	}
 
@@ -94,7 +94,7 @@ public abstract partial class ItemListDialog2 : UIDialog
 		/// <summary>
 		/// Slides the panel in from the right until its right edge meets the screen's.
 		/// </summary>
-		internal void dxc()
+		internal void SlideIn()
 		{
 			TweenPosition.Begin(owner.DialogObject, 0.3f, new Vector3(screenSize.x / 2f - background.width / 2, 0f, owner.DialogObject.transform.localPosition.z));
 		}
