@@ -58,7 +58,7 @@ public sealed partial class ResearchLayoutDialog : ControlGridDialog
 				view.SetPrefab(sortContext.rows[i].label);
 
 				itemContext.index = i;
-				MineriaExtensions.GetEventListener(view.UIObject).onClick = new UIEventListener.VoidDelegate(itemContext.dxm);
+				MineriaExtensions.GetEventListener(view.UIObject).onClick = new UIEventListener.VoidDelegate(itemContext.OnRowClicked);
 
 				// Only the first researching tech that belongs to the row's grid is shown on that
 				// view.
@@ -225,7 +225,7 @@ public sealed partial class ResearchLayoutDialog : ControlGridDialog
 		/// <summary>
 		/// Opens the tech tree of the clicked row.
 		/// </summary>
-		internal void dxm(GameObject sender)
+		internal void OnRowClicked(GameObject sender)
 		{
 			ResearchLayoutDialog owner = sortContext.owner;
 			TechTreeDialog.CreateTechDialog(owner.Host, sortContext.rows[index].grid, owner.building);
