@@ -3,27 +3,27 @@ using System.Collections.Generic;
 
 public sealed partial class GuildMemberDialog : AnchoredPopupDialog
 {
-    private SH.GUI.Dialog.GuildDialog __guildDialog;
-    private GuildMember __hof;
-    private GuildMember __hofMember;
+    private SH.GUI.Dialog.GuildDialog _guildDialog;
+    private GuildMember _member;
+    private GuildMember _ownMember;
 
-    void __viewHOFProfile()
+    void OnViewProfile()
     {
         CloseDialog();
-        __guildDialog.ShowPlayerPublicProfile(__hof);
+        _guildDialog.ShowPlayerPublicProfile(_member);
     }
 
-    void __onSendMessage()
+    void OnSendMessage()
     {
         CloseDialog();
-        LordMessageDialog.Create(__hof.Lord);
+        LordMessageDialog.Create(_member.Lord);
     }
 
-    void __onChangeRank()
+    void OnChangeRank()
     {
         // Checks again on press because permissions or ranks may have changed since the button was
         // built.
-        if (__hofMember != null && Player.Current.HasGuildPermissionFor(__guildDialog.Data, 8) && __hofMember.GuildRank > __hof.GuildRank)
+        if (_ownMember != null && Player.Current.HasGuildPermissionFor(_guildDialog.Data, 8) && _ownMember.GuildRank > _member.GuildRank)
         {
             ChangeRankContext context = new ChangeRankContext();
             context.Owner = this;
@@ -32,19 +32,19 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
             // [2,1,0].
             for (Int32 rank = 0; rank < 5; ++rank)
             {
-                if (__hofMember.GuildRank > rank)
+                if (_ownMember.GuildRank > rank)
                 {
                     context.Ranks.Insert(0, rank);
                 }
             }
             // Rank 5 is added on top, so a rank-5 viewer can pick 5 through 0.
-            if (__hofMember.GuildRank == 5)
+            if (_ownMember.GuildRank == 5)
             {
                 context.Ranks.Insert(0, 5);
             }
             // Preselects the member's current rank counting from the end; for [2,1,0] and member
             // rank 1 the index is 3-1-1=1.
-            CountChoiceDialog.Show(context.Ranks.ToArray(), context.Ranks.Count - __hof.GuildRank - 1).OnDialogClosed += context.OnRankChosen;
+            CountChoiceDialog.Show(context.Ranks.ToArray(), context.Ranks.Count - _member.GuildRank - 1).OnDialogClosed += context.OnRankChosen;
         }
         else
         {
@@ -53,29 +53,29 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
         }
     }
 
-    void __changeRank(Int32 rank)
+    void ChangeRank(Int32 rank)
     {
         RankChangeContext context = new RankChangeContext();
         context.TargetRank = rank;
         context.Owner = this;
         // Any rank above the member's current one counts as a promotion.
-        context.IsPromotion = context.TargetRank > __hof.GuildRank;
+        context.IsPromotion = context.TargetRank > _member.GuildRank;
         new RequestOne().WithRequest(new ProfileUpdateRequest()
         {
-            Build = __guildDialog.Data.Id,
-            Platform = __hof.continentId,
+            Build = _guildDialog.Data.Id,
+            Platform = _member.continentId,
             Page = context.TargetRank
         }).SetFailureHandler(context.OnRankChanged);
     }
 
-    void __onRemoveMember()
+    void OnRemoveMember()
     {
         CloseDialog();
         // Removal needs permission 4 and a rank strictly above the target's; otherwise it shows
         // the no-permission error.
-        if (__hofMember != null && Player.Current.HasGuildPermissionFor(__guildDialog.Data, 4) && __hofMember.GuildRank > __hof.GuildRank)
+        if (_ownMember != null && Player.Current.HasGuildPermissionFor(_guildDialog.Data, 4) && _ownMember.GuildRank > _member.GuildRank)
         {
-            ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474662545)), string.Format(Localization.Get(StringTable.Get(-474662531)), __hof.Name)).AddSelectionHandler(__onManageAlliance);
+            ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474662545)), string.Format(Localization.Get(StringTable.Get(-474662531)), _member.Name)).AddSelectionHandler(OnRemoveConfirmed);
         }
         else
         {
@@ -83,16 +83,16 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
         }
     }
 
-    void __onOpenMyAlliance()
+    void SendRemoveRequest()
     {
         new GuildSettingsRequest().WithRequest(new ProfileUpdateRequest()
         {
-            Build = __guildDialog.Data.Id,
-            Platform = __hof.continentId
-        }).SetFailureHandler(__onJoinAlliance);
+            Build = _guildDialog.Data.Id,
+            Platform = _member.continentId
+        }).SetFailureHandler(OnRemoveResponse);
     }
 
-    void __onSendGiftPass()
+    void OnSendGiftPass()
     {
         //- Close the dialog.
         CloseDialog();
@@ -103,10 +103,10 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
             context.Owner = this;
             // Shows a blocking dialog while the request is pending; the context holds it so the
             // handler can close it.
-            context.Pass = BlockingDialog.CreateBlockingDialog();
+            context.Blocker = BlockingDialog.CreateBlockingDialog();
             new GiftPassSendRequest().WithRequest(new AccountRequestBody()
             {
-                TargetId = __hof.continentId
+                TargetId = _member.continentId
             }).SetFailureHandler(context.OnGiftPassSent);
         }
         else
@@ -119,55 +119,55 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
     /// Initializes the dialog.
     /// </summary>
     /// <param name="bounds">The bounds from which the dialog draws.</param>
-    /// <param name="hof">The guild member to show.</param>
-    /// <param name="d">The guild dialog that opened this one.</param>
-    protected void _InitializeDialog(UnityEngine.Rect bounds, GuildMember hof, SH.GUI.Dialog.GuildDialog d)
+    /// <param name="member">The guild member to show.</param>
+    /// <param name="guildDialog">The guild dialog that opened this one.</param>
+    protected void _InitializeDialog(UnityEngine.Rect bounds, GuildMember member, SH.GUI.Dialog.GuildDialog guildDialog)
     {
         _backgroundMode = Mineria.GUI.UIDialog.BackgroundMode.LightDismiss;
         _fullScreenEffect = Mineria.GUI.UIDialog.FullScreenEffect.Disabled;
 
-        __guildDialog = d;
-        __hof = hof;
+        _guildDialog = guildDialog;
+        _member = member;
 
         //- Find our own member entry.
-        for (Int32 i = 0; i < __guildDialog.Data.members.Count; ++i)
+        for (Int32 i = 0; i < _guildDialog.Data.members.Count; ++i)
         {
-            if (__guildDialog.Data.members[i].continentId == Player.Current.Id)
+            if (_guildDialog.Data.members[i].continentId == Player.Current.Id)
             {
-                __hofMember = d.Data.members[i];
+                _ownMember = guildDialog.Data.members[i];
                 break;
             }
         }
 
         //- Set the header.
-        SetMessage(__hof.Name);
+        SetMessage(_member.Name);
 
         System.Collections.Generic.List<AnchoredPopupDialog.ButtonSpec> buttonOptionList = new System.Collections.Generic.List<AnchoredPopupDialog.ButtonSpec>();
 
-        if (__hofMember != null && GameSettings2.Current.GuildGiftDisabled == false)
+        if (_ownMember != null && GameSettings2.Current.GuildGiftDisabled == false)
         {
             buttonOptionList.AddRange(new AnchoredPopupDialog.ButtonSpec[]
             {
-                new AnchoredPopupDialog.ButtonSpec() { ObjectPath = StringTable.Get(-474662563), OnPressed = __onSendGiftPass }
+                new AnchoredPopupDialog.ButtonSpec() { ObjectPath = StringTable.Get(-474662563), OnPressed = OnSendGiftPass }
             });
         }
 
         buttonOptionList.AddRange(new AnchoredPopupDialog.ButtonSpec[]
         {
-            new AnchoredPopupDialog.ButtonSpec() { ObjectPath = StringTable.Get(-474658834), OnPressed = __onSendMessage },
-            new AnchoredPopupDialog.ButtonSpec() { ObjectPath = StringTable.Get(-474649117), OnPressed = __viewHOFProfile }
+            new AnchoredPopupDialog.ButtonSpec() { ObjectPath = StringTable.Get(-474658834), OnPressed = OnSendMessage },
+            new AnchoredPopupDialog.ButtonSpec() { ObjectPath = StringTable.Get(-474649117), OnPressed = OnViewProfile }
         });
 
         // Rank 5 members never get rank or remove buttons.
-        if (__hof.GuildRank != 5)
+        if (_member.GuildRank != 5)
         {
-            if (__hofMember != null && Player.Current.HasGuildPermissionFor(__guildDialog.Data, 8) && __hofMember.GuildRank > __hof.GuildRank)
+            if (_ownMember != null && Player.Current.HasGuildPermissionFor(_guildDialog.Data, 8) && _ownMember.GuildRank > _member.GuildRank)
             {
-                buttonOptionList.Add(new AnchoredPopupDialog.ButtonSpec() { ObjectPath = StringTable.Get(-474662605), OnPressed = __onChangeRank });
+                buttonOptionList.Add(new AnchoredPopupDialog.ButtonSpec() { ObjectPath = StringTable.Get(-474662605), OnPressed = OnChangeRank });
             }
-            if (__hofMember != null && Player.Current.HasGuildPermissionFor(__guildDialog.Data, 4) && __hofMember.GuildRank > __hof.GuildRank)
+            if (_ownMember != null && Player.Current.HasGuildPermissionFor(_guildDialog.Data, 4) && _ownMember.GuildRank > _member.GuildRank)
             {
-                buttonOptionList.Add(new AnchoredPopupDialog.ButtonSpec() { ObjectPath = StringTable.Get(-474662636), OnPressed = __onRemoveMember });
+                buttonOptionList.Add(new AnchoredPopupDialog.ButtonSpec() { ObjectPath = StringTable.Get(-474662636), OnPressed = OnRemoveMember });
             }
         }
 
@@ -178,57 +178,57 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
     /// Shows the dialog.
     /// </summary>
     /// <param name="bounds">The bounds from which the dialog draws.</param>
-    /// <param name="hof">The guild member to show.</param>
-    /// <param name="gd">The guild dialog that opens this one.</param>
+    /// <param name="member">The guild member to show.</param>
+    /// <param name="guildDialog">The guild dialog that opens this one.</param>
     /// <returns>The created dialog.</returns>
-    public static GuildMemberDialog Show(UnityEngine.Rect bounds, GuildMember hof, SH.GUI.Dialog.GuildDialog gd)
+    public static GuildMemberDialog Show(UnityEngine.Rect bounds, GuildMember member, SH.GUI.Dialog.GuildDialog guildDialog)
     {
-        return (Mineria.GUI.UIDialog.CreateDialog<GuildMemberDialog>(GameViewHelper.GetRootObject(), StringTable.Get(-474624522), bounds, hof, gd));
+        return (Mineria.GUI.UIDialog.CreateDialog<GuildMemberDialog>(GameViewHelper.GetRootObject(), StringTable.Get(-474624522), bounds, member, guildDialog));
     }
 
-    void __onManageAlliance(Int32 idx)
+    void OnRemoveConfirmed(Int32 idx)
     {
         // Only choice 0 continues; any other choice cancels.
         if (idx == 0)
         {
             // Throne-war guilds ask for a second confirmation before the request is sent.
-            if (__guildDialog.Data.IsThroneWar)
+            if (_guildDialog.Data.IsThroneWar)
             {
                 //- If this is a throne war guild, we show a warning dialog.
-                ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474630924)), Localization.Get(StringTable.Get(-474662454))).AddSelectionHandler(__onThroneWarConfirmed);
+                ConfirmDialog2.CreateConfirmDialog(Localization.Get(StringTable.Get(-474630924)), Localization.Get(StringTable.Get(-474662454))).AddSelectionHandler(OnThroneWarConfirmed);
             }
             else
             {
-                __onOpenMyAlliance();
+                SendRemoveRequest();
             }
         }
     }
 
-    void __onJoinAlliance(PlayerSyncResponse r, ManagedSocket args)
+    void OnRemoveResponse(PlayerSyncResponse r, ManagedSocket args)
     {
         // Nothing is shown on failure.
         if (Mineria.Network.BaseResponse.SUCCESS(r))
         {
-            MessageDialog2.ShowMessage(string.Format(Localization.Get(StringTable.Get(-474662486)), __hof.Name));
+            MessageDialog2.ShowMessage(string.Format(Localization.Get(StringTable.Get(-474662486)), _member.Name));
         }
     }
 
-    void __onThroneWarConfirmed(Int32 idx)
+    void OnThroneWarConfirmed(Int32 idx)
     {
         if (idx == 0)
         {
-            __onOpenMyAlliance();
+            SendRemoveRequest();
         }
     }
 
     private sealed partial class GiftPassContext
     {
-        internal BlockingDialog Pass;
+        internal BlockingDialog Blocker;
         internal GuildMemberDialog Owner;
 
         internal void OnGiftPassSent(BuildingUpgradeCompletedTask response, ManagedSocket socket)
         {
-            Pass.CloseDialog();
+            Blocker.CloseDialog();
         }
     }
 
@@ -246,7 +246,7 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
             if (index >= 0)
             {
                 Owner.CloseDialog();
-                Owner.__changeRank(Ranks[index]);
+                Owner.ChangeRank(Ranks[index]);
             }
         }
 
@@ -267,7 +267,7 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
         {
             if (Mineria.Network.BaseResponse.SUCCESS(response))
             {
-                Owner.__hof.GuildRank = TargetRank;
+                Owner._member.GuildRank = TargetRank;
             }
         }
     }
