@@ -4,7 +4,7 @@ public sealed partial class CellInfoDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
 {
     private UnityEngine.GameObject _BackgroundDock;
     private Mineria.GUI.UIControl _Background;
-    private NavigationBar _searchOptions;
+    private NavigationBar _navigationBar;
 
     /// <summary>
     /// Invoked when the hosting dialog receives a back action.
@@ -85,16 +85,16 @@ public sealed partial class CellInfoDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
         }
     }
 
-    protected void _InitializeDialog(Player d, SH.Model.MapCell mcb)
+    protected void _InitializeDialog(Player player, SH.Model.MapCell cell)
     {
         CellContext context = new CellContext();
-        context.Cell = mcb;
+        context.Cell = cell;
         context.Owner = this;
         _host.Title = Localization.Get(StringTable.Get(-474676465));
         _Background = null;
         _BackgroundDock = DialogObject.GetChild(StringTable.Get(-474632861));
-        _searchOptions = new NavigationBar(DialogObject.GetChild(StringTable.Get(-474633031), StringTable.Get(-474647665)));
-        _searchOptions.AddSelectionHandler(__onDialogPush);
+        _navigationBar = new NavigationBar(DialogObject.GetChild(StringTable.Get(-474633031), StringTable.Get(-474647665)));
+        _navigationBar.AddSelectionHandler(OnTabSelected);
         System.Collections.Generic.List<TileInfo> buttonOptionList = new System.Collections.Generic.List<TileInfo>();
 
         buttonOptionList.AddRange(new TileInfo[]
@@ -102,9 +102,9 @@ public sealed partial class CellInfoDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
             new CellActionItem() { Key = StringTable.Get(-474676462), OptionalString = Localization.Get(StringTable.Get(-474676465)), IconName = StringTable.Get(-474671540), Optional2DVector = new UnityEngine.Vector2(64f, 64f), Optional2DLimit = 0, OnSelect = context.OnSelected }
         });
 
-        _searchOptions.Push(null, buttonOptionList.ToArray());
+        _navigationBar.Push(null, buttonOptionList.ToArray());
         SelectTab(StringTable.Get(-474676462));
-        __adjustAllianceDetailsTab();
+        PositionNavigationBar();
     }
 
     /// <summary>
@@ -114,23 +114,23 @@ public sealed partial class CellInfoDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
     public void SelectTab(String name)
     {
         // Named Select but calls DeselectByKey on the bar.
-        _searchOptions.DeselectByKey(name);
+        _navigationBar.DeselectByKey(name);
     }
 
-    private void __adjustAllianceDetailsTab()
+    private void PositionNavigationBar()
     {
         // Places the bar 58 units below the top edge of the host view.
-        _searchOptions.GetRootObject().transform.localPosition = new UnityEngine.Vector3(0f, ((_host.ViewRect.height / 2f) - 58f), 0f);
+        _navigationBar.GetRootObject().transform.localPosition = new UnityEngine.Vector3(0f, ((_host.ViewRect.height / 2f) - 58f), 0f);
     }
 
     protected override void _DestroyDialog()
     {
         ResourceHelper.DestroyAndClear(ref _Background);
-        ResourceHelper.DestroyAndClear(ref _searchOptions);
+        ResourceHelper.DestroyAndClear(ref _navigationBar);
         base._DestroyDialog();
     }
 
-    private void __setBackground(Mineria.GUI.UIControl value)
+    private void SetBackground(Mineria.GUI.UIControl value)
     {
         // Destroys the previous background before taking the new one; null just clears it.
         ResourceHelper.DestroyAndClear(ref _Background);
@@ -158,26 +158,26 @@ public sealed partial class CellInfoDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
         }
     }
 
-    private void __onDialogPush(NavigationBar d, TileInfo c, Boolean isSearch)
+    private void OnTabSelected(NavigationBar bar, TileInfo tile, Boolean isSearch)
     {
         // Every tile here is a CellActionItem; any other TileInfo would throw on the cast.
-        CellActionItem bop = (c as CellActionItem);
-        bop.OnSelect();
+        CellActionItem item = (tile as CellActionItem);
+        item.OnSelect();
     }
 
-    public static CellInfoDialog ShowCell(Player me, SH.Model.MapCell mcb)
+    public static CellInfoDialog ShowCell(Player player, SH.Model.MapCell cell)
     {
-        return (ShowCellDialog(null, me, mcb));
+        return (ShowCellDialog(null, player, cell));
     }
 
-    public static CellInfoDialog ShowCellDialog(Mineria.GUI.IHostingDialog h, Player me, SH.Model.MapCell mcb)
+    public static CellInfoDialog ShowCellDialog(Mineria.GUI.IHostingDialog h, Player player, SH.Model.MapCell cell)
     {
         if (h == null)
         {
             // Reuses an open full-screen dialog as host, or opens a new one if none exists.
             h = (Mineria.GUI.UIDialog.GetFirstDialogOfType(typeof(SH.GUI.Dialog.FullScreenDialog)) as Mineria.GUI.IHostingDialog) ?? SH.GUI.Dialog.FullScreenDialog.ShowRed();
         }
-        CellInfoDialog trDialog = Mineria.GUI.UIDialog.CreateDialog<CellInfoDialog>(h, StringTable.Get(-474676252), me, mcb);
+        CellInfoDialog trDialog = Mineria.GUI.UIDialog.CreateDialog<CellInfoDialog>(h, StringTable.Get(-474676252), player, cell);
         h.HostDialog(trDialog);
         return (trDialog);
     }
@@ -192,7 +192,7 @@ public sealed partial class CellInfoDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
         /// </summary>
         internal void OnSelected()
         {
-            Owner.__setBackground(new ArmyListDialog(Owner._BackgroundDock, Cell));
+            Owner.SetBackground(new ArmyListDialog(Owner._BackgroundDock, Cell));
         }
     }
 
