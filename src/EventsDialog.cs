@@ -224,7 +224,7 @@ public sealed class EventsDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
         }
 
         // Request the latest event data.
-        new FlaggedPanelRequest().WithRequest(new KeyValueRequest()).SetFailureHandler(new ServerRequest<KeyValueRequest, BatchResponse>.ResponseCallback(_LocalApi));
+        new FlaggedPanelRequest().WithRequest(new KeyValueRequest()).SetFailureHandler(new ServerRequest<KeyValueRequest, BatchResponse>.ResponseCallback(_OnEventDataReceived));
 
         // Update UI.
         OnUpdate();
@@ -454,7 +454,7 @@ public sealed class EventsDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
     /// <summary>
     /// Applies the event data received from the server.
     /// </summary>
-    private void _LocalApi(BatchResponse response, ManagedSocket socket)
+    private void _OnEventDataReceived(BatchResponse response, ManagedSocket socket)
     {
         // The cache is updated even after this dialog is disposed, while its own maps are only
         // touched when it is still alive.
