@@ -788,8 +788,9 @@ public sealed class BlockingDialog : Mineria.GUI.UIDialog
     }
 
     /// <summary>
-    /// A yes/no question built in steps: SetTexts sets its texts, SetHandler its handler, Show shows it. The
-    /// handler gets the chosen button and this question; success() is true for the first button.
+    /// A yes/no question built in steps: SetTexts sets its texts, SetHandler its handler, Show
+    /// shows it. The handler gets the chosen button and this question; success() is true for the
+    /// first button.
     /// </summary>
     public sealed class Question
     {
