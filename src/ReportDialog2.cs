@@ -18,7 +18,7 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
     private UILabel _description;
 
     
-    private ReportTab _resourceMonitor;
+    private ReportTab _reportMonitor;
     
     private ReportTab _attackMonitor;
     
@@ -174,7 +174,7 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
         // An out-of-range stored index matches no case, so no tab is shown.
         _tab = PlayerPrefs.GetInt("Report.Tab", 0);
 
-        _resourceMonitor = new ReportTab(Player.Current.Report.AllReports, 0);
+        _reportMonitor = new ReportTab(Player.Current.Report.AllReports, 0);
         _attackMonitor = new ReportTab(Player.Current.Report.AttackReports, 1);
         _defenseMonitor = new ReportTab(Player.Current.Report.DefenseReports, 2);
         _spyMonitor = new ReportTab(Player.Current.Report.SpyReports, 3);
@@ -217,7 +217,7 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
             switch (_tab)
             {
                 case 0:
-                    _resourceMonitor.LoadNextPage();
+                    _reportMonitor.LoadNextPage();
                     break;
                 case 1:
                     _attackMonitor.LoadNextPage();
@@ -251,7 +251,7 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
         Player.Current.Report.PropertyChanged -= this._OnReportChange;
         Player.Current.Report.ClearLoadedReports();
 
-        ResourceHelper.DestroyAndClear(ref _resourceMonitor);
+        ResourceHelper.DestroyAndClear(ref _reportMonitor);
         ResourceHelper.DestroyAndClear(ref _attackMonitor);
         ResourceHelper.DestroyAndClear(ref _defenseMonitor);
         ResourceHelper.DestroyAndClear(ref _spyMonitor);
@@ -277,7 +277,7 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
         switch (tab)
         {
             case 0:
-                _ShowTab(0, "Tab.0.Button", Localization.Get("Report_Mining"), _resourceMonitor);
+                _ShowTab(0, "Tab.0.Button", Localization.Get("Report_Mining"), _reportMonitor);
                 break;
             case 2:
                 _ShowTab(2, "Tab.2.Button", Localization.Get("Report_Defense"), _defenseMonitor);
