@@ -113,8 +113,8 @@ public sealed partial class CellInfoDialog : Mineria.GUI.UIDialog, Mineria.GUI.I
     /// <param name="name">The key of the tab.</param>
     public void SelectTab(String name)
     {
-        // Named Select but calls DeselectByKey on the bar.
-        _navigationBar.DeselectByKey(name);
+        // Named Select but calls ActivateByKey on the bar.
+        _navigationBar.ActivateByKey(name);
     }
 
     private void PositionNavigationBar()

@@ -374,7 +374,7 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog, Mineria.GUI.
                new MenuEntry { Key = StringTable.igx (-474671400), OptionalString = Localization.Get (StringTable.igx (-474643152)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onCardsFilterChaos},
                new MenuEntry { Key = StringTable.igx (-474671431), OptionalString = Localization.Get (StringTable.igx (-474642975)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onCardsFilterEsoteric},
                new MenuEntry { Key = StringTable.igx (-474671464), OptionalString = Localization.Get (StringTable.igx (-474642990)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onCardsFilterOther}});
-      _navigation.DeselectByKey (PlayerPrefs.GetString (StringTable.igx (-474671240), StringTable.igx (-474671514)));
+      _navigation.ActivateByKey (PlayerPrefs.GetString (StringTable.igx (-474671240), StringTable.igx (-474671514)));
       return;
    }
 
@@ -393,7 +393,7 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog, Mineria.GUI.
                new MenuEntry { Key = StringTable.igx (-474671143), OptionalString = Localization.Get (StringTable.igx (-474643152)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onEquipmentFilterChaos},
                new MenuEntry { Key = StringTable.igx (-474671169), OptionalString = Localization.Get (StringTable.igx (-474642975)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onEquipmentFilterEsoteric},
                new MenuEntry { Key = StringTable.igx (-474671201), OptionalString = Localization.Get (StringTable.igx (-474642990)), IconName = StringTable.igx (-474671540), Optional2DVector = new Vector2 (64, 64), OnActivate = _onEquipmentFilterOther}});
-      _navigation.DeselectByKey (PlayerPrefs.GetString (StringTable.igx (-474670980), StringTable.igx (-474671276)));
+      _navigation.ActivateByKey (PlayerPrefs.GetString (StringTable.igx (-474670980), StringTable.igx (-474671276)));
       return;
    }
 
@@ -406,7 +406,7 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog, Mineria.GUI.
          return;
       }
 
-      _navigation.DeselectByKey (StringTable.igx (-474671848));
+      _navigation.ActivateByKey (StringTable.igx (-474671848));
       return;
    }
 

@@ -212,14 +212,14 @@ public sealed class EventsDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
         if (!string.IsNullOrEmpty(identifier) && _eventMap.ContainsKey(identifier))
         {
             // Display the selected segment
-            InfoPanel.DeselectByKey(identifier);
+            InfoPanel.ActivateByKey(identifier);
         }
         else
         {
             if (events.Length > 0)
             {
                 // Display the first segment
-                InfoPanel.DeselectByKey(events[0].Id);
+                InfoPanel.ActivateByKey(events[0].Id);
             }
         }
 
@@ -627,7 +627,7 @@ public sealed class ReferralDialog : UIDialog, IHostedDialog, IHostedDialogBackA
 
     public void SelectItem(string name)
     {
-        InfoPanel.DeselectByKey(name);
+        InfoPanel.ActivateByKey(name);
     }
 
     private void _DisplaySegmentButtons()

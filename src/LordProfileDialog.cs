@@ -166,7 +166,7 @@ public sealed class LordProfileDialog : UIDialog, IHostedDialog, IUpdatable
     #region Overridable Methods
     public void SelectAction(string tabID)
     {
-        this._menuList.DeselectByKey(tabID);
+        this._menuList.ActivateByKey(tabID);
     }
     protected void _InitializeDialog(LordInfo lord, Player manager)
     {

@@ -243,7 +243,7 @@ public sealed class NavigationBar : DisposableObject
         }
     }
 
-    public void DeselectByKey(string key)
+    public void ActivateByKey(string key)
     {
         ActionButtonControl button = this.FindButton(key);
         if (button != null)

@@ -128,10 +128,10 @@ public sealed class TabbedDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
         switch(num)
         {
             case 0:
-                tabBar.DeselectByKey(StringTable.Get(-474669149));
+                tabBar.ActivateByKey(StringTable.Get(-474669149));
                 break;
             case 1:
-                tabBar.DeselectByKey(StringTable.Get(-474669179));
+                tabBar.ActivateByKey(StringTable.Get(-474669179));
                 break;
         }
     }

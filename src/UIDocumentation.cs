@@ -369,7 +369,7 @@ public sealed class MainMenuDialog : UIDialog, IHostedDialog, IHostedDialogBackA
 
     public void SetHeader( string key )
     {
-        m_TitleList.DeselectByKey( key );
+        m_TitleList.ActivateByKey( key );
     }
 
     private void OnUpdateTitleLocation()

@@ -245,13 +245,13 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
     // case and leaves the tab bar as pushed.
     switch (PlayerPrefs.GetInt("ChatWindow_ChatTabInputMode", 0)) {
       case 0:
-        tabBar.DeselectByKey("World_TabTag");
+        tabBar.ActivateByKey("World_TabTag");
         break;
       case 1:
-        tabBar.DeselectByKey("Guild_TabTag");
+        tabBar.ActivateByKey("Guild_TabTag");
         break;
       case 2:
-        tabBar.DeselectByKey("Help_TabTag");
+        tabBar.ActivateByKey("Help_TabTag");
         break;
     }
 

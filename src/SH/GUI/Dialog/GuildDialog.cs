@@ -547,7 +547,7 @@ namespace SH.GUI.Dialog
 			// precedence.
 			if (String.IsNullOrEmpty(pageName) == false)
 			{
-				_currentPage.DeselectByKey(pageName);
+				_currentPage.ActivateByKey(pageName);
 			}
 		}
 
@@ -628,7 +628,7 @@ namespace SH.GUI.Dialog
 		/// </summary>
 		public void SelectPage(string pageName)
 		{
-			_currentPage.DeselectByKey(pageName);
+			_currentPage.ActivateByKey(pageName);
 		}
 		
 		/// <summary>
