@@ -71,7 +71,7 @@ public sealed class ArmyActionDialog : AnchoredPopupDialog
     {
         // The return request is sent only if the army is not under attack. Otherwise the
         // under-attack error code is shown instead.
-        if (!ContinentManager.Instance.nkd(army))
+        if (!ContinentManager.Instance.IsArmyCellUnderAttack(army))
         {
             ServerRequest<TroopTransferRequest, ArmyBattleResponse> request = new GetMapCellGiftProtocol().WithRequest(new TroopTransferRequest
             {
@@ -156,7 +156,7 @@ public sealed class ArmyActionDialog : AnchoredPopupDialog
         if (response.Error == null)
         {
             MessageDialog2.ShowMessage(Localization.Get(StringTable.Get(-474629357)));
-            ContinentManager.Instance.drr(response.ArmyData);
+            ContinentManager.Instance.UpdateArmy(response.ArmyData);
             Player.Current.Report.AddArmy(response.ArmyData);
             CloseDialog();
         }

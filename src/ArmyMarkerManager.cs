@@ -32,8 +32,8 @@ public sealed class ArmyMarkerManager : DisposableObject, IUpdatable
     public ArmyMarkerManager(GameObject container)
     {
         ContinentManager.Instance.PropertyChanged += _OnContinentPropertyChanged;
-        ContinentManager.Instance.drq(_OnMapCellsChanged);
-        ContinentManager.Instance.drs(_OnArmiesChanged);
+        ContinentManager.Instance.AddMapCellsChangedHandler(_OnMapCellsChanged);
+        ContinentManager.Instance.AddArmiesChangedHandler(_OnArmiesChanged);
         _cellViews = new Dictionary<string, MapCellView>();
         _unitViews = new Dictionary<string, ArmyUnitView>();
         _armyViews = new Dictionary<string, ArmyView>();
@@ -217,8 +217,8 @@ public sealed class ArmyMarkerManager : DisposableObject, IUpdatable
         }
         _armyViews.Clear();
         ContinentManager.Instance.PropertyChanged -= _OnContinentPropertyChanged;
-        ContinentManager.Instance.drr(_OnMapCellsChanged);
-        ContinentManager.Instance.drt(_OnArmiesChanged);
+        ContinentManager.Instance.RemoveMapCellsChangedHandler(_OnMapCellsChanged);
+        ContinentManager.Instance.RemoveArmiesChangedHandler(_OnArmiesChanged);
         ResourceHelper.DestroyAndClear<GameObject>(ref _container);
     }
 

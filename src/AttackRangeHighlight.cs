@@ -52,7 +52,7 @@ public sealed class AttackRangeHighlight : DisposableObject
 		if (visible && targetCell != null)
 		{
 			attackRange.gameObject.SetActive(true);
-			if (!ContinentManager.Instance.drq(targetCell))
+			if (!ContinentManager.Instance.IsClearOfOtherCities(targetCell))
 			{
 				// Offsets by half the cell size (Dimension) in both x and z, plus 0.01 on the height so
 				// the overlay sits just above the ground.
@@ -64,7 +64,7 @@ public sealed class AttackRangeHighlight : DisposableObject
 				{
 					for (int y = -1; y <= 1; y++)
 					{
-						MapCell neighbour = ContinentManager.Instance.drq(targetCell.Continent, new Vector2(targetCell.X + x, targetCell.Y + y));
+						MapCell neighbour = ContinentManager.Instance.GetMapCell(targetCell.Continent, new Vector2(targetCell.X + x, targetCell.Y + y));
 						// Only neighbours of type 1 or 22 that are not the player's main city add
 						// tiles.
 						if (neighbour != null && (neighbour.Type == 1 || neighbour.Type == 22) && neighbour.CityID != Player.Current.MainCity.Id)
@@ -85,7 +85,7 @@ public sealed class AttackRangeHighlight : DisposableObject
 					}
 				}
 			}
-			else if (Player.Current.MainCity.HasThrone && !ContinentManager.Instance.drr(targetCell))
+			else if (Player.Current.MainCity.HasThrone && !ContinentManager.Instance.IsClearOfProtectedCities(targetCell))
 			{
 				Continent continent = targetCell.Continent;
 				Rectangle area = continent.GetTargetRect(targetCell.X, targetCell.Y);
@@ -96,7 +96,7 @@ public sealed class AttackRangeHighlight : DisposableObject
 				{
 					for (long y = area.yMin; y < area.yMax; y++)
 					{
-						MapCell cell = ContinentManager.Instance.nke(continent.ToWorldPosition(new Vector2(x, y)));
+						MapCell cell = ContinentManager.Instance.GetMapCellAtWorldPosition(continent.ToWorldPosition(new Vector2(x, y)));
 						if (cell != null && cell.Type == 1 && cell.IsProtected)
 						{
 							if (nearest == null)

@@ -2788,7 +2788,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		{
 			if (!HasRetreatingArmy())
 			{
-				ContinentManager.Instance.nki(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
+				ContinentManager.Instance.AddMarker(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
 				new InventoryQuery().WithRequest(new LordInfoRequest
 				{
 					PlayerName = mapCell.Continent.Id,
@@ -2798,15 +2798,15 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 				}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(
 					delegate (MapCellResponse2 response, ManagedSocket socket)
 					{
-						ContinentManager.Instance.drr(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
+						ContinentManager.Instance.RemoveMarker(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
 						if (response != null && response.Error == null && response.Cell != null)
 						{
 							PosX = response.Cell.X;
 							PosY = response.Cell.Y;
 							MapCellID = response.Cell.MapCellID;
 							MainScene.SetMapAutoScroll(false);
-							ContinentManager.Instance.drq(response.Cell, 1);
-							ContinentManager.Instance.drq(mapCell.Continent.ToWorldPosition(
+							ContinentManager.Instance.UpdateMapCell(response.Cell, 1);
+							ContinentManager.Instance.SelectMapCellAt(mapCell.Continent.ToWorldPosition(
 								new Vector2((float)response.Cell.X, (float)response.Cell.Y)));
 							Player.Current.BuyAndConsume(itemId, 1);
 							Player.Current.Report.RefreshArmyLists();
@@ -2836,8 +2836,8 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 			{
 				if (Player.Current.Report.ActiveMarches.Count == 0)
 				{
-					ContinentManager.Instance.nki(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
-					ContinentManager.Instance.nki(MapLocation, 11, 1, StringTable.igx(-474678366));
+					ContinentManager.Instance.AddMarker(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
+					ContinentManager.Instance.AddMarker(MapLocation, 11, 1, StringTable.igx(-474678366));
 					new GuildListRequest().WithRequest(new LordInfoRequest
 					{
 						PlayerName = mapCell.Continent.Id,
@@ -2847,8 +2847,8 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 					}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(
 						delegate (MapCellResponse2 response, ManagedSocket socket)
 						{
-							ContinentManager.Instance.drr(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
-							ContinentManager.Instance.drr(MapLocation, 11, 1, StringTable.igx(-474678366));
+							ContinentManager.Instance.RemoveMarker(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
+							ContinentManager.Instance.RemoveMarker(MapLocation, 11, 1, StringTable.igx(-474678366));
 							if (response != null && response.Error == null && response.Cell != null)
 							{
 								PosX = response.Cell.X;
@@ -2872,8 +2872,8 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 								Player.Current = Player.Current;
 								new ChatHistoryRequest2().WithRequest(new SettingsRequest { Value = Player.Current.FactionRecruitChannel, Enabled = true });
 								MainScene.SetMapAutoScroll(false);
-								ContinentManager.Instance.drq(response.Cell, 1);
-								ContinentManager.Instance.drq(mapCell.Continent.ToWorldPosition(
+								ContinentManager.Instance.UpdateMapCell(response.Cell, 1);
+								ContinentManager.Instance.SelectMapCellAt(mapCell.Continent.ToWorldPosition(
 									new Vector2((float)response.Cell.X, (float)response.Cell.Y)));
 								Player.Current.ConsumeItem(itemId, 1);
 								Player.Current.Report.RefreshArmyLists();
@@ -2901,8 +2901,8 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 	{
 		if (!HasRetreatingArmy())
 		{
-			ContinentManager.Instance.nki(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
-			ContinentManager.Instance.nki(MapLocation, 11, 1, StringTable.igx(-474678366));
+			ContinentManager.Instance.AddMarker(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
+			ContinentManager.Instance.AddMarker(MapLocation, 11, 1, StringTable.igx(-474678366));
 			new Request424Handler().WithRequest(new LordInfoRequest
 			{
 				PlayerName = mapCell.Continent.Id,
@@ -2912,15 +2912,15 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 			}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(
 				delegate (MapCellResponse2 response, ManagedSocket socket)
 				{
-					ContinentManager.Instance.drr(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
-					ContinentManager.Instance.drr(MapLocation, 11, 1, StringTable.igx(-474678366));
+					ContinentManager.Instance.RemoveMarker(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
+					ContinentManager.Instance.RemoveMarker(MapLocation, 11, 1, StringTable.igx(-474678366));
 					if (response != null && response.Error == null && response.Cell != null)
 					{
 						PosX = response.Cell.X;
 						PosY = response.Cell.Y;
 						MapCellID = response.Cell.MapCellID;
-						ContinentManager.Instance.drq(response.Cell, 1);
-						ContinentManager.Instance.drq(mapCell.Continent.ToWorldPosition(
+						ContinentManager.Instance.UpdateMapCell(response.Cell, 1);
+						ContinentManager.Instance.SelectMapCellAt(mapCell.Continent.ToWorldPosition(
 							new Vector2((float)response.Cell.X, (float)response.Cell.Y)));
 						Player.Current.BuyAndConsume(itemId, 1);
 						Player.Current.Report.RefreshArmyLists();
@@ -2941,8 +2941,8 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		context.city = this;
 		if (!HasRetreatingArmy())
 		{
-			ContinentManager.Instance.nki(context.cell.MapLocation, 11, 1, StringTable.igx(-474678366));
-			ContinentManager.Instance.nki(MapLocation, 11, 1, StringTable.igx(-474678366));
+			ContinentManager.Instance.AddMarker(context.cell.MapLocation, 11, 1, StringTable.igx(-474678366));
+			ContinentManager.Instance.AddMarker(MapLocation, 11, 1, StringTable.igx(-474678366));
 			new MapBlockRequest().WithRequest(new LordInfoRequest
 			{
 				PlayerName = context.cell.Continent.Id,
@@ -2961,8 +2961,8 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 	{
 		if (!HasRetreatingArmy())
 		{
-			ContinentManager.Instance.nki(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
-			ContinentManager.Instance.nki(MapLocation, 11, 1, StringTable.igx(-474678366));
+			ContinentManager.Instance.AddMarker(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
+			ContinentManager.Instance.AddMarker(MapLocation, 11, 1, StringTable.igx(-474678366));
 			new DataSyncRequest().WithRequest(new LordInfoRequest
 			{
 				PlayerName = mapCell.Continent.Id,
@@ -2972,15 +2972,15 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 			}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(
 				delegate (MapCellResponse2 response, ManagedSocket socket)
 				{
-					ContinentManager.Instance.drr(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
-					ContinentManager.Instance.drr(MapLocation, 11, 1, StringTable.igx(-474678366));
+					ContinentManager.Instance.RemoveMarker(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
+					ContinentManager.Instance.RemoveMarker(MapLocation, 11, 1, StringTable.igx(-474678366));
 					if (response != null && response.Error == null && response.Cell != null)
 					{
 						PosX = response.Cell.X;
 						PosY = response.Cell.Y;
 						MapCellID = response.Cell.MapCellID;
-						ContinentManager.Instance.drq(response.Cell, 1);
-						ContinentManager.Instance.drq(mapCell.Continent.ToWorldPosition(
+						ContinentManager.Instance.UpdateMapCell(response.Cell, 1);
+						ContinentManager.Instance.SelectMapCellAt(mapCell.Continent.ToWorldPosition(
 							new Vector2((float)response.Cell.X, (float)response.Cell.Y)));
 						Player.Current.BuyAndConsume(itemId, 1);
 						Player.Current.Report.RefreshArmyLists();
@@ -3000,7 +3000,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		context.city = this;
 		if (!HasRetreatingArmy())
 		{
-			ContinentManager.Instance.nki(MapLocation, 11, 1, StringTable.igx(-474678366));
+			ContinentManager.Instance.AddMarker(MapLocation, 11, 1, StringTable.igx(-474678366));
 			new ServerStatusRequest().WithRequest(new LordInfoRequest { Slot = context.itemId })
 				.SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(context.OnResponse));
 			UpdateManager.BeginInvoke(new Action(context.FocusCity));
@@ -3538,7 +3538,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 			TeleportResultContext result = new TeleportResultContext();
 			result.teleport = this;
 			result.response = response;
-			ContinentManager.Instance.drr(city.MapLocation, 11, 1, StringTable.igx(-474678366));
+			ContinentManager.Instance.RemoveMarker(city.MapLocation, 11, 1, StringTable.igx(-474678366));
 			if (result.response != null && result.response.Error == null && result.response.Cell != null)
 			{
 				city.PosX = result.response.Cell.X;
@@ -3546,7 +3546,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 				city.MapCellID = result.response.Cell.MapCellID;
 				MainScene.FocusTileAt(result.response.Cell.Continent,
 					new Vector2((float)result.response.Cell.X, (float)result.response.Cell.Y));
-				ContinentManager.Instance.drq(result.response.Cell, 1);
+				ContinentManager.Instance.UpdateMapCell(result.response.Cell, 1);
 				Player.Current.BuyAndConsume(itemId, 1);
 				Player.Current.Report.RefreshArmyLists();
 				UpdateManager.BeginInvoke(new Action(result.ebx), 0.5f);
@@ -3581,14 +3581,14 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 	{
 		internal void ecs(MapCellResponse2 response, ManagedSocket socket)
 		{
-			ContinentManager.Instance.drr(cell.MapLocation, 11, 1, StringTable.igx(-474678366));
-			ContinentManager.Instance.drr(city.MapLocation, 11, 1, StringTable.igx(-474678366));
+			ContinentManager.Instance.RemoveMarker(cell.MapLocation, 11, 1, StringTable.igx(-474678366));
+			ContinentManager.Instance.RemoveMarker(city.MapLocation, 11, 1, StringTable.igx(-474678366));
 			if (response != null && response.Error == null && response.Cell != null)
 			{
 				city.PosX = response.Cell.X;
 				city.PosY = response.Cell.Y;
 				city.MapCellID = response.Cell.MapCellID;
-				ContinentManager.Instance.drq(response.Cell, 1);
+				ContinentManager.Instance.UpdateMapCell(response.Cell, 1);
 				Player.Current.BuyAndConsume(itemId, 1);
 				Player.Current.Report.RefreshArmyLists();
 			}

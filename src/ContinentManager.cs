@@ -53,7 +53,7 @@ public sealed class ContinentManager : ObservableEntity
 				Army army = s_instance._armies[id];
 				if (army != null)
 				{
-					s_instance.drr(new Army { ArmyID = id, State = Army.ARMY_STATE_DISMISSED, LastUpdate = army.LastUpdate.AddTicks(1) });
+					s_instance.UpdateArmy(new Army { ArmyID = id, State = Army.ARMY_STATE_DISMISSED, LastUpdate = army.LastUpdate.AddTicks(1) });
 				}
 			}
 		}
@@ -106,8 +106,8 @@ public sealed class ContinentManager : ObservableEntity
 	/// </summary>
 	public void Refresh()
 	{
-		drr();
-		drt();
+		ClearMapCells();
+		ClearArmies();
 		if (WorldMap.Current != null)
 		{
 			foreach (Continent continent in WorldMap.Current.Continents)
@@ -129,12 +129,12 @@ public sealed class ContinentManager : ObservableEntity
 	}
 
 	#region Map cells
-	public void drq(EventHandler<CollectionChangedEventArgs> handler)
+	public void AddMapCellsChangedHandler(EventHandler<CollectionChangedEventArgs> handler)
 	{
 		_cells.CollectionChanged += handler;
 	}
 
-	public void drr(EventHandler<CollectionChangedEventArgs> handler)
+	public void RemoveMapCellsChangedHandler(EventHandler<CollectionChangedEventArgs> handler)
 	{
 		_cells.CollectionChanged -= handler;
 	}
@@ -142,7 +142,7 @@ public sealed class ContinentManager : ObservableEntity
 	/// <summary>
 	/// Removes every cell.
 	/// </summary>
-	public void drr()
+	public void ClearMapCells()
 	{
 		_cells.Clear();
 	}
@@ -151,7 +151,7 @@ public sealed class ContinentManager : ObservableEntity
 	/// Applies a cell change: MapCell.MAP_CELL_CHANGE_REMOVE removes the cell, any other change
 	/// adds it or assigns it into the known cell.
 	/// </summary>
-	public void drq(MapCell cell, int change)
+	public void UpdateMapCell(MapCell cell, int change)
 	{
 		cell.ChangeType = change;
 		if (change == MapCell.MAP_CELL_CHANGE_REMOVE)
@@ -172,7 +172,7 @@ public sealed class ContinentManager : ObservableEntity
 	/// <summary>
 	/// The known cell at a continent's local position, or null.
 	/// </summary>
-	public MapCell drq(Continent continent, Vector2 position)
+	public MapCell GetMapCell(Continent continent, Vector2 position)
 	{
 		return continent == null ? null : _cells[MapCell.CreateMapCellID(continent.Id, (int)position.x, (int)position.y)];
 	}
@@ -180,31 +180,31 @@ public sealed class ContinentManager : ObservableEntity
 	/// <summary>
 	/// The known cell at a world position, or null.
 	/// </summary>
-	public MapCell nke(Vector2 position)
+	public MapCell GetMapCellAtWorldPosition(Vector2 position)
 	{
 		Continent continent = WorldMap.Current.GetContinentAt((int)position.x, (int)position.y);
-		return drq(continent, continent == null ? position : continent.ToLocalPosition(position));
+		return GetMapCell(continent, continent == null ? position : continent.ToLocalPosition(position));
 	}
 
 	/// <summary>
 	/// Selects the known cell at a world position; where no cell is known, a land cell there, as
 	/// IsReachable counts it (none outside every continent).
 	/// </summary>
-	public void drq(Vector2 position)
+	public void SelectMapCellAt(Vector2 position)
 	{
-		_SetSelectedMapCell(nke(position) ?? _CreateMarker(position, MapCell.MAP_CELL_TYPE_LAND, 1, string.Empty));
+		_SetSelectedMapCell(GetMapCellAtWorldPosition(position) ?? _CreateMarker(position, MapCell.MAP_CELL_TYPE_LAND, 1, string.Empty));
 	}
 
 	/// <summary>
 	/// False when a city other than the player's main city stands on the cell or next to it.
 	/// </summary>
-	public bool drq(MapCell cell)
+	public bool IsClearOfOtherCities(MapCell cell)
 	{
 		for (int x = -1; x <= 1; x++)
 		{
 			for (int y = -1; y <= 1; y++)
 			{
-				MapCell neighbour = drq(cell.Continent, new Vector2(cell.X + x, cell.Y + y));
+				MapCell neighbour = GetMapCell(cell.Continent, new Vector2(cell.X + x, cell.Y + y));
 				if (neighbour != null && (neighbour.Type == MapCell.MAP_CELL_TYPE_CITY || neighbour.Type == MapCell.MAP_CELL_TYPE_THRONE) && neighbour.CityID != Player.Current.MainCity.Id)
 				{
 					return false;
@@ -217,7 +217,7 @@ public sealed class ContinentManager : ObservableEntity
 	/// <summary>
 	/// False when a protected city stands in the cell's target rectangle.
 	/// </summary>
-	public bool drr(MapCell cell)
+	public bool IsClearOfProtectedCities(MapCell cell)
 	{
 		Continent continent = cell.Continent;
 		Rectangle area = continent.GetTargetRect(cell.X, cell.Y);
@@ -225,7 +225,7 @@ public sealed class ContinentManager : ObservableEntity
 		{
 			for (long y = area.yMin; y < area.yMax; y++)
 			{
-				MapCell other = drq(continent, new Vector2(x, y));
+				MapCell other = GetMapCell(continent, new Vector2(x, y));
 				if (other != null && other.Type == MapCell.MAP_CELL_TYPE_CITY && other.IsProtected)
 				{
 					return false;
@@ -240,7 +240,7 @@ public sealed class ContinentManager : ObservableEntity
 	/// </summary>
 	public bool IsReachable(Continent continent, Vector2 position)
 	{
-		MapCell cell = drq(continent, position);
+		MapCell cell = GetMapCell(continent, position);
 		return cell == null || cell.Type == MapCell.MAP_CELL_TYPE_LAND;
 	}
 
@@ -248,21 +248,21 @@ public sealed class ContinentManager : ObservableEntity
 	/// Puts a marker cell of the given type and level at a world position; name tells markers at
 	/// one position apart.
 	/// </summary>
-	public void nki(Vector2 position, int type, int level, string name)
+	public void AddMarker(Vector2 position, int type, int level, string name)
 	{
 		MapCell marker = _CreateMarker(position, type, level, name);
 		if (marker != null)
 		{
-			drq(marker, MapCell.MAP_CELL_CHANGE_NEW);
+			UpdateMapCell(marker, MapCell.MAP_CELL_CHANGE_NEW);
 		}
 	}
 
-	public void drr(Vector2 position, int type, int level, string name)
+	public void RemoveMarker(Vector2 position, int type, int level, string name)
 	{
 		MapCell marker = _CreateMarker(position, type, level, name);
 		if (marker != null)
 		{
-			drq(marker, MapCell.MAP_CELL_CHANGE_REMOVE);
+			UpdateMapCell(marker, MapCell.MAP_CELL_CHANGE_REMOVE);
 		}
 	}
 
@@ -287,12 +287,12 @@ public sealed class ContinentManager : ObservableEntity
 	#endregion
 
 	#region Armies
-	public void drs(EventHandler<CollectionChangedEventArgs> handler)
+	public void AddArmiesChangedHandler(EventHandler<CollectionChangedEventArgs> handler)
 	{
 		_armies.CollectionChanged += handler;
 	}
 
-	public void drt(EventHandler<CollectionChangedEventArgs> handler)
+	public void RemoveArmiesChangedHandler(EventHandler<CollectionChangedEventArgs> handler)
 	{
 		_armies.CollectionChanged -= handler;
 	}
@@ -300,7 +300,7 @@ public sealed class ContinentManager : ObservableEntity
 	/// <summary>
 	/// Removes every army.
 	/// </summary>
-	public void drt()
+	public void ClearArmies()
 	{
 		_armies.Clear();
 	}
@@ -309,7 +309,7 @@ public sealed class ContinentManager : ObservableEntity
 	/// Adds or assigns an army, also into its continent's marching armies; a dismissed army
 	/// (Army.ARMY_STATE_DISMISSED) is removed from both.
 	/// </summary>
-	public void drr(Army army)
+	public void UpdateArmy(Army army)
 	{
 		Continent continent = army.Continent;
 		if (army.State == Army.ARMY_STATE_DISMISSED)
@@ -333,9 +333,9 @@ public sealed class ContinentManager : ObservableEntity
 	/// <summary>
 	/// Updates the army and shows the message that came with it, if any.
 	/// </summary>
-	public void drq(Army army, string message)
+	public void UpdateArmyWithMessage(Army army, string message)
 	{
-		drr(army);
+		UpdateArmy(army);
 		if (!string.IsNullOrEmpty(message))
 		{
 			MessageDialog2.ShowMessage(message);
@@ -345,10 +345,10 @@ public sealed class ContinentManager : ObservableEntity
 	/// <summary>
 	/// True when the cell the army stands on is under attack.
 	/// </summary>
-	public bool nkd(Army army)
+	public bool IsArmyCellUnderAttack(Army army)
 	{
 		MapPoint point = army.CurrentMapPoint;
-		MapCell cell = drq(point.mapService, (Vector2)(PointF)point);
+		MapCell cell = GetMapCell(point.mapService, (Vector2)(PointF)point);
 		return cell != null && cell.IsUnderAttack;
 	}
 	#endregion

@@ -114,7 +114,7 @@ public sealed class MapCameraController : ObservableEntity
 		{
 			// ContinentManager selects the known cell there, which MapController and MapActionDialog
 			// read; this camera keeps the same cell.
-			ContinentManager.Instance.drq(value);
+			ContinentManager.Instance.SelectMapCellAt(value);
 			_SetProperty(ref mSelectedGrid, value);
 			// Raised on every selection, so that tapping the selected cell again reopens its
 			// action dialog.

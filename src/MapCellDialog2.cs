@@ -66,7 +66,7 @@ public sealed partial class MapCellDialog2 : AnchoredPopupDialog
 			+ new Vector3 (mapCell.Info.Dimension * 0.5f * ScreenGeometry.tileSize, 0f, mapCell.Info.Dimension * 0.5f * ScreenGeometry.tileSize);
 		AudioManager.PlaySound (StringTable.Get (-474664545));
 		// This marker is removed in OnResponse with the same location, arguments and key.
-		ContinentManager.Instance.nki (mapCell.CenterMapLocation, 11, 2, StringTable.Get (-474664022));
+		ContinentManager.Instance.AddMarker (mapCell.CenterMapLocation, 11, 2, StringTable.Get (-474664022));
 
 		new PlayerStatusEndpoint ()
 			.WithRequest (new LordInfoRequest {
@@ -79,7 +79,7 @@ public sealed partial class MapCellDialog2 : AnchoredPopupDialog
 
 	void OnResponse (MapCellResponse2 response, ManagedSocket socket)
 	{
-		ContinentManager.Instance.drr (mapCell.CenterMapLocation, 11, 2, StringTable.Get (-474664022));
+		ContinentManager.Instance.RemoveMarker (mapCell.CenterMapLocation, 11, 2, StringTable.Get (-474664022));
 		// On failure the map marker is removed but no message is shown here.
 		if (BaseResponse.SUCCESS (response)) {
 			// A success with no items is shown as a permission error, yet the gift log and cell
@@ -98,7 +98,7 @@ public sealed partial class MapCellDialog2 : AnchoredPopupDialog
 			Player.Current.Gifts.MapCellGiftLog = response.Reinforcements;
 			if (response.Cell != null) {
 				MainScene.SetMapAutoScroll (false);
-				ContinentManager.Instance.drq (response.Cell, 2);
+				ContinentManager.Instance.UpdateMapCell (response.Cell, 2);
 			}
 		}
 	}

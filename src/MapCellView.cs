@@ -1381,7 +1381,7 @@ public sealed partial class MapCellView
         // is harvest locked.
         ResourceHelper.DestroyAndClear(ref _harvestBut);
         ResourceHelper.DestroyAndClear(ref _resBuild);
-        _ctrlDown = MapRules.Harvest(ContinentManager.Instance.nke(_view.MapLocation));
+        _ctrlDown = MapRules.Harvest(ContinentManager.Instance.GetMapCellAtWorldPosition(_view.MapLocation));
     }
 
     private void CheckProtections()

@@ -35,7 +35,7 @@ public sealed class MapUpdateRequest : ServerRequest<SettingsRequest, MapCellRes
                 {
                     result.Level = 2;
                 }
-                ContinentManager.Instance.drq(result.Cell, result.Level);
+                ContinentManager.Instance.UpdateMapCell(result.Cell, result.Level);
             }
             if (result.Building != null)
             {

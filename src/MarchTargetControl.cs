@@ -261,7 +261,7 @@ public sealed class MarchTargetControl : UIControl
             } 
             else if (mSourceArmy != null)
             {
-                if (ContinentManager.Instance.nkd(this.mSourceArmy))
+                if (ContinentManager.Instance.IsArmyCellUnderAttack(this.mSourceArmy))
                 {
                     MessageDialog2.ShowErrorCode(ServerError.ERROR_ATTACK_SOURCE_UNDER_ATTACK);
                 } 

@@ -428,14 +428,14 @@ public sealed partial class RelocateMapAction : MapCellControl {
 		}
 
 		CityBase mainCity = Player.Current.MainCity;
-		SH.Model.MapCell mainCell = ContinentManager.Instance.nke(mainCity.Continent.ToWorldPosition(new Vector2((float)mainCity.PosX, (float)mainCity.PosY)));
+		SH.Model.MapCell mainCell = ContinentManager.Instance.GetMapCellAtWorldPosition(mainCity.Continent.ToWorldPosition(new Vector2((float)mainCity.PosX, (float)mainCity.PosY)));
 		// error on moving a city under attack //
 		if (mainCell.IsUnderAttack || Player.Current.MainCity.IsUnderAttack) {
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_TELEPORT_UNDER_ATTACK);
 			return;
 		}
 
-		if (ContinentManager.Instance.drq(GetSelectedCell()) == false) {
+		if (ContinentManager.Instance.IsClearOfOtherCities(GetSelectedCell()) == false) {
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_TELEPORT_NEAR_CITY);
 			SH.Scene.MainScene.SetMapFollowing(true);
 			return;

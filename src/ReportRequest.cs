@@ -28,13 +28,13 @@ public sealed class ReportRequest : ServerRequest<SettingsRequest, ArmyResponse>
 					// Each army is passed to the report and to the continent manager; the report
 					// call with no argument runs once after the loop.
 					Player.Current.Report.AddOrUpdateArmy(a.Armies[i]);
-					ContinentManager.Instance.drr(a.Armies[i]);
+					ContinentManager.Instance.UpdateArmy(a.Armies[i]);
 				}
 				Player.Current.Report.RefreshArmyLists();
 			}
 			if (a.MainArmy != null)
 			{
-				ContinentManager.Instance.drq(a.MainArmy, a.Message);
+				ContinentManager.Instance.UpdateArmyWithMessage(a.MainArmy, a.Message);
 			}
 		}
 	}

@@ -85,7 +85,7 @@ public sealed partial class TeleportButton : MapCellControl, IUpdatable
                     TargetCellContext target = new TargetCellContext();
                     // The target is first set to the city's current cell to check for attacks,
                     // then replaced by the selected cell before the dialog opens.
-                    target.targetCell = ContinentManager.Instance.nke(city.Continent.ToWorldPosition(new Vector2(city.PosX, city.PosY)));
+                    target.targetCell = ContinentManager.Instance.GetMapCellAtWorldPosition(city.Continent.ToWorldPosition(new Vector2(city.PosX, city.PosY)));
                     if (!target.targetCell.IsUnderAttack && !city.IsUnderAttack)
                     {
                         TeleportDialogContext context = new TeleportDialogContext();

@@ -157,7 +157,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 
 		// The under-attack check covers both the tile the city currently stands on and the city
 		// itself.
-		MapCell cityCell = ContinentManager.Instance.nke(city.Continent.ToWorldPosition(new Vector2(city.PosX, city.PosY)));
+		MapCell cityCell = ContinentManager.Instance.GetMapCellAtWorldPosition(city.Continent.ToWorldPosition(new Vector2(city.PosX, city.PosY)));
 		if (cityCell.IsUnderAttack || Player.Current.MainCity.IsUnderAttack)
 		{
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_TELEPORT_UNDER_ATTACK);
@@ -165,7 +165,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 		}
 
 		// On failure the map is set back to following, so the view returns from the selected tile.
-		if (!ContinentManager.Instance.drq(cell))
+		if (!ContinentManager.Instance.IsClearOfOtherCities(cell))
 		{
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_TELEPORT_NEAR_CITY);
 			SH.Scene.MainScene.SetMapFollowing(true);
@@ -184,14 +184,14 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 			return;
 		}
 
-		// Same Id value means a local move, which allows a throne holder only if drr accepts the
+		// Same Id value means a local move, which allows a throne holder only if IsClearOfProtectedCities accepts the
 		// cell. A different Id value needs the continent to be open for war and refuses throne
 		// holders entirely.
 		if (cell.Continent.Id == Player.Current.MainCity.Continent.Id)
 		{
 			TeleportSelection selection = new TeleportSelection();
 			selection.owner = this;
-			if (Player.Current.MainCity.HasThrone && !ContinentManager.Instance.drr(cell))
+			if (Player.Current.MainCity.HasThrone && !ContinentManager.Instance.IsClearOfProtectedCities(cell))
 			{
 				MessageDialog2.ShowErrorCode(ServerError.ERROR_THRONE_NO_NEAR_SHIELD);
 				SH.Scene.MainScene.SetMapFollowing(true);

@@ -122,11 +122,11 @@ public sealed partial class TeleportButton3 : MapCellControl, IUpdatable
                         TeleportTargetContext targetContext = new TeleportTargetContext();
                         // The target first holds the tile under the main city, so it can check
                         // whether the city's own tile is under attack.
-                        targetContext.Cell = ContinentManager.Instance.nke(city.Continent.ToWorldPosition(new Vector2(city.PosX, city.PosY)));
+                        targetContext.Cell = ContinentManager.Instance.GetMapCellAtWorldPosition(city.Continent.ToWorldPosition(new Vector2(city.PosX, city.PosY)));
 
                         if (!targetContext.Cell.IsUnderAttack && !Player.Current.MainCity.IsUnderAttack)
                         {
-                            if (ContinentManager.Instance.drq(GetSelectedCell()))
+                            if (ContinentManager.Instance.IsClearOfOtherCities(GetSelectedCell()))
                             {
                                 dialogContext = new TeleportDialogContext();
                                 dialogContext.Target = targetContext;

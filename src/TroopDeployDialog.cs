@@ -470,7 +470,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 	private void SendFromArmy()
 	{
-		if (!ContinentManager.Instance.nkd(this.targetArmy))
+		if (!ContinentManager.Instance.IsArmyCellUnderAttack(this.targetArmy))
 		{
 			if (this.attackFromInternal)
 			{
@@ -556,14 +556,14 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 	public static void ShowRouteMarkers(Vector2 A, Vector2 B)
 	{
-		ContinentManager.Instance.nki(A, 11, 2, StringTable.igx(-474664022));
-		ContinentManager.Instance.nki(B, 11, 2, StringTable.igx(-474664022));
+		ContinentManager.Instance.AddMarker(A, 11, 2, StringTable.igx(-474664022));
+		ContinentManager.Instance.AddMarker(B, 11, 2, StringTable.igx(-474664022));
 	}
 
 	public static void HideRouteMarkers(Vector2 A, Vector2 B)
 	{
-		ContinentManager.Instance.drr(A, 11, 2, StringTable.igx(-474664022));
-		ContinentManager.Instance.drr(B, 11, 2, StringTable.igx(-474664022));
+		ContinentManager.Instance.RemoveMarker(A, 11, 2, StringTable.igx(-474664022));
+		ContinentManager.Instance.RemoveMarker(B, 11, 2, StringTable.igx(-474664022));
 	}
 
 	/// <summary>
@@ -575,7 +575,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		TroopDeployDialog.HideRouteMarkers(routeStart, target.CenterMapLocation);
 		if (response.Error == null)
 		{
-			ContinentManager.Instance.drr(response.ArmyData);
+			ContinentManager.Instance.UpdateArmy(response.ArmyData);
 			Player.Current.Report.AddOrUpdateArmy(response.ArmyData);
 			Player.Current.MainCity.Gold -= gold;
 			for (int i = 0; troops != null && i < troops.Length; i++)
@@ -1196,7 +1196,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			if (response.Error == null)
 			{
 				MessageDialog2.ShowMessage(Localization.Get(StringTable.igx(-474629357)));
-				ContinentManager.Instance.drr(response.ArmyData);
+				ContinentManager.Instance.UpdateArmy(response.ArmyData);
 				Player.Current.Report.AddOrUpdateArmy(response.ArmyData);
 				// Gold is deducted and the sent troops are removed from the city only on success.
 				// On an error only the route markers are cleared.

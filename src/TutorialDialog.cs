@@ -155,8 +155,8 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		// Runs the same two ContinentManager calls as _DestroyDialog, then puts the view at the
 		// continent origin.
 		if (Player.Current.Continent.IsTutorial) {
-			ContinentManager.Instance.drr();
-			ContinentManager.Instance.drt();
+			ContinentManager.Instance.ClearMapCells();
+			ContinentManager.Instance.ClearArmies();
 			mapController.SetGridPosition(Player.Current.Continent.ToWorldPosition(new Vector2(0, 0)));
 		}
 		// These six names are the army names used later by StartInvasion, SendAttack and StartWar.
@@ -315,8 +315,8 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		RecallArmy(allyArmyA);
 		RecallArmy(allyArmyB);
 		if (Player.Current.Continent.IsTutorial) {
-			ContinentManager.Instance.drr();
-			ContinentManager.Instance.drt();
+			ContinentManager.Instance.ClearMapCells();
+			ContinentManager.Instance.ClearArmies();
 		}
 		ResourceHelper.DestroyAndClear(ref lordDialog);
 		ResourceHelper.DestroyAndClear(ref territoryDialog);
@@ -331,7 +331,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 	/// interrupted run.
 	/// </summary>
 	private void RemoveArmy(string a) {
-		ContinentManager.Instance.drr(new Army{ArmyID = string.Format(StringTable.igx(-474674740), StringTable.igx(-474625213), a), State = 3, LastUpdate = ServerClock.GetServerNow()});
+		ContinentManager.Instance.UpdateArmy(new Army{ArmyID = string.Format(StringTable.igx(-474674740), StringTable.igx(-474625213), a), State = 3, LastUpdate = ServerClock.GetServerNow()});
 	}
 
 	/// <summary>
@@ -358,7 +358,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		};
 		a.OperationReady = ServerClock.GetServerNow().AddSeconds(b);
 		a.LastUpdate = ServerClock.GetServerNow();
-		ContinentManager.Instance.drr(a);
+		ContinentManager.Instance.UpdateArmy(a);
 	}
 
 	private void StartTutorial() {
@@ -633,7 +633,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 	private void SendExpedition(TutorialStep a) {
 		var inf = LordInfo.FromUser(Player.Current);
 		inf.UserID = string.Format(StringTable.igx(-474674755), StringTable.igx(-474625213));
-		playerArmy = CreateArmy(StringTable.igx(-474674815), inf, ContinentManager.Instance.drq(Player.Current.MainCity.Continent, new Vector2(Player.Current.MainCity.PosX, Player.Current.MainCity.PosY)), new MapCell {
+		playerArmy = CreateArmy(StringTable.igx(-474674815), inf, ContinentManager.Instance.GetMapCell(Player.Current.MainCity.Continent, new Vector2(Player.Current.MainCity.PosX, Player.Current.MainCity.PosY)), new MapCell {
 			MapCellID = MapCell.CreateMapCellID(StringTable.igx(-474625213), (int)Player.Current.MainCity.PosX, (int)Player.Current.MainCity.PosY - 60),
 			Type = 0,
 			X = (int)Player.Current.MainCity.PosX,
@@ -704,7 +704,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 			p.x += UnityEngine.Random.Range(-4, 4);
 			p.y += UnityEngine.Random.Range(-4, 4);
 			if (Mathf.Abs(p.x - b.x) > 1 || Mathf.Abs(p.y - b.y) > 1) {
-				m = ContinentManager.Instance.drq(a, p);
+				m = ContinentManager.Instance.GetMapCell(a, p);
 				// A cell is accepted when nothing is there or the existing cell is of Type 0. Any
 				// other type is treated as occupied. If all 16 tries fail, null is returned and
 				// nothing is placed.
@@ -1051,9 +1051,9 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		enemyCityC = CreateCity(StringTable.igx(-474674319), (Player.Current.Faction + 1) % 4, (int)c.x + 1, (int)c.y + 4, 2);
 		// All three enemy cities are stamped as just attacked so they show combat right away.
 		enemyCityA.LastAttack = enemyCityA.LastUpdate = enemyCityB.LastAttack = enemyCityB.LastUpdate = enemyCityC.LastAttack = enemyCityC.LastUpdate = ServerClock.GetServerNow();
-		ContinentManager.Instance.drq(enemyCityA, 2);
-		ContinentManager.Instance.drq(enemyCityB, 2);
-		ContinentManager.Instance.drq(enemyCityC, 2);
+		ContinentManager.Instance.UpdateMapCell(enemyCityA, 2);
+		ContinentManager.Instance.UpdateMapCell(enemyCityB, 2);
+		ContinentManager.Instance.UpdateMapCell(enemyCityC, 2);
 		playerArmy = SendAttackArmy(StringTable.igx(-474675901), playerCity.Lord, playerCity, enemyCityB, 0.0f, 0);
 		allyArmyA = SendAttackArmy(StringTable.igx(-474622618), allyCityA.Lord, allyCityA, enemyCityA, 0.0f, 3);
 		allyArmyB = SendAttackArmy(StringTable.igx(-474675645), allyCityB.Lord, allyCityB, enemyCityC, 0.0f, 4);
@@ -1113,9 +1113,9 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		UpdateManager.BeginInvoke(() => {
 			if (!IsDisposed && playerArmy.State != 3) {
 				playerArmy.State = 6;
-				ContinentManager.Instance.drr(playerArmy);
+				ContinentManager.Instance.UpdateArmy(playerArmy);
 				playerArmy.Target.LastAttack = ServerClock.GetServerNow().AddSeconds(-1);
-				ContinentManager.Instance.drq(playerArmy.Target, 2);
+				ContinentManager.Instance.UpdateMapCell(playerArmy.Target, 2);
 			}
 		}, 5);
 		waiting = true;
@@ -1264,12 +1264,12 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 			Level = d,
 			LastUpdate = ServerClock.GetServerNow()
 		};
-		ContinentManager.Instance.drq(e, 2);
+		ContinentManager.Instance.UpdateMapCell(e, 2);
 		return e;
 	}
 
 	private void ClearCell(int a, int b) {
-		ContinentManager.Instance.drq(new MapCell {
+		ContinentManager.Instance.UpdateMapCell(new MapCell {
 			MapCellID = MapCell.CreateMapCellID(StringTable.igx(-474625213), a, b),
 			X = a,
 			Y = b,
@@ -1294,7 +1294,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 			Lord = f,
 			LastUpdate = ServerClock.GetServerNow()
 		};
-		ContinentManager.Instance.drq(g, e);
+		ContinentManager.Instance.UpdateMapCell(g, e);
 		return g;
 	}
 
@@ -1317,7 +1317,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 			OperationReady = e.AddSeconds(f),
 			Lord = b
 		};
-		ContinentManager.Instance.drr(j);
+		ContinentManager.Instance.UpdateArmy(j);
 		return j;
 	}
 
@@ -1339,9 +1339,9 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 			// the target shows as just attacked.
 			if (!IsDisposed && j.State != 3) {
 				j.State = 6;
-				ContinentManager.Instance.drr(j);
+				ContinentManager.Instance.UpdateArmy(j);
 				d.LastAttack = ServerClock.GetServerNow().AddSeconds(-1);
-				ContinentManager.Instance.drq(d, 2);
+				ContinentManager.Instance.UpdateMapCell(d, 2);
 			}
 		}, f);
 		return j;
@@ -1355,7 +1355,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 		var c = CreateArmy(a.Name, a.Lord, a.Target, a.Source, b, a.Troops[0].Type, 2);
 		UpdateManager.BeginInvoke(() => {
 			if (!IsDisposed) {
-				ContinentManager.Instance.drr(new Army {
+				ContinentManager.Instance.UpdateArmy(new Army {
 					ArmyID = c.ArmyID,
 					State = 3,
 					LastUpdate = ServerClock.GetServerNow()

@@ -657,7 +657,7 @@ public sealed partial class MapCellDialog3 : AnchoredPopupDialog {
         internal void OnArmySent(ArmyBattleResponse response, ManagedSocket socket) {
             TroopDeployDialog.HideRouteMarkers(Player.Current.MainCity.MapLocation, Dialog.cell.CenterMapLocation);
             if (response.Error == null) {
-                ContinentManager.Instance.drr(response.ArmyData);
+                ContinentManager.Instance.UpdateArmy(response.ArmyData);
                 Player.Current.Report.AddOrUpdateArmy(response.ArmyData);
                 Player.Current.MainCity.Gold -= Cost;
             }

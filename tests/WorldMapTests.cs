@@ -199,7 +199,7 @@ public class WorldMapTests
 		Install(Kingdom("k1"));
 		MapCell city = MapCell.Create(MapCell.MAP_CELL_TYPE_CITY, 5, 5, 1, "k1");
 		city.LastUpdate = DateTime.UtcNow;
-		ContinentManager.Instance.drq(city, MapCell.MAP_CELL_CHANGE_NEW);
+		ContinentManager.Instance.UpdateMapCell(city, MapCell.MAP_CELL_CHANGE_NEW);
 		// As in the map scene, the camera stands above the view root and moves with it.
 		var root = new UnityEngine.GameObject("MapRoot");
 		var marks = new UnityEngine.GameObject("Marks");
@@ -279,7 +279,7 @@ public class WorldMapTests
 		Install(kingdom);
 		try
 		{
-			ContinentManager.Instance.drq(new UnityEngine.Vector2(7f, 8f));
+			ContinentManager.Instance.SelectMapCellAt(new UnityEngine.Vector2(7f, 8f));
 			MapCell land = ContinentManager.Instance.SelectedMapCell;
 			Assert.Equal((MapCell.MAP_CELL_TYPE_LAND, MapCell.CreateMapCellID("k1", 7, 8)), (land.Type, land.MapCellID));
 			// The cell's own id leads back to its kingdom and its place on the map.

@@ -761,7 +761,7 @@ namespace SH.Model
 				if( (ServerClock.GetServerNow() - OperationReady).TotalSeconds < GameSettings2.Current.MaxPinnedItems )
 				{
 					MapPoint _mp = CurrentMapPoint;
-					MapCell _target = ContinentManager.Instance.drq( _mp.mapService, (Vector2)(PointF)_mp );
+					MapCell _target = ContinentManager.Instance.GetMapCell( _mp.mapService, (Vector2)(PointF)_mp );
 					_bAttacking = _target != null && _target.Type == 8 && _target.IsOwnedByGuildMember( Lord ) == false;
 				}
 				return _bAttacking;
@@ -780,7 +780,7 @@ namespace SH.Model
 				if( !IsMarching && State == ARMY_STATE_MARCH )
 				{
 					MapPoint _mp = CurrentMapPoint;
-					MapCell _target = ContinentManager.Instance.drq( _mp.mapService, (Vector2)(PointF)_mp );
+					MapCell _target = ContinentManager.Instance.GetMapCell( _mp.mapService, (Vector2)(PointF)_mp );
 					_bShow = _target != null && _target.IsEnemyArmy( Lord );
 				}
 				return _bShow;
