@@ -350,7 +350,7 @@ public sealed class LordMembersDialog : Mineria.GUI.UIDialog {
             ConfirmDialog2.CreateAlternateDialog(Localization.Get("common_CancelConfirm"), Localization.Format("dialog_13252", c.Name, currentLord.NameWithShortCode)).AddConfirmHandler((action, window) => {
                 BlockingDialog.CreateQuestion().SetTexts(Localization.Get("dialog_13254"), Localization.Get("dialog_13255")).SetHandler((btn, sr) => {
                     if (sr.success()) {
-                        bh.INSTANCE.kwb(c.key, currentLord.Continent);
+                        bh.INSTANCE.RemoveCamp(c.key, currentLord.Continent);
                         window.CloseDialog();
                     }
                     else {

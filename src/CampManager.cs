@@ -9,7 +9,7 @@ public sealed class CampManager
 	/// Asks the server to remove the camp with this id on the continent. Which request does it
 	/// is a guess: 124, never sent elsewhere, with the camp list's (158) body and reply types.
 	/// </summary>
-	public void kwb(string campId, Continent continent)
+	public void RemoveCamp(string campId, Continent continent)
 	{
 		AccountRequestBody body = new AccountRequestBody();
 		body.SetId(campId);
