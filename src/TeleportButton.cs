@@ -95,7 +95,7 @@ public sealed partial class TeleportButton : MapCellControl, IUpdatable
                         ItemReward[] rewards = new ItemReward[] { new ItemReward { Item = Player.Current.FindOrCreateItem(70) } };
                         target.targetCell = GetSelectedCell();
                         context.dialog = OptionsDialog.ShowDialog(OptionsDialog.DialogMode.Default, rewards, dialog.LightDismissLayer, default(Rect));
-                        context.dialog.AddItemListener(new ValueCallback<SH.Model.Item>(context.bvm));
+                        context.dialog.AddItemListener(new ValueCallback<SH.Model.Item>(context.OnItemChosen));
                         dialog.SecondaryDialog = context.dialog;
                     }
                     else
@@ -127,7 +127,7 @@ public sealed partial class TeleportButton : MapCellControl, IUpdatable
         /// <summary>
         /// Closes the picker and teleports the main city to the chosen cell with the item.
         /// </summary>
-        internal void bvm(SH.Model.Item item)
+        internal void OnItemChosen(SH.Model.Item item)
         {
             dialog.CloseDialog();
             Player.Current.MainCity.TeleportWithItem(targetContext.targetCell, item.Type);
