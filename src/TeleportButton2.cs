@@ -115,7 +115,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 		if (GameSettings2.Current.ShopRefreshLimit > 0
 			&& (pending.cell.Continent.Details == null || !pending.cell.Continent.Details.TeleportCooldownAfterAttack))
 		{
-			ConfirmDialog.ShowOnce(Localization.Get(StringTable.igx(-474630924)), Localization.Get(StringTable.igx(-474628654)), StringTable.igx(-474628688), new Action(pending.dwn));
+			ConfirmDialog.ShowOnce(Localization.Get(StringTable.igx(-474630924)), Localization.Get(StringTable.igx(-474628654)), StringTable.igx(-474628688), new Action(pending.OnConfirmed));
 			return;
 		}
 
@@ -202,7 +202,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 			// listener, and the picker becomes the action dialog's secondary dialog.
 			ItemReward[] rewards = new ItemReward[] { new ItemReward { Item = Player.Current.FindOrCreateItem(70) } };
 			selection.optionsDialog = OptionsDialog.ShowDialog(OptionsDialog.DialogMode.Use, rewards, dialog.LightDismissLayer, default(Rect));
-			selection.optionsDialog.AddItemListener(new ValueCallback<Item>(selection.dvx));
+			selection.optionsDialog.AddItemListener(new ValueCallback<Item>(selection.OnItemChosen));
 			dialog.SecondaryDialog = selection.optionsDialog;
 		}
 		else if (cell.Continent.IsCurrentlyOpenForWar)
@@ -217,7 +217,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 
 			ItemReward[] rewards = new ItemReward[] { new ItemReward { Item = Player.Current.FindOrCreateItem(70) } };
 			warContext.optionsDialog = OptionsDialog.ShowDialog(OptionsDialog.DialogMode.Use, rewards, dialog.LightDismissLayer, default(Rect));
-			warContext.optionsDialog.AddItemListener(new ValueCallback<Item>(warContext.dwk));
+			warContext.optionsDialog.AddItemListener(new ValueCallback<Item>(warContext.OnItemChosen));
 			dialog.SecondaryDialog = warContext.optionsDialog;
 		}
 	}
@@ -230,7 +230,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 		/// <summary>
 		/// Closes the picker and teleports to the selected cell with the chosen item.
 		/// </summary>
-		internal void dvx(Item item)
+		internal void OnItemChosen(Item item)
 		{
 			optionsDialog.CloseDialog();
 			owner.TeleportTo(owner.GetSelectedCell(), item.Type);
@@ -265,7 +265,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 		/// <summary>
 		/// Closes the picker and moves the main city into the kingdom at war with the chosen item.
 		/// </summary>
-		internal void dwk(Item item)
+		internal void OnItemChosen(Item item)
 		{
 			optionsDialog.CloseDialog();
 			Player.Current.MainCity.AdvancedTeleport(owner.GetSelectedCell(), item.Type);
@@ -277,7 +277,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 		internal MapCell cell;
 		internal int itemId;
 
-		internal void dwn()
+		internal void OnConfirmed()
 		{
 			Player.Current.MainCity.dzs(cell, itemId);
 		}
