@@ -89,7 +89,7 @@ public sealed partial class CityBuildingDialog : ControlGridDialog
             panel.SetLabelText(info.Name);
             panel.SetPrefab(info.Stats.PrefabForCurrentVersion);
             panel.GetSubtitleLabel().text = TextHelper.FormatSeconds((float)info.Sprite.Tokens);
-            MineriaExtensions.GetEventListener(panel.UIObject).onClick = context.bwr;
+            MineriaExtensions.GetEventListener(panel.UIObject).onClick = context.OnBuildingClicked;
 
             switch (_category)
             {
@@ -98,7 +98,7 @@ public sealed partial class CityBuildingDialog : ControlGridDialog
                     panel.GetBadge().SetActive(false);
                     break;
                 default:
-                    MineriaExtensions.GetEventListener(panel.GetBadge()).onClick = context.bws;
+                    MineriaExtensions.GetEventListener(panel.GetBadge()).onClick = context.OnInfoBadgeClicked;
                     break;
             }
 
@@ -317,7 +317,7 @@ public sealed partial class CityBuildingDialog : ControlGridDialog
         /// Places the building at the grid point under the screen centre (the city searches
         /// outward from there for a free spot) and closes the dialog once it is placed.
         /// </summary>
-        internal void bwr(GameObject target)
+        internal void OnBuildingClicked(GameObject target)
         {
             Vector2 centre = ScreenGeometry.ScreenToGridPosition(GameViewHelper.GetCamera(), new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
             if (Player.Current.MainCity.Construct(buildingInfo.Id, Mathf.FloorToInt(centre.x), Mathf.FloorToInt(centre.y)))
@@ -326,7 +326,7 @@ public sealed partial class CityBuildingDialog : ControlGridDialog
             }
         }
 
-        internal void bws(GameObject target)
+        internal void OnInfoBadgeClicked(GameObject target)
         {
             MessageDialog4.Create(buildingInfo.Name, buildingInfo.Description);
         }
