@@ -112,8 +112,8 @@ public sealed partial class TroopRecruitDialog : ControlRowDialog {
 			// layout.
 			screenPosition=UICamera.currentCamera.WorldToScreenPoint(context.button.UIObject.transform.position)/AppEnvironment.GetManualScale();
 			this.slider=SliderDialog.Show(new UnityEngine.Rect(screenPosition.x-context.button.GetBackground().width/2, screenPosition.y-context.button.GetBackground().height/2, (float)context.button.GetBackground().width, (float)context.button.GetBackground().height), SliderDialog.SliderPosition.SLIDER_TOP, context.button.Troop.Type, maxAmount, this.selectedTroops);
-			this.slider.AddValueListener(new SliderDialog.ValueChangedHandler(context.kyf));
-			this.slider.OnDialogClosed+=new Mineria.GUI.UIDialog.OnDialogClosedHandler(context.kyf);
+			this.slider.AddValueListener(new SliderDialog.ValueChangedHandler(context.OnSliderValueChanged));
+			this.slider.OnDialogClosed+=new Mineria.GUI.UIDialog.OnDialogClosedHandler(context.OnSliderClosed);
 		}
 	}
 	private void OnTroopClicked(object sender, System.EventArgs args){
@@ -190,11 +190,11 @@ public sealed partial class TroopRecruitDialog : ControlRowDialog {
 		/// The slider reports the change of the selected count; the units move between the
 		/// available entry and the selection, as a tap does.
 		/// </summary>
-		internal void kyf(long delta) {
+		internal void OnSliderValueChanged(long delta) {
 			SH.Model.Troop.AddTroop(this.dialog.selectedTroops, new SH.Model.Troop {Type=this.button.Troop.Type, Amount=delta, Level=this.button.Troop.Level});
 			this.button.Troop.Amount-=delta;
 		}
-		internal void kyf(Mineria.GUI.UIDialog sender) {
+		internal void OnSliderClosed(Mineria.GUI.UIDialog sender) {
 			this.dialog.slider=null;
 		}
 		public TroopButtonContext() {
