@@ -217,7 +217,7 @@ public sealed class CityCameraController : ObservableEntity, IZoomable, INotifyP
     /// <summary>
     /// For a camera moved from outside, such as by a tween: clamps it like a drift move does.
     /// </summary>
-    public void ofo()
+    public void NotifyPositionChanged()
     {
         _OnPositionChanged(this, EventArgs.Empty);
     }

@@ -1490,7 +1490,7 @@ public sealed class TutorialDialog : UIDialog, IUpdatable {
 	private void PanToFront(TutorialStep a) {
 		((UITweener)TweenPosition.Begin(cityScene.GetCameraObject(), 0.3f, new Vector3(12 * ScreenGeometry.tileSize, 0, -36 * ScreenGeometry.tileSize))).SetOnFinished(() => {
 			if (!IsDisposed)
-				cityScene.GetMapView().ofo();
+				cityScene.GetMapView().NotifyPositionChanged();
 		});
 		UpdateManager.BeginCoroutine(MarchSequence());
 		ScheduleNextStep(stepIndex, 7.0f);
