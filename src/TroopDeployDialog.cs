@@ -641,7 +641,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		transfer.SourceName = Army.GetRandomName();
 		// 2 marks an attack and 0 any other move. In the shown calls isAttack is passed as false.
 		transfer.Y = (context.isAttack ? 2 : 0);
-		request.WithRequest(transfer).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.byy));
+		request.WithRequest(transfer).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnMarchResponse));
 	}
 
 	private void ReinforceTempleFromCity()
@@ -661,7 +661,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		});
 		// Delegate.Combine keeps any handler the request already has, and adds this context's
 		// callback alongside it.
-		request.SetFailureHandler((ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback)Delegate.Combine(request.GetFailureHandler(), new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.bzk)));
+		request.SetFailureHandler((ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback)Delegate.Combine(request.GetFailureHandler(), new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnTempleReinforceResponse)));
 		this.CloseDialog();
 	}
 
@@ -680,7 +680,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			LeadTroop = hero,
 			SourceName = Army.GetRandomName()
 		});
-		request.SetFailureHandler((ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback)Delegate.Combine(request.GetFailureHandler(), new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.bzh)));
+		request.SetFailureHandler((ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback)Delegate.Combine(request.GetFailureHandler(), new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnGatherResponse)));
 		this.CloseDialog();
 	}
 
@@ -727,7 +727,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		transfer.SourceCityId = context.targetMapCell.X;
 		transfer.TargetCityId = context.targetMapCell.Y;
 		transfer.Y = (context.isAttack ? 2 : 0);
-		request.WithRequest(transfer).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.byo));
+		request.WithRequest(transfer).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnMarchResponse));
 	}
 
 	private void ReinforceTempleWithArmy()
@@ -742,7 +742,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			Message = this.targetAttackable.Continent.Id,
 			SourceCityId = this.targetAttackable.X,
 			TargetCityId = this.targetAttackable.Y
-		}).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.bze));
+		}).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnTempleReinforceResponse));
 		this.CloseDialog();
 	}
 
@@ -758,7 +758,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			Message = this.targetAttackable.Continent.Id,
 			SourceCityId = this.targetAttackable.X,
 			TargetCityId = this.targetAttackable.Y
-		}).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.bzb));
+		}).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnGatherResponse));
 		this.CloseDialog();
 	}
 
@@ -776,7 +776,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			TargetName = this.targetArmy.ArmyID,
 			Y = (this.repatriate ? 1 : 0)
 		});
-		request.SetFailureHandler((ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback)Delegate.Combine(request.GetFailureHandler(), new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.bzn)));
+		request.SetFailureHandler((ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback)Delegate.Combine(request.GetFailureHandler(), new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnReinforceResponse)));
 		this.CloseDialog();
 	}
 
@@ -1178,7 +1178,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 		internal Army army;
 
-		internal void byo(ArmyBattleResponse response, ManagedSocket socket)
+		internal void OnMarchResponse(ArmyBattleResponse response, ManagedSocket socket)
 		{
 			TroopDeployDialog.ApplyMarchResponse(response, this.routeStart, this.targetMapCell, this.goldCost, null, null);
 		}
@@ -1223,7 +1223,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 		internal Troop heroTroop;
 
-		internal void byy(ArmyBattleResponse response, ManagedSocket socket)
+		internal void OnMarchResponse(ArmyBattleResponse response, ManagedSocket socket)
 		{
 			TroopDeployDialog.ApplyMarchResponse(response, Player.Current.MainCity.MapLocation, this.targetCell, this.goldCost, this.troops, this.garrison);
 		}
@@ -1235,7 +1235,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 		internal TroopDeployDialog owner;
 
-		internal void bzb(ArmyBattleResponse response, ManagedSocket socket)
+		internal void OnGatherResponse(ArmyBattleResponse response, ManagedSocket socket)
 		{
 			TroopDeployDialog.ApplyMarchResponse(response, this.routeStart, this.owner.targetAttackable, this.owner._requiredGold, null, null);
 		}
@@ -1247,7 +1247,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 		internal TroopDeployDialog owner;
 
-		internal void bze(ArmyBattleResponse response, ManagedSocket socket)
+		internal void OnTempleReinforceResponse(ArmyBattleResponse response, ManagedSocket socket)
 		{
 			TroopDeployDialog.ApplyMarchResponse(response, this.routeStart, this.owner.targetAttackable, this.owner._requiredGold, null, null);
 		}
@@ -1259,7 +1259,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 		internal TroopDeployDialog owner;
 
-		internal void bzh(ArmyBattleResponse response, ManagedSocket socket)
+		internal void OnGatherResponse(ArmyBattleResponse response, ManagedSocket socket)
 		{
 			TroopDeployDialog.ApplyMarchResponse(response, Player.Current.MainCity.MapLocation, this.owner.targetAttackable, this.owner._requiredGold, this.troops, this.owner.targetFriendly);
 		}
@@ -1271,7 +1271,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 		internal TroopDeployDialog owner;
 
-		internal void bzk(ArmyBattleResponse response, ManagedSocket socket)
+		internal void OnTempleReinforceResponse(ArmyBattleResponse response, ManagedSocket socket)
 		{
 			TroopDeployDialog.ApplyMarchResponse(response, Player.Current.MainCity.MapLocation, this.owner.targetAttackable, this.owner._requiredGold, this.troops, this.owner.targetFriendly);
 		}
@@ -1283,7 +1283,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 		internal TroopDeployDialog owner;
 
-		internal void bzn(ArmyBattleResponse response, ManagedSocket socket)
+		internal void OnReinforceResponse(ArmyBattleResponse response, ManagedSocket socket)
 		{
 			TroopDeployDialog.ApplyMarchResponse(response, this.routeStart, this.owner.targetAttackable, this.owner._requiredGold, null, null);
 		}
