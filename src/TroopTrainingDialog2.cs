@@ -308,7 +308,7 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
         if ((_city.CrystalAvailable < context.cost.Crystal)
             || (_city.MithrilAvailable < context.cost.Mithril) || (_city.GoldAvailable < context.cost.Gold))
         {
-            ResourceShortageDialog.Open((long)System.Math.Ceiling(context.cost.ComputeCostValue(_city))).AddCloseListener(new System.Action(context.dkq));
+            ResourceShortageDialog.Open((long)System.Math.Ceiling(context.cost.ComputeCostValue(_city))).AddCloseListener(new System.Action(context.OnResourcesPurchased));
             return;
         }
 
@@ -861,7 +861,7 @@ public sealed partial class TroopTrainingDialog2 : Mineria.GUI.UIDialog, IUpdata
         /// <summary>
         /// Buys what is missing and clicks train again.
         /// </summary>
-        internal void dkq()
+        internal void OnResourcesPurchased()
         {
             var owner = clickContext.owner;
             var missing = cost.ComputeShortfall(owner._city);
