@@ -1857,7 +1857,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 								MessageDialog.CreateMessage(
 									Localization.Get(StringTable.igx(-474677938)),
 									Localization.Get(StringTable.igx(-474677981)),
-									queue.task.ReadValue(ServerClock.GetServerNow())).AddDismissListener(new Action(queue.dzy));
+									queue.task.ReadValue(ServerClock.GetServerNow())).AddDismissListener(new Action(queue.RetryConstruct));
 								success = true;
 							}
 							else
@@ -1869,7 +1869,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 					else
 					{
 						ResourceShortageDialog.Open((long)Math.Ceiling(placement.info.Sprite.ComputeCostValue(this)))
-							.AddCloseListener(new Action(placement.eap));
+							.AddCloseListener(new Action(placement.OnResourcesPurchased));
 						success = true;
 					}
 				}
@@ -1959,7 +1959,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 						MessageDialog.CreateMessage(
 							Localization.Get(StringTable.igx(-474677938)),
 							Localization.Get(StringTable.igx(-474677981)),
-							retry.task.ReadValue(ServerClock.GetServerNow())).AddDismissListener(new Action(retry.edb));
+							retry.task.ReadValue(ServerClock.GetServerNow())).AddDismissListener(new Action(retry.RetryConfirmConstruction));
 					}
 					else
 					{
@@ -2442,7 +2442,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 					MessageDialog.CreateMessage(
 						Localization.Get(StringTable.igx(-474677870)),
 						Localization.Get(StringTable.igx(-474677645)),
-						queue.task.ReadValue(ServerClock.GetServerNow())).AddDismissListener(new Action(queue.ebo));
+						queue.task.ReadValue(ServerClock.GetServerNow())).AddDismissListener(new Action(queue.RetryTrainTroops));
 				}
 				else
 				{
@@ -2642,7 +2642,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 			onTroopChanged.Invoke(added, context.building);
 			if (state == CityState.Normal)
 			{
-				UpdateManager.BeginInvoke(new Action(context.ebc));
+				UpdateManager.BeginInvoke(new Action(context.OnTroopsAdded));
 			}
 		}
 	}
@@ -2933,7 +2933,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		}
 	}
 
-	public void dzs(MapCell mapCell, int itemId)
+	public void LocalTeleport(MapCell mapCell, int itemId)
 	{
 		TeleportAltContext context = new TeleportAltContext();
 		context.cell = mapCell;
@@ -2949,7 +2949,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 				Season = context.cell.X,
 				Count = context.cell.Y,
 				Slot = context.itemId
-			}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(context.ecs));
+			}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(context.OnResponse));
 		}
 		else
 		{
@@ -3459,7 +3459,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 	private sealed partial class BuildQueueContext
 	{
-		internal void dzy()
+		internal void RetryConstruct()
 		{
 			task.ReadValue(ServerClock.GetServerNow());
 			if (placement.city.HasFreeBuilder(placement.buildingType))
@@ -3485,7 +3485,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		/// <summary>
 		/// The shortage dialog's confirm buys what is missing and builds again.
 		/// </summary>
-		internal void eap()
+		internal void OnResourcesPurchased()
 		{
 			ResourceLoot missing = info.Sprite.ComputeShortfall(city);
 			city.BuyResource(Player.Current, missing.Crystal, missing.Mithril, missing.Gold);
@@ -3504,7 +3504,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		/// <summary>
 		/// New troops change the lord's power.
 		/// </summary>
-		internal void ebc()
+		internal void OnTroopsAdded()
 		{
 			RecalculatePlayerPower();
 		}
@@ -3515,7 +3515,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 	private sealed partial class TrainQueueContext
 	{
-		internal void ebo()
+		internal void RetryTrainTroops()
 		{
 			task.ReadValue(ServerClock.GetServerNow());
 			if (train.city.AvailableSageCount > 0)
@@ -3549,7 +3549,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 				ContinentManager.Instance.UpdateMapCell(result.response.Cell, 1);
 				Player.Current.BuyAndConsume(itemId, 1);
 				Player.Current.Report.RefreshArmyLists();
-				UpdateManager.BeginInvoke(new Action(result.ebx), 0.5f);
+				UpdateManager.BeginInvoke(new Action(result.RefocusCity), 0.5f);
 			}
 		}
 
@@ -3560,7 +3560,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 		private sealed partial class TeleportResultContext
 		{
-			internal void ebx()
+			internal void RefocusCity()
 			{
 				teleport.FocusCity();
 			}
@@ -3579,7 +3579,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 	private sealed partial class TeleportAltContext
 	{
-		internal void ecs(MapCellResponse2 response, ManagedSocket socket)
+		internal void OnResponse(MapCellResponse2 response, ManagedSocket socket)
 		{
 			ContinentManager.Instance.RemoveMarker(cell.MapLocation, 11, 1, StringTable.igx(-474678366));
 			ContinentManager.Instance.RemoveMarker(city.MapLocation, 11, 1, StringTable.igx(-474678366));
@@ -3601,7 +3601,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 
 	private sealed partial class UpgradeRetryContext
 	{
-		internal void edb()
+		internal void RetryConfirmConstruction()
 		{
 			task.ReadValue(ServerClock.GetServerNow());
 			if (move.city.HasFreeBuilder(move.building.BuildingType))

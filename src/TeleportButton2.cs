@@ -119,7 +119,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 			return;
 		}
 
-		Player.Current.MainCity.dzs(pending.cell, pending.itemId);
+		Player.Current.MainCity.LocalTeleport(pending.cell, pending.itemId);
 	}
 
 	/// <summary>
@@ -279,7 +279,7 @@ public sealed partial class TeleportButton2 : MapCellControl, IUpdatable
 
 		internal void OnConfirmed()
 		{
-			Player.Current.MainCity.dzs(cell, itemId);
+			Player.Current.MainCity.LocalTeleport(cell, itemId);
 		}
 	}
 }
