@@ -554,16 +554,16 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		}
 	}
 
-	public static void ShowRouteMarkers(Vector2 A, Vector2 B)
+	public static void ShowRouteMarkers(Vector2 from, Vector2 to)
 	{
-		ContinentManager.Instance.AddMarker(A, 11, 2, StringTable.igx(-474664022));
-		ContinentManager.Instance.AddMarker(B, 11, 2, StringTable.igx(-474664022));
+		ContinentManager.Instance.AddMarker(from, 11, 2, StringTable.igx(-474664022));
+		ContinentManager.Instance.AddMarker(to, 11, 2, StringTable.igx(-474664022));
 	}
 
-	public static void HideRouteMarkers(Vector2 A, Vector2 B)
+	public static void HideRouteMarkers(Vector2 from, Vector2 to)
 	{
-		ContinentManager.Instance.RemoveMarker(A, 11, 2, StringTable.igx(-474664022));
-		ContinentManager.Instance.RemoveMarker(B, 11, 2, StringTable.igx(-474664022));
+		ContinentManager.Instance.RemoveMarker(from, 11, 2, StringTable.igx(-474664022));
+		ContinentManager.Instance.RemoveMarker(to, 11, 2, StringTable.igx(-474664022));
 	}
 
 	/// <summary>
