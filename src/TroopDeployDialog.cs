@@ -110,7 +110,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		this._troopSizeContainer = MineriaExtensions.GetChild<UIWidget>(this.DialogObject, StringTable.igx(-474667352));
 		this._troopSizeExternal = MineriaExtensions.GetChild<UIWidget>(this.DialogObject, StringTable.igx(-474667335));
 		this._troopSizeQuantity = MineriaExtensions.GetChild<UIWidget>(this.DialogObject, StringTable.igx(-474667377));
-		this._updateInBackground = true;
+		this._autoSelectFills = true;
 		this.targetAttackable = targetAttackable;
 		this.attackFromInternal = attackFromInternal;
 		this.repatriate = repatriate;
@@ -993,10 +993,10 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 	{
 		if (this.targetFriendly != null)
 		{
-			// _updateInBackground acts as the auto-select toggle state. True means the next click
+			// _autoSelectFills acts as the auto-select toggle state. True means the next click
 			// fills the selection; false means the next click empties it back into the available
 			// list. It is flipped after each click.
-			if (this._updateInBackground)
+			if (this._autoSelectFills)
 			{
 				List<Troop> list = new List<Troop>();
 				for (int i = 0; i < this.unselectedTroops.Count; i++)
@@ -1072,7 +1072,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 					StringTable.igx(-474624785)
 				}).text = Localization.Get(StringTable.igx(-474660606));
 			}
-			this._updateInBackground = !this._updateInBackground;
+			this._autoSelectFills = !this._autoSelectFills;
 		}
 	}
 
@@ -1160,7 +1160,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 
 	private long _realCellTroopCount;
 
-	private bool _updateInBackground;
+	private bool _autoSelectFills;
 
 	private ObservableList<Troop> selectedTroops;
 
