@@ -166,7 +166,7 @@ public sealed class GuildInfoRequest :  ServerRequest<ProfileUpdateRequest, Play
 public sealed class GuildUpdateRequest :  ServerRequest<SettingsRequest, GiftResponse> {
     public GuildUpdateRequest() : base(703, "ff") {
         this.SetShowErrors(false);
-        this.SetFailureHandler(responseHandler);
+        this.SetDeferredHandler(responseHandler);
     }
 
     /// <summary>

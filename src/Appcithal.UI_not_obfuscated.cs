@@ -318,9 +318,9 @@ public sealed class LordMembersDialog : Mineria.GUI.UIDialog {
         var body = new AccountRequestBody();
         body.SetPageNumber(0);
         body.Region = currentLord.Continent.Id;
-        // The reply handler is set through SetFailureHandler yet checks SUCCESS itself, so it runs
+        // The reply handler is set through SetDeferredHandler yet checks SUCCESS itself, so it runs
         // on both outcomes and hides the empty hint either way.
-        new BuildingRequest().WithRequest(body).SetFailureHandler((bo, r) => {
+        new BuildingRequest().WithRequest(body).SetDeferredHandler((bo, r) => {
             listView.GetChild("EmptyHint").SetActive(false);
             if (Mineria.Network.BaseResponse.SUCCESS(bo)) {
                 List<ItemInfo2> campList = new List<ItemInfo2>();
@@ -595,7 +595,7 @@ public sealed class EventStatCache {
     }
 
     public void RequestData() {
-        new FlaggedPanelRequest().WithRequest(new KeyValueRequest()).SetFailureHandler(OnDataReceived);
+        new FlaggedPanelRequest().WithRequest(new KeyValueRequest()).SetDeferredHandler(OnDataReceived);
     }
 
     public void ApplyStatChange(RecordEntry aStats) {

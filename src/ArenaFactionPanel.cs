@@ -463,7 +463,7 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
             var closure = new FactionClosure();
             // The blocking dialog is kept in the closure so the response callback can close it.
             closure.callContext = BlockingDialog.CreateBlockingDialog();
-            new StatusQueryHandler().WithRequest(new PlayerActionRequest() { Count = Player.Current.Faction }).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(closure.OnResponse));
+            new StatusQueryHandler().WithRequest(new PlayerActionRequest() { Count = Player.Current.Faction }).SetDeferredHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(closure.OnResponse));
         }
     }
 
@@ -479,7 +479,7 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
             // The clan's current faction is written into the request next to the guild id set in
             // Build.
             request.WriteVersion(Player.Current.CurrentGuild.Faction);
-            sender.WithRequest(request).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(closure.OnResponse));
+            sender.WithRequest(request).SetDeferredHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(closure.OnResponse));
         }
     }
 
@@ -555,7 +555,7 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
                 var closure = new SignupConfirmClosure();
                 closure.parent = this;
                 closure.callContext = BlockingDialog.CreateBlockingDialog();
-                new GetArenaInfoProtocol().WithRequest(new PlayerActionRequest() { Count = a_signup }).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(closure.OnResponse));
+                new GetArenaInfoProtocol().WithRequest(new PlayerActionRequest() { Count = a_signup }).SetDeferredHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(closure.OnResponse));
             }
         }
     }
@@ -607,7 +607,7 @@ public sealed partial class ArenaFactionPanel : UIControl, IUpdatable
                 ProfileUpdateRequest request = new ProfileUpdateRequest();
                 request.Build = guild.Id;
                 request.WriteVersion(a_signup);
-                new PvpRequest().WithRequest(request).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(closure.OnResponse));
+                new PvpRequest().WithRequest(request).SetDeferredHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(closure.OnResponse));
             }
         }
     }

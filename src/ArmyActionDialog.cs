@@ -80,9 +80,9 @@ public sealed class ArmyActionDialog : AnchoredPopupDialog
                 TargetCityId = (int)Player.Current.MainCity.PosY,
                 TargetName = army.ArmyID
             });
-            // Chains OnReturnResponse onto any existing failure handler with delegate +, so
+            // Chains OnReturnResponse onto any existing deferred handler with delegate +, so
             // handlers that are already set still run.
-            request.SetFailureHandler(request.GetFailureHandler() + new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(OnReturnResponse));
+            request.SetDeferredHandler(request.GetDeferredHandler() + new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(OnReturnResponse));
         }
         else
         {

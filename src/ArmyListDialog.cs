@@ -53,7 +53,7 @@ public sealed class ArmyListDialog : UIControl
 		BuildingRequest request = new BuildingRequest();
 		AccountRequestBody body = new AccountRequestBody();
 		body.SetCountLast(zone);
-		request.WithRequest(body).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(OnArmiesReceived));
+		request.WithRequest(body).SetDeferredHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(OnArmiesReceived));
 	}
 	protected override void _DisposeInternal()
 	{

@@ -83,14 +83,14 @@ public sealed partial class ArmyMoveDialog : MapCellControl
         else
         {
             // The loading indicator is set before the request is sent, and the response callback
-            // is attached only to the failure handler.
+            // is attached only to the deferred handler.
             GetSelectedCell().Army.ShowLoadingProgress = true;
             var request = new GetMapCellGiftProtocol().WithRequest(new TroopTransferRequest
             {
                 Message = Player.Current.MainCity.Continent.Id,
                 SourceCityId = (int)Player.Current.MainCity.PosX, TargetCityId = (int)Player.Current.MainCity.PosY, TargetName = GetSelectedCell().Army.ArmyID
             });
-            request.SetFailureHandler(request.GetFailureHandler() + new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(lContext.OnResponse));
+            request.SetDeferredHandler(request.GetDeferredHandler() + new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(lContext.OnResponse));
         }
     }
 

@@ -1221,7 +1221,7 @@ public sealed partial class GuildInviteDialog : AnchoredPopupDialog
 			{
 				GuildInviteDialog._confirmationCallback = new ServerRequest<LookupRequest, Mineria.Network.BaseResponse>.ResponseCallback(GuildInviteDialog.OnConfirmationResponse);
 			}
-			request.SetFailureHandler(GuildInviteDialog._confirmationCallback);
+			request.SetDeferredHandler(GuildInviteDialog._confirmationCallback);
 		}
 	}
 	

@@ -33,7 +33,7 @@ public sealed class BattleStatsPanel : UIControl
     {
         // Needs the parent dialog to be a LordProfileDialog; any other type makes _dialog null and
         // this throws.
-        new ConfigSyncHandler().WithRequest(new AccountRequestBody() { UserId = this._dialog.GetLordInfo().UserID }).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(this._OnStatsResponse));
+        new ConfigSyncHandler().WithRequest(new AccountRequestBody() { UserId = this._dialog.GetLordInfo().UserID }).SetDeferredHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(this._OnStatsResponse));
     }
     protected override void _DisposeInternal()
     {

@@ -56,7 +56,7 @@ public sealed partial class CellOccupyDialog : AnchoredPopupDialog
                 PlayerName = _cell.Continent.Id,
                 Season = _cell.X,
                 Count = _cell.Y
-            }).SetFailureHandler(new ServerRequest<LordInfoRequest, ResultResponse>.ResponseCallback(OnLordInfoResponse));
+            }).SetDeferredHandler(new ServerRequest<LordInfoRequest, ResultResponse>.ResponseCallback(OnLordInfoResponse));
 
             Mineria.GUI.UIDialog.ClearLightDismissDialogs();
         }

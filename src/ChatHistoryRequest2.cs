@@ -18,7 +18,7 @@ public sealed class ChatHistoryRequest2 : ServerRequest<SettingsRequest, ChatRes
     {
       _responseCallback = new ServerRequest<SettingsRequest, ChatResponse>.ResponseCallback(OnResponse);
     }
-    SetFailureHandler(_responseCallback);
+    SetDeferredHandler(_responseCallback);
   }
 
 /// <summary>

@@ -2795,7 +2795,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 					Season = mapCell.X,
 					Count = mapCell.Y,
 					Slot = itemId
-				}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(
+				}).SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(
 					delegate (MapCellResponse2 response, ManagedSocket socket)
 					{
 						ContinentManager.Instance.RemoveMarker(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
@@ -2844,7 +2844,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 						Season = mapCell.X,
 						Count = mapCell.Y,
 						Slot = itemId
-					}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(
+					}).SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(
 						delegate (MapCellResponse2 response, ManagedSocket socket)
 						{
 							ContinentManager.Instance.RemoveMarker(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
@@ -2909,7 +2909,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 				Season = mapCell.X,
 				Count = mapCell.Y,
 				Slot = itemId
-			}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(
+			}).SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(
 				delegate (MapCellResponse2 response, ManagedSocket socket)
 				{
 					ContinentManager.Instance.RemoveMarker(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
@@ -2949,7 +2949,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 				Season = context.cell.X,
 				Count = context.cell.Y,
 				Slot = context.itemId
-			}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(context.OnResponse));
+			}).SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(context.OnResponse));
 		}
 		else
 		{
@@ -2969,7 +2969,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 				Season = mapCell.X,
 				Count = mapCell.Y,
 				Slot = itemId
-			}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(
+			}).SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(
 				delegate (MapCellResponse2 response, ManagedSocket socket)
 				{
 					ContinentManager.Instance.RemoveMarker(mapCell.MapLocation, 11, 1, StringTable.igx(-474678366));
@@ -3002,7 +3002,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 		{
 			ContinentManager.Instance.AddMarker(MapLocation, 11, 1, StringTable.igx(-474678366));
 			new ServerStatusRequest().WithRequest(new LordInfoRequest { Slot = context.itemId })
-				.SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(context.OnResponse));
+				.SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(context.OnResponse));
 			UpdateManager.BeginInvoke(new Action(context.FocusCity));
 		}
 		else

@@ -53,7 +53,7 @@ public sealed class CityListControl : Mineria.GUI.UIControl
 		this.loadingSprite.gameObject.SetActive(true);
 		this.emptyLabel.gameObject.SetActive(false);
 		this.players.Clear();
-		new ArmyListRequest().WithRequest(new AccountRequestBody()).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(this.OnPlayersLoaded));
+		new ArmyListRequest().WithRequest(new AccountRequestBody()).SetDeferredHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(this.OnPlayersLoaded));
 	}
 
 	/// <summary>

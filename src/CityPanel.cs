@@ -264,9 +264,9 @@ public sealed partial class CityPanel : DisposableObject, IUpdatable
 		Player.Current.Gem += GameSettings2.Current.MaxMessageQueue;
 
 		ServerRequest<BaseRequest, BaseResponse> request = new GenericRequest().WithRequest( new BaseRequest() );
-		ServerRequest<BaseRequest, BaseResponse>.ResponseCallback callback = request.GetFailureHandler();
-		// The response handler is combined with the existing failure handler, so both run.
-		request.SetFailureHandler( callback + new ServerRequest<BaseRequest, BaseResponse>.ResponseCallback( HandleIncentiveResponse ) );
+		ServerRequest<BaseRequest, BaseResponse>.ResponseCallback callback = request.GetDeferredHandler();
+		// The response handler is combined with the existing deferred handler, so both run.
+		request.SetDeferredHandler( callback + new ServerRequest<BaseRequest, BaseResponse>.ResponseCallback( HandleIncentiveResponse ) );
 	}
 
 	/// <summary>
@@ -287,7 +287,7 @@ public sealed partial class CityPanel : DisposableObject, IUpdatable
 		else
 		{
 			// This undoes exactly the optimistic change made in RequestIncentive. A duplicated
-			// failure callback would subtract the gems twice.
+			// response handler would subtract the gems twice.
 			Player.Current.UserFlag &= ~UserFlagRequestAppReview;
 			Player.Current.Gem -= GameSettings2.Current.MaxMessageQueue;
 		}

@@ -14,7 +14,7 @@ public sealed partial class ConfirmSubmitDialog : TwoInputDialog
       var context = new SubmitContext();
       context.blocker = BlockingDialog.CreateBlockingDialog();
 
-      // Only a failure handler is registered, so the context's OnResponse runs only on failure.
+      // Only the deferred handler is registered: the context's OnResponse gets every response.
       new ServerRequest161()
       .WithRequest(new PlayerActionRequest() {
                                                Session = Player.Current.Id,
@@ -22,7 +22,7 @@ public sealed partial class ConfirmSubmitDialog : TwoInputDialog
                                                Locale = secondaryInput.GetInput().value,
                                                Key = AppEnvironment.GetDeviceId()
                                             })
-      .SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
+      .SetDeferredHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
 
       CloseDialog();
    }

@@ -1506,7 +1506,7 @@ public sealed class Continent
 						new AllianceRequest().WithRequest(new LordInfoRequest
 						{
 							PlayerName = Id
-						}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(OnMapLoaded));
+						}).SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(OnMapLoaded));
 					}
 				}
 			}

@@ -998,7 +998,7 @@ public sealed partial class ContinentMap : UIControl
         new AllianceRequest().WithRequest(new LordInfoRequest
         {
             PlayerName = context.factionName
-        }).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(context.HandleResponse));
+        }).SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(context.HandleResponse));
     }
 
     /// <summary>

@@ -48,9 +48,9 @@ public sealed partial class CooldownButtonControl : UIControl, IUpdatable
 	    {
 			Key = AppEnvironment.GetDeviceId()
 		});
-		// OnInfoLoaded is added to the request's failure handler; with it the last change time and
+		// OnInfoLoaded is added to the request's deferred handler; with it the last change time and
 		// change timer are loaded.
-		request.SetFailureHandler(request.GetFailureHandler() + OnInfoLoaded);
+		request.SetDeferredHandler(request.GetDeferredHandler() + OnInfoLoaded);
 		
 		// Sets the initial button states and reads the stored cooldown.
 		OnUpdate();
@@ -206,7 +206,7 @@ public sealed partial class CooldownButtonControl : UIControl, IUpdatable
 				{
 				Title = nameIndicator.GetInput().value.Trim().ToLower()
 				});
-			request.SetFailureHandler(request.GetFailureHandler() + OnCheckResponse);
+			request.SetDeferredHandler(request.GetDeferredHandler() + OnCheckResponse);
 			// The cooldown starts straight away, without waiting for the server reply.
 			SetCooldownEnd(DateTime.UtcNow.AddMilliseconds(120000d)); // 2 minutes
 			MessageDialog2.ShowMessage(string.Format(Localization.Get("txt_frmt_lock"), nameIndicator.GetInput().value));
@@ -225,7 +225,7 @@ public sealed partial class CooldownButtonControl : UIControl, IUpdatable
 				Locale = passwordInput.value,
 				Filter = DeviceInfo.Collect()
 				});
-			request.SetFailureHandler(request.GetFailureHandler() + context.OnChangeResponse);
+			request.SetDeferredHandler(request.GetDeferredHandler() + context.OnChangeResponse);
 		}
 	}
 	/// <summary>

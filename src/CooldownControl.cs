@@ -36,7 +36,7 @@ public sealed class CooldownControl : Mineria.GUI.UIControl, IUpdatable {
         body.GetChild("btn-submit").GetEventListener().onClick = submitClickHandler ?? (submitClickHandler = OnSubmitClicked);
         // Loads the last submit time, as CooldownButtonControl loads its last change.
         ServerRequest<PlayerActionRequest, CityOverviewResponse> request = new GuildSearchRequest().WithRequest(new PlayerActionRequest { Key = AppEnvironment.GetDeviceId() });
-        request.SetFailureHandler(request.GetFailureHandler() + OnInfoLoaded);
+        request.SetDeferredHandler(request.GetDeferredHandler() + OnInfoLoaded);
         Mineria.Utils.UpdateManager.RegisterCallback(this, Mineria.Utils.UpdateManager.UpdateStage.Second);
         OnUpdate();
     }

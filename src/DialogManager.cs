@@ -87,7 +87,7 @@ public sealed class DialogManager
 	private void _Send(Type requestType, CommandBatchRequest.Command[] commands)
 	{
 		TypedRequest request = (TypedRequest)Activator.CreateInstance(requestType);
-		request.SetFailureHandler(_OnBatchResponse);
+		request.SetDeferredHandler(_OnBatchResponse);
 		request.WithRequest(new CommandBatchRequest { Commands = commands });
 	}
 

@@ -224,7 +224,7 @@ public sealed class EventsDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
         }
 
         // Request the latest event data.
-        new FlaggedPanelRequest().WithRequest(new KeyValueRequest()).SetFailureHandler(new ServerRequest<KeyValueRequest, BatchResponse>.ResponseCallback(_OnEventDataReceived));
+        new FlaggedPanelRequest().WithRequest(new KeyValueRequest()).SetDeferredHandler(new ServerRequest<KeyValueRequest, BatchResponse>.ResponseCallback(_OnEventDataReceived));
 
         // Update UI.
         OnUpdate();
@@ -406,7 +406,7 @@ public sealed class EventsDialog : UIDialog, IHostedDialog, IHostedDialogBackAct
         {
             // Align with the server.
             BlockingDialog blocker = BlockingDialog.CreateBlockingDialog();
-            new FlaggedPanelRequest().WithRequest(new KeyValueRequest()).SetFailureHandler(delegate(BatchResponse response, ManagedSocket socket)
+            new FlaggedPanelRequest().WithRequest(new KeyValueRequest()).SetDeferredHandler(delegate(BatchResponse response, ManagedSocket socket)
             {
                 // The blocker is closed before the success check, so a failed response also
                 // releases the screen.

@@ -59,7 +59,7 @@ public sealed class FriendGiftList : UIControl {
       var c = ReferralGiftDialog.OpenReferralGift((GiftOffer)null);
       var d = new AccountRequestBody();
       d.SetOfferId(b.Id);
-      new AsnRequest().WithRequest(d).SetFailureHandler(delegate(BuildingUpgradeCompletedTask e, ManagedSocket f) {
+      new AsnRequest().WithRequest(d).SetDeferredHandler(delegate(BuildingUpgradeCompletedTask e, ManagedSocket f) {
         if (Mineria.Network.BaseResponse.SUCCESS(e) && !c.IsDisposed) {
           c.SetSelection(e.Research);
           AppEnvironment.LogScreenName("DIALOG_POINT_INFO_ENTITY");

@@ -24,10 +24,10 @@ public sealed class GemRewardDialog : DialogBase {
 		this.CloseDialog();
 		Player.Current.UserFlag |= 512;
 		Player.Current.Gem += GameSettings2.Current.MaxMessageQueue;
-		// The reward result is read from the failure handler chain, which this class appends to.
+		// The reward result is read from the deferred handler chain, which this class appends to.
 		ServerRequest<BaseRequest, BaseResponse> request = new GenericRequest().WithRequest( new BaseRequest() );
-		ServerRequest<BaseRequest, BaseResponse>.ResponseCallback handler = request.GetFailureHandler();
-		request.SetFailureHandler( (ServerRequest<BaseRequest, BaseResponse>.ResponseCallback)Delegate.Combine( handler, new ServerRequest<BaseRequest, BaseResponse>.ResponseCallback( OnRewardResponse ) ) );
+		ServerRequest<BaseRequest, BaseResponse>.ResponseCallback handler = request.GetDeferredHandler();
+		request.SetDeferredHandler( (ServerRequest<BaseRequest, BaseResponse>.ResponseCallback)Delegate.Combine( handler, new ServerRequest<BaseRequest, BaseResponse>.ResponseCallback( OnRewardResponse ) ) );
 	}
 
 	private static void OnRewardResponse(

@@ -138,12 +138,12 @@ internal sealed partial class GiftReferralPanel : UIControl
                 state.owner = this;
                 state.overlay = BlockingDialog.CreateBlockingDialog();
 
-                // The response is handled through the failure handler only; that handler runs
+                // The response is handled through the deferred handler only; that handler runs
                 // deferred on the update manager, and a blocking overlay stays open until it runs.
                 new Request140().WithRequest(
                     new AccountRequestBody
                     { EnteredLoginID = _popupReferralInputAndGifts.GetEnteredCode() })
-                    .SetFailureHandler(state.OnReferralResponse);
+                    .SetDeferredHandler(state.OnReferralResponse);
             }
             else
             {

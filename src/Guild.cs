@@ -863,7 +863,7 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 						{
 							Build = Player.Current.GuildInfo.GuildID,
 							Platform = member.UserID
-						}).SetFailureHandler(context.OnInviteResponse);
+						}).SetDeferredHandler(context.OnInviteResponse);
 				}
 				else
 				{
@@ -893,7 +893,7 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 				{
 					new CityMapRequest().WithRequest(
 						new ProfileUpdateRequest()
-						{ Build = guild.Id }).SetFailureHandler(
+						{ Build = guild.Id }).SetDeferredHandler(
 						OnApplyGuildComplete);
 				}
 				else
@@ -924,7 +924,7 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 			{
 				if (Player.Current.Level >= guild.PowerLvRequired)
 				{
-					new Record918Table().WithRequest(new ProfileUpdateRequest() { Build = guild.Id }).SetFailureHandler(context.OnJoinResponse);
+					new Record918Table().WithRequest(new ProfileUpdateRequest() { Build = guild.Id }).SetDeferredHandler(context.OnJoinResponse);
 				}
 				else
 				{

@@ -15,9 +15,9 @@ public sealed class GuildActionDialog : AnchoredPopupDialog
         //closing info dialog
         CloseDialog();
 
-        // Only the failure handler is attached, and it is the one that receives the response. The
+        // Only the deferred handler is attached, and it is the one that receives the response. The
         // response handlers below act only when it reports success.
-        new RequestProcessor().WithRequest(new ProfileUpdateRequest { Build = guild.Id }).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(OnApplyResponse));
+        new RequestProcessor().WithRequest(new ProfileUpdateRequest { Build = guild.Id }).SetDeferredHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(OnApplyResponse));
     }
 
     //Join guild
@@ -26,7 +26,7 @@ public sealed class GuildActionDialog : AnchoredPopupDialog
         //closing info dialog
         CloseDialog();
 
-        new UnitTrainingTask().WithRequest(new ProfileUpdateRequest { Build = guild.Id }).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(OnJoinResponse));
+        new UnitTrainingTask().WithRequest(new ProfileUpdateRequest { Build = guild.Id }).SetDeferredHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(OnJoinResponse));
     }
 
     //Show details

@@ -67,7 +67,7 @@ public sealed partial class GuildCreatePanel : UIControl
                                         DeviceId = this.codeIndicator.GetInput().value,
                                         Version = this.emblemView.GetEmblem().ToPacked(),
                                         Locale = this.selectedLanguage
-                                    }).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
+                                    }).SetDeferredHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
                                 }
                                 else
                                 {
@@ -132,7 +132,7 @@ public sealed partial class GuildCreatePanel : UIControl
             new TroopListPanel().WithRequest(new ProfileUpdateRequest
             {
                 Token = context.input.GetInput().value
-            }).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
+            }).SetDeferredHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
         }
         else
         {
@@ -151,7 +151,7 @@ public sealed partial class GuildCreatePanel : UIControl
             new KingdomInfoRequest().WithRequest(new ProfileUpdateRequest
             {
                 DeviceId = context.input.GetInput().value
-            }).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
+            }).SetDeferredHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
         }
         else
         {

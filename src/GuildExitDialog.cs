@@ -28,7 +28,7 @@ public sealed class GuildExitDialog : AnchoredPopupDialog
         // message dialog.
         CloseDialog();
         new GuildMembersRequest2().WithRequest(new ProfileUpdateRequest() { Build = guild.Id })
-            .SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(ParseJoinResult));
+            .SetDeferredHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(ParseJoinResult));
     }
 
     /// <summary>

@@ -140,7 +140,7 @@ public sealed partial class GuildGiftsPanel : Mineria.GUI.UIControl
 		var request = new AccountRequest();
 		var body = new AccountRequestBody();
 		body.SetId(l.Id);
-		request.WithRequest(body).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(
+		request.WithRequest(body).SetDeferredHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(
 			(response, socket) => OnClaimCompleted(blocker, response, socket)));
 	}
 

@@ -282,7 +282,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 			// The new value is applied before the request is sent, so the labels update right
 			// away.
 			this.guildDialog.Data.PowerLvRequired = choice.GetSelectedIndex();
-			new RankingRequest().WithRequest( new ProfileUpdateRequest { Build = this.guildDialog.Data.Id, PageSize = this.guildDialog.Data.PowerLvRequired } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( context.OnResponse ) );
+			new RankingRequest().WithRequest( new ProfileUpdateRequest { Build = this.guildDialog.Data.Id, PageSize = this.guildDialog.Data.PowerLvRequired } ).SetDeferredHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( context.OnResponse ) );
 		}
 	}
 
@@ -298,7 +298,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 			// The join type is updated locally before the request; the old value is kept for
 			// undoing it.
 			this.guildDialog.Data.JoinType = choice.GetSelectedIndex();
-			new GetArmiesRequest().WithRequest( new ProfileUpdateRequest { Build = this.guildDialog.Data.Id, Page = choice.GetSelectedIndex() } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( context.OnResponse ) );
+			new GetArmiesRequest().WithRequest( new ProfileUpdateRequest { Build = this.guildDialog.Data.Id, Page = choice.GetSelectedIndex() } ).SetDeferredHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( context.OnResponse ) );
 		}
 	}
 
@@ -310,7 +310,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 	) {
 		// Only result 0 sends the leave request.
 		if( result == 0 ) {
-			new ChangeStatusRequestHandler().WithRequest( new ProfileUpdateRequest { Build = Player.Current.GuildInfo.GuildID } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( this.OnLeaveResponse ) );
+			new ChangeStatusRequestHandler().WithRequest( new ProfileUpdateRequest { Build = Player.Current.GuildInfo.GuildID } ).SetDeferredHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( this.OnLeaveResponse ) );
 		}
 	}
 
@@ -347,7 +347,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 				BulletinSaveContext save = new BulletinSaveContext();
 				save.parent = this;
 				save.blockingDialog = BlockingDialog.CreateBlockingDialog();
-				new SpeedUpRequest().WithRequest( new ProfileUpdateRequest { Build = guild.Id, Locale = input.GetText() } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( save.OnResponse ) );
+				new SpeedUpRequest().WithRequest( new ProfileUpdateRequest { Build = guild.Id, Locale = input.GetText() } ).SetDeferredHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( save.OnResponse ) );
 			}
 		}
 
@@ -379,7 +379,7 @@ public sealed partial class GuildInfoControl2 : UIControl, IUpdatable {
 				DescriptionSaveContext save = new DescriptionSaveContext();
 				save.parent = this;
 				save.blockingDialog = BlockingDialog.CreateBlockingDialog();
-				new CityInfoRequest2().WithRequest( new ProfileUpdateRequest { Build = guild.Id, Locale = input.GetText() } ).SetFailureHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( save.OnResponse ) );
+				new CityInfoRequest2().WithRequest( new ProfileUpdateRequest { Build = guild.Id, Locale = input.GetText() } ).SetDeferredHandler( new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback( save.OnResponse ) );
 			}
 		}
 

@@ -132,7 +132,7 @@ public sealed class GuildListControl : UIControl
                 new ResourceLoadRequest().WithRequest(new ProfileUpdateRequest()
                 {
                     Build = Player.Current.GuildInfo.GuildID
-                }).SetFailureHandler(this.HandleFetchGuildMembers);
+                }).SetDeferredHandler(this.HandleFetchGuildMembers);
                 break;
             case GuildListMode.MemberRequest:
                 this.vHeaderLbl.text = Localization.Get("Guild Requests");
@@ -140,7 +140,7 @@ public sealed class GuildListControl : UIControl
                 new ApiRequest906().WithRequest(new ProfileUpdateRequest()
                 {
                     Build = Player.Current.GuildInfo.GuildID
-                }).SetFailureHandler(this.HandleFetchGuildRequests);
+                }).SetDeferredHandler(this.HandleFetchGuildRequests);
                 break;
         }
     }

@@ -63,7 +63,7 @@ public sealed partial class GuildMarkDialog : Mineria.GUI.UIDialog
                     Build = Player.Current.CurrentGuild.Id,
                     Token = dialog.kingdomInput.value,
                     Locale = dialog.secondInput.value
-                }).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(state.OnResponse));
+                }).SetDeferredHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(state.OnResponse));
             }
             else
             {

@@ -65,7 +65,7 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
             Build = _guildDialog.Data.Id,
             Platform = _member.continentId,
             Page = context.TargetRank
-        }).SetFailureHandler(context.OnRankChanged);
+        }).SetDeferredHandler(context.OnRankChanged);
     }
 
     void OnRemoveMember()
@@ -89,7 +89,7 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
         {
             Build = _guildDialog.Data.Id,
             Platform = _member.continentId
-        }).SetFailureHandler(OnRemoveResponse);
+        }).SetDeferredHandler(OnRemoveResponse);
     }
 
     void OnSendGiftPass()
@@ -107,7 +107,7 @@ public sealed partial class GuildMemberDialog : AnchoredPopupDialog
             new GiftPassSendRequest().WithRequest(new AccountRequestBody()
             {
                 TargetId = _member.continentId
-            }).SetFailureHandler(context.OnGiftPassSent);
+            }).SetDeferredHandler(context.OnGiftPassSent);
         }
         else
         {

@@ -22,7 +22,7 @@ public sealed class GuildMemberDialog2 : AnchoredPopupDialog
 		// Permission is checked again on click, because the buttons are only restyled, not
 		// disabled.
 		if(Player.Current.HasGuildPermissionFor(_GuildDialog.Data, 1)) {
-			new TroopTable().WithRequest(new ProfileUpdateRequest{ Build = _GuildDialog.Data.Id, Platform = _Player.Id}).SetFailureHandler(_OnPlayerKicked);
+			new TroopTable().WithRequest(new ProfileUpdateRequest{ Build = _GuildDialog.Data.Id, Platform = _Player.Id}).SetDeferredHandler(_OnPlayerKicked);
 		} else {
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_GUILD_NO_PERMISSION);
 		}
@@ -32,7 +32,7 @@ public sealed class GuildMemberDialog2 : AnchoredPopupDialog
 	{
 		CloseDialog();
 		if(Player.Current.HasGuildPermissionFor(_GuildDialog.Data, 1)) {
-			new GuildPromoteReuest().WithRequest(new ProfileUpdateRequest{ Build = _GuildDialog.Data.Id, Platform = _Player.Id}).SetFailureHandler(_OnPlayerPromoted);
+			new GuildPromoteReuest().WithRequest(new ProfileUpdateRequest{ Build = _GuildDialog.Data.Id, Platform = _Player.Id}).SetDeferredHandler(_OnPlayerPromoted);
 		} else {
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_GUILD_NO_PERMISSION);
 		}

@@ -107,7 +107,7 @@ public sealed class GuildMemberListControl : UIControl
         cmd.WithRequest(new ProfileUpdateRequest
         {
             Build = mMailArmySelectionDialog.Data.Id
-        }).SetFailureHandler(ProcessUpdateDataFromServer);
+        }).SetDeferredHandler(ProcessUpdateDataFromServer);
     }
 
     void ProcessUpdateDataFromServer(PlayerSyncResponse response, ManagedSocket cb) 

@@ -81,7 +81,7 @@ public sealed class GuildRankingControl : UIControl
         // The response is delivered through the handler set here, and OnRankingsReceived checks it
         // for success.
         new ArmyRequest().WithRequest(new ProfileUpdateRequest() { Build = parent.Data.Id })
-            .SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(OnRankingsReceived));
+            .SetDeferredHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(OnRankingsReceived));
     }
 
     /// <summary>

@@ -29,7 +29,7 @@ public sealed partial class GuildRegionListDialog : UIDialog
         var widget = this.light_list.GetComponent<UIWidget>();
         widget.transform.localPosition = new Vector3(4, (AppEnvironment.GetManualScreenSize().y - 208f) / 2f - 48, 0);
 
-        new GuildCreateEndpoint().WithRequest(new ProfileUpdateRequest() { Build = data, Page = bid }).SetFailureHandler((response, status) =>
+        new GuildCreateEndpoint().WithRequest(new ProfileUpdateRequest() { Build = data, Page = bid }).SetDeferredHandler((response, status) =>
         {
             this.OnRegionListLoaded(villageid, response, status);
         });

@@ -96,9 +96,9 @@ public sealed class GuildResetAction : MapCellControl, IUpdatable
 					MessageDialog2.ShowMessage(Localization.Get("guild_complex_reset_done"));
 				}
 			};
-			// The completion callback is attached through the failure handler chain; success is
+			// The completion callback is attached through the deferred handler chain; success is
 			// checked inside it.
-			request.SetFailureHandler(request.GetFailureHandler() + onCompleted);
+			request.SetDeferredHandler(request.GetDeferredHandler() + onCompleted);
 		}
 	}
 }

@@ -100,12 +100,12 @@ public sealed partial class GuildRosterPanel : UIControl {
 		switch (mMode) {
 			case TabMode.StatsBoard: {
 					mNoResultDesc.text = Localization.Get("GuildStatsBoardNoResult");
-					new CatalogQuery().WithRequest(new ProfileUpdateRequest()).SetFailureHandler(this._OnStatsResponse);
+					new CatalogQuery().WithRequest(new ProfileUpdateRequest()).SetDeferredHandler(this._OnStatsResponse);
 				}
 				break;
 			case TabMode.PowerBoard: {
 					mNoResultDesc.text = Localization.Get("GuildCombatBoardNoString");
-					new Request915Handler().WithRequest(new ProfileUpdateRequest()).SetFailureHandler(this._OnPowerResponse);
+					new Request915Handler().WithRequest(new ProfileUpdateRequest()).SetDeferredHandler(this._OnPowerResponse);
 				}
 				break;
 		}

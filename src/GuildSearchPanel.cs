@@ -65,9 +65,9 @@ public sealed class GuildSearchPanel : Mineria.GUI.UIControl
 			_LoadingImage.gameObject.SetActive(true);
 			_NoResultLabel.gameObject.SetActive(false);
 		
-			// The response arrives through the handler passed to SetFailureHandler, which receives
+			// The response arrives through the handler passed to SetDeferredHandler, which receives
 			// success results too and checks response.Error itself.
-			new GuildMembersRequest4().WithRequest(new ProfileUpdateRequest()).SetFailureHandler(_HandleResponse);
+			new GuildMembersRequest4().WithRequest(new ProfileUpdateRequest()).SetDeferredHandler(_HandleResponse);
 		}
     }
 
@@ -128,11 +128,11 @@ public sealed class GuildSearchPanel : Mineria.GUI.UIControl
 			m_guildList.Clear();
 			if (IsMultiGuild)
 			{
-				new ServerListRequest().WithRequest(new ProfileUpdateRequest() { Token = _FindGuildLineEdit.value }).SetFailureHandler(_HandleMultiGuildResponse);
+				new ServerListRequest().WithRequest(new ProfileUpdateRequest() { Token = _FindGuildLineEdit.value }).SetDeferredHandler(_HandleMultiGuildResponse);
 			}
 			else
 			{
-				new ReportRequest2().WithRequest(new ProfileUpdateRequest() { Token = _FindGuildLineEdit.value, Page = Player.Current.Faction }).SetFailureHandler(_HandleGuildResponse);
+				new ReportRequest2().WithRequest(new ProfileUpdateRequest() { Token = _FindGuildLineEdit.value, Page = Player.Current.Faction }).SetDeferredHandler(_HandleGuildResponse);
 			}
         }
         else

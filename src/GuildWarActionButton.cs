@@ -63,7 +63,7 @@ public sealed partial class GuildWarActionButton : MapCellControl
 				context.Dialog = BlockingDialog.CreateBlockingDialog();
 				SH.Model.MapCell cell = Owner.GetSelectedCell();
 				new HarvestRequest().WithRequest(new LordInfoRequest { PlayerName = cell.Continent.Id, Season = cell.X, Count = cell.Y })
-					.SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(context.OnResponse));
+					.SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(context.OnResponse));
 			}
 			else
 			{

@@ -92,7 +92,7 @@ public sealed partial class HeroSkillUpgradeDialog : AnchoredPopupDialog
         // The level goes up before the reply so the UI updates at once; a failed reply lowers it
         // again.
         this._talent.Level++;
-        new TerritoryRequest().WithRequest(new GiftRequest() { GiftId = this._talent.TalentId }).SetFailureHandler(new ServerRequest<GiftRequest, HeroLevelUpResponse>.ResponseCallback(this._OnUpgradeResponse));
+        new TerritoryRequest().WithRequest(new GiftRequest() { GiftId = this._talent.TalentId }).SetDeferredHandler(new ServerRequest<GiftRequest, HeroLevelUpResponse>.ResponseCallback(this._OnUpgradeResponse));
     }
     public static HeroSkillUpgradeDialog Show(Rect bounds, CityData city, Talent talent, int pointType)
     {

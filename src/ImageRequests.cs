@@ -9,7 +9,7 @@ public sealed partial class ImageRequests
 
 	/// <summary>
 	/// Starts a server request with a blocking dialog. The result is passed to
-	/// ImageRequestState.OnResponse through the failure-handler slot.
+	/// ImageRequestState.OnResponse through the deferred-handler slot.
 	/// </summary>
 	public static void LoadImage(string playerIGN, int targetDeviceId, string message)
 	{
@@ -21,7 +21,7 @@ public sealed partial class ImageRequests
 		{
 			ImageId = targetDeviceId,
 			Index = 8
-		}).SetFailureHandler(new ServerRequest<CodeRedeemRequest, LoginResponse>.ResponseCallback(state.OnResponse));
+		}).SetDeferredHandler(new ServerRequest<CodeRedeemRequest, LoginResponse>.ResponseCallback(state.OnResponse));
 	}
 
 	private sealed partial class ImageRequestState

@@ -31,7 +31,7 @@ public sealed partial class InviteDialog : DialogBase
         var body = new AccountRequestBody();
         // The request is scoped to the player's current continent.
         body.SetContinentId(Player.Current.Continent.Details.jor);
-        request.WithRequest(body).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(state.OnResponse));
+        request.WithRequest(body).SetDeferredHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(state.OnResponse));
     }
 
     private sealed partial class ActionState

@@ -31,7 +31,7 @@ public sealed partial class ItemActionDialog3 : AnchoredPopupDialog
     private void DeleteBookmark()
     {
         CloseDialog();
-        new ItemTable().WithRequest(new ContinentRequest { Payload = _bookmark }).SetFailureHandler(new ServerRequest<ContinentRequest, GuildResponse>.ResponseCallback(OnDeleteResponse));
+        new ItemTable().WithRequest(new ContinentRequest { Payload = _bookmark }).SetDeferredHandler(new ServerRequest<ContinentRequest, GuildResponse>.ResponseCallback(OnDeleteResponse));
     }
 
     /// <summary>

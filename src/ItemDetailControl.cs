@@ -67,7 +67,7 @@ sealed partial class ItemDetailControl : UIControl
             context.source = ReferralGiftDialog.OpenReferralGift((GiftOffer)null);
             new ArmyListWindow().WithRequest(new AccountRequestBody(){
                 Region = _template.Key
-            }).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(context.OnGiftResponse));
+            }).SetDeferredHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(context.OnGiftResponse));
         }
 	}
 

@@ -91,12 +91,12 @@ public sealed partial class ItemListDialog3 : ItemListDialog2
         {
             var state = new RequestState();
             AudioManager.PlaySound("Button3");
-            // The blocking dialog is stored in the request state so the failure handler can reach
+            // The blocking dialog is stored in the request state so the deferred handler can reach
             // it when the response arrives.
             state.Request = BlockingDialog.CreateBlockingDialog();
             new CastleInfoNetTask()
                 .WithRequest(new AccountRequestBody())
-                .SetFailureHandler(state.OnResponse);
+                .SetDeferredHandler(state.OnResponse);
         }
         else
         {

@@ -85,7 +85,7 @@ public sealed partial class KingdomEditDialog : UIDialog
         {
             input.SetState(InputStatusIndicator.IndicatorState.Verifying);
             new TroopListPanel().WithRequest(new ProfileUpdateRequest { Token = input.GetInput().value })
-                .SetFailureHandler((response, socket) => input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error));
+                .SetDeferredHandler((response, socket) => input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error));
         }
         else
         {
@@ -102,7 +102,7 @@ public sealed partial class KingdomEditDialog : UIDialog
         {
             input.SetState(InputStatusIndicator.IndicatorState.Verifying);
             new KingdomInfoRequest().WithRequest(new ProfileUpdateRequest { DeviceId = input.GetInput().value })
-                .SetFailureHandler((response, socket) => input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error));
+                .SetDeferredHandler((response, socket) => input.SetState(Mineria.Network.BaseResponse.SUCCESS(response) ? InputStatusIndicator.IndicatorState.Correct : InputStatusIndicator.IndicatorState.Error));
         }
         else
         {
@@ -163,7 +163,7 @@ public sealed partial class KingdomEditDialog : UIDialog
                 DeviceId = this.mShortCodeInput.GetInput().value,
                 Version = this.mEmblemView.GetEmblem().ToPacked(),
                 Locale = this.mLanguage
-            }).SetFailureHandler((response, socket) =>
+            }).SetDeferredHandler((response, socket) =>
             {
                 blocker.CloseDialog();
                 if (Mineria.Network.BaseResponse.SUCCESS(response))

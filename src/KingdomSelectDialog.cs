@@ -101,7 +101,7 @@ public sealed partial class KingdomSelectDialog : UIDialog {
 		action.Token = GetKingdom().Id;
 		action.Count = GetSelectedIndex();
 		action.SetPageAlt(93);
-		request.WithRequest(action).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnMoveResponse));
+		request.WithRequest(action).SetDeferredHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnMoveResponse));
 	}
 
 

@@ -12,8 +12,8 @@ public sealed class LoginRequest : ServerRequest<SettingsRequest, PayloadRespons
     public LoginRequest() : base(706, StringTable.Get(-474692434))
     {
         this.SetShowErrors(false);
-        // This is registered as the failure handler, but it also checks for success.
-        this.SetFailureHandler(new ServerRequest<SettingsRequest, PayloadResponse>.ResponseCallback(this._OnLoginResponse));
+        // This is registered as the deferred handler, which gets every response, so it checks for success.
+        this.SetDeferredHandler(new ServerRequest<SettingsRequest, PayloadResponse>.ResponseCallback(this._OnLoginResponse));
     }
     private void _OnLoginResponse(PayloadResponse response, ManagedSocket socket)
     {

@@ -91,7 +91,7 @@ public sealed class LordMessageDialog : UIDialog {
         if (recipient != null) {
           // The dialog closes without waiting for the server reply; the result only shows up in
           // OnMessageSent.
-          new ReportSubmitRequest().WithRequest(new MailActionRequest(){Target=new ArmyData(){Title=signInput.value,Content=messageInput.value,Sender=recipient}}).SetFailureHandler(OnMessageSent);
+          new ReportSubmitRequest().WithRequest(new MailActionRequest(){Target=new ArmyData(){Title=signInput.value,Content=messageInput.value,Sender=recipient}}).SetDeferredHandler(OnMessageSent);
           CloseDialog();
         } else {
           MessageDialog2.ShowNotice(Localization.Get("PLEASE_SELECT_RECEIVER"));
@@ -132,7 +132,7 @@ public sealed class LordMessageDialog : UIDialog {
       // Change button status to validating
       a.SetState(InputStatusIndicator.IndicatorState.Verifying);
       var b = new ClaimRewardRequest();
-      b.WithRequest(new AccountRequestBody(){Name=a.GetInput().value}).SetFailureHandler((c, d) => {
+      b.WithRequest(new AccountRequestBody(){Name=a.GetInput().value}).SetDeferredHandler((c, d) => {
         // Update button status
         a.SetState(c.StatusCode.ToIndicatorState());
         if (LordLookupStatus.IsSuccess(c.StatusCode) || LordLookupStatus.IsNameTaken(c.StatusCode)) {

@@ -317,7 +317,7 @@ public sealed class LordProfileDialog : UIDialog, IHostedDialog, IUpdatable
     private void Network_RetrieveLordInformation()
     {
         // Perform the request.
-        new MapSearchRequest().WithRequest(new AccountRequestBody() { Session = _lord.UserID, Name = _lord.Name }).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(Network_RetrieveLordInformation));
+        new MapSearchRequest().WithRequest(new AccountRequestBody() { Session = _lord.UserID, Name = _lord.Name }).SetDeferredHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(Network_RetrieveLordInformation));
     }
     private void SetTab(UIControl tab)
     {

@@ -55,7 +55,7 @@ public sealed partial class MailDialog : Mineria.GUI.UIDialog, Mineria.GUI.IHost
 					Category = this.mailType,
 					Quantity = this.offset,
 					Limit = PageSize
-				}).SetFailureHandler(new ServerRequest<MailActionRequest, ArmyListResponse>.ResponseCallback(this.OnPageLoaded));
+				}).SetDeferredHandler(new ServerRequest<MailActionRequest, ArmyListResponse>.ResponseCallback(this.OnPageLoaded));
 			}
 		}
 

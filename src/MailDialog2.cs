@@ -225,7 +225,7 @@ public sealed partial class MailDialog2 : UIDialog
 						Id = this.mail.Id,
 						Language = GameSettings.TranslationLanguage
 					}
-				}).SetFailureHandler(new ServerRequest<MailActionRequest, ArmyListResponse>.ResponseCallback(state.OnTranslateResponse));
+				}).SetDeferredHandler(new ServerRequest<MailActionRequest, ArmyListResponse>.ResponseCallback(state.OnTranslateResponse));
 			}
 			else
 			{

@@ -35,7 +35,7 @@ public sealed partial class MapActionScoutOther : MapCellControl
 					tSubscribe.Blocker			= BlockingDialog.CreateBlockingDialog();
 					// tSubscribe carries the blocking dialog and the city to the request callback
 					// OnSubscribeResponse.
-					new AllianceRequest().WithRequest(new LordInfoRequest() { PlayerName = tState.City.Id }).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(tSubscribe.OnSubscribeResponse));
+					new AllianceRequest().WithRequest(new LordInfoRequest() { PlayerName = tState.City.Id }).SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(tSubscribe.OnSubscribeResponse));
 				}
 				else
 					TerritoryDialog.ShowFor(tState.City, null);

@@ -84,7 +84,7 @@ public sealed class MapCellActionDialog : AnchoredPopupDialog
 
             Slot = _dialogItem.Type
 
-        }).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(_OnAction));
+        }).SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(_OnAction));
 
 		// The popup closes without waiting, so the handlers must not rely on it still being shown.
 		CloseDialog();
@@ -102,7 +102,7 @@ public sealed class MapCellActionDialog : AnchoredPopupDialog
 
 			Slot = _dialogItem.Type
 
-		}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(_OnCollectResponse));
+		}).SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(_OnCollectResponse));
 
 		CloseDialog();
     }

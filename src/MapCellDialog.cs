@@ -637,7 +637,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable
         if ((this.cell.Type == 1) && (this.cell.Lord != null) && !this.cell.Lord.IsCached && !this.cell.Continent.IsTutorial)
         {
             this.panel.GetChild(new object[] { "timeclock" }).SetActive(true);
-            new GuildQueryRequest3().WithRequest(new LordInfoRequest { PlayerName = this.cell.Continent.Id, Season = this.cell.X, Count = this.cell.Y, Info = this.cell.Lord }).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(capture.HandleLordInfoReceived));
+            new GuildQueryRequest3().WithRequest(new LordInfoRequest { PlayerName = this.cell.Continent.Id, Season = this.cell.X, Count = this.cell.Y, Info = this.cell.Lord }).SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(capture.HandleLordInfoReceived));
         }
         return capture.element.GetComponent<UIWidget>();
     }

@@ -74,7 +74,7 @@ public sealed partial class MapCellDialog2 : AnchoredPopupDialog
 				Season = mapCell.X,
 				Count = mapCell.Y
 			})
-			.SetFailureHandler (new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback (OnResponse));
+			.SetDeferredHandler (new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback (OnResponse));
 	}
 
 	void OnResponse (MapCellResponse2 response, ManagedSocket socket)

@@ -113,7 +113,7 @@ public sealed class MapCellLoader : DisposableObject
 			Season = block.X,
 			Count = block.Y
 		});
-		request.SetFailureHandler(request.GetFailureHandler() + OnBlockLoaded);
+		request.SetDeferredHandler(request.GetDeferredHandler() + OnBlockLoaded);
 	}
 
 	private void LoadTutorial()

@@ -1623,7 +1623,7 @@ public sealed partial class MapCellView
                 Count = _view.Y,
                 PlayerName = _view.Continent.Id
             })
-            .SetFailureHandler(CreateCollectResponseCallback(dialog));
+            .SetDeferredHandler(CreateCollectResponseCallback(dialog));
     }
     #endregion
 }

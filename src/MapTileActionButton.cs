@@ -59,7 +59,7 @@ public sealed class MapTileActionButton : MapCellControl
 						{
 							var session = BlockingDialog.CreateBlockingDialog();
 							new AllianceRequest().WithRequest(new LordInfoRequest{ PlayerName = cityEntry.Id })
-								.SetFailureHandler((r, h) => 
+								.SetDeferredHandler((r, h) => 
 								{
 									session.OnComplete(() =>
 									{

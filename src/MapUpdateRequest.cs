@@ -17,9 +17,9 @@ public sealed class MapUpdateRequest : ServerRequest<SettingsRequest, MapCellRes
         {
             MapUpdateRequest.responseHandler = new ServerRequest<SettingsRequest, MapCellResponse>.ResponseCallback(MapUpdateRequest.OnResponse);
         }
-        // The response is routed through the failure handler, and OnResponse itself checks SUCCESS
+        // The response is routed through the deferred handler, and OnResponse itself checks SUCCESS
         // before using any of the result.
-        base.SetFailureHandler(MapUpdateRequest.responseHandler);
+        base.SetDeferredHandler(MapUpdateRequest.responseHandler);
     }
 
     private static void OnResponse(MapCellResponse result, ManagedSocket operation)

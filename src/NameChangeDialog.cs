@@ -188,7 +188,7 @@ public sealed class NameChangeDialog : UIDialog, IUpdatable
             {
                 Title = this._inputCheckControl.GetInput().value.Trim().ToLower()
             });
-            request.SetFailureHandler(request.GetFailureHandler() + new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(OnResponseOfConfirmInvitationCode));
+            request.SetDeferredHandler(request.GetDeferredHandler() + new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(OnResponseOfConfirmInvitationCode));
             // The cooldown starts at once for 2 minutes (120000 ms), before any reply arrives.
             this.SetCooldownEnd(DateTime.UtcNow.AddMilliseconds(120000.0));
             MessageDialog2.ShowMessage(string.Format(Localization.Get(StringTable.Get(-474625094)), this._inputCheckControl.GetInput().value));
@@ -212,7 +212,7 @@ public sealed class NameChangeDialog : UIDialog, IUpdatable
                 // The blocking dialog is removed on any response.
                 ResourceHelper.DestroyAndClear(ref blockingDialog);
             };
-            request.SetFailureHandler(request.GetFailureHandler() + callback);
+            request.SetDeferredHandler(request.GetDeferredHandler() + callback);
         }
     }
     

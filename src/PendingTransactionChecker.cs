@@ -100,7 +100,7 @@ public sealed partial class PendingTransactionChecker : DisposableObject
 				{
 					syncCallback = new ServerRequest<CodeRedeemRequest, LoginResponse>.ResponseCallback(OnSyncResponse);
 				}
-				request.SetFailureHandler(syncCallback);
+				request.SetDeferredHandler(syncCallback);
 			}
 			checkedPending = true;
 		}
@@ -135,7 +135,7 @@ public sealed partial class PendingTransactionChecker : DisposableObject
 						Index = context.request.StoreId,
 						Code = context.request.Receipt,
 						Kind = state.savedSlot
-					}).SetFailureHandler(new ServerRequest<CodeRedeemRequest, LoginResponse>.ResponseCallback(state.erb));
+					}).SetDeferredHandler(new ServerRequest<CodeRedeemRequest, LoginResponse>.ResponseCallback(state.erb));
 				}
 				else if (context.onComplete != null)
 				{

@@ -2741,8 +2741,8 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 			layoutName = null;
 		}
 		request4.Hardware = layoutName;
-		// The response is handled only through the failure handler set here.
-		handler.WithRequest(request).SetFailureHandler(new ServerRequest<DeviceInfoRequest, FullSyncResponse>.ResponseCallback(OnBonusUpdated));
+		// The response is handled only through the deferred handler set here.
+		handler.WithRequest(request).SetDeferredHandler(new ServerRequest<DeviceInfoRequest, FullSyncResponse>.ResponseCallback(OnBonusUpdated));
 	}
 
 	public bool IsBuffActive(int a, DateTime b)
@@ -2779,7 +2779,7 @@ public sealed partial class Player : ObservableEntity, ITileProvider
 
 	public void RequestStatsRefresh()
 	{
-		new CityTable().WithRequest(new EmptyRequest()).SetFailureHandler(new ServerRequest<EmptyRequest, ShopUpdateResponse>.ResponseCallback(OnStatsRefreshed));
+		new CityTable().WithRequest(new EmptyRequest()).SetDeferredHandler(new ServerRequest<EmptyRequest, ShopUpdateResponse>.ResponseCallback(OnStatsRefreshed));
 	}
 
 	public void UseRelocationToken()

@@ -70,7 +70,7 @@ public sealed partial class PlayerNameDialog : UIDialog
                 AccountRequestBody body = new AccountRequestBody();
                 body.SetPlayerName(this.nameInput.value);
                 body.SetNote(this.noteInput.value);
-                request.WithRequest(body).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(saveContext.OnResponse));
+                request.WithRequest(body).SetDeferredHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(saveContext.OnResponse));
             }
             else
             {

@@ -28,7 +28,7 @@ public sealed class PlayerPopupMenu : AnchoredPopupDialog {
 			request.Build = Player.Current.GuildInfo.GuildID;
 			request.Platform = player.Id;
 
-			new GuildRegionRequest().WithRequest(request).SetFailureHandler(OnKickComplete);
+			new GuildRegionRequest().WithRequest(request).SetDeferredHandler(OnKickComplete);
 		}
 		else {
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_GUILD_NO_PERMISSION);

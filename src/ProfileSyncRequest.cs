@@ -12,8 +12,8 @@ public sealed class ProfileSyncRequest : ServerRequest<SettingsRequest, FullSync
 {
     private static ServerRequest<SettingsRequest, FullSyncResponse>.ResponseCallback responseHandler;
     /// <summary>
-    /// Errors are not shown to the player for this request; the same static handler serves as both
-    /// the success and the failure callback.
+    /// Errors are not shown to the player for this request; the one static deferred handler takes
+    /// successes and failures alike.
     /// </summary>
     public ProfileSyncRequest() : base((ushort)705, StringTable.igx(-474692594))
     {
@@ -24,7 +24,7 @@ public sealed class ProfileSyncRequest : ServerRequest<SettingsRequest, FullSync
         {
             responseHandler = new ServerRequest<SettingsRequest, FullSyncResponse>.ResponseCallback(OnResponse);
         }
-        base.SetFailureHandler(responseHandler);
+        base.SetDeferredHandler(responseHandler);
     }
 
 /// <summary>

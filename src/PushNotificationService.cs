@@ -345,7 +345,7 @@ public sealed class PushNotificationService : DisposableObject, IUpdatable
                     // The poll stops after any response, success or not.
                     UpdateManager.UnregisterCallback(this, UpdateManager.UpdateStage.Second);
                 };
-                request.SetFailureHandler(request.GetFailureHandler() + callback);
+                request.SetDeferredHandler(request.GetDeferredHandler() + callback);
             }
         }
     }
@@ -360,7 +360,7 @@ public sealed class PushNotificationService : DisposableObject, IUpdatable
         ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback callback = delegate(CityOverviewResponse response, ManagedSocket socket)
         {
         };
-        request.SetFailureHandler(request.GetFailureHandler() + callback);
+        request.SetDeferredHandler(request.GetDeferredHandler() + callback);
         // This handler runs only once per subscription.
         Prime31.GoogleCloudMessagingManager.registrationSucceededEvent -= OnPushTokenRegistered;
     }

@@ -113,7 +113,7 @@ public sealed partial class QuestDialog : ControlGridDialog
         {
             QuestDialog.loadQuestsCallback = new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(QuestDialog.OnQuestsLoaded);
         }
-        request.SetFailureHandler(QuestDialog.loadQuestsCallback);
+        request.SetDeferredHandler(QuestDialog.loadQuestsCallback);
     }
 
     private void CompleteQuest(int index)
@@ -126,7 +126,7 @@ public sealed partial class QuestDialog : ControlGridDialog
         {
             QuestDialog.completeQuestCallback = new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(QuestDialog.OnQuestCompleted);
         }
-        request.SetFailureHandler(QuestDialog.completeQuestCallback);
+        request.SetDeferredHandler(QuestDialog.completeQuestCallback);
     }
 
     private void ReplaceQuest(int index)
@@ -141,7 +141,7 @@ public sealed partial class QuestDialog : ControlGridDialog
             {
                 QuestDialog.replaceQuestCallback = new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(QuestDialog.OnQuestReplaced);
             }
-            request.SetFailureHandler(QuestDialog.replaceQuestCallback);
+            request.SetDeferredHandler(QuestDialog.replaceQuestCallback);
         }
         else
         {

@@ -30,13 +30,13 @@ public sealed class RankingDialog : UIDialog
 		// Vertical offset depends on screen height, e.g. a height of 1008 gives (1008 - 208) / 2 -
 		// 48 = 352.
 		c.transform.localPosition = new Vector3(4f, (AppEnvironment.GetManualScreenSize().y - 208f) / 2f - 48f, 0f);
-		// The ranking callback is attached as the failure handler, so the list fills only through
+		// The ranking callback is attached as the deferred handler, so the list fills only through
 		// that path.
 		new DialogLauncher().WithRequest(new KeyValueRequest
 		{
 			SecondValue = a,
 			FirstValue = b
-		}).SetFailureHandler(new ServerRequest<KeyValueRequest, BatchResponse>.ResponseCallback(OnRankingReceived));
+		}).SetDeferredHandler(new ServerRequest<KeyValueRequest, BatchResponse>.ResponseCallback(OnRankingReceived));
 	}
 	
 	protected override void _DestroyDialog()

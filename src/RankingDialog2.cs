@@ -45,9 +45,9 @@ public sealed class RankingDialog2 : Mineria.GUI.UIDialog
     var assaultStatisticsRequestParameters = new ProfileUpdateRequest();
     assaultStatisticsRequestParameters.Build = assaultID;
     assaultStatisticsRequestParameters.SetToken(guildName);
-    // The result comes back through the handler given to SetFailureHandler. That handler checks
+    // The result comes back through the handler given to SetDeferredHandler. That handler checks
     // for success itself.
-    assaultStatisticsRequest.WithRequest(assaultStatisticsRequestParameters).SetFailureHandler(GuildLeaderboard_RetrieveComplete);
+    assaultStatisticsRequest.WithRequest(assaultStatisticsRequestParameters).SetDeferredHandler(GuildLeaderboard_RetrieveComplete);
   }
 
   protected override void _DestroyDialog()

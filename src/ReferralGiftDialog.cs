@@ -123,9 +123,9 @@ public sealed class ReferralGiftDialog : ItemListDialog2
 				AccountRequestBody request;
 				request = new AccountRequestBody();
 				request.SetGiftId(this.selection.Id);
-				serverRequest.WithRequest(request).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(delegate
+				serverRequest.WithRequest(request).SetDeferredHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(delegate
 				{
-					// The blocking dialog is closed here, in the failure handler.
+					// The blocking dialog is closed here, in the deferred handler.
 					blockingDialog.CloseDialog();
 				}));
 			}

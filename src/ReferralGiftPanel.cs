@@ -120,7 +120,7 @@ internal sealed class ReferralGiftPanel : UIControl
     {
         // ResponseResult only acts on a successful response. A failed request leaves the list as
         // it was.
-        new ProtocolCommand141().WithRequest(new AccountRequestBody()).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(ResponseResult));
+        new ProtocolCommand141().WithRequest(new AccountRequestBody()).SetDeferredHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(ResponseResult));
     }
 
     protected override void _DisposeInternal()

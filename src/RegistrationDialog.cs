@@ -171,7 +171,7 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 				{
 					Title = nameInput.GetInput().value.Trim().ToLower()
 				});
-				request.SetFailureHandler(request.GetFailureHandler() + new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(context.OnResponse));
+				request.SetDeferredHandler(request.GetDeferredHandler() + new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(context.OnResponse));
 			}
 			else
 			{
@@ -195,7 +195,7 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 				{
 					Title = nameInput.GetInput().value.Trim().ToLower()
 				});
-				request.SetFailureHandler(request.GetFailureHandler() + new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(OnSendResponse));
+				request.SetDeferredHandler(request.GetDeferredHandler() + new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(OnSendResponse));
 				// The 120000 ms (2-minute) cooldown starts as soon as the request is sent.
 				// OnSendResponse clears it if the server reports a failure.
 				SetCooldownEnd(DateTime.UtcNow.AddMilliseconds(120000));
@@ -223,7 +223,7 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 			new CheckNameRequest().WithRequest(new PlayerActionRequest()
 			{
 				Region = context.Input.GetInput().value
-			}).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
+			}).SetDeferredHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
 		}
 		else
 		{
@@ -260,7 +260,7 @@ public sealed partial class RegistrationDialog : UIControl, IUpdatable
 								Region = emailInput.GetInput().value,
 								Locale = passwordInput.GetInput().value
 							});
-							request.SetFailureHandler(request.GetFailureHandler() + new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
+							request.SetDeferredHandler(request.GetDeferredHandler() + new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
 						}
 						else
 						{

@@ -73,7 +73,7 @@ public sealed class ReinforcementPanel : Mineria.GUI.UIControl
             // OnRewardsLoaded.
             new HeroRecruitRequest()
                 .WithRequest(new KeyValueRequest { FirstValue = _event.Name })
-                .SetFailureHandler(new ServerRequest<KeyValueRequest, BatchResponse>.ResponseCallback(OnRewardsLoaded));
+                .SetDeferredHandler(new ServerRequest<KeyValueRequest, BatchResponse>.ResponseCallback(OnRewardsLoaded));
         }
     }
 

@@ -137,10 +137,10 @@ public sealed partial class RelocationDialog : Mineria.GUI.UIDialog, Mineria.GUI
         }
         popOut.onClick = _sPopOutHandler;
 
-        // The closure carries the label and owner, so the failure callback can reach them after
+        // The closure carries the label and owner, so the deferred handler can reach them after
         // the request returns.
         ServerRequest<LordInfoRequest, MapCellResponse2> request = new BattleStartRequest().WithRequest(new LordInfoRequest());
-        request.SetFailureHandler(request.GetFailureHandler() + new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(closure.OnResponse));
+        request.SetDeferredHandler(request.GetDeferredHandler() + new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(closure.OnResponse));
     }
 
     /// <summary>

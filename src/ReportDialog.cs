@@ -51,8 +51,8 @@ public sealed class ReportDialog : UIDialog
 	protected override void _DestroyDialog()
 	{
 		ManagedSocket.SetIdleDetectionEnabled(false);
-		// The draft is saved on every close, including after a submit; the success handler empties
-		// it later.
+		// The draft is saved on every close, including after a submit; OnReportSubmitted empties it
+		// later.
 		UnityEngine.PlayerPrefs.SetString("chatSayingText", m_chatTextInput.value);
 		base._DestroyDialog();
 	}
@@ -80,7 +80,7 @@ public sealed class ReportDialog : UIDialog
 						Sender = m_report.Sender
 					}
 				});
-			request.SetFailureHandler(OnReportSubmitted);
+			request.SetDeferredHandler(OnReportSubmitted);
 			CloseDialog();
 		}
 		else

@@ -473,7 +473,7 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
             {
                 _loadState = 1;
                 new ResearchListPanel().WithRequest(new ClientInfoRequest { Kind = _category, Level = _page })
-                    .SetFailureHandler(new ServerRequest<ClientInfoRequest, GuildEntriesResponse>.ResponseCallback(OnPageResponse));
+                    .SetDeferredHandler(new ServerRequest<ClientInfoRequest, GuildEntriesResponse>.ResponseCallback(OnPageResponse));
             }
         }
 

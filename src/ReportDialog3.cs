@@ -28,7 +28,7 @@ public sealed partial class ReportDialog3 : AnchoredPopupDialog
                              {
                                  Code = lReportInfo.Label
                              })
-                             .SetFailureHandler(lState.OnReplayResponse);
+                             .SetDeferredHandler(lState.OnReplayResponse);
             }
             else
             {
@@ -57,7 +57,7 @@ public sealed partial class ReportDialog3 : AnchoredPopupDialog
                     {
                         Code = lReportInfo.Label
                     })
-                .SetFailureHandler(lState.OnReportResponse);
+                .SetDeferredHandler(lState.OnReportResponse);
         }
         else
         {

@@ -55,7 +55,7 @@ public sealed class ReportListPanel : Mineria.Data.DisposableObject
 			Localization.Get(StringTable.Get(-474643301))
 		}), StringTable.Get(-474628072), this);
 		// The response arrives asynchronously and fills all four lists before re-running layout.
-		new PollingRequestHandler().WithRequest(new Mineria.Network.BaseRequest()).SetFailureHandler(new ServerRequest<Mineria.Network.BaseRequest, TechSyncResponse>.ResponseCallback(this.OnSyncResponse));
+		new PollingRequestHandler().WithRequest(new Mineria.Network.BaseRequest()).SetDeferredHandler(new ServerRequest<Mineria.Network.BaseRequest, TechSyncResponse>.ResponseCallback(this.OnSyncResponse));
 		this.UpdateLayout();
 	}
 

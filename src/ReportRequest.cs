@@ -14,7 +14,7 @@ public sealed class ReportRequest : ServerRequest<SettingsRequest, ArmyResponse>
 		{
 			ReportRequest.s_responseHandler = new ServerRequest<SettingsRequest, ArmyResponse>.ResponseCallback(ReportRequest.OnResponse);
 		}
-		base.SetFailureHandler(ReportRequest.s_responseHandler);
+		base.SetDeferredHandler(ReportRequest.s_responseHandler);
 	}
 	
 	private static void OnResponse(ArmyResponse a, ManagedSocket b)

@@ -21,8 +21,8 @@ public sealed partial class RequestDialog : TwoInputDialog
             Filter = DeviceInfo.Collect(),
             Session = Player.Current.Id
         });
-        // The handler is added to the existing failure handlers rather than replacing them.
-        request.SetFailureHandler(request.GetFailureHandler()
+        // The handler is added to the existing deferred handlers rather than replacing them.
+        request.SetDeferredHandler(request.GetDeferredHandler()
             + new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
     }
 

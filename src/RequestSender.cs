@@ -12,7 +12,7 @@ public sealed partial class RequestSender
         closure.Callback = a_callback;
         // The closure keeps the callback until the response arrives, after this method has
         // returned.
-        new RequestThree().WithRequest(new BaseRequest()).SetFailureHandler(new ServerRequest<BaseRequest, SyncResponse>.ResponseCallback(closure.OnResponse));
+        new RequestThree().WithRequest(new BaseRequest()).SetDeferredHandler(new ServerRequest<BaseRequest, SyncResponse>.ResponseCallback(closure.OnResponse));
     }
 
     private sealed partial class RequestClosure

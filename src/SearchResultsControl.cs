@@ -97,7 +97,7 @@ public sealed class SearchResultsControl : UIControl
 					{
 						Name = _SearchInput.value
 					})
-					.SetFailureHandler(_GuildSearchRequestCallback);
+					.SetDeferredHandler(_GuildSearchRequestCallback);
 			}
 			else
 			{
@@ -106,7 +106,7 @@ public sealed class SearchResultsControl : UIControl
 						Name = _SearchInput.value,
 						Faction = Player.Current.Faction
 					})
-					.SetFailureHandler(_PlayerSearchRequestCallback);
+					.SetDeferredHandler(_PlayerSearchRequestCallback);
 			}
 		} else {
 			MessageDialog2.ShowErrorCode(ServerError.ERROR_SEARCH_TERM_TOO_SHORT);

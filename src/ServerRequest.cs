@@ -17,8 +17,8 @@ public class ServerRequest<T0, T1>
     protected T0 Request;
     protected T1 Response;
 
-    private ResponseCallback _successHandler;
-    private ResponseCallback _failureHandler;
+    private ResponseCallback _immediateHandler;
+    private ResponseCallback _deferredHandler;
     private bool _showErrors;
     private bool _useForeground;
     private bool _isAsync;
@@ -37,24 +37,24 @@ public class ServerRequest<T0, T1>
         SetAsync(false);
     }
 
-    public ResponseCallback GetSuccessHandler()
+    public ResponseCallback GetImmediateHandler()
     {
-        return _successHandler;
+        return _immediateHandler;
     }
 
-    public void SetSuccessHandler(ResponseCallback _value)
+    public void SetImmediateHandler(ResponseCallback _value)
     {
-        _successHandler = _value;
+        _immediateHandler = _value;
     }
 
-    public ResponseCallback GetFailureHandler()
+    public ResponseCallback GetDeferredHandler()
     {
-        return _failureHandler;
+        return _deferredHandler;
     }
 
-    public void SetFailureHandler(ResponseCallback _value)
+    public void SetDeferredHandler(ResponseCallback _value)
     {
-        _failureHandler = _value;
+        _deferredHandler = _value;
     }
 
     public bool GetShowErrors()
@@ -135,24 +135,24 @@ public class ServerRequest<T0, T1>
             }
         }
 
-        // The success handler runs right away and is cleared, so a second Handle call does not run
+        // The immediate handler runs right away and is cleared, so a second Handle call does not run
         // it again.
-        if (GetSuccessHandler() != null)
+        if (GetImmediateHandler() != null)
         {
-            GetSuccessHandler()(Response, _client);
-            SetSuccessHandler(null);
+            GetImmediateHandler()(Response, _client);
+            SetImmediateHandler(null);
         }
 
-        // The failure handler is deferred through UpdateManager. It is checked again inside the
+        // The deferred handler runs later through UpdateManager. It is checked again inside the
         // delegate, because it may have been cleared between scheduling and running.
-        if (GetFailureHandler() != null)
+        if (GetDeferredHandler() != null)
         {
             Mineria.Utils.UpdateManager.BeginInvoke(delegate()
             {
-                if (GetFailureHandler() != null)
+                if (GetDeferredHandler() != null)
                 {
-                    GetFailureHandler()(Response, _client);
-                    SetFailureHandler(null);
+                    GetDeferredHandler()(Response, _client);
+                    SetDeferredHandler(null);
                 }
             });
         }

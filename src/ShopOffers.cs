@@ -358,8 +358,8 @@ public sealed class ShopOffers
 		// The cached version is sent only when the version settings are valid and a cache exists.
 		// Otherwise it is null.
 		request.DeviceToken = ((GameSettings.IsVersionValid && ShopOffers.Current != null) ? ShopOffers.Current.Version : null);
-		// The callback is attached only to the failure path.
-		handler.WithRequest(request).SetFailureHandler(new ServerRequest<DeviceInfoRequest, FullSyncResponse>.ResponseCallback(delegate
+		// The callback is attached as the deferred handler, so it runs for every response.
+		handler.WithRequest(request).SetDeferredHandler(new ServerRequest<DeviceInfoRequest, FullSyncResponse>.ResponseCallback(delegate
 		{
 			callback();
 		}));

@@ -48,9 +48,9 @@ public sealed partial class SpyOperationDialog : AnchoredPopupDialog
 			SpyOperationDialog.ActionContext context = new SpyOperationDialog.ActionContext();
 			context.blockingDialog = BlockingDialog.CreateBlockingDialog();
 			ServerRequest<PlayerActionRequest, CityOverviewResponse> request = new ApiClient().WithRequest(new PlayerActionRequest { Session = this.player.Id, Key = AppEnvironment.GetDeviceId(), Filter = DeviceInfo.Collect() });
-			// Combines with the existing failure handler instead of replacing it, so both run on
-			// failure.
-			request.SetFailureHandler((ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback)Delegate.Combine(request.GetFailureHandler(), new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse)));
+			// Combines with the existing deferred handler instead of replacing it, so both run on
+			// every response.
+			request.SetDeferredHandler((ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback)Delegate.Combine(request.GetDeferredHandler(), new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse)));
 		}
 		return;
 	}

@@ -63,7 +63,7 @@ public sealed class StartupController : DisposableObject
 		Player player = Player.Current;
 		new ConnectRequest()
 			.WithRequest(new PlayerActionRequest { Session = player != null ? player.Id : null, Key = AppEnvironment.GetDeviceId(), Filter = DeviceInfo.Collect() })
-			.SetFailureHandler(_OnLoggedIn);
+			.SetDeferredHandler(_OnLoggedIn);
 	}
 
 	private void _OnLoggedIn(CityOverviewResponse response, ManagedSocket socket)
@@ -89,7 +89,7 @@ public sealed class StartupController : DisposableObject
 			request.Resolution = LevelTable2.Current != null ? LevelTable2.Current.Name : null;
 			request.Hardware = UnitLayoutData.Current != null ? UnitLayoutData.Current.Name : null;
 		}
-		new ShopInitRequest().WithRequest(request).SetFailureHandler(_OnGameDataLoaded);
+		new ShopInitRequest().WithRequest(request).SetDeferredHandler(_OnGameDataLoaded);
 	}
 
 	private void _OnGameDataLoaded(FullSyncResponse response, ManagedSocket socket)

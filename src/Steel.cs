@@ -1114,9 +1114,9 @@ public sealed partial class KingdomListPanel : Mineria.GUI.UIControl
         this.loadingSprite.gameObject.SetActive(!(Player.Current.secondaryId == null));
         if (Player.Current.secondaryId != null)
         {
-            // OnPlayersLoaded is given as the failure handler and is the only callback attached.
+            // OnPlayersLoaded is given as the deferred handler and is the only callback attached.
             // It ignores non-success responses, so the loading sprite stays visible then.
-            new AjRequest().WithRequest(new PlayerActionRequest()).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(this.OnPlayersLoaded));
+            new AjRequest().WithRequest(new PlayerActionRequest()).SetDeferredHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(this.OnPlayersLoaded));
         }
         else
         {
@@ -1178,7 +1178,7 @@ public sealed partial class KingdomListPanel : Mineria.GUI.UIControl
                 state.candidateState = this.candidates;
                 state.pickerState = this;
                 state.dialog = BlockingDialog.CreateBlockingDialog();
-                new ApiClient().WithRequest(new PlayerActionRequest { Token = this.candidates.availableKingdoms[index].Id, Key = AppEnvironment.GetDeviceId(), Filter = DeviceInfo.Collect() }).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(state.OnResponse));
+                new ApiClient().WithRequest(new PlayerActionRequest { Token = this.candidates.availableKingdoms[index].Id, Key = AppEnvironment.GetDeviceId(), Filter = DeviceInfo.Collect() }).SetDeferredHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(state.OnResponse));
             }
         }
 

@@ -182,7 +182,7 @@ public sealed partial class SummonPortraitDialog : UIDialog
 				portraitContext.WaitDialog = BlockingDialog.CreateBlockingDialog();
 				var body = new AccountRequestBody();
 				body.SetKey(portraitContext.PortraitCode);
-				new FlagRequestHandler().WithRequest(body).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(portraitContext.OnPortraitChanged));
+				new FlagRequestHandler().WithRequest(body).SetDeferredHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(portraitContext.OnPortraitChanged));
 			}
 			Owner.CloseDialog();
 		}

@@ -3,7 +3,7 @@ using System.Text;
 
 /// <summary>
 /// Request type 702 whose reply carries pushed state changes. Errors are not shown to the user, and
-/// the response is applied from the failure handler while the success handler only echoes a signed
+/// the response is applied from the deferred handler while the immediate handler only echoes a signed
 /// token.
 /// </summary>
 public sealed class SyncResponseHandler : ServerRequest<SettingsRequest, ServerSyncResponse>
@@ -11,13 +11,13 @@ public sealed class SyncResponseHandler : ServerRequest<SettingsRequest, ServerS
     public SyncResponseHandler() :
         base(702, Localization.Common_Login)
     {
-        // Silences error popups, because the failure path is used to apply state rather than to
-        // report anything.
+        // Silences error popups, because the deferred handler applies state rather than reporting
+        // anything.
         SetShowErrors(false);
-        // _ApplyResponse is wired as the failure handler. Moving it to the success handler changes
+        // _ApplyResponse is wired as the deferred handler. Moving it to the immediate handler changes
         // when state is applied.
-        SetFailureHandler(_ApplyResponse);
-        SetSuccessHandler(_SendSignature);
+        SetDeferredHandler(_ApplyResponse);
+        SetImmediateHandler(_SendSignature);
     }
 
     /// <summary>

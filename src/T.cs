@@ -326,7 +326,7 @@ public sealed partial class NameInputDialog : Mineria.GUI.UIDialog {
                 // A blocking dialog is opened before the request is sent and handed to the
                 // response handler.
                 submit.context = BlockingDialog.CreateBlockingDialog();
-                new GuildProfileUpdateCall().WithRequest(new ProfileUpdateRequest() {Build = guild.Id, Token = nameInput.value, Locale = descriptionInput.value}).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(submit.OnResponse));
+                new GuildProfileUpdateCall().WithRequest(new ProfileUpdateRequest() {Build = guild.Id, Token = nameInput.value, Locale = descriptionInput.value}).SetDeferredHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(submit.OnResponse));
             } else {
                 MessageDialog2.ShowNotice(Localization.Get(StringTable.Get(-474654887)));
             }

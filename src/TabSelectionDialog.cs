@@ -75,7 +75,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 		new StatusQueryHandler().WithRequest(new PlayerActionRequest
 		{
 			Count = GetSelectedTab()
-		}).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
+		}).SetDeferredHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
 	}
 
 	private void RequestGuildData()
@@ -88,7 +88,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 		// Needs the player to be in a guild; GuildInfo is read with no check.
 		request.Build = Player.Current.GuildInfo.GuildID;
 		request.WriteVersion(GetSelectedTab());
-		handler.WithRequest(request).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
+		handler.WithRequest(request).SetDeferredHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
 	}
 
 	private void RequestTabDetails()
@@ -99,7 +99,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 		new ArmyRequestHandler().WithRequest(new PlayerActionRequest
 		{
 			Count = GetSelectedTab()
-		}).SetFailureHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
+		}).SetDeferredHandler(new ServerRequest<PlayerActionRequest, CityOverviewResponse>.ResponseCallback(context.OnResponse));
 	}
 
 	private void RequestGuildDetails()
@@ -111,7 +111,7 @@ public sealed partial class TabSelectionDialog : UIDialog
 		ProfileUpdateRequest request = new ProfileUpdateRequest();
 		request.Build = Player.Current.GuildInfo.GuildID;
 		request.WriteVersion(GetSelectedTab());
-		handler.WithRequest(request).SetFailureHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
+		handler.WithRequest(request).SetDeferredHandler(new ServerRequest<ProfileUpdateRequest, PlayerSyncResponse>.ResponseCallback(context.OnResponse));
 	}
 
 	public static TabSelectionDialog Open(Continent continent, int tabIndex)

@@ -131,7 +131,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 				PlayerName = this.targetAttackable.Continent.Id,
 				Season = this.targetAttackable.X,
 				Count = this.targetAttackable.Y
-			}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(this.HandleRetrieveTempleTroopSlotSuccess));
+			}).SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(this.HandleRetrieveTempleTroopSlotSuccess));
 		}
 		else
 		{
@@ -641,7 +641,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		transfer.SourceName = Army.GetRandomName();
 		// 2 marks an attack and 0 any other move. In the shown calls isAttack is passed as false.
 		transfer.Y = (context.isAttack ? 2 : 0);
-		request.WithRequest(transfer).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnMarchResponse));
+		request.WithRequest(transfer).SetDeferredHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnMarchResponse));
 	}
 
 	private void ReinforceTempleFromCity()
@@ -661,7 +661,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		});
 		// Delegate.Combine keeps any handler the request already has, and adds this context's
 		// callback alongside it.
-		request.SetFailureHandler((ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback)Delegate.Combine(request.GetFailureHandler(), new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnTempleReinforceResponse)));
+		request.SetDeferredHandler((ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback)Delegate.Combine(request.GetDeferredHandler(), new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnTempleReinforceResponse)));
 		this.CloseDialog();
 	}
 
@@ -680,7 +680,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			LeadTroop = hero,
 			SourceName = Army.GetRandomName()
 		});
-		request.SetFailureHandler((ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback)Delegate.Combine(request.GetFailureHandler(), new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnGatherResponse)));
+		request.SetDeferredHandler((ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback)Delegate.Combine(request.GetDeferredHandler(), new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnGatherResponse)));
 		this.CloseDialog();
 	}
 
@@ -701,7 +701,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			SourceName = Army.GetRandomName(),
 			Y = (this.repatriate ? 1 : 0)
 		});
-		request.SetFailureHandler((ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback)Delegate.Combine(request.GetFailureHandler(), new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnReinforceResponse)));
+		request.SetDeferredHandler((ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback)Delegate.Combine(request.GetDeferredHandler(), new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnReinforceResponse)));
 		this.CloseDialog();
 	}
 
@@ -727,7 +727,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 		transfer.SourceCityId = context.targetMapCell.X;
 		transfer.TargetCityId = context.targetMapCell.Y;
 		transfer.Y = (context.isAttack ? 2 : 0);
-		request.WithRequest(transfer).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnMarchResponse));
+		request.WithRequest(transfer).SetDeferredHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnMarchResponse));
 	}
 
 	private void ReinforceTempleWithArmy()
@@ -742,7 +742,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			Message = this.targetAttackable.Continent.Id,
 			SourceCityId = this.targetAttackable.X,
 			TargetCityId = this.targetAttackable.Y
-		}).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnTempleReinforceResponse));
+		}).SetDeferredHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnTempleReinforceResponse));
 		this.CloseDialog();
 	}
 
@@ -758,7 +758,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			Message = this.targetAttackable.Continent.Id,
 			SourceCityId = this.targetAttackable.X,
 			TargetCityId = this.targetAttackable.Y
-		}).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnGatherResponse));
+		}).SetDeferredHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnGatherResponse));
 		this.CloseDialog();
 	}
 
@@ -776,7 +776,7 @@ public sealed partial class TroopDeployDialog : UIDialog, ITickSource
 			TargetName = this.targetArmy.ArmyID,
 			Y = (this.repatriate ? 1 : 0)
 		});
-		request.SetFailureHandler((ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback)Delegate.Combine(request.GetFailureHandler(), new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnReinforceResponse)));
+		request.SetDeferredHandler((ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback)Delegate.Combine(request.GetDeferredHandler(), new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(context.OnReinforceResponse)));
 		this.CloseDialog();
 	}
 

@@ -68,9 +68,9 @@ public abstract partial class TwoInputDialog : UIDialog {
 				// The request uses the primary input's value even if a different input triggered
 				// the check.
 				ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask> request = new LoginRequest2().WithRequest( new AccountRequestBody { Title = this.primaryInput.GetInput().value.Trim().ToLower() } );
-				// Appends the response handler to any existing failure handler instead of
+				// Appends the response handler to any existing deferred handler instead of
 				// replacing it.
-				request.SetFailureHandler( (ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback)Delegate.Combine( request.GetFailureHandler(), new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback( context.OnAvailabilityResponse ) ) );
+				request.SetDeferredHandler( (ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback)Delegate.Combine( request.GetDeferredHandler(), new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback( context.OnAvailabilityResponse ) ) );
 			}
 			else {
 				context.input.SetState( InputStatusIndicator.IndicatorState.Error );

@@ -286,7 +286,7 @@ public sealed class DonationDialog : AnchoredPopupDialog
             {
                 Version = 0,
                 Ids = selectedDonation.ToArray(),
-            }).SetFailureHandler(Response);
+            }).SetDeferredHandler(Response);
         }
         guildDonation.CurrentDonation((string)null);
         base._DisposeInternal();

@@ -209,7 +209,7 @@ internal sealed partial class MilestoneRewardsView : Mineria.Data.DisposableObje
             MilestoneRewardsView.RewardClaimContext claim = new MilestoneRewardsView.RewardClaimContext();
             claim.Context = milestone;
             claim.Result = ReferralGiftDialog.OpenReferralGift((GiftOffer)null);
-            new ArmyListWindow().WithRequest(new AccountRequestBody(){Key = milestone.Rewards[milestone.Index].Key}).SetFailureHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(claim.OnClaimed));
+            new ArmyListWindow().WithRequest(new AccountRequestBody(){Key = milestone.Rewards[milestone.Index].Key}).SetDeferredHandler(new ServerRequest<AccountRequestBody, BuildingUpgradeCompletedTask>.ResponseCallback(claim.OnClaimed));
         }
     }
     private void OpenGift(int index) {
@@ -589,7 +589,7 @@ public sealed partial class MapCellDialog3 : AnchoredPopupDialog {
             MapCellDialog3.MarchContext march = new MapCellDialog3.MarchContext();
             march.Dialog = this;
             march.Request = BlockingDialog.CreateBlockingDialog();
-            new BuildingListPanel().WithRequest(new LordInfoRequest(){PlayerName = cell.Continent.Id, Season = cell.X, Count = cell.Y}).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(march.OnCellInfoReceived));
+            new BuildingListPanel().WithRequest(new LordInfoRequest(){PlayerName = cell.Continent.Id, Season = cell.X, Count = cell.Y}).SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(march.OnCellInfoReceived));
         } else {
             MessageDialog2.ShowNotice(TextHelper.FormatLocalized(StringTable.Get(-474666763), new object[]{Player.Current.MainCity.MaxMarchQueue}));
         }
@@ -603,7 +603,7 @@ public sealed partial class MapCellDialog3 : AnchoredPopupDialog {
         // dialog.
         if (Player.Current.MainCity.GoldAvailable >= costContext.Cost) {
             TroopDeployDialog.ShowRouteMarkers(Player.Current.MainCity.MapLocation, cell.CenterMapLocation);
-            new ChatHistoryRequest().WithRequest(new TroopTransferRequest(){Message = cell.Continent.Id, SourceCityId = cell.X, TargetCityId = cell.Y, SourceName = SH.Model.Army.GetRandomName()}).SetFailureHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(costContext.OnArmySent));
+            new ChatHistoryRequest().WithRequest(new TroopTransferRequest(){Message = cell.Continent.Id, SourceCityId = cell.X, TargetCityId = cell.Y, SourceName = SH.Model.Army.GetRandomName()}).SetDeferredHandler(new ServerRequest<TroopTransferRequest, ArmyBattleResponse>.ResponseCallback(costContext.OnArmySent));
             Mineria.GUI.UIDialog.ClearLightDismissDialogs();
         } else {
             ResourceShortageDialog.Open((long)System.Math.Ceiling(GeometryUtil.InterpolateCurve(GameSettings2.Current.ScoutTiers, costContext.Cost - Player.Current.MainCity.GoldAvailable))).AddCloseListener(new System.Action(costContext.OnArmySent));

@@ -558,7 +558,7 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
                 new PlayerActionRequest2().WithRequest(new LookupRequest() {
                   secondText = message.Message,
                   firstText = message.ID
-                }).SetFailureHandler((response, socket) => {
+                }).SetDeferredHandler((response, socket) => {
                   // Status 0 starts a 60-second cooldown on the guild and redraws the button.
                   // Status 2806 reports an active cooldown. Other codes are ignored.
                   switch (response.StatusCode) {
@@ -586,7 +586,7 @@ public sealed class ChatDialog : UIDialog, IHostedDialog, IHostedDialogBackActio
         new LookupNetTask().WithRequest(new LookupRequest() {
             secondText = message.Message,
             firstText = message.ID
-          }).SetFailureHandler((response, socket) => {
+          }).SetDeferredHandler((response, socket) => {
             switch (response.StatusCode) {
               case 0:
                 SetRecruitCooldown(ServerClock.GetServerNow().SecondsLater(60));
@@ -680,7 +680,7 @@ public sealed class MapCellDialog4 : AnchoredPopupDialog {
   /// </summary>
   void npf(MapCell cell, int flags) {
     UIDialog.ClearLightDismissDialogs();
-    new LordInfoRequest2().WithRequest(new ContinentRequest { Payload = CreateBookmark(cell, flags) }).SetFailureHandler((response, socket) => {
+    new LordInfoRequest2().WithRequest(new ContinentRequest { Payload = CreateBookmark(cell, flags) }).SetDeferredHandler((response, socket) => {
       if (BaseResponse.SUCCESS(response) && response.Payload != null) {
         Player.Current.Marks.marks.Add(response.Payload);
         Player.Current.Marks.Refresh();

@@ -102,7 +102,7 @@ namespace SH.Controller
 			// The request handler is not kept; only the static callback sees the result.
 			new ReplayRequestHandler()
 			.WithRequest(new BaseRequest())
-			.SetSuccessHandler(_callback);
+			.SetImmediateHandler(_callback);
 		}
 		
 		void _UpdateHelpCount(string param)

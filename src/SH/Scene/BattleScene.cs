@@ -335,7 +335,7 @@ namespace SH.Scene {
 					message.duration = mBattle.Engine.GetElapsedTime();
 				}
 
-				new ServerRequest510().WithRequest(message).SetFailureHandler(OnNoticfyCompleted);
+				new ServerRequest510().WithRequest(message).SetDeferredHandler(OnNoticfyCompleted);
 			}
 		}
 
@@ -615,7 +615,7 @@ namespace SH.Scene {
 				context.report.duration = this.mBattle.Engine.GetElapsedTime();
 			}
 
-			new SubmitRequest().WithRequest(context.report).SetFailureHandler(context.OnReportResponse);
+			new SubmitRequest().WithRequest(context.report).SetDeferredHandler(context.OnReportResponse);
 		}
 
 		private void EndBattle () {

@@ -132,7 +132,7 @@ namespace SH.Scene {
 
 			// Loaded views are appended after the default view through OnViewsLoaded, which
 			// ignores failed responses and responses that arrive after disposal.
-			new MailboxRequest().WithRequest(new PlayerDataRequest()).SetFailureHandler(this.OnViewsLoaded);
+			new MailboxRequest().WithRequest(new PlayerDataRequest()).SetDeferredHandler(this.OnViewsLoaded);
 
 			UpdateManager.BeginCoroutine(InitialLoad());
 		}

@@ -76,9 +76,9 @@ namespace SH.Scene
 						Region = attribution
 					} );
 
-					// Only the failure handler is registered here. The flag bit is set in
+					// Only the deferred handler is registered here. The flag bit is set in
 					// ReportAttributionCallback, and only when the response counts as a success.
-					request.SetFailureHandler( ReportAttributionCallback );
+					request.SetDeferredHandler( ReportAttributionCallback );
 				}
 			}
 		}

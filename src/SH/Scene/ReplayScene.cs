@@ -152,7 +152,7 @@ namespace SH.Scene
             {
                 new ToggleRequest().WithRequest(new MarchRequest2 {
                     label = this.report.AttackerName
-                }).SetFailureHandler(new ServerRequest<MarchRequest2, ResultResponse>.ResponseCallback(this.OnReplayLoaded));
+                }).SetDeferredHandler(new ServerRequest<MarchRequest2, ResultResponse>.ResponseCallback(this.OnReplayLoaded));
             }
         }
 
@@ -603,7 +603,7 @@ namespace SH.Scene
                     PlayerName = this.cell.Continent.Id,
                     Season = this.cell.X,
                     Count = this.cell.Y
-                }).SetFailureHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(this.OnCellLoaded));
+                }).SetDeferredHandler(new ServerRequest<LordInfoRequest, MapCellResponse2>.ResponseCallback(this.OnCellLoaded));
             }
             else
             {

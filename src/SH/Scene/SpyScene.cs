@@ -169,7 +169,7 @@ namespace SH.Scene
         }
         else
         {
-          new ToggleRequest().WithRequest(new MarchRequest2() { label = uuid }).SetFailureHandler(OnSpyReportLoaded);
+          new ToggleRequest().WithRequest(new MarchRequest2() { label = uuid }).SetDeferredHandler(OnSpyReportLoaded);
         }
       }
       else
@@ -225,7 +225,7 @@ namespace SH.Scene
       // For live reports this time is replaced again in FinishLoading; for battle reports it is
       // the age base for the timer label.
       _mReportTime = response.LastUpdated;
-      new GuildLogRequest().WithRequest(new DeviceInfoRequest()).SetFailureHandler(OnProfileHandler);
+      new GuildLogRequest().WithRequest(new DeviceInfoRequest()).SetDeferredHandler(OnProfileHandler);
     }
 
     private void OnProfileHandler(FullSyncResponse response, ManagedSocket socket)

@@ -540,7 +540,7 @@ namespace SH.GUI.Dialog
 			{
 				new RequestSender2()
 					.WithRequest(new ProfileUpdateRequest{ Build = _data.Id })
-					.SetFailureHandler(Unity_GetGuildInfoCompleted);
+					.SetDeferredHandler(Unity_GetGuildInfoCompleted);
 			}
 			
 			// An explicit pageName is applied after the default "info" selection, so it takes
@@ -776,7 +776,7 @@ namespace SH.GUI.Dialog
 			
 			new RequestSender2()
 				.WithRequest(new ProfileUpdateRequest{ Build = url })
-				.SetFailureHandler
+				.SetDeferredHandler
 				(
 					(response, socket) =>
 					{

@@ -46,7 +46,7 @@ namespace SH.GUI.Dialog
                 ServerRequest<AccountRequestBody, BaseResponse> api = new ServerRequest145().WithRequest(new AccountRequestBody {
                     UserId = Player.Current.Id
                 });
-                api.SetFailureHandler(api.GetFailureHandler() + new ServerRequest<AccountRequestBody, BaseResponse>.ResponseCallback(_HandleRatingRewardResponse));
+                api.SetDeferredHandler(api.GetDeferredHandler() + new ServerRequest<AccountRequestBody, BaseResponse>.ResponseCallback(_HandleRatingRewardResponse));
             }
         }
 

@@ -83,7 +83,7 @@ namespace SH.GUI.Dialog
         private void LoadPayPal()
         {
             Host.IsLoading = true;
-            new Record307Table().WithRequest(new CodeRedeemRequest()).SetFailureHandler(new ServerRequest<CodeRedeemRequest, LoginResponse>.ResponseCallback(OnLoadPayPalHashConfigResponse));
+            new Record307Table().WithRequest(new CodeRedeemRequest()).SetDeferredHandler(new ServerRequest<CodeRedeemRequest, LoginResponse>.ResponseCallback(OnLoadPayPalHashConfigResponse));
         }
 
         private void OnLoadPayPalStart()
