@@ -4,9 +4,6 @@ using Mineria.Data;
 using SH.GUI.Control;
 using UnityEngine;
 
-using bh = CampManager;
-using hl = MessageDialog2;
-
 /// <summary>
 /// Four counters shown through ResourceAnimation children; a negative value means unknown and shows
 /// a placeholder.
@@ -350,11 +347,11 @@ public sealed class LordMembersDialog : Mineria.GUI.UIDialog {
             ConfirmDialog2.CreateAlternateDialog(Localization.Get("common_CancelConfirm"), Localization.Format("dialog_13252", c.Name, currentLord.NameWithShortCode)).AddConfirmHandler((action, window) => {
                 BlockingDialog.CreateQuestion().SetTexts(Localization.Get("dialog_13254"), Localization.Get("dialog_13255")).SetHandler((btn, sr) => {
                     if (sr.success()) {
-                        bh.INSTANCE.RemoveCamp(c.key, currentLord.Continent);
+                        CampManager.INSTANCE.RemoveCamp(c.key, currentLord.Continent);
                         window.CloseDialog();
                     }
                     else {
-                        hl.ShowErrorIfAny(sr.error(), 0L, true);
+                        MessageDialog2.ShowErrorIfAny(sr.error(), 0L, true);
                     }
                 }).Show();
             });

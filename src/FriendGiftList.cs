@@ -3,9 +3,6 @@ using Mineria.Data;
 using Mineria.GUI;
 using UnityEngine;
 
-using da = ListItemFactory13;
-using bbn = ListItemView;
-
 /// <summary>
 /// Friend gift list kept in sync with the player's gift data.
 /// </summary>
@@ -28,7 +25,7 @@ public sealed class FriendGiftList : UIControl {
       listView.ScrollView = b;
       listView.Panel = b.GetComponent<UIPanel>();
       listView.Data = gifts;
-      listView.Factory = new da(new ValueCallback<bbn>(OnGiftSelected));
+      listView.Factory = new ListItemFactory13(new ValueCallback<ListItemView>(OnGiftSelected));
       // The view gets the screen size minus 580 by 128 units for the surrounding frame.
       listView.ViewSize = AppEnvironment.GetManualScreenSize() - new Vector2(580.0f, 128.0f); // Height - Top / Bottom / Padding
       // Hook
@@ -51,7 +48,7 @@ public sealed class FriendGiftList : UIControl {
     }
   }
 
-  private void OnGiftSelected(bbn a) {
+  private void OnGiftSelected(ListItemView a) {
     // Selecting the null placeholder does nothing.
     var b = a.Data as GiftOffer;
     if (b != null) {

@@ -1,7 +1,3 @@
-using akv = OffsetScrollDialog;
-using alm = MemberListControl2;
-using up = MemberListControl;
-
 /// <summary>
 /// Event leaderboard with a tab bar; the tab content is rebuilt on each tab change and the header
 /// countdown refreshes every update.
@@ -73,14 +69,14 @@ public sealed class LeaderboardPanel : Mineria.GUI.UIControl, IUpdatable {
 					this.content=new KingdomPairItem(this.tableCells.gameObject, this.tabBar, this.scrollView, this.timedEvent, this.selectedId);
 				}
  else {
-					this.content=new akv(this.tableCells.gameObject, this.tabBar, this.scrollView, this.timedEvent, this.selectedId);
+					this.content=new OffsetScrollDialog(this.tableCells.gameObject, this.tabBar, this.scrollView, this.timedEvent, this.selectedId);
 				}
 				break;
 			case 1:
-				this.content=new alm(this.tableCells.gameObject, this.scrollView, this.timedEvent);
+				this.content=new MemberListControl2(this.tableCells.gameObject, this.scrollView, this.timedEvent);
 				break;
 			case 2:
-				this.content=new up(this.tableCells.gameObject, this.scrollView, this.timedEvent);
+				this.content=new MemberListControl(this.tableCells.gameObject, this.scrollView, this.timedEvent);
 				break;
 			case 3:
 				this.content=new ReinforcementPanel(this.tableCells.gameObject, this.scrollView, this.timedEvent);
@@ -96,11 +92,11 @@ public sealed class LeaderboardPanel : Mineria.GUI.UIControl, IUpdatable {
 					this.content=new KingdomPairItem(this.tableCells.gameObject, this.tabBar, this.scrollView, this.timedEvent, this.selectedId);
 				}
  else {
-					this.content=new akv(this.tableCells.gameObject, this.tabBar, this.scrollView, this.timedEvent, this.selectedId);
+					this.content=new OffsetScrollDialog(this.tableCells.gameObject, this.tabBar, this.scrollView, this.timedEvent, this.selectedId);
 				}
 				break;
 			case 1:
-				this.content=new up(this.tableCells.gameObject, this.scrollView, this.timedEvent);
+				this.content=new MemberListControl(this.tableCells.gameObject, this.scrollView, this.timedEvent);
 				break;
 			case 2:
 				this.content=new ReinforcementPanel(this.tableCells.gameObject, this.scrollView, this.timedEvent);
