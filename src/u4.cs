@@ -669,7 +669,7 @@ public sealed class MapCellDialog4 : AnchoredPopupDialog {
   /// <summary>
   /// Opens the guild mark input for the cell's continent (the button is grayed without a guild).
   /// </summary>
-  void npx(MapCell cell) {
+  void OpenGuildMarkDialog(MapCell cell) {
     UIDialog.ClearLightDismissDialogs();
     GuildMarkDialog.Create(cell.Continent);
   }
@@ -678,7 +678,7 @@ public sealed class MapCellDialog4 : AnchoredPopupDialog {
   /// Saves the cell as a mark with request 1002, the add of the mark requests (1000 update, 1001
   /// delete); the mark the server returns joins the player's marks.
   /// </summary>
-  void npf(MapCell cell, int flags) {
+  void AddBookmark(MapCell cell, int flags) {
     UIDialog.ClearLightDismissDialogs();
     new LordInfoRequest2().WithRequest(new ContinentRequest { Payload = CreateBookmark(cell, flags) }).SetDeferredHandler((response, socket) => {
       if (BaseResponse.SUCCESS(response) && response.Payload != null) {
@@ -698,11 +698,11 @@ public sealed class MapCellDialog4 : AnchoredPopupDialog {
         OnPressed = () => OpenArmyDetails(cell, index)
       }, new ButtonSpec() {
         ObjectPath = "AttackButton",
-        OnPressed = () => npx(cell),
+        OnPressed = () => OpenGuildMarkDialog(cell),
         OnFound = attackButtonFoundHandler ?? (attackButtonFoundHandler = new ValueCallback<GameObject>(GrayOutWithoutGuild))
       }, new ButtonSpec() {
         ObjectPath = "MarchButton",
-        OnPressed = () => npf(cell, index)
+        OnPressed = () => AddBookmark(cell, index)
       }
     };
     LayoutPopup(anchor, CreateButtons(DialogObject, buttons.ToArray()), 16, 12, 20, 6, ArrowSide.BottomLeft);
