@@ -18,7 +18,8 @@ public partial class AnchoredPopupDialog : UIDialog
     }
 
     /// <summary>
-    /// Side of the anchor to try first; LayoutPopup places only Left, Up, Right and Down.
+    /// Edge of the panel that carries the arrow, so the panel is tried first on the opposite side
+    /// of the anchor; LayoutPopup places only Left, Up, Right and Down.
     /// </summary>
     public enum ArrowSide
     {
@@ -148,7 +149,7 @@ public partial class AnchoredPopupDialog : UIDialog
         // panel where it is.
         switch (direction)
         {
-            case ArrowSide.Left:
+            case ArrowSide.Down:
                 if (PositionUp(anchor, addition, objectWidget, arrow))
                 {
                     break;
@@ -205,7 +206,7 @@ public partial class AnchoredPopupDialog : UIDialog
                 }
                 DefaultPosition(anchor, addition, objectWidget, arrow);
                 break;
-            case ArrowSide.Down:
+            case ArrowSide.Left:
                 if (PositionRight(anchor, addition, objectWidget, arrow))
                 {
                     break;
