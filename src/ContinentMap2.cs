@@ -273,11 +273,11 @@ public sealed class ContinentMap2
 			// Compares areas only; a reshaped border with equal area raises no notice.
 			if (oldBorder.Width * oldBorder.Height < newBorder.Width * newBorder.Height)
 			{
-				MessageDialog2.ShowWithTertiaryPanel(Localization.Get("TribeRealm_ReleaseLand"));
+				MessageDialog2.ShowWithTertiaryPanel(Localization.Get("TribeRealm_GainLand"));
 			}
 			else if (oldBorder.Width * oldBorder.Height > newBorder.Width * newBorder.Height)
 			{
-				MessageDialog2.ShowWithTertiaryPanel(Localization.Get("TribeRealm_GainLand"));
+				MessageDialog2.ShowWithTertiaryPanel(Localization.Get("TribeRealm_ReleaseLand"));
 			}
 		}
 	}
