@@ -197,8 +197,7 @@ public sealed class CityObjectsController : Mineria.Data.DisposableObject
 		
 		if( _effects != null )
 		{
-			// Unregisters from the Game stage although registration used Effects.
-			Mineria.Utils.UpdateManager.UnregisterCallback( _effects, Mineria.Utils.UpdateManager.UpdateStage.Second );
+			Mineria.Utils.UpdateManager.UnregisterCallback( _effects, Mineria.Utils.UpdateManager.UpdateStage.Decisecond );
 			
 			_effects.UnregisterChangeHandler( _OnCitizensChanged );
 			_effects = null;

@@ -283,4 +283,31 @@ public class CityTests
 		Assert.Equal(0, table.GetEntryCount(0));
 		Assert.Equal(0, table.SumEntryValues(0, 1));
 	}
+
+	// The city's citizens stop their tenth-of-a-second updates when the city view is disposed.
+	[Fact]
+	public void CityViewStopsItsCitizensUpdatesWhenDisposed()
+	{
+		var city = new CityBase();
+		var citizens = new CombatEffectsManager(city);
+		var root = new GameObject("city");
+		typeof(GameSettings2).GetField("current", Any).SetValue(null, RuntimeHelpers.GetUninitializedObject(typeof(GameSettings2)));
+		typeof(Player).GetField("current", Any).SetValue(null, RuntimeHelpers.GetUninitializedObject(typeof(Player)));
+		try
+		{
+			var view = new CityObjectsController(city, citizens, root, null, null);
+			object manager = typeof(Mineria.Utils.UpdateManager).GetField("s_instance", Any).GetValue(null);
+			var due = (System.Collections.IList)typeof(Mineria.Utils.UpdateManager).GetField("_rgDecisecond", Any).GetValue(manager);
+			Assert.True(due.Contains(citizens));
+			view.Dispose();
+			Assert.False(due.Contains(citizens));
+		}
+		finally
+		{
+			citizens.Dispose();
+			UnityEngine.Object.DestroyImmediate(root);
+			typeof(GameSettings2).GetField("current", Any).SetValue(null, null);
+			typeof(Player).GetField("current", Any).SetValue(null, null);
+		}
+	}
 }
