@@ -402,8 +402,7 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     /// <param name="startTime">The time from which the timing values are reported.</param>
     private void StartCombatThread(TimedEntry[] combatTasks, int ticks, string intervalId, bool serverStyle, long startTime)
     {
-        // The previous run is only flagged to stop and is not joined, so an old thread can still
-        // be running its last tick while the new state is set.
+        // The previous run is stopped and waited for before the new state is set.
         Stop();
 
         combatTime = 0;
@@ -441,8 +440,11 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     public void Stop()
     {
         isStarted = false;
-        // The thread reference is dropped without a join; the loop ends on its own after finishing
-        // its current tick, when it sees isStarted false.
+        // The loop ends after finishing its current tick, when it sees isStarted false.
+        if (combatThread != null)
+        {
+            combatThread.Join();
+        }
         combatThread = null;
     }
 

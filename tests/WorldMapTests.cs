@@ -378,6 +378,26 @@ public class WorldMapTests
 		Assert.All(values[0], v => Assert.True(v >= 0));
 	}
 
+	// A new start ends the run before it, whose end is reported once, before the start returns.
+	[Fact]
+	public void BattleStartedAgainEndsTheRunningBattleFirst()
+	{
+		IUnitCollection engine = GameEventQueue.Create(100, new NoUnits(), new NoUnits());
+		int ended = 0;
+		engine.SetEndHandler(() => Interlocked.Increment(ref ended));
+		try
+		{
+			engine.Start(new TimedEntry[0], 1, "a");
+			engine.Start(new TimedEntry[0], 2, "b");
+			Assert.Equal(1, Volatile.Read(ref ended));
+		}
+		finally
+		{
+			engine.Stop();
+		}
+		Assert.Equal(2, ended);
+	}
+
 	[Fact]
 	public void J20_ReportsAreFiledByCategoryAndReadingLowersTheUnreadCount()
 	{
