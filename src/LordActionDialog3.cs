@@ -29,9 +29,9 @@ public sealed class LordActionDialog3 : AnchoredPopupDialog
 		_fullScreenEffect = UIDialog.FullScreenEffect.Disabled;
 		_lordInfo = aLordInfo;
 		
-		SetMessage(Localization.Get("REGION_REMOVE_BOOKMARK"));
+		SetMessage(Localization.Get(StringTable.Get(-474659114)));
 		var cancelButton = new AnchoredPopupDialog.ButtonSpec();
-		cancelButton.ObjectPath = "Cancel";
+		cancelButton.ObjectPath = StringTable.Get(-474658834);
 		cancelButton.OnPressed = OnSendMessage;
 		
 		var okButton = new AnchoredPopupDialog.ButtonSpec();
@@ -47,6 +47,6 @@ public sealed class LordActionDialog3 : AnchoredPopupDialog
 	
 	public static LordActionDialog3 ShowLordActions(UnityEngine.Rect aBounds, SH.Model.LordInfo aLordInfo)
 	{
-		return UIDialog.CreateDialog<LordActionDialog3> (GameViewHelper.GetRootObject(), "ConfirmDeleteBookmark", aBounds, aLordInfo);
+		return UIDialog.CreateDialog<LordActionDialog3> (GameViewHelper.GetRootObject(), StringTable.Get(-474624522), aBounds, aLordInfo);
 	}
 }

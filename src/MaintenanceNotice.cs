@@ -49,9 +49,8 @@ public sealed class MaintenanceNotice : DisposableObject, IUpdatable
 			if (manager != null)
 			{
 				mDialog.SetActive(true);
-				// The label can go negative if the end time passes before the near-maintenance
-				// flag is cleared.
-				mDialog.GetChild<UILabel>("Countdown").text = TextHelper.FormatDuration(manager.igm - ServerClock.GetServerNow());
+				// Counts down to the start of maintenance, as MaintenanceDialog does.
+				mDialog.GetChild<UILabel>("Countdown").text = TextHelper.FormatDuration(manager.igl - ServerClock.GetServerNow());
 			}
 			else
 			{

@@ -484,10 +484,10 @@ public sealed class MapController:DisposableObject,
 		ContinentManager.Instance.IsEnabled = mIsActive;
 		if (pActive)
 		{
-			// Setting ViewRect to itself makes the manager apply it again now that it has been
+			// Setting the camera's ViewRect again makes the manager apply it now that it has been
 			// enabled.
-			ContinentManager.Instance.ViewRect = ContinentManager.Instance.ViewRect;
-			mAttackRange.SetBounds(ContinentManager.Instance.ViewRect);
+			ContinentManager.Instance.ViewRect = mMiniMap.ViewRect;
+			mAttackRange.SetBounds(mMiniMap.ViewRect);
 			UpdateZoomButtonPosition();
 			Vector2 v2 = mMiniMap.GridPosition;
 			ShowCellInfo(WorldMap.Current.GetContinentAt((int)v2.x, (int)v2.y));

@@ -51,7 +51,11 @@ public sealed class MapUpdateRequest : ServerRequest<SettingsRequest, MapCellRes
             }
             if (result.Bounds != null)
             {
-                WorldMap.Current.FindContinent(result.Tooltip).MapGrid.FactionBorders = result.Bounds;
+                Continent bordered = WorldMap.Current.FindContinent(result.Tooltip);
+                if (bordered != null && bordered.MapGrid != null)
+                {
+                    bordered.MapGrid.FactionBorders = result.Bounds;
+                }
             }
             if (result.Resources != null)
             {

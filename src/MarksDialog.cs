@@ -41,8 +41,8 @@ public sealed class MarksDialog : UIDialog {
     Refresh();
     MineriaExtensions.GetEventListener(DialogObject, "Top/Close").onClick = d => CloseDialog();
     MineriaExtensions.GetEventListener(DialogObject, "Bottom/Button").onClick = d => SH.GUI.Dialog.ShopDialog.Show();
-    // Queued for a later update, so the dialog closes again right after being built.
-    Mineria.Utils.UpdateManager.BeginInvoke(() => CloseDialog());
+    // Queued for a later update, when the panel slides in from the right to rest against the edge.
+    Mineria.Utils.UpdateManager.BeginInvoke(() => TweenPosition.Begin(DialogObject, 0.2f, new Vector3(b.x / 2.0f - c.width / 2, 0.0f, DialogObject.transform.localPosition.z)));
   }
   protected override void _DestroyDialog() {
     player.Marks.marks.PropertyChanged -= OnMarksChanged;

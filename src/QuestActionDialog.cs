@@ -76,7 +76,7 @@ public sealed class QuestActionDialog : AnchoredPopupDialog
 			array2[num] = obj;
 			buttonsArray = array;
 		}
-		this.SetMessage(Localization.Get("DescriptionShort"));
+		this.SetMessage(quest.Description);
 		this.LayoutPopup(panelArea, AnchoredPopupDialog.CreateButtons(DialogObject, buttonsArray), 16f, 12f, 20f, 6f, default(ArrowSide));
 	}
 

@@ -109,13 +109,13 @@ public sealed class QuestEntryView : PrefabLabelControl
             if (!string.IsNullOrEmpty(mRewardValue.text))
             {
                 mRewardValue.text =  StringTable.Get(-474635121) + mRewardValue.text;
-                mItemRewardTitle.SetActive(false);
-                mItemRewardAbsentTitle.SetActive(true);
+                mItemRewardTitle.SetActive(true);
+                mItemRewardAbsentTitle.SetActive(false);
             }
             else
             {
-                mItemRewardTitle.SetActive(true);
-                mItemRewardAbsentTitle.SetActive(false);
+                mItemRewardTitle.SetActive(false);
+                mItemRewardAbsentTitle.SetActive(true);
             }
             // The progress text and the completed marker are mutually exclusive.
             mTitle.gameObject.SetActive(!mLogiclObject.IsCompleted);

@@ -138,10 +138,10 @@ public sealed partial class ReportDialog2 : Mineria.GUI.UIDialog, Mineria.GUI.IH
                     backgroundSprite = "bg_resource";
                     break;
                 case 1:
-                    backgroundSprite = "bg_defense";
+                    backgroundSprite = "bg_attack";
                     break;
                 case 2:
-                    backgroundSprite = "bg_attack";
+                    backgroundSprite = "bg_defense";
                     break;
                 case 3:
                     backgroundSprite = "bg_spy";

@@ -141,7 +141,7 @@ public sealed class ReportListItem : Mineria.GUI.UIControl, Mineria.GUI.IVirtual
 		string text;
 		text=value.ToString("N0");
 		if(value<0L) {
-			text=string.Format("-{0}", value);
+			text=string.Format("-{0}", -value);
 		}
  else if(value==0L) {
 			text=string.Format("-0", value);

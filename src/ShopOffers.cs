@@ -359,8 +359,13 @@ public sealed class ShopOffers
 		// Otherwise it is null.
 		request.DeviceToken = ((GameSettings.IsVersionValid && ShopOffers.Current != null) ? ShopOffers.Current.Version : null);
 		// The callback is attached as the deferred handler, so it runs for every response.
-		handler.WithRequest(request).SetDeferredHandler(new ServerRequest<DeviceInfoRequest, FullSyncResponse>.ResponseCallback(delegate
+		handler.WithRequest(request).SetDeferredHandler(new ServerRequest<DeviceInfoRequest, FullSyncResponse>.ResponseCallback(delegate(FullSyncResponse response, ManagedSocket socket)
 		{
+			// New offers are kept as ProfileSyncRequest keeps them; a reply without offers keeps the cache.
+			if (BaseResponse.SUCCESS(response))
+			{
+				ShopOffers.Current = response.Friends;
+			}
 			callback();
 		}));
 	}

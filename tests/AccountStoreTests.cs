@@ -78,6 +78,40 @@ public class AccountStoreTests
 		Assert.True(new QuestProgress2().IsQuestAvailable(quest));
 	}
 
+	// J34: the popup of a quest in the list tells that quest's description.
+	[Fact]
+	public void QuestPopupShowsTheDescriptionOfItsQuest()
+	{
+		const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+		var log = new QuestLog();
+		typeof(QuestLog).GetField("mDailyQuests", Any).SetValue(log, new[] { new QuestProgress { definition = new ServerRecord2 { title = "Gather {0}" }, progress = 5, target = 5 } });
+		var player = (Player)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Player));
+		typeof(Player).GetField("quests", Any).SetValue(player, log);
+		typeof(Player).GetField("current", Any).SetValue(null, player);
+		var root = new GameObject("UI Root");
+		root.AddComponent<UIRoot>().manualHeight = 1280;
+		typeof(GameViewHelper).GetField("_rootObject", Any).SetValue(null, root);
+		var prefab = (GameObject)Resources.Load("/System/GUI/Quest/UI_Quest_Description");
+		var header = new GameObject("header");
+		header.transform.parent = prefab.transform;
+		new GameObject("title").AddComponent<UILabel>().transform.parent = header.transform;
+		new GameObject("bg_content").AddComponent<UIWidget>().transform.parent = prefab.transform;
+		new GameObject("arrow").AddComponent<UISprite>().transform.parent = prefab.transform;
+		try
+		{
+			QuestActionDialog popup = QuestActionDialog.Create(new Rect(100f, 200f, 50f, 50f), 0);
+			Assert.Equal("Gather 5", popup.GetMessage());
+			popup.CloseDialog();
+		}
+		finally
+		{
+			typeof(GameViewHelper).GetField("_rootObject", Any).SetValue(null, null);
+			typeof(Player).GetField("current", Any).SetValue(null, null);
+			UnityEngine.Object.DestroyImmediate(prefab, true);
+			UnityEngine.Object.DestroyImmediate(root);
+		}
+	}
+
 	// J35: an event runs from Begin plus the start offset to End less the closing offset, and the
 	// milestones newly reached are counted between the saved and the server score.
 	[Fact]

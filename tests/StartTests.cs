@@ -80,6 +80,43 @@ public class StartTests
 	}
 
 	/// <summary>
+	/// J39: in the hour before a kingdom's maintenance the notice counts down to its start, as
+	/// MaintenanceDialog does, not to its end.
+	/// </summary>
+	[Fact]
+	public void MaintenanceNoticeCountsDownToTheStart()
+	{
+		var player = (Player)RuntimeHelpers.GetUninitializedObject(typeof(Player));
+		player.Id = "k1-1";
+		System.DateTime now = ServerClock.GetServerNow();
+		var catalog = new CatalogData { Entries = new[] { new MaintenanceInfo { name = "k1", igl = now.AddMinutes(30), igm = now.AddDays(3) } } };
+		FieldInfo currentPlayer = typeof(Player).GetField("current", BindingFlags.NonPublic | BindingFlags.Static);
+		FieldInfo currentMap = typeof(WorldMap).GetField("_Current", BindingFlags.NonPublic | BindingFlags.Static);
+		FieldInfo currentCatalog = typeof(CatalogData).GetField("current", BindingFlags.NonPublic | BindingFlags.Static);
+		currentPlayer.SetValue(null, player);
+		currentMap.SetValue(null, new WorldMap { kingdomContinents = new[] { new Continent { Id = "k1", IsEnabled = true } } });
+		currentCatalog.SetValue(null, catalog);
+		var board = new GameObject("Maintenance");
+		UILabel countdown = new GameObject("Countdown").AddComponent<UILabel>();
+		countdown.transform.parent = board.transform;
+		var notice = new MaintenanceNotice(board);
+		try
+		{
+			notice.OnUpdate();
+			Assert.True(board.activeSelf);
+			Assert.Equal(TextHelper.FormatDuration(System.TimeSpan.FromSeconds(1790)), countdown.text);
+		}
+		finally
+		{
+			notice.Dispose();
+			currentPlayer.SetValue(null, null);
+			currentMap.SetValue(null, null);
+			currentCatalog.SetValue(null, null);
+			Object.DestroyImmediate(board);
+		}
+	}
+
+	/// <summary>
 	/// NavigateTo's second name: the incoming scene shows it as its loading overlay until its
 	/// FinishLoading, unless the build holds a scene of that name, which then loads instead.
 	/// </summary>

@@ -165,6 +165,52 @@ public class WorldMapTests
 		Assert.False(marks.marks[0].IsRead);
 	}
 
+	// J16: the bookmarks panel, built off screen to the right, slides in to rest against that
+	// edge and stays open.
+	[Fact]
+	public void BookmarksPanelSlidesInAndStaysOpen()
+	{
+		SignIn("k1-1");
+		typeof(Player).GetField("marks", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Player.Current, new MarkCollection());
+		typeof(GameSettings2).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, RuntimeHelpers.GetUninitializedObject(typeof(GameSettings2)));
+		var root = new UnityEngine.GameObject("UI Root");
+		root.AddComponent<UIRoot>().manualHeight = 1280;
+		typeof(GameViewHelper).GetField("_rootObject", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, root);
+		var prefab = (UnityEngine.GameObject)UnityEngine.Resources.Load("Dialog/VIPMarkDialog");
+		UISprite container = new UnityEngine.GameObject("Container").AddComponent<UISprite>();
+		container.transform.parent = prefab.transform;
+		var bottom = new UnityEngine.GameObject("Bottom");
+		bottom.transform.parent = container.transform;
+		new UnityEngine.GameObject("Label").AddComponent<UILabel>().transform.parent = bottom.transform;
+		UIScrollView scroll = new UnityEngine.GameObject("ScrollView").AddComponent<UIScrollView>();
+		scroll.transform.parent = container.transform;
+		new UnityEngine.GameObject("Grid").transform.parent = scroll.transform;
+		var top = new UnityEngine.GameObject("Top");
+		top.transform.parent = prefab.transform;
+		new UnityEngine.GameObject("Close").transform.parent = top.transform;
+		new UnityEngine.GameObject("Button").transform.parent = bottom.transform;
+		try
+		{
+			MarksDialog panel = MarksDialog.Show(Player.Current);
+			UnityEngine.Vector2 screen = AppEnvironment.GetManualScreenSize();
+			for (int i = 0; i < 5; i++)
+			{
+				UnityEngine.EngineLoop.Step(0.1f);
+			}
+			Assert.NotNull(panel.DialogObject);
+			Assert.Equal(screen.x / 2f - container.width / 2, panel.DialogObject.transform.localPosition.x);
+			panel.CloseDialog();
+		}
+		finally
+		{
+			typeof(GameViewHelper).GetField("_rootObject", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(GameSettings2).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			UnityEngine.Object.DestroyImmediate(prefab, true);
+			UnityEngine.Object.DestroyImmediate(root);
+			Reset();
+		}
+	}
+
 	[Fact]
 	public void BookmarkLinkWithKingdomAndCoordinatesIsParsed()
 	{
@@ -496,6 +542,28 @@ public class WorldMapTests
 		Assert.False(realm.HasWarAlly("p8"));
 		realm.Details.jpl = now.AddMinutes(-1);
 		Assert.False(linked.IsInRealmWarWith(realm));
+	}
+
+	// J14: a map update whose borders are for a kingdom with no grid loaded yet still applies the
+	// kingdom details it carries.
+	[Fact]
+	public void MapUpdateForAKingdomWithoutItsGridAppliesTheRest()
+	{
+		Continent kingdom = Kingdom("k1");
+		var details = new ContinentDetails { jor = "k1" };
+		IItemHandler update = new MapUpdateRequest();
+		try
+		{
+			Install(kingdom);
+			update.Handle(new MapCellResponse { Tooltip = "k1", Bounds = new Rectangle[4], Resources = details });
+			update.Handle((ManagedSocket)null);
+			UnityEngine.EngineLoop.Step(0.1f);
+			Assert.Same(details, kingdom.Details);
+		}
+		finally
+		{
+			Reset();
+		}
 	}
 
 	[Fact]
