@@ -91,12 +91,7 @@ public class AccountStoreTests
 		var root = new GameObject("UI Root");
 		root.AddComponent<UIRoot>().manualHeight = 1280;
 		typeof(GameViewHelper).GetField("_rootObject", Any).SetValue(null, root);
-		var prefab = (GameObject)Resources.Load("/System/GUI/Quest/UI_Quest_Description");
-		var header = new GameObject("header");
-		header.transform.parent = prefab.transform;
-		new GameObject("title").AddComponent<UILabel>().transform.parent = header.transform;
-		new GameObject("bg_content").AddComponent<UIWidget>().transform.parent = prefab.transform;
-		new GameObject("arrow").AddComponent<UISprite>().transform.parent = prefab.transform;
+		GameObject prefab = JobTests.AnchoredPopupPrefab("/System/GUI/Quest/UI_Quest_Description");
 		try
 		{
 			QuestActionDialog popup = QuestActionDialog.Create(new Rect(100f, 200f, 50f, 50f), 0);

@@ -34,6 +34,19 @@ public class JobTests
 		return queue;
 	}
 
+	// The blank prefab of that name with the children AnchoredPopupDialog lays out: the header's
+	// title, the content background and the arrow.
+	internal static GameObject AnchoredPopupPrefab(string name)
+	{
+		GameObject prefab = (GameObject)Resources.Load(name);
+		GameObject header = new GameObject("header");
+		header.transform.parent = prefab.transform;
+		new GameObject("title").AddComponent<UILabel>().transform.parent = header.transform;
+		new GameObject("bg_content").AddComponent<UIWidget>().transform.parent = prefab.transform;
+		new GameObject("arrow").AddComponent<UISprite>().transform.parent = prefab.transform;
+		return prefab;
+	}
+
 	static Player SignIn()
 	{
 		var player = (Player)RuntimeHelpers.GetUninitializedObject(typeof(Player));
@@ -132,12 +145,7 @@ public class JobTests
 		var root = new GameObject("UI Root");
 		root.AddComponent<UIRoot>().manualHeight = 1280;
 		typeof(GameViewHelper).GetField("_rootObject", Any).SetValue(null, root);
-		GameObject prefab = (GameObject)Resources.Load("PFB_MapGuildDialog");
-		GameObject header = new GameObject("header");
-		header.transform.parent = prefab.transform;
-		new GameObject("title").AddComponent<UILabel>().transform.parent = header.transform;
-		new GameObject("bg_content").AddComponent<UIWidget>().transform.parent = prefab.transform;
-		new GameObject("arrow").AddComponent<UISprite>().transform.parent = prefab.transform;
+		GameObject prefab = AnchoredPopupPrefab("PFB_MapGuildDialog");
 		var guild = new SH.Model.GuildInfo { GuildID = "g7" };
 		try
 		{
