@@ -2007,7 +2007,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 						Localization.Get(StringTable.igx(-474677981)),
 						task.ReadValue(ServerClock.GetServerNow())).AddDismissListener(delegate
 						{
-							task.ReadValue(ServerClock.GetServerNow());
+							task.Complete(ServerClock.GetServerNow());
 							if (HasFreeBuilder(building.BuildingType))
 							{
 								Upgrade(player, building);
@@ -2127,7 +2127,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 						Localization.Get(StringTable.igx(-474677981)),
 						task.ReadValue(ServerClock.GetServerNow())).AddDismissListener(delegate
 						{
-							task.ReadValue(ServerClock.GetServerNow());
+							task.Complete(ServerClock.GetServerNow());
 							if (HasFreeBuilder(building.BuildingType))
 							{
 								StartDemolition(building);
@@ -2162,7 +2162,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 						Localization.Get(StringTable.igx(-474677981)),
 						task.ReadValue(ServerClock.GetServerNow())).AddDismissListener(delegate
 						{
-							task.ReadValue(ServerClock.GetServerNow());
+							task.Complete(ServerClock.GetServerNow());
 							if (HasFreeBuilder(building.BuildingType))
 							{
 								Repair(player, building);
@@ -2328,7 +2328,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 							Localization.Get(StringTable.igx(-474677981)),
 							task.ReadValue(ServerClock.GetServerNow())).AddDismissListener(delegate
 							{
-								task.ReadValue(ServerClock.GetServerNow());
+								task.Complete(ServerClock.GetServerNow());
 								if (HasFreeBuilder(building.BuildingType))
 								{
 									StartTechnologyResearch(player, building, techId);
@@ -2495,7 +2495,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 						Localization.Get(StringTable.igx(-474677645)),
 						task.ReadValue(ServerClock.GetServerNow())).AddDismissListener(delegate
 						{
-							task.ReadValue(ServerClock.GetServerNow());
+							task.Complete(ServerClock.GetServerNow());
 							if (AvailableSageCount > 0)
 							{
 								QueueTroopTraining(building, toQueue);
@@ -3461,7 +3461,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 	{
 		internal void RetryConstruct()
 		{
-			task.ReadValue(ServerClock.GetServerNow());
+			task.Complete(ServerClock.GetServerNow());
 			if (placement.city.HasFreeBuilder(placement.buildingType))
 			{
 				placement.city.Construct(placement.buildingType, placement.x, placement.y);
@@ -3517,7 +3517,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 	{
 		internal void RetryTrainTroops()
 		{
-			task.ReadValue(ServerClock.GetServerNow());
+			task.Complete(ServerClock.GetServerNow());
 			if (train.city.AvailableSageCount > 0)
 			{
 				train.city.TrainTroops(train.building, train.troops);
@@ -3603,7 +3603,7 @@ public sealed partial class CityBase : ObservableEntity, IUpdatable, ITileProvid
 	{
 		internal void RetryConfirmConstruction()
 		{
-			task.ReadValue(ServerClock.GetServerNow());
+			task.Complete(ServerClock.GetServerNow());
 			if (move.city.HasFreeBuilder(move.building.BuildingType))
 			{
 				move.city.ConfirmConstruction(move.player, move.building, move.confirm);

@@ -6,4 +6,9 @@ using System;
 public abstract class ElapsedTimeSource
 {
 	public abstract long ReadValue(DateTime time);
+
+	/// <summary>
+	/// Pays to finish the task now, which frees its builder or trainer.
+	/// </summary>
+	public abstract void Complete(DateTime time);
 }

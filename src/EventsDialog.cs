@@ -1148,12 +1148,12 @@ public sealed class CombatEffectsManager : DisposableObject, IUpdatable
         int total = 0;
         int t = 0;
         // Spawning stops at MaxMailPerPage units in total across all troop types, or when
-        // disabled.
+        // disabled or disposed.
         while (t < troops.Length && this.IsEnabled == true && total < GameSettings2.Current.MaxMailPerPage)
         {
             if (troops[t].Amount > 0)
             {
-                for (int i = 0; i < troops[t].Amount && this.IsEnabled && total < GameSettings2.Current.MaxMailPerPage; i++)
+                for (int i = 0; i < troops[t].Amount && this.IsEnabled && !IsDisposed && total < GameSettings2.Current.MaxMailPerPage; i++)
                 {
                     Point location;
                     if (playsound)

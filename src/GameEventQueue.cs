@@ -360,12 +360,12 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
             }
         }
         // Without an end event, a synthetic one is added 5000 after the latest task with a
-        // priority above every existing one, so the thread always has an end. A null task array
-        // reaching this branch would make the List constructor throw.
+        // priority above every existing one, so the thread always has an end; a null task array
+        // gets only that end.
         if (combatEndtime == 0)
         {
             combatEndtime = latestTime + 5000;
-            var taskList = new List<TimedEntry>(combatTasks);
+            var taskList = new List<TimedEntry>(combatTasks ?? new TimedEntry[0]);
             taskList.Add(new TimedEntry()
             {
                 Timestamp = latestTime + 5000,
@@ -527,13 +527,19 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
     {
         IUnitState unit = null;
 
-        // Reads units without a lock and returns the first match in any tag; null means no unit
-        // has that id.
-        foreach (var unitChainDict in units.Values)
+        // Reads units under the same locks that adding and removing take and returns the first
+        // match in any tag; null means no unit has that id.
+        lock (units)
         {
-            if (unitChainDict.TryGetValue(unitId, out unit))
+            foreach (var unitChainDict in units.Values)
             {
-                break;
+                lock (unitChainDict)
+                {
+                    if (unitChainDict.TryGetValue(unitId, out unit))
+                    {
+                        break;
+                    }
+                }
             }
         }
 

@@ -124,10 +124,11 @@ public sealed class LordMessageDialog : UIDialog {
     Send();
   }
   /// <summary>
-  /// Each edit starts a server lookup of the name. A reply keeps the recipient only for the two
-  /// matching status kinds, and any other reply leaves the old recipient in place.
+  /// Each edit drops the recipient and starts a server lookup of the name. The reply sets the
+  /// recipient only for the two matching status kinds, and any other reply leaves none.
   /// </summary>
   private void OnRecipientChanged(InputStatusIndicator a) {
+    recipient = null;
     if (!string.IsNullOrEmpty(a.GetInput().value)) {
       // Change button status to validating
       a.SetState(InputStatusIndicator.IndicatorState.Verifying);
@@ -135,9 +136,7 @@ public sealed class LordMessageDialog : UIDialog {
       b.WithRequest(new AccountRequestBody(){Name=a.GetInput().value}).SetDeferredHandler((c, d) => {
         // Update button status
         a.SetState(c.StatusCode.ToIndicatorState());
-        if (LordLookupStatus.IsSuccess(c.StatusCode) || LordLookupStatus.IsNameTaken(c.StatusCode)) {
-          recipient = c.Lord;
-        }
+        recipient = (LordLookupStatus.IsSuccess(c.StatusCode) || LordLookupStatus.IsNameTaken(c.StatusCode)) ? c.Lord : null;
       });
     } else {
       a.SetState(InputStatusIndicator.IndicatorState.Disabled);

@@ -206,47 +206,44 @@ public sealed class LordProfileDialog : UIDialog, IHostedDialog, IUpdatable
             var appData = Player.Current;
             // At most one countdown tab is added, chosen in the same precedence order as OnUpdate,
             // and the update callback is registered only then.
-            if (appData.CurrentContinent.Details != null)
+            if (appData.CurrentContinent.Details != null && appData.CurrentContinent.Details.IsScheduledAhead(appData.Faction))
             {
-                if (appData.CurrentContinent.Details.IsScheduledAhead(appData.Faction))
+                var planetCell = new TileInfo();
+                planetCell.Key = "PlanetTag";
+                planetCell.OptionalString = Localization.Get(StringTable.Get(-474634017));
+                planetCell.IconName = "ProfileIcon";
+                planetCell.Optional2DVector = new Vector2(64, 75);
+                planetCell.secondaryText = "Listview_Planet";
+                planetCell.Optional2DLimit = 0;
+                cells.Add(planetCell);
+                UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
+            }
+            else if (appData.IsArenaSignupEnabled && appData.GuildInfo == null)
+            {
+                var signUpCell = new TileInfo();
+                signUpCell.Key = "ArenaSignUpTag";
+                signUpCell.OptionalString = Localization.Get("WarSignUp");
+                signUpCell.IconName = "ProfileIcon";
+                signUpCell.Optional2DVector = new Vector2(64, 75);
+                signUpCell.Optional2DLimit = 0;
+                if (appData.IsArenaSignedUp)
                 {
-                    var planetCell = new TileInfo();
-                    planetCell.Key = "PlanetTag";
-                    planetCell.OptionalString = Localization.Get(StringTable.Get(-474634017));
-                    planetCell.IconName = "ProfileIcon";
-                    planetCell.Optional2DVector = new Vector2(64, 75);
-                    planetCell.secondaryText = "Listview_Planet";
-                    planetCell.Optional2DLimit = 0;
-                    cells.Add(planetCell);
-                    UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
+                    signUpCell.secondaryText = "Listview_Planet";
                 }
-                else if (appData.IsArenaSignupEnabled && appData.GuildInfo == null)
-                {
-                    var signUpCell = new TileInfo();
-                    signUpCell.Key = "ArenaSignUpTag";
-                    signUpCell.OptionalString = Localization.Get("WarSignUp");
-                    signUpCell.IconName = "ProfileIcon";
-                    signUpCell.Optional2DVector = new Vector2(64, 75);
-                    signUpCell.Optional2DLimit = 0;
-                    if (appData.IsArenaSignedUp)
-                    {
-                        signUpCell.secondaryText = "Listview_Planet";
-                    }
-                    cells.Add(signUpCell);
-                    UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
-                }
-                else if (appData.IsArenaFactionSelectionEnabled)
-                {
-                    var factionCell = new TileInfo();
-                    factionCell.Key = "ArenaFactionTag";
-                    factionCell.OptionalString = Localization.Get(StringTable.Get(-474634017));
-                    factionCell.IconName = "ProfileIcon";
-                    factionCell.Optional2DVector = new Vector2(64, 75);
-                    factionCell.secondaryText = "Listview_Planet";
-                    factionCell.Optional2DLimit = 0;
-                    cells.Add(factionCell);
-                    UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
-                }
+                cells.Add(signUpCell);
+                UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
+            }
+            else if (appData.IsArenaFactionSelectionEnabled)
+            {
+                var factionCell = new TileInfo();
+                factionCell.Key = "ArenaFactionTag";
+                factionCell.OptionalString = Localization.Get(StringTable.Get(-474634017));
+                factionCell.IconName = "ProfileIcon";
+                factionCell.Optional2DVector = new Vector2(64, 75);
+                factionCell.secondaryText = "Listview_Planet";
+                factionCell.Optional2DLimit = 0;
+                cells.Add(factionCell);
+                UpdateManager.RegisterCallback(this, UpdateManager.UpdateStage.Second);
             }
             var equipmentCell = new TileInfo();
             equipmentCell.Key = "EquipmentTab";

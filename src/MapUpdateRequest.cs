@@ -39,7 +39,11 @@ public sealed class MapUpdateRequest : ServerRequest<SettingsRequest, MapCellRes
             }
             if (result.Building != null)
             {
-                WorldMap.Current.FindContinent(result.Building.continentKey).MapGrid = result.Building;
+                Continent gridded = WorldMap.Current.FindContinent(result.Building.continentKey);
+                if (gridded != null)
+                {
+                    gridded.MapGrid = result.Building;
+                }
             }
             if (result.Army != null)
             {

@@ -35,7 +35,7 @@ public sealed class ResearchTimeQuery : ElapsedTimeSource
 	/// <summary>
 	/// Speeds up the research in progress, and does nothing when there is none.
 	/// </summary>
-	public void Update(DateTime now)
+	public override void Complete(DateTime now)
 	{
 		BuildingSlot currentTech;
 		currentTech = Player.Current.TechnologyInResearch;

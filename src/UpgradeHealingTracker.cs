@@ -25,7 +25,7 @@ public sealed class UpgradeHealingTracker : ElapsedTimeSource
         return result;
     }
 
-    public void ShortenTime(System.DateTime time)
+    public override void Complete(System.DateTime time)
     {
         if (mFacility.IsUpgrading || mFacility.IsHealing)
         {

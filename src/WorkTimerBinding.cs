@@ -21,7 +21,7 @@ public sealed class WorkTimerBinding : ElapsedTimeSource
         }
         return result;
     }
-    public void Complete(System.DateTime time)
+    public override void Complete(System.DateTime time)
     {
         if(building.IsWorking)
         {

@@ -137,6 +137,61 @@ public class JobTests
 		}
 	}
 
+	// J27: a letter goes only to the name in the field: once the name is cleared, Send sends
+	// nothing and stops at its notice, a hidden string.
+	[Fact]
+	public void LetterIsNotSentToARecipientWhoseNameWasCleared()
+	{
+		List<ManagedSocket.PendingRequest> sent = Connect();
+		var root = new GameObject("UI Root");
+		root.AddComponent<UIRoot>().manualHeight = 1280;
+		typeof(GameViewHelper).GetField("_rootObject", Any).SetValue(null, root);
+		GameObject prefab = (GameObject)Resources.Load("Dialog/NCMDDialog");
+		GameObject Path(string path)
+		{
+			GameObject node = prefab;
+			foreach (string name in path.Split('/'))
+			{
+				Transform child = node.transform.Find(name);
+				if (child == null)
+				{
+					child = new GameObject(name).transform;
+					child.parent = node.transform;
+				}
+				node = child.gameObject;
+			}
+			return node;
+		}
+		Path("Container/Top/Close");
+		Path("Container/Bottom/Button");
+		GameObject send = Path("Container/Bottom/ButtonClear");
+		Path("Container/Content/Bottom/TextCounter").AddComponent<UILabel>();
+		Path("Container/Content/Bottom/TextSign").AddComponent<UIInput>();
+		Path("Container/Content/Male").AddComponent<UIInput>();
+		Path("Container/Content/Male/Sprite").AddComponent<UISprite>().gameObject.AddComponent<AutoRotate>();
+		Path("Container/Content/Top/Male/TextMessage").AddComponent<UIInput>();
+		LordMessageDialog dialog = null;
+		try
+		{
+			dialog = LordMessageDialog.Create(new SH.Model.LordInfo { UserID = "p2", Name = "Ann" }, "Me", "Hello");
+			UIInput name = dialog.DialogObject.GetChild<UIInput>("Container/Content/Male");
+			name.value = "";
+			UIEventListener.Get(name.gameObject).onSelect(name.gameObject, false);
+			send = dialog.DialogObject.GetChild("Container/Bottom/ButtonClear");
+			Record.Exception(() => UIEventListener.Get(send).onClick(send));
+
+			Assert.Empty(sent);
+		}
+		finally
+		{
+			dialog?.CloseDialog();
+			Reset();
+			typeof(GameViewHelper).GetField("_rootObject", Any).SetValue(null, null);
+			UnityEngine.Object.DestroyImmediate(prefab, true);
+			UnityEngine.Object.DestroyImmediate(root);
+		}
+	}
+
 	// J28: the guild popup, opened as the first commit opens its dialogs, with the arguments in
 	// one array, gets them as its arguments: it keeps the guild and lays out its header.
 	[Fact]

@@ -498,16 +498,18 @@ public class WorldMapTests
 	public void ReplayWithoutAnEndGetsOneFiveSecondsAfterTheLastCommand()
 	{
 		IUnitCollection engine = GameEventQueue.Create(100, new NoUnits(), new NoUnits());
-		long length;
+		long length, empty;
 		try
 		{
 			length = engine.ProcessBattleActions(new[] { new TimedEntry { Timestamp = 1000, Order = 5, Priority = 1 }, new TimedEntry { Timestamp = 3000, Order = 2, Slot = 9, Priority = 4 } }, 1, "v", 0);
+			empty = engine.ProcessBattleActions(null, 1, "v", 0);
 		}
 		finally
 		{
 			engine.Stop();
 		}
 		Assert.Equal(7000L, length);
+		Assert.Equal(5000L, empty);
 	}
 
 	[Fact]
@@ -544,8 +546,8 @@ public class WorldMapTests
 		Assert.False(linked.IsInRealmWarWith(realm));
 	}
 
-	// J14: a map update whose borders are for a kingdom with no grid loaded yet still applies the
-	// kingdom details it carries.
+	// J14: a map update whose borders are for a kingdom with no grid loaded yet, or whose grid is
+	// for a kingdom the map doesn't know, still applies the kingdom details it carries.
 	[Fact]
 	public void MapUpdateForAKingdomWithoutItsGridAppliesTheRest()
 	{
@@ -555,9 +557,12 @@ public class WorldMapTests
 		try
 		{
 			Install(kingdom);
-			update.Handle(new MapCellResponse { Tooltip = "k1", Bounds = new Rectangle[4], Resources = details });
+			update.Handle(new MapCellResponse { Tooltip = "k1", Bounds = new Rectangle[4], Building = new ContinentMap2 { continentKey = "k9" }, Resources = details });
 			update.Handle((ManagedSocket)null);
-			UnityEngine.EngineLoop.Step(0.1f);
+			for (int i = 0; i < 3; i++)
+			{
+				UnityEngine.EngineLoop.Step(0.1f);
+			}
 			Assert.Same(details, kingdom.Details);
 		}
 		finally
