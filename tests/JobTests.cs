@@ -13,7 +13,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs J28, J33, J42, J43, J44 and the city commands' batch, up to the first hidden string of each.
+/// Jobs J27, J28, J33, J42, J43, J44 and the city commands' batch, up to the first hidden string of each.
 /// The player, map and socket are put in place by their fields, as their setters and the socket's
 /// constructor read hidden strings; the socket's queue then holds what the client sends.
 /// </summary>
