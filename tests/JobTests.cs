@@ -147,29 +147,14 @@ public class JobTests
 		root.AddComponent<UIRoot>().manualHeight = 1280;
 		typeof(GameViewHelper).GetField("_rootObject", Any).SetValue(null, root);
 		GameObject prefab = (GameObject)Resources.Load("Dialog/NCMDDialog");
-		GameObject Path(string path)
-		{
-			GameObject node = prefab;
-			foreach (string name in path.Split('/'))
-			{
-				Transform child = node.transform.Find(name);
-				if (child == null)
-				{
-					child = new GameObject(name).transform;
-					child.parent = node.transform;
-				}
-				node = child.gameObject;
-			}
-			return node;
-		}
-		Path("Container/Top/Close");
-		Path("Container/Bottom/Button");
-		GameObject send = Path("Container/Bottom/ButtonClear");
-		Path("Container/Content/Bottom/TextCounter").AddComponent<UILabel>();
-		Path("Container/Content/Bottom/TextSign").AddComponent<UIInput>();
-		Path("Container/Content/Male").AddComponent<UIInput>();
-		Path("Container/Content/Male/Sprite").AddComponent<UISprite>().gameObject.AddComponent<AutoRotate>();
-		Path("Container/Content/Top/Male/TextMessage").AddComponent<UIInput>();
+		LayoutSceneTests.Path(prefab, "Container/Top/Close");
+		LayoutSceneTests.Path(prefab, "Container/Bottom/Button");
+		LayoutSceneTests.Path(prefab, "Container/Bottom/ButtonClear");
+		LayoutSceneTests.Path(prefab, "Container/Content/Bottom/TextCounter").AddComponent<UILabel>();
+		LayoutSceneTests.Path(prefab, "Container/Content/Bottom/TextSign").AddComponent<UIInput>();
+		LayoutSceneTests.Path(prefab, "Container/Content/Male").AddComponent<UIInput>();
+		LayoutSceneTests.Path(prefab, "Container/Content/Male/Sprite").AddComponent<UISprite>().gameObject.AddComponent<AutoRotate>();
+		LayoutSceneTests.Path(prefab, "Container/Content/Top/Male/TextMessage").AddComponent<UIInput>();
 		LordMessageDialog dialog = null;
 		try
 		{
@@ -177,7 +162,7 @@ public class JobTests
 			UIInput name = dialog.DialogObject.GetChild<UIInput>("Container/Content/Male");
 			name.value = "";
 			UIEventListener.Get(name.gameObject).onSelect(name.gameObject, false);
-			send = dialog.DialogObject.GetChild("Container/Bottom/ButtonClear");
+			GameObject send = dialog.DialogObject.GetChild("Container/Bottom/ButtonClear");
 			Record.Exception(() => UIEventListener.Get(send).onClick(send));
 
 			Assert.Empty(sent);

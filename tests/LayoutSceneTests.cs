@@ -62,7 +62,7 @@ public class LayoutSceneTests : IDisposable
 		Application.targetFrameRate = rate;
 	}
 
-	static GameObject Path(GameObject parent, string path)
+	internal static GameObject Path(GameObject parent, string path)
 	{
 		foreach (string name in path.Split('/'))
 		{
