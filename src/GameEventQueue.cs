@@ -807,14 +807,17 @@ public sealed class GameEventQueue : DisposableObject, IUnitCollection, INotifyC
                             case 3: // Process a combat state change for the whole team.
                                 var unitChainDic = GetTeamUnits(combatTask.Slot);
 
-                                foreach (var unitChain in unitChainDic.Values)
+                                lock (unitChainDic)
                                 {
-                                    unitChain.BeginUpdate();
-                                    // The first unit of the tag that reports true ends the pass,
-                                    // so the rest of the team is not updated for this event.
-                                    bool checkNull = unitChain.TryUpdate(combatTime, combatTask.Label);
-                                    unitChain.EndUpdate();
-                                    if (checkNull) break;
+                                    foreach (var unitChain in unitChainDic.Values)
+                                    {
+                                        unitChain.BeginUpdate();
+                                        // The first unit of the tag that reports true ends the pass,
+                                        // so the rest of the team is not updated for this event.
+                                        bool checkNull = unitChain.TryUpdate(combatTime, combatTask.Label);
+                                        unitChain.EndUpdate();
+                                        if (checkNull) break;
+                                    }
                                 }
 
                                 break;

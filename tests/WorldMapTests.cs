@@ -512,6 +512,66 @@ public class WorldMapTests
 		Assert.Equal(5000L, empty);
 	}
 
+	// Units of one team, made by the engine's lookup; the first lets another thread join the team mid-task.
+	private sealed class TeamUnits : IUnitLookup, ISlotIndexed
+	{
+		public IUnitCollection Engine;
+		public readonly List<int> Updated = new List<int>();
+		public IUnitState LookupUnit(int unitId, string key) { return new Unit { Id = unitId, Owner = this }; }
+		public int GetSlot() { return 1; }
+		public void SetSlot(int slot) { }
+		public void SetSlotRange(long owner, int start, int end) { }
+
+		public sealed class Unit : IUnitState
+		{
+			public int Id;
+			public TeamUnits Owner;
+			public int Hash { get { return Id; } }
+			public int UnitID { get { return Id; } }
+			public int UnitTag { get { return 1; } }
+			public long UpdateTime { get { return long.MaxValue; } }
+			public bool IsViewAware { get { return false; } }
+			public int CompareTo(IUnitState other) { return UpdateTime.CompareTo(other.UpdateTime); }
+			public void MarkUpdated(long time) { }
+			public void SetUpdateTime(long time) { }
+			public void ApplyDelta(long delta) { }
+			public void RefreshTime(long time) { }
+			public void BeginUpdate() { }
+			public void EndUpdate() { }
+			public bool TryUpdate(long time, string source)
+			{
+				Owner.Updated.Add(Id);
+				if (Owner.Updated.Count == 1)
+				{
+					var join = new Thread(() => Owner.Engine.AddUnit(new Unit { Id = 99, Owner = Owner }));
+					join.Start();
+					join.Join(500);
+				}
+				return false;
+			}
+		}
+	}
+
+	// A unit that joins the team while a team-wide task runs does not cut the task short.
+	[Fact]
+	public void TeamTaskReachesEveryUnitWhileAnotherThreadAddsOne()
+	{
+		var team = new TeamUnits();
+		team.Engine = GameEventQueue.Create(100, team, team);
+		var ended = new ManualResetEventSlim();
+		team.Engine.SetEndHandler(ended.Set);
+		try
+		{
+			team.Engine.Start(new[] { new TimedEntry { Order = 1, Label = "a", Priority = 1 }, new TimedEntry { Order = 1, Label = "b", Priority = 2 }, new TimedEntry { Timestamp = 100, Order = 3, Slot = 1, Priority = 3 }, new TimedEntry { Timestamp = 200, Order = 4, Priority = 4 } }, 1, "t");
+			Assert.True(ended.Wait(20000));
+		}
+		finally
+		{
+			team.Engine.Stop();
+		}
+		Assert.Equal(2, team.Updated.Count);
+	}
+
 	[Fact]
 	public void J22_SpiesAreSpyMarchesOrDismissedArmiesWithAScout()
 	{
